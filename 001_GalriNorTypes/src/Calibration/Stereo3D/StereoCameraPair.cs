@@ -1,0 +1,39 @@
+using System;
+using JetBrains.Annotations;
+
+
+namespace GalriNor.Types.Calibration.Stereo3D
+{
+	/// <summary>
+	/// Immutable pair of camera IDs.
+	/// </summary>
+	public readonly struct StereoCameraPair
+	{
+		/// <summary>
+		/// The first camera's ID.
+		/// </summary>
+		public string CameraId0 { get; }
+
+		/// <summary>
+		/// The second camera's ID.
+		/// </summary>
+		public string CameraId1 { get; }
+
+		public StereoCameraPair(string cameraId0, string cameraId1)
+		{
+			// This check runs before the null checks, so two null ids throw ArgumentException, not
+			// ArgumentNullException.
+			if (cameraId0 == cameraId1)
+				throw new ArgumentException("Camera IDs must differ.");
+
+			CameraId0 = cameraId0 ?? throw new ArgumentNullException(nameof(cameraId0));
+			CameraId1 = cameraId1 ?? throw new ArgumentNullException(nameof(cameraId1));
+		}
+
+		/// <summary>
+		/// Returns a new array each call with the first camera first. The mapper's unique index
+		/// order depends on this.
+		/// </summary>
+		[Pure] public string[] GetCameraIds() => new[] { CameraId0, CameraId1 };
+	}
+}

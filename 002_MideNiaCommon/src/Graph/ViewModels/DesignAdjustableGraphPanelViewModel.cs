@@ -1,0 +1,22 @@
+using System.Threading.Tasks;
+using Privenex.Application.Requests.Common.Dtos;
+using Privenex.Infrastructure;
+using MideNia.Common.Graph.Dataflow;
+using MideNia.Common.ViewModels;
+using MediatR;
+
+namespace MideNia.Common.Graph.ViewModels
+{
+	internal class DesignAdjustableGraphPanelViewModel : AdjustableGraphPanelViewModelBase<DesignComputedValuesDescDto>
+	{
+		public DesignAdjustableGraphPanelViewModel(IMediator mediator, IUiUpdateTimer uiTimer)
+			: base(mediator, uiTimer)
+		{
+		}
+
+		protected override Task<System.Collections.Generic.List<DesignComputedValuesDescDto>> GetComputedValueDescriptionDtosAsync()
+		{
+			return Task.FromResult(new System.Collections.Generic.List<DesignComputedValuesDescDto>());
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using GalriNor.Types.Geometry;
+using System.Collections.Generic;
+
+namespace Privenex.Application.Requests.Calibration.Services
+{
+    /// <summary>
+    /// Intrinsic camera model with its reprojection quality in pixels.
+    /// </summary>
+    public interface IComputedCameraModel
+    {
+        Size2I FullImageSizePx { get; }
+        double RmsReprojectionErrorPx { get; }
+        /// <summary>
+        /// Holds one error value per calibration image.
+        /// </summary>
+        IReadOnlyList<double> ImageReprojectionErrorsPx { get; }
+    }
+}

@@ -1,0 +1,13 @@
+using Privenex.Application.Requests.Cameras.Dtos;
+using System.Collections.Generic;
+
+namespace Privenex.Application.Requests.Calibration.Services
+{
+    public interface IGridImagesProviderFactory
+    {
+        /// <summary>
+        /// Folders and masks are given as lists of matching order.
+        /// </summary>
+        IGridImagesProvider Create(IReadOnlyList<string> imageFolders, IReadOnlyList<ImageMaskDto> imageMasks);
+    }
+}

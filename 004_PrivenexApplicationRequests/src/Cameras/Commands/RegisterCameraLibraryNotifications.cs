@@ -1,0 +1,14 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.Cameras.Commands
+{
+    /// <summary>
+    /// Parameterless command with no response value.
+    /// </summary>
+    public class RegisterCameraLibraryNotifications : IRequest
+    {
+        public RegisterCameraLibraryNotifications()
+        {
+        }
+    }
+}

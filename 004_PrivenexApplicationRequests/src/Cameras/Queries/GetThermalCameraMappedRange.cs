@@ -1,0 +1,11 @@
+using GalriNor.Types;
+using MediatR;
+
+namespace Privenex.Application.Requests.Cameras.Queries
+{
+	/// <summary>
+	/// Returns the mapped temperature range, or null when the handler has none.
+	/// </summary>
+	public class GetThermalCameraMappedRange : IRequest<Range2D?>
+	{ }
+}

@@ -1,0 +1,11 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.Cameras.Queries
+{
+    /// <summary>
+    /// Carries no data; answered with a bool.
+    /// </summary>
+    public class IsCameraAntiAliasingSupported : IRequest<bool>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.Cameras.Queries;
+
+/// <summary>
+/// Carries no data; answered with a bool.
+/// </summary>
+public class IsCameraAutoShutterSupported : IRequest<bool>
+{
+}

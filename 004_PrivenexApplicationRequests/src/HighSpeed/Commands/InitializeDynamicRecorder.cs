@@ -1,0 +1,18 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.HighSpeed.Commands;
+
+/// <summary>
+/// Prepares the dynamic recorder for a method, in 3D mode when Is3D is true.
+/// </summary>
+public class InitializeDynamicRecorder : IRequest
+{
+    public InitializeDynamicRecorder(string methodId, bool is3D)
+    {
+	    MethodId = methodId;
+	    Is3D = is3D;
+    }
+
+	public string MethodId { get; }
+    public bool Is3D { get; }
+}

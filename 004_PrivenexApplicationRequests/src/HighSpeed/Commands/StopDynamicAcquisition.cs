@@ -1,0 +1,10 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.HighSpeed.Commands;
+
+/// <summary>
+/// Stops dynamic acquisition; carries no data.
+/// </summary>
+public class StopDynamicAcquisition : IRequest
+{
+}

@@ -1,0 +1,10 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.Measurement.Commands;
+
+/// <summary>
+/// Stops the running measurement; carries no data and returns nothing.
+/// </summary>
+public class StopMeasurement : IRequest
+{
+}

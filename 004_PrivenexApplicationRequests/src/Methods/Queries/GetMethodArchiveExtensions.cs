@@ -1,0 +1,14 @@
+using Privenex.Application.Requests.Methods.Dtos;
+
+using MediatR;
+
+namespace Privenex.Application.Requests.Methods.Queries
+{
+    /// <summary>
+    /// Carries no data.
+    /// </summary>
+    public class GetMethodArchiveExtensions : IRequest<MethodArchiveExtensionsDto>
+    {
+        public GetMethodArchiveExtensions() { }
+    }
+}

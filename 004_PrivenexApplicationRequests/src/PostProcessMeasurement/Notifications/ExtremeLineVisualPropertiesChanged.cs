@@ -1,0 +1,10 @@
+using MediatR;
+
+namespace Privenex.Application.Requests.PostProcessMeasurement.Notifications;
+
+/// <summary>
+/// Carries no data; receiving it is the whole signal.
+/// </summary>
+public class ExtremeLineVisualPropertiesChanged : INotification
+{
+}

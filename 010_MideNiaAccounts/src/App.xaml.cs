@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MideNia.Accounts
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Privenex.Domain.Probes.Services
+{
+   internal static class NullableMath
+   {
+      /// <summary>
+      /// Null passes through as null.
+      /// </summary>
+      public static double? Abs( double? value )
+      {
+         return value is null ? (double?) null : Math.Abs( value.Value );
+      }
+   }
+}

@@ -1,0 +1,36 @@
+using Privenex.Domain.Methods.Values;
+using GalriNor.Types;
+
+namespace Privenex.Domain.Probes.Services;
+
+/// <summary>
+/// Radius in the XY plane; it reuses the CurvatureXy value type, so its ranges share that type with
+/// curvature.
+/// </summary>
+internal class SegmentRadiusXyData : SegmentRadiusDataBase
+{
+    public SegmentRadiusXyData(UnifiedMinMaxValueProvider unifiedMinMaxValueProvider, int segmentCount)
+        : base(unifiedMinMaxValueProvider, ColoredSegmentValueType.CurvatureXy, segmentCount)
+    {
+    }
+
+    protected override double GetVelocity1(Vector3D velocity)
+    {
+        return velocity.X;
+    }
+
+    protected override double GetVelocity2(Vector3D velocity)
+    {
+        return velocity.Y;
+    }
+
+    protected override double GetAcceleration1(Vector3D acceleration)
+    {
+        return acceleration.X;
+    }
+
+    protected override double GetAcceleration2(Vector3D acceleration)
+    {
+        return acceleration.Y;
+    }
+}

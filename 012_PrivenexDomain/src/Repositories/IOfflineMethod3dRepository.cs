@@ -1,0 +1,6 @@
+namespace Privenex.Domain.Repositories;
+
+public interface IOfflineMethod3dRepository : IOfflineMethodRepository
+{
+    IRecord3dRepository CreateRecord3dRepository(string methodName);
+}

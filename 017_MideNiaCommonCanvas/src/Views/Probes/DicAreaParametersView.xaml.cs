@@ -1,0 +1,61 @@
+using System.ComponentModel;
+using System.Windows;
+using MideNia.Common.Canvas.ViewModels.Probes;
+
+namespace MideNia.Common.Canvas.Views.Probes
+{
+    /// <summary>
+    /// Interaction logic for DicAreaParametersView.xaml
+    /// </summary>
+    public partial class DicAreaParametersView
+    {
+        /// <summary>
+        /// Holds the view model this view is subscribed to, so the handler can be detached from the
+        /// same instance when the data context changes.
+        /// </summary>
+        private DicAreaProbeViewModel _vm;
+        public DicAreaParametersView()
+        {
+            this.InitializeComponent();
+
+            // Moves the PropertyChanged subscription to the new view model; without the detach, a
+            // replaced view model would keep this view alive and keep switching its tab.
+            this.DataContextChanged += (s, e) =>
+            {
+                if (this._vm != null)
+                {
+                    this._vm.PropertyChanged -= this.VmOnPropertyChanged;
+                }
+
+                // The cast throws InvalidCastException if the data context is any other type; a
+                // null data context leaves _vm null and no subscription.
+                this._vm = (DicAreaProbeViewModel) this.DataContext;
+
+                if (this._vm != null)
+                {
+                    this._vm.PropertyChanged += this.VmOnPropertyChanged;
+                }
+            };
+
+            // Here the area tab plays the part of the probe tab; its visibility is only reliable
+            // after bindings apply, so the check runs on Loaded.
+            Loaded += (s, e) =>
+            {
+                if (AreaRdBtn.Visibility != Visibility.Visible)
+                {
+                    ValuesRdBtn.IsChecked = true;
+                }
+            };
+        }
+
+        private void VmOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Only reacts when hiding is switched on; switching it off leaves the current tab
+            // selected.
+            if (e.PropertyName == nameof(DicAreaProbeViewModel.HideProbeModificationProperties) && this._vm.HideProbeModificationProperties)
+            {
+                ValuesRdBtn.IsChecked = true;
+            }
+        }
+    }
+}

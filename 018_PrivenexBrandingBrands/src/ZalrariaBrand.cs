@@ -1,0 +1,64 @@
+namespace Privenex.Branding.Brands
+{
+    using System;
+    using System.Windows.Media;
+    using System.Windows.Media.Imaging;
+    using Utils.Wpf.Common.Generic;
+
+    /// <summary>
+    /// Brand with Zalraria credentials.
+    /// </summary>
+    public class ZalrariaBrand : IBrand
+    {
+        /// <summary>
+        /// Gets the text for caption of main window.
+        /// </summary>
+        public string AppName => "Privenex";
+
+        /// <summary>
+        /// The caption and about title are the same as in several other OEM brands shown; only the
+        /// images and colours differ.
+        /// </summary>
+        public string AboutPageTitle => "OEM version of Privenex software";
+
+        /// <summary>
+        /// Null, so no support e-mail address is given.
+        /// </summary>
+        public string SupportMail => null;
+
+        /// <summary>
+        /// The watermark is placed on the right and scaled uniformly.
+        /// </summary>
+        public bool WatermarkAlignmentRightNotLeft => true;
+
+        public bool WatermarkStretchUniformNotNone => true;
+
+        /// <summary>
+        /// Null, so no brand-specific icon is set.
+        /// </summary>
+        public ImageSource WindowIcon => null;
+
+        public ImageSource SplashScreenImageSource => new BitmapImage(new Uri("pack://application:,,,/Privenex.Branding;component/Resources/Zalraria/SPLASH-2.png"));
+
+        public ImageSource WatermarkImageSource => new BitmapImage(new Uri("pack://application:,,,/Privenex.Branding;component/Resources/Zalraria/Zalraria-logo.png"));
+
+        /// <summary>
+        /// Null, so no corner logo is shown.
+        /// </summary>
+        public ImageSource CornerLogoImageSource => null;
+
+        /// <summary>
+        /// Overrides the default or custom color scheme with Zalraria colors.
+        /// </summary>
+        /// <param name="resourceDictionaryRegister">The instance of
+        /// <see cref="IResourceDictionaryRegister"/> in which can be the default color
+        /// scheme replaced by new resource dictionary with another appropriate color
+        /// scheme.</param>
+        public void OverrideDefaultDesignTheme(IResourceDictionaryRegister resourceDictionaryRegister)
+        {
+            // Only the primary colour is replaced, using the recommended red palette from the
+            // MaterialDesignColors assembly. No colour file from this assembly is used.
+            resourceDictionaryRegister.AddResourceDictionary(new Uri("pack://application:,,,/MaterialDesignColors;component/Themes/Recommended/Primary/MaterialDesignColor.Red.xaml"));
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace ZENBEREN {
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// An opaque handle to the native type this class names. It never frees the pointer it holds.
+/// </summary>
+public class SWIGTYPE_p_FANodeHandle_ {
+  private HandleRef swigCPtr;
+
+  internal SWIGTYPE_p_FANodeHandle_(IntPtr cPtr, bool futureUse) {
+    swigCPtr = new HandleRef(this, cPtr);
+  }
+
+  protected SWIGTYPE_p_FANodeHandle_() {
+    swigCPtr = new HandleRef(null, IntPtr.Zero);
+  }
+
+  /// <summary>
+  /// null becomes a zero handle rather than throwing.
+  /// </summary>
+  public static HandleRef getCPtr(SWIGTYPE_p_FANodeHandle_ obj) {
+    return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+  }
+}
+
+}

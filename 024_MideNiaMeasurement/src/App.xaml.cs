@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace MideNia.Measurement
+{
+    public partial class App : Application
+    {
+
+
+
+    }
+
+}

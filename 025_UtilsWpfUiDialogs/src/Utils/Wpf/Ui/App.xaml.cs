@@ -1,0 +1,8 @@
+using System.Windows;
+
+
+namespace Utils.Wpf.Ui;
+
+public partial class App : Application
+{
+}

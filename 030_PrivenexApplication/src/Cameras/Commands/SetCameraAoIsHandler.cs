@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Privenex.Application.Requests.Cameras.Commands;
+using Privenex.Domain.Common;
+using MediatR;
+using Utility.QueueableRequest;
+
+namespace Privenex.Application.Cameras.Commands
+{
+    /// <summary>
+    /// Applies the requested area of interest to the open cameras.
+    /// </summary>
+    public class SetCameraAoIsHandler : IQueueableRequestHandler<SetCameraAoIs>
+    {
+        #region Fields
+
+        private readonly IDomainApp _app;
+
+        #endregion
+
+        public SetCameraAoIsHandler(IDomainApp app)
+        {
+            _app = app ?? throw new ArgumentNullException(nameof(app));
+        }
+
+        public Task Handle(SetCameraAoIs request, CancellationToken cancellationToken)
+        {
+            if (_app.CameraManager == null)
+                throw new NullReferenceException("CameraManager");
+
+            // A running group is stopped around the change and restarted afterwards, so the
+            // running state stays as it was.
+            bool isCameraRunning = _app.CameraManager.IsCameraRunning;
+            if (isCameraRunning)
+                _app.CameraManager.StopCameras();
+
+            _app.CameraManager.SetAoi(request.Aoi);
+
+            if (isCameraRunning)
+                _app.CameraManager.StartCameras();
+
+            return Task.FromResult(0);
+        }
+    }
+}

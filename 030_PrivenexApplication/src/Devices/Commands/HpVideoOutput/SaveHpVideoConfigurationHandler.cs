@@ -1,0 +1,49 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Privenex.Application.Requests.Devices.Commands.HpVideoOutput;
+using Privenex.Domain.Devices;
+using Privenex.Domain.Devices.Configurations;
+using Privenex.Domain.Repositories;
+using AutoMapper;
+using MediatR;
+using Utility.QueueableRequest;
+
+namespace Privenex.Application.Devices.Commands.HpVideoOutput
+{
+    /// <summary>
+    /// Maps the received video configuration DTO to an HpVideoConfiguration and stores it in the
+    /// output configuration repository.
+    /// </summary>
+    public class SaveHpVideoConfigurationHandler : IQueueableRequestHandler<SaveHpVideoConfiguration>
+    {
+        private readonly IRepository<IOutputConfiguration> _outputConfigurationRepository;
+        private readonly IMapper _mapper;
+
+        // ReSharper disable once SuggestBaseTypeForParameter
+        public SaveHpVideoConfigurationHandler(
+            IRepository<IOutputConfiguration> outputConfigurationRepository,
+            IMapper mapper)
+        {
+            _outputConfigurationRepository = outputConfigurationRepository ??
+                                             throw new ArgumentNullException(nameof(outputConfigurationRepository));
+            _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
+        }
+
+        public Task Handle(SaveHpVideoConfiguration request, CancellationToken cancellationToken)
+        {
+            if (request == null)
+            {
+                throw new ArgumentNullException(nameof(request));
+            }
+
+            // Only saves; a running device keeps its old settings until the configuration is
+            // applied separately.
+            var videoConfiguration = _mapper.Map<HpVideoConfiguration>(request.HpVideoConfigurationDto);
+            _outputConfigurationRepository.Save(videoConfiguration);
+
+            // The work is synchronous, so an already completed task is returned.
+            return Task.FromResult(0);
+        }
+    }
+}
