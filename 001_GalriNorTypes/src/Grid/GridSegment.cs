@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace GalriNor.Types.Grid;
 
-public sealed class GridSegmentAlias<T> : IGridSegment<T> where T : struct
+public sealed class GridSegmentAlias<T> : IGridSegment<T>, IList<T>, IReadOnlyList<T> where T : struct
 {
     private readonly SubGridAlias<T> _subGrid;
 
@@ -54,10 +54,10 @@ public sealed class GridSegmentAlias<T> : IGridSegment<T> where T : struct
 
     public void SetAll(T value = default)
     {
-        // Clearing starts at 0, not at Offset, so it covers only the first Count items of the
-        // array.
+        // Array.Clear only covers a contiguous block, so the fast path needs a default value and
+        // stride 1.
         if (value.Equals(default(T)) && Stride == 1)
-            Array.Clear(GetData(), 0, Count);
+            Array.Clear(GetData(), Offset, Count);
         else
         {
             T[] data = GetData(); // [thread safety]

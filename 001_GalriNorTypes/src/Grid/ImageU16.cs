@@ -35,6 +35,20 @@ namespace GalriNor.Types.Grid
         public new ImageU16 ToDeepCopy()
             => (ImageU16)base.ToDeepCopy();
 
+        /// <summary>
+        /// Copies the pixels into the 8-bit <paramref name="destination"/> of the same size; values
+        /// above 255 saturate to 255.
+        /// </summary>
+        public void CopyToImage(ImageB destination)
+        {
+            if (destination == null) throw new ArgumentNullException(nameof(destination));
+            if (destination.Size != Size) throw new ArgumentException("Image sizes differ.", nameof(destination));
+            ushort[] src = GetData();
+            byte[] dst = destination.GetData();
+            for (int i = 0; i < Area; ++i)
+                dst[i] = (byte)Math.Min(src[i], (ushort)byte.MaxValue);
+        }
+
         // CORE LOGIC //////////////////////////////////////////////////////////////////////////////////////////////////
 
         public override void CopyToIntPtr(IntPtr destPtr, int destByteStride)

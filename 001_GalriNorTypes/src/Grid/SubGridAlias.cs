@@ -12,7 +12,7 @@ namespace GalriNor.Types.Grid
     /// This is a rectangular view that shares the source grid's array. Writes through it change the
     /// source, and the ROI is checked once, at construction.
     /// </summary>
-    public class SubGridAlias<T> : IGridView<T>
+    public class SubGridAlias<T> : IGridView<T>, IEnumerable<GridKey<T>>
         where T : struct
     {
         /// <summary>

@@ -8,7 +8,6 @@ namespace GalriNor.Types.PolygonArea
 {
     public class PolygonAreaResults
     {
-        [ContractAnnotation("points:null=>halt")]
         public PolygonAreaResults([NotNull]IReadOnlyList<Point3D> points, [NotNull]IReadOnlyList<PlaneIndexedTriangle> triangles, [NotNull] PolygonAreaInfo info)
         {
             // All three arguments are checked for null. The lists are kept by reference, so later

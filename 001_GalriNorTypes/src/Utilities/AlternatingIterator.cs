@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using GalriNor.Types.Mathematics;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Utilities

@@ -31,14 +31,15 @@ namespace GalriNor.Types.Utilities
             return keysToRemove.Count;
         }
 
-        public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key)
+        // Plain static helpers: as extensions they clash with the same methods of .NET's CollectionExtensions.
+        public static TValue GetValueOrDefault<TKey, TValue>(IReadOnlyDictionary<TKey, TValue> dictionary, TKey key)
         {
             // A missing key gives default(TValue), which is null for reference types and zero for
             // numbers.
             return GetValueOrDefault(dictionary, key, default(TValue));
         }
 
-        public static TValue GetValueOrDefault<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+        public static TValue GetValueOrDefault<TKey, TValue>(IReadOnlyDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
         {
             if (!dictionary.TryGetValue(key, out var value))
                 return defaultValue;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalriNor.Types.Mathematics;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Utilities

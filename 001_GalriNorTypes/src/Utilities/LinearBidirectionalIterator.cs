@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
-using GalriNor.Types.Mathematics;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Utilities

@@ -34,6 +34,20 @@ namespace GalriNor.Types.Calibration.Stereo3D
 		/// Returns a new array each call with the first camera first. The mapper's unique index
 		/// order depends on this.
 		/// </summary>
+		public bool IsCamera0NonTrackable { get; }
+
+		public bool IsCamera1NonTrackable { get; }
+
+		/// <summary>
+		/// A pair that also records, per camera, whether it is non-trackable (e.g. a thermal camera).
+		/// </summary>
+		public StereoCameraPair(string cameraId0, string cameraId1, bool isCamera0NonTrackable, bool isCamera1NonTrackable)
+			: this(cameraId0, cameraId1)
+		{
+			IsCamera0NonTrackable = isCamera0NonTrackable;
+			IsCamera1NonTrackable = isCamera1NonTrackable;
+		}
+
 		[Pure] public string[] GetCameraIds() => new[] { CameraId0, CameraId1 };
 	}
 }

@@ -1,0 +1,46 @@
+using System.Runtime.CompilerServices;
+using JetBrains.Annotations;
+
+namespace GalriNor.Types.Geometry.Transforms
+{
+	public readonly partial struct AffineTransform2D
+	{
+		/// <summary>
+		/// Constructs the transformation from the two columns of the linear part and the translation.
+		/// </summary>
+		public AffineTransform2D(Vector2D xCol, Vector2D yCol, Vector2D tVec2)
+			: this(new Mat2D(xCol, yCol), tVec2)
+		{
+		}
+
+		/// <inheritdoc />
+		public bool IsPureTranslation => Mat2 == Mat2D.Identity;
+
+		/// <inheritdoc />
+		[MethodImpl(MethodImplOptions.AggressiveInlining), Pure]
+		public Point2D Map(Point2D pt) => (Point2D)(Mat2 * (Vector2D)pt + TVec2);
+
+		/// <summary>
+		/// Maps a direction: only the linear part acts, the translation is ignored.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining), Pure]
+		public Vector2D Map(Vector2D vec) => Mat2 * vec;
+
+		/// <summary>
+		/// The transformation that applies <paramref name="other" /> first and then this one.
+		/// </summary>
+		[Pure]
+		public AffineTransform2D Compose(in AffineTransform2D other)
+			=> new AffineTransform2D(Mat2 * other.Mat2, Mat2 * other.TVec2 + TVec2);
+
+		/// <summary>
+		/// The inverse transformation; throws when the linear part is singular.
+		/// </summary>
+		[Pure]
+		public AffineTransform2D Invert()
+		{
+			var invMat = Mat2.Invert();
+			return new AffineTransform2D(invMat, -(invMat * TVec2));
+		}
+	}
+}
