@@ -213,7 +213,7 @@ namespace Privenex.WpfUtils
         /// Throws when the key is missing, and the cast throws when the other camera model type was
         /// stored.
         /// </summary>
-        public static CameraModelNavigationParameter GetCameraModelParameters(NavigationParameters pars)
+        public static CameraModelNavigationParameter GetCameraModelParameters(this NavigationParameters pars)
         {
             if (!pars.ContainsKey(CameraModelParameters))
             {
@@ -223,7 +223,7 @@ namespace Privenex.WpfUtils
             return (CameraModelNavigationParameter)pars[CameraModelParameters]!;
         }
         
-        public static CameraModelOfflineNavigationParameter GetCameraModelOfflineParameters(NavigationParameters pars)
+        public static CameraModelOfflineNavigationParameter GetCameraModelOfflineParameters(this NavigationParameters pars)
         {
             if (!pars.ContainsKey(CameraModelParameters))
             {
@@ -237,7 +237,7 @@ namespace Privenex.WpfUtils
         /// The cast throws if an offline-wizard parameter was stored; the wizard type derives from
         /// this one and passes.
         /// </summary>
-        public static CalibrationNavigationParameter GetCalibrationParameters(NavigationParameters pars)
+        public static CalibrationNavigationParameter GetCalibrationParameters(this NavigationParameters pars)
         {
             if (!pars.ContainsKey(CalibrationParameters))
             {
@@ -247,7 +247,7 @@ namespace Privenex.WpfUtils
             return (CalibrationNavigationParameter)pars[CalibrationParameters]!;
         }
 
-        public static CalibrationWizardNavigationParameter GetCalibrationWizardParameters(NavigationParameters pars)
+        public static CalibrationWizardNavigationParameter GetCalibrationWizardParameters(this NavigationParameters pars)
         {
             if (!pars.ContainsKey(CalibrationParameters))
             {
@@ -257,7 +257,7 @@ namespace Privenex.WpfUtils
             return (CalibrationWizardNavigationParameter)pars[CalibrationParameters]!;
         }
 
-        public static ModifyOfflineCalibrationWizardNavigationParameter GetModifyOfflineCalibrationWizardParameters(NavigationParameters pars)
+        public static ModifyOfflineCalibrationWizardNavigationParameter GetModifyOfflineCalibrationWizardParameters(this NavigationParameters pars)
         {
             if (!pars.ContainsKey(CalibrationParameters))
             {
@@ -265,6 +265,26 @@ namespace Privenex.WpfUtils
             }
 
             return (ModifyOfflineCalibrationWizardNavigationParameter)pars[CalibrationParameters]!;
+        }
+
+        public static Calibration3dWizardNavigationParameter GetCalibration3dWizardParameters(this NavigationParameters pars)
+        {
+            if (!pars.ContainsKey(CalibrationParameters))
+            {
+                throw new ArgumentException("NavigationParameter 'CalibrationParameters' does not exists.");
+            }
+
+            return (Calibration3dWizardNavigationParameter)pars[CalibrationParameters]!;
+        }
+
+        public static RecalibrationWizardNavigationParameter GetRecalibrationWizardParameters(this NavigationParameters pars)
+        {
+            if (!pars.ContainsKey(CalibrationParameters))
+            {
+                throw new ArgumentException("NavigationParameter 'CalibrationParameters' does not exists.");
+            }
+
+            return (RecalibrationWizardNavigationParameter)pars[CalibrationParameters]!;
         }
 
         #endregion

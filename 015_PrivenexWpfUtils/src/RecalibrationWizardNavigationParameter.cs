@@ -1,6 +1,6 @@
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Application.Requests.Methods.Dtos;
-using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using System.Collections.Generic;
 
 namespace Privenex.WpfUtils

@@ -56,7 +56,7 @@ namespace MideNia.Accounts.ViewModels
                 // re-evaluates SignInCommand.
                 if (String.Equals(this.password, value, StringComparison.Ordinal)) return;
                 this.password = value;
-                this.RaisePropertyChanged(PropertyChangedEventArgsStore.Password);
+                this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(Password)));
             }
         }
 
@@ -68,7 +68,7 @@ namespace MideNia.Accounts.ViewModels
             {
                 if (this.unsuccessfulSignIn == value) return;
                 this.unsuccessfulSignIn = value;
-                this.RaisePropertyChanged(PropertyChangedEventArgsStore.UnsuccessfulSignIn);
+                this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(UnsuccessfulSignIn)));
             }
         }
 
@@ -79,7 +79,7 @@ namespace MideNia.Accounts.ViewModels
             {
                 if (this.staySignedIn == value) return;
                 this.staySignedIn = value;
-                this.RaisePropertyChanged(PropertyChangedEventArgsStore.StaySignedIn);
+                this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(StaySignedIn)));
             }
         }
 

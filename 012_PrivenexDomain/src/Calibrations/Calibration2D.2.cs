@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.Common;
 using GalriNor.Calibration.CoordinateSystem2D;
 using GalriNor.Calibration.GridDetection;
@@ -11,6 +10,8 @@ using GalriNor.Common.LinearAlgebra;
 using GalriNor.Types;
 using GalriNor.Types.Calibration;
 using Utils.Logger;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Transforms;
 
 namespace Privenex.Domain.Calibrations
 {

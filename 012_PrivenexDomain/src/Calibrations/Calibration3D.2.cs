@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.Common;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
@@ -10,6 +9,7 @@ using GalriNor.Common.LinearAlgebra;
 using GalriNor.Types;
 using GalriNor.Types.Calibration.Stereo3D;
 using Utils.Logger;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Domain.Calibrations
 {

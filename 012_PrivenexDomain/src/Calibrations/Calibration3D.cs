@@ -6,7 +6,6 @@ using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Transforms;
-using GalriNor.Types.Linq;
 using GalriNor.Types.Utilities;
 using System;
 using System.Collections.Generic;

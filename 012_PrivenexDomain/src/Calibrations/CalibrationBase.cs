@@ -15,7 +15,7 @@ namespace Privenex.Domain.Calibrations
         public bool UseCertifiedGrid { get; set; } = true;
 
         [System.Runtime.Serialization.DataMember(Name = "Options", IsRequired = true)]
-        public Computation.ScaleValidationOptions Options { get; set; } = new Computation.ScaleValidationOptions();
+        public Settings.ScaleValidationOptions Options { get; set; } = new Settings.ScaleValidationOptions();
     }
 
     /// <summary>

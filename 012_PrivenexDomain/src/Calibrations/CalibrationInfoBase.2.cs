@@ -1,5 +1,4 @@
 using GalriNor.Calibration.Mono2D.LegacyInfo;
-using GalriNor.CalibrationValidation;
 using GalriNor.Types.Geometry;
 using System;
 using System.Collections.Generic;

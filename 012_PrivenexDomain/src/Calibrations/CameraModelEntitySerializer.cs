@@ -1,7 +1,7 @@
 using System.IO;
 
-using GalriNor.Calibration.CameraModel;
 using GalriNor.Types.Utilities;
+using GalriNor.Calibration.Intrinsics;
 
 namespace Privenex.Domain.Calibrations;
 

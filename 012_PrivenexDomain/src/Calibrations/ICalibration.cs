@@ -8,7 +8,6 @@ using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Geometry.Transforms;
 using System.Collections.Generic;
 using Privenex.Domain.Common;
-using Privenex.Domain.Methods.Filters;
 using Privenex.Domain.Computation;
 using WorldMappingResult = GalriNor.Types.Calibration.WorldMappingResult;
 

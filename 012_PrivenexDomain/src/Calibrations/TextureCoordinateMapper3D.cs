@@ -40,7 +40,7 @@ namespace Privenex.Domain.Calibrations
       int pairIndex = mappedPoint.Value.Item1;
       // The pair index is turned into the unique index of the pair's first camera, which selects
       // the area of interest.
-      cameraIndex = _cameraIndexMapper.GetCameraIndex(pairIndex, isFirst:true);
+      cameraIndex = _cameraIndexMapper.GetCameraIndex(pairIndex, firstNotSecond: true);
 
       Size2I imgSize = _aois[cameraIndex].Size;
       Point2D imgPt = mappedPoint.Value.Item2.Pt0Px;

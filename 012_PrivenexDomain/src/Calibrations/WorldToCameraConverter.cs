@@ -8,17 +8,12 @@ using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Geometry.Points;
 using GalriNor.Types.Geometry.Lines;
 using Privenex.Domain.Methods.ValueConverters;
-using static Privenex.Domain.Methods.ValueConverters.PointValueConverter;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Probes.ComputedReference;
-using Privenex.Domain.Objects;
-using GalriNor.Types.Calibration.Mono2D;
 using GalriNor.Calibration.Mono2D.LegacyInfo;
-using static GalriNor.Types.Utilities.Constants;
 
 namespace Privenex.Domain.Calibrations
 {
@@ -122,7 +117,7 @@ namespace Privenex.Domain.Calibrations
 		{
 			// We need to convert only to the primary camera
 			if (joinedMapper.WorldToPrimaryImagePx(point, false) is var imagePairPoint && imagePairPoint.HasValue)
-				return new CameraPointPx(imagePairPoint.Value.imageIndex, imagePairPoint.Value.imagePointPair.Pt0Px, WorldMappingResult.Ok);
+				return new CameraPointPx(imagePairPoint.Value.imageIndex, imagePairPoint.Value.imagePointPair.Pt0Px, WorldMappingResult.Found);
 			return null;
 		}
 	}

@@ -1,6 +1,7 @@
 using System.Runtime.Serialization;
 
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Domain.Cameras;
 

@@ -101,6 +101,8 @@ namespace Privenex.Domain.Common
 
         public string ResultsPointDataFileExtension => "privenexPoints";
 
+        public string SigmaPointDataFileExtension => "sigmaPoints";
+
         public string SpecimenDetectionModelPath { get; }
     }
 }

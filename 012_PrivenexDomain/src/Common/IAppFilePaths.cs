@@ -111,6 +111,11 @@ namespace Privenex.Domain.Common
 		string ResultsPointDataFileExtension { get; }
 
 		/// <summary>
+		/// Computed point data file extension (the points written for Sigma).
+		/// </summary>
+		string SigmaPointDataFileExtension { get; }
+
+		/// <summary>
 		/// Specimen detection model path.
 		/// </summary>
 		string SpecimenDetectionModelPath { get; }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using GalriNor.Common.Types;
 using GalriNor.Types.Geometry;
+using GalriNor.Common.Types;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GalriNor.Common.Features;
-using GalriNor.Common.Types;
 using GalriNor.Types.Grid;
 using OpenCvSharp;
 using OpenCvSharp.Flann;

@@ -14,7 +14,6 @@ using Privenex.Domain.Outputs.Exporters;
 using Privenex.Domain.Probes;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Probes.Reference;
-using Privenex.Domain.Probes.Reference.FullFrame;
 using Privenex.Domain.Probes.Services;
 using Privenex.Domain.Scripts;
 using System;
@@ -178,7 +177,7 @@ namespace Privenex.Domain.Computation
 
             // The list retains the reference image grids until the mapper and reference adjustment
             // are done. Leaving the using block releases them.
-            using (RetainableList<CameraImageB> retainableImages = new RetainableList<CameraImageB>(referenceImages, gridLock: true))
+            using (RetainableList<CameraImageB> retainableImages = new RetainableList<CameraImageB>(referenceImages, retain: true))
             {
                 GalriNor.Types.Calibration.IDisplayCoordinatesMapper mapper = _fixedDisplayCoordinatesMapperFactory.Create(_method, retainableImages);
                 SpecimenAiDetectionService specimenAiService = new SpecimenAiDetectionService(_specimenAiDetector, referenceImages);
@@ -287,7 +286,7 @@ namespace Privenex.Domain.Computation
             int probeOffset = probesToUpdate.TakeWhile(item => item != trackedProbe).Sum(probe => probe.ReferenceProbe.GetReferencePointCount(isImportedData));
             ArraySegment<Point3D?> computedPositions = new ArraySegment<Point3D?>(trackedPoints, probeOffset, probePointCount);
 
-            int numberOfUpdatedPoints = trackedProbe.UpdatePositions(timeStampSeconds, computedPositions, motionRemover, isFullUpdate: true, isImportedData);
+            int numberOfUpdatedPoints = trackedProbe.UpdatePositions(timeStampSeconds, computedPositions, motionRemover, areComputationalObjectsCreated: true, arePositionsImported: isImportedData);
             if (probePointCount != numberOfUpdatedPoints)
             {
                 throw new InvalidOperationException($"Expected to update {probePointCount} points, but updated {numberOfUpdatedPoints}.");
@@ -466,7 +465,7 @@ namespace Privenex.Domain.Computation
             }
         }
 
-        IDictionary<ProbeValueId, (ProminentFrequencyInfo info, Complex[] spectrum)?> IMethodComputer.GetLastSpectra(out double timeStampSeconds)
+        IDictionary<ProbeValueId, (ProminentFrequencyInfo peaks, Complex[] values)?> IMethodComputer.GetLastSpectra(out double timeStampSeconds)
         {
             if (StopRequested)
             {
@@ -556,7 +555,7 @@ namespace Privenex.Domain.Computation
             // The bucket table is logged only when a warning was issued.
             if (needsFullBucketNotification || needsTooMuchUseNotification)
             {
-                Log.Info($"{Environment.NewLine}{arrayPoolInfo.ToFormattedString()}");
+                Log.Info($"{Environment.NewLine}{ArrayPoolExtensions.ToFormattedString(arrayPoolInfo)}");
             }
         }
 

@@ -171,30 +171,30 @@ namespace Privenex.Domain.Computation
             var computer = new RealtimeMethodComputer(
                 multiImageSource,
                 method,
-                createInputValuesProvider: () => _inputValuesProviderFactory.TryCreate(mode,
+                inputServiceFactory: () => _inputValuesProviderFactory.TryCreate(mode,
                     inputValueConfigs,
                     inputValueTypes,
                     inputValuesFilePath),
                 customValuesProvider,
                 specimenAiDetector: _specimenAiDetector,
                 fixedDisplayCoordinatesMapperFactory: _fixedDisplayCoordinatesMapperFactory,
-                transformer: valuesTransformer,
-                createValueSender: () => _valueSenderFactory.Create(method.OutputValues),
+                valuesTransformer: valuesTransformer,
+                outputValuesSenderFactory: () => _valueSenderFactory.Create(method.OutputValues),
                 computedReferenceProbeFactory: _computedReferenceProbeFactory,
                 trackedProbeFactory: _trackedProbeFactory,
-                createInputDataExporter: () => _exporterFactory.CreateInputExporter(mode, inputValueTypes,
+                inputDataExporterFactory: () => _exporterFactory.CreateInputExporter(mode, inputValueTypes,
                     inputValuesFilePath),
-                createMeasurementExporter: () =>
+                measurementExporterFactory: () =>
                     _exporterFactory.CreateMeasurementExporter(method, method.MeasurementConfig.DataExportOptions),
-                createResultsExporter: () => _exporterFactory.CreateResultsExporter(method),
-                positionsTrackerFactory: positionsTrackerFactory,
+                binaryDataExporterFactory: () => _exporterFactory.CreateResultsExporter(method),
+                positionsTackerFactory: positionsTrackerFactory,
                 heControllerDevice: heController,
                 onStarted: onStarted,
                 onReferenceSet: onReferenceSet,
                 onStopped: onStopped,
                 computationQueueLength: computationQueueLength,
                 isInPlaybackMode: isInPlaybackMode,
-                batchUpdatesInSeriesGraph: settings.BatchUpdatesInSeriesGraph);
+                storeValuesHistory: settings.BatchUpdatesInSeriesGraph);
             return computer;
         }
 
@@ -251,7 +251,7 @@ namespace Privenex.Domain.Computation
                 onReferenceSet,
                 onStopped,
                 referenceProgress: referenceProgress,
-                batchUpdatesInSeriesGraph: settings.BatchUpdatesInSeriesGraph);
+                storeValuesHistory: settings.BatchUpdatesInSeriesGraph);
             return computer;
         }
 
@@ -278,7 +278,7 @@ namespace Privenex.Domain.Computation
                 _trackedProbeFactory,
                 onStarted,
                 onStopped,
-                batchUpdatesInSeriesGraph: settings.BatchUpdatesInSeriesGraph);
+                storeValuesHistory: settings.BatchUpdatesInSeriesGraph);
             return computer;
         }
     }

@@ -4,11 +4,12 @@ using System.Linq;
 using Privenex.Domain.Common;
 using Privenex.Domain.Inputs;
 using Privenex.Domain.Methods;
-using Privenex.Domain.Methods.Spectrum;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Probes;
 using Privenex.Domain.Utilities;
 using GalriNor.Types;
+using Privenex.Domain.Outputs.Exporters;
+using Privenex.Domain.Probes.ComputedReference;
 
 namespace Privenex.Domain.Computation
 {
@@ -19,6 +20,34 @@ namespace Privenex.Domain.Computation
         private readonly IValuesProvider _recordedCustomValuesProvider;
 
         public int LastComputedImageIndex { get; private set; }
+
+        /// <summary>
+        /// Replays the stored point data of the method's results: no tracker and no images are
+        /// used, so the tracker factory, the detectors and the mapper factory are not needed.
+        /// </summary>
+        public MethodResultsComputer(
+            OfflineMethod method,
+            Func<IInputValuesProvider> inputServiceFactory,
+            Func<IValuesProvider> recordedCustomValuesProviderFactory,
+            Func<IResultsExporter> binaryDataExporterFactory,
+            IComputedReferenceProbeFactory computedReferenceProbeFactory,
+            ITrackedProbeFactory trackedProbeFactory,
+            Action onStarted,
+            Action<Exception> onStopped,
+            bool storeValuesHistory)
+            : base(method, inputServiceFactory, binaryDataExporterFactory, new NullPositionsTrackerFactory(), computedReferenceProbeFactory, trackedProbeFactory, null, null, null, null, onStopped, null, storeValuesHistory)
+        {
+            _dataStorage = method.DataStorage ?? throw new InvalidOperationException($"{nameof(method.DataStorage)} in {nameof(method)} must be created before creating computer.");
+            _positionsImporter = new PositionsImporter(method.ResultsInfo?.PointDataFilePath ?? throw new InvalidOperationException("Results must exist to be replayed."));
+            _recordedCustomValuesProvider = recordedCustomValuesProviderFactory();
+            LastComputedImageIndex = -1;
+
+            Task.Run(() =>
+            {
+                onStarted?.Invoke();
+                ProcessAllResults(method.ReferenceIndex, method.EndIndex, method.ComputationStep);
+            });
+        }
 
         public int ProgressValue { get; private set; }
 

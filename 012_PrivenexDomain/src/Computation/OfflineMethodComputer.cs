@@ -10,7 +10,6 @@ using Privenex.Domain.Outputs.Exporters;
 using Privenex.Domain.Probes;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Probes.Services;
-using GalriNor.Common.Utils;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalriNor.Common.LinearAlgebra;
-using GalriNor.Common.Types;
 using GalriNor.Types;
 using OpenCvSharp;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Transforms;
+using GalriNor.Types.Grid;
 
 namespace Privenex.Domain.Computation;
 

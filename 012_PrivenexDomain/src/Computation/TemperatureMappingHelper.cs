@@ -9,6 +9,8 @@ using Privenex.Domain.Probes.Reference.Common;
 using GalriNor.Types;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Utilities;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Grid;
 
 namespace Privenex.Domain.Computation;
 

@@ -151,14 +151,14 @@ namespace Privenex.Domain.Computation
                 // t receives the ray parameter at each intersection and is reused by the
                 // no-rotation intersection below.
                 double t = double.NaN;
-                deformedPointsWithRotation[curIndex] = plane.GetIntersection(ray, ref t);
+                deformedPointsWithRotation[curIndex] = plane.GetIntersection(ray, out t);
 
                 if (deformedPointsNoRotation != null)
                 {
                     // The reference point lives in the gamma frame, so it is rotated back before
                     // intersecting with the unrotated camera ray.
                     var planeNoRotation = new ParametricPlane3D(inverseGammaTransform.Map(referencePoint.Value), Vector3D.UnitZ);
-                    deformedPointsNoRotation[curIndex] = planeNoRotation.GetIntersection(ray0, ref t);
+                    deformedPointsNoRotation[curIndex] = planeNoRotation.GetIntersection(ray0, out t);
                 }
 
                 if (directionVectorsNoRotation != null)

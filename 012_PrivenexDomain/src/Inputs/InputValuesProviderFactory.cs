@@ -54,8 +54,8 @@ namespace Privenex.Domain.Inputs
         {
             switch (mode)
             {
-                case MeasurementMode.Measurement:
-                case MeasurementMode.Record:
+                case MeasurementMode.Run:
+                case MeasurementMode.RunWithRecording:
                     if (inputValueConfigs == null)
                     {
                         throw new ArgumentNullException(nameof(inputValueConfigs));

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Privenex.Domain.Outputs.Exporters;
+using ExportOptions = Privenex.Domain.Outputs.Exporters.ExportOptions;
 
 namespace Privenex.Domain.Measurement;
 

@@ -1,3 +1,4 @@
+using System.Diagnostics.Contracts;
 using System.IO;
 
 using WpfCanvas.ProbeServices;
@@ -5,7 +6,6 @@ using WpfCanvas.ProbeServices;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
-using Privenex.Domain.Common.Extensions;
 using Privenex.Domain.Inputs;
 using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Methods.Values;

@@ -1,9 +1,7 @@
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
-using Privenex.Domain.Methods.Parameters;
 using Privenex.Domain.Methods.Values;
-using Privenex.Domain.Persistence;
 
 using GalriNor.Calibration.CoordinateSystem;
 using GalriNor.Calibration.Mono2D;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
-using Privenex.Domain.Common.Extensions;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Inputs;
 using Privenex.Domain.Methods.ValueConverters;
@@ -16,6 +15,7 @@ using GalriNor.Common;
 using GalriNor.Tracking;
 using Utils.Common;
 using Utils.Common.Extensions;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Methods
 {

@@ -1,6 +1,7 @@
 using System.Linq;
 using Privenex.Domain.Methods.Values;
 using GalriNor.Common;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Methods
 {

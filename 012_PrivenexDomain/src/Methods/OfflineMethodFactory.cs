@@ -6,6 +6,8 @@ using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Repositories;
 using CameraLibrary.Common.ImageSource.RandomAccess;
+using Privenex.Domain.Settings;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Methods
 {

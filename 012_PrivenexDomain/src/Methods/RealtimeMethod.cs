@@ -1,3 +1,4 @@
+using System.Diagnostics.Contracts;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
 using Privenex.Domain.Measurement;

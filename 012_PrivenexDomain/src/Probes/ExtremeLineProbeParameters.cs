@@ -3,6 +3,7 @@ using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Geometry.Transforms;
+using Privenex.Domain.Probes.Reference;
 
 namespace Privenex.Domain.Probes
 {

@@ -3,7 +3,6 @@ using GalriNor.Types.Geometry;
 using Privenex.Domain.Computation.MotionRemoval;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Methods.ValueConverters;
-using Privenex.Domain.Probes.AggregatedReference;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Scripts.Probes;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Probes.Reference;
-using Privenex.Domain.Probes.Segmented;
 using Privenex.Domain.Probes.Services;
 using Privenex.Domain.Scripts.Probes;
 using GalriNor.Common.CurveFitting;

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Computation.MotionRemoval;
-using GalriNor.Tracking.PointTracking;
 using Utils.Common;
 
 namespace Privenex.Domain.Probes

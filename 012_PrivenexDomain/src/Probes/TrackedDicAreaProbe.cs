@@ -19,7 +19,7 @@ using Privenex.Domain.Vectors;
 
 namespace Privenex.Domain.Probes
 {
-	internal class TrackedDicAreaProbe : TrackedProbe, IComputedDicAreaProbe
+	internal class TrackedDicAreaProbe : TrackedProbe, IComputedDicAreaProbe, IScriptDicAreaProbe
 	{
 		internal enum AggregationStyle
 		{
@@ -514,7 +514,7 @@ namespace Privenex.Domain.Probes
 		{
 			return type switch
 			{
-				MapTensorType.Tensor2D => ComputedTensors.Select(SimpleTensor2D.CreatePercentNullableFrom),
+				MapTensorType.StrainTensorPercent => ComputedTensors.Select(SimpleTensor2D.CreatePercentNullableFrom),
 				_ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
 			};
 		}

@@ -2,21 +2,16 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Iterators;
 using GalriNor.Types.Utilities;
 using GalriNor.Types.Geometry.Lines;
-using Privenex.Domain.Models;
-using Privenex.Domain.Probes.Data;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Probes.Services;
-using GalriNor.Types.Numerics.DiscreteMath;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Scripts.Probes;
 using GalriNor.Tracking.TensileTracker;
-using Utils.Common.Collections;
 
 namespace Privenex.Domain.Probes
 {

@@ -1,4 +1,3 @@
-using GalriNor.Calibration.Camera;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using System;

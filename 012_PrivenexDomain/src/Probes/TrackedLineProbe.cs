@@ -16,7 +16,7 @@ namespace Privenex.Domain.Probes
     /// <summary>
     /// Probe defined by two tracked points which represent a line in each frame.
     /// </summary>
-    internal class TrackedLineProbe : TrackedProbe, IComputedLineProbe
+    internal class TrackedLineProbe : TrackedProbe, IComputedLineProbe, IScriptLineProbe
     {
         private readonly CachedValue<double?> _cachedLength;
 

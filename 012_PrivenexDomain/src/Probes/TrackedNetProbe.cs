@@ -210,7 +210,7 @@ namespace Privenex.Domain.Probes
     /// For strain, each segment value is repeated as both ends of the pair; None yields null, not
     /// an empty list.
     /// </summary>
-    public IReadOnlyList<(double? L1, double? L2)> GetEdgeValues()
+    public IReadOnlyList<(double? Left, double? Right)> GetEdgeValues()
     {
       return _referenceNetProbe.ColoredEdgeValueType switch
         {

@@ -179,7 +179,7 @@ namespace Privenex.Domain.Probes
         /// type throws. A value is stored even when it is null.
         /// </summary>
         [SuppressMessage("ReSharper", "PossibleInvalidOperationException")]
-        public void CopySpectrumValues(IDictionary<ProbeValueId, (ProminentFrequencyInfo Info, Complex[] Spectrum)?>
+        public void CopySpectrumValues(IDictionary<ProbeValueId, (ProminentFrequencyInfo FrequencyInfo, Complex[] Amplitudes)?>
             spectrumValues)
         {
             foreach (var cType in ReferenceProbe.ComputedValueTypes
@@ -378,7 +378,7 @@ namespace Privenex.Domain.Probes
             var polar1 = PointPolar2D.FromCartesian(TrackedPoint.Value.ToPoint2DNoZ());
             // The angle difference is wrapped before it is converted to degrees, so crossing the
             // ±180° boundary gives a small change and not one near 360°.
-            return (polar1.Phi - polar0.Phi).NormalizeAngleRadToPi() * (180.0 / Math.PI);
+            return MathUtilities.NormalizeAngleRadToPi(polar1.Phi - polar0.Phi) * (180.0 / Math.PI);
         }
 
         private double? ComputeCurrentPositionDeltaPhiCylindrical()
@@ -387,7 +387,7 @@ namespace Privenex.Domain.Probes
                 return null;
             var cyl0 = PointCylindrical3D.FromCartesianPrivenex(ReferencePoint.Value);
             var cyl1 = PointCylindrical3D.FromCartesianPrivenex(TrackedPoint.Value);
-            return (cyl1.Phi - cyl0.Phi).NormalizeAngleRadToPi() * (180.0 / Math.PI);
+            return MathUtilities.NormalizeAngleRadToPi(cyl1.Phi - cyl0.Phi) * (180.0 / Math.PI);
         }
 
         private double? ComputeVelocity()

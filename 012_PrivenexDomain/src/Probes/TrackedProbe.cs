@@ -4,7 +4,6 @@ using Privenex.Domain.Probes;
 using Privenex.Domain.Probes.ComputedReference;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Scripts.Probes;
-using GalriNor.Calibration.Camera;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using System;

@@ -110,7 +110,7 @@ namespace Privenex.Domain.Probes
                 // The array holds one slot per reference point, not counting anchor probes.
                 // CopyReferencePointsTo fills it, so the first update sees the probe in its
                 // reference position.
-                var rawValues = new Point3D?[trackedProbe.ReferenceProbe.GetReferencePointCount(withAnchorProbes: false)];
+                var rawValues = new Point3D?[trackedProbe.ReferenceProbe.GetReferencePointCount(isImportedData: false)];
                 trackedProbe.ReferenceProbe.CopyReferencePointsTo(rawValues);
                 // Frame 0 with the reference points as raw values gives each probe its default
                 // result.

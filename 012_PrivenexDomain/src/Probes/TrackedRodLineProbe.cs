@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
-using Privenex.Domain.Methods.Common;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Probes.Services;
@@ -12,19 +11,16 @@ using CameraLibrary;
 using GalriNor.Calibration;
 using GalriNor.Common.LinearAlgebra;
 using GalriNor.Tracking;
-using GalriNor.Types.Cameras;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Geometry.Contours;
 using GalriNor.Types.Geometry.Lines;
-using GalriNor.Types.Images;
 using GalriNor.Types.Utilities;
 using MathNet.Numerics.LinearAlgebra;
 using MessagePack;
 
 namespace Privenex.Domain.Probes
 {
-    [MessagePackObject(AllowPrivate = true), DataContract]
-    internal class TrackedRodLineProbe : TrackedProbe, IComputedRodLineProbe
+    [MessagePackObject, DataContract]
+    internal class TrackedRodLineProbe : TrackedProbe, IComputedRodLineProbe, IScriptRodLineProbe
     {
         private readonly ComputedReference.ComputedRodLineProbe _referenceRodLineProbe;
         private readonly Point3D?[] _trackedPoints;

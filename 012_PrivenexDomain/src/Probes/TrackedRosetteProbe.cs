@@ -19,7 +19,7 @@ namespace Privenex.Domain.Probes
     /// and derives displacement statistics from those pairs, caching each statistic until it is
     /// reset.
     /// </summary>
-    internal class TrackedRosetteProbe : TrackedProbe, IComputedRosetteProbe
+    internal class TrackedRosetteProbe : TrackedProbe, IComputedRosetteProbe, IScriptRosetteProbe
     {
         private readonly ComputedRosetteProbe _referenceRosetteProbe;
         private readonly Point3D?[] _trackedPoints;

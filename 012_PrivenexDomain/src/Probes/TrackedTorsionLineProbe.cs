@@ -13,7 +13,7 @@ using Utils.Common;
 
 namespace Privenex.Domain.Probes
 {
-    internal class TrackedTorsionLineProbe : TrackedLineProbe, IComputedTorsionLineProbe
+    internal class TrackedTorsionLineProbe : TrackedLineProbe, IComputedTorsionLineProbe, IScriptTorsionLineProbe
     {
         private readonly ComputedTorsionLineProbe _referenceTorsionLineProbe;
         private readonly UVector3D _towardsCameraDirection;

@@ -1,6 +1,7 @@
 using System;
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Types.Geometry;
+using Privenex.Domain.Scripts.Probes;
 
 namespace Privenex.Domain.Scripts
 {

@@ -1,6 +1,7 @@
 using System.Runtime.Serialization;
 using Privenex.Domain.Common;
 using GalriNor.Tracking.Search.Stereo;
+using Privenex.Domain.Computation;
 
 namespace Privenex.Domain.Settings
 {

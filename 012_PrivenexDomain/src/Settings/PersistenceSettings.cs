@@ -12,8 +12,14 @@ namespace Privenex.Domain.Settings
     public class PersistenceSettings : ISerializableEntity
     {
         private const string ApplicationFolderName = "Privenex";
+        /// <summary>
+        /// Off Windows the common folder (/usr/share) is not writable, so the user's data folder
+        /// stands in for it.
+        /// </summary>
         public static readonly string DefaultAppDataFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+            Environment.GetFolderPath(OperatingSystem.IsWindows()
+                ? Environment.SpecialFolder.CommonApplicationData
+                : Environment.SpecialFolder.LocalApplicationData),
             ApplicationFolderName);
 
         public PersistenceSettings()

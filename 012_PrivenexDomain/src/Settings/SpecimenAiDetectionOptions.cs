@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Privenex.Domain.Computation;
 
 namespace Privenex.Domain.Settings
 {

@@ -21,8 +21,8 @@ public class BoolToColorBrushConverter : MarkupExtension, IValueConverter
   /// </summary>
   public BoolToColorBrushConverter()
   {
-    TrueColor = (SolidColorBrush) Application.Current.FindResource("MaterialDesign.Brush.Primary.Light");
-    FalseColor = (SolidColorBrush) Application.Current.FindResource("MaterialDesign.Brush.ValidationError"); 
+    TrueColor = (SolidColorBrush) System.Windows.Application.Current.FindResource("MaterialDesign.Brush.Primary.Light");
+    FalseColor = (SolidColorBrush) System.Windows.Application.Current.FindResource("MaterialDesign.Brush.ValidationError"); 
   }
 
   /// <summary>

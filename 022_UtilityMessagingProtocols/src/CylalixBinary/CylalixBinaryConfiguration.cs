@@ -16,7 +16,7 @@ namespace Utility.Messaging.Protocols.CylalixBinary
         public override IReadOnlyMessageTypeResolver MessageResolver { get; } = CylalixBinaryMessageSerializer.CreateMessageResolver();
 
         public CylalixBinaryConfiguration()
-            : base(Common.CommunicationResponseBehaviors.None)
+            : base(Messaging.Common.CommunicationResponseBehaviors.None)
         {
         }
 

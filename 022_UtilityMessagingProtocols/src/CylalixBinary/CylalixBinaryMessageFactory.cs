@@ -110,7 +110,7 @@ namespace Utility.Messaging.Protocols.CylalixBinary
                 throw new ArgumentOutOfRangeException(nameof(data), "Message is too short.");
 
             if (data[data.Length - 1] != FrameFooter)
-                throw new Common.CommunicationException(null, CommunicationStatusCode.MessageCorrupted, "Missing frame-footer.");
+                throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, "Missing frame-footer.");
 
             // The CRC starts 3 bytes from the end, because the 1-byte footer follows it.
             var msgCrc = BinaryPrimitives.ReadUInt16LittleEndian(data.Slice(data.Length - 3, 2));
@@ -119,7 +119,7 @@ namespace Utility.Messaging.Protocols.CylalixBinary
 
             if (msgCrc != calcCrc)
             {
-                throw new Common.CommunicationException(null, CommunicationStatusCode.MessageCorrupted, "CRC16 does not match.");
+                throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, "CRC16 does not match.");
             }
         }
 

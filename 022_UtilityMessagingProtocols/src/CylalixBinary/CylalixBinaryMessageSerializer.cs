@@ -32,7 +32,7 @@ namespace Utility.Messaging.Protocols.CylalixBinary
         [Pure]
         internal static IMessageTypeResolver CreateMessageResolver()
         {
-            var result = new MessageTypeResolver(caseSensitiveMessageNameMatching: false);
+            var result = new MessageTypeResolver(false);
             result.AddMessageType(typeof(CylalixBinaryStartTransmission), "cylalixBinaryStartMeasuring");
             result.AddMessageType(typeof(CylalixBinaryStopTransmission), "cylalixBinaryStopMeasuring");
             result.AddMessageType(typeof(CylalixBinaryRealTimeValuesNotification), "cylalixBinaryRealTimeValuesNotification");

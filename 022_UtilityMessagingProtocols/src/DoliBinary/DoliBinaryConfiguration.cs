@@ -64,7 +64,7 @@ namespace Utility.Messaging.Protocols.DoliBinary
         /// <param name="encoderType">The type of encoding to use. Ensure this is supported by the firmware.</param>
         /// <param name="multiplier">The multiplier to convert from double to int that is used by the device.</param>
         public DoliBinaryConfiguration(DoliBinaryEncoderType encoderType, double multiplier = 1000)
-            : base(CommunicationResponseBehaviors.DoNotRequireResponse)
+            : base(CommunicationResponseBehaviors.None)
         {
             EncoderType = encoderType;
             // The default of 1000 keeps three decimal places once the value is rounded to an int.

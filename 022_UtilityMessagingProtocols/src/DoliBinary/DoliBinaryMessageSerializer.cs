@@ -213,7 +213,7 @@ namespace Utility.Messaging.Protocols.DoliBinary
                     // This can be sent back for request - just ignore it!
                     return 0;
                 default:
-                    throw new CommunicationException(null, CommunicationStatusCode.UnsupportedPacket, "Received message type '" + message.Object.GetType().Name + "' is not supported.");
+                    throw new CommunicationException(null, CommunicationStatusCode.UnsupportedMessageType, "Received message type '" + message.Object.GetType().Name + "' is not supported.");
             }
         }
 

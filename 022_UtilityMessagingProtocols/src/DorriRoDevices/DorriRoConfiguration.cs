@@ -13,7 +13,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
         /// Lines are UTF-8 and end with a newline.
         /// </summary>
         protected DorriRoConfiguration()
-            : base(new UTF8Encoding(), CommunicationResponseBehaviors.Close, true, TextMessageDelimiter.NewLine)
+            : base(new UTF8Encoding(), CommunicationResponseBehaviors.WaitForCommandReply, true, TextMessageDelimiter.LineFeed)
         {
         }
 
@@ -55,7 +55,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
             return nameAndParameter?.Item2 is null ? nameAndParameter?.Item1 : null;
         }
 
-        internal static (string, string)? ParseCommandSingleParameter(string message)
+        internal static (string commandName, string parameter)? ParseCommandSingleParameter(string message)
         {
             var nameAndParameter = CommandNameAndParameters(message);
 
@@ -71,7 +71,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
         /// Commands use a three-character name, then one space, then the rest as parameter; "RST"
         /// gives ("RST", null) and "SDM 2" gives ("SDM", "2").
         /// </summary>
-        internal static (string, string)? CommandNameAndParameters(string message)
+        internal static (string commandName, string parameters)? CommandNameAndParameters(string message)
         {
             // Trimming lets a trailing carriage return or spaces still match the three-character
             // name rule.

@@ -52,7 +52,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
 
                 default:
                     // Throws NullReferenceException instead if the message object itself is null.
-                    throw new CommunicationException(null, CommunicationStatusCode.MessageNotSupported, $"Received message type '{serializationMessage.Object.GetType().Name}' is not supported.");
+                    throw new CommunicationException(null, CommunicationStatusCode.UnsupportedMessageType, $"Received message type '{serializationMessage.Object.GetType().Name}' is not supported.");
             }
 
             return returnString;

@@ -37,8 +37,8 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
             status switch
             {
                 DorriRoStatusCode.Ok => CommunicationStatusCode.Ok,
-                DorriRoStatusCode.Nok => CommunicationStatusCode.DorriRoNok,
-                DorriRoStatusCode.UnknownCmd => CommunicationStatusCode.DorriRoUnknownCmd,
+                DorriRoStatusCode.Nok => CommunicationStatusCode.NegativeAcknowledgeging,
+                DorriRoStatusCode.UnknownCmd => CommunicationStatusCode.MessageTypeNotSupported,
                 _ => throw new ArgumentOutOfRangeException(nameof(status), status, "Unknown status code.")
             };
 
@@ -52,7 +52,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
             var status = statusData.StatusCode switch
             {
                 CommunicationStatusCode.Ok => DorriRoStatusCode.Ok,
-                CommunicationStatusCode.DorriRoNok => DorriRoStatusCode.Nok,
+                CommunicationStatusCode.NegativeAcknowledgeging => DorriRoStatusCode.Nok,
                 _ => DorriRoStatusCode.UnknownCmd
             };
 

@@ -19,7 +19,7 @@ namespace Utility.Messaging.Protocols.Epsilon3590Vhr
         /// </summary>
         public Epsilon3590VhrConfiguration() : base(
             Encoding.ASCII, 
-            CommunicationResponseBehaviors.ReactWithErrorToBrokenMessage, 
+            CommunicationResponseBehaviors.None, 
             true,
             TextMessageDelimiter.CarriageReturn)
         {

@@ -116,7 +116,7 @@ namespace Utility.Messaging.Protocols.Epsilon3590Vhr
                     // The client determines the serial message status based on received data in this case.
                     return null;
                 default:
-                    throw new CommunicationException(null, CommunicationStatusCode.ReceivedBadTag,
+                    throw new CommunicationException(null, CommunicationStatusCode.UnsupportedMessageType,
                         $"Received message type '{serializationMessage.Object.GetType().Name}' is not supported.");
             }
         }

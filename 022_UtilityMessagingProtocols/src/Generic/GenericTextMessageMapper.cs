@@ -78,7 +78,7 @@ namespace Utility.Messaging.Protocols.Generic
             {
                 // A one-character command is tried first; otherwise the text is parsed as values,
                 // which returns null when the prefix does not match.
-                object objectToReturn = TryParseOneCharCommand(messageString) ??
+                object objectToReturn = (object)TryParseOneCharCommand(messageString) ??
                                         GenericRealTimeValuesNotification.CreateFromSerializedString(messageString, ConcreteConfig);
 
                 if (objectToReturn != null)

@@ -38,7 +38,7 @@ namespace Utility.Messaging.Protocols.HeController
         /// </summary>
         public HeControllerConfiguration() : base(
             Encoding.ASCII,
-            CommunicationResponseBehaviors.ReactWithErrorToBrokenMessage,
+            CommunicationResponseBehaviors.WaitForCommandReply,
             true,
             TextMessageDelimiter.LineFeed)
         {

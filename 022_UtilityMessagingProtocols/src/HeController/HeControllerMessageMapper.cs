@@ -121,7 +121,7 @@ namespace Utility.Messaging.Protocols.HeController
                 case StatusData status:
                     return HeControllerStatusCodeExtensions.StatusDataToSerializedString(status);
                 default:
-                    throw new CommunicationException(null, CommunicationStatusCode.ReceivedBadTag,
+                    throw new CommunicationException(null, CommunicationStatusCode.UnsupportedMessageType,
                         "Received message type '" + serializationMessage.Object.GetType().Name + "' is not supported.");
             }
         }

@@ -40,9 +40,9 @@ namespace Utility.Messaging.Protocols.HeController
             switch (code)
             {
                 case HeControllerStatusCode.Ok:
-                    return CommunicationStatusCode.Success;
+                    return CommunicationStatusCode.Ok;
                 case HeControllerStatusCode.UnknownError:
-                    return CommunicationStatusCode.OperationError;
+                    return CommunicationStatusCode.Error;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(code), code, "Unknown status code.");
             }
@@ -69,7 +69,7 @@ namespace Utility.Messaging.Protocols.HeController
 
             // Only Success maps to OK; every other status, including ones with no HE equivalent,
             // is sent as the unknown error.
-            if (statusData.StatusCode == CommunicationStatusCode.Success)
+            if (statusData.StatusCode == CommunicationStatusCode.Ok)
             {
                 return HeControllerStatusCode.Ok;
             }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Utility.Messaging.Common;
 using Utility.Messaging.Resolvers;
-using Utility.Messaging.Resolvers.Exceptions;
 using Utility.Messaging.Serializers;
 using Utility.Messaging.Serial;
 

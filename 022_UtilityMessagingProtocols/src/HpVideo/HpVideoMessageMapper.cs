@@ -154,7 +154,7 @@ namespace Utility.Messaging.Protocols.HpVideo
                 // Any other type is an unknown request and throws.
                 default:
                     throw new CommunicationException(null,
-                        CommunicationStatusCode.UnknownRequest,
+                        CommunicationStatusCode.UnsupportedMessageType,
                         "Received message type '" + serializationMessage.Object.GetType().Name + "' is not supported.");
             }
 

@@ -14,7 +14,7 @@ namespace Utility.Messaging.Protocols.JsonApi
         public override IReadOnlyMessageTypeResolver MessageResolver { get; }
 
         public BinaryJsonConfiguration(IReadOnlyMessageTypeResolver apiMessageResolver)
-            : base(CommunicationResponseBehaviors.SendingSupported | CommunicationResponseBehaviors.LegacyAsyncClientAvailable)
+            : base(CommunicationResponseBehaviors.FullyCheckedApi)
         {
 
             // The resolver is required, since every read and write looks up message names through

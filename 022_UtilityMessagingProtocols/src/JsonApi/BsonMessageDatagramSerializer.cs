@@ -53,14 +53,14 @@ namespace Utility.Messaging.Protocols.JsonApi
                     {
                         throw new CommunicationException(
                             (int?)token["tn"],
-                            CommunicationStatusCode.SerializationCorrupt,
+                            CommunicationStatusCode.InvalidDataFormat,
                             "Received datagram contains more than one BSON token.");
                     }
                 }
             }
             catch (JsonReaderException jre)
             {
-                throw new CommunicationException(null, CommunicationStatusCode.SerializationError, jre.Message);
+                throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, jre.Message);
             }
 
             return token.JsonTokenToSerializationMessage(MessageResolver);

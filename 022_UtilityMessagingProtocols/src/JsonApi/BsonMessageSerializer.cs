@@ -9,6 +9,7 @@ using Utility.Messaging.Common;
 using Utility.Messaging.Resolvers;
 using Utility.Messaging.Serializers;
 using Utils.Common;
+using GalriNor.Types.Utilities;
 
 namespace Utility.Messaging.Protocols.JsonApi
 {
@@ -51,7 +52,7 @@ namespace Utility.Messaging.Protocols.JsonApi
                 }
                 catch (JsonReaderException jre)
                 {
-                    throw new CommunicationException(null, CommunicationStatusCode.SerializationError, jre.Message);
+                    throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, jre.Message);
                 }
 
                 return token.JsonTokenToSerializationMessage(MessageResolver);
@@ -68,7 +69,7 @@ namespace Utility.Messaging.Protocols.JsonApi
             }
             catch (JsonReaderException jre)
             {
-                throw new CommunicationException(null, CommunicationStatusCode.SerializationError, jre.Message);
+                throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, jre.Message);
             }
 
             return token.JsonTokenToSerializationMessage(MessageResolver);

@@ -26,10 +26,10 @@ namespace Utility.Messaging.Protocols.JsonApi
 
             if (!(token is JObject obj))
             {
-                throw new CommunicationException(transactionNumber, CommunicationStatusCode.InvalidCast, $"Expected a json object in the input stream, got {token.Type}.");
+                throw new CommunicationException(transactionNumber, CommunicationStatusCode.InvalidJsonToken, $"Expected a json object in the input stream, got {token.Type}.");
             }
             string name = (string)obj["name"];
-            if (name == null) throw new CommunicationException(transactionNumber, CommunicationStatusCode.MessageNameMissing, "Missing name property, do not the type for de-serialization.");
+            if (name == null) throw new CommunicationException(transactionNumber, CommunicationStatusCode.MissingMessageName, "Missing name property, do not the type for de-serialization.");
 
             // The name decides the target type; an unregistered name is handled by the resolver.
             System.Type messageType = resolver.GetMessageType(name);
@@ -40,7 +40,7 @@ namespace Utility.Messaging.Protocols.JsonApi
             }
             catch (System.ArgumentException)
             {
-                throw new CommunicationException(transactionNumber, CommunicationStatusCode.SerializationError, "The Json object could not be converted to '" + messageType.Name + "'.");
+                throw new CommunicationException(transactionNumber, CommunicationStatusCode.InvalidDataFormat, "The Json object could not be converted to '" + messageType.Name + "'.");
             }
             return new SerializationMessage(transactionNumber, message);
         }
@@ -64,13 +64,13 @@ namespace Utility.Messaging.Protocols.JsonApi
             }
             catch (System.ArgumentException)
             {
-                throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.SerializationError, "The object type " + message.Object.GetType().Name + " could not be converted to Json object.");
+                throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.InvalidDataFormat, "The object type " + message.Object.GetType().Name + " could not be converted to Json object.");
             }
             // A message type with its own "name" property would clash with the type name, so it is
             // rejected rather than overwritten.
             if (json["name"] != null)
             {
-                throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.MessageNameConflict, "The object type " + message.Object.GetType().Name + " already contains a name property.");
+                throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.DuplicateMessageName, "The object type " + message.Object.GetType().Name + " already contains a name property.");
             }
 
             string name = resolver.GetMessageName(message.Object.GetType());
@@ -82,7 +82,7 @@ namespace Utility.Messaging.Protocols.JsonApi
             {
                 if (json["tn"] != null)
                 {
-                    throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.TransactionNumberConflict, "The object type " + message.Object.GetType().Name + " already contains a tn property.");
+                    throw new CommunicationException(message.TransactionNumber, CommunicationStatusCode.DuplicateTransactionNumber, "The object type " + message.Object.GetType().Name + " already contains a tn property.");
                 }
                 json["tn"] = message.TransactionNumber.Value;
             }

@@ -44,7 +44,7 @@ namespace Utility.Messaging.Protocols.JsonApi
             catch (JsonReaderException jre)
             {
                 // The full input is appended to the parser message to help find malformed lines.
-                throw new CommunicationException(null, CommunicationStatusCode.SerializationError, jre.Message + "Full: " + messageString);
+                throw new CommunicationException(null, CommunicationStatusCode.InvalidDataFormat, jre.Message + "Full: " + messageString);
             }
 
             return token.JsonTokenToSerializationMessage(MessageResolver);

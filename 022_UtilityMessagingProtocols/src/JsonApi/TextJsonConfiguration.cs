@@ -16,7 +16,7 @@ namespace Utility.Messaging.Protocols.JsonApi
         public TextJsonConfiguration(IReadOnlyMessageTypeResolver apiMessageResolver)
             : base(
                 new UTF8Encoding(),
-                CommunicationResponseBehaviors.SendingSupported | CommunicationResponseBehaviors.LegacyAsyncClientAvailable)
+                CommunicationResponseBehaviors.FullyCheckedApi)
         {
             // The resolver is required, since every mapping looks up message names through it.
             MessageResolver = apiMessageResolver ?? throw new ArgumentNullException(nameof(apiMessageResolver));

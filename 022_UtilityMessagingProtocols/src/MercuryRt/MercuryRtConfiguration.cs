@@ -588,9 +588,9 @@ namespace Utility.Messaging.Protocols.MercuryRt
         /// response.
         /// </summary>
         public MercuryRtConfiguration() : base(
-            encoding: Encoding.ASCII,
+            textEncoding: Encoding.ASCII,
             messageDelimiter: TextMessageDelimiter.ExclamationMark,
-            responseBehavior: CommunicationResponseBehaviors.Synchronous
+            behaviors: CommunicationResponseBehaviors.WaitForCommandReply
         )
         {
             ValueDelimiter = "|";

@@ -291,12 +291,12 @@ namespace Utility.Messaging.Protocols.MercuryRt
         #region Private Methods
 
         [PureAttribute]
-        private static string SampleTypeToStr(bool isRoundSampleType)
+        internal static string SampleTypeToStr(bool isRoundSampleType)
         {
             return isRoundSampleType ? RoundSampleTypeName : FlatSampleTypeName;
         }
 
-        private static bool? StrToIsRoundSampleType(string sampleTypeName)
+        internal static bool? StrToIsRoundSampleType(string sampleTypeName)
         {
             // Matching is exact and case-sensitive; anything other than "ROUND" or "FLAT",
             // including null, is rejected.

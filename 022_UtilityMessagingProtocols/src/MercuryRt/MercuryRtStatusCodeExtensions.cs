@@ -20,7 +20,7 @@ namespace Utility.Messaging.Protocols.MercuryRt
         /// word.
         /// </summary>
         [Pure]
-        public static string ToSerializedString(MercuryRtStatusCode code)
+        public static string ToSerializedString(this MercuryRtStatusCode code)
         {
             switch (code)
             {
@@ -42,7 +42,7 @@ namespace Utility.Messaging.Protocols.MercuryRt
         /// StatusDataToCode for those four codes.
         /// </summary>
         [Pure]
-        public static CommunicationStatusCode ToStatusCode(MercuryRtStatusCode code)
+        public static CommunicationStatusCode ToStatusCode(this MercuryRtStatusCode code)
         {
             switch (code)
             {
@@ -60,9 +60,9 @@ namespace Utility.Messaging.Protocols.MercuryRt
         }
 
         [Pure]
-        public static StatusData ToStatusData(MercuryRtStatusCode code)
+        public static StatusData ToStatusData(this MercuryRtStatusCode code)
         {
-            return new StatusData(ToStatusCode(code));
+            return new StatusData(ToStatusCode(code), null);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Utility.Messaging.Protocols.MercuryRt
             }
         }
 
-        public static string StatusDataToSerializedString(StatusData statusData)
+        public static string StatusDataToSerializedString(this StatusData statusData)
         {
             if (statusData == null) throw new ArgumentNullException(nameof(statusData));
 
@@ -100,7 +100,7 @@ namespace Utility.Messaging.Protocols.MercuryRt
         /// Returns null rather than throwing for an unrecognized word, so callers can tell a bad
         /// reply from a missing one. Matching is exact and case-sensitive: "ok" gives null.
         /// </summary>
-        public static MercuryRtStatusCode? TryConvertSerializedStringToCode(string serializedString)
+        public static MercuryRtStatusCode? TryConvertSerializedStringToCode(this string serializedString)
         {
             if (serializedString == null) throw new ArgumentNullException(nameof(serializedString));
 

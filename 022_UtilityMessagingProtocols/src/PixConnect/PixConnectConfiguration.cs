@@ -16,7 +16,7 @@ namespace Utility.Messaging.Protocols.PixConnect
         public override IReadOnlyMessageTypeResolver MessageResolver { get; } = PixConnectMessageMapper.CreateMessageResolver();
 
         public PixConnectConfiguration()
-            :base(Encoding.ASCII, Common.CommunicationResponseBehaviors.OneResponse, true, TextMessageDelimiter.CarriageReturn)
+            :base(Encoding.ASCII, Messaging.Common.CommunicationResponseBehaviors.WaitForCommandReply, true, TextMessageDelimiter.CarriageReturn)
         {
         }
 

@@ -18,7 +18,7 @@ namespace Utility.Messaging.Protocols.PixConnect
 
         internal static IMessageTypeResolver CreateMessageResolver()
         {
-            var result = new MessageTypeResolver(caseSensitiveMessageNameMatching: false);
+            var result = new MessageTypeResolver(false);
             result.AddMessageType(typeof(PixConnectReadMainTemperature), PixConnectReadMainTemperature.MessageName);
             result.AddMessageType(typeof(PixConnectMainTemperature), "mainTemperature");
             result.AddMessageType(typeof(PixConnectSetEmbedded), PixConnectSetEmbedded.MessagePrefix);

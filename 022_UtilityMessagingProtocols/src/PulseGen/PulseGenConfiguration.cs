@@ -16,9 +16,9 @@ namespace Utility.Messaging.Protocols.PulseGen
     public class PulseGenConfiguration : TextProtocolConfiguration
     {
         public PulseGenConfiguration() :
-            base(new UTF8Encoding(), CommunicationResponseBehaviors.MultipleMessagesPerAsyncRequest,
+            base(new UTF8Encoding(), CommunicationResponseBehaviors.WaitForCommandReply,
                  // ReSharper disable once RedundantBoolArgumentName;useful with .editorconfig
-                 putMessageSentSignalToQueueables: true, TextMessageDelimiter.CarriageReturnLineFeed)
+                 true, TextMessageDelimiter.CarriageReturnLineFeed)
         {
         }
 

@@ -45,13 +45,13 @@ namespace Utility.Messaging.Protocols.PulseGen
             switch (status)
             {
                 case PulseGenStatusCode.Ok:
-                    statusCode = CommunicationStatusCode.Success;
+                    statusCode = CommunicationStatusCode.Ok;
                     break;
                 case PulseGenStatusCode.Nok:
                     statusCode = CommunicationStatusCode.NegativeAcknowledgeging;
                     break;
                 case PulseGenStatusCode.UnknownCmd:
-                    statusCode = CommunicationStatusCode.UnknownMessageReceived;
+                    statusCode = CommunicationStatusCode.MessageTypeNotSupported;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(status), status, "Unknown status code.");
@@ -79,7 +79,7 @@ namespace Utility.Messaging.Protocols.PulseGen
             PulseGenStatusCode statusCode;
             switch (statusData.StatusCode)
             {
-                case CommunicationStatusCode.Success:
+                case CommunicationStatusCode.Ok:
                     statusCode = PulseGenStatusCode.Ok;
                     break;
                 case CommunicationStatusCode.NegativeAcknowledgeging:

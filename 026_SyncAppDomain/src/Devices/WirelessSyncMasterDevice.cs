@@ -21,7 +21,7 @@ namespace SyncApp.Domain.Devices
         {
             // Turning continuous pulse mode off stops the master's pulse output before
             // disconnecting.
-            await ExecuteCommandAsync(new SetPrivenexContinuousPulseMode(isSet: false, frequencyHz: 0, numberOfPulses: 0)).ConfigureAwait(false);
+            await ExecuteCommandAsync(new SetPrivenexContinuousPulseMode(enabled: false, frequencyHz: 0, pulseCount: 0)).ConfigureAwait(false);
         }
     }
 }

@@ -453,6 +453,17 @@ namespace Privenex.Domain.Persistence.Methods
         }
 
         /// <summary>
+        /// Objects that are not a T are returned as they came, mirroring GetDeserializedObject.
+        /// </summary>
+        public object? GetObjectToSerialize(object obj, Type targetType)
+        {
+            if (obj is T method)
+                return GetObjectToSerialize(method);
+
+            return obj;
+        }
+
+        /// <summary>
         /// Objects that are not a TSurrogate are returned as they came, so unrelated graph members
         /// are untouched.
         /// </summary>

@@ -58,6 +58,8 @@ namespace Privenex.Domain.Persistence.Utility
             _methodFileExtension = methodFileExtension;
         }
 
+        public override void Save(Method method, string folderPath) => SaveImpl((T)method, folderPath);
+
         private void SaveImpl(T method, string folderPath)
         {
             var settingsStr = StringTextSerializer.ToXmlString(method, null, _surrogateProvider);

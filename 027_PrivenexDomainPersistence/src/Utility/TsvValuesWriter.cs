@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 
 using CsvHelper;
-using CsvHelper.Configuration;
 
 using Privenex.Domain.Utilities;
 
@@ -37,8 +36,7 @@ namespace Privenex.Domain.Persistence.Utility
 
             try
             {
-                _csv = new CsvWriter(_streamWriter);
-                SetTsvWriterConfig(_csv.Configuration, decimalSeparator);
+                _csv = CsvWriter.Create(_streamWriter, CreateTsvWriterOptions(decimalSeparator));
             }
             catch (Exception)
             {
@@ -64,10 +62,10 @@ namespace Privenex.Domain.Persistence.Utility
                 _csv.WriteField(valueName);
             }
 
-            _csv.NextRecord();
+            _csv.EndRecord();
 
             if (_flushEveryLine)
-                _streamWriter.Flush();
+                _csv.Flush();
 
             _headerWritten = true;
         }
@@ -97,32 +95,31 @@ namespace Privenex.Domain.Persistence.Utility
                 _csv.WriteField(value);
             }
 
-            _csv.NextRecord();
+            _csv.EndRecord();
 
             if (_flushEveryLine)
             {
-                _streamWriter.Flush();
+                _csv.Flush();
                 // Flush(true) also pushes OS buffers to disk, so each completed row survives a
                 // crash, at a cost in speed.
                 _fileStream.Flush(true);
             }
         }
 
-        private static void SetTsvWriterConfig(IWriterConfiguration config, string decimalSeparator)
+        private static CsvWriterOptions CreateTsvWriterOptions(string decimalSeparator)
         {
-            config.TypeConverterCache.AddConverter<double>(new CultureAgnosticDoubleTypeConverter());
-
-            // Use tab as the field delimiter
-            config.Delimiter = TsvDataFile.FieldDelimiter;
+            var culture = CultureInfo.CurrentCulture;
 
             if (!string.IsNullOrEmpty(decimalSeparator))
             {
                 // Clone, because the configured culture may be shared and read-only; a null or
                 // empty separator keeps the default culture.
-                var culture = (CultureInfo)config.CultureInfo.Clone();
+                culture = (CultureInfo)culture.Clone();
                 culture.NumberFormat.NumberDecimalSeparator = decimalSeparator;
-                config.CultureInfo = culture;
             }
+
+            // Use tab as the field delimiter
+            return new CsvWriterOptions { Separator = TsvDataFile.FieldDelimiter[0], FormatProvider = culture };
         }
 
         #region * IDisposable implementation

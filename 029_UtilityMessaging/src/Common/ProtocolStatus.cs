@@ -54,5 +54,11 @@ namespace Utility.Messaging.Common
         MissingExecutionHandlerFault = 180,
         QueryReturnedNullFault = 190,
         InvalidDataFormat = 200,
+        // Codes the device protocols report (Utility.Messaging.Protocols).
+        Error = 210,
+        ExecutionTimedOut = 220,
+        ParameterInvalid = 230,
+        IndexUnknown = 240,
+        NegativeAcknowledgeging = 250,
     }
 }

@@ -11,6 +11,7 @@ using Utility.Messaging.Serial;
 using Utility.Messaging.Serializers;
 using Utility.Messaging.Utilities;
 using Utils.Common;
+using GalriNor.Types.Utilities;
 
 namespace Utility.Messaging.Processors
 {
@@ -144,7 +145,7 @@ namespace Utility.Messaging.Processors
             switch (receivedMsg.Object)
             {
                 case IBackgroundNotification backgroundNotification:
-                    _eventAggregator.PublishMessageEvent(backgroundNotification);
+                    _eventAggregator.PublishMessageEvent((INotification)backgroundNotification);
                     break;
 
                 default:
@@ -174,7 +175,7 @@ namespace Utility.Messaging.Processors
             try
             {
                 var receivedMsg = await SendAndReceiveAsync(WaitForCommandReply, request, ct).ConfigureAwait(false);
-                if (receivedMsg.Object is StatusData statusData && statusData.StatusCode == CommunicationStatusCode.Success)
+                if (receivedMsg.Object is StatusData statusData && statusData.StatusCode == CommunicationStatusCode.Ok)
                     return;
 
                 throw new CommunicationException(receivedMsg.TransactionNumber, CommunicationStatusCode.InvalidMessageType,
@@ -235,6 +236,23 @@ namespace Utility.Messaging.Processors
             }
         }
 
+        // The other IMediator members of MediatR 12: commands go to Send(IRequest), notifications to Publish; streams and untyped sends are not carried.
+        public Task Send<TRequest>(TRequest request, CancellationToken ct = default) where TRequest : IRequest => Send((IRequest)request, ct);
+        public async Task<object> Send(object request, CancellationToken ct = default)
+        {
+            if (request is IRequest command)
+            {
+                await Send(command, ct).ConfigureAwait(false);
+                return Unit.Value;
+            }
+
+            // IRequest<out TResponse> is covariant, so any query with a class response is an IRequest<object>.
+            return await Send((IRequest<object>)request, ct).ConfigureAwait(false);
+        }
+        public Task Publish(object notification, CancellationToken ct = default) => Publish((INotification)notification, ct);
+        public System.Collections.Generic.IAsyncEnumerable<TResponse> CreateStream<TResponse>(IStreamRequest<TResponse> request, CancellationToken ct = default) => throw new NotSupportedException("Stream requests are not supported.");
+        public System.Collections.Generic.IAsyncEnumerable<object> CreateStream(object request, CancellationToken ct = default) => throw new NotSupportedException("Stream requests are not supported.");
+
         /// <summary>
         /// Every call takes a new number even when no reply is read, so the sequence seen by the
         /// server has no reuse; for example, after requests 1 and 2 the next one is 3.
@@ -287,7 +305,7 @@ namespace Utility.Messaging.Processors
                     // still raises an error.
                     if (allowNullTn)
                     {
-                        if (statusData != null && statusData.StatusCode != CommunicationStatusCode.Success)
+                        if (statusData != null && statusData.StatusCode != CommunicationStatusCode.Ok)
                             throw new ServerCommunicationException(response.TransactionNumber, statusData);
 
                         return response;
@@ -308,7 +326,7 @@ namespace Utility.Messaging.Processors
 
             // A matching reply that holds a failure status is turned into a server error with that
             // status.
-            if (statusData != null && statusData.StatusCode != CommunicationStatusCode.Success)
+            if (statusData != null && statusData.StatusCode != CommunicationStatusCode.Ok)
                 throw new ServerCommunicationException(response.TransactionNumber, statusData);
             return response;
         }

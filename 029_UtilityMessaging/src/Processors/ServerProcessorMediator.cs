@@ -59,6 +59,23 @@ namespace Utility.Messaging.Processors
                 + "Received '" + notification.GetType().Name + "' notification.");
         }
 
+        // The other IMediator members of MediatR 12: commands go to Send(IRequest), notifications to Publish; streams and untyped sends are not carried.
+        public Task Send<TRequest>(TRequest request, CancellationToken ct = default) where TRequest : IRequest => Send((IRequest)request, ct);
+        public async Task<object> Send(object request, CancellationToken ct = default)
+        {
+            if (request is IRequest command)
+            {
+                await Send(command, ct).ConfigureAwait(false);
+                return Unit.Value;
+            }
+
+            // IRequest<out TResponse> is covariant, so any query with a class response is an IRequest<object>.
+            return await Send((IRequest<object>)request, ct).ConfigureAwait(false);
+        }
+        public Task Publish(object notification, CancellationToken ct = default) => Publish((INotification)notification, ct);
+        public System.Collections.Generic.IAsyncEnumerable<TResponse> CreateStream<TResponse>(IStreamRequest<TResponse> request, CancellationToken ct = default) => throw new NotSupportedException("Stream requests are not supported.");
+        public System.Collections.Generic.IAsyncEnumerable<object> CreateStream(object request, CancellationToken ct = default) => throw new NotSupportedException("Stream requests are not supported.");
+
         private void RegisterServerEvent(SubscribeServerEvent eventSubscription)
         {
             if (eventSubscription == null) throw new ArgumentNullException(nameof(eventSubscription));

@@ -9,6 +9,7 @@ using Prism.Events;
 using MediatR;
 
 using Utils.Common;
+using GalriNor.Types.Utilities;
 
 using Utility.Messaging.Common;
 using Utility.Messaging.Serial;
@@ -240,8 +241,8 @@ namespace Utility.Messaging.Processors
             {
                 // Unknown payload types throw so that the base class can report
                 // MessageTypeNotSupported back to the client.
-                throw new CommunicationException(status: CommunicationStatusCode.MessageTypeNotSupported,
-                                                    categoryDebugMessage: string.Format("Received unknown message '{0}': {1}", receivedMsg.Object.GetType().Name, receivedMsg.Object));
+                throw new CommunicationException(null, CommunicationStatusCode.MessageTypeNotSupported,
+                                                    string.Format("Received unknown message '{0}': {1}", receivedMsg.Object.GetType().Name, receivedMsg.Object));
             }
         }
 
@@ -295,9 +296,9 @@ namespace Utility.Messaging.Processors
             dynamic response = null;
             try
             {
-                // dynamic dispatch picks the generic Send overload for the runtime response type,
-                // which the non-generic IBaseRequest does not expose.
-                response = mediator.Send(request: (dynamic)baseRequest, ct).Result;
+                // The untyped Send serves any IRequest<TResponse>, which the non-generic IBaseRequest
+                // does not expose.
+                response = mediator.Send((object)baseRequest, ct).Result;
                 if (response != null)
                 {
                     respondMsg = requestMsg.CreateNewWithTn(response);

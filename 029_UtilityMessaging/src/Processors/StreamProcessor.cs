@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Utils.Common;
+using GalriNor.Types.Utilities;
 using JetBrains.Annotations;
 using Utility.Messaging.Common;
 using Utility.Messaging.Serial;

@@ -129,7 +129,7 @@ namespace Utility.Messaging.Serial
             }
 
             var stream = _comPort.CreateWTimeoutStream();
-            _processor = new ClientStreamProcessor(_messageSerializerFactory, stream, _comPort, onConnectCallback:null, _processorCts.Token)
+            _processor = new ClientStreamProcessor(_messageSerializerFactory, stream, _comPort, null, _processorCts.Token)
             {
                 MaxReceiveTimeMs = MaxReceiveTimeMs
             };

@@ -147,7 +147,7 @@ namespace Utility.Messaging.Serial
                     var stream = _comPort.CreateWTimeoutStream();
                     // Disposing the processor after each client lets the next pass start with a
                     // fresh stream on the same open port.
-                    using (var processor = new ServerStreamProcessor(_messageSerializerFactory, stream, _mediator, _eventAggregator, _comPort, onConnectCallback: null, ct))
+                    using (var processor = new ServerStreamProcessor(_messageSerializerFactory, stream, _mediator, _eventAggregator, _comPort, null, ct))
                     {
                         processor.RawMessagesLog = RawMessagesLog;
                         // Once we get one client we just serve it and don't wait for another.

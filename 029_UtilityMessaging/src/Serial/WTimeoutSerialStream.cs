@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using Utils.Common;
+using GalriNor.Types.Utilities;
 using Utils.Logger;
 
 namespace Utility.Messaging.Serial

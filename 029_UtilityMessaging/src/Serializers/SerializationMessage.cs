@@ -31,6 +31,13 @@ namespace Utility.Messaging.Serializers
                 throw new ArgumentNullException(nameof(ex));
         }
 
+        /// <summary>
+        /// A message without transaction number.
+        /// </summary>
+        public SerializationMessage(object message) : this(null, message)
+        {
+        }
+
         public SerializationMessage(int? transactionNumber, object obj)
         {
             if (obj == null)

@@ -11,7 +11,7 @@ namespace Utility.Messaging.Serializers
     /// </summary>
     public static class SerializerHelper
     {
-        public static void DisposeIoObjectSafely(IDisposable ioObject, ILogger log)
+        public static void DisposeIoObjectSafely(this IDisposable ioObject, ILogger log)
         {
             try
             {

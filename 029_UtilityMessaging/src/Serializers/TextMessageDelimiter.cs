@@ -21,5 +21,15 @@ namespace Utility.Messaging.Serializers
         /// CRLF is written on writes and ('\r' | '\n')* is read and discarded.
         /// </summary>
         CarriageReturnLineFeed,
+
+        /// <summary>
+        /// No delimiter: the serializer frames messages itself (e.g. by length).
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// '!' ends each message, read and written.
+        /// </summary>
+        ExclamationMark,
     }
 }

@@ -49,7 +49,7 @@ namespace Utility.Messaging.Serializers
                 // TryMapTextToMessage returns true with null.
                 while (true)
 				{
-                    string line = await Reader.ReadLineAsync().ConfigureAwait(false);
+                    string line = IsReadUpToExclamationMark ? ReadUpToExclamationMark() : await Reader.ReadLineAsync().ConfigureAwait(false);
 
 					if (TryMapTextToMessage(line, out SerializationMessage message))
                         return message;
@@ -64,13 +64,26 @@ namespace Utility.Messaging.Serializers
         {
             while (true)
             {
-				string line = Reader.ReadLine();
+				string line = IsReadUpToExclamationMark ? ReadUpToExclamationMark() : Reader.ReadLine();
 
                 if (TryMapTextToMessage(line, out SerializationMessage message))
                     return message;
 
                 Log?.Info($"Received text '{line}' did not map to any known message, waiting for another one.");
             }
+        }
+
+        // ReadLine ends a message at CR, LF or CRLF; the exclamation mark is read up to itself, and
+        // line breaks sent after it are dropped from the next message.
+        private bool IsReadUpToExclamationMark => TextConfig.MessageDelimiter == TextMessageDelimiter.ExclamationMark;
+
+        private string ReadUpToExclamationMark()
+        {
+            var text = new System.Text.StringBuilder();
+            int c;
+            while ((c = Reader.Read()) >= 0 && c != '!')
+                text.Append((char)c);
+            return c < 0 && text.Length == 0 ? null : text.ToString().TrimStart('\r', '\n');
         }
 
         public virtual async Task WriteAsync(SerializationMessage message)

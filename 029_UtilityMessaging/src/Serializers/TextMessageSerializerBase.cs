@@ -4,6 +4,7 @@ using Utility.Messaging.Common;
 using Utility.Messaging.Processors;
 using Utility.Messaging.Serializers;
 using Utils.Common;
+using GalriNor.Types.Utilities;
 using Utils.Logger;
 
 namespace Utility.Messaging.Serializers

@@ -18,9 +18,9 @@ namespace Utility.Messaging.Serializers
 
         protected TextProtocolConfiguration(
             Encoding textEncoding,
-			CommunicationResponseBehaviors responseBehaviors,
-			bool ignoreWhiteSpaceMessages,
-			TextMessageDelimiter defaultMessageDelimiter)
+			CommunicationResponseBehaviors responseBehaviors = CommunicationResponseBehaviors.None,
+			bool ignoreWhiteSpaceMessages = true,
+			TextMessageDelimiter defaultMessageDelimiter = TextMessageDelimiter.LineFeed)
             : base(false, responseBehaviors)
         {
             TextEncoding = textEncoding ?? throw new ArgumentNullException(nameof(textEncoding));
@@ -45,6 +45,14 @@ namespace Utility.Messaging.Serializers
 
 				case TextMessageDelimiter.CarriageReturnLineFeed:
 					textDelimiter = "\r\n";
+					break;
+
+				case TextMessageDelimiter.None:
+					textDelimiter = "";
+					break;
+
+				case TextMessageDelimiter.ExclamationMark:
+					textDelimiter = "!";
 					break;
 
 				default:

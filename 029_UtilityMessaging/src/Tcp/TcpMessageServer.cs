@@ -135,7 +135,7 @@ namespace Utility.Messaging.Tcp
             ErrorException = null;
 
             if (options.UseWebSocket)
-                _webSocketDistributors = new WebSocketMessageDistributorCollection(isWebSocketStreamBinary: IsWebSocketStreamBinary, MaxWebSocketCameraCount);
+                _webSocketDistributors = new WebSocketMessageDistributorCollection(isBinary: IsWebSocketStreamBinary, MaxWebSocketCameraCount);
 
             // The continuation runs whether the accept loop ends by cancellation or by fault, so
             // listener shutdown and the ServerStopped event always happen once per Start.
@@ -205,7 +205,7 @@ namespace Utility.Messaging.Tcp
                 using (var stream = tcpClient.GetStream())
                 using (var datagramService = remoteEndPoint.TryCreateDatagramService(((IPEndPoint) tcpClient.Client.LocalEndPoint).Port))
                 using (var processor = new ServerStreamProcessor(_messageSerializerFactory, stream, _mediator, _eventAggregator,
-                                                                 datagramService: datagramService, cancellationToken: ct)
+                                                                 null, datagramService, ct)
                        {RawMessagesLog = RawMessagesLog})
                 {
                     // Main loop.
@@ -278,7 +278,7 @@ namespace Utility.Messaging.Tcp
                             using (socket)
                             using (var streamAdapter = new WebSocketStreamAdapter(socket, _messageSerializerFactory.Config.IsBinary))
                             using (var processor = new ServerStreamProcessor(_messageSerializerFactory, streamAdapter, _mediator, _eventAggregator,
-                                                                             cancellationToken: ct)
+                                                                             null, null, ct)
                                    {RawMessagesLog = RawMessagesLog})
                             {
                                 // Main loop.

@@ -85,7 +85,7 @@ namespace Utility.Messaging.Utilities
 
             dynamic eventToPublish = GetDynamicEvent(eventAggregator, messageEventType);
 
-            eventToPublish.Publish(messageEvent);
+            eventToPublish.Publish((dynamic)messageEvent);
         }
 
         public static void UnsubscribeMessageType(this IEventAggregator eventAggregator, Type messageType, Action<INotification> eventHandler)

@@ -129,9 +129,9 @@ namespace Utility.Messaging.Utilities
         throw new ArgumentNullException(nameof(queryName));
 
       var query = (IBaseRequest)MessageLister.CreateEmptyMessageInstanceFromName(resolver, queryName);
-      // The dynamic cast lets Send bind to the generic request overload for the query's response
-      // type, which the static IBaseRequest type cannot name.
-      dynamic response = await processor.Send((dynamic)query).ConfigureAwait(false);
+      // The untyped Send serves the query's response type, which the static IBaseRequest type
+      // cannot name.
+      dynamic response = await processor.Send((object)query).ConfigureAwait(false);
       // ReferenceEquals is used because a dynamic comparison with == would dispatch to the
       // response type's own operator.
       if (ReferenceEquals(response, null))

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using Privenex.Application.Requests.Accounts.Queries;
-using Privenex.Branding.Views.Main;
 using Privenex.Infrastructure;
 using MideNia.Main.Resources;
 using Privenex.WpfUtils;

@@ -67,6 +67,14 @@ namespace GalriNor.Types.Geometry.Transforms
 		/// <summary>
 		/// Third eigenvalue, computed on the assumption that all eigenvalues sum to zero.
 		/// </summary>
+		public EigenResult3D(double e1Value, double e2Value, Vector3D e1UnitVector, Vector3D e2UnitVector)
+		{
+			E1Value = e1Value;
+			E2Value = e2Value;
+			E1UnitVector = e1UnitVector;
+			E2UnitVector = e2UnitVector;
+		}
+
 		public double E3Value { [Pure] get => -(E1Value + E2Value); }
 
 		/// <summary>

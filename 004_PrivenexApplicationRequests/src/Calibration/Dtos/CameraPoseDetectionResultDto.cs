@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Privenex.Application.Requests.Calibration.Services;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
 

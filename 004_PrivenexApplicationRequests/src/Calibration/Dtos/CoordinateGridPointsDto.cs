@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Requests.Calibration.Dtos
 {

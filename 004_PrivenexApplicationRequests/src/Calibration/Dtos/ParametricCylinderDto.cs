@@ -4,6 +4,7 @@ using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Geometry.Transforms;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Privenex.Application.Requests.Calibration.Dtos {
     /// <summary>

@@ -56,7 +56,7 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
         /// Valid when either standard accepts the error.
         /// </summary>
         public bool IsValid {
-            get { return this.Iso9513Class != Iso9513Class.NotValid || this.AstmE8310AClass != AstmE8310AClass.NotValid; }
+            get { return this.Iso9513Class != Iso9513Class.Unknown || this.AstmE8310AClass != AstmE8310AClass.Unknown; }
         }
 
         public bool IsScaleCompensationRequired {

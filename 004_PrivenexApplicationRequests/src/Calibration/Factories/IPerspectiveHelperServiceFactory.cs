@@ -1,5 +1,6 @@
 using Privenex.Application.Requests.Calibration.Services;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Requests.Calibration.Factories;
 

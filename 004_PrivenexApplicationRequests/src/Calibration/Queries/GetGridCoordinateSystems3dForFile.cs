@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Privenex.Application.Requests.Calibration.Dtos;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MediatR;
 
 namespace Privenex.Application.Requests.Calibration.Queries

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Requests.Calibration.Dtos;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Requests.Calibration.Services;
 

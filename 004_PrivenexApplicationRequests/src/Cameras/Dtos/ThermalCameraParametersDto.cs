@@ -1,4 +1,5 @@
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Requests.Cameras.Dtos
 {

@@ -1,4 +1,5 @@
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MediatR;
 
 namespace Privenex.Application.Requests.Cameras.Queries

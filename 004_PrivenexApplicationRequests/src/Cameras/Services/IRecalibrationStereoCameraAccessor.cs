@@ -1,4 +1,6 @@
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 
 namespace Privenex.Application.Requests.Cameras.Services;

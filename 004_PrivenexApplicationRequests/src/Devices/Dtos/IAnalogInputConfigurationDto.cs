@@ -3,7 +3,7 @@ namespace Privenex.Application.Requests.Devices.Dtos;
 /// <summary>
 /// Shared by analog inputs; a null DeviceId means no device is chosen.
 /// </summary>
-public interface IAnalogInputConfigurationDto
+public partial interface IAnalogInputConfigurationDto
 {
     int? DeviceId { get; set; }
 }

@@ -34,7 +34,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedPointProbeDto()
         {
-            Type = ProbeTypeDto.PointProbe;
+            Type = ProbeTypeDto.Point;
         }
 
         public Point3D? ReferencePoint { get; set; }
@@ -52,7 +52,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedAnchorPointProbeDto()
         {
-            Type = ProbeTypeDto.AnchorPointProbe;
+            Type = ProbeTypeDto.AnchorPoint;
         }
 
         public Point3D? ReferencePoint { get; set; }
@@ -68,7 +68,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedLineProbeDto()
         {
-            Type = ProbeTypeDto.LineProbe;
+            Type = ProbeTypeDto.Line;
         }
 
         public Line3D? ReferenceLine { get; set; }
@@ -85,7 +85,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedBendLineProbeDto()
         {
-            Type = ProbeTypeDto.BendLineProbe;
+            Type = ProbeTypeDto.BendLine;
         }
 
         public IReadOnlyList<Point3D?> ReferenceInnerPoints { get; set; }
@@ -106,7 +106,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedExtremeLineProbeDto()
         {
-            Type = ProbeTypeDto.ExtremeLineProbe;
+            Type = ProbeTypeDto.ExtremeLine;
         }
 
         public ComputedValueDto StrainPercent { get; set; }
@@ -130,7 +130,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedRodLineProbeDto()
         {
-            Type = ProbeTypeDto.RodLineProbe;
+            Type = ProbeTypeDto.RodLine;
         }
     }
 
@@ -141,7 +141,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedTransLineProbeDto()
         {
-            Type = ProbeTypeDto.TransLineProbe;
+            Type = ProbeTypeDto.TransLine;
         }
 
         public IReadOnlyList<Line3D?> ReferenceWidthLines { get; set; }
@@ -178,7 +178,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedTorsionLineProbeDto()
         {
-            Type = ProbeTypeDto.TorsionLineProbe;
+            Type = ProbeTypeDto.TorsionLine;
         }
 
         public IReadOnlyList<Point3D?> ReferenceInnerPoints { get; set; }
@@ -203,7 +203,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedDicAreaProbeDto()
         {
-            Type = ProbeTypeDto.DicAreaProbe;
+            Type = ProbeTypeDto.DicArea;
         }
 
         public Range2D? LocalRange { get; set; }
@@ -220,7 +220,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedNetProbeDto()
         {
-            Type = ProbeTypeDto.NetProbe;
+            Type = ProbeTypeDto.Net;
         }
 
         public Range2D LocalRange { get; set; }
@@ -236,7 +236,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedRosetteProbeDto()
         {
-            Type = ProbeTypeDto.RosetteProbe;
+            Type = ProbeTypeDto.Rosette;
         }
     }
 
@@ -247,7 +247,7 @@ namespace Privenex.Application.Requests.Measurement.Dtos
     {
         public TrackedValsaBexoolProbeDto()
         {
-            Type = ProbeTypeDto.ValsaBexoolProbe;
+            Type = ProbeTypeDto.ValsaBexool;
         }
     }
 }

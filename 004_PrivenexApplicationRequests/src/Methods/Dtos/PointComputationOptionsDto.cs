@@ -44,8 +44,8 @@ namespace Privenex.Application.Requests.Methods.Dtos
 
                 // Point probes relabel axial and transversal as vertical and horizontal; other
                 // probe types keep the descriptions.
-                if (probeType == ProbeTypeDto.PointProbe
-                    || probeType == ProbeTypeDto.AnchorPointProbe)
+                if (probeType == ProbeTypeDto.Point
+                    || probeType == ProbeTypeDto.AnchorPoint)
                 {
                     availableMotionTypes[MotionType.Axial] = Strings.MotionType_Vertical;
                     availableMotionTypes[MotionType.Transversal] = Strings.Horizontal;

@@ -19,45 +19,45 @@ public enum ProbeTypeDto
     None,
     [EnumMember(Value = "point")]
     [Display(Name = "Point")]
-    PointProbe,
+    Point,
     [EnumMember(Value = "line")]
     [Display(Name = "Line")]
-    LineProbe,
+    Line,
     [EnumMember(Value = "extremeLine")]
     [Display(Name = "Extreme Line")]
-    ExtremeLineProbe,
+    ExtremeLine,
     [EnumMember(Value = "transLine")]
     [Display(Name = "Trans Line")]
-    TransLineProbe,
+    TransLine,
     [EnumMember(Value = "bendLine")]
     [Display(Name = "Bend Line")]
-    BendLineProbe,
+    BendLine,
     [EnumMember(Value = "torsionLine")]
     [Display(Name = "Torsion Line")]
-    TorsionLineProbe,
+    TorsionLine,
     [EnumMember(Value = "dicArea")]
     [Display(Name = "DIC Area")]
-    DicAreaProbe,
+    DicArea,
     [EnumMember(Value = "crackProbe")]
     [Display(Name = "Crack Probe")]
     CrackProbe,
     [EnumMember(Value = "rodLine")]
     [Display(Name = "Rod Line")]
-    RodLineProbe,
+    RodLine,
     [EnumMember(Value = "anchorPoint")]
     [Display(Name = "Anchor Point")]
-    AnchorPointProbe,
+    AnchorPoint,
     [EnumMember(Value = "valsaBexool")]
     [Display(Name = "Bridge Tool")]
-    ValsaBexoolProbe,
+    ValsaBexool,
     [EnumMember(Value = "netProbe")]
     [Display(Name = "Net Probe")]
-    NetProbe,
+    Net,
     /// <summary>
     /// The Display names are what the user sees; the EnumMember strings must stay unique and
     /// stable.
     /// </summary>
     [EnumMember(Value = "rosetteProbe")]
     [Display(Name = "Rosette Probe")]
-    RosetteProbe
+    Rosette
 }

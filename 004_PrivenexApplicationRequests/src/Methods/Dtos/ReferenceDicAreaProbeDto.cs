@@ -18,7 +18,7 @@ public class ReferenceDicAreaProbeDto : ReferenceProbeDto
 		PointComputationOptionsDto computationOptions)
 		: base(id, computedValueTypes, computationOptions)
 	{
-		Type = ProbeTypeDto.DicAreaProbe;
+		Type = ProbeTypeDto.DicArea;
 
 		// The lists are empty, not null, so readers can enumerate them at once; setters may still
 		// assign null later.

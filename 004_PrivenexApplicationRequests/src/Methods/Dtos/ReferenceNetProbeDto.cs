@@ -14,7 +14,7 @@ public class ReferenceNetProbeDto : ReferenceProbeDto
 		PointComputationOptionsDto computationOptions)
 		: base(id, computedValueTypes, computationOptions)
 	{
-		Type = ProbeTypeDto.NetProbe;
+		Type = ProbeTypeDto.Net;
 		Nodes = new List<Point3D>();
 		// Each pair indexes into Nodes, so edges stay valid only while the node order is kept.
 		EdgeNodeIndices = new List<(int NodeIndexA, int NodeIndexB)>();

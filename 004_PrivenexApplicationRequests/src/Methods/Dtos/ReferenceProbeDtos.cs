@@ -33,7 +33,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
         public ReferencePointProbeDto(string id, IReadOnlyCollection<ComputedValueTypeDto> computedValueTypes, PointComputationOptionsDto computationOptions)
             : base(id, computedValueTypes, computationOptions)
         {
-            Type = ProbeTypeDto.PointProbe;
+            Type = ProbeTypeDto.Point;
         }
 
         public Point3D Point { get; set; }
@@ -47,7 +47,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
         public ReferenceAnchorPointProbeDto(string id, IReadOnlyCollection<ComputedValueTypeDto> computedValueTypes, PointComputationOptionsDto computationOptions)
             : base(id, computedValueTypes, computationOptions)
         {
-            Type = ProbeTypeDto.AnchorPointProbe;
+            Type = ProbeTypeDto.AnchorPoint;
         }
 
         public double Multiplier { get; set; }
@@ -61,7 +61,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
             ProbeDetectionOptionsDto probeDetectionOptions)
             : base(id, computedValueTypes, computationOptions)
         {
-            Type = ProbeTypeDto.LineProbe;
+            Type = ProbeTypeDto.Line;
             ProbeDetectionOptions = probeDetectionOptions;
         }
 
@@ -83,7 +83,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
             ProbeDetectionOptionsDto probeDetectionOptions)
             : base(id, computedValueTypes, computationOptions, probeDetectionOptions)
         {
-            Type = ProbeTypeDto.BendLineProbe;
+            Type = ProbeTypeDto.BendLine;
 
             // Starts with an empty list; null entries stand for inner points not placed.
             InnerPoints = new List<Point3D?>();
@@ -130,7 +130,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
             SpecimenAiDetectionOptionsDto probeDetectionOptions)
             : base(id, computedValueTypes, computationOptions, probeDetectionOptions)
         {
-            Type = ProbeTypeDto.ExtremeLineProbe;
+            Type = ProbeTypeDto.ExtremeLine;
         }
 
         public bool ComputeAllPoints { get; set; }
@@ -150,7 +150,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
             SpecimenAiDetectionOptionsDto probeDetectionOptions)
             : base(id, computedValueTypes, computationOptions, probeDetectionOptions)
         {
-            Type = ProbeTypeDto.RodLineProbe;
+            Type = ProbeTypeDto.RodLine;
         }
 
         public double PointsDistance { get; set; }
@@ -169,7 +169,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
         {
             EdgeDetection = edgeDetection;
             TensileTrackerOptions = tensileTrackerOptions;
-            Type = ProbeTypeDto.TransLineProbe;
+            Type = ProbeTypeDto.TransLine;
 
             // Null entries stand for width lines not set.
             WidthLines = new List<Line3D?>();
@@ -248,7 +248,7 @@ namespace Privenex.Application.Requests.Methods.Dtos
             : base(id, computedValueTypes, computationOptions, probeDetectionOptions)
         {
             EdgeDetection = edgeDetection;
-            Type = ProbeTypeDto.TorsionLineProbe;
+            Type = ProbeTypeDto.TorsionLine;
         }
 
         public decimal CircularSampleDiameter { get; set; }

@@ -22,7 +22,7 @@ public class ReferenceRosetteProbeDto : ReferenceProbeDto
 		CircleDetectionOptionsDto circleDetectionOptions)
 		: base(id, computedValueTypes, computationOptions)
 	{
-		Type = ProbeTypeDto.RosetteProbe;
+		Type = ProbeTypeDto.Rosette;
 		// CircleDetectionOptions is get-only, so the value passed here can never be replaced
 		// afterwards.
 		CircleDetectionOptions = circleDetectionOptions;

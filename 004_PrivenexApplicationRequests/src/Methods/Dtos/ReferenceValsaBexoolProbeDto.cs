@@ -14,7 +14,7 @@ public class ReferenceValsaBexoolProbeDto : ReferenceProbeDto
 		PointComputationOptionsDto computationOptions)
 		: base(id, computedValueTypes, computationOptions)
 	{
-		Type = ProbeTypeDto.ValsaBexoolProbe;
+		Type = ProbeTypeDto.ValsaBexool;
 		ControlPoints = new List<Point3D>();
 	}
 

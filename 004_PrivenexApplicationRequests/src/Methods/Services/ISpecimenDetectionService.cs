@@ -2,7 +2,6 @@ using Privenex.Application.Requests.Methods.Dtos;
 using GalriNor.Types;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry.Lines;
-using GalriNor.Types.Probes;
 
 namespace Privenex.Application.Requests.Methods.Services;
 

@@ -1,5 +1,4 @@
 using Privenex.Application.Requests.Common.Requests;
-using Privenex.Application.Requests.ExperimentalSetup.Dtos;
 using MediatR;
 using Utility.QueueableRequest;
 

@@ -2,7 +2,6 @@ using Privenex.Domain.Common;
 using GalriNor.Types.Geometry;
 using System;
 using System.Linq;
-using static Privenex.Domain.Methods.ValueConverters.PointValueConverter;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Methods.ValueConverters;
 using Utils.Logger;

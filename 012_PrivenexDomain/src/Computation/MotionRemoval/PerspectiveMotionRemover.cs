@@ -21,7 +21,7 @@ namespace Privenex.Domain.Computation.MotionRemoval
 		public double? Z => _provider.Info?.DeltaZ;
 
 		public PerspectiveMotionRemoverProvider(Point2D refPt, double multiplier, 
-			EvaluationMethod method,
+			PerspectiveEvaluator.EvaluationMethod method,
 			JoinedMonoMapper joinedMapper, IReadOnlyList<MonoCalibration> calibrations)
 		{
 			var perspectiveOptions = new PerspectiveCorrectionOptions

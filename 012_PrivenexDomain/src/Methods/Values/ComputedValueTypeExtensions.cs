@@ -172,4 +172,12 @@ public static class ComputedValueTypeExtensions
             or ComputedValueType.AverageStrainPercent2X or ComputedValueType.AverageTrueStrainPercent2X
             or ComputedValueType.ShearStrainPercent;
     }
+
+    /// <summary>
+    /// True for types marked obsolete, which are no longer offered or computed.
+    /// </summary>
+    public static bool IsObsolete(this ComputedValueType type)
+    {
+        return typeof(ComputedValueType).GetField(type.ToString())?.IsDefined(typeof(ObsoleteAttribute), false) == true;
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using GalriNor.Types.Geometry.MonoPts;
 using GalriNor.Types.Geometry.Transforms;
 using Utils.Common;
 

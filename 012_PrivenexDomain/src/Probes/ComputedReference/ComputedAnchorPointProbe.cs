@@ -4,7 +4,6 @@ using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Vibrography;
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Mono2D;
-using GalriNor.Types.Scales;
 
 namespace Privenex.Domain.Probes.ComputedReference;
 

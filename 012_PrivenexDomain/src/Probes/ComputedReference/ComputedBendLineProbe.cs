@@ -1,7 +1,6 @@
 using Privenex.Domain.Methods;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Methods.ValueConverters;
-using Privenex.Domain.Probes.Editors;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Probes.Reference.Common;
 using Privenex.Domain.Probes.Services;

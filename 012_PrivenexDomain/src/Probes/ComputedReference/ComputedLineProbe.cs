@@ -9,6 +9,7 @@ using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Grid;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.ComputedReference;
 

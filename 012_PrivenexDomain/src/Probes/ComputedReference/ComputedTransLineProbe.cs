@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privenex.Domain.Calibrations.Reference;
 using Privenex.Domain.Methods.Values;
 using WpfCanvas.ProbeServices;
 using Privenex.Domain.Probes.Reference;

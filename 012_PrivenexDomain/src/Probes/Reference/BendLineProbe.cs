@@ -14,6 +14,7 @@ using System.Runtime.Serialization;
 using Utils.Common.Extensions;
 using Utils.Logger;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 namespace Privenex.Domain.Probes.Reference
 {
     /// <summary>

@@ -15,6 +15,7 @@ using GalriNor.Types.Geometry.Transforms;
 using Sentinel.Licensing;
 using Utils.Logger;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.Reference
 {

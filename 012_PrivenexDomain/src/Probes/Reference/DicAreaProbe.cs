@@ -5,11 +5,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.Serialization;
 using Privenex.Domain.Calibrations;
-using Privenex.Domain.Deformations;
-using Privenex.Domain.Images;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Methods.ValueConverters;
-using Privenex.Domain.Probes.Values;
 using Privenex.Domain.Settings;
 using GalriNor.Common.Deformations;
 using GalriNor.Common.LinearAlgebra.RobustRegression;
@@ -438,8 +435,8 @@ namespace Privenex.Domain.Probes.Reference
             // user has since chosen.
             if ( _freeEditLegacy.HasValue )
             {
-                MainShape = _freeEditLegacy.Value ? DicAreaPolygonShape.CustomCurve : DicAreaPolygonShape.Rectangle;
-                HoleShape = _freeEditLegacy.Value ? DicAreaPolygonShape.CustomCurve : DicAreaPolygonShape.Rectangle;
+                MainShape = _freeEditLegacy.Value ? DicAreaPolygonShape.Free : DicAreaPolygonShape.Rectangle;
+                HoleShape = _freeEditLegacy.Value ? DicAreaPolygonShape.Free : DicAreaPolygonShape.Rectangle;
                 _freeEditLegacy = null;
             }
 

@@ -12,10 +12,10 @@ using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Probes.Reference.Common;
 using Sentinel.Licensing;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Probes.Reference.StabilizationModel;
 using WpfCanvas.ProbeServices;
 using Privenex.Domain.Methods;
 using Utils.Logger;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.Reference
 {

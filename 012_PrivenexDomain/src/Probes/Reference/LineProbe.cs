@@ -4,14 +4,10 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Methods.Tracking.Dependencies;
 using Privenex.Domain.Methods.Values;
-using Privenex.Domain.Methods.Warnings;
 using Privenex.Domain.Probes.Reference.Common;
 using GalriNor.Calibration.Common;
-using GalriNor.Calibration.Surfaces;
 using GalriNor.Tracking.Options;
-using GalriNor.Tracking.Options.Markers.Values;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
@@ -20,6 +16,7 @@ using MoreLinq;
 using Sentinel.Licensing;
 using Utils.Logger;
 using ValueConverters = Privenex.Domain.Methods.ValueConverters;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.Reference
 {

@@ -1,7 +1,7 @@
 using Privenex.Domain.Calibrations;
+using Privenex.Domain.Methods.Values;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Images;
 using Sentinel.Licensing;
 using System;
 using System.Collections.Generic;

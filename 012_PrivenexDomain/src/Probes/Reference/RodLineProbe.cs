@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Utils.Logger;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.Reference
 {

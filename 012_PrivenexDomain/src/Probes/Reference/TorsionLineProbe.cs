@@ -1,3 +1,4 @@
+using Privenex.Domain.Settings;
 namespace Privenex.Domain.Probes.Reference
 {
     using System;

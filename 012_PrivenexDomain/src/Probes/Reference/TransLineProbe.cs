@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Privenex.Common;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Methods.ValueConverters;
@@ -14,6 +13,7 @@ using GalriNor.Types.Geometry.Transforms;
 using Sentinel.Licensing;
 using Utils.Logger;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Probes.Reference
 {

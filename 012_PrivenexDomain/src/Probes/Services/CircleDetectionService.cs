@@ -169,7 +169,7 @@ namespace Privenex.Domain.Probes.Services
             // shapes nema CameraIndex i koordinate su u odnosu na source
             Point2D offsetPx = sizeLookupRect.TopLeft.ToPoint2D();
             return shapes
-                .Select(c => (new CameraPointPx(camPt.CameraIndex, c.CenterPx + offsetPx, WorldMappingResult.NotInitialized), c.RadiusPx))
+                .Select(c => (new CameraPointPx(camPt.CameraIndex, c.CenterPx + offsetPx, WorldMappingResult.NotFound), c.RadiusPx))
                 .OrderBy(pair => pair.Item1.PointPx.DistanceTo(camPt.PointPx))
                 .ToArray();
         }

@@ -75,10 +75,10 @@ namespace Privenex.Domain.Probes.Services
                 // The detected point is pushed outward from the midpoint by WidthCorrectionFactor.
                 // A factor of 1 keeps the detected point unchanged.
                 var finalStart = adjustedStart != null 
-                    ? new CameraPointPx(camIdx, AdjustPointPosition(options.WidthCorrectionFactor, adjustedStart.Value, dirPt), WorldMappingResult.Success)  
+                    ? new CameraPointPx(camIdx, AdjustPointPosition(options.WidthCorrectionFactor, adjustedStart.Value, dirPt), WorldMappingResult.Found)  
                     : original.startPointPx;
                 var finalEnd = adjustedEnd != null 
-                    ? new CameraPointPx(camIdx, AdjustPointPosition(options.WidthCorrectionFactor, adjustedEnd.Value, dirPt), WorldMappingResult.Success)  
+                    ? new CameraPointPx(camIdx, AdjustPointPosition(options.WidthCorrectionFactor, adjustedEnd.Value, dirPt), WorldMappingResult.Found)  
                     : original.endPointPx;
                 
                 linesPx[i] =  (finalStart, finalEnd);
@@ -175,8 +175,8 @@ namespace Privenex.Domain.Probes.Services
             pt0 = AdjustPointPosition(DetectionOverlapFactor, pt0, middlePt);
             pt1 = AdjustPointPosition(DetectionOverlapFactor, pt1, middlePt);
             
-            var adjCamPt0 = new CameraPointPx(linePx.startPointPx.Value.CameraIndex, pt0, WorldMappingResult.Success);  
-            var adjCamPt1 = new CameraPointPx(linePx.endPointPx.Value.CameraIndex, pt1, WorldMappingResult.Success);
+            var adjCamPt0 = new CameraPointPx(linePx.startPointPx.Value.CameraIndex, pt0, WorldMappingResult.Found);  
+            var adjCamPt1 = new CameraPointPx(linePx.endPointPx.Value.CameraIndex, pt1, WorldMappingResult.Found);
                 
             return (adjCamPt0, adjCamPt1);
         }
@@ -189,7 +189,7 @@ namespace Privenex.Domain.Probes.Services
             var intersPt0 = targetLine.GetIntersection(perpendicularLine);
             return intersPt0 is null 
                 ? camPt0 
-                : new CameraPointPx(camPt0.CameraIndex, intersPt0.Value, WorldMappingResult.Success);
+                : new CameraPointPx(camPt0.CameraIndex, intersPt0.Value, WorldMappingResult.Found);
         }
 
         /// <summary>
@@ -396,8 +396,8 @@ namespace Privenex.Domain.Probes.Services
                 var linePx = detectedLinesPx[i];
                 if (linePx.startPointPx.HasValue && linePx.endPointPx.HasValue)
                 {
-                    var pt1 = mapper.SingleImageToWorld(linePx.startPointPx.Value)?.worldPoint;
-                    var pt2 = mapper.SingleImageToWorld(linePx.endPointPx.Value)?.worldPoint;
+                    var pt1 = mapper.SingleImageToWorld(linePx.startPointPx.Value)?.wPt;
+                    var pt2 = mapper.SingleImageToWorld(linePx.endPointPx.Value)?.wPt;
                     if (pt1.HasValue && pt2.HasValue)
                     {
                         adjustedWorldLines[i] = new Line3D(pt1.Value, pt2.Value);

@@ -38,7 +38,7 @@ namespace Privenex.Domain.Probes.Services
          if ( firstImageAoIs == null ) throw new ArgumentNullException( nameof(firstImageAoIs) );
          // Providers and areas are paired by index, so the counts must match.
          if ( estimateProviders.Count != firstImageAoIs.Count ) throw new ArgumentException( "The input collection has an unexpected length.", nameof(firstImageAoIs) );
-         ICoverageGenerator coverageGenerator = CoverageGeneratorFactory.Create( CoverageGeneratorType.BruteForce );
+         ICoverageGenerator coverageGenerator = CoverageGeneratorFactory.Create( CoverageGeneratorType.Circles );
          // The margin is three template sides, for example 31 px gives 93.
          double             margin            = templateSide * TemplateMultiplier;
          var results = new List<IStereoEstimate>[ estimateProviders.Count ];

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 
 namespace Privenex.Domain.Probes.Services;
 

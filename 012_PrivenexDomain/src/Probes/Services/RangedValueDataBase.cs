@@ -5,7 +5,6 @@ using Privenex.Domain.Computation;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Probes.Reference;
 using GalriNor.Types.Calibration;
-using GalriNor.Types.Cameras;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Utilities;
 

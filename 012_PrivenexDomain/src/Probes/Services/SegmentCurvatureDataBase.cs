@@ -3,6 +3,7 @@ using System;
 using Privenex.Domain.Methods.Values;
 using GalriNor.Common.CurveFitting;
 using GalriNor.Types;
+using GalriNor.Types.Geometry.Transforms;
 
 namespace Privenex.Domain.Probes.Services;
 

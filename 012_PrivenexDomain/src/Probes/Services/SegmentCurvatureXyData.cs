@@ -1,5 +1,6 @@
 using Privenex.Domain.Methods.Values;
 using GalriNor.Types;
+using GalriNor.Types.Geometry.Transforms;
 
 namespace Privenex.Domain.Probes.Services;
 

@@ -6,6 +6,7 @@ using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 
 using JetBrains.Annotations;
+using Privenex.Domain.Methods.Values;
 
 namespace Privenex.Domain.Probes.Services
 {

@@ -6,7 +6,6 @@ using Privenex.Domain.Common;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
-using GalriNor.Types.Geometry.Spreadsheets;
 using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
 using MoreLinq;
@@ -94,8 +93,8 @@ namespace Privenex.Domain.Probes.Services
 		/// </summary>
 		internal static Line3D? MoveLineToSpecimenCenterInWorld(IDisplayCoordinatesMapper mapper, Rectangle2D specimenRect,  Line3D worldLine, int cameraIndex)
 		{
-			var centerPointPx = new CameraPointPx(cameraIndex, specimenRect.GetCenterPoint(), WorldMappingResult.Valid);
-			var centerInWorld = mapper.SingleImageToWorld(centerPointPx)?.worldPoint;
+			var centerPointPx = new CameraPointPx(cameraIndex, specimenRect.GetCenterPoint(), WorldMappingResult.Found);
+			var centerInWorld = mapper.SingleImageToWorld(centerPointPx)?.wPt;
 			if (centerInWorld == null)
 			{
 				return null;

@@ -4,6 +4,7 @@ using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Probes.Reference.Common;
 using GalriNor.Tracking.TensileTracker;
 using GalriNor.Types.Geometry;
+using TensileTrackerOptions = Privenex.Domain.Probes.Reference.Common.TensileTrackerOptions;
 
 namespace Privenex.Domain.Probes.Services
 {

@@ -71,7 +71,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices.DynaBridge
         string IXSightMessage.ToSerializedString()
         {
             return $"{DynaBridgeGetAcceleration.MessageName} {this.CameraAddress}|"
-                   + this.X.NumberToString() + "|" + this.Y.NumberToString() + "|" + this.Z.NumberToString();
+                   + SimpleNumberFormatter.NumberToString(this.X, true) + "|" + SimpleNumberFormatter.NumberToString(this.Y, true) + "|" + SimpleNumberFormatter.NumberToString(this.Z, true);
         }
     }
 }

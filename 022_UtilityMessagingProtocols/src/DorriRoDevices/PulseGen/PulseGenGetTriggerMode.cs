@@ -1,3 +1,4 @@
+using Utility.Messaging.Protocols.PulseGen;
 using JetBrains.Annotations;
 using MediatR;
 

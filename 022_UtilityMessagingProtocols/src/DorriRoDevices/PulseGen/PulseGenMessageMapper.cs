@@ -1,3 +1,4 @@
+using Utility.Messaging.Protocols.PulseGen;
 namespace Utility.Messaging.Protocols.DorriRoDevices.PulseGen
 {
     using System;
@@ -25,7 +26,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices.PulseGen
         /// </summary>
         internal static IMessageTypeResolver CreateMessageResolver()
         {
-            MessageTypeResolver typeMapper = new MessageTypeResolver(caseSensitive: false);
+            MessageTypeResolver typeMapper = new MessageTypeResolver(false);
             typeMapper.AddMessageType(typeof(PulseGenGetDeviceInfo), PulseGenGetDeviceInfo.MessageName);
             typeMapper.AddMessageType(typeof(PulseGenDeviceInfoMessage), "deviceInfoMessage");
             typeMapper.AddMessageType(typeof(PulseGenGetVersion), PulseGenGetVersion.MessageName);

@@ -1,3 +1,4 @@
+using Utility.Messaging.Protocols.PulseGen;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 

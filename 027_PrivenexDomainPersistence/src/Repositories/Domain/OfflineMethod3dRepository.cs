@@ -13,6 +13,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
     internal class OfflineMethod3dRepository : OfflineMethodRepository, IOfflineMethod3dRepository
     {
         private const string LegacyMethodFileExtension = "method3D";
+        private const string LocalCalibrationFileName = "Local.calib3D";
         private readonly string _computedDataFolder3dSuffix;
 
         public OfflineMethod3dRepository(IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache,
@@ -50,6 +51,14 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
             var name = Path.GetFileName(folderPath);
             return name.Substring(0, name.Length - suffix.Length);
         }
+
+        /// <summary>
+        /// A method's local calibration is the Local.calib3D file in its data folder, the one that
+        /// LegacyRecordsMigrationService prefers to the calibration repository's file.
+        /// </summary>
+        public bool HasLocalCalibration(string methodName) => File.Exists(GetLocalCalibrationFilePath(methodName));
+
+        public string GetLocalCalibrationFilePath(string methodName) => Path.Combine(GetMethodDataFolder(methodName), LocalCalibrationFileName);
 
         public IRecord3dRepository CreateRecord3dRepository(string methodName)
         {

@@ -9,8 +9,6 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Cameras.Queries;
-using Privenex.Branding.Config;
-using Privenex.Branding.Config.LicenseCalc;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Config;
 using Privenex.Infrastructure.Constants;

@@ -1,0 +1,18 @@
+using System;
+
+namespace Privenex.Branding.StructureMap.Attributes
+{
+    /// <summary>
+    /// Marks a view whose look follows the brand, naming the view model it shows.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class PrivenexBrandingViewAttribute : Attribute
+    {
+        public PrivenexBrandingViewAttribute(Type viewModelType)
+        {
+            ViewModelType = viewModelType ?? throw new ArgumentNullException(nameof(viewModelType));
+        }
+
+        public Type ViewModelType { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Privenex.Infrastructure
+{
+    public static class RegionNames
+    {
+        public const string MainContent = "MainContent";
+    }
+}

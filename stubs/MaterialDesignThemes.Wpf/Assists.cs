@@ -1,0 +1,37 @@
+// Stand-in for MaterialDesignThemes.Wpf, which no registry here serves: the attached settings and template markers the views set.
+using System.Windows;
+
+namespace MaterialDesignThemes.Wpf
+{
+    public static class ButtonProgressAssist
+    {
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.RegisterAttached(
+            "Value", typeof(double), typeof(ButtonProgressAssist), new PropertyMetadata(0d));
+
+        public static readonly DependencyProperty IsIndicatorVisibleProperty = DependencyProperty.RegisterAttached(
+            "IsIndicatorVisible", typeof(bool), typeof(ButtonProgressAssist), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty IsIndeterminateProperty = DependencyProperty.RegisterAttached(
+            "IsIndeterminate", typeof(bool), typeof(ButtonProgressAssist), new PropertyMetadata(false));
+
+        public static double GetValue(DependencyObject element) => (double)element.GetValue(ValueProperty);
+
+        public static void SetValue(DependencyObject element, double value) => element.SetValue(ValueProperty, value);
+
+        public static bool GetIsIndicatorVisible(DependencyObject element) => (bool)element.GetValue(IsIndicatorVisibleProperty);
+
+        public static void SetIsIndicatorVisible(DependencyObject element, bool value) => element.SetValue(IsIndicatorVisibleProperty, value);
+
+        public static bool GetIsIndeterminate(DependencyObject element) => (bool)element.GetValue(IsIndeterminateProperty);
+
+        public static void SetIsIndeterminate(DependencyObject element, bool value) => element.SetValue(IsIndeterminateProperty, value);
+    }
+
+    public static class TreeViewAssist
+    {
+        /// <summary>
+        /// An empty template: the tree item shows nothing besides its header.
+        /// </summary>
+        public static DataTemplate SuppressAdditionalTemplate { get; } = new DataTemplate();
+    }
+}

@@ -1,0 +1,91 @@
+// Stand-in for Prism.Wpf (navigation journal), which no registry here serves: back and forward stacks of the pages a region showed.
+using System.Collections.Generic;
+
+namespace Prism.Regions
+{
+    public interface IRegionNavigationJournal
+    {
+        bool CanGoBack { get; }
+
+        bool CanGoForward { get; }
+
+        IRegionNavigationService NavigationTarget { get; set; }
+
+        void GoBack();
+
+        void GoForward();
+
+        void RecordNavigation(NavigationContext context);
+
+        void Clear();
+    }
+
+    public class RegionNavigationJournal : IRegionNavigationJournal
+    {
+        private readonly Stack<NavigationContext> _backStack = new Stack<NavigationContext>();
+        private readonly Stack<NavigationContext> _forwardStack = new Stack<NavigationContext>();
+        private NavigationContext _current;
+        private bool _isNavigatingInternal;
+
+        public bool CanGoBack => _backStack.Count > 0;
+
+        public bool CanGoForward => _forwardStack.Count > 0;
+
+        public IRegionNavigationService NavigationTarget { get; set; }
+
+        public void GoBack()
+        {
+            if (!CanGoBack)
+                return;
+
+            var target = _backStack.Peek();
+            NavigateInternal(target, () =>
+            {
+                if (_current != null) _forwardStack.Push(_current);
+                _current = _backStack.Pop();
+            });
+        }
+
+        public void GoForward()
+        {
+            if (!CanGoForward)
+                return;
+
+            var target = _forwardStack.Peek();
+            NavigateInternal(target, () =>
+            {
+                if (_current != null) _backStack.Push(_current);
+                _current = _forwardStack.Pop();
+            });
+        }
+
+        public void RecordNavigation(NavigationContext context)
+        {
+            if (_isNavigatingInternal)
+                return;
+
+            if (_current != null)
+                _backStack.Push(_current);
+            _forwardStack.Clear();
+            _current = context;
+        }
+
+        public void Clear()
+        {
+            _current = null;
+            _backStack.Clear();
+            _forwardStack.Clear();
+        }
+
+        private void NavigateInternal(NavigationContext target, System.Action onSuccess)
+        {
+            _isNavigatingInternal = true;
+            NavigationTarget.RequestNavigate(target.Uri, result =>
+            {
+                _isNavigatingInternal = false;
+                if (result.Result == true)
+                    onSuccess();
+            }, target.Parameters);
+        }
+    }
+}
