@@ -28,7 +28,7 @@ namespace WpfCanvas
         public string Message { get; }
     }
 
-    public class CanvasControl : Control
+    public class CanvasControl : Control, ICoordinateConverter
     {
         private ISelectableElement _selectedElement;
         private double _zoom = 1;
@@ -222,7 +222,7 @@ namespace WpfCanvas
         }
 
         /// <summary>The image under a control point, with the pixel it falls on.</summary>
-        private CameraPointPx? ToImagePoint(Point position)
+        public CameraPointPx? ToImagePoint(Point position)
         {
             var inverse = GetViewTransform().Value;
             if (!inverse.HasInverse) return null;

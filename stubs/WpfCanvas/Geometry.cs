@@ -158,7 +158,7 @@ namespace WpfCanvas.Common.DataTypes.Geometry
             }
         }
 
-        internal static double Distance(CameraPointPx p, CameraPointPx q)
+        public static double Distance(CameraPointPx p, CameraPointPx q)
         {
             var dx = p.PointPx.X - q.PointPx.X;
             var dy = p.PointPx.Y - q.PointPx.Y;

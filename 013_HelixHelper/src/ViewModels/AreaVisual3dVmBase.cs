@@ -368,7 +368,7 @@ namespace HelixHelper.ViewModels
         /// <summary>
         /// Updates image textures that are picked from the <paramref name="textureMaterialCache"/>.
         /// </summary>
-        public void UpdateTextures(TextureMaterialCache textureMaterialCache, int? cameraPairIndex)
+        public void UpdateTextures(TextureMaterialCache textureMaterialCache, int? cameraPairIndex = null)
         {
             if (textureMaterialCache == null) throw new ArgumentNullException(nameof(textureMaterialCache));
 

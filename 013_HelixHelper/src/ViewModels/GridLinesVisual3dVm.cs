@@ -183,6 +183,24 @@ namespace HelixHelper.ViewModels
 			UpdateLabels();
 		}
 
+		/// <summary>
+		/// Shows the plane when it faces the camera, that is when it lies on the far side of the
+		/// box, and keeps the projection that places the labels. Each plane-visibility flag says
+		/// that the camera looks towards the minimum of that axis (X back, Y right, Z down), so the
+		/// labels go to the nearer edge.
+		/// </summary>
+		public void SetCameraDirection(Vector3D cameraDirection, Matrix3D mvpMatrix)
+		{
+			_cameraDirection = cameraDirection;
+			_mvpMatrix = mvpMatrix;
+			_backPlaneVisible = cameraDirection.X < 0;
+			_rightPlaneVisible = cameraDirection.Y < 0;
+			_downPlaneVisible = cameraDirection.Z < 0;
+			IsVisible = Vector3D.DotProduct(cameraDirection, Normal) < 0;
+			AreOriginLinesAndLabelsVisible = IsVisible;
+			UpdateLabels();
+		}
+
 		void UpdateGridLines(Rect3D boundingBox, double majorDistance)
 		{
 			// A zero or negative spacing would make the label loop never advance.
