@@ -17,7 +17,7 @@ namespace MaterialDesignThemes.Wpf
         LightbulbOn, LightbulbOutline, Matrix, MatrixSingleSourceMultipleDestination, PencilRuler, Photo, Pulse, Refresh,
         RulerSquare, SelectGroup, SettingsSlider, SignalCellular1, SignalCellular2, SignalCellular3, SignalCellularOutline,
         SortIncreasingOrder, TargetCross, ToggleSwitchVariant, TrashCanOutline, Warning, WarningOutline, WindowMaximize,
-        Wizard, WizardHat
+        Wizard, WizardHat, Home, Key, Login, Logout, Record
     }
 
     public class PackIcon : Control

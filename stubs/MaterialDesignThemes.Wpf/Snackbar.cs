@@ -34,6 +34,19 @@ namespace MaterialDesignThemes.Wpf
             MessageQueued?.Invoke();
         }
 
+        /// <summary>
+        /// The long form (SyncApp): neverConsiderToBeDuplicate queues the message even when an equal one waits; each
+        /// message shows until dismissed here, so promote and durationOverride change nothing.
+        /// </summary>
+        public void Enqueue(object content, object actionContent, Action<object> actionHandler, object actionArgument,
+            bool promote, bool neverConsiderToBeDuplicate, TimeSpan? durationOverride = null)
+        {
+            bool discardDuplicates = DiscardDuplicates;
+            DiscardDuplicates &= !neverConsiderToBeDuplicate;
+            try { Enqueue(content, actionContent, actionHandler == null ? null : () => actionHandler(actionArgument)); }
+            finally { DiscardDuplicates = discardDuplicates; }
+        }
+
         internal Message TryDequeue()
         {
             lock (_pending)

@@ -12,7 +12,6 @@ using SyncApp.Domain.Devices;
 using SyncApp.Domain.Extensions;
 using SyncApp.Domain.Services;
 using SyncApp.Domain.Services.Connections;
-using SyncApp.Messaging.Events;
 using SyncApp.Resources;
 using SyncApp.Services;
 using SyncApp.Views.Synchron;
@@ -35,7 +34,7 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
     private ISynchronControlPanelView? _synchronControlPanelView;
     private float _detectedFrequency;
     /// <summary>
-    /// Set when a frequency overflow switched the mode to StrobeByFrequency, so the next in-range
+    /// Set when a frequency overflow switched the mode to Frequency, so the next in-range
     /// frequency can switch back to _functionModeBeforeOverflow.
     /// </summary>
     private bool _shouldRestoreFunctionModeAfterOverflow;
@@ -103,9 +102,9 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             // Strobe modes set their own trigger rate instead of deriving it from the input
             // signal, so they never count as over-triggered.
             if (!IsRunning 
-                || SelectedFunctionMode is SynchronFunctionMode.StrobeByPeriods 
-                    or SynchronFunctionMode.StrobeByFrequency 
-                    or SynchronFunctionMode.StrobeByTime) return false;
+                || SelectedFunctionMode is SynchronFunctionMode.Strobe 
+                    or SynchronFunctionMode.Frequency 
+                    or SynchronFunctionMode.Time) return false;
                 
             // Triggers per second are the detected frequency divided by n. For example 120 Hz with
             // n = 2 gives 60, which exceeds a 50 fps camera. With n = 0 the division gives
@@ -151,15 +150,15 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
     {
         get => SelectedFunctionMode switch
         {
-            SynchronFunctionMode.PositiveNthPeak => _configuration.PeakNth,
-            SynchronFunctionMode.NegativeNthValley => _configuration.ValleyNth,
-            SynchronFunctionMode.NthPeakAndNthValley => _configuration.PeakValleyNth,
-            SynchronFunctionMode.StrobeByPeriods => _configuration.StrobePointsPerPeriod,
-            SynchronFunctionMode.StrobeByFrequency => _configuration.FrequencyHz,
-            SynchronFunctionMode.StrobeByTime => _configuration.TimeS,
-            SynchronFunctionMode.ZeroCrossingRisingEdge => _configuration.ZeroCrossingRisingNth,
-            SynchronFunctionMode.ZeroCrossingFallingEdge => _configuration.ZeroCrossingFallingNth,
-            SynchronFunctionMode.ZeroCrossingBothEdges => _configuration.ZeroCrossingBothNth,
+            SynchronFunctionMode.Peak => _configuration.PeakNth,
+            SynchronFunctionMode.Valley => _configuration.ValleyNth,
+            SynchronFunctionMode.PeakValley => _configuration.PeakValleyNth,
+            SynchronFunctionMode.Strobe => _configuration.StrobePointsPerPeriod,
+            SynchronFunctionMode.Frequency => _configuration.FrequencyHz,
+            SynchronFunctionMode.Time => _configuration.TimeS,
+            SynchronFunctionMode.ZeroCrossingRising => _configuration.ZeroCrossingRisingNth,
+            SynchronFunctionMode.ZeroCrossingFalling => _configuration.ZeroCrossingFallingNth,
+            SynchronFunctionMode.ZeroCrossingBoth => _configuration.ZeroCrossingBothNth,
             _ => throw new InvalidEnumArgumentException(nameof(SelectedFunctionMode), (int)SelectedFunctionMode, typeof(SynchronFunctionMode))
         };
         set
@@ -168,32 +167,32 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             
             switch (SelectedFunctionMode)
             {
-                case SynchronFunctionMode.PositiveNthPeak:
+                case SynchronFunctionMode.Peak:
                     // Integer modes truncate the editor value toward zero, so 2.9 is stored as 2.
                     _configuration.PeakNth = (int)value;
                     break;
-                case SynchronFunctionMode.NegativeNthValley:
+                case SynchronFunctionMode.Valley:
                     _configuration.ValleyNth = (int)value;
                     break;
-                case SynchronFunctionMode.NthPeakAndNthValley:
+                case SynchronFunctionMode.PeakValley:
                     _configuration.PeakValleyNth = (int)value;
                     break;
-                case SynchronFunctionMode.StrobeByPeriods:
+                case SynchronFunctionMode.Strobe:
                     _configuration.StrobePointsPerPeriod = (int)value;
                     break;
-                case SynchronFunctionMode.StrobeByFrequency:
+                case SynchronFunctionMode.Frequency:
                     _configuration.FrequencyHz = value; 
                     break;
-                case SynchronFunctionMode.StrobeByTime:
+                case SynchronFunctionMode.Time:
                     _configuration.TimeS = value; 
                     break;
-                case SynchronFunctionMode.ZeroCrossingRisingEdge:
+                case SynchronFunctionMode.ZeroCrossingRising:
                     _configuration.ZeroCrossingRisingNth = (int)value;
                     break;
-                case SynchronFunctionMode.ZeroCrossingFallingEdge:
+                case SynchronFunctionMode.ZeroCrossingFalling:
                     _configuration.ZeroCrossingFallingNth = (int)value;
                     break;
-                case SynchronFunctionMode.ZeroCrossingBothEdges:
+                case SynchronFunctionMode.ZeroCrossingBoth:
                     _configuration.ZeroCrossingBothNth = (int)value;
                     break;
                 default:
@@ -216,8 +215,8 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
     /// Disabled for the modes the overflow fallback does not depend on the input frequency for.
     /// </summary>
     public bool IsEnableKeepTriggeringOnFrequencyOverflowCheckBox =>
-        SelectedFunctionMode != SynchronFunctionMode.StrobeByFrequency &&
-        SelectedFunctionMode != SynchronFunctionMode.StrobeByTime;
+        SelectedFunctionMode != SynchronFunctionMode.Frequency &&
+        SelectedFunctionMode != SynchronFunctionMode.Time;
 
     public bool KeepTriggeringOnFrequencyOverflow
     {
@@ -272,18 +271,18 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             logger,
             dialogService,
             OnClickStartTriggering,
-            activityMessage: $"Starting triggering on {_device.Name} [{_device.PortName}]",
-            failureMessage: $"Failed to start triggering on {_device.Name} [{_device.PortName}]",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            progressMessage: $"Starting triggering on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to start triggering on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
 
         OnClickStopTriggeringCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
             OnClickStopTriggering,
-            activityMessage: $"Stopping triggering on {_device.Name} [{_device.PortName}]",
-            failureMessage: $"Failed to stop triggering on {_device.Name} [{_device.PortName}]",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            progressMessage: $"Stopping triggering on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to stop triggering on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
 
         // Shares the stop logic with the stop button but reports the out-of-range cause to the
@@ -292,43 +291,43 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             logger,
             dialogService,
             OnClickStopTriggering,
-            activityMessage:
+            progressMessage:
             $"Stopping triggering on {_device.Name} [{_device.PortName}] " +
             $"due to input signal frequency exceeded the supported range",
-            caption: Strings.Warning,
-            customSuccessMessage:
+            successTitle: Strings.Warning,
+            successMessage:
             $"{_device.Name} [{_device.PortName}] triggering stopped " + 
             $"because the input signal frequency exceeded the supported range (5–200 Hz)",
-            failureMessage: $"Failed to stop triggering on {_device.Name} [{_device.PortName}] "
+            errorMessage: $"Failed to stop triggering on {_device.Name} [{_device.PortName}] "
                             + $"after input signal frequency exceeded the supported range",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
         
         SetVoltageRangeCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
             () => _device.ExecuteCommandAsync(new SetVoltageRange(SelectedVoltageRange)),
-            activityMessage: $"Setting voltage range on {_device.Name} [{_device.PortName}]",
-            failureMessage: $"Failed to set voltage range on {_device.Name} [{_device.PortName}]",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            progressMessage: $"Setting voltage range on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to set voltage range on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
 
         SetCameraFrameRateCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
             () => _device.ExecuteCommandAsync(new SetCameraFrameRate(CameraFps)),
-            activityMessage: $"Setting camera frame rate on {_device.Name} [{_device.PortName}]",
-            failureMessage: $"Failed to set camera frame rate on {_device.Name} [{_device.PortName}]",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            progressMessage: $"Setting camera frame rate on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to set camera frame rate on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
 
         SetFunctionModeCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
             () => _device.ExecuteCommandAsync(GetFunctionModeCommand()),
-            activityMessage: $"Setting function mode on {_device.Name} [{_device.PortName}]",
-            failureMessage: $"Failed to set function mode on {_device.Name} [{_device.PortName}]",
-            onFailureCommunicationError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
+            progressMessage: $"Setting function mode on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to set function mode on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device)
         );
     }
 
@@ -379,23 +378,23 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
     {
         return SelectedFunctionMode switch
         {
-            SynchronFunctionMode.PositiveNthPeak =>
+            SynchronFunctionMode.Peak =>
                 new SetPositivePeakMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.NegativeNthValley =>
+            SynchronFunctionMode.Valley =>
                 new SetNegativePeakMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.NthPeakAndNthValley =>
+            SynchronFunctionMode.PeakValley =>
                 new SetDoublePeakMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.StrobeByPeriods =>
+            SynchronFunctionMode.Strobe =>
                 new SetStrobeMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.StrobeByFrequency =>
+            SynchronFunctionMode.Frequency =>
                 new SetFrequencyMode(SelectedFunctionModeValue),
-            SynchronFunctionMode.StrobeByTime =>
+            SynchronFunctionMode.Time =>
                 new SetTimeMode(SelectedFunctionModeValue),
-            SynchronFunctionMode.ZeroCrossingRisingEdge =>
+            SynchronFunctionMode.ZeroCrossingRising =>
                 new SetZeroCrossingRisingMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.ZeroCrossingFallingEdge =>
+            SynchronFunctionMode.ZeroCrossingFalling =>
                 new SetZeroCrossingFallingMode((int)SelectedFunctionModeValue),
-            SynchronFunctionMode.ZeroCrossingBothEdges =>
+            SynchronFunctionMode.ZeroCrossingBoth =>
                 new SetZeroCrossingBothMode((int)SelectedFunctionModeValue),
             _ => throw new ArgumentOutOfRangeException(nameof(SelectedFunctionMode),
                 $"Unsupported mode: {SelectedFunctionMode}")
@@ -441,7 +440,7 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
                 // The strobe frequency is set equal to CameraFps, so the camera gets exactly its
                 // frame rate and is not over-triggered.
                 _configuration.FrequencyHz = CameraFps;
-                SelectedFunctionMode = SynchronFunctionMode.StrobeByFrequency;
+                SelectedFunctionMode = SynchronFunctionMode.Frequency;
                 
                 // Checked only after the mode switch, so the switch has already taken effect if
                 // this throws.
@@ -453,7 +452,7 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
                 
                 string warningMessage =
                     $"{_device.Name} [{_device.PortName}] triggering changed " +
-                    $"to {SynchronFunctionMode.StrobeByFrequency.GetDescription()} mode " +
+                    $"to {SynchronFunctionMode.Frequency.GetDescription()} mode " +
                     $"because the input signal frequency exceeded the supported range (5-200 Hz)";
                 
                 _synchronControlPanelView.EnqueueMessageIgnoreDuplicates(warningMessage);

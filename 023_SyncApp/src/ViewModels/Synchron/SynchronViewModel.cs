@@ -24,11 +24,11 @@ public class SynchronViewModel : IDeviceViewModel
         OnClickVersionCommand = Common.AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
-            function: async () => await device.QueryVersionAsync(),
-            progressTitle: $"Querying firmware version of {device.Name} [{device.PortName}]",
-            progressStatus: Resources.Strings.DeviceVersion,
+            action: async () => await device.QueryVersionAsync(),
+            progressMessage: $"Querying firmware version of {device.Name} [{device.PortName}]",
+            successTitle: Resources.Strings.DeviceVersion,
             errorMessage: $"Failed to retrieve firmware version from {device.Name} [{device.PortName}]",
-            onErrorAction: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
 
         // On failure, both commands hand the device to DeviceErrorHandler, which closes all app
@@ -36,12 +36,12 @@ public class SynchronViewModel : IDeviceViewModel
         OnClickResetCommand = Common.AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService,
-            function: async () => await device.ResetDeviceAsync(),
-            progressTitle: $"Resetting {device.Name} [{device.PortName}]",
-            progressStatus: Resources.Strings.DeviceReset,
+            action: async () => await device.ResetDeviceAsync(),
+            progressMessage: $"Resetting {device.Name} [{device.PortName}]",
+            successTitle: Resources.Strings.DeviceReset,
             successMessage: $"{device.Name} [{device.PortName}] reset successfully",
             errorMessage: $"Failed to reset {device.Name} [{device.PortName}]",
-            onErrorAction: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
     }
 }

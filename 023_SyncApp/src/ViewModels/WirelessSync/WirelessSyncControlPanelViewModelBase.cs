@@ -7,7 +7,6 @@ using Utils.Wpf.Ui;
 using Utils.Wpf.Ui.Dialogs;
 using SyncApp.Common;
 using SyncApp.Domain.Devices;
-using SyncApp.Domain.Exceptions;
 using SyncApp.Domain.Managers;
 using SyncApp.Domain.Services.Connections;
 using SyncApp.Services;
@@ -103,8 +102,8 @@ public abstract class WirelessSyncControlPanelViewModelBase : DeviceControlPanel
 			dialogService,
 			OnClickStopMeasurement,
 			$"Stopping measurement on {_device.Name} [{_device.PortName}]",
-			errorMessageTemplate: $"Failed to stop measurement on {_device.Name} [{_device.PortName}]",
-            tcpErrorHandler: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device));
+			errorMessage: $"Failed to stop measurement on {_device.Name} [{_device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(_device));
     }
 
 	/// <summary>
@@ -148,7 +147,7 @@ public abstract class WirelessSyncControlPanelViewModelBase : DeviceControlPanel
 		_logger.Information("Pulse generation completed on {deviceName:l} [{portName:l}].", _device.Name, _device.PortName);
 	}
 
-	private void OnPulseInfoNotification(object? sender, (int generatedPulseCount, int pulseRemain, int signalStrength) e)
+	private void OnPulseInfoNotification(object? sender, (int TotalDurationMilliseconds, int SingleRunDurationMilliseconds, int RunsCount) e)
 	{
 		if (!IsPrivenexConnected)
 			return;
@@ -156,22 +155,20 @@ public abstract class WirelessSyncControlPanelViewModelBase : DeviceControlPanel
 		var now = DateTime.Now;
 
 		// Updated on every notification, before throttling, so an infinite run is detected at
-		// once; pulseRemain 0 means infinite.
-		IsPulseGenerationInfinite = e.pulseRemain == 0;
+		// once; a total duration of 0 means infinite.
+		IsPulseGenerationInfinite = e.TotalDurationMilliseconds == 0;
 
-		// Count, percent and signal refresh at most twice a second; notifications inside 0.5 s are
+		// Count and percent refresh at most twice a second; notifications inside 0.5 s are
 		// dropped.
 		if ((now - _lastPulseUpdate).TotalSeconds < 0.5)
 			return;
 
-		GeneratedPulseCount = e.generatedPulseCount;
+		GeneratedPulseCount = e.RunsCount;
 
-		// Percent changes only for finite runs; for example 30 generated with 70 remaining gives
-		// 30.
-		if (e.pulseRemain > 0)
-			PulseGenerationProgressPercent = (int) ((double) e.generatedPulseCount / (e.generatedPulseCount + e.pulseRemain) * 100);
-
-		SignalStrength = e.signalStrength;
+		// Percent changes only for finite runs: the runs done times the single run duration over
+		// the total, so "CPI 3000|1000|1" gives 33.
+		if (e.TotalDurationMilliseconds > 0)
+			PulseGenerationProgressPercent = (int) ((double) e.RunsCount * e.SingleRunDurationMilliseconds / e.TotalDurationMilliseconds * 100);
 
 		_lastPulseUpdate = now;
 	}

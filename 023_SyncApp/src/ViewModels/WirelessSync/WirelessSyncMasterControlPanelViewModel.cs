@@ -2,11 +2,9 @@ using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using SyncApp.Common;
-using SyncApp.Devices;
 using SyncApp.Domain.Commands.WirelessSync;
 using SyncApp.Domain.Configurations.WirelessSync;
 using SyncApp.Domain.Devices;
-using SyncApp.Domain.Parsers;
 using SyncApp.Domain.Services;
 using SyncApp.Services;
 using Serilog;
@@ -61,9 +59,9 @@ public class WirelessSyncMasterControlPanelViewModel : WirelessSyncControlPanelV
         OnClickStartMeasurementCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: OnClickStartMeasurement,
-            progressTitle: $"Starting measurement on {_device.Name} [{_device.PortName}]",
-            exceptionMessage: $"Failed to start measurement on {_device.Name} [{_device.PortName}]"
+            action: OnClickStartMeasurement,
+            progressMessage: $"Starting measurement on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to start measurement on {_device.Name} [{_device.PortName}]"
         );
     }
 

@@ -4,7 +4,6 @@ using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using Nito.Mvvm;
 using SyncApp.Common;
-using SyncApp.Devices;
 using SyncApp.Domain.Commands.WirelessSync;
 using SyncApp.Domain.Configurations.WirelessSync;
 using SyncApp.Domain.Devices;
@@ -35,9 +34,9 @@ public class WirelessSyncSlaveControlPanelViewModel : WirelessSyncControlPanelVi
         OnStartMeasurementCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: OnStartMeasurement,
-            progressTitle: $"Starting measurement on {_device.Name} [{_device.PortName}]",
-            exceptionMessage: $"Failed to start measurement on {_device.Name} [{_device.PortName}]"
+            action: OnStartMeasurement,
+            progressMessage: $"Starting measurement on {_device.Name} [{_device.PortName}]",
+            errorMessage: $"Failed to start measurement on {_device.Name} [{_device.PortName}]"
         );
     }
 

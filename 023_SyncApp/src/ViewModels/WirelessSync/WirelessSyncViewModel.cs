@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Input;
 using SyncApp.Common;
-using SyncApp.Devices;
 using SyncApp.Domain.Commands.WirelessSync;
 using SyncApp.Domain.Configurations.WirelessSync;
 using SyncApp.Domain.Devices;
@@ -49,53 +48,53 @@ public class WirelessSyncViewModel : IDeviceViewModel, INotifyPropertyChanged
         OnClickShowSlavesCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: async () => await device.ExecuteQueryAsync(new QuerySlaveList()),
-            progressTitle: $"Retrieving list of slaves from {device.Name} [{device.PortName}]",
-            outputTitle: Strings.AvailableSlaveDevices,
-            exceptionMessage: $"Failed to retrieve slave list from {device.Name} [{device.PortName}]",
-            handleFirstChanceException: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            action: async () => await device.ExecuteQueryAsync(new QuerySlaveList()),
+            progressMessage: $"Retrieving list of slaves from {device.Name} [{device.PortName}]",
+            successTitle: Strings.AvailableSlaveDevices,
+            errorMessage: $"Failed to retrieve slave list from {device.Name} [{device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
 
         OnClickLinkQualityCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: async () => await device.ExecuteQueryAsync(new QueryLinkQuality()),
-            progressTitle: $"Testing link quality on {device.Name} [{device.PortName}]",
-            outputTitle: Strings.LinkQuality,
-            exceptionMessage: $"Failed to test link quality on {device.Name} [{device.PortName}]",
-            handleFirstChanceException: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            action: async () => await device.ExecuteQueryAsync(new QueryLinkQuality()),
+            progressMessage: $"Testing link quality on {device.Name} [{device.PortName}]",
+            successTitle: Strings.LinkQuality,
+            errorMessage: $"Failed to test link quality on {device.Name} [{device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
 
         OnClickDeviceInfoCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: async () => await device.QueryDeviceInfoAsync(),
-            progressTitle: $"Querying device info of {device.Name} [{device.PortName}]",
-            outputTitle: Strings.DeviceInfo,
-            exceptionMessage: $"Failed to retrieve device info from {device.Name} [{device.PortName}]",
-            handleFirstChanceException: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            action: async () => await device.QueryDeviceInfoAsync(),
+            progressMessage: $"Querying device info of {device.Name} [{device.PortName}]",
+            successTitle: Strings.DeviceInfo,
+            errorMessage: $"Failed to retrieve device info from {device.Name} [{device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
 
         OnClickVersionCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: async () => await device.QueryVersionAsync(),
-            progressTitle: $"Querying firmware version of {device.Name} [{device.PortName}]",
-            outputTitle: Strings.DeviceVersion,
-            exceptionMessage: $"Failed to retrieve firmware version from {device.Name} [{device.PortName}]",
-            handleFirstChanceException: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            action: async () => await device.QueryVersionAsync(),
+            progressMessage: $"Querying firmware version of {device.Name} [{device.PortName}]",
+            successTitle: Strings.DeviceVersion,
+            errorMessage: $"Failed to retrieve firmware version from {device.Name} [{device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
 
         // Reset returns no output, so a success message is shown instead.
         OnClickResetCommand = AsyncCommandFactory.CreateWithProgress(
             logger,
             dialogService: dialogService,
-            body: async () => { await device.ResetDeviceAsync();},
-            progressTitle: $"Resetting {device.Name} [{device.PortName}]",
+            action: async () => { await device.ResetDeviceAsync();},
+            progressMessage: $"Resetting {device.Name} [{device.PortName}]",
             successTitle: Strings.DeviceReset,
             successMessage:$"{device.Name} [{device.PortName}] reset successfully",
-            exceptionMessage: $"Failed to reset {device.Name} [{device.PortName}]",
-            handleFirstChanceException: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
+            errorMessage: $"Failed to reset {device.Name} [{device.PortName}]",
+            onError: () => deviceErrorHandler.HandleCommunicationErrorAsync(device)
         );
     }
 

@@ -57,11 +57,15 @@ public class SerialPortConnection
                 Handshake = System.IO.Ports.Handshake.RequestToSend,
                 Encoding = Encoding.ASCII,
                 NewLine = MessageDelimiter,
-                DtrEnable = true,
                 WriteTimeout = TimeoutMs,
             };
 
             await Task.Run(() => _serialPort.Open()).ConfigureAwait(false);
+
+            // Raised after opening: a pseudo-terminal has no modem lines, so DTR fails there while
+            // the port itself works.
+            try { _serialPort.DtrEnable = true; }
+            catch (IOException ex) { _logger.Warning(ex, "DTR not available on {portName}.", portName); }
 
             // Drop bytes buffered before the reader starts so stale lines are not taken as
             // responses.
