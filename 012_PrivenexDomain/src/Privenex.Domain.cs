@@ -28,7 +28,7 @@ namespace Privenex.Domain
         public DomainRegistry()
         {
             this.For<ICameraLibrary>().Singleton()
-                .Use<CameraLibrary.CameraLibrary>();
+                .Use<global::CameraLibrary.CameraLibrary>();
             this.For<IDomainApp>().Singleton()
                 .Use<DomainApp>();
             this.For<IAppFilePaths>().Singleton()

@@ -3,7 +3,7 @@ using GalriNor.Types.Grid;
 
 namespace GalriNor.Common.Types
 {
-    public static class GridCvOperations
+    public static partial class GridCvOperations
     {
         /// <summary>Adds each pixel of the image to the 16-bit sum, saturating at 65535.</summary>
         public static void Add(ImageU16 sum, ImageB image)

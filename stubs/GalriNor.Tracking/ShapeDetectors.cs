@@ -1,4 +1,5 @@
 // Stand-in for GalriNor.Tracking, which no registry here serves: finds round blobs (circles) by thresholding at the mean grey level, and edges as the first strong grey-level step along a line.
+using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Grid;
@@ -80,7 +81,7 @@ namespace GalriNor.Tracking.ShapeDetectors
     public class EdgeDetectorOptions
     {
         /// <summary>Smallest grey-level step between neighbouring samples that counts as an edge.</summary>
-        public double MinGradientForEdge { get; set; } = 20;
+        public short MinGradientForEdge { get; set; } = 20;
     }
 
     public static class EdgeDetector
@@ -102,6 +103,33 @@ namespace GalriNor.Tracking.ShapeDetectors
                 prev = v;
             }
             return null;
+        }
+    }
+
+    public static class SurfaceLinePlacer
+    {
+        /// <summary>
+        /// Stretches the line about its middle to the world distance and drops both ends onto the
+        /// surface seen by the mapper (world -> image -> world), repeating until the length is within
+        /// the minimal step; returns the iterations used (0 when the ends cannot be mapped).
+        /// </summary>
+        public static int PlaceLineWithMapper(IDisplayCoordinatesMapper mapper, ref Line3D line, double worldDistance, double minStepSize, int maxIterations)
+        {
+            for (int i = 1; i <= maxIterations; i++)
+            {
+                var mid = new Point3D((line.Pt0.X + line.Pt1.X) / 2, (line.Pt0.Y + line.Pt1.Y) / 2, (line.Pt0.Z + line.Pt1.Z) / 2);
+                double len = line.Length;
+                if (len == 0) return 0;
+                double f = worldDistance / len;
+                var p0 = new Point3D(mid.X + (line.Pt0.X - mid.X) * f, mid.Y + (line.Pt0.Y - mid.Y) * f, mid.Z + (line.Pt0.Z - mid.Z) * f);
+                var p1 = new Point3D(mid.X + (line.Pt1.X - mid.X) * f, mid.Y + (line.Pt1.Y - mid.Y) * f, mid.Z + (line.Pt1.Z - mid.Z) * f);
+                var s0 = mapper.WorldToSingleImage(p0) is { } c0 ? mapper.SingleImageToWorld(c0)?.wPt : null;
+                var s1 = mapper.WorldToSingleImage(p1) is { } c1 ? mapper.SingleImageToWorld(c1)?.wPt : null;
+                if (s0 == null || s1 == null) return 0;
+                line = new Line3D(s0.Value, s1.Value);
+                if (Math.Abs(line.Length - worldDistance) <= minStepSize) return i;
+            }
+            return maxIterations;
         }
     }
 }

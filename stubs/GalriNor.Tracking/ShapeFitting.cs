@@ -6,7 +6,7 @@ namespace GalriNor.Tracking.ShapeFitting
     public class MinWidthLocatorOptions
     {
         public int PolynomialDegree { get; set; }
-        public int NumberOfPoints { get; set; }
+        public int? NumberOfPoints { get; set; }
         public bool SkipMissingAndBoundaryPoints { get; set; }
     }
 

@@ -51,7 +51,7 @@ namespace GalriNor.Tracking.TensileTracker
         void PredictPositions(double timeStampSeconds, IReadOnlyList<Point3D?> trackedPositions);
 
         /// <summary>Writes the corrected position of each point the image tracker should re-take; others become null.</summary>
-        void GetPointsToReset(Point3D?[] resetPoints);
+        void GetPointsToReset(IList<Point3D?> resetPoints);
     }
 
     public class PredictiveTensileTracker : ITensileTracker
@@ -89,9 +89,9 @@ namespace GalriNor.Tracking.TensileTracker
             if (_history.Count > Math.Max(2, p.CoordinateEstimator.TimeLength)) _history.RemoveAt(0);
         }
 
-        public void GetPointsToReset(Point3D?[] resetPoints)
+        public void GetPointsToReset(IList<Point3D?> resetPoints)
         {
-            for (int i = 0; i < resetPoints.Length && i < _corrected.Length; i++)
+            for (int i = 0; i < resetPoints.Count && i < _corrected.Length; i++)
                 resetPoints[i] = _predicted[i] ? _corrected[i] : null;
         }
 
@@ -130,10 +130,10 @@ namespace GalriNor.Tracking.TensileTracker
                 _corrected[i] = _inner.NonComputedFrames[i] > Options.MaxNonComputedFrames ? null : _inner.CorrectedPoints[i];
         }
 
-        public void GetPointsToReset(Point3D?[] resetPoints)
+        public void GetPointsToReset(IList<Point3D?> resetPoints)
         {
             _inner.GetPointsToReset(resetPoints);
-            for (int i = 0; i < resetPoints.Length && i < _corrected.Length; i++)
+            for (int i = 0; i < resetPoints.Count && i < _corrected.Length; i++)
                 if (_corrected[i] == null) resetPoints[i] = null;
         }
     }

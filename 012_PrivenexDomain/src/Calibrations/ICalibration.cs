@@ -60,7 +60,7 @@ namespace Privenex.Domain.Calibrations
 		/// </summary>
 		/// <param name="cameraIndex"></param>
 		/// <returns></returns>
-		double GetAveragePixelSize(int cameraIndex);
+		double GetAveragePixelSize(int cameraIndex = 0);
 
 		/// <summary>
 		/// Gets mean working distance (distance between center of X,Y coordinate system to camera/source)
@@ -68,7 +68,7 @@ namespace Privenex.Domain.Calibrations
 		/// </summary>
 		/// <param name="cameraIndex"></param>
 		/// <returns></returns>
-		double GetWorkingDistance(int cameraIndex);
+		double GetWorkingDistance(int cameraIndex = 0);
 
 		/// <summary>
 		/// Changes scale compensation factor.

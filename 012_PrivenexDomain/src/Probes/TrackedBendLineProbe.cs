@@ -318,7 +318,7 @@ namespace Privenex.Domain.Probes
         private double? GetCurrentBendLineValueInternal(ComputedValueType valueType)
         {
             ComputedValueType[] lineValueTypes = Reference.LineProbe.LineValueTypes(ReferenceLineProbe.StrainValuesSupported,
-                ReferenceProbe.Is3D, ReferenceProbe.DerivativesComputed);
+                ReferenceProbe.Is3D, ReferenceProbe.DerivativesComputed).ToArray();
 
             // Plain line values are delegated to the base line logic; only bend-specific types are
             // handled below.

@@ -21,7 +21,7 @@ namespace Privenex.Domain.Probes
     /// <summary>
     /// $include{cref} <see cref="TrackedLineProbe"/>
     /// </summary>
-    internal class TrackedTransLineProbe : TrackedLineProbe, IComputedTransLineProbe, IScriptTransLineProbe
+    internal class TrackedTransLineProbe : TrackedLineProbe, IComputedTransLineProbe, IScriptTransLineProbe, IReadOnlyTrackedTransLineProbe
     {
         private readonly ComputedTransLineProbe _referenceTransLineProbe;
         private readonly TrackedTransLineProbeDataHistory _probeDataHistory;
@@ -243,7 +243,7 @@ namespace Privenex.Domain.Probes
                 // lines rank as double.MaxValue, so they are only picked when every line is null.
                 Line3D? minWidthLine = widthValuesAveraged
                     ? null
-                    : this._trackedWidthLines.MinBy(item => item is null ? double.MaxValue : item.Value.Length).FirstOrDefault();
+                    : this._trackedWidthLines.MinBy(item => item is null ? double.MaxValue : item.Value.Length);
                 this.MinWidthLine = minWidthLine;
                 this._minWidthLineNormalDistance = null;
             }

@@ -141,7 +141,7 @@ public class ComputedBendLineProbe : ComputedLineProbe, ISegmentedLineProbe
             {
                 var divisionPoints = _probe.GetDivisionPoints(ReferenceLine.Value, ReferenceInnerPoints.Count, _initialDeflection);
                 for (int i = 0; i < divisionPoints.Count; i++)
-                    _referenceInnerPoints[i] = new(divisionPoints[i]);
+                    _referenceInnerPoints[i] = divisionPoints[i];
 
                 result = true;
             }

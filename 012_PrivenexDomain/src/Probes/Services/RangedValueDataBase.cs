@@ -56,8 +56,7 @@ namespace Privenex.Domain.Probes.Services
 		{
 			// An all-null value array gives a null local range, which leaves the global range
 			// unchanged but is still passed to the unified provider.
-			_localMinMax = ValuesInternal.MinMax()
-				.Map(e => new Range2D(e.Min, e.Max));
+			_localMinMax = ValuesInternal.MinMax() is { } e ? new Range2D(e.min, e.max) : null;
 
 			// The first non-null local range seeds the global range; later ones only widen it, so
 			// it never shrinks.

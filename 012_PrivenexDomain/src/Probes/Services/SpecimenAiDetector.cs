@@ -61,7 +61,7 @@ namespace Privenex.Domain.Probes.Services
 
 			// Keeps only the highest-confidence prediction; with no predictions this yields null
 			// and no rectangle is returned.
-			var specimenPrediction = predictions.MaxBy(p => p.ConfidenceScore).FirstOrDefault();
+			var specimenPrediction = predictions.MaxBy(p => p.ConfidenceScore);
 
 			_log.Info(specimenPrediction == null
 				? "No specimen detected."

@@ -37,6 +37,12 @@ namespace Privenex.Domain.Scripts.Probes.AreaSpecifics
         public double DeltaPhi => Polar(TrackedPoint).Phi - Polar(ReferencePoint).Phi;
 
         /// <summary>
+        /// The displacement as a share (0-1) of the largest displacement of the area; null when
+        /// that is unknown.
+        /// </summary>
+        public double? DeltaLength => MaxDeltaLength is > 0 ? DeltaXYZ / MaxDeltaLength : null;
+
+        /// <summary>
         /// The displacement from the reference to the tracked position.
         /// </summary>
         public Vector3D Vector3D => TrackedPoint - ReferencePoint;
