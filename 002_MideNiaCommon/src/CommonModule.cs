@@ -11,6 +11,7 @@ using MideNia.Common.Scripts.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 using Utils.Wpf.Common.Generic;
+using Application = Privenex.Application;
 
 namespace MideNia.Common;
 
@@ -46,6 +47,7 @@ public class CommonModule : IModule
         // Dialog views are found through these templates; a dialog view model without an entry
         // here has no view to render it.
         register.RegisterDataTemplate<ChangeDistanceDialog, ChangeDistanceDialogViewModel>();
+        register.RegisterDataTemplate<ChangeThermalParametersDialog, ChangeThermalParametersViewModel>();
 
         register.RegisterDataTemplate<DataExportOptionsDialog, DataExportOptionsDialogViewModel>();
         register.RegisterDataTemplate<ImportProbesOfflineDialog, ImportProbesOfflineDialogViewModel>();
@@ -53,7 +55,9 @@ public class CommonModule : IModule
         register.RegisterDataTemplate<RenameRecordDialog, RenameRecordDialogVm>();
         register.RegisterDataTemplate<SaveAsDialog, SaveAsDialogViewModel>();
         register.RegisterDataTemplate<TextEditDialog, TextEditDialogViewModel>();
+        register.RegisterDataTemplate<CustomValuesEditor, CustomValuesEditorViewModel>();
         register.RegisterDataTemplate<CustomValueScriptDocumentEditor, CustomValueScriptDocumentViewModel>();
+        register.RegisterDataTemplate<AiProbeDetectionControl, AiProbeDetectionViewModel>();
         register.RegisterDataTemplate<NewCustomValueDialog, GetCustomValueNameDialogViewModel>();
         register.RegisterDataTemplate<CorrespondenceFindingModeSelector, CorrespondenceFindingModeSelectorViewModel>();
         register.RegisterDataTemplate<ScaleValidationResultDialog, ScaleValidationResultDialogViewModel>();

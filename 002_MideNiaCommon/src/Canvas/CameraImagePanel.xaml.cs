@@ -787,13 +787,13 @@ namespace MideNia.Common.Canvas
         {
             switch (rotation)
             {
-                case ImageCanvasRotationDto.NoRotation:
+                case ImageCanvasRotationDto.None:
                     Selector.SelectedItem = ResetRotation;
                     break;
-                case ImageCanvasRotationDto.RotateLeft:
+                case ImageCanvasRotationDto.Left:
                     Selector.SelectedItem = RotateLeft;
                     break;
-                case ImageCanvasRotationDto.RotateRight:
+                case ImageCanvasRotationDto.Right:
                     Selector.SelectedItem = RotateRight;
                     break;
                 default:
@@ -815,7 +815,7 @@ namespace MideNia.Common.Canvas
                 return;
             }
 
-            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.RotateLeft;
+            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.Left;
             ImageCanvasView.RefreshCanvas();
             // Other modules are told about the rotation change after the canvas has already been
             // redrawn.
@@ -829,7 +829,7 @@ namespace MideNia.Common.Canvas
                 return;
             }
 
-            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.RotateRight;
+            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.Right;
             ImageCanvasView.RefreshCanvas();
             EventNotifier.Publish(new CameraOrImageSetupChanged());
         }
@@ -841,7 +841,7 @@ namespace MideNia.Common.Canvas
                 return;
             }
 
-            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.NoRotation;
+            ImageCanvasView.CanvasRotation = ImageCanvasRotationDto.None;
             ImageCanvasView.RefreshCanvas();
             EventNotifier.Publish(new CameraOrImageSetupChanged());
         }

@@ -24,23 +24,22 @@ public static class ColoredSegmentValueTypeExtensions
     public static string GetUnit(this ColoredSegmentValueTypeDto valueType, string lengthUnitName)
     {
         // The returned string is built from the given unit name, e.g. curvature with "mm" gives
-        // "1/mm" and radius gives "mm". Segment-free values have no unit and nonuniformity is in
-        // percent.
+        // "1/mm" and radius gives "mm". None has no unit and strain is in percent.
         return valueType switch
         {
-            ColoredSegmentValueTypeDto.NonSegments => string.Empty,
-            ColoredSegmentValueTypeDto.Nonuniformity => "%",
-            ColoredSegmentValueTypeDto.Delta => lengthUnitName,
-            ColoredSegmentValueTypeDto.DeltaAbsolute => lengthUnitName,
-            ColoredSegmentValueTypeDto.Curvature => $"1/{lengthUnitName}",
-            ColoredSegmentValueTypeDto.CurvatureAbsolute => $"1/{lengthUnitName}",
-            ColoredSegmentValueTypeDto.CurvatureAverage => $"1/{lengthUnitName}",
-            ColoredSegmentValueTypeDto.Radius => lengthUnitName,
-            ColoredSegmentValueTypeDto.RadiusAbsolute => lengthUnitName,
-            ColoredSegmentValueTypeDto.RadiusFromPoint => lengthUnitName,
-            ColoredSegmentValueTypeDto.RadiusFromPointAbsolute => lengthUnitName,
-            ColoredSegmentValueTypeDto.RadiusFromConstant => lengthUnitName,
-            ColoredSegmentValueTypeDto.RadiusFromConstantAbsolute => lengthUnitName,
+            ColoredSegmentValueTypeDto.None => string.Empty,
+            ColoredSegmentValueTypeDto.Strain => "%",
+            ColoredSegmentValueTypeDto.Displacement => lengthUnitName,
+            ColoredSegmentValueTypeDto.Deflection => lengthUnitName,
+            ColoredSegmentValueTypeDto.CurvatureXy => $"1/{lengthUnitName}",
+            ColoredSegmentValueTypeDto.CurvatureXz => $"1/{lengthUnitName}",
+            ColoredSegmentValueTypeDto.CurvatureYz => $"1/{lengthUnitName}",
+            ColoredSegmentValueTypeDto.RadiusXy => lengthUnitName,
+            ColoredSegmentValueTypeDto.AbsoluteRadiusXy => lengthUnitName,
+            ColoredSegmentValueTypeDto.RadiusXz => lengthUnitName,
+            ColoredSegmentValueTypeDto.AbsoluteRadiusXz => lengthUnitName,
+            ColoredSegmentValueTypeDto.RadiusYz => lengthUnitName,
+            ColoredSegmentValueTypeDto.AbsoluteRadiusYz => lengthUnitName,
             _ => throw new ArgumentOutOfRangeException(nameof(valueType), valueType, null),
         };
     }
@@ -53,9 +52,9 @@ public static class ColoredSegmentValueTypeExtensions
     public static bool IsCurvature(this ColoredSegmentValueTypeDto valueType)
     {
         // Exactly the three values whose unit is the inverse length.
-        return valueType == ColoredSegmentValueTypeDto.Curvature ||
-               valueType == ColoredSegmentValueTypeDto.CurvatureAbsolute ||
-               valueType == ColoredSegmentValueTypeDto.CurvatureAverage;
+        return valueType == ColoredSegmentValueTypeDto.CurvatureXy ||
+               valueType == ColoredSegmentValueTypeDto.CurvatureXz ||
+               valueType == ColoredSegmentValueTypeDto.CurvatureYz;
     }
 
     /// <summary>
@@ -66,12 +65,12 @@ public static class ColoredSegmentValueTypeExtensions
     public static bool IsRadius(this ColoredSegmentValueTypeDto valueType)
     {
         // Every radius variant, signed and absolute; all of them use the plain length unit.
-        return valueType == ColoredSegmentValueTypeDto.Radius ||
-               valueType == ColoredSegmentValueTypeDto.RadiusAbsolute ||
-               valueType == ColoredSegmentValueTypeDto.RadiusFromPoint ||
-               valueType == ColoredSegmentValueTypeDto.RadiusFromPointAbsolute ||
-               valueType == ColoredSegmentValueTypeDto.RadiusFromConstant ||
-               valueType == ColoredSegmentValueTypeDto.RadiusFromConstantAbsolute;
+        return valueType == ColoredSegmentValueTypeDto.RadiusXy ||
+               valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusXy ||
+               valueType == ColoredSegmentValueTypeDto.RadiusXz ||
+               valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusXz ||
+               valueType == ColoredSegmentValueTypeDto.RadiusYz ||
+               valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusYz;
     }
 
     /// <summary>
@@ -82,8 +81,8 @@ public static class ColoredSegmentValueTypeExtensions
     public static bool IsAbsoluteRadius(this ColoredSegmentValueTypeDto valueType)
     {
         // A subset of IsRadius: only the three absolute variants.
-        return valueType == ColoredSegmentValueTypeDto.RadiusFromPointAbsolute ||
-               valueType == ColoredSegmentValueTypeDto.RadiusFromConstantAbsolute ||
-               valueType == ColoredSegmentValueTypeDto.RadiusAbsolute;
+        return valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusXz ||
+               valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusYz ||
+               valueType == ColoredSegmentValueTypeDto.AbsoluteRadiusXy;
     }
 }

@@ -21,6 +21,7 @@ using Privenex.WpfUtils.Tasks;
 using Prism.Commands;
 using Prism.Mvvm;
 using Utils.Wpf.Ui.Dialogs;
+using Application = Privenex.Application;
 
 namespace MideNia.Common.Devices
 {
@@ -201,15 +202,15 @@ namespace MideNia.Common.Devices
             var cameraSettings = await _mediator.Send(new GetGlobalCameraSettings());
             var openCameraIds = await _mediator.Send(new GetOpenCameraIds());
 
-            // Enabled when a mode is set or the master camera is open, e.g. mode None with master
-            // among the open ids gives true.
-            IsSynchronizationControlEnabled = cameraSettings.SynchronizationMode != Application.Requests.Cameras.Dtos.SynchronizationModeDto.None ||
+            // Enabled for an external trigger or when the master camera is open, e.g. mode
+            // MasterSecondary with master among the open ids gives true.
+            IsSynchronizationControlEnabled = cameraSettings.SynchronizationMode != Application.Requests.Cameras.Dtos.SynchronizationModeDto.MasterSecondary ||
                                               openCameraIds.Contains(cameraSettings.MasterCameraId);
 
-            // Shown only if cameras can be synchronized and either a mode is set or more than one
-            // camera is open.
+            // Shown only if cameras can be synchronized and either an external trigger is set or
+            // more than one camera is open.
             ShowSynchronizationControl = areCamerasSynchronizable &&
-                                         (cameraSettings.SynchronizationMode != Application.Requests.Cameras.Dtos.SynchronizationModeDto.None || 
+                                         (cameraSettings.SynchronizationMode != Application.Requests.Cameras.Dtos.SynchronizationModeDto.MasterSecondary || 
                                           openCameraIds.Length > 1);
 
             var isCameraSynchronized = await _mediator.Send(new IsCameraSynchronizationActive());

@@ -1,11 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using Privenex.Application.Requests.Dialogs;
 using Prism.Commands;
 using Utils.Wpf.Ui.Dialogs;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 
-namespace MideNia.Common.Dialogs
+namespace MideNia.Common.Dialogs.Views
 {
     /// <summary>
     /// Interaction logic for SaveAsDialog.xaml

@@ -24,20 +24,15 @@ public class ComputedQuantityItem : INotifyPropertyChanged
 
     /// <summary>
     /// These flags depend only on ValueType, so they never change and raise no notification.
+    /// No value type of ComputedValueTypeDto is an advanced value or a curvilinear coordinate.
     /// </summary>
-    public bool IsAdvanced =>
-        ValueType is ComputedValueTypeDto.PixelValueReduce or ComputedValueTypeDto.DistancePointFitCompositeLine;
+    public bool IsAdvanced => false;
 
     public bool IsPrecision =>
-        ValueType is ComputedValueTypeDto.DistancePointFitCompositeLinePerpendicularLsqNrmse
-            or ComputedValueTypeDto.DistancePointFitCompositeLinePerpendicularLsqRmse;
+        ValueType is ComputedValueTypeDto.MinWidthPrecisionNormal
+            or ComputedValueTypeDto.MinWidthPrecisionEuclidean;
 
-    public bool IsCurvilinearCoordinate =>
-
-        ValueType is ComputedValueTypeDto.DistancePointFitCompositeLineCurvilinearCoordinateX
-            or ComputedValueTypeDto.DistancePointFitCompositeLineCurvilinearCoordinateY
-            or ComputedValueTypeDto.DistancePointFitCompositeLineCurvilinearCoordinateZ
-            or ComputedValueTypeDto.DistancePointFitCompositeLineCurvilinearCoordinateLateral;
+    public bool IsCurvilinearCoordinate => false;
 
     public bool CanBeAveraged
     {

@@ -29,16 +29,16 @@ namespace MideNia.Common.Options
             // is applied.
             switch (valueType)
             {
-                case ComputedValueTypeDto.TransverseStrain:
-                case ComputedValueTypeDto.TrueTransverseStrain:
-                case ComputedValueTypeDto.WidthSpan:
-                case ComputedValueTypeDto.DeltaWidthSpan:
-                case ComputedValueTypeDto.AvgTransverseStrain:
-                case ComputedValueTypeDto.AvgWidthSpan:
-                case ComputedValueTypeDto.AvgDeltaWidthSpan:
+                case ComputedValueTypeDto.StrainPercent2X:
+                case ComputedValueTypeDto.TrueStrainPercent2X:
+                case ComputedValueTypeDto.Length2X:
+                case ComputedValueTypeDto.DeltaLength2X:
+                case ComputedValueTypeDto.AverageStrainPercent2X:
+                case ComputedValueTypeDto.AverageLength2X:
+                case ComputedValueTypeDto.AverageDeltaLength2X:
                 // SegmentIndex shares the ActiveSegmentIndex description. Being listed here, it is
                 // told apart by the prefix, while ActiveSegmentIndex gets none.
-                case ComputedValueTypeDto.SegmentIndex:
+                case ComputedValueTypeDto.ActiveSegmentIndex2X:
                 {
                     return true;
                 }
@@ -60,11 +60,11 @@ namespace MideNia.Common.Options
             // one added to the enum later, is configurable by default unless it is listed here.
             switch (valueType)
             {
-                case ComputedValueTypeDto.FrameInfo:
-                case ComputedValueTypeDto.FrameIndex:
-                case ComputedValueTypeDto.FrameTime:
+                case ComputedValueTypeDto.FrameId:
+                case ComputedValueTypeDto.AbsoluteFrameTimeStampSeconds:
+                case ComputedValueTypeDto.RelativeFrameTimeStampSeconds:
                 case ComputedValueTypeDto.ActiveSegmentIndex:
-                case ComputedValueTypeDto.SegmentIndex:
+                case ComputedValueTypeDto.ActiveSegmentIndex2X:
                     return false;
                 default:
                     return true;
@@ -80,9 +80,6 @@ namespace MideNia.Common.Options
         /// <exception cref="ArgumentOutOfRangeException">
         /// If <paramref name="valueType"/> is neither of the supported value types.
         /// </exception>
-        /// <exception cref="ArgumentException">
-        /// If <paramref name="valueType"/> is of the obsolete value type.
-        /// </exception>
         /// <returns>
         /// String containing the computed value type description.
         /// </returns>
@@ -93,7 +90,7 @@ namespace MideNia.Common.Options
             string description;
             switch (valueType)
             {
-                case ComputedValueTypeDto.Strain:
+                case ComputedValueTypeDto.StrainPercent:
                 {
                     description = Resources.Strings.Strain;
                     break;
@@ -150,7 +147,7 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeflection:
+                case ComputedValueTypeDto.AverageDeflection:
                 {
                     description = Resources.Strings.AvgDeflection;
                     break;
@@ -192,37 +189,37 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgSway:
+                case ComputedValueTypeDto.AverageSway:
                 {
                     description = Resources.Strings.AvgSway;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinStrain:
+                case ComputedValueTypeDto.MinStrainPercent:
                 {
                     description = Resources.Strings.MinStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxStrain:
+                case ComputedValueTypeDto.MaxStrainPercent:
                 {
                     description = Resources.Strings.MaxStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgStrain:
+                case ComputedValueTypeDto.AverageStrainPercent:
                 {
                     description = Resources.Strings.AvgStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgTrueStrain:
+                case ComputedValueTypeDto.AverageTrueStrainPercent:
                 {
                     description = Resources.Strings.AvgTrueStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgLength:
+                case ComputedValueTypeDto.AverageLength:
                 {
                     description = Resources.Strings.AvgLength;
                     break;
@@ -240,7 +237,7 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaLength:
+                case ComputedValueTypeDto.AverageDeltaLength:
                 {
                     description = Resources.Strings.AvgDeltaLength;
                     break;
@@ -278,49 +275,49 @@ namespace MideNia.Common.Options
 
                 // The axis names are fixed literals and are not localized, so they read the same
                 // in every culture.
-                case ComputedValueTypeDto.X:
+                case ComputedValueTypeDto.PositionX:
                 {
                     description = "X";
                     break;
                 }
 
-                case ComputedValueTypeDto.Y:
+                case ComputedValueTypeDto.PositionY:
                 {
                     description = "Y";
                     break;
                 }
 
-                case ComputedValueTypeDto.Z:
+                case ComputedValueTypeDto.PositionZ:
                 {
                     description = "Z";
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaXY:
+                case ComputedValueTypeDto.PositionDeltaXY:
                 {
                     description = Resources.Strings.DeltaXY;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaXYZ:
+                case ComputedValueTypeDto.PositionDeltaXYZ:
                 {
                     description = Resources.Strings.DeltaXYZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaX:
+                case ComputedValueTypeDto.PositionDeltaX:
                 {
                     description = Resources.Strings.DeltaX;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaY:
+                case ComputedValueTypeDto.PositionDeltaY:
                 {
                     description = Resources.Strings.DeltaY;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaZ:
+                case ComputedValueTypeDto.PositionDeltaZ:
                 {
                     description = Resources.Strings.DeltaZ;
                     break;
@@ -328,37 +325,37 @@ namespace MideNia.Common.Options
 
                 // The Greek symbols are fixed literals, not resource strings, and are not
                 // translated.
-                case ComputedValueTypeDto.Rho:
+                case ComputedValueTypeDto.PositionRho:
                 {
                     description = "ρ";
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaRho:
+                case ComputedValueTypeDto.PositionDeltaRho:
                 {
                     description = "Δρ";
                     break;
                 }
 
-                case ComputedValueTypeDto.Phi:
+                case ComputedValueTypeDto.PositionPhi:
                 {
                     description = "φ";
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaPhi:
+                case ComputedValueTypeDto.PositionDeltaPhi:
                 {
                     description = "Δφ";
                     break;
                 }
 
-                case ComputedValueTypeDto.MinTransStrain:
+                case ComputedValueTypeDto.MinTransStrainPercent:
                 {
                     description = Resources.Strings.MinTransStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxTransStrain:
+                case ComputedValueTypeDto.MaxTransStrainPercent:
                 {
                     description = Resources.Strings.MaxTransStrain;
                     break;
@@ -388,19 +385,19 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgTransStrain:
+                case ComputedValueTypeDto.AverageTransStrainPercent:
                 {
                     description = Resources.Strings.AvgTransStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgWidth:
+                case ComputedValueTypeDto.AverageWidth:
                 {
                     description = Resources.Strings.AvgWidth;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaWidth:
+                case ComputedValueTypeDto.AverageDeltaWidth:
                 {
                     description = Resources.Strings.AvgDeltaWidth;
                     break;
@@ -420,270 +417,265 @@ namespace MideNia.Common.Options
 
                 // The obsolete type throws ArgumentException rather than reaching the default.
                 // Callers can therefore tell a known but retired type apart from an unmapped one.
-                case ComputedValueTypeDto.MinWidthPrecisionNormalObsolete:
-                {
-                    throw new ArgumentException("The value type is obsolete", nameof(valueType));
-                }
-
-                case ComputedValueTypeDto.Twist:
+                case ComputedValueTypeDto.TwistDegrees:
                 {
                     description = Resources.Strings.Twist;
                     break;
                 }
 
-                case ComputedValueTypeDto.ShearStrain:
+                case ComputedValueTypeDto.ShearStrainPercent:
                 {
                     description = Resources.Strings.ShearStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.XAxisCcwAngle:
+                case ComputedValueTypeDto.CcwAngleDegreesXY:
                 {
                     description = Resources.Strings.XAxisCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.XzCcwAngle:
+                case ComputedValueTypeDto.CcwAngleDegreesXZ:
                 {
                     description = Resources.Strings.XzCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.YzCcwAngle:
+                case ComputedValueTypeDto.CcwAngleDegreesYZ:
                 {
                     description = Resources.Strings.YzCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaCcwAngle:
+                case ComputedValueTypeDto.DeltaCcwAngleDegreesXY:
                 {
                     description = Resources.Strings.DeltaCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaXzCcwAngle:
+                case ComputedValueTypeDto.DeltaCcwAngleDegreesXZ:
                 {
                     description = Resources.Strings.DeltaXzCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaYzCcwAngle:
+                case ComputedValueTypeDto.DeltaCcwAngleDegreesYZ:
                 {
                     description = Resources.Strings.DeltaYzCcwAngle;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaX:
+                case ComputedValueTypeDto.AreaMinDeltaX:
                 {
                     description = Resources.Strings.MinDeltaX;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaX:
+                case ComputedValueTypeDto.AreaAvgDeltaX:
                 {
                     description = Resources.Strings.AvgDeltaX;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaX:
+                case ComputedValueTypeDto.AreaMaxDeltaX:
                 {
                     description = Resources.Strings.MaxDeltaX;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaY:
+                case ComputedValueTypeDto.AreaMinDeltaY:
                 {
                     description = Resources.Strings.MinDeltaY;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaY:
+                case ComputedValueTypeDto.AreaAvgDeltaY:
                 {
                     description = Resources.Strings.AvgDeltaY;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaY:
+                case ComputedValueTypeDto.AreaMaxDeltaY:
                 {
                     description = Resources.Strings.MaxDeltaY;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaZ:
+                case ComputedValueTypeDto.AreaMinDeltaZ:
                 {
                     description = Resources.Strings.MinDeltaZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaZ:
+                case ComputedValueTypeDto.AreaAvgDeltaZ:
                 {
                     description = Resources.Strings.AvgDeltaZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaZ:
+                case ComputedValueTypeDto.AreaMaxDeltaZ:
                 {
                     description = Resources.Strings.MaxDeltaZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaXY:
+                case ComputedValueTypeDto.AreaMinDeltaXY:
                 {
                     description = Resources.Strings.MinDeltaXY;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaXY:
+                case ComputedValueTypeDto.AreaAvgDeltaXY:
                 {
                     description = Resources.Strings.AvgDeltaXY;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaXY:
+                case ComputedValueTypeDto.AreaMaxDeltaXY:
                 {
                     description = Resources.Strings.MaxDeltaXY;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaXYZ:
+                case ComputedValueTypeDto.AreaMinDeltaXYZ:
                 {
                     description = Resources.Strings.MinDeltaXYZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaXYZ:
+                case ComputedValueTypeDto.AreaAvgDeltaXYZ:
                 {
                     description = Resources.Strings.AvgDeltaXYZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaXYZ:
+                case ComputedValueTypeDto.AreaMaxDeltaXYZ:
                 {
                     description = Resources.Strings.MaxDeltaXYZ;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinE1:
+                case ComputedValueTypeDto.AreaMinE1Percent:
                 {
                     description = Resources.Strings.MinE1;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgE1:
+                case ComputedValueTypeDto.AreaAvgE1Percent:
                 {
                     description = Resources.Strings.AvgE1;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxE1:
+                case ComputedValueTypeDto.AreaMaxE1Percent:
                 {
                     description = Resources.Strings.MaxE1;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinE2:
+                case ComputedValueTypeDto.AreaMinE2Percent:
                 {
                     description = Resources.Strings.MinE2;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgE2:
+                case ComputedValueTypeDto.AreaAvgE2Percent:
                 {
                     description = Resources.Strings.AvgE2;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxE2:
+                case ComputedValueTypeDto.AreaMaxE2Percent:
                 {
                     description = Resources.Strings.MaxE2;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinEx:
+                case ComputedValueTypeDto.AreaMinExPercent:
                 {
                     description = Resources.Strings.MinEx;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgEx:
+                case ComputedValueTypeDto.AreaAvgExPercent:
                 {
                     description = Resources.Strings.AvgEx;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxEx:
+                case ComputedValueTypeDto.AreaMaxExPercent:
                 {
                     description = Resources.Strings.MaxEx;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinEy:
+                case ComputedValueTypeDto.AreaMinEyPercent:
                 {
                     description = Resources.Strings.MinEy;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgEy:
+                case ComputedValueTypeDto.AreaAvgEyPercent:
                 {
                     description = Resources.Strings.AvgEy;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxEy:
+                case ComputedValueTypeDto.AreaMaxEyPercent:
                 {
                     description = Resources.Strings.MaxEy;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinExy:
+                case ComputedValueTypeDto.AreaMinExyPercent:
                 {
                     description = Resources.Strings.MinExy;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgExy:
+                case ComputedValueTypeDto.AreaAvgExyPercent:
                 {
                     description = Resources.Strings.AvgExy;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxExy:
+                case ComputedValueTypeDto.AreaMaxExyPercent:
                 {
                     description = Resources.Strings.MaxExy;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaRho:
+                case ComputedValueTypeDto.AreaMinDeltaRho:
                 {
                     description = Resources.Strings.MinDeltaRho;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaRho:
+                case ComputedValueTypeDto.AreaAvgDeltaRho:
                 {
                     description = Resources.Strings.AvgDeltaRho;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaRho:
+                case ComputedValueTypeDto.AreaMaxDeltaRho:
                 {
                     description = Resources.Strings.MaxDeltaRho;
                     break;
                 }
 
-                case ComputedValueTypeDto.MinDeltaPhi:
+                case ComputedValueTypeDto.AreaMinDeltaPhi:
                 {
                     description = Resources.Strings.MinDeltaPhi;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaPhi:
+                case ComputedValueTypeDto.AreaAvgDeltaPhi:
                 {
                     description = Resources.Strings.AvgDeltaPhi;
                     break;
                 }
 
-                case ComputedValueTypeDto.MaxDeltaPhi:
+                case ComputedValueTypeDto.AreaMaxDeltaPhi:
                 {
                     description = Resources.Strings.MaxDeltaPhi;
                     break;
@@ -691,28 +683,28 @@ namespace MideNia.Common.Options
 
                 // The transverse cases reuse the longitudinal strings, so the two types read the
                 // same in the list. The "2x " prefix from IsA10ValueType is what tells them apart.
-                case ComputedValueTypeDto.TransverseStrain:
+                case ComputedValueTypeDto.StrainPercent2X:
                 {
                     // The new transverse strain now provide the same semantics as the old strain value.
                     description = Resources.Strings.Strain;
                     break;
                 }
 
-                case ComputedValueTypeDto.TrueTransverseStrain:
+                case ComputedValueTypeDto.TrueStrainPercent2X:
                 {
                     // The new transverse true strain now provide the same semantics as the old true strain value.
                     description = Resources.Strings.TrueStrainPercent;
                     break;
                 }
 
-                case ComputedValueTypeDto.WidthSpan:
+                case ComputedValueTypeDto.Length2X:
                 {
                     // The new width span now provide the same semantics as the old true length value.
                     description = Resources.Strings.Length;
                     break;
                 }
 
-                case ComputedValueTypeDto.DeltaWidthSpan:
+                case ComputedValueTypeDto.DeltaLength2X:
                 {
                     // The new delta width span now provide the same semantics as the old delta length value.
                     description = Resources.Strings.DeltaLength;
@@ -720,7 +712,7 @@ namespace MideNia.Common.Options
                 }
 
                 // AvgTransverseStrain reuses the AvgStrain text and is prefixed as an A.10 type.
-                case ComputedValueTypeDto.AvgTransverseStrain:
+                case ComputedValueTypeDto.AverageStrainPercent2X:
                 {
                     description = Resources.Strings.AvgStrain;
                     break;
@@ -728,20 +720,20 @@ namespace MideNia.Common.Options
 
                 // AvgTrueTransverseStrain reuses the AvgTrueStrain text. It is not in the A.10
                 // list, so it gets no prefix and reads the same as AvgTrueStrain.
-                case ComputedValueTypeDto.AvgTrueTransverseStrain:
+                case ComputedValueTypeDto.AverageTrueStrainPercent2X:
                 {
                     description = Resources.Strings.AvgTrueStrain;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgWidthSpan:
+                case ComputedValueTypeDto.AverageLength2X:
                 {
                     // The new avg width span now provide the same semantics as the old avg length value.
                     description = Resources.Strings.AvgLength;
                     break;
                 }
 
-                case ComputedValueTypeDto.AvgDeltaWidthSpan:
+                case ComputedValueTypeDto.AverageDeltaLength2X:
                 {
                     // The new avg delta width span now provide the same semantics as the old avg delta length value.
                     description = Resources.Strings.AvgDeltaLength;
@@ -864,25 +856,25 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                case ComputedValueTypeDto.Frequency:
+                case ComputedValueTypeDto.FrequencyHz:
                 {
                     description = Resources.Strings.Frequency;
                     break;
                 }
 
-                case ComputedValueTypeDto.FrequencyX:
+                case ComputedValueTypeDto.FrequencyHzX:
                 {
                     description = Resources.Strings.FrequencyX;
                     break;
                 }
 
-                case ComputedValueTypeDto.FrequencyY:
+                case ComputedValueTypeDto.FrequencyHzY:
                 {
                     description = Resources.Strings.FrequencyY;
                     break;
                 }
 
-                case ComputedValueTypeDto.FrequencyZ:
+                case ComputedValueTypeDto.FrequencyHzZ:
                 {
                     description = Resources.Strings.FrequencyZ;
                     break;
@@ -896,13 +888,13 @@ namespace MideNia.Common.Options
 
                 // SegmentIndex deliberately maps to the ActiveSegmentIndex string. Only the "2x "
                 // prefix separates the two items.
-                case ComputedValueTypeDto.SegmentIndex:
+                case ComputedValueTypeDto.ActiveSegmentIndex2X:
                 {
                     description = Resources.Strings.ActiveSegmentIndex;
                     break;
                 }
 
-                case ComputedValueTypeDto.FrameInfo:
+                case ComputedValueTypeDto.FrameId:
                 {
                     description = Resources.Strings.FrameInfo;
                     break;
@@ -910,19 +902,19 @@ namespace MideNia.Common.Options
 
                 // FrameIndex and FrameTime both show the FrameInfo text. All three frame types
                 // read the same, and none of them accept a channel range.
-                case ComputedValueTypeDto.FrameIndex:
+                case ComputedValueTypeDto.AbsoluteFrameTimeStampSeconds:
                 {
                     description = Resources.Strings.FrameInfo;
                     break;
                 }
 
-                case ComputedValueTypeDto.FrameTime:
+                case ComputedValueTypeDto.RelativeFrameTimeStampSeconds:
                 {
                     description = Resources.Strings.FrameInfo;
                     break;
                 }
 
-                case ComputedValueTypeDto.InputChannel:
+                case ComputedValueTypeDto.InputValue:
                 {
                     description = Resources.Strings.InputChannel;
                     break;
@@ -930,7 +922,7 @@ namespace MideNia.Common.Options
 
                 // Custom maps to the CustomValue resource, not to a string named after the enum
                 // member.
-                case ComputedValueTypeDto.Custom:
+                case ComputedValueTypeDto.CustomValue:
                 {
                     description = Resources.Strings.CustomValue;
                     break;
@@ -969,7 +961,7 @@ namespace MideNia.Common.Options
             bool isSelected = false,
             bool canBeAveraged = false)
         {
-            // The description is resolved before the item is built. An obsolete or unmapped type
+            // The description is resolved before the item is built. An unmapped type
             // throws here and no item is created.
             var description = GetComputedValueTypeDescription(valueType);
 

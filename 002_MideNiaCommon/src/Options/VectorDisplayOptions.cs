@@ -39,8 +39,6 @@ namespace MideNia.Common.Options
                 return DisplayedVectorType switch
                 {
                     DisplayedVectorTypeDto.None => null,
-                    DisplayedVectorTypeDto.Displacement when UsedProbeTypes.Contains(ProbeTypeDto.Vibrography) ||
-                                                                  UsedProbeTypes.Contains(ProbeTypeDto.VibrographyAi) => Strings.VectorTypeDisplacementWarning,
                     DisplayedVectorTypeDto.Displacement => null,
                     DisplayedVectorTypeDto.Strain => Strings.VectorTypeStrainWarning,
                     DisplayedVectorTypeDto.Velocity => Strings.VectorTypeVelocityWarning,

@@ -3395,6 +3395,24 @@ namespace MideNia.Common.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Remove Existing Probes.
+        /// </summary>
+        public static string NewProbeDetectedRemoveExistingProbes {
+            get {
+                return ResourceManager.GetString("NewProbeDetectedRemoveExistingProbes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new probe was detected. Remove the existing probes of the method and keep only the new one?.
+        /// </summary>
+        public static string NewProbeDetectedRemoveExistingProbesMsg {
+            get {
+                return ResourceManager.GetString("NewProbeDetectedRemoveExistingProbesMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Automatic result export failed due to data not being actually computed!.
         /// </summary>
         public static string NoDataExported {

@@ -21,13 +21,21 @@ namespace MideNia.Common.Wizard
             throw new NotImplementedException();
         }
 
-        public Task Send(IRequest request, System.Threading.CancellationToken cancellationToken = new System.Threading.CancellationToken()) {
+        public Task Send<TRequest>(TRequest request, System.Threading.CancellationToken cancellationToken = new System.Threading.CancellationToken()) where TRequest : IRequest {
             throw new NotImplementedException();
         }
 
         public Task Publish<TNotification>(TNotification notification, System.Threading.CancellationToken cancellationToken = new System.Threading.CancellationToken()) where TNotification : INotification {
             throw new NotImplementedException();
         }
+
+        public Task<object> Send(object request, System.Threading.CancellationToken cancellationToken = default) => throw new NotImplementedException();
+
+        public Task Publish(object notification, System.Threading.CancellationToken cancellationToken = default) => throw new NotImplementedException();
+
+        public System.Collections.Generic.IAsyncEnumerable<TResponse> CreateStream<TResponse>(IStreamRequest<TResponse> request, System.Threading.CancellationToken cancellationToken = default) => throw new NotImplementedException();
+
+        public System.Collections.Generic.IAsyncEnumerable<object> CreateStream(object request, System.Threading.CancellationToken cancellationToken = default) => throw new NotImplementedException();
     }
 
     /// <summary>

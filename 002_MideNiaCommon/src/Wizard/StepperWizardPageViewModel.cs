@@ -292,6 +292,18 @@ namespace MideNia.Common.Wizard
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null) {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// Sets the field and raises PropertyChanged when the value differs.
+        /// </summary>
+        protected void SetAndRaisePropertyChanged<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null) {
+            if (EqualityComparer<TValue>.Default.Equals(field, value)) {
+                return;
+            }
+
+            field = value;
+            OnPropertyChanged(propertyName);
+        }
     }
 
     public class StepperWizardSharedDataLocator {

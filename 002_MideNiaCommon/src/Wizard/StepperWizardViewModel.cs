@@ -266,10 +266,26 @@ namespace MideNia.Common.Wizard
 
         private void GoToEntryStep()
         {
-            EntryStepInfo = _steps[0];
+            var entryStepIndex = GetEntryStepIndex();
+            EntryStepInfo = _steps[entryStepIndex];
             // The -1 makes the first navigation count as Forward.
-            GoToStep(-1, 0);
+            GoToStep(-1, entryStepIndex);
         }
+
+        /// <summary>
+        /// The step the wizard opens on; wizards that can start later override it.
+        /// </summary>
+        protected virtual int GetEntryStepIndex() => 0;
+
+        /// <summary>
+        /// The step Continue goes to; wizards that skip steps override it.
+        /// </summary>
+        protected virtual int GetNextStepIndex(int currentStepIndex) => currentStepIndex + 1;
+
+        /// <summary>
+        /// The step Back goes to; wizards that skip steps override it.
+        /// </summary>
+        protected virtual int GetPreviousStepIndex(int currentStepIndex) => currentStepIndex - 1;
 
         /// <summary>
         /// Navigates to a placeholder page so that the current step page is left, and gets its own
@@ -314,7 +330,7 @@ namespace MideNia.Common.Wizard
             using (UiEnabler.CreateWaitCursor(_ => IsBackInfoCommandEnabled = !_))
             {
                 var origStepIndex = GetCurrentStepIndex();
-                GoToStep(origStepIndex, origStepIndex - 1);
+                GoToStep(origStepIndex, GetPreviousStepIndex(origStepIndex));
             }
         }
 
@@ -323,7 +339,7 @@ namespace MideNia.Common.Wizard
             using (UiEnabler.CreateWaitCursor(_ => IsContinueInfoCommandEnabled = !_))
             {
                 var origStepIndex = GetCurrentStepIndex();
-                GoToStep(origStepIndex, origStepIndex + 1);
+                GoToStep(origStepIndex, GetNextStepIndex(origStepIndex));
             }
         }
 

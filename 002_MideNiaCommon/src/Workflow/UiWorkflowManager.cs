@@ -19,6 +19,7 @@ using Prism.Regions;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 
 namespace MideNia.Common.Workflow;
 
@@ -274,9 +275,8 @@ public class UiWorkflowManager : IUiWorkflowManager
 
     private void OnCalibrationBarDetectionStarting(CalibrationBarDetectionStartingNotification ntx)
     {
-        // showHelpers is requested for this API-driven navigation to the home page, where the
-        // check runs.
-        NavigationParameters parameters = NavigationPropertyNames.WithApiNavigationRequest(new NavigationParameters(), showHelpers: true);
+        // The navigation to the home page, where the check runs, is marked as an API request.
+        NavigationParameters parameters = NavigationPropertyNames.WithApiNavigationRequest(new NavigationParameters(), isApiNavigationRequest: true);
         _regionManager.RequestNavigate(RegionNames.MainContent, MainContentNames.HomePage, parameters);
 
         string title = string.Format(Strings.CheckCalibrationFormat, ntx.CalibrationId);
@@ -348,7 +348,7 @@ public class UiWorkflowManager : IUiWorkflowManager
     {
         NavigationParameters parameters = NavigationPropertyNames
             .CreateCalibrationParameters(ntx.CalibrationId, false)
-            .WithApiNavigationRequest(showHelpers: true);
+            .WithApiNavigationRequest(isApiNavigationRequest: true);
         _regionManager.RequestNavigate(RegionNames.MainContent, MainContentNames.DetailCameraAlignmentPage, parameters);
     }
 

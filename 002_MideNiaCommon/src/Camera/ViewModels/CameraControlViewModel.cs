@@ -126,6 +126,8 @@ namespace MideNia.Common.Camera.ViewModels
                     () => IsAoiControlActive && ApplyAoiTask.IsCompleted)
                 .ObservesProperty(() => IsAoiControlActive)
                 .ObservesProperty(() => ApplyAoiTask);
+
+            AdjustThermalRangeCommand = new DelegateCommand(() => AdjustThermalRangeAsync().WithLogger(Log, _dialogService));
         }
 
         #region Public Properties
@@ -387,6 +389,30 @@ namespace MideNia.Common.Camera.ViewModels
                 OnPropertyChanged(nameof(IsAffectedCameraVisible));
                 OnPropertyChanged();
             }
+        }
+
+        /// <summary>
+        /// Shown for thermal cameras only; the camera pages set it from the open cameras.
+        /// </summary>
+        public bool IsThermalRangeAdjustmentVisible { get; set; }
+
+        /// <summary>
+        /// Lets the user change the temperature range that the thermal cameras map onto their images.
+        /// </summary>
+        public DelegateCommand AdjustThermalRangeCommand { get; }
+
+        private async Task AdjustThermalRangeAsync()
+        {
+            // No range means no thermal camera is open.
+            var range = await _mediator.Send(new GetThermalCameraMappedRange()).ConfigureAwait(true);
+            if (range is null)
+                return;
+
+            var dialogVm = new ChangeThermalParametersViewModel(range.Value);
+            if ((await _dialogService.ShowCustomDialog(dialogVm).ConfigureAwait(true)).IsNegative())
+                return;
+
+            await _mediator.Send(new SetThermalCameraMappedRange(dialogVm.MappedTemperatureRange)).ConfigureAwait(true);
         }
 
         public bool HasHighSpeedCapability

@@ -1,5 +1,5 @@
 using Privenex.Application.Requests.Calibration.Dtos;
-using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
@@ -65,11 +65,10 @@ namespace MideNia.Common.Camera.ViewModels
         public abstract bool NonTrackable { get; }
 
         /// <summary>
-        /// Fills the remaining DTO fields with an empty string and two nulls; only the preview's
-        /// own fields carry data.
+        /// The DTO carries the preview's own fields and no area of interest.
         /// </summary>
         public CameraInfoDto GetCameraInfoDto()
-            => new CameraInfoDto(ProductName, ModelName, Id, string.Empty, null, null, Resolution, NonTrackable);
+            => new CameraInfoDto(ProductName, ModelName, Id, Resolution);
 
         public event PropertyChangedEventHandler PropertyChanged;
 

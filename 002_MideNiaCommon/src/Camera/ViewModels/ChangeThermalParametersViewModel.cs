@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Privenex.Application.Requests.Cameras.Dtos;
-using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using Utils.Wpf.Ui.Dialogs;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 
@@ -155,6 +155,8 @@ namespace MideNia.Common.Camera.ViewModels
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(ICustomDialogViewModel.CustomCloseButtonText)));
             }
         }
+
+        IDialogHost ICustomDialogViewModel.DialogHost { get; set; }
 
         /// <summary>
         /// Always allows closing; input is not validated here.

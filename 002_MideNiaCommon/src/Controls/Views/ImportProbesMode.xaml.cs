@@ -33,7 +33,7 @@ public partial class ImportProbesModeControl
     /// </summary>
     public static readonly DependencyProperty SelectedModeProperty =
         DependencyProperty.Register(nameof(SelectedMode), typeof(ImportProbesModeDto), typeof(ImportProbesModeControl),
-            new FrameworkPropertyMetadata(ImportProbesModeDto.JustProbes,
+            new FrameworkPropertyMetadata(ImportProbesModeDto.None,
                 FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedModeChanged));
 
     private static void OnSelectedModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -41,18 +41,18 @@ public partial class ImportProbesModeControl
         var control = (ImportProbesModeControl)d;
         switch (e.NewValue)
         {
-            // JustProbes has no button of its own and is shown by unchecking all three.
-            case ImportProbesModeDto.JustProbes:
+            // None has no button of its own and is shown by unchecking all three.
+            case ImportProbesModeDto.None:
                 control.ProbeBtn.IsChecked = false;
                 control.OptionsBtn.IsChecked = false;
                 control.BothBtn.IsChecked = false;
                 break;
-            case ImportProbesModeDto.ProbesOnly:
+            case ImportProbesModeDto.Probes:
                 // Checking one radio button unchecks the others in the group, so the other cases
                 // set only their own button.
                 control.ProbeBtn.IsChecked = true;
                 break;
-            case ImportProbesModeDto.OptionsOnly:
+            case ImportProbesModeDto.TrackingOptions:
                 control.OptionsBtn.IsChecked = true;
                 break;
             case ImportProbesModeDto.Both:
@@ -67,12 +67,12 @@ public partial class ImportProbesModeControl
     {
         // SetCurrentValue keeps an existing binding on the property, which a plain assignment
         // would replace.
-        SetCurrentValue(SelectedModeProperty, ImportProbesModeDto.ProbesOnly);
+        SetCurrentValue(SelectedModeProperty, ImportProbesModeDto.Probes);
     }
 
     private void OptionsBtnOnChecked(object sender, RoutedEventArgs e)
     {
-        SetCurrentValue(SelectedModeProperty, ImportProbesModeDto.OptionsOnly);
+        SetCurrentValue(SelectedModeProperty, ImportProbesModeDto.TrackingOptions);
     }
 
     private void BothBtnOnChecked(object sender, RoutedEventArgs e)

@@ -31,7 +31,7 @@ public abstract class ColoredVideoExportOptionsDialogViewModelBase: VideoExportO
 		// installed, since choosing it would leave nothing to encode with.
 		if (!mpeg4VcmVideoIsSupported || codecs.Count == 0)
 		{
-			encoders.Remove(VideoEncoderDto.Vcm);
+			encoders.Remove(VideoEncoderDto.Mpeg4);
 		}
 
 		AvailableEncoders = encoders;
@@ -70,7 +70,7 @@ public abstract class ColoredVideoExportOptionsDialogViewModelBase: VideoExportO
 	/// <summary>
 	///     Определяет, включен ли выбор кодека.
 	/// </summary>
-	public bool IsCodecSelectionEnabled => SelectedEncoder == VideoEncoderDto.Vcm && AvailableCodecs.Any();
+	public bool IsCodecSelectionEnabled => SelectedEncoder == VideoEncoderDto.Mpeg4 && AvailableCodecs.Any();
 
 	/// <inheritdoc />
 	public override IReadOnlyDictionary<string, string> AvailableCodecs { get; }

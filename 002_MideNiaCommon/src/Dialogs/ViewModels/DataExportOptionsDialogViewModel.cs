@@ -26,7 +26,7 @@ namespace MideNia.Common.Dialogs.ViewModels
 
         private static readonly ILogger Log = LogManager.GetLogger(typeof(DataExportOptionsDialogViewModel));
         private readonly IDialogService _dialogService;
-        private DataExportModeDto _exportMode = DataExportModeDto.SingleMeasurement;
+        private DataExportModeDto _exportMode = DataExportModeDto.PostponedFlush;
         private DicAreaExportTypeDto _dicAreaExportType;
         private bool _isDicAreaExportTypeVisible;
         private bool _exportSelectionNotAll;
@@ -84,7 +84,7 @@ namespace MideNia.Common.Dialogs.ViewModels
             }
         }
 
-        public bool IsExportOff => ExportMode == DataExportModeDto.None;
+        public bool IsExportOff => ExportMode == DataExportModeDto.Off;
 
         public bool IsDicAreaExportTypeVisible
         {

@@ -17,7 +17,7 @@ public class ImportProbesOfflineDialogViewModel : ICustomDialogViewModel, INotif
 
    private MethodRecordInfoDto? _selectedRecord;
    private OfflineMethodFileInfoDto _selectedMethod;
-   private ImportProbesModeDto _mode = ImportProbesModeDto.Replace;
+   private ImportProbesModeDto _mode = ImportProbesModeDto.Both;
 
    public event PropertyChangedEventHandler? PropertyChanged;
 

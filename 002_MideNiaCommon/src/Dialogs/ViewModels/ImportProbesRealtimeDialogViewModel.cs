@@ -31,7 +31,7 @@ namespace MideNia.Common.Dialogs.ViewModels
         private string _customCloseButtonText;
         private IDialogHost _dialogHost;
         private MethodFileInfoDto _selectedMethod;
-        private ImportProbesModeDto _mode = ImportProbesModeDto.Complement;
+        private ImportProbesModeDto _mode = ImportProbesModeDto.Both;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

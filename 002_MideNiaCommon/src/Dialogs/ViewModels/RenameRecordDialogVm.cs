@@ -117,9 +117,9 @@ public class RenameRecordDialogVm: ICustomDialogViewModel
     /// </summary>
 	public bool OnClosing(DialogResult result)
 	{
-		// Close, cancel-type results and an unchanged name (ordinal, case-sensitive) close without
+		// None, cancel-type results and an unchanged name (ordinal, case-sensitive) close without
 		// validation. So a list that holds the original name itself does not block keeping it.
-		if (result == DialogResult.Close || result.IsNegative() || _originalName == RecordName)
+		if (result == DialogResult.None || result.IsNegative() || _originalName == RecordName)
 			return true;
 
 		var errors = new List<string>();

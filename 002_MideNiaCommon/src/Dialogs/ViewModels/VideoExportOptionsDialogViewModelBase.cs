@@ -150,7 +150,7 @@ public abstract class VideoExportOptionsDialogViewModelBase: ICustomDialogViewMo
 	{
 		// Builds the "description|*.avi" pair the save dialog expects as a filter.
 		var filter = $"{"AVI".ToUpper()}|*.{AviFileExtension}";
-		var saveResult = _dialogService.SaveFile(InitialDirectory, extension: AviFileExtension, filter: filter);
+		var saveResult = _dialogService.SaveFile(InitialDirectory, null, AviFileExtension, filter);
 
 		// A canceled or blank choice keeps the previous path instead of clearing it.
 		if (saveResult.Canceled || string.IsNullOrWhiteSpace(saveResult.FileFullName))

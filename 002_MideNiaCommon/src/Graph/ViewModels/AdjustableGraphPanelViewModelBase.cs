@@ -67,7 +67,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
         Mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
 
         // A weak handler keeps the shared timer from keeping this panel alive.
-        WeakEventManager<IUiUpdateTimer, UiUpdateTimerEventArgs>.AddHandler(uiTimer, nameof(IUiUpdateTimer.Tick), UiTimerOnTick);
+        System.Windows.WeakEventManager<IUiUpdateTimer, UiUpdateTimerEventArgs>.AddHandler(uiTimer, nameof(IUiUpdateTimer.Tick), UiTimerOnTick);
 
         FitSelectionPointsSeries = OxyPlotHelper.CreateScatterSeries(OxyColors.Black, true, MarkerType.Cross);
         FitLineSeries = OxyPlotHelper.CreateLineSeries(string.Empty, OxyColors.Black);
@@ -594,7 +594,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
         // With a slope of 2 and an intercept of -1.5, this yields "y = 2.000x - 1.500". The
         // invariant culture keeps the decimal point independent of the UI language.
         _fitResultAnnotation.Text =
-            string.Format(CultureInfo.InvariantCulture, "y = {0:F3}x {1:+ 0.000;- 0.000}", regr.Slope, regr.Intercept);
+            string.Format(CultureInfo.InvariantCulture, "y = {0:F3}x {1:+ 0.000;- 0.000}", regr.c1, regr.c0);
 
         // The equation sits at the midpoint of the fit line, with its text bottom-aligned so it
         // appears above the line.
@@ -843,7 +843,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
 
         IsMeasurementStopped = ntx.IsStopped;
 
-        if (IsActivated && ntx.Status == MeasurementStatusType.StartFailed) {
+        if (IsActivated && ntx.Status == MeasurementStatusType.Started) {
             _loopErrorOccurred = false;
         }
     }

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Privenex.Application.Requests.Common.Dtos;
 using Privenex.Infrastructure;
-using MideNia.Common.Graph.Dataflow;
-using MideNia.Common.ViewModels;
 using MediatR;
 
 namespace MideNia.Common.Graph.ViewModels

@@ -16,7 +16,6 @@ using MideNia.Common.Graph.Views;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Options;
 using MideNia.Common.Resources;
-using MideNia.Common.ViewModels;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
 using Nito.AsyncEx;
@@ -394,9 +393,8 @@ namespace MideNia.Common.Graph.ViewModels
 				return await ProcessDataBatchAsync();
 			}
 
-			// removeData: true removes the fetched values from the source, so each value is
-			// plotted only once.
-			var request = new GetLastComputedValues(MethodId, removeData: true);
+			// The source hands out each value only once, so each value is plotted only once.
+			var request = new GetLastComputedValues(MethodId, true);
 			var dto = await Mediator.Send(request);
 			//26-Nov-20: If the measurement stop command is sent just after the test of isMeasurementRunning,
 			//           the "dto" may be null and the measurement test cannot continue.
@@ -417,7 +415,7 @@ namespace MideNia.Common.Graph.ViewModels
 				throw new InvalidOperationException("Logic error - method ID is not set.");
 			}
 
-			var request = new GetLastComputedValuesBatch(MethodId, removeData: true);
+			var request = new GetLastComputedValuesBatch(MethodId, true);
 			var dtos = await Mediator.Send(request);
 			// A null batch or a stop during the await skips the redraw.
 			if (dtos == null || !IsMeasurementRunning)
@@ -521,7 +519,7 @@ namespace MideNia.Common.Graph.ViewModels
 
 			// Error recovery happens only when a measurement actually starts while the view is
 			// active.
-			if (IsActivated && ntx.Status == MeasurementStatusType.Start)
+			if (IsActivated && ntx.Status == MeasurementStatusType.Started)
 			{
 				_loopErrorOccurred = false;
 			}

@@ -1,4 +1,4 @@
-using MideNia.Common.Resources.Colors;
+using static MideNia.Common.Resources.Colors;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;

@@ -34,7 +34,7 @@ namespace MideNia.Common.Graph.ViewModels
 			DisplayName = $"{probeId} [{unitName}]";
 			ProbeId = probeId;
 			UnitName = unitName;
-			ValueType = ComputedValueTypeDto.Custom0;
+			ValueType = ComputedValueTypeDto.RelativeFrameTimeStampSeconds;
 		}
 
 		public static SelectableComputedValueViewModel CreateTimeStampEntry()

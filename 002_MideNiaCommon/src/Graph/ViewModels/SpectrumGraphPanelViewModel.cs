@@ -3,12 +3,7 @@ using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Queries;
 using MideNia.Common.Commands;
-using MideNia.Common.EventAggregators;
 using MideNia.Common.Resources;
-using MideNia.Common.Resources.Colors;
-using MideNia.Common.Services.Recorders;
-using MideNia.Common.Services.Recorders.Spectrum;
-using MideNia.Common.Settings;
 using MediatR;
 using OxyPlot;
 using OxyPlot.Axes;
@@ -40,11 +35,11 @@ namespace MideNia.Common.Graph.ViewModels
                     return;
 
                 _isSuspended = value;
-                OnPropertyChanged(() => IsSuspended);
+                RaisePropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(IsSuspended)));
             }
         }
 
-        public SpectrumGraphPanelViewModel(IMediator mediator, Infrastructure.IUiUpdateTimer uiTimer) : base(mediator, uiTimer)
+        public SpectrumGraphPanelViewModel(IMediator mediator, Privenex.Infrastructure.IUiUpdateTimer uiTimer) : base(mediator, uiTimer)
         {
             XAxisTitle = Strings.Frequency + " [Hz]";
             YAxisTitle = "[dB]";

@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Privenex.Application.Requests.Generic.Notifications;
 using Privenex.Application.Requests.Measurement.Notifications;
-using Privenex.Application.Requests.Methods.Frames;
-using Privenex.Application.Requests.Methods.LastReadMethod;
-using Privenex.Application.Requests.Methods.LastReadMethod.CommandLoadLastReadMethod;
-using Privenex.Application.Requests.Probes;
-using Privenex.Application.Requests.Probes.Notifications;
 using Privenex.Infrastructure;
 using HelixToolkit.Wpf;
 using GalriNor.Types.Geometry;

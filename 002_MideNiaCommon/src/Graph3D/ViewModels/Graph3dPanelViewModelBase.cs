@@ -41,6 +41,7 @@ using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.ProbeServices;
 using WpfCanvas.Overlays.Markers.ViewModels.Extensions;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace MideNia.Common.Graph3D.ViewModels;
 
@@ -203,7 +204,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
             
             // The field and the reload are updated asynchronously under the lock. The
             // notifications below are raised right away without waiting for that.
-            _ = SetSelectedScaleFactorAsync(value).WithLogger(Log, DialogService);
+            SetSelectedScaleFactorAsync(value).WithLogger(Log, DialogService);
             
             OnPropertyChanged(nameof(IsScalingActive));
             OnPropertyChanged();
@@ -498,7 +499,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
         
     private void OnMeasurementNotification(MeasurementNotification ntx) {
-        _ = OnMeasurementNotificationAsync(ntx).WithLogger(Log);
+        OnMeasurementNotificationAsync(ntx).WithLogger(Log);
     }
     
     /// <summary>
@@ -575,7 +576,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         
         var probeVms = CreateProbeVms(referenceProbes, _coordinatesMapper, imageSizes, _dicAreaDisplayMode, _extremeLineLs, _rodLineLs, _crackProbeLs, _torsionLineLs, _rosetteProbeLs);
 
-        _probes.AddRange(probeVms);
+        foreach (var probeVm in probeVms) _probes.Add(probeVm);
         // Bridge tool probes are not offered for focusing. UpdateReferenceProbes relies on this
         // same filter and order to match display names by index.
         var trackableProbeIds = referenceProbes.GetAll().Where(item => item is not ReferenceValsaBexoolProbeDto)
@@ -860,7 +861,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
 
     private void OnDicAreaVisualPropertiesChangedWithLogger(DicAreaVisualPropertiesChanged obj) {
-        _ = OnDicAreaVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
+        OnDicAreaVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
     
     private async Task OnDicAreaVisualPropertiesChangedAsync() {
@@ -895,7 +896,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
 
     private void OnRodLineVisualPropertiesChangedWithLogger(RodLineVisualPropertiesChanged obj) {
-        _ = OnRodLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
+        OnRodLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
     
     private async Task OnRodLineVisualPropertiesChangedAsync() {
@@ -918,7 +919,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
     
     private void OnExtremeLineVisualPropertiesChangedWithLogger(ExtremeLineVisualPropertiesChanged obj) {
-        _ = OnExtremeLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
+        OnExtremeLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
     private async Task OnExtremeLineVisualPropertiesChangedAsync() {
@@ -941,7 +942,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
     
     private void OnBendLineVisualPropertiesChangedWithLogger(BendLineVisualPropertiesChanged obj) {
-        _ = OnBendLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
+        OnBendLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
     private async Task OnBendLineVisualPropertiesChangedAsync() {
@@ -964,7 +965,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
     }
     
     private void OnNetProbeVisualPropertiesChangedWithLogger(NetProbeVisualPropertiesChanged obj) {
-        _ = OnNetProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
+        OnNetProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
     private async Task OnNetProbeVisualPropertiesChangedAsync() {
@@ -995,7 +996,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         
         _vectorOptions = obj.VectorOptions;
         if (_probes.Count > 0) {
-            _ = RefreshCurrentModels().WithLogger(Log, DialogService);
+            RefreshCurrentModels().WithLogger(Log, DialogService);
         }
     }
 

@@ -18,7 +18,7 @@ namespace MideNia.Common.Graph3D.ViewModels
         /// null; both lists must have the same length.
         /// </summary>
         public static IReadOnlyList<Vector3D?> GetDisplacementVectors(
-            IReadOnlyList<Point3D?> trackedPoints,
+            this IReadOnlyList<Point3D?> trackedPoints,
             IReadOnlyList<Point3D?> referencePoints)
         {
             if (trackedPoints.Count != referencePoints.Count)

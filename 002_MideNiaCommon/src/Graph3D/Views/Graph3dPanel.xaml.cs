@@ -66,6 +66,17 @@ namespace MideNia.Common.Graph3D.Views
             };
         }
 
+        /// <summary>
+        /// The view model moves the camera only once the viewport is loaded.
+        /// </summary>
+        private void Viewport3DOnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (_vm != null)
+            {
+                _vm.IsViewLoaded = true;
+            }
+        }
+
         private void Viewport3DOnCameraChanged(object sender, RoutedEventArgs e)
         {
             if (_vm != null)

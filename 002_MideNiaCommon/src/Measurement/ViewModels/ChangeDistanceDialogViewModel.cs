@@ -35,16 +35,16 @@ namespace MideNia.Common.Measurement.ViewModels
 
         public PlaneOffsetTypeDto PlaneOffsetType { get; set; }
 
-        public bool ChangeDistance => PlaneOffsetType == PlaneOffsetTypeDto.DistanceBetweenMeasuringPlanes;
+        public bool ChangeDistance => PlaneOffsetType == PlaneOffsetTypeDto.DistanceToMeasuringPlane;
 
-        public bool ChangeThickness => PlaneOffsetType == PlaneOffsetTypeDto.SpecimenThickness;
+        public bool ChangeThickness => PlaneOffsetType == PlaneOffsetTypeDto.FlatSpecimenThickness;
 
-        public bool ChangeDiameter => PlaneOffsetType == PlaneOffsetTypeDto.SpecimenDiameter;
+        public bool ChangeDiameter => PlaneOffsetType == PlaneOffsetTypeDto.RoundSpecimenDiameter;
 
         /// <summary>
         /// True for thickness or diameter, the types edited through SpecimenThicknessOrDiameter.
         /// </summary>
-        public bool ChangeType => PlaneOffsetType != PlaneOffsetTypeDto.DistanceBetweenMeasuringPlanes;
+        public bool ChangeType => PlaneOffsetType != PlaneOffsetTypeDto.DistanceToMeasuringPlane;
 
         /// <summary>
         /// Same backing value as DistanceToMeasuringPlane scaled by two, e.g. entering 10 stores 5

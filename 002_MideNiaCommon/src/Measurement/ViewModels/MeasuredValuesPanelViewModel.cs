@@ -331,7 +331,7 @@ namespace MideNia.Common.Measurement.ViewModels
 
             // A new post-processing run resets the error state, but only while the panel is
             // activated.
-            if (IsActivated && measurement.Status == MeasurementStatusType.StartedInPostProcessing)
+            if (IsActivated && measurement.Status == MeasurementStatusType.Started)
             {
                 LoopErrorOccurred = false;
             }

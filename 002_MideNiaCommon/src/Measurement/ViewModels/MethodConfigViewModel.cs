@@ -54,19 +54,19 @@ namespace MideNia.Common.Measurement.ViewModels
 
         /// <summary>
         /// The three plane-offset properties share DistanceToMeasuringPlane. Only the one matching
-        /// PlaneOffsetType is non-null. Clamping and CenterHole double it, e.g. 1.5 gives a
+        /// PlaneOffsetType is non-null. Thickness and diameter double it, e.g. 1.5 gives a
         /// thickness of 3.0.
         /// </summary>
         public decimal?  SpecimenThickness =>
-            _dto.PlaneOffsetType != PlaneOffsetTypeDto.Clamping
+            _dto.PlaneOffsetType != PlaneOffsetTypeDto.FlatSpecimenThickness
                 ? null
                 : _dto.DistanceToMeasuringPlane * 2;
 
-        public decimal?  SpecimenDiameter => _dto.PlaneOffsetType != PlaneOffsetTypeDto.CenterHole
+        public decimal?  SpecimenDiameter => _dto.PlaneOffsetType != PlaneOffsetTypeDto.RoundSpecimenDiameter
             ? null
             : _dto.DistanceToMeasuringPlane * 2;
 
-        public decimal?  DistanceToMeasuringPlane => _dto.PlaneOffsetType != PlaneOffsetTypeDto.Custom
+        public decimal?  DistanceToMeasuringPlane => _dto.PlaneOffsetType != PlaneOffsetTypeDto.DistanceToMeasuringPlane
             ? null
             : _dto.DistanceToMeasuringPlane;
 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Commands;
 using Privenex.Application.Requests.Methods.Dtos;
+using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using Privenex.Application.Requests.PostProcessMeasurement.Services;
 using Privenex.Application.Requests.Scripts.Dtos;
@@ -20,8 +21,6 @@ using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
-using GalriNor.Types.Wpf.Calibration;
-using GalriNor.Types.Wpf.Calibration.Stereo3D;
 using MediatR;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -161,7 +160,7 @@ namespace MideNia.Common.Scripts.ViewModels
             IsScriptAvailable = false;
             _coordinatesMapper = null;
 
-            _probeDetectionService?.Dispose();
+            (_probeDetectionService as IDisposable)?.Dispose();
             _probeDetectionService = null;
             return Task.CompletedTask;
         }
@@ -276,7 +275,7 @@ namespace MideNia.Common.Scripts.ViewModels
             var computationRange = await _mediator.Send(new GetComputationRange(methodId)).ConfigureAwait(true);
 
             return await _recordedImagesProvider.GetRecordedImages(methodId,
-                    computationRange.Start, cameraIdx.ToList());
+                    computationRange.ReferenceIndex, cameraIdx.ToList());
         }
 
         private ReferenceLineProbeDto GetReferenceLine(ScriptLineProbeDto lineDto)

@@ -5,7 +5,7 @@ namespace MideNia.Common.Scripts.Views
     public partial class AiProbeDetectionControl
     {
         /// <summary>
-        /// Only builds the XAML tree, which is an empty grid; the control holds no logic of its
+        /// Only builds the XAML tree; the control holds no logic of its
         /// own.
         /// </summary>
         public AiProbeDetectionControl()

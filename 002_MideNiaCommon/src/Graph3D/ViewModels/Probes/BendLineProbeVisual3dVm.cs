@@ -68,12 +68,12 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
                 maxMapValue = referenceDto.MaxRadius;
             }
 
-            // Only AbsoluteStrain uses a non-symmetric colour scale.
+            // Segment values are shown unless no segment value type is selected.
             SetSegmentValueParameters(
                 scaleType,
                 minMapValue,
                 maxMapValue,
-                colorScaleIsSymmetric: referenceDto.SegmentValueType != ColoredSegmentValueType.AbsoluteStrain);
+                showSegmentValues: referenceDto.SegmentValueType != ColoredSegmentValueTypeDto.None);
         }
 
         public void UpdateFrom(ReferenceBendLineProbeDto? referenceDto)
@@ -123,7 +123,7 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
             // The merged tracked points are both the segment positions and the vector origins, so
             // they stay in the same order as the merged reference points.
             Point3D?[] allPoints = SegmentedLineVisual3DVmBase.GetLineAndInnerPointsMerged(scaledLine, scaledInnerPoints);
-            UpdateInnerSegments(allPoints, trackedDto.UnifiedRange, trackedDto.GlobalRange, trackedDto.LocalRange, values: trackedDto.SegmentValues);
+            UpdateInnerSegments(allPoints, trackedDto.UnifiedRange, trackedDto.GlobalRange, trackedDto.LocalRange, null, null, trackedDto.SegmentValues);
 
             Point3D?[] allPointsReference = SegmentedLineVisual3DVmBase.GetLineAndInnerPointsMerged(trackedDto.ReferenceLine, trackedDto.ReferenceInnerPoints);
             // Vectors are built only for the displacement type; for any other type a null list

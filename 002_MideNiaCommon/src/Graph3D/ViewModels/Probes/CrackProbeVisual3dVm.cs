@@ -127,7 +127,7 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
             UpdatePositions(referenceDto.GuidingLine);
 
             Line3D?[] updatedLines = _layoutService
-                .GetWidthLines(referenceDto.StartOffset, referenceDto.GuidingLine, referenceDto.LineCount, referenceDto.UniformWidth)
+                .GetWidthLines((double)referenceDto.StartOffset, referenceDto.GuidingLine, referenceDto.LineCount, (double)referenceDto.UniformWidth)
                 .Select(line => (Line3D?)line)
                 .ToArray();
 

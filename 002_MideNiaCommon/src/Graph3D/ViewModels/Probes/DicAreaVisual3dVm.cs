@@ -161,7 +161,7 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
         ? _usesCustomPoints
           ? trackedDto.MapVectors
           : null
-        : vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.PrincipalStrain
+        : vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.Strain
           ? trackedDto.MapVectors
           : null;
 

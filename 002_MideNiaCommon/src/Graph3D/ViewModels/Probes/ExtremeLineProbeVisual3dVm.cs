@@ -9,6 +9,7 @@ using GalriNor.Types.Calibration;
 using Utils.Common.Extensions;
 using WpfCanvas.Overlays.Markers.ViewModels.Extensions;
 using WpfCanvas.ProbeServices;
+using DefaultServices = WpfCanvas.ProbeServices.DefaultServices;
 
 namespace MideNia.Common.Graph3D.ViewModels.Probes
 {
@@ -103,7 +104,7 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
 
       // The point spacing is L0 divided by its segment count. For example, L0 = 10 with 5 segments
       // gives a spacing of 2. A 9-unit line then gets (int)(9/2)+1 = 5 points.
-      var desiredPtDistance = referenceDto.L0 / _l0SegmentCount;
+      var desiredPtDistance = (double)referenceDto.L0 / _l0SegmentCount;
       var desiredPtCount = (int)(referenceDto.DirectionLine.Length / desiredPtDistance) + 1;
       var ptGroup = _layoutService.DistributePointsUniformly(referenceDto.DirectionLine, desiredPtCount, desiredPtDistance);
       ReinitializeInnerSegments(ptGroup);

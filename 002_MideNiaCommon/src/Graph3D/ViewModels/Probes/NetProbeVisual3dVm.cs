@@ -31,8 +31,8 @@ namespace MideNia.Common.Graph3D.ViewModels.Probes
       var scaleRangeType = referenceDto.ScaleType.ConvertTo<ScaleRangeType>();
       var customScaleMin = referenceDto.CustomMinMapValue;
       var customScaleMax = referenceDto.CustomMaxMapValue;
-      // For Stretch edges the map value is not kept. Every other edge value type keeps it.
-      var keepMapValue = referenceDto.EdgeValueType != NetEdgeValueTypeDto.Stretch;
+      // For Strain edges the map value is not kept. Every other edge value type keeps it.
+      var keepMapValue = referenceDto.EdgeValueType != ColoredSegmentValueTypeDto.Strain;
       SetEdgeValueParameters(scaleRangeType, customScaleMin, customScaleMax, keepMapValue);
     }
 

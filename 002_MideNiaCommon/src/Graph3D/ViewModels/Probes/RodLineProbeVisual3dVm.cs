@@ -10,6 +10,7 @@ using GalriNor.Types.Geometry.Lines;
 using Utils.Common.Extensions;
 using WpfCanvas.Overlays.Markers.ViewModels.Extensions;
 using WpfCanvas.ProbeServices;
+using DefaultServices = WpfCanvas.ProbeServices.DefaultServices;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
 
@@ -99,7 +100,7 @@ public class RodLineProbeVisual3dVm :
 
 		// Passing null keeps the reference direction line; tracked positions come through the
 		// inner segments below.
-		UpdatePositions(directionLine: null);
+		UpdatePositions(line: null);
 
 		var trackedPoints = trackedDto.TrackedPoints;
 		var unifiedPresentationRange = trackedDto.UnifiedRange;

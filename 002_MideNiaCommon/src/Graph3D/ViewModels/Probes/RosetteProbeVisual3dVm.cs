@@ -27,7 +27,7 @@ public class RosetteProbeVisual3dVm :
 		IDisplayCoordinatesMapper coordinatesMapper,
 		IRosetteProbeLayoutService layoutService) : base(coordinatesMapper, referenceDto.Id,
 		referenceDto.DisplayName, referenceDto.RosettePointCount,
-		referenceDto.EdgeIndices, isRectangularGrid: true, Colors.Indigo, Colors.Black)
+		referenceDto.EdgeIndices, vectorsEnabled: true, Colors.Indigo, Colors.Black)
 	{
 		_layoutService = layoutService;
 	}
@@ -70,10 +70,10 @@ public class RosetteProbeVisual3dVm :
 		// Empty ranges and null segment values mean the rosette shows positions only, with no
 		// value colouring.
 		UpdatePositions(updatedPoints,
-			unifiedPresentationRange: Range2D.Empty,
-			globalPresentationRange: Range2D.Empty,
-			localPresentationRange: Range2D.Empty,
-			segmentValues: null);
+			unifiedRange: Range2D.Empty,
+			globalRange: Range2D.Empty,
+			localRange: Range2D.Empty,
+			edgeValues: null);
 
 		// Vectors are computed only for the displacement mode; any other mode passes null and
 		// leaves the choice to UpdateVectors.

@@ -5,7 +5,9 @@ using HelixHelper;
 using HelixHelper.Tools;
 using HelixHelper.ViewModels;
 using GalriNor.Types.Geometry;
+using GalriNor.Types.Calibration;
 using WpfCanvas.ProbeServices;
+using DefaultServices = WpfCanvas.ProbeServices.DefaultServices;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
 namespace MideNia.Common.Graph3D.ViewModels.Probes;
@@ -27,9 +29,9 @@ internal class TorsionLineProbeVisual3dVm :
 	public TorsionLineProbeVisual3dVm(ReferenceTorsionLineProbeDto referenceDto,
 		IDisplayCoordinatesMapper coordinatesMapper,
 		ITorsionLineLayoutService layoutService) :
-		base(coordinatesMapper, referenceId: referenceDto.Id,
-			probeName: referenceDto.DisplayName,
-			segmentsCount: referenceDto.InnerPointCount + 2,
+		base(coordinatesMapper, id: referenceDto.Id,
+			displayName: referenceDto.DisplayName,
+			vectorCount: referenceDto.InnerPointCount + 2,
 			System.Windows.Media.Colors.DarkKhaki)
 	{
 		_layoutService = layoutService ?? throw new System.ArgumentNullException(nameof(layoutService));
@@ -143,7 +145,7 @@ internal class TorsionLineProbeVisual3dVm :
 		}
 
 		var innerPoints =
-			_layoutService.GetDivisionPoints(referenceDto.Line, referenceDto.InnerPointCount, widthMarginPercentage: 0);
+			_layoutService.GetDivisionPoints(referenceDto.Line, referenceDto.InnerPointCount, 0);
 
 		// The ends are placed around the division points, so segment order runs from Pt0 to Pt1.
 		Point3D[] linePoints = [referenceDto.Line.Pt0, ..innerPoints, referenceDto.Line.Pt1];

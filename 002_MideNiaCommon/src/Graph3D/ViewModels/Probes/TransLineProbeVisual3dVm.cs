@@ -19,7 +19,7 @@ public class TransLineProbeVisual3dVm :
 	public TransLineProbeVisual3dVm(ReferenceTransLineProbeDto referenceDto,
 		IDisplayCoordinatesMapper coordinatesMapper) : base(coordinatesMapper,
 		referenceDto.Id, referenceDto.DisplayName,
-		referenceDto.WidthLines.Count, showVectors: true)
+		referenceDto.WidthLines.Count, vectorsEnabled: true)
 	{
 	}
 

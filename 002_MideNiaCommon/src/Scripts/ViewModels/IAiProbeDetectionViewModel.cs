@@ -1,0 +1,13 @@
+using System.Windows.Input;
+using MideNia.Common.Measurement.ViewModels;
+
+namespace MideNia.Common.Scripts.ViewModels
+{
+    public interface IAiProbeDetectionViewModel : IMethodSpecificViewModel
+    {
+        bool DetectsOnRecordedImages { get; set; }
+        bool IsScriptAvailable { get; }
+        bool IsDetectingProbe { get; set; }
+        ICommand TryDetectProbeCommand { get; }
+    }
+}
