@@ -464,7 +464,7 @@ namespace ApiClient.UI
                             break;
                         }
 
-                    case MessageKind.RequestData:
+                    case MessageKind.Other:
                         throw new NotSupportedException("Data objects (request queries) are not supported by the client.");
 
                     default:
@@ -604,7 +604,7 @@ namespace ApiClient.UI
             using var memory = new MemoryStream();
             using var serializer = factory.Create(memory, null);
 
-            serializer.Write(new SerializationMessage(serialNumber: null, body: msg));
+            serializer.Write(new SerializationMessage(transactionNumber: null, obj: msg));
             // The stream is rewound after writing so the reader starts at the first byte.
             memory.Position = 0;
 

@@ -175,7 +175,7 @@ namespace MideNia.Main.Views
                     message = Strings.NoCalibrationBarDetected;
                     iconKind = PackIconKind.WarningOutline;
                     break;
-                case CalibrationBarDetectionResult.ErrorTooLarge:
+                case CalibrationBarDetectionResult.MaxErrorExceeded:
                     message = Strings.DetectionErrorTooLarge;
                     iconKind = PackIconKind.WarningOutline;
                     break;
