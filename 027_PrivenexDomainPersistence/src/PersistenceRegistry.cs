@@ -84,6 +84,7 @@ namespace Privenex.Domain.Persistence
 
             // CustomValueScripts
             For<ICustomValueScriptRepository>().Use<CustomValueScriptRepository>().Singleton();
+            For<IGenericScriptRepository>().Use<GenericScriptRepository>().Singleton();
 
             // Input and output device configurations are stored as separate repositories keyed by
             // their interface types.

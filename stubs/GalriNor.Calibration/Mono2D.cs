@@ -200,7 +200,7 @@ namespace GalriNor.Calibration.Mono2D
 
         public static void ToZipFile(IReadOnlyList<MonoCalibration> calibrations, string filePath, LegacyCalibrationInfo legacyInfo = null)
         {
-            using var zip = ZipFile.Open(filePath, ZipArchiveMode.Create);
+            using var zip = new ZipArchive(File.Create(filePath), ZipArchiveMode.Create);
             for (int i = 0; i < calibrations.Count; i++) ZipXml.Write(zip, $"camera{i}.xml", calibrations[i]);
             if (legacyInfo != null) ZipXml.Write(zip, LegacyEntryName, legacyInfo);
         }

@@ -171,7 +171,7 @@ namespace GalriNor.Calibration.Stereo3D
 
         public static void ToZipFile(IReadOnlyList<StereoCalibration> calibrations, string filePath, LegacyCalibrationInfo legacyInfo = null)
         {
-            using var zip = ZipFile.Open(filePath, ZipArchiveMode.Create);
+            using var zip = new ZipArchive(File.Create(filePath), ZipArchiveMode.Create);
             for (int i = 0; i < calibrations.Count; i++) ZipXml.Write(zip, $"pair{i}.xml", calibrations[i]);
             if (legacyInfo != null) ZipXml.Write(zip, LegacyEntryName, legacyInfo);
         }

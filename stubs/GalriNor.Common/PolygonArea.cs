@@ -1,4 +1,4 @@
-// Stand-in for GalriNor.Common, which no registry here serves: polygon area triangulation in the XY plane; the outer polygon is cut into triangles by ear clipping, and a grid of about the asked point count fills the area.
+// Stand-in for GalriNor.Common, which no registry here serves: polygon area work in the XY plane (ear-clipping and grid triangulation, area, inward offset) and the projection of nearly planar points onto their best-fit plane.
 using GalriNor.Types.Geometry;
 using GalriNor.Types.PolygonArea;
 
@@ -87,3 +87,97 @@ namespace GalriNor.Common.PolygonArea
         }
     }
 }
+
+namespace GalriNor.Common.PolygonArea
+{
+    public static class PolygonHelper
+    {
+        /// <summary>Area of the polygon in the XY plane, whatever its winding.</summary>
+        public static double ComputePolygonArea(IReadOnlyList<Point3D> polygon)
+        {
+            double area = 0;
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
+                area += (polygon[j].X + polygon[i].X) * (polygon[j].Y - polygon[i].Y);
+            return Math.Abs(area) / 2;
+        }
+
+        /// <summary>
+        /// The polygon moved inward by the distance: each vertex goes toward the centroid so that the
+        /// nearest edge comes the distance closer. Empty when the polygon would vanish.
+        /// </summary>
+        public static List<List<Point3D>> DeflatePolygon(IReadOnlyList<Point3D> polygon, double distance)
+        {
+            if (polygon.Count < 3) return new List<List<Point3D>>();
+            double cx = polygon.Average(p => p.X), cy = polygon.Average(p => p.Y);
+            double inradius = double.MaxValue;
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
+            {
+                double ex = polygon[i].X - polygon[j].X, ey = polygon[i].Y - polygon[j].Y, len = Math.Sqrt(ex * ex + ey * ey);
+                if (len > 0) inradius = Math.Min(inradius, Math.Abs((cx - polygon[j].X) * ey - (cy - polygon[j].Y) * ex) / len);
+            }
+            if (inradius <= distance || inradius == double.MaxValue) return new List<List<Point3D>>();
+            double scale = (inradius - distance) / inradius;
+            return new List<List<Point3D>> { polygon.Select(p => new Point3D(cx + (p.X - cx) * scale, cy + (p.Y - cy) * scale, p.Z)).ToList() };
+        }
+    }
+}
+
+namespace GalriNor.Common.LinearAlgebra
+{
+    public interface IPointFlattener : IDisposable
+    {
+        /// <summary>The points in the flattening plane's own 2D frame.</summary>
+        Point2D[] ProjectAndStripZ(IReadOnlyList<Point3D> points);
+    }
+
+    /// <summary>Projects onto the plane through the centroid spanned by the two main directions of the points.</summary>
+    public sealed class DirectionalPcaPointFlattener : IPointFlattener
+    {
+        private readonly double[] _centroid = new double[3];
+        private readonly double[] _u, _v;
+
+        public DirectionalPcaPointFlattener(IReadOnlyList<Point3D> points)
+        {
+            var pts = points.Select(p => new[] { p.X, p.Y, p.Z }).ToList();
+            for (int k = 0; k < 3; k++) _centroid[k] = pts.Count == 0 ? 0 : pts.Average(p => p[k]);
+            var cov = new double[3, 3];
+            foreach (var p in pts)
+                for (int a = 0; a < 3; a++)
+                    for (int b = 0; b < 3; b++)
+                        cov[a, b] += (p[a] - _centroid[a]) * (p[b] - _centroid[b]);
+            _u = MainDirection(cov, new[] { 1.0, 0, 0 });
+            for (int a = 0; a < 3; a++)
+                for (int b = 0; b < 3; b++)
+                    cov[a, b] -= Dot(_u, MulVec(cov, _u)) * _u[a] * _u[b];
+            _v = MainDirection(cov, new[] { 0, 1.0, 0 });
+            // Keep v exactly perpendicular to u.
+            var d = Dot(_u, _v);
+            _v = Normalize(new[] { _v[0] - d * _u[0], _v[1] - d * _u[1], _v[2] - d * _u[2] }, new[] { -_u[1], _u[0], 0 });
+        }
+
+        public Point2D[] ProjectAndStripZ(IReadOnlyList<Point3D> points) =>
+            points.Select(p => new[] { p.X - _centroid[0], p.Y - _centroid[1], p.Z - _centroid[2] })
+                .Select(d => new Point2D(Dot(d, _u), Dot(d, _v))).ToArray();
+
+        public void Dispose() { }
+
+        private static double[] MainDirection(double[,] m, double[] start)
+        {
+            var x = start;
+            for (int i = 0; i < 100; i++) x = Normalize(MulVec(m, x), x);
+            return x;
+        }
+
+        private static double[] MulVec(double[,] m, double[] x) =>
+            new[] { m[0, 0] * x[0] + m[0, 1] * x[1] + m[0, 2] * x[2], m[1, 0] * x[0] + m[1, 1] * x[1] + m[1, 2] * x[2], m[2, 0] * x[0] + m[2, 1] * x[1] + m[2, 2] * x[2] };
+
+        private static double Dot(double[] a, double[] b) => a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
+
+        private static double[] Normalize(double[] x, double[] fallback)
+        {
+            var n = Math.Sqrt(Dot(x, x));
+            return n < 1e-12 ? fallback : new[] { x[0] / n, x[1] / n, x[2] / n };
+        }
+    }
+}
+

@@ -27,6 +27,7 @@ namespace GalriNor.Tracking.Options
     }
 
     /// <summary>Template matched around each point and the motions it may take.</summary>
+    [DataContract(Name = "PointOptions", Namespace = "")]
     public class PointOptions
     {
         public PointOptions(Size2I templateSize, MotionTypes motionTypes)
@@ -35,8 +36,8 @@ namespace GalriNor.Tracking.Options
             MotionTypes = motionTypes;
         }
 
-        public Size2I TemplateSize { get; }
-        public MotionTypes MotionTypes { get; }
+        [DataMember] public Size2I TemplateSize { get; private set; }
+        [DataMember] public MotionTypes MotionTypes { get; private set; }
     }
 
     public class TranslationOptions

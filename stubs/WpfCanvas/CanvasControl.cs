@@ -284,7 +284,11 @@ namespace WpfCanvas
             foreach (var overlay in e.OldItems?.OfType<AttachableOverlay>() ?? Enumerable.Empty<AttachableOverlay>())
                 overlay.Canvas = null;
             foreach (var overlay in e.NewItems?.OfType<AttachableOverlay>() ?? Enumerable.Empty<AttachableOverlay>())
+            {
                 overlay.Canvas = this;
+                // The overlay's bindings (its ItemsSource) read the canvas's data context.
+                overlay.SetBinding(DataContextProperty, new System.Windows.Data.Binding(nameof(DataContext)) { Source = this });
+            }
             Refresh();
         }
     }

@@ -13,9 +13,9 @@ namespace WpfCanvas.Common.Overlays
 {
     /// <summary>
     /// A layer of markers that the canvas holds in its AttachableOverlays; the canvas hands itself
-    /// on when the overlay is attached.
+    /// and its data context on when the overlay is attached.
     /// </summary>
-    public abstract class AttachableOverlay : DependencyObject
+    public abstract class AttachableOverlay : FrameworkElement
     {
         public CanvasControl Canvas { get; internal set; }
 

@@ -1,3 +1,4 @@
+using Privenex.Domain.Scripts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +36,7 @@ namespace Privenex.Domain.Computation
             Action onStarted,
             Action<Exception> onStopped,
             bool storeValuesHistory)
-            : base(method, inputServiceFactory, binaryDataExporterFactory, new NullPositionsTrackerFactory(), computedReferenceProbeFactory, trackedProbeFactory, null, null, null, null, onStopped, null, storeValuesHistory)
+            : base(method, inputServiceFactory, binaryDataExporterFactory, new NullPositionsTrackerFactory(), computedReferenceProbeFactory, trackedProbeFactory, new NullCustomValuesProvider(), null, null, null, onStopped, null, storeValuesHistory)
         {
             _dataStorage = method.DataStorage ?? throw new InvalidOperationException($"{nameof(method.DataStorage)} in {nameof(method)} must be created before creating computer.");
             _positionsImporter = new PositionsImporter(method.ResultsInfo?.PointDataFilePath ?? throw new InvalidOperationException("Results must exist to be replayed."));

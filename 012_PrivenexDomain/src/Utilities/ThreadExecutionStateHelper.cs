@@ -24,7 +24,8 @@ namespace Privenex.Domain.Utilities
         /// </summary>
         public static void ResetSystemIdleCounter()
         {
-            SetThreadExecutionState(EXECUTION_STATE.ES_SYSTEM_REQUIRED);
+            // kernel32 exists only on Windows; elsewhere there is no idle state to hold off.
+            if (OperatingSystem.IsWindows()) SetThreadExecutionState(EXECUTION_STATE.ES_SYSTEM_REQUIRED);
         }
 
         /// <summary>
@@ -33,12 +34,14 @@ namespace Privenex.Domain.Utilities
         /// </summary>
         public static void DisableSystemIdleStatesForCallingThread()
         {
-            SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS | EXECUTION_STATE.ES_SYSTEM_REQUIRED);
+            // kernel32 exists only on Windows; elsewhere there is no idle state to hold off.
+            if (OperatingSystem.IsWindows()) SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS | EXECUTION_STATE.ES_SYSTEM_REQUIRED);
         }
 
         public static void RestoreIdleStatesForCallingThread()
         {
-            SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS);
+            // kernel32 exists only on Windows; elsewhere there is no idle state to hold off.
+            if (OperatingSystem.IsWindows()) SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS);
         }
     }
 }

@@ -22,7 +22,6 @@ using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
-using MideNia.Common.Canvas.Events;
 using MideNia.Common.Canvas.Notifications;
 using MideNia.Common.Canvas.Resources;
 using MideNia.Common.Canvas.ViewModels.Overlays.Common;
@@ -539,7 +538,7 @@ public abstract class CameraPanelViewModelBase : ICameraPanelViewModel
                 return;
             }
 
-            var changedProbeDto = updatedProbeVm.TryCreateGenericReferenceDto(isNullResultAllowed: true);
+            var changedProbeDto = updatedProbeVm.TryCreateGenericReferenceDto(allowCoordinateMapping: true);
             if (changedProbeDto != null)
             {
                 if (isProbeBeingAdded)
@@ -705,13 +704,6 @@ public abstract class CameraPanelViewModelBase : ICameraPanelViewModel
 
     protected virtual async Task OnMeasurementNotificationAsync(MeasurementNotification ntx)
     {
-        if (ntx.Status is MeasurementStatusType.HardwareIssue or MeasurementStatusType.OverheatWarning)
-        {
-            // To prevent issues with multiple recording softwares accessing a single camera.
-            // The note is given on main window. 
-            return;
-        }
-
         IsProbeInteractivityEnabled = ntx.IsStopped;
         IsMeasurementRunning = ntx.IsRunning;
         
@@ -906,9 +898,9 @@ public abstract class CameraPanelViewModelBase : ICameraPanelViewModel
             var correspondenceMode = await _mediator.Send(new GetCorrespondenceFindingMode(MethodId));
             isVisible = correspondenceMode switch
             {
-                CorrespondenceFindingModeDto.Sift => ProbesCanvas.GetAllProbes().Any(p => p.HasEstimatedPosition()),
-                CorrespondenceFindingModeDto.Exact => ProbesCanvas.GetAllProbes().Any(),
-                CorrespondenceFindingModeDto.NotSupportedViaCoordinatesMapper => ProbesCanvas.GetAllProbes().Any(),
+                CorrespondenceFindingModeDto.Regular => ProbesCanvas.GetAllProbes().Any(p => p.HasEstimatedPosition()),
+                CorrespondenceFindingModeDto.Planar => ProbesCanvas.GetAllProbes().Any(),
+                CorrespondenceFindingModeDto.Cylindrical => ProbesCanvas.GetAllProbes().Any(),
                 _ => throw new ArgumentOutOfRangeException()
             };
         }

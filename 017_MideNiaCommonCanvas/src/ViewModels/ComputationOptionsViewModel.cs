@@ -105,7 +105,7 @@ namespace MideNia.Common.Canvas.ViewModels {
       try {
 
         var o = await _mediator
-          .Send(new M.Queries.GetMethodComputationOptions(MethodId))
+          .Send(new Privenex.Application.Requests.Methods.Queries.GetMethodComputationOptions(MethodId))
           .ConfigureAwait(true);
 
         var ci = await _mediator
@@ -239,7 +239,7 @@ namespace MideNia.Common.Canvas.ViewModels {
 
     private async Task UpdateComputationOptions() {
 
-      var q = new M.Queries.GetMethodComputationOptions(MethodId);
+      var q = new Privenex.Application.Requests.Methods.Queries.GetMethodComputationOptions(MethodId);
 
       var o = await _mediator
         .Send(q)
@@ -273,7 +273,7 @@ namespace MideNia.Common.Canvas.ViewModels {
 
     private async Task UpdateUsedProbeTypes() {
 
-      var q = new M.Queries.GetMethodReferenceProbes(MethodId);
+      var q = new Privenex.Application.Requests.Methods.Queries.GetMethodReferenceProbes(MethodId);
 
       var rp = await _mediator
         .Send(q)

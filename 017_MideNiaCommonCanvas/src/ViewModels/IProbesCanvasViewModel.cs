@@ -13,7 +13,7 @@ namespace MideNia.Common.Canvas.ViewModels
     /// <summary>
     /// Probes canvas that can record a video.
     /// </summary>
-    public interface IProbesCanvasViewModel : IVideoRecorderCanvasViewModel
+    public interface IProbesCanvasViewModel : IVideoRecorderCanvasViewModel, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// One overlay per probe type; each holds only probes of that type.

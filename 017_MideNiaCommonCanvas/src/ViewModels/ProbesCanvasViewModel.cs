@@ -496,7 +496,7 @@ namespace MideNia.Common.Canvas.ViewModels
                 // The camera command is fire-and-forget. A failure is logged, the property keeps
                 // its new value, and the change notification is published without waiting for the
                 // command.
-                _ = _mediator.Send(new SetCameraAntiAliasing(value)).WithLogger(Log);
+                _mediator.Send(new SetCameraAntiAliasing(value)).WithLogger(Log);
 
                 EventNotifier.Publish(new CameraOrImageSetupChanged());
             }
@@ -1468,8 +1468,8 @@ namespace MideNia.Common.Canvas.ViewModels
             // The image sizes are emptied and the rotation, brightness, focus and exposure
             // displays are put back to their start values, so the next setup begins from a blank
             // canvas.
-            ImageCanvas.InitializeImages(Array.Empty<Size2I>(), single: false);
-            ImageCanvas.CanvasRotation = ImageCanvasRotationDto.Angle0;
+            ImageCanvas.InitializeImages(Array.Empty<Size2I>(), switchingShownCameras: false);
+            ImageCanvas.CanvasRotation = ImageCanvasRotationDto.None;
             ImageCanvas.ShowBrightnessIndicator = false;
             ImageCanvas.ShowFocusTool = false;
             ImageCanvas.ShowOverUnderExposure = false;

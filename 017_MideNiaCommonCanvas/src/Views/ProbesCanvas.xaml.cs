@@ -342,7 +342,7 @@ namespace MideNia.Common.Canvas.Views
                         TheCanvas.SelectedElement = _transLineOverlay?.LineElements.Last().EndMarker;
                     break;
                 
-                case ProbeTypeDto.CrackLine:
+                case ProbeTypeDto.CrackProbe:
                     if (_viewModel.CrackProbesOverlay.TryAddProbe(e.Point))
                         TheCanvas.SelectedElement = _crackProbeOverlay?.LineElements.Last().EndMarker;
                     break;
@@ -526,13 +526,13 @@ namespace MideNia.Common.Canvas.Views
                         (int elementIndex, int shapeIndex, bool isHole) = polygonView.GetVertexIndex(pointElem);
                         if (isHole)
                         {
-                            if (selPolygonVm.HoleShape != DicAreaPolygonShapeDto.Polygonal)
+                            if (selPolygonVm.HoleShape != DicAreaPolygonShapeDto.Free)
                                 return false;
                             
                             selPolygonVm.RemoveHoleVertex(elementIndex, shapeIndex);
                             break;
                         }
-                        if (selPolygonVm.MainShape != DicAreaPolygonShapeDto.Polygonal)
+                        if (selPolygonVm.MainShape != DicAreaPolygonShapeDto.Free)
                             return false;
 
                         // A main outline needs at least three vertices, so removing one from a
@@ -696,12 +696,12 @@ namespace MideNia.Common.Canvas.Views
                     // runs from vertex 2 to 3, so the new vertex gets index 3.
                     int index = edgeIndex + 1;
                     
-                    if (isHole && polyVm.HoleShape == DicAreaPolygonShapeDto.Polygonal)
+                    if (isHole && polyVm.HoleShape == DicAreaPolygonShapeDto.Free)
                     {
                         polyVm.AddNewHoleVertex(e.Point, index, shapeIndex);
                         changed = true;
                     }
-                    else if (!isHole && polyVm.MainShape == DicAreaPolygonShapeDto.Polygonal)
+                    else if (!isHole && polyVm.MainShape == DicAreaPolygonShapeDto.Free)
                     {
                         polyVm.AddNewMainVertex(e.Point, index);
                         changed = true;

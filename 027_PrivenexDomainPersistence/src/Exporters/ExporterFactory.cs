@@ -67,17 +67,16 @@ namespace Privenex.Domain.Persistence.Exporters
         /// <returns>An created input data exporter.</returns>
         public IInputDataExporter CreateInputExporter(MeasurementMode mode, IReadOnlyCollection<ProbeValueId> inputValueTypes, string recordedInputDataFilePath)
         {
-            // Offline and simulation runs replay existing data, so nothing is recorded and a
-            // pass-through exporter is returned; only live mode writes an input file.
+            // Playback and runs without recording record nothing, so a pass-through exporter is
+            // returned; only a run with recording writes an input file.
             switch (mode)
             {
-                case MeasurementMode.Offline:
-                case MeasurementMode.Simulation:
+                case MeasurementMode.Playback:
+                case MeasurementMode.Run:
                     return new PassThroughExporter();
-                case MeasurementMode.Live:
+                case MeasurementMode.RunWithRecording:
                 {
-                    // The path is checked only in live mode, so offline and simulation callers may
-                    // pass null.
+                    // The path is checked only when recording, so other callers may pass null.
                     if (recordedInputDataFilePath == null) throw new ArgumentNullException(nameof(recordedInputDataFilePath), Strings.InputDataFilePathMustBeDefined);
 
                     // A missing settings file falls back to default settings, so the decimal
@@ -99,15 +98,15 @@ namespace Privenex.Domain.Persistence.Exporters
         /// <returns>An created measurement data exporter.</returns>
         public IMeasurementDataExporter CreateMeasurementExporter(Method method, ExportOptions exportOptions)
         {
-            // ExportToFile flushes every line and OfflineExport does not; otherwise both build the
-            // same exporter.
+            // EveryTimeMomentFlush flushes every line and PostponedFlush does not; otherwise both
+            // build the same exporter.
             switch (exportOptions.Mode)
             {
-                case DataExportMode.NoExport:
+                case DataExportMode.Off:
                     return new PassThroughExporter();
-                case DataExportMode.ExportToFile:
+                case DataExportMode.EveryTimeMomentFlush:
                     return CreateMeasurementExporter(method, exportOptions, true);
-                case DataExportMode.OfflineExport:
+                case DataExportMode.PostponedFlush:
                     return CreateMeasurementExporter(method, exportOptions, false);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(exportOptions.Mode), exportOptions.Mode, null);

@@ -34,36 +34,36 @@ namespace Privenex.Domain.Persistence.Exporters
 
             switch (referenceProbe.Type)
             {
-                case ProbeType.Point:
-                    // PointRod reuses the point exporter; the third argument is true only for
-                    // PointRod.
+                case ProbeType.PointProbe:
+                    // The anchor point probe reuses the point exporter; the third argument is true
+                    // only for it.
                     return new PointProbeExporter((PointProbe)referenceProbe, factory, false);
-                case ProbeType.PointRod:
+                case ProbeType.AnchorPointProbe:
                     return new PointProbeExporter((PointProbe)referenceProbe, factory, true);
-                case ProbeType.Line:
+                case ProbeType.LineProbe:
                     // Line probes write both a TSV file and a VTK file.
                     return new ProbeMultiExporter(GetLineProbeExporters((LineProbe)referenceProbe, factory, exportDirectory));
-                case ProbeType.ExtremeLine:
+                case ProbeType.ExtremeLineProbe:
                     return new ExtremeLineProbeExporter((ExtremeLineProbe)referenceProbe, factory);
-                case ProbeType.RodLine:
+                case ProbeType.RodLineProbe:
                     return new RodLineProbeExporter((RodLineProbe)referenceProbe, factory);
-                case ProbeType.TransLine:
+                case ProbeType.TransLineProbe:
                     return new TransLineProbeExporter((TransLineProbe)referenceProbe, factory);
-                case ProbeType.CrackLine:
+                case ProbeType.CrackProbe:
                     return new CrackProbeExporter((CrackProbe)referenceProbe, factory);
-                case ProbeType.BendLine:
+                case ProbeType.BendLineProbe:
                     return new ProbeMultiExporter(GetBendLineProbeExporters((BendLineProbe)referenceProbe, factory, exportDirectory));
-                case ProbeType.TorsionLine:
+                case ProbeType.TorsionLineProbe:
                     return new TorsionLineProbeExporter((TorsionLineProbe)referenceProbe, factory);
-                case ProbeType.DicArea:
+                case ProbeType.DicAreaProbe:
                     // DicArea output depends on the export type: TSV gives a data file plus a mesh
                     // file, VTK gives one VTK exporter that also uses the mapper.
                     return new ProbeMultiExporter(GetDicAreaProbeExporters(dicAreaExportType, (DicAreaProbe)referenceProbe, factory, mapper, exportDirectory));
-                case ProbeType.Net:
+                case ProbeType.NetProbe:
                     return new NetProbeExporter((NetProbe)referenceProbe, factory);
-                case ProbeType.Rosette:
+                case ProbeType.RosetteProbe:
                     return new RosetteProbeExporter((RosetteProbe)referenceProbe, factory);
-                case ProbeType.ValsaBexool:
+                case ProbeType.ValsaBexoolProbe:
                     return new ValsaBexoolProbeExporter((ValsaBexoolProbe)referenceProbe, factory);
                 case ProbeType.None:
                     throw new InvalidOperationException($"Cannot export probe {referenceProbe} which does not have any assigned type.");

@@ -9,7 +9,7 @@ using Privenex.Domain.Persistence.Utility;
 using Privenex.Domain.Probes;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Scripts;
-using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MessagePack;
 using Utils.Logger;
 

@@ -19,6 +19,7 @@ using GalriNor.Calibration.Pose;
 using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Utilities;
 using Utils.Common.Extensions;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Persistence.Methods
 {
@@ -365,7 +366,7 @@ namespace Privenex.Domain.Persistence.Methods
             var methodConfig = new MethodConfig2D(String.Empty, surrogate.CalibrationName,
                 surrogate.SpecimenThickness / 2,
                 surrogate.PlaneOffsetType ??
-                               (surrogate.UseDistanceNotThickness ? PlaneOffsetType.PlaneToCamera : PlaneOffsetType.HalfSpecimenThickness),
+                               (surrogate.UseDistanceNotThickness ? PlaneOffsetType.DistanceToMeasuringPlane : PlaneOffsetType.FlatSpecimenThickness),
                 surrogate.MethodNotes) {IsResultsSavingActive = surrogate.IsResultsSavingActive,
                 IncrementalCoordinateSystem = ObjectPose.FromWorldToCamera(surrogate.IncrementalCoordinateSystem.ToRigidTransform3D())
             };

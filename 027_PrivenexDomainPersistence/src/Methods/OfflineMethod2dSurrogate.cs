@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-using Privenex.Domain.Cameras.Intrinsic;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Computation;
 using GalriNor.Tracking.Search.Stereo;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Persistence.Methods
 {

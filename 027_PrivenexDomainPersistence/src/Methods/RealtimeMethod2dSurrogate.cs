@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-using Privenex.Domain.Cameras.Intrinsic;
 using Privenex.Domain.Measurement;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Inputs;
-using Privenex.Domain.Measurement.ComputedValue;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Outputs;

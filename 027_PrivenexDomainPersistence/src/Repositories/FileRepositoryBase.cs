@@ -147,6 +147,11 @@ namespace Privenex.Domain.Persistence.Repositories
 			return File.GetCreationTime(GetEntityFilePath(name));
 		}
 
+		public DateTime GetEntityLastWriteTime(string name)
+		{
+			return File.GetLastWriteTime(GetEntityFilePath(name));
+		}
+
 		public override void MoveRepository(string destinationPath)
 		{
 			if (destinationPath == null)

@@ -4,9 +4,8 @@ using Privenex.Domain.Computation;
 using Privenex.Domain.Persistence.Repositories.Domain;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
-using Privenex.Domain.Utilities.Collections;
 using WpfCanvas.ProbeServices;
-using Privenex.Domain.Protocol.V1;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories
 {

@@ -27,7 +27,7 @@ namespace Privenex.Domain.Persistence.Repositories
         /// </summary>
         internal IReadOnlyList<Type> KnownTypes { get; } = Type.EmptyTypes;
 
-        public XmlFileSerializer(ISerializationSurrogateProvider surrogateProvider, IEnumerable<Type> knownTypes)
+        public XmlFileSerializer(ISerializationSurrogateProvider surrogateProvider, IEnumerable<Type> knownTypes = null)
         {
             _surrogateProvider = surrogateProvider;
             if (knownTypes != null)

@@ -51,7 +51,7 @@ namespace Privenex.Domain.Persistence.Utility
 
             // On a tie, only the first maximum is kept, so which extension wins depends on the
             // dictionary's enumeration order.
-            var maximum = extensions.MaxBy(item => item.Value).First();
+            var maximum = MoreEnumerable.MaxBy(extensions, item => item.Value).First();
 
             numberOfOccurrences = maximum.Value;
 

@@ -128,6 +128,9 @@ public class AmbientDetectionSettingsDialogVm : ICustomDialogViewModel, INotifyP
     }
 
     /// <inheritdoc />
+    IDialogHost ICustomDialogViewModel.DialogHost { get; set; }
+
+    /// <inheritdoc />
     public bool OnClosing(DialogResult result)
     {
         // Always allows the dialog to close, whatever the result.

@@ -6,14 +6,11 @@ using Privenex.Application.Requests.Measurement.Dtos;
 using MideNia.Common.Canvas.ViewModels.Overlays.Common;
 using MideNia.Common.Canvas.ViewModels.Probes;
 using MideNia.Common.Options;
-using MideNia.Common.Options.Probes;
 using GalriNor.Types.Calibration;
-using GalriNor.Types.Calibration.ExtrinsicCalibration;
 using GalriNor.Types.Geometry;
 using Sentinel.Licensing;
 using WpfCanvas.Common;
 using WpfCanvas.Overlays.Markers.ViewModels;
-using WpfCanvas.Services.Markers.Sets.ProbeInfos.Probes.Measurement;
 
 namespace MideNia.Common.Canvas.ViewModels.Overlays;
 
@@ -29,7 +26,7 @@ public class AnchorPointOverlayViewModel : ProbesOverlayViewModel<IPointMarkerVi
     {
     }
     
-    public override ProbeTypeDto Type => ProbeTypeDto.Anchor;
+    public override ProbeTypeDto Type => ProbeTypeDto.AnchorPoint;
     
     public override bool TryAddProbe(CameraPointPx position)
     {

@@ -6,15 +6,11 @@ using MideNia.Common.Canvas.ViewModels.Probes;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Services;
 using Privenex.Application.Requests.Measurement.Dtos;
-using Privenex.Application.Requests.Tracking.Commands;
 using MideNia.Common.Options;
 using GalriNor.Types.Calibration;
 using Sentinel.Licensing;
 using Utils.Logger;
 using Utils.Wpf.Ui.MessageBox;
-using WpfCanvas.Common.Utils;
-using WpfCanvas.Common.ViewModels;
-using WpfCanvas.Common.WpfProbeServices;
 using WpfCanvas.Overlays.Markers.ViewModels;
 using WpfCanvas.ProbeServices;
 using Privenex.Infrastructure;
@@ -123,8 +119,8 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
             // Fallback strain type used when the definition has no coloured segments. Logarithmic
             // needs the PrivenexCore feature; otherwise it is linear.
             ColoredSegmentValueTypeDto strainType = LicenseManager.IsFeatureAvailable(Feature.PrivenexCore)
-                                                    ? ColoredSegmentValueTypeDto.Logarithmic
-                                                    : ColoredSegmentValueTypeDto.Linear;
+                                                    ? ColoredSegmentValueTypeDto.Strain
+                                                    : ColoredSegmentValueTypeDto.Strain;
 
             // Every collaborator that can be null is checked inline. Any unassigned one throws
             // InvalidOperationException before the probe exists.

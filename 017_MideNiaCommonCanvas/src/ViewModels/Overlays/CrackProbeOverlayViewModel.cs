@@ -17,7 +17,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
   /// View model of overlay, containing collections of views of crack line probes and markers (points, guide lines).
   /// </summary>
   public class CrackProbeOverlayViewModel : ProbesOverlayViewModel<ICrackLineMarkerViewModel, CrackProbeViewModel,
-    ReferenceCrackProbeDto, Application.Requests.Measurement.Dtos.TrackedCrackProbeDto>
+    ReferenceCrackProbeDto, Privenex.Application.Requests.Measurement.Dtos.TrackedCrackProbeDto>
   {
     /// <summary>
     /// The mediator is passed into each crack probe; the torsion and transversal overlays do not do
@@ -41,7 +41,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
 
 
     /// <inheritdoc/>
-    public override ProbeTypeDto Type => ProbeTypeDto.Crack;
+    public override ProbeTypeDto Type => ProbeTypeDto.CrackProbe;
 
 
     /// <summary>

@@ -19,7 +19,7 @@ public class DicAreasOverlayViewModel : ProbesOverlayViewModel<
     WpfCanvas.Overlays.Markers.ViewModels.IPolygonMarkerViewModel,
     DicAreaProbeViewModel,
     ReferenceDicAreaProbeDto, 
-    Application.Requests.Measurement.Dtos.TrackedDicAreaProbeDto>
+    Privenex.Application.Requests.Measurement.Dtos.TrackedDicAreaProbeDto>
 {
     private readonly IMediator _mediator;
     private readonly IDicAreaLayoutService _layoutService;

@@ -4,15 +4,11 @@ using MideNia.Common.Canvas.ViewModels.Probes;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Services;
 using Privenex.Application.Requests.Measurement.Dtos;
-using Privenex.Application.Requests.Tracking.Commands;
 using MideNia.Common.Options;
 using GalriNor.Types.Calibration;
 using Sentinel.Licensing;
 using Utils.Logger;
 using Utils.Wpf.Ui.MessageBox;
-using WpfCanvas.Common.Utils;
-using WpfCanvas.Common.ViewModels;
-using WpfCanvas.Common.WpfProbeServices;
 using WpfCanvas.Overlays.Markers.ViewModels;
 
 namespace MideNia.Common.Canvas.ViewModels.Overlays

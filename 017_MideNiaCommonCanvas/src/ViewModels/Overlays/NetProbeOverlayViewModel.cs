@@ -18,7 +18,7 @@ public class NetProbeOverlayViewModel : ProbesOverlayViewModel<
     INetMarkerViewModel,
     NetProbeViewModel,
     ReferenceNetProbeDto,
-    Application.Requests.Measurement.Dtos.TrackedNetProbeDto>
+    Privenex.Application.Requests.Measurement.Dtos.TrackedNetProbeDto>
 {
     private readonly IMediator _mediator;
     private int _decimalPlaces;
@@ -78,7 +78,7 @@ public class NetProbeOverlayViewModel : ProbesOverlayViewModel<
 
         //we need default value if EdgeValueType is None
         ColoredSegmentValueTypeDto defaultEdgeValue = !LicenseManager.IsFeatureAvailable(Feature.StrainMarkerFeature)
-            ? ColoredSegmentValueTypeDto.LengthChange
+            ? ColoredSegmentValueTypeDto.Displacement
             : ColoredSegmentValueTypeDto.Strain;
 
 

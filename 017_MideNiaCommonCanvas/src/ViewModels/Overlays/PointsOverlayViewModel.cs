@@ -17,7 +17,7 @@ public class PointsOverlayViewModel : ProbesOverlayViewModel<
     IPointMarkerViewModel,
     PointProbeViewModel,
     ReferencePointProbeDto,
-    Application.Requests.Measurement.Dtos.TrackedPointProbeDto>
+    Privenex.Application.Requests.Measurement.Dtos.TrackedPointProbeDto>
 {
     public PointsOverlayViewModel(IReferenceProbeDtoFactory referenceProbeFactory) : base(referenceProbeFactory)
     {

@@ -20,7 +20,7 @@ public class RodLinesOverlayViewModel : ProbesOverlayViewModel<
     IExtremeLineViewModel,
     RodLineProbeViewModel,
     ReferenceRodLineProbeDto,
-    Application.Requests.Measurement.Dtos.TrackedRodLineProbeDto>
+    Privenex.Application.Requests.Measurement.Dtos.TrackedRodLineProbeDto>
 {
     private readonly IMediator _mediator;
     private readonly IRodLineLayoutService _layoutService;

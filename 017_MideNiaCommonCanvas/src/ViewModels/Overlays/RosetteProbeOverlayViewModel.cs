@@ -18,7 +18,7 @@ public class RosetteProbeOverlayViewModel : ProbesOverlayViewModel<
     IRosetteMarkerViewModel,
     RosetteProbeViewModel,
     ReferenceRosetteProbeDto,
-    Application.Requests.Measurement.Dtos.TrackedRosetteProbeDto>
+    Privenex.Application.Requests.Measurement.Dtos.TrackedRosetteProbeDto>
 {
     private readonly IRosetteProbeLayoutService _layoutService;
 
@@ -27,7 +27,7 @@ public class RosetteProbeOverlayViewModel : ProbesOverlayViewModel<
         _layoutService = layoutService;
     }
 
-    public override ProbeTypeDto Type => ProbeTypeDto.RosetteSquare;
+    public override ProbeTypeDto Type => ProbeTypeDto.Rosette;
 
     protected override bool LicenseAllowsProbeAdd()
     {

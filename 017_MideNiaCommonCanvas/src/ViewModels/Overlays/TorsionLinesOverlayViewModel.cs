@@ -15,7 +15,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
   /// View model of overlay, containing collections of views of torsion line probes and markers (points, guide lines).
   /// </summary>
   public class TorsionLinesOverlayViewModel : ProbesOverlayViewModel<ITorsionLineMarkerViewModel, TorsionLineProbeViewModel,
-    ReferenceTorsionLineProbeDto, Application.Requests.Measurement.Dtos.TrackedTorsionLineProbeDto>
+    ReferenceTorsionLineProbeDto, Privenex.Application.Requests.Measurement.Dtos.TrackedTorsionLineProbeDto>
   {
     /// <summary>
     /// Injected once and passed unchanged to every torsion probe view model this overlay creates.
@@ -36,7 +36,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
 
 
     /// <inheritdoc/>
-    public override ProbeTypeDto Type => ProbeTypeDto.Torsion;
+    public override ProbeTypeDto Type => ProbeTypeDto.TorsionLine;
 
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
   /// View model of overlay, containing collections of views of transversal line probes and markers (points, guide lines).
   /// </summary>
   public class TransLinesOverlayViewModel : ProbesOverlayViewModel<ITransLineMarkerViewModel, TransLineProbeViewModel,
-    ReferenceTransLineProbeDto, Application.Requests.Measurement.Dtos.TrackedTransLineProbeDto>
+    ReferenceTransLineProbeDto, Privenex.Application.Requests.Measurement.Dtos.TrackedTransLineProbeDto>
   {
     /// <summary>
     /// Shared layout service, passed to every transversal probe this overlay creates.
@@ -38,7 +38,7 @@ namespace MideNia.Common.Canvas.ViewModels.Overlays
 
 
     /// <inheritdoc/>
-    public override ProbeTypeDto Type => ProbeTypeDto.Trans;
+    public override ProbeTypeDto Type => ProbeTypeDto.TransLine;
 
 
     #region Probe dectection properties

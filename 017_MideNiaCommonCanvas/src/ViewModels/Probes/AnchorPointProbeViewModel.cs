@@ -36,7 +36,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 			PointComputationOptions computationOptions
 		)
 		:
-			base(ProbeTypeDto.Anchor, id, mapper, probeInfoProvider, licenseManager, computationOptions)
+			base(ProbeTypeDto.AnchorPoint, id, mapper, probeInfoProvider, licenseManager, computationOptions)
 		{
 			// The mode choice is shown only when there is more than one camera.
 			IsModeVisible = mapper.CameraCount > 1;
@@ -80,10 +80,10 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                     &&
                     this.CameraPoint.HasValue
                     &&
-                    this.CameraPoint.Value.WorldMappingResult != WorldMappingResult.Valid
+                    this.CameraPoint.Value.WorldMappingResult != WorldMappingResult.Found
                 )
                 {
-                    this.CameraPoint = this.CameraPoint.Value.WithResult(WorldMappingResult.Valid);
+                    this.CameraPoint = this.CameraPoint.Value.WithResult(WorldMappingResult.Found);
 
                     this.RaiseVisualPropertyChanged();
                 }
@@ -108,7 +108,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             }
         }
 
-        public bool IsModePerspective => this.Mode == MotionRemovalModeDto.Recalculate || this.Mode == MotionRemovalModeDto.RecalculateMid;
+        public bool IsModePerspective => this.Mode == MotionRemovalModeDto.PartialPerspective || this.Mode == MotionRemovalModeDto.WorldPerspective;
 
         #endregion
 
@@ -148,7 +148,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 this.CameraPoint = cameraPoint;
                 // The camera point is stored before the lookup because GetWorldPosition works from
                 // the current CameraPoint.
-                this.GetWorldPosition(allowAlignment: true); // updates WorldPoint
+                this.GetWorldPosition(allowCoordinateMapping: true); // updates WorldPoint
             }
 
             if (this.WorldPoint == null) 
@@ -158,7 +158,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 
             // A point outside the camera overlap is kept but marked NotOnCamera rather than
             // rejected.
-            this.CameraPoint = cameraPoint.Value.WithResult(isCameraVisible ? WorldMappingResult.Valid : WorldMappingResult.NotOnCamera);
+            this.CameraPoint = cameraPoint.Value.WithResult(isCameraVisible ? WorldMappingResult.Found : WorldMappingResult.NotFound);
 
             if (updateName)
                 this.UpdateReferenceProbeName();

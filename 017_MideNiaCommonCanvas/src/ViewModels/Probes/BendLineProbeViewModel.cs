@@ -17,13 +17,11 @@ using MideNia.Common.Options;
 using GalriNor.Types.Geometry.Lines;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
-using WpfCanvas.Common.Log;
 using WpfCanvas.Overlays.Markers.ViewModels;
 using WpfCanvas.ProbeServices;
 using WpfCanvas.Utils;
 using System.Threading.Tasks;
 using GalriNor.Types.Geometry;
-using static WpfCanvas.Overlays.Markers.ViewModels.Extensions.PolyLineViewModelExtensions;
 using GalriNor.Types.Calibration;
 
 namespace MideNia.Common.Canvas.ViewModels.Probes;
@@ -142,7 +140,15 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 		}
 	}
 
-	public bool IsCurvatureAvailable => ComputationMethod == BendLineComputationMethodDto.AnalyticalCurvature;
+	public bool IsCurvatureAvailable => ComputationMethod == BendLineComputationMethodDto.SmoothCurve;
+
+	/// <summary>
+	/// The segment value types to choose from; curvature and radius only where the computation method gives them.
+	/// </summary>
+	public IReadOnlyList<ColoredSegmentValueTypeDto> AvailableSegmentValueTypes =>
+		Enum.GetValues<ColoredSegmentValueTypeDto>()
+			.Where(type => type != ColoredSegmentValueTypeDto.None && (IsCurvatureAvailable || !(type.IsCurvature() || type.IsRadius())))
+			.ToArray();
 
 	public ColoredSegmentValueTypeDto SelectedSegmentValueType
 	{
@@ -409,7 +415,7 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 		if(dto.Id != Id)
 			throw new InvalidOperationException($"Cannot update probe '{Id}' with data from '{dto.Id}'.");
 
-		SetBaseLinePositionAndVisibility(dto.Line, updateMouseEditable: true);
+		SetBaseLinePositionAndVisibility(dto.Line, isReference: true);
 
 		L0 = dto.L0;
 		StartVectorPoint = EndVectorPoint = null;
@@ -450,7 +456,7 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 			CustomMinValue,
 			CustomMaxValue,
 			MaxRadius,
-			UpdateNeeded: updateNeeded);
+			sourceUpdateNeeded: updateNeeded);
 
 		await _mediator.Send(request).ConfigureAwait(true);
 	}
@@ -486,7 +492,7 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 		var cameraPoint = InnerPoints[innerPointIndex];
 		// GetCachedPoint takes the camera point by ref and may adjust it. It is written back so
 		// the camera and world lists stay paired at the same index.
-		_worldInnerPoints[innerPointIndex] = GetCachedPoint(CoordinatesMapper, ref cameraPoint, allowWorldMapping: true);
+		_worldInnerPoints[innerPointIndex] = GetCachedPoint(CoordinatesMapper, ref cameraPoint, allowEstimatedPoints: true);
 		InnerPoints[innerPointIndex] = cameraPoint;
 	}
 
@@ -500,7 +506,7 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 			throw new InvalidOperationException($"Cannot update probe '{Id}' with data from '{dto.Id}'.");
 
 		Name = $"{Alias} d|{dto.MaxDeflection.Value:F4}|{LengthUnitName}";
-		SetBaseLinePositionAndVisibility(dto.DisplayLine, updateMouseEditable: false);
+		SetBaseLinePositionAndVisibility(dto.DisplayLine, isReference: false);
 		(StartVectorPoint, EndVectorPoint) = GetDisplacementVectorEndPoints(vectorOptionsDto, dto.DisplayLine,
 			dto.TrackedLine, dto.ReferenceLine);
 		UpdateInnerPoints(dto.DisplayInnerPoints);
@@ -538,8 +544,8 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 
 			// The previous camera and world points are passed in so the existing mapping result
 			// can be kept when it still matches the requested world point.
-			InnerPoints[i] = GetCameraPointWithPreservedMappingResult(innerPointOrNull, requestedWorldPoint: worldPoint,
-				expectedProbeCameraPoint: InnerPoints[i], expectedWorldPoint: _worldInnerPoints[i]);
+			InnerPoints[i] = GetCameraPointWithPreservedMappingResult(innerPointOrNull, newCachedPoint: worldPoint,
+				oldCameraPoint: InnerPoints[i], oldCachedPoint: _worldInnerPoints[i]);
 
 			_worldInnerPoints[i] = dtoInnerPoints[i];
 		}

@@ -44,7 +44,7 @@ using WpfCanvas.Common;
 
 namespace MideNia.Common.Canvas.ViewModels.Probes;
 
-public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewModel
+public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewModel, IComputedProbeViewModel<ReferenceDicAreaProbeDto, TrackedDicAreaProbeDto>
 {
     private const int InitialPointOffset = 20;
     private const int MinimalBoundaryAngleDeg = 5;
@@ -140,11 +140,11 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         _layoutService = layoutService ?? throw new ArgumentNullException(nameof(layoutService));
         AvailableAreaMeshTypes = new DicAreaMeshTypeVm[]
         {
-            new("../../Resources/Probes/1D Quality Triangles.png", DicAreaMeshTypeDto.Standard),
-            new("../../Resources/Probes/2D Equilateral Triangles WB.png", DicAreaMeshTypeDto.EquilateralUniformTriangles),
-            new("../../Resources/Probes/3D Square Triangles WB.png", DicAreaMeshTypeDto.RightAngleUniformTriangles),
-            new("../../Resources/Probes/4D Equilateral Triangles WOB.png", DicAreaMeshTypeDto.WithoutBoundaryEquilateralUnformTriangles),
-            new("../../Resources/Probes/5D Square Triangles WOB.png", DicAreaMeshTypeDto.WithoutBoundaryRightAngleUniformTriangles)
+            new("../../Resources/Probes/1D Quality Triangles.png", DicAreaMeshTypeDto.TriangulatedTriangles),
+            new("../../Resources/Probes/2D Equilateral Triangles WB.png", DicAreaMeshTypeDto.InnerRegularEquilateralTriangles),
+            new("../../Resources/Probes/3D Square Triangles WB.png", DicAreaMeshTypeDto.InnerRegularRightAngledTriangles),
+            new("../../Resources/Probes/4D Equilateral Triangles WOB.png", DicAreaMeshTypeDto.NoBoundaryRegularEquilateralTriangles),
+            new("../../Resources/Probes/5D Square Triangles WOB.png", DicAreaMeshTypeDto.NoBoundaryRegularRightAngledTriangles)
         };
 
         PopulateAvailableMapValueTypes(probeInfoProvider, mapper.Is3D);
@@ -172,7 +172,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     /// Free shapes and custom points edit single points, so deleting with Shift applies only to
     /// rectangle and ellipse shapes without custom points.
     /// </summary>
-    public override bool CanDeleteByShift => MainShape != DicAreaPolygonShapeDto.FreeShape && !UsesCustomPoints;
+    public override bool CanDeleteByShift => MainShape != DicAreaPolygonShapeDto.Free && !UsesCustomPoints;
 
     public ICommand SetToLocalRangeCommand { get; }
     
@@ -184,7 +184,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // The button is shown only when a local range has arrived and the custom range is
         // selected.
-        get => _isSetToLocalRangeVisible && ScaleRangeType == MapScaleRangeTypeDto.CustomRange;
+        get => _isSetToLocalRangeVisible && ScaleRangeType == MapScaleRangeTypeDto.Custom;
         set
         {
             if (_isSetToLocalRangeVisible == value) return;
@@ -243,7 +243,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
     }
 
-    public bool IsSmoothingSupported => SelectedAreaMeshType == DicAreaMeshTypeDto.Standard;
+    public bool IsSmoothingSupported => SelectedAreaMeshType == DicAreaMeshTypeDto.TriangulatedTriangles;
 
     public int SmoothingStepCount
     {
@@ -513,7 +513,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
     }
 
-    public bool IsCustomScaleRangeTypeSelected => ScaleRangeType == MapScaleRangeTypeDto.CustomRange;
+    public bool IsCustomScaleRangeTypeSelected => ScaleRangeType == MapScaleRangeTypeDto.Custom;
 
     PolygonShape IPolygonMarkerViewModel.MainShape => MainShape.ConvertTo<PolygonShape>();
     PolygonShape IPolygonMarkerViewModel.HoleShape => HoleShape.ConvertTo<PolygonShape>();
@@ -552,9 +552,9 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
     }
 
-    public bool IsFreeShapeTypeSelected => MainShape == DicAreaPolygonShapeDto.FreeShape || HoleShape == DicAreaPolygonShapeDto.FreeShape;
+    public bool IsFreeShapeTypeSelected => MainShape == DicAreaPolygonShapeDto.Free || HoleShape == DicAreaPolygonShapeDto.Free;
 
-    public bool IsMainEllipseShapeTypeSelected => MainShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes || MainShape == DicAreaPolygonShapeDto.EllipseShapeWithTangentLines;
+    public bool IsMainEllipseShapeTypeSelected => MainShape == DicAreaPolygonShapeDto.CircumscribedEllipse || MainShape == DicAreaPolygonShapeDto.InscribedEllipse;
 
     public int MainEllipsePointCount
     {
@@ -569,7 +569,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
     }
 
-    public bool IsHoleEllipseShapeTypeSelected => HoleShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes || HoleShape == DicAreaPolygonShapeDto.EllipseShapeWithTangentLines;
+    public bool IsHoleEllipseShapeTypeSelected => HoleShape == DicAreaPolygonShapeDto.CircumscribedEllipse || HoleShape == DicAreaPolygonShapeDto.InscribedEllipse;
 
     public int HoleEllipsePointCount
     {
@@ -800,7 +800,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
     }
 
-    private bool IncludeInnerPointsInDetection => DetectionMode == DicAreaMeshDetectionModeDto.OuterAndInnerPoints || DetectionMode == DicAreaMeshDetectionModeDto.InnerPointsOnly;
+    private bool IncludeInnerPointsInDetection => DetectionMode == DicAreaMeshDetectionModeDto.SinglePolygonWithInnerPoints || DetectionMode == DicAreaMeshDetectionModeDto.JoinedPolygonsWithInnerPoints;
 
     public override bool HideProbeModificationProperties => base.HideProbeModificationProperties;
 
@@ -927,7 +927,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
 
         // A free main polygon with a rectangle or ellipse hole shape needs the new hole reshaped
         // to its bounding rectangle; if that fails the hole shape falls back to free.
-        if (MainShape == DicAreaPolygonShapeDto.FreeShape && HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape == DicAreaPolygonShapeDto.Free && HoleShape != DicAreaPolygonShapeDto.Free)
         {
             bool updated = this.TransformHolePolygonsToBoundingRectangles();
             if (updated)
@@ -940,7 +940,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             }
             else
             {
-                ForceHoleShapeAndNotify(DicAreaPolygonShapeDto.FreeShape);
+                ForceHoleShapeAndNotify(DicAreaPolygonShapeDto.Free);
             }
         }
 
@@ -985,15 +985,15 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             detectionResults = _meshDetector.DetectPoints(CoordinatesMapper, DetectedPointSpacingPx, PatternQuality, ClusteringFactor, MaximumBoundaryDistancePx, DetectionMode);
         }
         
-        if (detectionResults.Validity != MeshDetectionValidity.Success || detectionResults.PolygonPointsPx == null || detectionResults.PolygonPointsWorld == null)
+        if (detectionResults.Validity != MeshDetectionValidity.Valid || detectionResults.PolygonPointsPx == null || detectionResults.PolygonPointsWorld == null)
         {
             string message = detectionResults.Validity switch
             {
-                MeshDetectionValidity.Success => string.Empty,
-                MeshDetectionValidity.ConfigurationError => Strings.MeshDetectionFailed,
-                MeshDetectionValidity.PolygonGenerationFailed => Strings.FormingPolygonFailedNoPoints,
-                MeshDetectionValidity.MeshWithCorrespondenceTriangulationFailed => Strings.PolygonTriangulationFailedNoCorrespondence,
-                MeshDetectionValidity.MeshWithoutCorrespondenceTriangulationFailed => Strings.MeshDetectionFailed,
+                MeshDetectionValidity.Valid => string.Empty,
+                MeshDetectionValidity.InvalidUnknown => Strings.MeshDetectionFailed,
+                MeshDetectionValidity.InvalidNoPoints => Strings.FormingPolygonFailedNoPoints,
+                MeshDetectionValidity.InvalidNoCorrespondences => Strings.PolygonTriangulationFailedNoCorrespondence,
+                MeshDetectionValidity.InvalidNoImage => Strings.MeshDetectionFailed,
                 _ => throw new ArgumentOutOfRangeException(nameof(detectionResults.Validity))
             };
             await _dialogService.ShowInfo(MideNia.Common.Resources.Strings.Warning, message);
@@ -1002,8 +1002,8 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         
         // Detected outlines have any number of points, so both shapes are forced to free without
         // asking the user.
-        ForceMainShapeAndNotify(DicAreaPolygonShapeDto.FreeShape);
-        ForceHoleShapeAndNotify(DicAreaPolygonShapeDto.FreeShape);
+        ForceMainShapeAndNotify(DicAreaPolygonShapeDto.Free);
+        ForceHoleShapeAndNotify(DicAreaPolygonShapeDto.Free);
         
         _vertices.Clear();
         _vertices.Capacity = detectionResults.PolygonPointsPx.Count;
@@ -1118,7 +1118,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             throw new ArgumentOutOfRangeException(nameof(vertexIndex));
         }
 
-        if (MainShape != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape != DicAreaPolygonShapeDto.Free)
         {
             // Non free shapes keep a rectangle, so moving one corner moves others; the whole world
             // cache is cleared and remapped, not only the dragged point.
@@ -1152,7 +1152,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             throw new ArgumentOutOfRangeException(nameof(vertexIndex));
         }
 
-        if (HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape != DicAreaPolygonShapeDto.Free)
         {
             this.KeepHolePolygonRectangular(vertexIndex, holeIndex);
             ClearWorldHoleCache(holeIndex);
@@ -1186,13 +1186,13 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // This method is triggered by the view model - view thus already knows about the position change - no need to trigger QuantityUpdateRequested event here.
 
-        if (MainShape != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape != DicAreaPolygonShapeDto.Free)
         {
             // Index 0 is passed as the anchor corner after a whole polygon move.
             this.KeepMainPolygonRectangular(0);
         }
 
-        if (HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape != DicAreaPolygonShapeDto.Free)
         {
             for (int i = 0; i < _holes.Count; i++)
             {
@@ -1223,7 +1223,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // This method is triggered by the view model - view thus already knows about the position change
         // - no need to trigger QuantityUpdateRequested event here.
-        if (HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape != DicAreaPolygonShapeDto.Free)
         {
             this.KeepHolePolygonRectangular(0, holeIndex);
         }
@@ -1319,7 +1319,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         
         // Vectors are drawn only with custom points or for Lukas vectors; otherwise the list is
         // emptied.
-        if (UsesCustomPoints || vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.Lukas)
+        if (UsesCustomPoints || vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.Strain)
         {
             UpdateVectors(dto.DisplayPoints, dto.TrackedPoints, dto.ReferencePoints, dto.MapVectors, vectorOptionsDto);
         }
@@ -1401,10 +1401,10 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             Vector3D? vector = vectorOptionsDto.DisplayedVectorType switch
             {
                 DisplayedVectorTypeDto.None => null,
-                DisplayedVectorTypeDto.CurrentToReferenceDisplacement => GetDisplacementVector(dtoTrackedPoints[i], dtoReferencePoints[i]),
-                DisplayedVectorTypeDto.Lukas => dtoMapVectors[i],
-                DisplayedVectorTypeDto.ReferenceToCurrentDisplacement => null,
-                DisplayedVectorTypeDto.CounterReferenceToCurrentDisplacement => null,
+                DisplayedVectorTypeDto.Displacement => GetDisplacementVector(dtoTrackedPoints[i], dtoReferencePoints[i]),
+                DisplayedVectorTypeDto.Strain => dtoMapVectors[i],
+                DisplayedVectorTypeDto.Velocity => null,
+                DisplayedVectorTypeDto.Acceleration => null,
                 _ => throw new ArgumentOutOfRangeException(nameof(vectorOptionsDto.DisplayedVectorType))
             };
 
@@ -1412,7 +1412,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
 
         MeshVectorPoints = meshVectorPoints;
-        UsesBidirectionalVectors = vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.Lukas;
+        UsesBidirectionalVectors = vectorOptionsDto.DisplayedVectorType == DisplayedVectorTypeDto.Strain;
     }
 
     private void UpdateReferencePolygonPosition(IReadOnlyList<Point3D> worldVertexPoints)
@@ -1509,7 +1509,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             (Point3D WorldPoint, bool Single)? mapping = mapper.SingleImageToWorld(cameraPt);
             Point3D? worldPt = mapping?.WorldPoint;
             bool single = mapping?.Single ?? false;
-            cameraPts[i] = UpdatePointMappingResult(cameraPt, worldPt.HasValue, single, assertPointIsInsideMesh: true);
+            cameraPts[i] = UpdatePointMappingResult(cameraPt, worldPt.HasValue, single, allowEstimatedPoints: true);
         });
     }
     
@@ -1517,9 +1517,9 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // Points seen by only one camera have an estimated position.
         bool ignoredPointsExist =
-            Vertices.Any(item => item is { WorldMappingResult: WorldMappingResult.SingleImage }) ||
-            Holes.Any(hole => hole.Any(item => item is { WorldMappingResult: WorldMappingResult.SingleImage })) ||
-            CustomPoints.Any(item => item is { WorldMappingResult: WorldMappingResult.SingleImage });
+            Vertices.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated }) ||
+            Holes.Any(hole => hole.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated })) ||
+            CustomPoints.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated });
         return ignoredPointsExist;
     }
 
@@ -1527,19 +1527,19 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         switch (ScaleRangeType)
         {
-            case MapScaleRangeTypeDto.CustomRange:
+            case MapScaleRangeTypeDto.Custom:
                 MinValue = CustomMinValue;
                 MaxValue = CustomMaxValue;
                 break;
-            case MapScaleRangeTypeDto.LocalRange:
+            case MapScaleRangeTypeDto.Local:
                 MinValue = _localRange?.Start ?? MinValue;
                 MaxValue = _localRange?.End ?? MaxValue;
                 break;
-            case MapScaleRangeTypeDto.GlobalRange:
+            case MapScaleRangeTypeDto.Global:
                 MinValue = _globalRange?.Start ?? MinValue;
                 MaxValue = _globalRange?.End ?? MaxValue;
                 break;
-            case MapScaleRangeTypeDto.UnifiedRange:
+            case MapScaleRangeTypeDto.Unified:
                 // The unified range falls back to 0 to 0, unlike local and global ranges, which
                 // keep the previous limits.
                 MinValue = _unifiedRange?.Start ?? 0;
@@ -1554,7 +1554,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // A free polygon with more than four points loses them on a switch, so the user must
         // confirm; refusal leaves everything unchanged.
-        if (MainShape == DicAreaPolygonShapeDto.FreeShape && _vertices.Count > 4)
+        if (MainShape == DicAreaPolygonShapeDto.Free && _vertices.Count > 4)
         {
             if ((await _dialogService.ShowQuestion(MideNia.Common.Resources.Strings.Warning, Strings.DeleteExistingPointsQuestion).ConfigureAwait(true)).IsNegative())
             {
@@ -1563,7 +1563,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
 
         bool canApplyValue = true;
-        if (MainShape == DicAreaPolygonShapeDto.FreeShape && value != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape == DicAreaPolygonShapeDto.Free && value != DicAreaPolygonShapeDto.Free)
         {
             canApplyValue = this.TransformMainPolygonToBoundingRectangle();
             if (canApplyValue)
@@ -1577,12 +1577,12 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
                 await _dialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, Strings.CannotConvertToRectangle).ConfigureAwait(true);
             }
         }
-        else if (MainShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes || MainShape == DicAreaPolygonShapeDto.EllipseShapeWithTangentLines)
+        else if (MainShape == DicAreaPolygonShapeDto.CircumscribedEllipse || MainShape == DicAreaPolygonShapeDto.InscribedEllipse)
         {
             // Leaving an ellipse for the free shape turns the ellipse into a polygon of
             // MainEllipsePointCount points.
-            if (value == DicAreaPolygonShapeDto.FreeShape &&
-                this.TransformMainPolygonToEllipse(MainEllipsePointCount, MainShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes))
+            if (value == DicAreaPolygonShapeDto.Free &&
+                this.TransformMainPolygonToEllipse(MainEllipsePointCount, MainShape == DicAreaPolygonShapeDto.CircumscribedEllipse))
             {
                 ClearWorldVertexCache();
                 UpdateCachedPoints(Vertices, _worldVertices);
@@ -1612,7 +1612,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     }
 
     private async Task SetHoleShapeAsync(DicAreaPolygonShapeDto value) {
-        if (HoleShape == DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape == DicAreaPolygonShapeDto.Free)
         {
             if (_holes.Any(hole => hole.Count > 4))
             {
@@ -1624,7 +1624,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
 
         bool canApplyValue = true;
-        if (HoleShape == DicAreaPolygonShapeDto.FreeShape && value != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape == DicAreaPolygonShapeDto.Free && value != DicAreaPolygonShapeDto.Free)
         {
             canApplyValue = this.TransformHolePolygonsToBoundingRectangles();
             if (canApplyValue)
@@ -1641,10 +1641,10 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
                 await _dialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, Strings.CannotConvertToRectangle).ConfigureAwait(true);
             }
         }
-        else if (HoleShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes || HoleShape == DicAreaPolygonShapeDto.EllipseShapeWithTangentLines)
+        else if (HoleShape == DicAreaPolygonShapeDto.CircumscribedEllipse || HoleShape == DicAreaPolygonShapeDto.InscribedEllipse)
         {
-            if (value == DicAreaPolygonShapeDto.FreeShape &&
-                this.TransformHolePolygonsToEllipses(HoleEllipsePointCount, HoleShape == DicAreaPolygonShapeDto.EllipseShapeWithAxes))
+            if (value == DicAreaPolygonShapeDto.Free &&
+                this.TransformHolePolygonsToEllipses(HoleEllipsePointCount, HoleShape == DicAreaPolygonShapeDto.CircumscribedEllipse))
             {
                 ClearWorldHoleCache();
                 for (int i = 0; i < _holes.Count; i++)
@@ -1701,7 +1701,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     public void AddNewMainVertex(CameraPointPx newVertex, int vertexIndex)
     {
         // This method is triggered by the view model - view thus already knows about the position change - no need to trigger QuantityUpdateRequested event here.
-        if (MainShape != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape != DicAreaPolygonShapeDto.Free)
         {
             throw new InvalidOperationException("New vertex can be added in free edit mode only.");
         }
@@ -1722,7 +1722,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     public void AddNewHoleVertex(CameraPointPx newVertex, int vertexIndex, int holeIndex)
     {
         // This method is triggered by the view model - view thus already knows about the position change - no need to trigger QuantityUpdateRequested event here.
-        if (HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape != DicAreaPolygonShapeDto.Free)
         {
             throw new InvalidOperationException("New vertex can be added in free edit mode only.");
         }
@@ -1749,7 +1749,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     {
         // This method is triggered by the view model - view thus already knows about the position change - no need to trigger QuantityUpdateRequested event here.
 
-        if (MainShape != DicAreaPolygonShapeDto.FreeShape)
+        if (MainShape != DicAreaPolygonShapeDto.Free)
         {
             throw new InvalidOperationException("Vertex can be removed in free edit mode only.");
         }
@@ -1774,7 +1774,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     public void RemoveHoleVertex(int vertexIndex, int holeIndex)
     {
         // This method is triggered by the view model - view thus already knows about the position change - no need to trigger QuantityUpdateRequested event here.
-        if (HoleShape != DicAreaPolygonShapeDto.FreeShape)
+        if (HoleShape != DicAreaPolygonShapeDto.Free)
         {
             throw new InvalidOperationException("Vertex can be removed in free edit mode only.");
         }
@@ -1876,7 +1876,8 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         List<double> imageStepSizeSample = new(3000);
         foreach (PlaneIndexedTriangle refTriangle in triangleSample)
         {
-            if (refTriangle.GetValidPoints(MeshGeometry.Points, out CameraPointPx a, out CameraPointPx b, out CameraPointPx c))
+            CameraPointPx a = default, b = default, c = default;
+            if (refTriangle.GetValidPoints(MeshGeometry.Points, ref a, ref b, ref c))
             {
                 imageStepSizeSample.Add(a.PointPx.DistanceTo(b.PointPx));
                 imageStepSizeSample.Add(b.PointPx.DistanceTo(c.PointPx));
@@ -1994,7 +1995,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
 
         CameraPointPx? cameraPoint = source[pointIndex];
         // GetCachedPoint may change the camera point by ref, so it is written back.
-        cache[pointIndex] = GetCachedPoint(CoordinatesMapper, ref cameraPoint, assertPointIsInsideMesh: true);
+        cache[pointIndex] = GetCachedPoint(CoordinatesMapper, ref cameraPoint, allowEstimatedPoints: true);
         source[pointIndex] = cameraPoint;
     }
 
@@ -2040,13 +2041,13 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         List<Point3D>? worldPolygon = GetWorldPoints(_worldVertices);
         if (worldPolygon != null)
         {
-            worldPolygon = _layoutService.TransformPolygonIfNeeded(worldPolygon, MainShape.ConvertTo<PolygonShape>(), MainEllipsePointCount);
+            worldPolygon = _layoutService.TransformPolygonIfNeeded(worldPolygon, MainShape.ConvertTo<PolygonShape>(), MainEllipsePointCount).ToList();
         }
         // A hole with any unmapped point becomes null, which makes the validity check below fail.
         List<List<Point3D>?> worldHoles = _worldHoles.Select(o => o.Any(item => item == null) ? null : o.Select(item => item!.Value).ToList()).Select(o =>
         {
             if (o == null) return null;
-            return _layoutService.TransformPolygonIfNeeded(o, HoleShape.ConvertTo<PolygonShape>(), HoleEllipsePointCount);
+            return _layoutService.TransformPolygonIfNeeded(o, HoleShape.ConvertTo<PolygonShape>(), HoleEllipsePointCount).ToList();
         }).ToList();
 
         if (!CheckPolygonsValid(new[] { worldPolygon }.Concat(worldHoles).ToArray(), UsesCustomPoints))

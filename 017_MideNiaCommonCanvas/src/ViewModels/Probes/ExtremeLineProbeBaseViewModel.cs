@@ -123,7 +123,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
     {
         get
         {
-            var valueType = ColoredSegmentValueTypeDto.Value;
+            var valueType = ColoredSegmentValueTypeDto.Strain;
 
             var valueTypeName = CanvasLocalizationHelper.GetCanvasDescription(valueType);
             var unit = valueType.GetUnit(LengthUnitName);
@@ -132,7 +132,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
         }
     }
 
-    public string SegmentValueUnit => ColoredSegmentValueTypeDto.Value.GetUnit(LengthUnitName);
+    public string SegmentValueUnit => ColoredSegmentValueTypeDto.Strain.GetUnit(LengthUnitName);
 
     private ValuedSegments _lineSegments = ValuedSegments.Empty;
 
@@ -247,7 +247,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
     {
         MapScaleRangeTypeDto.Unified => _scaleUnifiedRange,
         MapScaleRangeTypeDto.Global => _scaleGlobalRange,
-        MapScaleRangeTypeDto.Tracked => _scaleLocalRange,
+        MapScaleRangeTypeDto.Local => _scaleLocalRange,
         MapScaleRangeTypeDto.Custom => new Range2D(CustomMinValue, CustomMaxValue),
         _ => throw new ArgumentOutOfRangeException(nameof(ScaleType), ScaleType, null)
     };
@@ -352,7 +352,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
 
         if (line != null)
         {
-            AlignToAxis(length: line.Value.Length, dy: 0);
+            AlignToAxis(worldOffsetX: line.Value.Length, worldOffsetY: 0);
         }
     }
 
@@ -362,7 +362,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
 
         if (line != null)
         {
-            AlignToAxis(length: 0, dy: line.Value.Length);
+            AlignToAxis(worldOffsetX: 0, worldOffsetY: line.Value.Length);
         }
     }
 
@@ -413,7 +413,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
 
         IsL0Fixed = true;
 
-        SetBaseLinePositionAndVisibility(dto.DirectionLine, showWorldCoordinates: true);
+        SetBaseLinePositionAndVisibility(dto.DirectionLine, isReference: true);
 
         UpdateReferenceProbeName();
         RegenerateInnerSegments();
@@ -514,7 +514,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
             UpdateVectors(cameraPoints, dto.DisplayPoints, dto.TrackedPoints, dto.ReferencePoints, vectorOptionsDto);
         }
 
-        SetBaseLinePositionAndVisibility(null, showWorldCoordinates: false);
+        SetBaseLinePositionAndVisibility(null, isReference: false);
     }
 
     private void UpdateVectors(IReadOnlyList<CameraPointPx?> dtoTrackedCameraPoints, IReadOnlyList<Point3D?> dtoDisplayPoints, IReadOnlyList<Point3D?> dtoTrackedWorldPoints, IReadOnlyList<Point3D?> dtoReferencePoints, MethodVectorOptionsDto vectorOptionsDto)

@@ -25,7 +25,7 @@ using Utils.Wpf.Ui.Dialogs;
 
 namespace MideNia.Common.Canvas.ViewModels.Probes
 {
-	public class LineProbeViewModel : ComputedProbeViewModel, ILineProbeViewModel
+	public class LineProbeViewModel : ComputedProbeViewModel, ILineProbeViewModel, IComputedProbeViewModel<ReferenceLineProbeDto, TrackedLineProbeDto>
 	{
 		private static readonly ILogger Log = LogManager.GetLogger(typeof(LineProbeViewModel));
 
@@ -490,7 +490,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 		{
 			// The position counts as estimated when either end point was mapped from outside the
 			// measured area.
-			return StartPoint?.WorldMappingResult == WorldMappingResult.MappedPointIsOutside || EndPoint?.WorldMappingResult == WorldMappingResult.MappedPointIsOutside;
+			return StartPoint?.WorldMappingResult == WorldMappingResult.Estimated || EndPoint?.WorldMappingResult == WorldMappingResult.Estimated;
 		}
 
 		protected virtual void UpdateReferenceProbeName()
@@ -663,7 +663,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 		{
 			// Vectors are drawn only for the tracked vector type; any other type clears both
 			// vector points.
-			if (vectorOptions.DisplayedVectorType != DisplayedVectorTypeDto.Tracked)
+			if (vectorOptions.DisplayedVectorType != DisplayedVectorTypeDto.Displacement)
 				return (null, null);
 
 			var displayedStartPoint = GetDisplacementVectorEndPoint(vectorOptions, displayLine?.Pt0, trackedLine?.Pt0, referenceLine?.Pt0);
@@ -674,8 +674,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 		private void ProbeDetectionOptionsCirclePairDetectionOptionsCircleDetectionOptionsOnPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// Only these two options change the template size, so other changes are ignored.
-			if (e.PropertyName != nameof(CircleDetectionOptionsViewModel.SearchDiameter) &&
-				e.PropertyName != nameof(CircleDetectionOptionsViewModel.IsSearchDistanceFocused))
+			if (e.PropertyName != nameof(CircleDetectionOptions.SearchDiameter) &&
+				e.PropertyName != nameof(CircleDetectionOptions.IsSearchDistanceFocused))
 				return;
 			OnPropertyChanged(nameof(TemplateWidth));
 			RaiseVisualPropertyChanged();

@@ -10,6 +10,7 @@ using Privenex.Application.Requests.PostProcessMeasurement.Commands;
 using MideNia.Common.DataTypes;
 using MideNia.Common.Options;
 using Privenex.WpfUtils;
+using Privenex.WpfUtils.Tasks;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
@@ -18,14 +19,12 @@ using Sentinel.Licensing;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Common.DataTypes.Geometry;
-using WpfCanvas.Common.Extensions;
 using WpfCanvas.Common.Overlays.Elements.ViewModels;
 using WpfCanvas.Overlays.Markers.ViewModels;
 using INetMarkerViewModel = WpfCanvas.Overlays.Markers.ViewModels.INetMarkerViewModel;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using WpfCanvas.Utils;
 using Utils.Common.Extensions;
-using static Privenex.Application.Requests.Common.Services.PrivenexProbeParameters;
 
 namespace MideNia.Common.Canvas.ViewModels.Probes
 {
@@ -101,7 +100,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 RaiseVisualPropertyChanged();
                 // The save runs without being awaited; failures are logged and reported through
                 // the dialog service.
-                _ = CommitVisualPropertiesAsync(updateNeeded: true).WithLogger(Log, _dialogService);
+                CommitVisualPropertiesAsync(updateNeeded: true).WithLogger(Log, _dialogService);
             }
         }
 
@@ -113,8 +112,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
         /// </summary>
         public IReadOnlyList<ColoredSegmentValueTypeDto> AvailableEdgeValueTypes =>
             _strainValuesSupported
-                ? new[] { ColoredSegmentValueTypeDto.EdgeStrain, ColoredSegmentValueTypeDto.EdgeDelta }
-                : new[] { ColoredSegmentValueTypeDto.EdgeDelta };
+                ? new[] { ColoredSegmentValueTypeDto.Strain, ColoredSegmentValueTypeDto.Displacement }
+                : new[] { ColoredSegmentValueTypeDto.Displacement };
 
         public ColoredSegmentValueTypeDto SelectedEdgeValueType
         {
@@ -130,7 +129,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 
                 OnPropertyChanged(nameof(SelectedEdgeValueType));
                 RaiseVisualPropertyChanged();
-                _ = CommitVisualPropertiesAsync(updateNeeded: true).WithLogger(Log, _dialogService);
+                CommitVisualPropertiesAsync(updateNeeded: true).WithLogger(Log, _dialogService);
             }
         }
 
@@ -242,7 +241,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             RaiseVisualPropertyChanged();
             // A scale change is saved without requesting a recomputation, unlike a change of edge
             // colouring or value type.
-            _ = CommitVisualPropertiesAsync(updateNeeded: false).WithLogger(Log, _dialogService);
+            CommitVisualPropertiesAsync(updateNeeded: false).WithLogger(Log, _dialogService);
         }
 
         public void InitializeAtPosition(CameraPointPx position)
@@ -457,7 +456,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 var mappedPoint = CoordinatesMapper.SingleImageToWorld(cameraPoint.Value);
                 // Nodes without a camera position are skipped; a missing mapped point counts as
                 // not mapped, and a missing extrapolation flag falls back to false.
-                var resultPoint = UpdatePointMappingResult(cameraPoint, mappedPoint?.Point != null, mappedPoint?.IsExtrapolated ?? default);
+                var resultPoint = UpdatePointMappingResult(cameraPoint, mappedPoint?.Item1 != null, mappedPoint?.Item2 ?? default);
                 Geometry.SetPosition(i, resultPoint);
             });
         }

@@ -228,19 +228,19 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                     vector = null;
                     break;
 
-                case DisplayedVectorTypeDto.DisplacementVector:
+                case DisplayedVectorTypeDto.Displacement:
                     vector = GetDisplacementVector(dto.TrackedPoint, dto.ReferencePoint);
                     break;
 
-                case DisplayedVectorTypeDto.TrackedPointsSlope:
+                case DisplayedVectorTypeDto.Strain:
                     vector = null; //We don't know the previous tracked point, so we cannot compute vector
                     break;
 
-                case DisplayedVectorTypeDto.VelocityVector:
+                case DisplayedVectorTypeDto.Velocity:
                     vector = dto.VelocityVector;
                     break;
 
-                case DisplayedVectorTypeDto.AccelerationVector:
+                case DisplayedVectorTypeDto.Acceleration:
                     vector = dto.AccelerationVector;
                     break;
                 default:
@@ -295,8 +295,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             }
 
             var singleImageToWorld = mapper.SingleImageToWorld(point.Value);
-            var p = singleImageToWorld?.Point;
-            var revalidated = singleImageToWorld?.Revalidated ?? false;
+            var p = singleImageToWorld?.Item1;
+            var revalidated = singleImageToWorld?.Item2 ?? false;
             // The result records whether world mapping succeeded and whether it was revalidated.
             return UpdatePointMappingResult(point, p != null, revalidated, true);
         }

@@ -135,7 +135,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
         {
             // Converts the larger template side from pixels to world units, e.g. a 0.05 pixel size
             // and 40 px template give 2.0.
-            var avgPixelSize = CoordinatesMapper.GetAveragePixelSize();
+            var avgPixelSize = CoordinatesMapper.GetAveragePixelSize(StartPoint?.CameraIndex ?? 0);
             var maxTemplateSize = Math.Max(TemplateWidth, TemplateHeight); //localization is at the center of template
             ReferencePointsDistance = avgPixelSize * maxTemplateSize;
         }

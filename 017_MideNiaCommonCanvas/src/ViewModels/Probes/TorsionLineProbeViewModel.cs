@@ -12,11 +12,9 @@ using MideNia.Common.Canvas.Resources;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Options;
 using Privenex.WpfUtils;
-using GalriNor.Extensions;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
-using GalriNor.Types.Geometry.Rectangles;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Common.DataTypes.Geometry;
@@ -31,7 +29,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
     /// InnerPoints and their world positions in _worldInnerPoints at the same indices, so both
     /// lists must always have the same length as NumberOfDividers.
     /// </summary>
-    public class TorsionLineProbeViewModel : LineProbeViewModel, ITorsionLineMarkerViewModel
+    public class TorsionLineProbeViewModel : LineProbeViewModel, ITorsionLineMarkerViewModel, IComputedProbeViewModel<ReferenceTorsionLineProbeDto, TrackedTorsionLineProbeDto>
     {
         private static readonly ILogger Log = LogManager.GetLogger(typeof(TorsionLineProbeViewModel));
         private readonly ISampleEdgeDetectionService _sampleEdgeDetector;

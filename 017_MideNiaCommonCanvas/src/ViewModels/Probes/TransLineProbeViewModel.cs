@@ -8,23 +8,18 @@ using Privenex.Application.Requests.Common.Services;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Services;
 using Privenex.Application.Requests.Measurement.Dtos;
-using MideNia.Common.Canvas.Configuration;
-using MideNia.Common.Canvas.Controls;
 using MideNia.Common.Canvas.Notifications;
 using MideNia.Common.Canvas.Resources;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
-using MideNia.Common.Extensions;
 using MideNia.Common.Options;
 using Privenex.WpfUtils;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Geometry.Circles;
 using GalriNor.Types.Geometry.Lines;
 using Prism.Commands;
 using Prism.Regions;
 using Sentinel.Licensing;
 using Utils.Logger;
-using Utils.Wpf.Interfaces.Ui;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Common.DataTypes.Geometry;
 using WpfCanvas.Overlays.Elements;
@@ -477,8 +472,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 
                 // We preserved a world line knowledge unit of knowledge UnknownWillFail, so the result must have changed from Success to WillFail.
                 WidthLines[widthLineIndex] = new CameraLine(
-                    newCameraLine.Value.Pt0.WithResult(WidthLines[widthLineIndex].StartPoint?.WorldMappingResult ?? WorldMappingResult.UnknownWillFail),
-                    newCameraLine.Value.Pt1.WithResult(WidthLines[widthLineIndex].EndPoint?.WorldMappingResult ?? WorldMappingResult.UnknownWillFail));
+                    newCameraLine.Value.Pt0.WithResult(WidthLines[widthLineIndex].StartPoint?.WorldMappingResult ?? WorldMappingResult.NotFound),
+                    newCameraLine.Value.Pt1.WithResult(WidthLines[widthLineIndex].EndPoint?.WorldMappingResult ?? WorldMappingResult.NotFound));
 
                 // The detection range line is recomputed from the restored camera line, but only
                 // when range lines are shown, i.e. when the list has an entry for this index.

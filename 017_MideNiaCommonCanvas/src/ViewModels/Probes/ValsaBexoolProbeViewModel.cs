@@ -18,7 +18,7 @@ using MideNia.Common.Canvas.ViewModels.Probes.Common;
 
 namespace MideNia.Common.Canvas.ViewModels.Probes
 {
-	public class ValsaBexoolProbeViewModel : ComputedProbeViewModel, IValsaBexoolProbeViewModel
+	public class ValsaBexoolProbeViewModel : ComputedProbeViewModel, IValsaBexoolProbeViewModel, IComputedProbeViewModel<ReferenceValsaBexoolProbeDto, TrackedValsaBexoolProbeDto>
 	{
 		private const int InitialPointXOffset = 20;
 		private const int InitialPointYOffset = 30;

@@ -48,7 +48,7 @@ namespace MideNia.Common.Canvas.Views.Controls
         private void UpdateLocalizableComponents()
         {
             // Gets the components descriptions
-            AnchorPointProbeTextBlock.Text = ProbeTypeDto.AnchorPointText.GetDescription();
+            AnchorPointProbeTextBlock.Text = ProbeTypeDto.AnchorPoint.GetDescription();
             PointProbeTextBlock.Text = ProbeTypeDto.Point.GetDescription();
             LineProbeTextBlock.Text = ProbeTypeDto.Line.GetDescription();
             ExtremeLineTextBlock.Text = ProbeTypeDto.ExtremeLine.GetDescription();
@@ -56,9 +56,9 @@ namespace MideNia.Common.Canvas.Views.Controls
             TransLineTextBlock.Text = ProbeTypeDto.TransLine.GetDescription();
             BendLineTextBlock.Text = ProbeTypeDto.BendLine.GetDescription();
             TorsionLineTextBlock.Text = ProbeTypeDto.TorsionLine.GetDescription();
-            NetProbeTextBlock.Text = ProbeTypeDto.NetProbe.GetDescription();
-            RosetteProbeTextBlock.Text = ProbeTypeDto.RosetteProbe.GetDescription();
-            DicAreaTextBlock.Text = ProbeTypeDto.Rectangle.GetDescription();
+            NetProbeTextBlock.Text = ProbeTypeDto.Net.GetDescription();
+            RosetteProbeTextBlock.Text = ProbeTypeDto.Rosette.GetDescription();
+            DicAreaTextBlock.Text = ProbeTypeDto.DicArea.GetDescription();
             CrackProbeTextBlock.Text = ProbeTypeDto.CrackProbe.GetDescription();
             ValsaBexoolTextBlock.Text = ProbeTypeDto.ValsaBexool.GetDescription();
 

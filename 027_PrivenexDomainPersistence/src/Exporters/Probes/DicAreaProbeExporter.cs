@@ -29,12 +29,11 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
         /// </summary>
         private static IEnumerable<MapValueType> GetExportedMapValueTypes()
         {
-            yield return MapValueType.StrainPercent;
-            yield return MapValueType.Epsilon1Percent;
-            yield return MapValueType.Epsilon2Percent;
-            yield return MapValueType.Gamma;
-            yield return MapValueType.Theta;
-            yield return MapValueType.TrackingCoefficient;
+            yield return MapValueType.E1Percent;
+            yield return MapValueType.E2Percent;
+            yield return MapValueType.ExPercent;
+            yield return MapValueType.EyPercent;
+            yield return MapValueType.ExyPercent;
         }
 
         /// <summary>
@@ -42,8 +41,8 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
         /// </summary>
         private static IEnumerable<MapVectorType> GetExportedMapVectorTypes(bool is3dProbe)
         {
-            yield return MapVectorType.Major;
-            yield return MapVectorType.Minor;
+            yield return MapVectorType.E1VecPercent;
+            yield return MapVectorType.E2VecPercent;
         }
 
         protected override void ExportProbeSpecificHeader()
@@ -63,7 +62,8 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
         }
 
         /// <summary>
-        /// Writes one column per point, e.g. prefix "Gamma", count 3 gives Gamma0, Gamma1, Gamma2.
+        /// Writes one column per point, e.g. prefix "E1Percent", count 3 gives E1Percent0, E1Percent1,
+        /// E1Percent2.
         /// </summary>
         internal static void ExportDoublesHeader(
             int valueCount, string prefix, IFileWriter writer, string unitName)
@@ -75,7 +75,8 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
         }
 
         /// <summary>
-        /// Column names look like "MajorVec4.X [mm]" for prefix "Major", index 4 and unit "mm".
+        /// Column names look like "E1VecPercentVec4.X [mm]" for prefix "E1VecPercent", index 4 and
+        /// unit "mm".
         /// </summary>
         internal static void ExportVectorHeader(
             int i, string prefix, IFileWriter writer, string lengthUnitName, bool is3dProbe)

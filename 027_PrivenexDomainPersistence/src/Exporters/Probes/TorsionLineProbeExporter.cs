@@ -43,9 +43,9 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
             ExportTorsionPointValues( Writer, trackedProbe.TrackedLine?.Pt0 , startPointDistanceComputedValue.Value , startPointTwistComputedValue.Value , Is3dProbe ) ;
 
             var endPointDistanceComputedValue = trackedProbe.GetEndPointDistanceToFixtureComputedValue() ;
-            // The end point twist is read as the probe's current Twist value rather than through a
-            // dedicated end-point getter.
-            var endPointTwistComputedValue = trackedProbe.GetCurrentValue( Methods.Values.ComputedValueType.Twist ) ;
+            // The end point twist is read as the probe's current TwistDegrees value rather than
+            // through a dedicated end-point getter.
+            var endPointTwistComputedValue = trackedProbe.GetCurrentValue( Privenex.Domain.Methods.Values.ComputedValueType.TwistDegrees , false ) ;
             ExportTorsionPointValues( Writer, trackedProbe.TrackedLine?.Pt1 , endPointDistanceComputedValue.Value , endPointTwistComputedValue.Value , Is3dProbe ) ;
 
             var innerPointDistancesComputedValues = trackedProbe.GetInnerPointDistancesToFixtureComputedValues() ;

@@ -1,6 +1,7 @@
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
 using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.Mono2D.LegacyInfo;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {
@@ -35,7 +36,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         /// </summary>
         internal static Calibration2D LoadEntity(string calibrationName, string entityFilePath)
         {
-            var monos = MonoCalibrationSerializer.FromZipFile(entityFilePath, out LegacyInfo.LegacyCalibrationInfo legacyInfo);
+            var monos = MonoCalibrationSerializer.FromZipFile(entityFilePath, out LegacyCalibrationInfo legacyInfo);
             return new Calibration2D(calibrationName, monos, legacyInfo);
         }
 

@@ -1,4 +1,4 @@
-using GalriNor.Types;
+using GalriNor.Types.Grid;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
 using System.IO;

@@ -1,4 +1,5 @@
 using Privenex.Domain.Persistence.Repositories;
+using GalriNor.Types.Utilities;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {
@@ -41,7 +42,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
             {
                 // The Id comes from the imported file name, so importing "x.script" saves a script
                 // with Id "x".
-                var script = tr.ReadToEnd().FromXmlString<CustomValueScriptEntity>();
+                var script = StringTextSerializer.FromXmlString<CustomValueScriptEntity>(tr.ReadToEnd());
                 ((ScriptEntity)script).Id = Path.GetFileNameWithoutExtension(filePath);
                 Save(script);
             }

@@ -65,7 +65,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         /// <summary>
         /// Returns an empty list when the folder is missing, so callers need not check existence.
         /// </summary>
-        public static IEnumerable<FileInfo> GetRepositoryImagesFileInfos(string imageFolder)
+        public static IEnumerable<FileInfo> GetRepositoryImagesFileInfos(this string imageFolder)
         {
             var di = new DirectoryInfo(imageFolder);
             if (!di.Exists)

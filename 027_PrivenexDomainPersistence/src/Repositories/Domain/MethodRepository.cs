@@ -10,6 +10,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
     using GalriNor.Types;
     using Utils.Common;
     using WpfCanvas.ProbeServices;
+    using Privenex.Domain.Settings;
     using XmlFileSerializer = Privenex.Domain.Persistence.Repositories.XmlFileSerializer;
 
     /// <summary>
@@ -54,7 +55,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         protected virtual TMethod OnMethodLoaded(string name, TMethod method)
         {
             method.SetValuesOnDeserialized(LayoutServices);
-            method.MethodConfig.Id = name;
+            ((MethodConfig)method.MethodConfig).Id = name;
 
             var calibration = LoadCalibration(method);
 

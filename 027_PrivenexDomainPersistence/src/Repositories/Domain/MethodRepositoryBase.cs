@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using Utils.Common;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {
@@ -40,7 +41,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
 			method.SetValuesOnDeserialized(_layoutServices);
 
 			// The file name is taken as the Id, so a renamed file loads under its new name.
-			method.MethodConfig.Id = name;
+			((MethodConfig)method.MethodConfig).Id = name;
 
 			var calibration = LoadCalibration(method.MethodConfig);
 

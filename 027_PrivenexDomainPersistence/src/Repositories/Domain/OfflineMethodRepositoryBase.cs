@@ -16,6 +16,8 @@ using CameraLibrary.Common.ImageSource.RandomAccess;
 using Sentinel.Licensing;
 using Utils.Common.Extensions;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
+using Privenex.Domain.Measurement;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

@@ -9,6 +9,7 @@ using Privenex.Domain.Persistence.Repositories;
 using Privenex.Domain.Persistence.Repositories.Domain;
 using Privenex.Domain.Repositories;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

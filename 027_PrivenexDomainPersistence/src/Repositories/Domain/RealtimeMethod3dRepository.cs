@@ -2,9 +2,6 @@ using System;
 
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Calibration.Pose;
-using GalriNor.Calibration.Stereo;
-using GalriNor.Calibration.Tracking.Beads;
-using GalriNor.Extensions;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 
@@ -19,6 +16,7 @@ using Privenex.Domain.Repositories;
 using Utils.Common;
 
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

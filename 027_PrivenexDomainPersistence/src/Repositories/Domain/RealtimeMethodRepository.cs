@@ -5,26 +5,17 @@ using System.IO;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Computation.Serialization;
-using Privenex.Domain.CommonInfrastructure;
-using Privenex.Domain.Daq;
 using Privenex.Domain.Methods;
 
-using Privenex.Domain.Persistence.Computation;
 using Privenex.Domain.Persistence.Methods;
 
-using GalriNor.Common.BasicTypes;
-using GalriNor.Calibration.Stereo;
-using GalriNor.Calibration.Stereo.JsonContracts;
-using GalriNor.Calibration.Tracking.Beads;
 using GalriNor.Types.Grid;
 
-using Utils.AppInfrastructure;
 using Utils.Common;
 using Utils.Logger;
 
 using WpfCanvas.ProbeServices;
-using GalriNor.Types.LinAlg.Matrix;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

@@ -4,8 +4,9 @@ using Privenex.Domain.Calibrations;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
-using GalriNor.Types;
+using GalriNor.Types.Grid;
 using WpfCanvas.ProbeServices;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

@@ -6,40 +6,28 @@ using Privenex.Domain.Calibrations;
 using Privenex.Domain.Methods;
 using System.Linq.Expressions;
 using Privenex.Domain.Utilities;
-using Privenex.Domain.Communication;
 
 using WpfCanvas.ProbeServices;
 
-using Utils.AppInfrastructure;
 using Utils.Common;
 using Utils.Logger;
 
 using Privenex.Domain.Common;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Context;
 using Privenex.Domain.Methods.Values;
 
 
-using Privenex.Domain.Calibrations.Serialization;
-using Privenex.Domain.CommonInfrastructure;
-using Privenex.Domain.Daq;
 using Privenex.Domain.Persistence.Methods;
 
 using GalriNor.Calibration.CoordinateSystem;
 using GalriNor.Calibration.Mono2D;
-using GalriNor.Calibration.ObjectParam;
 using GalriNor.Calibration.Pose;
-using GalriNor.Calibration.Stereo;
-using GalriNor.Calibration.Tracking.Beads;
-using GalriNor.Extensions;
-using GalriNor.Parameters;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.Geometry.Quaternions;
 using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
-using GalriNor.Types.LinAlg;
 
 using Utils.Common.Extensions;
+using Privenex.Domain.Settings;
 
 
 namespace Privenex.Domain.Persistence.Repositories.Domain

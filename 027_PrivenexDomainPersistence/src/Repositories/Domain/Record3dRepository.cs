@@ -2,50 +2,32 @@ using System;
 
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
-using Privenex.Domain.Communication;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Computation.Serialization;
-using Privenex.Domain.Daq;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
 
-using Privenex.Domain.Persistence.Computation;
 using Privenex.Domain.Persistence.Methods;
 
 using GalriNor.Calibration.CoordinateSystem;
-using GalriNor.Calibration.Stereo;
-using GalriNor.Calibration.Stereo.JsonContracts;
-using GalriNor.Calibration.Tracking.Beads;
-using GalriNor.Types.Geometry.Quaternions;
 using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
 
-using Utils.AppInfrastructure;
 using Utils.Common;
 using Utils.Logger;
 
 using WpfCanvas.ProbeServices;
 
 using Method = Privenex.Domain.Methods.Method;
-using Privenex.Domain.CommonInfrastructure;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Types.Geometry;
-using GalriNor.Types.LinAlg;
-using GalriNor.Extensions;
 using Utils.Common.Extensions;
 using System.Linq.Expressions;
-using Privenex.Domain.Context;
-using Privenex.Domain.Calibrations.Serialization;
-using Privenex.Domain.Methods.Configuration;
 using Privenex.Domain.Probes;
 using Privenex.Domain.Probes.Reference;
-using Privenex.Domain.Probes.Serialization;
 using GalriNor.Calibration.Pose;
-using GalriNor.Types.Calculus;
-using GalriNor.Parameters;
-using GalriNor.Calibration.ObjectParam;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

@@ -8,21 +8,18 @@ using Privenex.Domain.Calibrations;
 using Privenex.Domain.Methods;
 using System.Linq.Expressions;
 using Privenex.Domain.Utilities;
-using Privenex.Domain.Communication;
 
 using WpfCanvas.ProbeServices;
 
-using Utils.AppInfrastructure;
 using Utils.Common;
 using Utils.Common.Extensions;
 using Utils.Logger;
 
 using Privenex.Domain.Common;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Context;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Persistence.Methods;
-using Privenex.Domain.CommonInfrastructure;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {

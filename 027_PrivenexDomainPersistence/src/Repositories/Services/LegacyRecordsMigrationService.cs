@@ -8,7 +8,6 @@ using Privenex.Domain.Persistence.Repositories.Domain;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Repositories.Services;
 using Privenex.Domain.Persistence.Repositories.Services;
-using Privenex.Domain.Utilities.Collections;
 using Utils.Logger;
 
 namespace Privenex.Domain.Persistence.Repositories.Services

@@ -274,7 +274,7 @@ public abstract class ProbesOverlayViewModel<TBaseProbeViewModel, TProbeViewMode
         // Probes loaded here raise no ProbeAdded event. The order of referenceProbes becomes the
         // order of _probes, and UpdateTrackedPositionsFrom later relies on that order.
         var viewModels = referenceProbes.Select(CreateProbeViewModelFromDtoInternal);
-        _probes.AddRange(viewModels);
+        foreach (var viewModel in viewModels) _probes.Add(viewModel);
     }
 
     /// <summary>
@@ -407,6 +407,18 @@ public abstract class ProbesOverlayViewModel<TBaseProbeViewModel, TProbeViewMode
     /// Raises the <see cref="PropertyChanged"/> event.
     /// </summary>
     protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs) => PropertyChanged?.Invoke(this, eventArgs);
+
+    /// <summary>
+    /// Raises the <see cref="PropertyChanged"/> event for the named property, by default the caller.
+    /// </summary>
+    protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null) =>
+        OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+
+    /// <summary>
+    /// Raises the <see cref="PropertyChanged"/> event for an overlay setting that the probes are built with.
+    /// </summary>
+    [PropertyChanged.SuppressPropertyChangedWarnings]
+    protected void OnSettingChanged(PropertyTypes setting) => OnPropertyChanged(setting.ToString());
 
     /// <summary>
     /// Assigns the value to the backing field and raises <see cref="PropertyChanged"/> when it has changed.

@@ -640,8 +640,8 @@ public abstract class ComputedProbeViewModel : IProbeViewModel, IMarkerViewModel
         var mappingResult = !worldPointFound
             ? WorldMappingResult.NotFound
             : isEstimatedPt
-                ? WorldMappingResult.IsEstimated
-                : WorldMappingResult.IsFoundInMappedVolume;
+                ? WorldMappingResult.Estimated
+                : WorldMappingResult.Found;
 
         return pointPx.Value.WithResult(mappingResult);
     }
@@ -740,7 +740,7 @@ public abstract class ComputedProbeViewModel : IProbeViewModel, IMarkerViewModel
     {
         // Only the displacement vector type yields an end point; every other displayed vector type
         // returns null here.
-        if (vectorOptions.DisplayedVectorType != DisplayedVectorTypeDto.DisplacementVector)
+        if (vectorOptions.DisplayedVectorType != DisplayedVectorTypeDto.Displacement)
             return null;
         
         var vectorToTrackedPt = GetDisplacementVector(trackedWorldPt, referenceWorldPt);       

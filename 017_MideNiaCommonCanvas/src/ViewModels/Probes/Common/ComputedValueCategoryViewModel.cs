@@ -92,34 +92,30 @@ namespace MideNia.Common.Canvas.ViewModels.Probes.Common
 		{
 			[ComputedValueCategoryType.Positions] =
 			[
-				ComputedValueTypeDto.PositionX, ComputedValueTypeDto.PositionY, ComputedValueTypeDto.PositionZ,
-				ComputedValueTypeDto.NormalizedPositionX, ComputedValueTypeDto.NormalizedPositionY, ComputedValueTypeDto.NormalizedPositionZ
+				ComputedValueTypeDto.PositionX, ComputedValueTypeDto.PositionY, ComputedValueTypeDto.PositionZ
 			],
 			[ComputedValueCategoryType.LengthsAndStrains] =
-				[ComputedValueTypeDto.Length, ComputedValueTypeDto.LengthStrain],
+				[ComputedValueTypeDto.Length, ComputedValueTypeDto.StrainPercent],
 			[ComputedValueCategoryType.DoubledLengthsAndStrains] =
-				[ComputedValueTypeDto.DoubledLength, ComputedValueTypeDto.DoubledLengthStrain],
+				[ComputedValueTypeDto.Length2X, ComputedValueTypeDto.StrainPercent2X],
 			[ComputedValueCategoryType.WidthsAndTransStrains] =
-				[ComputedValueTypeDto.Width, ComputedValueTypeDto.WidthStrain, ComputedValueTypeDto.WidthTransStrain],
+				[ComputedValueTypeDto.AverageWidth, ComputedValueTypeDto.AverageDeltaWidth, ComputedValueTypeDto.AverageTransStrainPercent],
 			[ComputedValueCategoryType.Displacements] =
-				[ComputedValueTypeDto.DisplacementX, ComputedValueTypeDto.DisplacementY, ComputedValueTypeDto.DisplacementZ],
+				[ComputedValueTypeDto.PositionDeltaX, ComputedValueTypeDto.PositionDeltaY, ComputedValueTypeDto.PositionDeltaZ],
 			[ComputedValueCategoryType.PrincipalStrains] =
-				[ComputedValueTypeDto.PrincipalStrain1, ComputedValueTypeDto.PrincipalStrain2],
+				[ComputedValueTypeDto.AreaAvgE1Percent, ComputedValueTypeDto.AreaAvgE2Percent],
 			[ComputedValueCategoryType.DirectionalStrains] =
-				[ComputedValueTypeDto.DirectionalStrain1, ComputedValueTypeDto.DirectionalStrain2],
+				[ComputedValueTypeDto.AreaAvgExPercent, ComputedValueTypeDto.AreaAvgEyPercent],
 			[ComputedValueCategoryType.Velocities] =
 				[ComputedValueTypeDto.VelocityX, ComputedValueTypeDto.VelocityY, ComputedValueTypeDto.VelocityZ],
 			[ComputedValueCategoryType.Accelerations] =
 				[ComputedValueTypeDto.AccelerationX, ComputedValueTypeDto.AccelerationY, ComputedValueTypeDto.AccelerationZ],
 			[ComputedValueCategoryType.Frequencies] =
-				[ComputedValueTypeDto.FrequencyX, ComputedValueTypeDto.FrequencyY, ComputedValueTypeDto.FrequencyZ],
+				[ComputedValueTypeDto.FrequencyHzX, ComputedValueTypeDto.FrequencyHzY, ComputedValueTypeDto.FrequencyHzZ],
 			[ComputedValueCategoryType.Angles] =
-				[ComputedValueTypeDto.AngleX, ComputedValueTypeDto.AngleY, ComputedValueTypeDto.AngleZ],
+				[ComputedValueTypeDto.CcwAngleDegreesYZ, ComputedValueTypeDto.CcwAngleDegreesXZ, ComputedValueTypeDto.CcwAngleDegreesXY],
 			[ComputedValueCategoryType.CurvilinearCoordinates] =
-			[
-				ComputedValueTypeDto.CurvilinearPointX, ComputedValueTypeDto.CurvilinearPointY, ComputedValueTypeDto.CurvilinearPointZ,
-				ComputedValueTypeDto.NormalizedCurvilinearPointX, ComputedValueTypeDto.NormalizedCurvilinearPointY, ComputedValueTypeDto.NormalizedCurvilinearPointZ
-			],
+				[],
 		};
 
 		/// <summary>

@@ -26,9 +26,9 @@ public class CoordinateSystemViewModel : ICoordinateSystemViewModel
         
     public CoordinateSystemViewModel(Point2D pt0Px, Point2D ptXPx, Point2D? ptYPx, int cameraIndex)
     {
-        Pt0 = new CameraPointPx(cameraIndex, pt0Px, WorldMappingResult.Undefined);
-        PtX = new CameraPointPx(cameraIndex, ptXPx, WorldMappingResult.Undefined);
-        PtY = ptYPx == null ? null : new CameraPointPx(cameraIndex, ptYPx.Value, WorldMappingResult.Undefined);
+        Pt0 = new CameraPointPx(cameraIndex, pt0Px, WorldMappingResult.NotFound);
+        PtX = new CameraPointPx(cameraIndex, ptXPx, WorldMappingResult.NotFound);
+        PtY = ptYPx == null ? null : new CameraPointPx(cameraIndex, ptYPx.Value, WorldMappingResult.NotFound);
         // Marks the initial points as the accepted state, so GetPhysicalLength has a baseline
         // straight after construction.
         StoreAllPoints();

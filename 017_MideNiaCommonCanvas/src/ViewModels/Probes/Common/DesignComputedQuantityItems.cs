@@ -13,8 +13,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes.Common
 	{
 		public DesignComputedQuantityItems()
 		{
-			Add(new ComputedQuantityItem(ComputedValueTypeDto.FrameCount, "Dog Count", ""));
-			Add(new ComputedQuantityItem(ComputedValueTypeDto.DirectionalStrain1, "Cat Tail Length", "inch"));
+			Add(new ComputedQuantityItem(ComputedValueTypeDto.FrameId, "Dog Count", ""));
+			Add(new ComputedQuantityItem(ComputedValueTypeDto.AreaAvgExPercent, "Cat Tail Length", "inch"));
 			Add(new ComputedQuantityItem(ComputedValueTypeDto.VelocityZ, "Rhino Weight", "kg"));
 		}
 	}

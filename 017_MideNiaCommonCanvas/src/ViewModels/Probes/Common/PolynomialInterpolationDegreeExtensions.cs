@@ -6,7 +6,7 @@ public static class PolynomialInterpolationDegreeExtensions
     /// Clamps any integer into the Linear..Cubic range instead of casting out-of-range values, so
     /// the result always names a defined degree.
     /// </summary>
-    public static PolynomialInterpolationDegree ClipPolynomialDegreeToEnum(int degree)
+    public static PolynomialInterpolationDegree ClipPolynomialDegreeToEnum(this int degree)
     {
         if (degree < (int)PolynomialInterpolationDegree.Linear)
             return PolynomialInterpolationDegree.Linear;

@@ -91,7 +91,7 @@ namespace MideNia.Common.Canvas.Views.Probes.Common
         public static readonly DependencyProperty SelectedValueTypeProperty = DependencyProperty.Register(
             nameof(SelectedValueType),
             typeof(ColoredSegmentValueTypeDto),
-            typeof(ColoredSegmentsOptionsPanel), new FrameworkPropertyMetadata(defaultValue: ColoredSegmentValueTypeDto.ClosestToBaseline, flags: FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            typeof(ColoredSegmentsOptionsPanel), new FrameworkPropertyMetadata(defaultValue: ColoredSegmentValueTypeDto.Deflection, flags: FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public bool ScaleControlsVisible
         {

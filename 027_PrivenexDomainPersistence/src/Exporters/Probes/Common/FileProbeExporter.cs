@@ -83,7 +83,7 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Common
             {
                 foreach( var valueType in ReferenceProbe.SupportedValueTypes )
                 {
-                    Writer.WriteField( trackedProbe.GetCurrentValue( valueType ).Value ) ;
+                    Writer.WriteField( trackedProbe.GetCurrentValue( valueType , false ).Value ) ;
                 }
             }
 

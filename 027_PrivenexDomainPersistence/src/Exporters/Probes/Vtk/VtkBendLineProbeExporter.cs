@@ -37,9 +37,8 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
             // One value slot per reference point; reused for every value type and every step.
             _vertexValues = new double?[referenceProbe.ReferencePointCount] ;
 
-            // Range(0, count - 1) yields count - 1 indices, 0 to count - 2, so the strip lists
-            // every point except the last; e.g. 5 points give indices 0..3.
-            var idcs = Enumerable.Range( 0,referenceProbe.ReferencePointCount - 1 ).ToArray() ;
+            // The strip lists every point; e.g. 5 points give indices 0..4.
+            var idcs = Enumerable.Range( 0,referenceProbe.ReferencePointCount ).ToArray() ;
             _referenceLines = new[] { new IndexedShape( idcs ) } ;
         }
 

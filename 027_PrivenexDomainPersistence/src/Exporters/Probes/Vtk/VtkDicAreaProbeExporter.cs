@@ -65,9 +65,9 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
             // per file.
             var mapValueTypes = new List<MapValueType>()
                                 {
-                                    MapValueType.VonMisesStrain,
-                                    MapValueType.VonMisesStress,
-                                    MapValueType.EquivalentStrain,
+                                    MapValueType.E1Percent,
+                                    MapValueType.E2Percent,
+                                    MapValueType.ExyPercent,
                                 } ;
 
             foreach( var valueType in mapValueTypes )
@@ -79,14 +79,14 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
 
             // Each vector list keeps null entries for points without a value, so it stays aligned
             // with the vertices.
-            var vectorValueTypes = new MapVectorType[] { MapVectorType.Displacement , MapVectorType.VonMisesStrainVector , MapVectorType.VonMisesStressVector } ;
+            var vectorValueTypes = new MapVectorType[] { MapVectorType.RefPosChange , MapVectorType.E1VecPercent , MapVectorType.E2VecPercent } ;
             foreach( var valueType in vectorValueTypes )
             {
                 var vectors = trackedProbe.GetMapVectors( valueType ) ;
                 exporter.WriteVectors( valueType.ToString() , VtkConversion.ToVectors3D( vectors ) ) ;
             }
 
-            var tensorValueTypes = new MapTensorType[] { MapTensorType.Strain } ;
+            var tensorValueTypes = new MapTensorType[] { MapTensorType.StrainTensorPercent } ;
             foreach( var valueType in tensorValueTypes )
             {
                 var tensors = trackedProbe.GetMapTensors( valueType ) ;

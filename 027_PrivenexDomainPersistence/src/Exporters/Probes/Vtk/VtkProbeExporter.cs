@@ -36,9 +36,9 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
         {
             // File.Create overwrites an existing file with the same sequence name.
             var str = File.Create( GetFilePath( sequenceNumber ) ) ;
-            // The writer leaves the stream open (disposeStream: false), so disposing the writer
-            // does not close the file stream.
-            return _isBinary ? ( IVtkWriter )VtkBinaryWriter.Create( str , disposeStream: false ) : VtkAsciiWriter.Create( str , disposeStream: false ) ;
+            // The writer owns the file stream (disposeStream: true), so disposing the writer
+            // closes the file.
+            return _isBinary ? ( IVtkWriter )VtkBinaryWriter.Create( str , disposeStream: true ) : VtkAsciiWriter.Create( str , disposeStream: true ) ;
         }
     }
 }
