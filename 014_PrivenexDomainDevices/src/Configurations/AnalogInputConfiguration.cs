@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using Privenex.Domain.Common;
 using MccDaq;
+using Range = MccDaq.Range;
 
 namespace Privenex.Domain.Devices.Configurations
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Utility.Messaging.Protocols.DorriRoDevices.PulseGen;
+using Utility.Messaging.Protocols.PulseGen;
 using Utility.Messaging.Serial;
 
 namespace Privenex.Domain.Devices.Configurations

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Privenex.Domain.Devices.Channels;
 using Privenex.Domain.Devices.Configurations;
 using Privenex.Domain.Devices.Resources;
-using Privenex.Domain.Devices.Services;
 using Privenex.Infrastructure;
 using Automation.BDaq;
 using GalriNor.Types.Utilities;

@@ -18,7 +18,7 @@ namespace Privenex.Domain.Devices.Devices
         /// <param name="name">Name</param>
         /// <param name="id">Id</param>
         public AdvantechInputDeviceInfo(string name, int id) 
-            : base(name, id, DetectionDeviceType.Analog)
+            : base(name, id, DetectionDeviceType.AdvantechInput)
         {
         }
     }

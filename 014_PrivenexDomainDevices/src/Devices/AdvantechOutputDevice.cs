@@ -13,7 +13,6 @@ namespace Privenex.Domain.Devices.Devices
     using Privenex.Domain.Devices.Channels;
     using Privenex.Domain.Devices.Configurations;
     using Privenex.Domain.Devices.Devices.Channels;
-    using Privenex.Domain.Devices.Services;
     using Privenex.Infrastructure;
 
     /// <summary>
@@ -199,8 +198,8 @@ namespace Privenex.Domain.Devices.Devices
                     continue;
                 }
 
-                double min = channel.MinValue;
-                double max = channel.MaxValue;
+                double min = (double)channel.MinValue;
+                double max = (double)channel.MaxValue;
                 // Maps the value linearly from [MinValue, MaxValue] onto the channel's voltage
                 // range; e.g. 0..100 on 0..10 V turns 25 into 2.5 V.
                 LinearInterpolation1D factors = new LinearInterpolation1D(min, max, channel.AnalogMin, channel.AnalogMax);

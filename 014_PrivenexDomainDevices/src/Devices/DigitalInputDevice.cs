@@ -72,7 +72,7 @@ namespace Privenex.Domain.Devices.Devices
 
 			var connectionType = digitalConfig.ConnectionOptions is SerialPortOptions
 				? ConnectionType.Serial
-				: ConnectionType.TcpIp;
+				: ConnectionType.Tcp;
 
 			var client = ConnectionFactory.CreateClient(connectionType, serializerConfig);
 			client.ServerDisconnected += ClientOnServerDisconnected;

@@ -212,7 +212,7 @@ namespace Privenex.Domain.Devices.Devices
         private async void OnMeasurementNotification(MeasurementNotification obj)
         {
             // Stop all when real-time measurement is finished.
-            if (IsRunning && obj.IsRealtimeMeasurement && obj.Status == MeasurementStatusType.Finished)
+            if (IsRunning && obj.IsRealtimeMeasurement && obj.Status == MeasurementStatusType.Stopped)
             {
                 try
                 {

@@ -48,13 +48,13 @@ namespace Privenex.Domain.Devices.Devices
                 _secondTransversalStrainChannel
             };
 
-            var messageFactory = new DefaultMessageSerializerFactory(MessageSerializerType.Protobuf, null);
+            var messageFactory = new DefaultMessageSerializerFactory(MessageSerializerType.HpVideo, null);
             // Set the response timeout to a very high value, because the HP Video protocol
             // is an input-only protocol, so the application will never "wait for response",
             // but the size of the responses is very large. Everything else will cause
             // unnecessary pauses in the processing of incoming messages.
             // However, error messages are still properly handled and return immediately.
-            _server = ConnectionFactory.CreateServer(ConnectionType.CrcComPortMessageServer, messageFactory, mediator, EventNotifier.EventAggregator, 2000);
+            _server = ConnectionFactory.CreateServer(ConnectionType.Serial, messageFactory, mediator, EventNotifier.EventAggregator, 2000);
             _server.ErrorOccurred += ServerOnErrorOccurred;
 
             // Applies the initial verbose flag (false by default) so that RawMessagesLog starts in
@@ -92,7 +92,7 @@ namespace Privenex.Domain.Devices.Devices
 
         public Task StartAsync(IOutputConfiguration configuration)
         {
-            if (!(configuration is HpVideoConfiguration hpConfig)) throw new ArgumentException("HpVideoConfiguration expected.");
+            if (!(configuration is Configurations.HpVideoConfiguration hpConfig)) throw new ArgumentException("HpVideoConfiguration expected.");
 
             // The check runs before Start so that a second call cannot restart the server on
             // another port while it is already open.

@@ -8,6 +8,7 @@ using Privenex.Domain.Devices.Devices.Channels;
 using Privenex.Domain.Devices.Devices.MccHelper;
 using Privenex.Infrastructure;
 using MccDaq;
+using Range = MccDaq.Range;
 using MoreLinq;
 using Utils.Logger;
 

@@ -9,6 +9,7 @@ using GalriNor.Types.Utilities;
 using Privenex.Infrastructure;
 using JetBrains.Annotations;
 using MccDaq;
+using Range = MccDaq.Range;
 using Utils.Logger;
 
 namespace Privenex.Domain.Devices.Devices
@@ -126,7 +127,7 @@ namespace Privenex.Domain.Devices.Devices
                 }
 
                 // Convert to DAQ values
-                var engToDaq = new LinearInterpolation1D(channel.MinValue, channel.MaxValue, channel.AnalogMin, channel.AnalogMax);
+                var engToDaq = new LinearInterpolation1D((double)channel.MinValue, (double)channel.MaxValue, channel.AnalogMin, channel.AnalogMax);
                 // The engineering value is mapped linearly from [MinValue, MaxValue] to volts in
                 // [AnalogMin, AnalogMax]. For example, with 0..100 mapped to 0..10 V, a value of
                 // 25 gives 2.5 V. The volts are then converted to DAQ counts for the channel's

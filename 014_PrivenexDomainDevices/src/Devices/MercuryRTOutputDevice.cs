@@ -11,8 +11,8 @@ using Privenex.Infrastructure;
 using MediatR;
 using Utility.Messaging;
 using Utility.Messaging.Common;
+using Utility.Messaging.Protocols.Common;
 using Utility.Messaging.Protocols.MercuryRt;
-using Utility.Messaging.Protocols.Papouch.T128MM;
 using Utility.Messaging.Serial;
 using Utility.Messaging.Tcp;
 using Utils.Logger;
@@ -76,6 +76,47 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
     public IReadOnlyCollection<IOutputChannel> Channels => IsRunning ? _outputChannels : (IReadOnlyCollection<MemoryOutputChannel>)new List<MemoryOutputChannel>();
     public bool IsRunning => _server is not null && _server.IsRunning;
     public bool IsConnectedViaComPort => IsRunning && _server is ComMessageServer;
+
+    public Task StartAsync(IOutputConfiguration configuration)
+    {
+        if (configuration is not Configurations.MercuryRtConfiguration mercuryConfig)
+        {
+            throw new ArgumentException($"{nameof(Configurations.MercuryRtConfiguration)} expected.");
+        }
+
+        if (IsRunning)
+        {
+            throw new InvalidOperationException("MercuryRT output is already running.");
+        }
+
+        if (_server is not null)
+        {
+            throw new InvalidOperationException("Server should be null.");
+        }
+
+        var factory = new DefaultMessageSerializerFactory(MessageSerializerType.MercuryRt);
+        var textConfig = (MercuryRtConfiguration)factory.Config;
+        textConfig.DecimalPoint = mercuryConfig.DecimalPoint;
+        textConfig.UndefinedValue = mercuryConfig.UndefinedValue;
+        textConfig.ValueDelimiter = mercuryConfig.ValueDelimiter;
+        textConfig.OutputNumberLength = mercuryConfig.NumberLength;
+        textConfig.IgnoreWhiteSpaceMessages = mercuryConfig.IgnoreWhiteSpaceMessages;
+
+        var server = ConnectionFactory.CreateServer(
+            mercuryConfig.ConnectionOptions is SerialPortOptions ? ConnectionType.Serial : ConnectionType.Tcp,
+            factory,
+            _mediator,
+            EventNotifier.EventAggregator);
+        server.ErrorOccurred += ServerOnErrorOccurred;
+        server.ClientAccepted += ServerOnClientAccepted;
+        server.ClientDisconnected += ServerOnClientDisconnected;
+        server.Start(mercuryConfig.ConnectionOptions);
+
+        _server = server;
+        SetVerboseLogging(_isVerboseLogging);
+        _portName = (mercuryConfig.ConnectionOptions as SerialPortOptions)?.PortName;
+        return Task.CompletedTask;
+    }
 
     public async Task StopAsync()
     {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using Handshake = System.IO.Ports.Handshake;
+using Parity = System.IO.Ports.Parity;
+using StopBits = System.IO.Ports.StopBits;
 using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;

@@ -13,7 +13,6 @@ using Utility.Messaging.Protocols;
 using Utility.Messaging.Protocols.Common;
 using Utility.Messaging.Protocols.PixConnect;
 using Utility.Messaging.Serializers;
-using Utility.Messaging.Serializers.PixConnect;
 using Utils.Logger;
 
 namespace Privenex.Domain.Devices.Devices
@@ -79,7 +78,7 @@ namespace Privenex.Domain.Devices.Devices
             var serFactory = new DefaultMessageSerializerFactory(MessageSerializerType.PixConnect);
             // The two numbers are passed to the connection factory as they stand; their meaning
             // lies in ConnectionFactory.
-            var client = ConnectionFactory.CreateClient(ConnectionType.Tcp, serFactory, 2000, 2200);
+            var client = ConnectionFactory.CreateClient(ConnectionType.Serial, serFactory, 2000, 2200);
             await client.ConnectAsync(cfg.ConnectionOptions).ConfigureAwait(false);
 
             _client = client;

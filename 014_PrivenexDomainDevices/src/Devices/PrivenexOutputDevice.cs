@@ -19,7 +19,7 @@ using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Probes;
 using Privenex.Infrastructure;
 using Utility.Messaging.Common;
-using Utility.Messaging.Protocols.Api;
+using Utility.Messaging.Protocols.JsonApi;
 using Utility.Messaging.Protocols.Common;
 using Utility.Messaging.Resolvers;
 using Utility.Messaging.Serial;
@@ -130,7 +130,7 @@ namespace Privenex.Domain.Devices.Devices
 
 			var connectionType = config.ConnectionOptions is SerialPortOptions
 				? ConnectionType.Serial
-				: ConnectionType.TcpIp;
+				: ConnectionType.Tcp;
 
 			var server = ConnectionFactory.CreateServer(connectionType, serializerFactory, _mediator, EventNotifier.EventAggregator);
 			server.ErrorOccurred += ServerOnErrorOccurred;
@@ -360,7 +360,7 @@ namespace Privenex.Domain.Devices.Devices
 
 	public class ComPortDeviceInfo : SerialDeviceInfo
 	{
-		public ComPortDeviceInfo(string name, string portName) : base(name, DetectionDeviceType.Privenex, portName)
+		public ComPortDeviceInfo(string name, string portName) : base(name, DetectionDeviceType.ComPortDevice, portName)
 		{
 		}
 	}

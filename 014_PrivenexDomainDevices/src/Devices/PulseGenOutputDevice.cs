@@ -7,6 +7,8 @@ using Utility.Messaging.Common;
 using Utility.Messaging.Processors;
 using Utility.Messaging.Protocols.Common;
 using Utility.Messaging.Protocols.DorriRoDevices.PulseGen;
+using PulseGenOutputMode = Utility.Messaging.Protocols.PulseGen.PulseGenOutputMode;
+using PulseGenTriggerMode = Utility.Messaging.Protocols.PulseGen.PulseGenTriggerMode;
 using Utility.Messaging.Serial;
 using Utility.Messaging.Utilities;
 using Privenex.Domain.Devices.Channels;
@@ -93,10 +95,10 @@ namespace Privenex.Domain.Devices.Devices
         /// <returns>Detected device, or <c>null</c> if no device was detected.</returns>
         public static async Task<PulseGenOutputDeviceInfo?> TryDetectAsync(string portName, int timeoutMs)
         {
-            var clientSerializerFactory = new DefaultMessageSerializerFactory(MessageSerializerType.MessagePack);
+            var clientSerializerFactory = new DefaultMessageSerializerFactory(MessageSerializerType.DorriRoPulseGen);
             // The same timeout is used for both values passed here, so one slow port cannot stall
             // detection past that bound.
-            var message = ConnectionFactory.CreateClient(ConnectionType.SerialPort, clientSerializerFactory, timeoutMs, timeoutMs);
+            var message = ConnectionFactory.CreateClient(ConnectionType.Serial, clientSerializerFactory, timeoutMs, timeoutMs);
 
             try
             {
@@ -160,10 +162,10 @@ namespace Privenex.Domain.Devices.Devices
             }
 
 
-            var clientSerializerFactory = new DefaultMessageSerializerFactory(MessageSerializerType.MessagePack);
+            var clientSerializerFactory = new DefaultMessageSerializerFactory(MessageSerializerType.DorriRoPulseGen);
             // Two different timeouts are passed here, unlike the shared timeout used in
             // TryDetectAsync.
-            var client = ConnectionFactory.CreateClient(ConnectionType.SerialPort, clientSerializerFactory, 2000, 2200);
+            var client = ConnectionFactory.CreateClient(ConnectionType.Serial, clientSerializerFactory, 2000, 2200);
             // The handler is attached before connecting so that errors raised during the connect
             // are reported too.
             client.ErrorOccurred += ClientOnErrorOccurred;

@@ -1,4 +1,4 @@
-using Utility.Messaging.Protocols.DorriRoDevices.PulseGen;
+using Utility.Messaging.Protocols.PulseGen;
 
 namespace Privenex.Domain.Devices.Devices
 {

@@ -12,8 +12,6 @@ using Utility.Messaging.Protocols;
 using Utility.Messaging.Protocols.Common;
 using Utility.Messaging.Protocols.Generic;
 using Utility.Messaging.Protocols.ZP500N;
-using Utility.Messaging.Serializers.Generic;
-using Utility.Messaging.Serializers.ZP500N;
 using Utility.Messaging.Utilities;
 using Utils.Logger;
 
@@ -76,7 +74,7 @@ namespace Privenex.Domain.Devices.Devices
 
             var serFactory = new DefaultMessageSerializerFactory(MessageSerializerType.Zp500N);
             ((Zp500NConfiguration) serFactory.Config).NumericFormat = cfg.NumericFormat;
-            var client = ConnectionFactory.CreateClient(ConnectionType.Tcp, serFactory, 2000, 2200);
+            var client = ConnectionFactory.CreateClient(ConnectionType.Serial, serFactory, 2000, 2200);
             client.ServerDisconnected += ClientOnServerDisconnected;
             client.ErrorOccurred += ClientOnErrorOccurred;
             // Handlers are attached before connecting so a disconnect or error during startup is
@@ -144,7 +142,7 @@ namespace Privenex.Domain.Devices.Devices
             // Stop throws if the client already reports itself as disconnected, since IsRunning
             // checks IsConnected.
             Stop();
-            NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs("Input device closed the connection.", DeviceNotificationEventArgs.NotificationType.ErrorWithConnection));
+            NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs("Input device closed the connection.", NotificationType.Warning));
         }
 
         private void ClientOnErrorOccurred(object sender, EventArgs e)
@@ -153,7 +151,7 @@ namespace Privenex.Domain.Devices.Devices
             if (_client?.ErrorException != null)
             {
                 Log.Error("Error occurred on ZP-500N input.", _client.ErrorException);
-                NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs(_client.ErrorException.Message, DeviceNotificationEventArgs.NotificationType.Error));
+                NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs(_client.ErrorException.Message, NotificationType.Error));
             }
         }
 

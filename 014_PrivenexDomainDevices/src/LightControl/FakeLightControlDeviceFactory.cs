@@ -17,7 +17,7 @@ namespace Privenex.Domain.Devices.LightControl
             await Task.Delay(100).ConfigureAwait(false);
 
             //Detects only last port from the list
-            if (portName == SerialPort.GetPortNames().Last())
+            if (portName == SerialPort.GetPortNames().LastOrDefault())
                 return new LightControlDeviceInfo("Fake Light", portName, LightControlTriggerMode.Rising, true);
 
             // Every port except the last one reports no device, and so does an empty port list,

@@ -58,6 +58,23 @@ namespace Privenex.Domain.Devices.LightControl
             _devices = devices.AsReadOnly();
         }
 
+        public void AddDevice()
+        {
+            _devices = _devices.Append(_deviceFactory.CreateDevice()).ToList().AsReadOnly();
+        }
+
+        public void RemoveDevice(int deviceIndex)
+        {
+            var device = GetDevice(deviceIndex);
+            if (device.IsConnected)
+                device.Disconnect();
+
+            device.Dispose();
+            _devices = _devices.Where((_, index) => index != deviceIndex).ToList().AsReadOnly();
+        }
+
+        public ILightControlDevice Get(int deviceIndex) => GetDevice(deviceIndex);
+
         /// <summary>
         /// Removes all devices previously prepared.
         /// There must not be any open connections.

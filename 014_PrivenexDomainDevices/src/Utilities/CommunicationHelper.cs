@@ -20,7 +20,7 @@ namespace Privenex.Domain.Devices.Utilities
             {
                 return await clientStreamProcessor.Send(request, cancellationToken).ConfigureAwait(false);
             }
-            catch (CommunicationException e) when (e.Code == ErrorCode.MissingHandler)
+            catch (CommunicationException e) when (e.Code == CommunicationStatusCode.MissingExecutionHandlerFault)
             {
                 return await clientStreamProcessor.Send(request, cancellationToken).ConfigureAwait(false);
             }
