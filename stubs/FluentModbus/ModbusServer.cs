@@ -78,7 +78,14 @@ namespace FluentModbus
                 {
                     var client = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
                     lock (_clients)
+                    {
+                        if (_listener != listener)
+                        {
+                            client.Dispose();
+                            return;
+                        }
                         _clients.Add(client);
+                    }
                     _ = Task.Run(() => Serve(client));
                 }
             }
@@ -123,10 +130,10 @@ namespace FluentModbus
 
         public override void Stop()
         {
-            _listener?.Stop();
-            _listener = null;
             lock (_clients)
             {
+                _listener?.Stop();
+                _listener = null;
                 foreach (var client in _clients)
                     client.Dispose();
                 _clients.Clear();

@@ -122,7 +122,7 @@ namespace Utility.Messaging.Serial
             _comPort = options.CreateOpenedPort();
             _comPort.WriteTimeout = WriteTimeoutMs;
 
-            if (_messageSerializerFactory.Config is TextProtocolConfiguration c)
+            if (_messageSerializerFactory.Config is TextProtocolConfiguration c && c.GetTextMessageDelimiterAsString().Length > 0)
             {
                 // This is not enough if client and server have different delimiters.
                 _comPort.NewLine = c.GetTextMessageDelimiterAsString();

@@ -1,0 +1,34 @@
+// Stand-in for CameraLibrary, which no registry here serves: writes the image list of one camera of a record (file, frame index, time stamp), one line per image.
+using System.Globalization;
+using System.IO;
+using CameraLibrary.Common.ImageSource.PlayerRecorder;
+
+namespace CameraLibrary.Common.Utilities
+{
+    public interface ICameraImageInfoWriter
+    {
+        void AddCameraImageInfo(string imageFileName, int frameIndex, double timeStampSec, object metadata);
+    }
+
+    public interface ICameraImageInfoWriterFactory
+    {
+        ICameraImageInfoWriter Create(int cameraId, IImagePlayerRecorderSettings settings);
+    }
+
+    public class CameraImageInfoWriterFactory : ICameraImageInfoWriterFactory
+    {
+        public ICameraImageInfoWriter Create(int cameraId, IImagePlayerRecorderSettings settings) =>
+            new CameraImageInfoWriter(Path.Combine(settings.WorkingDirectoryPath, $"cam{cameraId}_images.tsv"));
+    }
+
+    /// <summary>Appends "frame&lt;TAB&gt;time&lt;TAB&gt;file" lines to the camera's image list.</summary>
+    public class CameraImageInfoWriter : ICameraImageInfoWriter
+    {
+        private readonly string _filePath;
+
+        public CameraImageInfoWriter(string filePath) => _filePath = filePath;
+
+        public void AddCameraImageInfo(string imageFileName, int frameIndex, double timeStampSec, object metadata) =>
+            File.AppendAllText(_filePath, $"{frameIndex}\t{timeStampSec.ToString(CultureInfo.InvariantCulture)}\t{imageFileName}\n");
+    }
+}
