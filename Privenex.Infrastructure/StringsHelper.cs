@@ -9,7 +9,7 @@ namespace Privenex.Infrastructure
         /// The resource in the default (invariant) language, as log messages are written; the name
         /// itself when the resource is missing.
         /// </summary>
-        public static string GetDefault(ResourceManager resourceManager, string resourceName) =>
+        public static string GetDefault(this ResourceManager resourceManager, string resourceName) =>
             resourceManager.GetString(resourceName, CultureInfo.InvariantCulture) ?? resourceName;
     }
 }

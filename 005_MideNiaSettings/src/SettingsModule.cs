@@ -30,9 +30,9 @@ namespace MideNia.Settings
 
             // Each view model type should be registered once; adding a settings page needs a pair
             // here as well as a named entry in the registry.
-            resourceRegister.RegisterDataTemplate<Views.DeviceConfigurations.ComPortSettingsControl, ViewModels.DeviceConfigurations.ComPortSettingsViewModel>();
-            resourceRegister.RegisterDataTemplate<Views.DeviceConfigurations.TcpServerSettingsControl, ViewModels.DeviceConfigurations.TcpServerSettingsViewModel>();
-            resourceRegister.RegisterDataTemplate<Views.DeviceConfigurations.TcpClientSettingsControl, ViewModels.DeviceConfigurations.TcpClientSettingsViewModel>();
+            resourceRegister.RegisterDataTemplate<MideNia.Common.Controls.Views.ComPortSettingsControl, ViewModels.DeviceConfigurations.ComPortSettingsViewModel>();
+            resourceRegister.RegisterDataTemplate<MideNia.Common.Controls.Views.TcpServerSettingsControl, ViewModels.DeviceConfigurations.TcpServerSettingsViewModel>();
+            resourceRegister.RegisterDataTemplate<MideNia.Common.Controls.Views.TcpClientSettingsControl, ViewModels.DeviceConfigurations.TcpClientSettingsViewModel>();
             resourceRegister.RegisterDataTemplate<LightControlSettings, LightControlSettingsViewModel>();
             resourceRegister.RegisterDataTemplate<CameraSettings, CamerasSettingsViewModel>();
             resourceRegister.RegisterDataTemplate<TrackingSettings, TrackingSettingsViewModel>();

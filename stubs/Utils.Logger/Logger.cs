@@ -100,6 +100,7 @@ namespace Utils.Logger
 
         protected override void Write(string level, object message, Exception exception)
         {
+            if (level == "DEBUG" && !LoggerUtilities.IsVerboseLogging) return;
             string line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level,-5} {Type?.Name}: {message}";
             if (exception != null) line += Environment.NewLine + exception;
             lock (Sync) (writer ?? Console.Error).WriteLine(line);

@@ -1,7 +1,6 @@
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Settings.Commands;
 using Privenex.Application.Requests.Settings.Dtos;
-using Privenex.Infrastructure.Security;
 using MideNia.Common.DataTypes;
 using MideNia.Common.Resources;
 using MediatR;
@@ -73,7 +72,7 @@ namespace MideNia.Settings.ViewModels
 
         public async Task OnSelectedAsync()
         {
-            GlobalCalibrationSettingsDto settings = await _mediator.Send(new Application.Requests.Settings.Queries.GetGlobalCalibrationSettings());
+            GlobalCalibrationSettingsDto settings = await _mediator.Send(new Privenex.Application.Requests.Settings.Queries.GetGlobalCalibrationSettings());
             CalibrationSettingsDto calibrationSettings = settings.DefaultSettings;
             IsGridFiducial = calibrationSettings.GridInfo.IsGridFiducial;
             UseComplexDistortions = calibrationSettings.UseComplexDistortions;

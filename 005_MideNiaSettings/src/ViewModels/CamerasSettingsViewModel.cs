@@ -174,10 +174,10 @@ namespace MideNia.Settings.ViewModels
             }
         }
 
-        public bool CanSelectMasterCamera => SynchronizationMode == SynchronizationModeDto.Master;
+        public bool CanSelectMasterCamera => SynchronizationMode == SynchronizationModeDto.MasterSecondary;
 
         public bool UsesSyncOutputParameters =>
-            SynchronizationMode == SynchronizationModeDto.Master
+            SynchronizationMode == SynchronizationModeDto.MasterSecondary
             && SynchronizationPreset == SynchronizationPresetDto.Custom;
 
         public bool IsHighSpeedLibrarySelected => SelectedCameraTypes.Any(item => item.IsSelected && item.CameraType.IsHighSpeed());
@@ -371,64 +371,64 @@ namespace MideNia.Settings.ViewModels
 
         /// <summary>
         /// Derives pin numbers and polarity from the preset. For several presets the output pin
-        /// depends on the mode: with Rearm, Master gives output pin 4 and any other mode gives 0.
+        /// depends on the mode: with FlirOptoCoupled, MasterSecondary gives output pin 4 and any other mode gives 0.
         /// Custom resets every pin to 0/false, so choosing Custom in the UI discards the previous
-        /// values. Only the MasterReceiver presets also set the high-speed and software-trigger
+        /// values. Only the high-speed presets also set the high-speed and software-trigger
         /// flags; the other presets leave them unchanged. An enum value without a case throws.
         /// </summary>
         private void MapPresetToPinConfiguration()
         {
             switch (SynchronizationPreset)
             {
-                case SynchronizationPresetDto.Rearm:
-                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.Master ? 4 : 0;
+                case SynchronizationPresetDto.FlirOptoCoupled:
+                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.MasterSecondary ? 4 : 0;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 1;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.TrigOut:
+                case SynchronizationPresetDto.FlirGpio:
                     OutputPinPortNumber = 3;
                     InvertOutputSignal = true;
                     InputPinPortNumber = 3;
                     TriggerOnFallingEdge = true;
                     break;
-                case SynchronizationPresetDto.FlagOut:
+                case SynchronizationPresetDto.FlirBflyOptoCoupled:
                     OutputPinPortNumber = 4;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 2;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.FeedbackTrig:
-                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.Master ? 4 : 0;
+                case SynchronizationPresetDto.BaslerOptoCoupled:
+                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.MasterSecondary ? 4 : 0;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 2;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.TrigStart:
-                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.Master ? 3 : 0;
+                case SynchronizationPresetDto.BaslerGpio:
+                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.MasterSecondary ? 3 : 0;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 3;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.FeedbackClk:
-                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.Master ? 4 : 0;
+                case SynchronizationPresetDto.Basler2:
+                    OutputPinPortNumber = _synchronizationMode == SynchronizationModeDto.MasterSecondary ? 4 : 0;
                     InvertOutputSignal = false;
-                    InputPinPortNumber = _synchronizationMode == SynchronizationModeDto.Master ? 4 : 2;
+                    InputPinPortNumber = _synchronizationMode == SynchronizationModeDto.MasterSecondary ? 4 : 2;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.FrameDone:
+                case SynchronizationPresetDto.DahengOptoCoupled:
                     OutputPinPortNumber = 8;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 1;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.StreamBusy:
+                case SynchronizationPresetDto.DahengGpio:
                     OutputPinPortNumber = 5;
                     InvertOutputSignal = true;
                     InputPinPortNumber = 5;
                     TriggerOnFallingEdge = false;
                     break;
-                case SynchronizationPresetDto.ImgQData:
+                case SynchronizationPresetDto.IdsPeakOptoCoupled:
                     OutputPinPortNumber = 2;
                     InvertOutputSignal = false;
                     InputPinPortNumber = 4;
@@ -441,7 +441,7 @@ namespace MideNia.Settings.ViewModels
                     TriggerOnFallingEdge = false;
                     
                     break;
-                case SynchronizationPresetDto.MasterReceiver:
+                case SynchronizationPresetDto.PelvevoHighSpeed:
                     // Set Master pins
                     OutputPinPortNumber = 0;
                     InvertOutputSignal = true;
@@ -452,7 +452,7 @@ namespace MideNia.Settings.ViewModels
                     InvertInputHighSpeedSignal = true;
                     UseSwTriggerOnSecondaryCameras = false;
                     break;
-                case SynchronizationPresetDto.MasterReceiver2:
+                case SynchronizationPresetDto.PhantomHighSpeed:
                     // Set Master pins
                     OutputPinPortNumber = 4;
                     InvertOutputSignal = false;
@@ -463,7 +463,7 @@ namespace MideNia.Settings.ViewModels
                     InvertInputHighSpeedSignal = false;
                     UseSwTriggerOnSecondaryCameras = true;
                     break;
-                case SynchronizationPresetDto.MasterSlave:
+                case SynchronizationPresetDto.PhotronHighSpeed:
                     // Set Master pins
                     OutputPinPortNumber = 2;
                     InvertOutputSignal = false;
@@ -614,8 +614,6 @@ namespace MideNia.Settings.ViewModels
                 // The licence is checked once per enum value; the result is the same for every
                 // iteration.
                 var isHighSpeedLicensed = _licenseManager.IsFeatureAvailable(Feature.HighSpeedCameras);
-                if(cameraType == CameraTypesDto.HsTrig && !isHighSpeedLicensed)
-                    continue;
                 if (cameraType.IsHighSpeed() && !isHighSpeedLicensed)
                     continue;
                 
@@ -627,7 +625,7 @@ namespace MideNia.Settings.ViewModels
             var demoCameras = await _mediator.Send(new GetAllDemoCameras());
             
             ExistingDemoCameras.Clear();
-            ExistingDemoCameras.AddRange(demoCameras);
+            foreach (var demoCamera in demoCameras) ExistingDemoCameras.Add(demoCamera);
             
             var settings = await _mediator.Send(new GetGlobalCameraSettings());
             foreach (var selectableCameraType in SelectedCameraTypes)
@@ -700,12 +698,8 @@ namespace MideNia.Settings.ViewModels
         }
 
         /// <summary>
-        /// Enforces mutual exclusion between the Usb3Tl / Usb3TlUsb families and HsTrigUsb:
-        /// choosing either side clears the other. The reentrancy flag matters because setting
-        /// IsSelected on a sibling raises its own PropertyChanged back into this handler, which
-        /// would otherwise clear the item that started the change. This only works if
-        /// SelectedCameraTypes holds exactly one entry for each type named here; Single throws if
-        /// one is absent, for example when the licence filter in OnSelectedAsync dropped it.
+        /// Marks the camera selection as changed. The reentrancy flag keeps a change raised from
+        /// inside this handler from running it again.
         /// </summary>
         private void OnSelectableCameraTypeViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
@@ -713,30 +707,7 @@ namespace MideNia.Settings.ViewModels
                 return;
             _selectableCameraTypePropertyChanging = true;
             var item = (SelectableCameraTypeViewModel)sender;
-            // This runs on any property change of the item, not only IsSelected, and runs on
-            // deselection too, so clearing Usb3Tl still clears HsTrigUsb.
-            if (item.CameraType == CameraTypesDto.Usb3Tl)
-            {
-                var senCtItem = SelectedCameraTypes.Single(item => item.CameraType == CameraTypesDto.HsTrigUsb);
-                senCtItem.IsSelected = false;
-            }
-
-            if (item.CameraType == CameraTypesDto.Usb3TlUsb)
-            {
-                var senCtItem = SelectedCameraTypes.Single(item => item.CameraType == CameraTypesDto.HsTrigUsb);
-                senCtItem.IsSelected = false;
-            }
-
-            if (item.CameraType == CameraTypesDto.HsTrigUsb)
-            {
-                var usbCtItem = SelectedCameraTypes.Single(item => item.CameraType == CameraTypesDto.Usb3Tl);
-                usbCtItem.IsSelected = false;
-                var usb3Item = SelectedCameraTypes.Single(item => item.CameraType == CameraTypesDto.Usb3TlUsb);
-                usb3Item.IsSelected = false;
-            }
-
-            // Only IsSelected changes mark the selection as dirty; the exclusion above runs for
-            // any property name.
+            // Only IsSelected changes mark the selection as dirty.
             if (args.PropertyName == nameof(SelectableCameraTypeViewModel.IsSelected))
             {
                 SelectedCamerasChanged = true;

@@ -7,7 +7,6 @@ using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
-using Privenex.Infrastructure.Security;
 using MideNia.Common.DataTypes;
 using MideNia.Common.Resources;
 using SettingsStrings = MideNia.Settings.Resources.Strings;

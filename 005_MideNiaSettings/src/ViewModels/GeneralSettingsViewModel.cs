@@ -20,6 +20,7 @@ using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
 using IMediator = MediatR.IMediator;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 namespace MideNia.Settings.ViewModels
 {
     [ImmutableObject(true)]
@@ -39,7 +40,7 @@ namespace MideNia.Settings.ViewModels
             // whatever its modifiers are.
             if (WpfKey == Key.None)
             {
-                return Application.Requests.Resources.Strings.None;
+                return Privenex.Application.Requests.Resources.Strings.None;
             }
 
             var keyString = KeyConverter.ConvertToString(WpfKey);
@@ -309,7 +310,7 @@ namespace MideNia.Settings.ViewModels
             // The progress dialog is created with the same token source, so cancelling it cancels
             // the mediator request. The using block closes the dialog before any result message is
             // shown.
-            using (var progress = _dialogService.ShowProgressDialog(Resources.Strings.AppDataFolderMoving, isCancellable: true, cts))
+            using (var progress = _dialogService.ShowProgressDialog(Resources.Strings.AppDataFolderMoving, isIndeterminate: true, cts))
             {
                 try
                 {

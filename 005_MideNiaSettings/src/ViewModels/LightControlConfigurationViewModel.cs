@@ -301,7 +301,7 @@ public class LightControlConfigurationViewModel : IDeviceConfigurationViewModel,
     {
         ApplyChangesNotifyTask = NotifyTask
             .Create(ApplyChangesAsync())
-            .WithLogger(Log!, message: Strings.FailedToApplyChanges);
+            .WithLogger(Log!, errorMessage: Strings.FailedToApplyChanges);
     }
 
     /// <summary>

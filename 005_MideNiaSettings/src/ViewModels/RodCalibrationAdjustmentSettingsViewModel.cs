@@ -1,7 +1,7 @@
 namespace MideNia.Settings.ViewModels;
 
 using System.ComponentModel;
-using Application.Requests.Calibration.Dtos;
+using Privenex.Application.Requests.Calibration.Dtos;
 
 /// <summary>
 /// View model for rod calibration adjustment settings; every property raises PropertyChanged only
@@ -38,7 +38,7 @@ public class RodCalibrationAdjustmentSettingsViewModel : INotifyPropertyChanged
             }
 
             this._lightsOnNotOff = value;
-            this.OnPropertyChanged(PropertyChangedEventArgsCache.LightsOnNotOff);
+            this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(LightsOnNotOff)));
         }
     }
 
@@ -55,7 +55,7 @@ public class RodCalibrationAdjustmentSettingsViewModel : INotifyPropertyChanged
             }
 
             this._shutterTimeMs = value;
-            this.OnPropertyChanged(PropertyChangedEventArgsCache.ShutterTimeMs);
+            this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(ShutterTimeMs)));
         }
     }
 
@@ -70,7 +70,7 @@ public class RodCalibrationAdjustmentSettingsViewModel : INotifyPropertyChanged
             }
 
             this._lineSpacing = value;
-            this.OnPropertyChanged(PropertyChangedEventArgsCache.LineSpacing);
+            this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(LineSpacing)));
         }
     }
 
@@ -85,7 +85,7 @@ public class RodCalibrationAdjustmentSettingsViewModel : INotifyPropertyChanged
             }
 
             this._barDiameterOrThickness = value;
-            this.OnPropertyChanged(PropertyChangedEventArgsCache.BarDiameterOrThickness);
+            this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(BarDiameterOrThickness)));
         }
     }
 
@@ -100,7 +100,7 @@ public class RodCalibrationAdjustmentSettingsViewModel : INotifyPropertyChanged
             }
 
             this._maxRmsError = value;
-            this.OnPropertyChanged(PropertyChangedEventArgsCache.MaxRmsError);
+            this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(MaxRmsError)));
         }
     }
 

@@ -44,7 +44,7 @@ public class ScriptingSettingsViewModel : ISettingsViewModel
             customValueTemplateScriptDto,
             scriptingService,
             _mediator, 
-            canBeRenamed: true
+            isReadOnly: false
         );
     }
 

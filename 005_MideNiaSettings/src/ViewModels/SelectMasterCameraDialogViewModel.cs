@@ -7,7 +7,6 @@ using Privenex.Application.Requests.Cameras.Commands;
 using Privenex.Application.Requests.Cameras.Queries;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Resources;
-using MideNia.Settings.Views.Dialogs;
 using Privenex.WpfUtils.Tasks;
 using Privenex.Infrastructure;
 using GalriNor.Types.Utilities;

@@ -284,9 +284,9 @@ public class TrackingSettingsViewModel : ISettingsViewModel
         // are updated in place. Their owned instances, created in the field initialisers and
         // constructor, are kept for the lifetime of the page.
         PrimaryComputationOptions =
-            PointComputationOptions.CreateFromDto(globalTrackingSettings.DefaultPrimaryOptions);
+            PointComputationOptions.CreateFromDto(globalTrackingSettings.DefaultPrimaryOptions, null, null);
         TransComputationOptions =
-            PointComputationOptions.CreateFromDto(globalTrackingSettings.DefaultTransOptions);
+            PointComputationOptions.CreateFromDto(globalTrackingSettings.DefaultTransOptions, null, null);
         SelectedDetectionType = globalTrackingSettings.DefaultDetectionType;
 
         CirclePairDetectionOptions.UpdateFromDto(globalTrackingSettings.DefaultCirclePairDetectionOptions);

@@ -48,7 +48,7 @@ namespace MideNia.Outputs.ViewModels
         .ObservesProperty(() => IsDeviceSelected);
     }
     public override string DeviceName => "Advantech DAQ";
-    public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.Advantech;
+    public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.AdvantechInput;
     public IReadOnlyList<AdvantechInputDeviceInfoDto> AvailableDevices
       {
         get => _availableDevices;
@@ -181,7 +181,7 @@ namespace MideNia.Outputs.ViewModels
       // The channel rows are rebuilt from the loaded dto and indexed by position, so a repeated
       // load does not append duplicates.
       ChannelConfigs.Clear();
-      ChannelConfigs.AddRange(dto.GetChannels().Select((chDto, i) => new AnalogInputChannelConfigurationViewModel(i, chDto)));
+      foreach (var channelConfig in dto.GetChannels().Select((chDto, i) => new AnalogInputChannelConfigurationViewModel(i, chDto))) ChannelConfigs.Add(channelConfig);
       return dto;
     }
 
@@ -236,7 +236,7 @@ namespace MideNia.Outputs.ViewModels
           AvailableDevices = _detectedDevices;
         else
         {
-          var deviceInfo = string.Format("{0} ({1}: {2})", Application.Requests.Resources.Strings.Unknown, Strings.DeviceID, DeviceId);
+          var deviceInfo = string.Format("{0} ({1}: {2})", Privenex.Application.Requests.Resources.Strings.Unknown, Strings.DeviceID, DeviceId);
           AvailableDevices = _detectedDevices.Append(new AdvantechInputDeviceInfoDto(deviceInfo, DeviceId.Value)).ToList();
           var defaultLogMessage = Common.Resources.Strings.ResourceManager.GetDefault(nameof(Common.Resources.Strings.SelectedDeviceNotDetected));
           Log.Error(defaultLogMessage);

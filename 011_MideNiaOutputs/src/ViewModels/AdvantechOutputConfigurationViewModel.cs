@@ -64,7 +64,7 @@ namespace MideNia.Outputs.ViewModels
         }
 
         public override string DeviceName => "Advantech DAQ";
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.Advantech;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.AdvantechOutput;
 
         public IReadOnlyList<AdvantechOutputDeviceInfoDto> AvailableDevices
         {
@@ -175,7 +175,7 @@ namespace MideNia.Outputs.ViewModels
                 Dto.AnalogRange = value;
                 // Leaving Custom clears the profile path so that a stale file is not saved with a
                 // built-in range.
-                if (value != AdvantechAnalogRangeDto.Custom)
+                if (value != AdvantechAnalogRangeDto.V_OMIT)
                 {
                     ProfileFilePath = null;
                 }
@@ -184,7 +184,7 @@ namespace MideNia.Outputs.ViewModels
                 OnPropertyChanged(nameof(SelectedAnalogRange));
             }
         }
-        public bool IsCustomAnalogRangeSelected => SelectedAnalogRange == AdvantechAnalogRangeDto.Custom;
+        public bool IsCustomAnalogRangeSelected => SelectedAnalogRange == AdvantechAnalogRangeDto.V_OMIT;
 
         public bool HasRangeError => !string.IsNullOrWhiteSpace(RangeErrorMessage);
         public string RangeErrorMessage
@@ -302,9 +302,9 @@ namespace MideNia.Outputs.ViewModels
 
                 // Custom is always offered, even when the device does not report it, so a profile
                 // file can be chosen for any detected device.
-                if (!ranges.Contains(AdvantechAnalogRangeDto.Custom))
+                if (!ranges.Contains(AdvantechAnalogRangeDto.V_OMIT))
                 {
-                    ranges = ranges.Append(AdvantechAnalogRangeDto.Custom).ToArray();
+                    ranges = ranges.Append(AdvantechAnalogRangeDto.V_OMIT).ToArray();
                 }
 
                 SupportedAnalogRanges = ranges.Select(r => new AnalogRange<AdvantechAnalogRangeDto>(r)).ToList();

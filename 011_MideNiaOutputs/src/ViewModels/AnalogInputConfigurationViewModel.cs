@@ -82,9 +82,13 @@ namespace MideNia.Outputs.ViewModels
             }
         }
         /// <summary>
-        /// Read-only here; derived classes may override it to add a setter.
+        /// Derived classes may override it.
         /// </summary>
-        public virtual int? DeviceId => Dto.DeviceId;
+        public virtual int? DeviceId
+        {
+            get => Dto.DeviceId;
+            set { Dto.DeviceId = value; OnPropertyChanged(); }
+        }
         public ObservableCollection<AnalogInputChannelConfigurationViewModel> ChannelConfigs { get; }
 
         public AnalogInputChannelConfigurationViewModel SelectedChannelConfiguration

@@ -11,7 +11,11 @@ namespace MideNia.Outputs.ViewModels
     public abstract class AnalogOutputConfigurationViewModel<T> : OutputConfigurationViewModelBase<T>
         where T : AnalogOutputConfigurationDto, new()
     {
-        public virtual int? DeviceId => Dto.DeviceId;
+        public virtual int? DeviceId
+        {
+            get => Dto.DeviceId;
+            set { Dto.DeviceId = value; OnPropertyChanged(); }
+        }
         protected abstract Task<T> LoadDto();
 
         protected override async Task LoadImpl()

@@ -42,7 +42,7 @@ namespace MideNia.Outputs.ViewModels
             _mediator = mediator;
 
             _comPortSettingsViewModel =
-                new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PrivenexApi);
+                new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
             _tcpClientSettingsViewModel = new TcpClientSettingsViewModel();
             // An empty DTO keeps the property getters usable before Load runs.
             _dto = new DigitalInputConfigurationDto();
@@ -72,7 +72,7 @@ namespace MideNia.Outputs.ViewModels
             }
         }
 
-        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PrivenexApi;
+        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         public NotifyTask ApplyChangesNotifyTask
         {

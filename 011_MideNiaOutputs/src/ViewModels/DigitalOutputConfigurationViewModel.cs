@@ -55,7 +55,7 @@ public class DigitalOutputConfigurationViewModel : OutputConfigurationViewModelB
     _mediator = mediator;
     // Both connection view models live for the whole lifetime of this instance, so switching
     // connection type back and forth keeps the values entered in each.
-    _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.DigitalOutput);
+    _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
     _tcpServerSettingsViewModel = new TcpServerSettingsViewModel { CanUseDatagrams = true };
     // Starts on COM port until LoadImpl picks the type from the stored configuration.
     ConnectionOptions = _comPortSettingsViewModel;
@@ -68,7 +68,7 @@ public class DigitalOutputConfigurationViewModel : OutputConfigurationViewModelB
   public override string DeviceName => "Digital Output";
 
   /// <inheritdoc />
-  public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.DigitalOutput;
+  public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
   /// <inheritdoc />
   public string ValueDelimiter

@@ -29,14 +29,14 @@ public class DoliConfigurationViewModel : OutputConfigurationViewModelBase<DoliC
     _mediator = mediator;
     // This protocol only runs over a serial port, so the connection options are fixed and never
     // swapped.
-    ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.DigitalOutput);
+    ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
   }
 
   /// <inheritdoc />
   public override string DeviceName => "DOLI Binary Protocol";
 
   /// <inheritdoc />
-  public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.DigitalOutput;
+  public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
   /// <summary>
   /// Gets ViewModel for com-port settings.

@@ -36,7 +36,7 @@ public class HeControllerConfigurationViewModel : IInputDeviceConfigurationViewM
     _mediator = mediator;
     // A default Dto lets IsActive be read before Load runs.
     _dto = new HeControllerInputConfigurationDto();
-    ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.DigitalOutput);
+    ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
     // Each run replaces the tracked task, so the view shows the state of the latest apply only;
     // failures are logged.
     ApplyChangesCommand = new DelegateCommand(() => ApplyChangesNotifyTask = this.CreateApplyChangesNotifyTask().WithLogger(Log));
@@ -61,7 +61,7 @@ public class HeControllerConfigurationViewModel : IInputDeviceConfigurationViewM
     }
   }
 
-  public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.DigitalOutput;
+  public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
   /// <inheritdoc />
   public NotifyTask ApplyChangesNotifyTask

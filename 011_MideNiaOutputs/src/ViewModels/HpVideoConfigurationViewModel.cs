@@ -23,13 +23,13 @@ namespace MideNia.Outputs.ViewModels
         public HpVideoConfigurationViewModel(IMediator mediator, IDeviceDetectionService detectionService)
         {
             _mediator = mediator;
-            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.HpVideo);
+            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
         }
 
 
         public override string DeviceName => "HP Video";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.HpVideo;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
 
         public ComPortSettingsViewModel ConnectionOptions

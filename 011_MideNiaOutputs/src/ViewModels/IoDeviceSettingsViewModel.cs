@@ -97,7 +97,7 @@ namespace MideNia.Outputs.ViewModels
             // configuration here receives devices detected as the Input type.
             using (_dialogService.ShowProgressDialog(Strings.DetectingAvailableDevices))
                 detectedDevices =
-                    await Task.Run(async () => await _detectionService.GetAvailableDevicesAsync(DetectionDeviceTypeDto.Input));
+                    await Task.Run(async () => await _detectionService.GetAvailableDevicesAsync(DetectionDeviceTypeDto.AdvantechInput | DetectionDeviceTypeDto.MccInput | DetectionDeviceTypeDto.ComPortDevice));
 
             foreach (var config in DeviceConfigurations)
                 config.UpdateAvailableDevices(detectedDevices);
@@ -140,7 +140,7 @@ namespace MideNia.Outputs.ViewModels
             var dialogVm = CreateEditConfigurationDialogViewModel(config);
             // Cancelling the dialog reloads the configuration to discard edits made inside it;
             // confirming applies them when the configuration allows.
-            if (await _dialogService.ShowCustomDialog(dialogVm, settings).IsNegative())
+            if ((await _dialogService.ShowCustomDialog(dialogVm, settings)).IsNegative())
                 await ReloadConfiguration(config);
             else if (config.ApplyChangesCommand.CanExecute(null))
                 config.ApplyChangesCommand.Execute(null);

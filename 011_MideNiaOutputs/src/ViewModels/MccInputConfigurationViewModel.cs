@@ -4,6 +4,7 @@ using Privenex.Application.Requests.Devices.Queries.AnalogInput;
 using Privenex.Infrastructure;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
+using MideNia.Settings.ViewModels.DeviceConfigurations;
 using Prism.Commands;
 using Sentinel.Licensing;
 using System;
@@ -51,7 +52,7 @@ namespace MideNia.Outputs.ViewModels
             var dto = await _mediator.Send(new LoadMccAnalogInputConfiguration());
 
             ChannelConfigs.Clear();
-            ChannelConfigs.AddRange(dto.Channels.Select((chDto, i) => new MccInputChannelConfigurationViewModel(i, chDto)));
+            foreach (var channelConfig in dto.Channels.Select((chDto, i) => new MccInputChannelConfigurationViewModel(i, chDto))) ChannelConfigs.Add(channelConfig);
             foreach (var item in ChannelConfigs.OfType<MccInputChannelConfigurationViewModel>())
                 item.QuerySupportedRangesCommand = new DelegateCommand(OnQuerySupportedRanges);
             return dto;

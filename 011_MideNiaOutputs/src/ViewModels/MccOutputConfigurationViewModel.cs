@@ -34,7 +34,7 @@ namespace MideNia.Outputs.ViewModels
         [Localizable(false)]
         public override string DeviceName => "MCC DAQ";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.MccDaq;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.MccOutput;
 
         public bool HasErrors => !string.IsNullOrWhiteSpace(ErrorMessage);
 
@@ -108,7 +108,7 @@ namespace MideNia.Outputs.ViewModels
                 // The query uses the current DTO, which still holds the ranges saved last, not
                 // unsaved edits.
                 var ranges = (await _mediator.Send(new GetMccSupportedOutputRanges(Dto)))
-                            .Select(r => new Modules.Settings.ViewModels.DeviceConfigurations.AnalogRange<MccAnalogRangeDto>(r))
+                            .Select(r => new Settings.ViewModels.DeviceConfigurations.AnalogRange<MccAnalogRangeDto>(r))
                             .ToList();
 
                 foreach (var item in ChannelConfigurations)

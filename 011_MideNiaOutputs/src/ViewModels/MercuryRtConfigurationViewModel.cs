@@ -46,7 +46,7 @@ namespace MideNia.Outputs.ViewModels
         /// </summary>
         public override string DeviceName => "MercuryRT API";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.MercuryRt;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         /// <summary>
         /// These properties read and write the DTO directly, so they need Dto to be set by a load
@@ -246,7 +246,7 @@ namespace MideNia.Outputs.ViewModels
                                                         PropertyChangedEventArgs e)
         {
             // Only the editing flag affects this view model. Other COM port changes are ignored.
-            if (e.PropertyName != nameof(IConnectionOptionsViewModel.IsEnabledEditing))
+            if (e.PropertyName != nameof(ComPortSettingsViewModel.IsEnabledEditing))
             {
                 return;
             }

@@ -46,7 +46,7 @@ namespace MideNia.Outputs.ViewModels
             _mediator = mediator;
             // Both connection view models are created once and kept, so switching the connection
             // type back and forth keeps whatever the user typed into each.
-            _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.Modbus)
+            _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice)
             {
                 CanUseDataBits = false
             };
@@ -87,7 +87,7 @@ namespace MideNia.Outputs.ViewModels
             }
         }
 
-        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.Modbus;
+        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         public NotifyTask ApplyChangesNotifyTask
         {

@@ -34,7 +34,7 @@ namespace MideNia.Outputs.ViewModels
         {
             _mediator = mediator;
 
-            _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.Modbus)
+            _comPortSettingsViewModel = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice)
             {
                 CanUseDataBits = false
             };
@@ -51,7 +51,7 @@ namespace MideNia.Outputs.ViewModels
 
         public override string DeviceName => "Modbus Output";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.Modbus;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         /// <summary>
         /// Errors are never reported, so Validate always passes and the check in SaveChanges never
@@ -233,7 +233,7 @@ namespace MideNia.Outputs.ViewModels
         /// </summary>
         public ModbusRegisterTypeDto RegisterType
         {
-            get => ModbusRegisterTypeDto.HoldingRegister;
+            get => ModbusRegisterTypeDto.Holding;
             set
             {
                 if (RegisterType == value)

@@ -38,7 +38,7 @@ namespace MideNia.Outputs.ViewModels
             _licenseManager = licenseManager;
             _mediator = mediator;
             _dto = new PixConnectInputConfigurationDto();
-            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PixConnectInput);
+            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
             ApplyChangesCommand = new DelegateCommand(() =>
             {
                 ApplyChangesNotifyTask = this.CreateApplyChangesNotifyTask().WithLogger(Log);
@@ -67,7 +67,7 @@ namespace MideNia.Outputs.ViewModels
         }
 
         /// <inheritdoc />
-        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PixConnectInput;
+        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         /// <inheritdoc />
         public NotifyTask ApplyChangesNotifyTask

@@ -36,7 +36,7 @@ namespace MideNia.Outputs.ViewModels
             _dialogService = dialogService;
 
             _comPortSettingsViewModel =
-                new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PrivenexApi);
+                new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
             _tcpServerSettingsViewModel = new TcpServerSettingsViewModel
             {
                 CanUseDatagrams = true,
@@ -58,7 +58,7 @@ namespace MideNia.Outputs.ViewModels
 
         public override string DeviceName => "Privenex API";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PrivenexApi;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         public bool IsBinary
         {

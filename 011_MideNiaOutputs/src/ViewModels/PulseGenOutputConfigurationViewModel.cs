@@ -27,7 +27,7 @@ namespace MideNia.Outputs.ViewModels
             IDeviceDetectionService detectionService)
         {
             _mediator = mediator;
-            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PulseGenOutput);
+            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PulseGen);
             
             // Listens for device selection so the output and trigger modes can follow the device.
             ConnectionOptions.PropertyChanged += ConnectionOptionsOnPropertyChanged;
@@ -36,7 +36,7 @@ namespace MideNia.Outputs.ViewModels
         /// <inheritdoc />
         public override string DeviceName => "PulseGen";
 
-        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PulseGenOutput;
+        public override DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PulseGen;
 
         /// <inheritdoc />
         public ComPortSettingsViewModel ConnectionOptions { get; }
@@ -47,8 +47,8 @@ namespace MideNia.Outputs.ViewModels
         /// </summary>
         public bool HasOutputAndTriggerMode =>
             (ConnectionOptions.SelectedDevice is PulseGenOutputDeviceInfoDto dto) &&
-            dto.Features.HasFlag(PulseGenFeaturesDto.Output) &&
-            dto.Features.HasFlag(PulseGenFeaturesDto.Trigger);
+            dto.Features.HasFlag(PulseGenFeaturesDto.OutputMode) &&
+            dto.Features.HasFlag(PulseGenFeaturesDto.TriggerMode);
 
         public PulseGenOutputModeDto? SelectedOutputMode
         {

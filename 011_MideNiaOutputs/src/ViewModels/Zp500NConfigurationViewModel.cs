@@ -39,7 +39,7 @@ namespace MideNia.Outputs.ViewModels
             _mediator = mediator;
             _dto = new Zp500NInputConfigurationDto();
             // Port detection uses the PixConnectInput device type.
-            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.PixConnectInput);
+            ConnectionOptions = new ComPortSettingsViewModel(detectionService, DetectionDeviceTypeDto.ComPortDevice);
             ApplyChangesCommand = new DelegateCommand(() =>
             {
                 ApplyChangesNotifyTask = this.CreateApplyChangesNotifyTask().WithLogger(Log);
@@ -67,7 +67,7 @@ namespace MideNia.Outputs.ViewModels
         }
 
         /// <inheritdoc />
-        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.PixConnectInput;
+        public DetectionDeviceTypeDto DetectionDeviceType => DetectionDeviceTypeDto.ComPortDevice;
 
         /// <inheritdoc />
         public NotifyTask ApplyChangesNotifyTask

@@ -18,7 +18,7 @@ namespace MideNia.Outputs.Views
 
         private void OnClickDetectAvailableDevices(object sender, RoutedEventArgs e)
         {
-            DeviceComboBox.Flash(0.75);
+            VisualFeedbackHelper.Flash(DeviceComboBox, 0.75);
         }
 
         /// <summary>

@@ -20,12 +20,12 @@ namespace MideNia.Outputs.Views
         /// </summary>
         private void OnClickDetectAvailableDevices(object sender, RoutedEventArgs e)
         {
-            DeviceComboBox.Flash(0.75);
+            VisualFeedbackHelper.Flash(DeviceComboBox, 0.75);
         }
 
         private void OnClickGetSupportedAnalogRanges(object sender, RoutedEventArgs e)
         {
-            AnalogRangeComboBox.Flash(0.75);
+            VisualFeedbackHelper.Flash(AnalogRangeComboBox, 0.75);
         }
 
         /// <summary>
@@ -33,12 +33,12 @@ namespace MideNia.Outputs.Views
         /// </summary>
         private void ProfileFile_OnPreviewDragEnter(object sender, DragEventArgs e)
         {
-            e.SetCopyEffectOnPreviewDragEnter();
+            DragDropHelper.SetCopyEffectOnPreviewDragEnter(e);
         }
 
         private void ProfileFile_OnPreviewDragOver(object sender, DragEventArgs e)
         {
-            e.HandlePreviewDragOver();
+            DragDropHelper.HandlePreviewDragOver(e);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace MideNia.Outputs.Views
             // Cast assumes the data context is this view model, as the data template mapping
             // arranges.
             var viewModel = (AdvantechOutputConfigurationViewModel)((FrameworkElement)sender).DataContext;
-            var dropPath = e.TryHandleSingleFileDrop(".xml");
+            var dropPath = DragDropHelper.TryHandleSingleFileDrop(e, ".xml");
             if (dropPath != null)
                 viewModel.ProfileFilePath = dropPath;
         }

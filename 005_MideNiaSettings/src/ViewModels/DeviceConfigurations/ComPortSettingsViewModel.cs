@@ -65,34 +65,34 @@ namespace MideNia.Settings.ViewModels.DeviceConfigurations
             }
         }
 
-        public ComPortSettingsViewModel(IDeviceDetectionService detectionService, DetectionDeviceTypeDto deviceType = DetectionDeviceTypeDto.SerialPort)
+        public ComPortSettingsViewModel(IDeviceDetectionService detectionService, DetectionDeviceTypeDto deviceType = DetectionDeviceTypeDto.ComPortDevice)
         {
             _detectionService = detectionService;
             _deviceType = deviceType;
 
-            var isComPort = (deviceType == DetectionDeviceTypeDto.SerialPort);
+            var isComPort = (deviceType == DetectionDeviceTypeDto.ComPortDevice);
 
             ItemNameHint = isComPort
-                ? Modules.Common.Resources.Strings.PortName
-                : Modules.Common.Resources.Strings.DeviceName;
+                ? Common.Resources.Strings.PortName
+                : Common.Resources.Strings.DeviceName;
 
             _unavailableDeviceText = isComPort
-                ? Modules.Common.Resources.Strings.Unavailable
-                : Application.Requests.Resources.Strings.Unknown;
+                ? Common.Resources.Strings.Unavailable
+                : Privenex.Application.Requests.Resources.Strings.Unknown;
 
             NoItemsDetectedMessage = isComPort
-                ? Modules.Common.Resources.Strings.NoPortsWereDetected
-                : Modules.Common.Resources.Strings.NoDevicesWereDetected;
+                ? Common.Resources.Strings.NoPortsWereDetected
+                : Common.Resources.Strings.NoDevicesWereDetected;
 
             SelectedItemNotDetectedMessage = isComPort
-                ? Modules.Common.Resources.Strings.SelectedPortNotDetected
-                : Modules.Common.Resources.Strings.SelectedDeviceNotDetected;
+                ? Common.Resources.Strings.SelectedPortNotDetected
+                : Common.Resources.Strings.SelectedDeviceNotDetected;
 
             // Holds the resource key rather than the localized text, so the log entry can be
             // looked up in the default culture.
             _selectedItemNotDetectedMessageName = isComPort
-                ? nameof(Modules.Common.Resources.Strings.SelectedPortNotDetected)
-                : nameof(Modules.Common.Resources.Strings.SelectedDeviceNotDetected);
+                ? nameof(Common.Resources.Strings.SelectedPortNotDetected)
+                : nameof(Common.Resources.Strings.SelectedDeviceNotDetected);
 
             // The command is disabled while a detection runs, so two scans never overlap;
             // ObservesProperty re-evaluates CanExecute when the flag changes.
@@ -433,7 +433,7 @@ namespace MideNia.Settings.ViewModels.DeviceConfigurations
                 var unavailableDevice = new ComPortDeviceInfoDto(resourceSelectedItemNotDetected, PortName);
                 AvailableDevices = _detectedDevices.Append(unavailableDevice).ToList();
 
-                var message = StringsHelper.GetDefault(Modules.Common.Resources.Strings.ResourceManager, _selectedItemNotDetectedMessageName);
+                var message = StringsHelper.GetDefault(Common.Resources.Strings.ResourceManager, _selectedItemNotDetectedMessageName);
                 Log.Error(message);
             }
 

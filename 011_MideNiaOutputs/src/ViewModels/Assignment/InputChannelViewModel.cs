@@ -20,7 +20,7 @@ namespace MideNia.Outputs.ViewModels.Assignment
             Name = dto.Name;
             DeviceChannelName = dto.DeviceChannelName;
             // Falls back to the unit "?" when the channel has no default unit.
-            var quantityItem = ComputedValueTypeDto.ErpRate.ToComputedQuantityItem(dto.DefaultUnit ?? "?");
+            var quantityItem = ComputedValueTypeDto.InputValue.ToComputedQuantityItem(dto.DefaultUnit ?? "?");
             ProbeValueQuantity = new ProbeComputedQuantityItem(DeviceChannelName, quantityItem)
             {
                 AveragingSec = defaultAveragingSec,

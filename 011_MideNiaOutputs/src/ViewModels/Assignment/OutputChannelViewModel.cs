@@ -58,6 +58,13 @@ namespace MideNia.Outputs.ViewModels.Assignment
         /// <value><c>true</c> if an incremental output device is selected; otherwise, <c>false</c>.</value>
         public bool NeedIncrementSize => _deviceType == OutputDeviceType.Incremental;
 
+        /// <summary>
+        /// An unassigned channel, or any channel that is not incremental, always passes. Otherwise
+        /// the size must be set and non-zero.
+        /// </summary>
+        public bool IsIncrementSizeValid
+            => !NeedIncrementSize || SelectedValue == null || (IncrementSize.HasValue && Math.Abs(IncrementSize.Value) > double.Epsilon);
+
         public ProbeComputedQuantityItem SelectedValue
         {
             get => _selectedValue;
@@ -124,7 +131,7 @@ namespace MideNia.Outputs.ViewModels.Assignment
         public ICommand ClearValueAssignmentCommand { get; }
 
         /// <summary>
-        /// Discrete channels need no extra input. An unknown device type throws instead of being
+        /// Digital channels need no extra input. An unknown device type throws instead of being
         /// treated as valid.
         /// </summary>
         public bool HasValidConfig()
@@ -133,7 +140,7 @@ namespace MideNia.Outputs.ViewModels.Assignment
             {
                 case OutputDeviceType.Analog:
                     return IsMinMaxValueRangeValid;
-                case OutputDeviceType.Discrete:
+                case OutputDeviceType.Digital:
                     return true;
                 case OutputDeviceType.Incremental:
                     return IsIncrementSizeValid;

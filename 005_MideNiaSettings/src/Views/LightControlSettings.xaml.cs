@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MideNia.Settings.Views
+{
+    public partial class LightControlSettings : UserControl
+    {
+        public LightControlSettings()
+        {
+            InitializeComponent();
+        }
+    }
+}

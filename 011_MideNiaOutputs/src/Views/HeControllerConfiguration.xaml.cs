@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MideNia.Outputs.Views
+{
+    public partial class HeControllerConfiguration : UserControl
+    {
+        public HeControllerConfiguration()
+        {
+            InitializeComponent();
+        }
+    }
+}
