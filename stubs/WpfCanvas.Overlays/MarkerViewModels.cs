@@ -49,7 +49,7 @@ namespace WpfCanvas.Overlays.Markers.ViewModels
         CameraPointPx? Pt0 { get; set; }
         CameraPointPx? PtX { get; set; }
         CameraPointPx? PtY { get; set; }
-        string TextX { get; }
+        string TextX { get; set; }
         string TextPt0 { get; }
     }
 

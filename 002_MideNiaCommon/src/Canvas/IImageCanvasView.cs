@@ -19,7 +19,7 @@ namespace MideNia.Common.Canvas
         bool ShowOverUnderExposure { get; set; }
         bool ShowAlignmentControl { get; set; }
         ImageCanvasRotationDto CanvasRotation { get; set; }
-        void InitializeImages(IReadOnlyList<Size2I> cameraImageSizes, bool switchingShownCameras);
+        void InitializeImages(IReadOnlyList<Size2I> cameraImageSizes, bool switchingShownCameras = false);
         void UpdateImages(IReadOnlyList<ImageB> images);
         void ResetZoom();
         void RefreshCanvas();

@@ -48,6 +48,15 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Areas of interest are not supported..
+        /// </summary>
+        public static string AOINotSupported {
+            get {
+                return ResourceManager.GetString("AOINotSupported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Active cameras.
         /// </summary>
         public static string ActiveCameras {
@@ -89,6 +98,24 @@ namespace MideNia.Calibration.Resources {
         public static string AdjustImagesPositionCoordinateSystems {
             get {
                 return ResourceManager.GetString("AdjustImagesPositionCoordinateSystems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adjustment.
+        /// </summary>
+        public static string Adjustment {
+            get {
+                return ResourceManager.GetString("Adjustment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adjustment method.
+        /// </summary>
+        public static string AdjustmentMethod {
+            get {
+                return ResourceManager.GetString("AdjustmentMethod", resourceCulture);
             }
         }
         
@@ -228,6 +255,15 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The calibration bar was not detected..
+        /// </summary>
+        public static string CalibrationBarNotDetected {
+            get {
+                return ResourceManager.GetString("CalibrationBarNotDetected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Calibration bar type.
         /// </summary>
         public static string CalibrationBarType {
@@ -305,6 +341,24 @@ namespace MideNia.Calibration.Resources {
         public static string CaliperCannotBeMappedTo3D {
             get {
                 return ResourceManager.GetString("CaliperCannotBeMappedTo3D", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Both end points of the caliper in camera {0} must be specified..
+        /// </summary>
+        public static string CaliperEndPointsMustBeSpecified {
+            get {
+                return ResourceManager.GetString("CaliperEndPointsMustBeSpecified", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Both end points of the caliper must belong to camera {0}..
+        /// </summary>
+        public static string CaliperEndPointsMustBelongToCamera {
+            get {
+                return ResourceManager.GetString("CaliperEndPointsMustBelongToCamera", resourceCulture);
             }
         }
         
@@ -498,6 +552,42 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Camera pose already detected.
+        /// </summary>
+        public static string CameraPoseAlreadyDetected {
+            get {
+                return ResourceManager.GetString("CameraPoseAlreadyDetected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The camera pose has already been detected. Remove it?.
+        /// </summary>
+        public static string CameraPoseAlreadyDetectedMsg {
+            get {
+                return ResourceManager.GetString("CameraPoseAlreadyDetectedMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The detected points cover less than half of the image. Higher precision is reached when the points cover more of it..
+        /// </summary>
+        public static string CameraPoseCoverageLessThanHalf {
+            get {
+                return ResourceManager.GetString("CameraPoseCoverageLessThanHalf", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The camera pose was not detected..
+        /// </summary>
+        public static string CameraPoseNotDetected {
+            get {
+                return ResourceManager.GetString("CameraPoseNotDetected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Camera Selection.
         /// </summary>
         public static string CameraSelection {
@@ -512,6 +602,24 @@ namespace MideNia.Calibration.Resources {
         public static string CameraSynchronizationQuestion {
             get {
                 return ResourceManager.GetString("CameraSynchronizationQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot finish: the calibration of some cameras is missing..
+        /// </summary>
+        public static string CannotFinishMissingCalibrations {
+            get {
+                return ResourceManager.GetString("CannotFinishMissingCalibrations", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot finish: detected grids are missing..
+        /// </summary>
+        public static string CannotFinishMissingDetectedGrids {
+            get {
+                return ResourceManager.GetString("CannotFinishMissingDetectedGrids", resourceCulture);
             }
         }
         
@@ -881,6 +989,33 @@ namespace MideNia.Calibration.Resources {
         public static string DeleteCameraModelQuestion {
             get {
                 return ResourceManager.GetString("DeleteCameraModelQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete detected grid.
+        /// </summary>
+        public static string DeleteDetectedGrid {
+            get {
+                return ResourceManager.GetString("DeleteDetectedGrid", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to delete the detected grid..
+        /// </summary>
+        public static string DeleteDetectedGridFailed {
+            get {
+                return ResourceManager.GetString("DeleteDetectedGridFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete the selected detected grid?.
+        /// </summary>
+        public static string DeleteDetectedGridQuestion {
+            get {
+                return ResourceManager.GetString("DeleteDetectedGridQuestion", resourceCulture);
             }
         }
         
@@ -1686,6 +1821,15 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Model definition.
+        /// </summary>
+        public static string ModelDefinition {
+            get {
+                return ResourceManager.GetString("ModelDefinition", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Modification configuration.
         /// </summary>
         public static string ModificationConfiguration {
@@ -1727,6 +1871,42 @@ namespace MideNia.Calibration.Resources {
         public static string ModifyFromParameters {
             get {
                 return ResourceManager.GetString("ModifyFromParameters", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to More than one camera is selected..
+        /// </summary>
+        public static string MultiCameraSelected {
+            get {
+                return ResourceManager.GetString("MultiCameraSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Independent.
+        /// </summary>
+        public static string MultiCameraSetupIndependent {
+            get {
+                return ResourceManager.GetString("MultiCameraSetupIndependent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Joined.
+        /// </summary>
+        public static string MultiCameraSetupJoined {
+            get {
+                return ResourceManager.GetString("MultiCameraSetupJoined", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to More than one thermal camera is selected..
+        /// </summary>
+        public static string MultiThermalCameraSelected {
+            get {
+                return ResourceManager.GetString("MultiThermalCameraSelected", resourceCulture);
             }
         }
         
@@ -1799,6 +1979,15 @@ namespace MideNia.Calibration.Resources {
         public static string OffsetY {
             get {
                 return ResourceManager.GetString("OffsetY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only a thermal camera is selected..
+        /// </summary>
+        public static string OnlyThermalCameraSelected {
+            get {
+                return ResourceManager.GetString("OnlyThermalCameraSelected", resourceCulture);
             }
         }
         
@@ -1938,6 +2127,15 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Pose definition.
+        /// </summary>
+        public static string PoseDefinition {
+            get {
+                return ResourceManager.GetString("PoseDefinition", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Pose results.
         /// </summary>
         public static string PoseResults {
@@ -1979,6 +2177,69 @@ namespace MideNia.Calibration.Resources {
         public static string PressDetectPoseButtonMsg {
             get {
                 return ResourceManager.GetString("PressDetectPoseButtonMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Detection of the rod failed..
+        /// </summary>
+        public static string RODBarDetectFailed {
+            get {
+                return ResourceManager.GetString("RODBarDetectFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Finalizing the rod calibration failed..
+        /// </summary>
+        public static string RODCalibrationFinalizationFailed {
+            get {
+                return ResourceManager.GetString("RODCalibrationFinalizationFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rod detection failed: the central line was not found (status {0})..
+        /// </summary>
+        public static string RODDetectionFailedNoCentralLine {
+            get {
+                return ResourceManager.GetString("RODDetectionFailedNoCentralLine", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rod detection failed: no image..
+        /// </summary>
+        public static string RODDetectionFailedNoImage {
+            get {
+                return ResourceManager.GetString("RODDetectionFailedNoImage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rod detection failed: no points were detected (status {0})..
+        /// </summary>
+        public static string RODDetectionFailedNoPoints {
+            get {
+                return ResourceManager.GetString("RODDetectionFailedNoPoints", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rod detection failed: too few points were detected..
+        /// </summary>
+        public static string RODDetectionFailedTooFewPoints {
+            get {
+                return ResourceManager.GetString("RODDetectionFailedTooFewPoints", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The rod calibration was adjusted..
+        /// </summary>
+        public static string RODSystemCalibrationSuccess {
+            get {
+                return ResourceManager.GetString("RODSystemCalibrationSuccess", resourceCulture);
             }
         }
         
@@ -2109,6 +2370,24 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Reset scale factor.
+        /// </summary>
+        public static string ResetScaleFactor {
+            get {
+                return ResourceManager.GetString("ResetScaleFactor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset the scale factor to 1?.
+        /// </summary>
+        public static string ResetScaleFactorQuestion {
+            get {
+                return ResourceManager.GetString("ResetScaleFactorQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Reset scale compensation factor to &apos;one&apos; (recommended at some point to disable compensation).
         /// </summary>
         public static string ResetToOne {
@@ -2231,6 +2510,15 @@ namespace MideNia.Calibration.Resources {
         public static string ScaleAndOrientation {
             get {
                 return ResourceManager.GetString("ScaleAndOrientation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scale only.
+        /// </summary>
+        public static string ScaleOnly {
+            get {
+                return ResourceManager.GetString("ScaleOnly", resourceCulture);
             }
         }
         
@@ -2424,11 +2712,29 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Only pairs of thermal cameras are supported..
+        /// </summary>
+        public static string ThermalPairsOnly {
+            get {
+                return ResourceManager.GetString("ThermalPairsOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to This is master camera.
         /// </summary>
         public static string ThisIsMasterCamera {
             get {
                 return ResourceManager.GetString("ThisIsMasterCamera", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to create a new camera model..
+        /// </summary>
+        public static string UnableToCreateNewCameraModel {
+            get {
+                return ResourceManager.GetString("UnableToCreateNewCameraModel", resourceCulture);
             }
         }
         
@@ -2474,6 +2780,33 @@ namespace MideNia.Calibration.Resources {
         public static string ValueMustBeNonZero {
             get {
                 return ResourceManager.GetString("ValueMustBeNonZero", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The cameras of a pair must have the same resolution..
+        /// </summary>
+        public static string WizardCalibrationConfigurationMismatchingResolutionPairs {
+            get {
+                return ResourceManager.GetString("WizardCalibrationConfigurationMismatchingResolutionPairs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The camera pairs of the calibration being modified are shown..
+        /// </summary>
+        public static string WizardCameraPairCreationModifyingCalibrationHint {
+            get {
+                return ResourceManager.GetString("WizardCameraPairCreationModifyingCalibrationHint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drag camera previews onto the pairs area to create camera pairs..
+        /// </summary>
+        public static string WizardCameraPairCreationStepHint {
+            get {
+                return ResourceManager.GetString("WizardCameraPairCreationStepHint", resourceCulture);
             }
         }
         

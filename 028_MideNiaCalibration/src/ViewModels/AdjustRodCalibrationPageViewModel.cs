@@ -36,6 +36,7 @@ using Prism.Regions;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Overlays.Markers.ViewModels;
+using GalriNor.Types.Geometry;
 
 namespace MideNia.Calibration.ViewModels
 {
@@ -273,7 +274,7 @@ namespace MideNia.Calibration.ViewModels
                 CameraControlViewModel.IsThermalRangeAdjustmentVisible = calibInfoDto.Cameras.Any(info => info.IsCameraNonTrackable);
                 // Image slots are created from the current camera AoI sizes, so
                 // SetAvailableCameras must run first.
-                ImageCanvas.InitializeImages(CameraControlViewModel.CurrentCameraAoIs.Select(aoi => aoi.Size).ToArray(), includeOverview: false);
+                ImageCanvas.InitializeImages(CameraControlViewModel.CurrentCameraAoIs.Select(aoi => aoi.Size).ToArray(), false);
 
                 var settings = await _mediator.Send(new GetGlobalCalibrationSettings()).ConfigureAwait(true);
                 WorldUnit = calibInfoDto.UnitName;
@@ -321,7 +322,7 @@ namespace MideNia.Calibration.ViewModels
                 // These run even if the release fails, so the canvas is emptied and API commands
                 // are always unblocked on leaving.
                 CameraControlViewModel.Cleanup();
-                ImageCanvas.InitializeImages(Array.Empty<Size2I>(), includeOverview: false);
+                ImageCanvas.InitializeImages(Array.Empty<Size2I>(), false);
                 _apiCommandAvailabilityService.AllowApiCommands();
             }
         }
@@ -369,7 +370,7 @@ namespace MideNia.Calibration.ViewModels
                         var desiredWorldPosition = LineSpacing * calibrationBar.OrdinalIndices[n];
                         // The outer loop index is passed as the camera index, so DetectedBars must
                         // be in the same camera order as the canvas images.
-                        var msg = new CameraPointPx(index, position, WorldMappingResult.Unknown);
+                        var msg = new CameraPointPx(index, position, WorldMappingResult.NotFound);
                         _detectedPoints.Add(new GridPointViewModel(msg, $"{desiredWorldPosition:F1}"));
                     }
                 }
@@ -383,11 +384,11 @@ namespace MideNia.Calibration.ViewModels
                 // are cleared; any reason not listed throws.
                 ErrorMessage = result.ReasonOfFailure switch
                 {
-                    DetectionFailureReason.Unknown => string.Empty,
-                    DetectionFailureReason.NoImage => Strings.RODDetectionFailedNoImage,
-                    DetectionFailureReason.SegmentationFailed => string.Format(Strings.RODDetectionFailedNoCentralLine, result.LastStatusCode),
-                    DetectionFailureReason.NoPointsDetected => string.Format(Strings.RODDetectionFailedNoPoints, result.LastStatusCode),
-                    DetectionFailureReason.PointsDetectedButTooFew => Strings.RODDetectionFailedTooFewPoints,
+                    DetectionFailureReason.None => string.Empty,
+                    DetectionFailureReason.ImagesNotProvided => Strings.RODDetectionFailedNoImage,
+                    DetectionFailureReason.FailedToDetectCentralLine => string.Format(Strings.RODDetectionFailedNoCentralLine, result.LastStatusCode),
+                    DetectionFailureReason.FailedToDetectAnyPoints => string.Format(Strings.RODDetectionFailedNoPoints, result.LastStatusCode),
+                    DetectionFailureReason.TooFewPointsDetected => Strings.RODDetectionFailedTooFewPoints,
                     _ => throw new NotSupportedException(nameof(result.ReasonOfFailure)),
                 };
             }
@@ -403,7 +404,7 @@ namespace MideNia.Calibration.ViewModels
             // valid detection.
             if (DetectedPoints.Count == 0)
             {
-                await _dialogService.ShowInfo(WpfUtils.Resources.Strings.Error, Strings.CalibrationBarNotDetected).ConfigureAwait(true);
+                await _dialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, Strings.CalibrationBarNotDetected).ConfigureAwait(true);
                 return;
             }
 

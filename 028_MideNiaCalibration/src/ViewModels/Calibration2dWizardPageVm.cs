@@ -110,7 +110,7 @@ namespace MideNia.Calibration.ViewModels
         /// Returns true with no dialog when nothing is affected; otherwise lists realtime methods
         /// first, then offline ones tagged with a marker, one per line.
         /// </summary>
-        private static async Task<bool> AgreeWithHarmingOfAffectedMethods(
+        internal static async Task<bool> AgreeWithHarmingOfAffectedMethods(
             AffectedMethodsDto affectedMethodsDto,
             IDialogService dialogService)
         {

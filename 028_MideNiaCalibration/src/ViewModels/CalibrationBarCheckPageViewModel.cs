@@ -14,7 +14,6 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
-using Privenex.Infrastructure.Navigation;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.ViewModels.Markers;
 using MideNia.Common.Canvas;
@@ -294,10 +293,10 @@ namespace MideNia.Calibration.ViewModels
                 ErrorMessage = detectionResult.ReasonOfFailure switch
                 {
                     DetectionFailureReason.None => string.Empty,
-                    DetectionFailureReason.NoImage => Calibration.Resources.Strings.BarDetectionFailedNoImage,
-                    DetectionFailureReason.CentralLineNotFound => string.Format(Calibration.Resources.Strings.BarDetectionFailedNoCentralLine, detectionResult.LastStatusCode),
-                    DetectionFailureReason.PointsNotFound => string.Format(Calibration.Resources.Strings.BarDetectionFailedNoPoints, detectionResult.LastStatusCode),
-                    DetectionFailureReason.NotEnoughPointsFound => Calibration.Resources.Strings.BarDetectionFailedTooFewPoints,
+                    DetectionFailureReason.ImagesNotProvided => Calibration.Resources.Strings.BarDetectionFailedNoImage,
+                    DetectionFailureReason.FailedToDetectCentralLine => string.Format(Calibration.Resources.Strings.BarDetectionFailedNoCentralLine, detectionResult.LastStatusCode),
+                    DetectionFailureReason.FailedToDetectAnyPoints => string.Format(Calibration.Resources.Strings.BarDetectionFailedNoPoints, detectionResult.LastStatusCode),
+                    DetectionFailureReason.TooFewPointsDetected => Calibration.Resources.Strings.BarDetectionFailedTooFewPoints,
                     _ => throw new NotSupportedException(nameof(detectionResult.ReasonOfFailure)),
                 };
             }

@@ -53,7 +53,7 @@ namespace MideNia.Calibration.ViewModels
 						IconKind = PackIconKind.TargetCross,
 						OrderNumber = 3,
 					},
-					new WizardStepInfo(CommonStrings.Adjustment, "Calib3dCompositeAdjustmentStep")
+					new WizardStepInfo(Strings.Adjustment, "Calib3dCompositeAdjustmentStep")
 					{
 						IconKind = PackIconKind.RulerSquare,
 						OrderNumber = 4,

@@ -15,7 +15,6 @@ using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Branding;
 using Privenex.Infrastructure;
 using MideNia.Calibration.Resources;
-using MideNia.Calibration.ViewModels.Views;
 using MideNia.Common.Resources;
 using Privenex.WpfUtils;
 using Privenex.WpfUtils.Tasks;
@@ -31,7 +30,6 @@ using Utils.Wpf.Ui.Dialogs.ViewModels.Dtos;
 using Feature = Sentinel.Licensing.Feature;
 using MaterialDesignThemes.Wpf;
 using MediatR;
-using MideNia.Calibration.ViewModels.Calib3d;
 using Privenex.Application.Requests;
 
 namespace MideNia.Calibration.ViewModels
@@ -319,9 +317,9 @@ namespace MideNia.Calibration.ViewModels
             NavigationParameters navigationParameters = NavigationPropertyNames.CreateCalibrationWizardParameters(
                 SelectedCalibration.Name,
                 calibrationFileInfo.UnitName,
-                is3d: false,
-                isModification: true,
-                isCamAlignmentWithChArUCoBoardAvailable: true);
+                false,
+                true,
+                true);
 
             _regionManager.RequestNavigate("MainContent", pageName, navigationParameters);
         }
@@ -360,9 +358,9 @@ namespace MideNia.Calibration.ViewModels
             NavigationParameters navigationParameters = NavigationPropertyNames.CreateCalibrationWizardParameters(
                 SelectedCalibration.Name,
                 calibrationFileInfo.UnitName,
-                is3d: true,
-                isModification: true,
-                isCamAlignmentWithChArUCoBoardAvailable: true);
+                true,
+                true,
+                true);
 
             _regionManager.RequestNavigate("MainContent", pageName, navigationParameters);
         }
@@ -479,7 +477,7 @@ namespace MideNia.Calibration.ViewModels
             ImportCameraModelResultDto result = await _mediator.Send(importCameraModel);
             // The list is refreshed only on success. Any other result is logged and shown to the
             // user through its description.
-            if (result == ImportCameraModelResultDto.Success)
+            if (result == ImportCameraModelResultDto.Ok)
             {
                 await _cameraModelsOverviewVm.RefreshListAsync();
             }

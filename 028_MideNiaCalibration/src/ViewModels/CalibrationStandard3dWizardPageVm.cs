@@ -49,7 +49,7 @@ namespace MideNia.Calibration.ViewModels
 						IconKind = PackIconKind.CrosshairsQuestion,
 						OrderNumber = 3,
 					},
-					new WizardStepInfo(CommonStrings.Adjustment, "Calib3dAdjustmentStep")
+					new WizardStepInfo(Strings.Adjustment, "Calib3dAdjustmentStep")
 					{
 						IconKind = PackIconKind.RulerSquare,
 						OrderNumber = 4,

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
@@ -278,7 +279,7 @@ namespace MideNia.Calibration.ViewModels
 			var globalCameraSettings = await _mediator.Send(new GetGlobalCameraSettings()).ConfigureAwait(true);
 			// Warns only in master/slave mode with no master camera set. All other modes pass
 			// without asking.
-			if (globalCameraSettings.SynchronizationMode == SynchronizationModeDto.MasterSlaves && globalCameraSettings.MasterCameraId  is null)
+			if (globalCameraSettings.SynchronizationMode == SynchronizationModeDto.MasterSecondary && globalCameraSettings.MasterCameraId  is null)
 			{
 				var result = await _dialogService.ShowQuestion(Common.Resources.Strings.CameraSynchronization, Strings.CameraSynchronizationQuestion)
 					.ConfigureAwait(true);

@@ -30,7 +30,7 @@ namespace MideNia.Calibration.ViewModels
             CameraModelDto? modelPossiblyWithTheNewestTimestamp = null;
             foreach (var modelVm in availableCameraModelVms)
             {
-                if (modelVm.Priority == CameraModelPriorityDto.High)
+                if (modelVm.Priority == CameraModelPriorityDto.MatchingId)
                 {
                     if (modelPossiblyWithTheNewestTimestamp == null ||
                         modelVm.LastWriteTime > modelPossiblyWithTheNewestTimestamp.LastWriteTime)

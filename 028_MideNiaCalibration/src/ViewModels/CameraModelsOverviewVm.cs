@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;

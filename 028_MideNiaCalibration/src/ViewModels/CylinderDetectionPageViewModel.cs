@@ -26,8 +26,6 @@ using MideNia.Common;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
-using MideNia.Common.Canvas.ViewModels.Markers.Common;
-using MideNia.Common.Camera.Dtos;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
@@ -35,9 +33,6 @@ using MideNia.Common.Options;
 using MideNia.Common.Services;
 using Privenex.WpfUtils.Tasks;
 using HelixHelper.Tools;
-using GalriNor.Image;
-using GalriNor.PolygonArea;
-using GalriNor.Shape3D.CameraPose;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
@@ -596,7 +591,7 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
                 // Only the first camera of each pair is queried. Detection and world mapping both
                 // work on the first camera's image, so detectionImages[0] is that image.
                 GetLastCameraImages queryStereo1GridImages =
-                    new(AreFirstCameras: true, [firstCameraIds[i]]);
+                    new(true, [firstCameraIds[i]]);
                 using DisposableList<CameraImageB>? detectionImages =
                     await _mediator.Send(queryStereo1GridImages, cts.Token).ConfigureAwait(true);
 
@@ -700,7 +695,7 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
                 break;
 
             Point2D imagePt = keyPointsPx[index];
-            CameraPointPx cameraPointPx = new(stereoPairIndex, imagePt, WorldMappingResult.Valid);
+            CameraPointPx cameraPointPx = new(stereoPairIndex, imagePt, WorldMappingResult.Found);
             (Point3D, bool)? worldAndSuccess =
                 CoordinatesMapper.SingleImageToWorld(cameraPointPx);
             if (worldAndSuccess != null)
@@ -753,7 +748,7 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
         string[] cameraIds =
             _stereoCameraAccessor.GetCameraIds(!AreSecondaryCamerasShown).ToArray();
         GetLastCameraImages queryImages = new(
-            AreFirstCameras: true,
+            true,
             cameraIds);
         DisposableList<CameraImageB>? images =
             await _mediator.Send(queryImages).ConfigureAwait(true);
@@ -954,9 +949,9 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
         // entered value.
         double? diameter= AutomaticDiameter ? null : SpecimenDiameter;
 
-        CylinderDetectionError error = CylinderDetectionError.Success;
+        CylinderDetectionError error = CylinderDetectionError.Ok;
         ParametricCylinderDto? cylinder =
-            _cylinderDetectionService.DetectCylinder(inlierWorldPoints,  specimenDiameter: diameter, error: ref error);
+            _cylinderDetectionService.DetectCylinder(inlierWorldPoints,  diameter, out error);
 
         // Update initial guess of the standard cylinder diameter.
         if (cylinder != null)
@@ -966,10 +961,10 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
         // clearing the message.
         ErrorMessage = error switch
         {
-            CylinderDetectionError.Success => null,
+            CylinderDetectionError.Ok => null,
             CylinderDetectionError.TooFewPoints => Strings.CylinderDetectedTooFewPoints,
-            CylinderDetectionError.CannotEstimateCylinder => Strings.CylinderFailedToEstimate,
-            CylinderDetectionError.FailedToOptimizeCylinder => Strings.CylinderFailedToOptimize,
+            CylinderDetectionError.FailedToEstimate => Strings.CylinderFailedToEstimate,
+            CylinderDetectionError.FailedToOptimize => Strings.CylinderFailedToOptimize,
             _ => throw new ArgumentOutOfRangeException()
         };
 

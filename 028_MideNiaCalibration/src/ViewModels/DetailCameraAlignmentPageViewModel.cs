@@ -6,10 +6,8 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
-using MideNia.Calibration.ViewModels.DialogViewModels;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
-using MideNia.Common.Constants;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using MideNia.Common.Navigation;
@@ -161,7 +159,7 @@ namespace MideNia.Calibration.ViewModels
         /// A new array is built on each access. It lists the view models that are activated
         /// together on entry and deactivated together on exit.
         /// </summary>
-        private IReadOnlyList<IActivatableViewModel> ActivatableViewModels => new[]
+        private IReadOnlyList<IActivatableViewModel> ActivatableViewModels => new IActivatableViewModel[]
         {
             CameraControlViewModel, DeviceControlViewModel
         };

@@ -27,6 +27,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utils.Wpf.Ui;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 
 namespace MideNia.Calibration.ViewModels
 {

@@ -13,6 +13,10 @@ namespace MideNia.Calibration.ViewModels
 
 		public NavigationParameters? NavigationParameters { get; set; }
 
+		public bool IsSynchronizationWarningSuppressed { get; set; }
+
+		public bool IsCancelWizardDialogSuppressed { get; set; }
+
 		public string? OriginalCalibrationId
 		{
 			get

@@ -18,6 +18,8 @@ namespace MideNia.Calibration.ViewModels
         public ICalibCameraPoseDefinitionVm? PoseDefinitionStep { get; set; }
         public ICalibCompositeAdjustmentVm? AdjustmentStep { get; set; }
         public NavigationParameters? NavigationParameters { get; set; }
+        public bool IsSynchronizationWarningSuppressed { get; set; }
+        public bool IsCancelWizardDialogSuppressed { get; set; }
 
         public void CleanupSteps()
         {

@@ -8,6 +8,8 @@ using WpfCanvas.Services.Manipulators;
 using MideNia.Calibration.ViewModels;
 using MideNia.Common.Canvas;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using System.Collections.Generic;
 using WpfCanvas.Services.Rendering;
 
@@ -132,6 +134,12 @@ namespace MideNia.Calibration.Views
             set { TheCanvas.ImageOverlay.ShowHighlights = value; }
         }
 
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public ImageCanvasRotationDto CanvasRotation
         {
             get { return _canvasRotation; }
@@ -145,10 +153,10 @@ namespace MideNia.Calibration.Views
                     case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Rotate90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.Rotate90);
                         break;
-                    case ImageCanvasRotationDto.Rotate180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.Rotate180);
                         break;
                     default:

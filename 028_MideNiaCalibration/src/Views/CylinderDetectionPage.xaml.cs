@@ -189,10 +189,10 @@ namespace MideNia.Calibration.Views
                     case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Ccw:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.Ccw);
                         break;
-                    case ImageCanvasRotationDto.Cw:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.Cw);
                         break;
                     default:

@@ -36,6 +36,7 @@ namespace MideNia.Common.Camera.ViewModels
         ICameraInfo SelectedCamera { get; set; }
         int SelectedCameraOrPairIndex { get; }
         void SetAvailableCameras(IReadOnlyList<ICameraInfo> cameras);
+        void SetSequentialLock(Nito.AsyncEx.AsyncLock sequentialLock);
         Task ApplyAoiIfNeeded();
         Task WaitForRunningAoiApplication();
         Task UpdateShutterMsFromCameraAsync();

@@ -10,7 +10,7 @@ using WpfCanvas.Overlays.Markers.ViewModels;
 
 namespace MideNia.Calibration.ViewModels.Markers
 {
-    public class Caliper3dViewModel : ILineMarkerViewModel, INotifyPropertyChanged, ITemplatedMarkerViewModel
+    public class Caliper3dViewModel : ICaliper3dViewModel, ILineMarkerViewModel, INotifyPropertyChanged, ITemplatedMarkerViewModel
     {
         private readonly int _cameraPairIndex;
 

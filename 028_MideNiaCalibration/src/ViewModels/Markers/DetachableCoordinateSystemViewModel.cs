@@ -43,6 +43,8 @@ namespace MideNia.Calibration.ViewModels.Markers
             _correspondenceFinderTemplateSide = templateSide;
         }
 
+        public IDisplayCoordinatesMapper CoordinatesMapper => _coordinatesMapper;
+
         /// <summary>
         /// Only the origin, the X end and the XY end are required; the optional start points do not
         /// affect validity and so raise no IsValid change.

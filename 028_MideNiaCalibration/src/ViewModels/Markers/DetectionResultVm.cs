@@ -57,7 +57,7 @@ namespace MideNia.Calibration.ViewModels.Markers
         public CoordinateSystemOrientation GetOrientation()
         {
             // Falls back to Horizont_LD when the first grid carries no coordinate info.
-            return FirstDetectedGrid.CoordInfo?.Orientation ?? CoordinateSystemOrientation.Horizont_LD;
+            return FirstDetectedGrid.CoordInfo?.Orientation ?? CoordinateSystemOrientation.Right;
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

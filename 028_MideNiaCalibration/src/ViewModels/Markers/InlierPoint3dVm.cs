@@ -1,5 +1,6 @@
 using HelixHelper.Extensions;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

@@ -76,9 +76,9 @@ namespace MideNia.Calibration.ViewModels.Markers
 
         public double MaxValue => 0.0;
 
-        public PolygonShape MainShape => PolygonShape.Quadrilateral;
+        public PolygonShape MainShape => PolygonShape.Free;
 
-        public PolygonShape HoleShape => PolygonShape.Quadrilateral;
+        public PolygonShape HoleShape => PolygonShape.Free;
 
         public bool RenderWireframeMesh => false;
 
@@ -134,7 +134,7 @@ namespace MideNia.Calibration.ViewModels.Markers
             Vertices.Clear();
             foreach (Point2D point in vertices)
             {
-                Vertices.Add(new CameraPointPx(cameraIndex, point, WorldMappingResult.Empty));
+                Vertices.Add(new CameraPointPx(cameraIndex, point, WorldMappingResult.NotFound));
             }
             OnPropertyChanged(nameof(Vertices));
         }

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media.Media3D;
-using MideNia.Common.ComputedItems;
 using HelixHelper.Extensions;
 using HelixHelper.Tools;
 using HelixHelper.ViewModels;
 using GalriNor.Types;
+using GalriNor.Types.PolygonArea;
+using GalriNor.Types.Geometry;
+using Point3D = GalriNor.Types.Geometry.Point3D;
 using OxyPlot.Series;
 
 namespace MideNia.Calibration.ViewModels.Markers;
@@ -50,12 +52,12 @@ public class PoseResultVisual3dVm : INotifyPropertyChanged
 
         // The image size is needed to map camera pixels to texture coordinates, so a cache entry
         // without it is rejected here.
-        var imageSize = textureMaterialCache.GetImageSize(CalibCount.P) ??
+        var imageSize = textureMaterialCache.GetImageSize(0) ??
                         throw new ArgumentNullException("imageSize");
 
         var meshGeometry = CreateMeshGeometry(cameraPoints, worldPoints, triangles, imageSize);
 
-        var imageMaterial = textureMaterialCache.GetMaterial(CalibCount.P);
+        var imageMaterial = textureMaterialCache.GetMaterial(0);
         meshGeometry.ImageMaterial = imageMaterial;
 
         MeshGeometry = meshGeometry;
@@ -142,7 +144,7 @@ public class PoseResultVisual3dVm : INotifyPropertyChanged
         {
         };
 
-        meshGeometry.Update(positions, indices, textureCoordinates);
+        meshGeometry.Update(positions, indices, textureCoordinates, null);
 
         return meshGeometry;
     }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Utils.Wpf.Ui.Dialogs;
+using MideNia.Common.Options;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {

@@ -15,9 +15,7 @@ using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Controls.ViewModel;
-using MideNia.Common.Convert;
 using MideNia.Common.Devices;
-using MideNia.Common.Helper;
 using MideNia.Common.Wizard;
 using MediatR;
 using Sentinel.Licensing;
@@ -230,17 +228,17 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool IsResetAoiRequired => true;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.Async;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
         protected override async Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
         {
             // A new calibration offers every connected camera except demo cameras. An edit offers
             // only the cameras stored in the original calibration.
             if (SharedData.OriginalCalibrationId == null)
-                return await Mediator.Send(new GetConnectedCameraIds(includeDemoCameras: false)).ConfigureAwait(true);
+                return await Mediator.Send(new GetConnectedCameraIds(false)).ConfigureAwait(true);
             
             var dto = await Mediator.Send(new GetCameraCalibrationInfo2D(SharedData.OriginalCalibrationId, 
-                dataOnly: false, includeCameraIntrinsicData: false)).ConfigureAwait(true);
+                false, false)).ConfigureAwait(true);
             return dto.Cameras.OfType<CameraInfoDto>().Select(cam => cam.CameraId).ToList();
         }
 
@@ -270,7 +268,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             {
                 try
                 {
-                    using var images = await Mediator.Send(new GetLastCameraImages(flipped: true)).ConfigureAwait(true);
+                    using var images = await Mediator.Send(new GetLastCameraImages(true)).ConfigureAwait(true);
                     if (images == null)
                         return;
 

@@ -19,7 +19,7 @@ using Utils.Wpf.Ui.Dialogs;
 namespace MideNia.Calibration.ViewModels.Steps
 {
     public abstract class Calib2dConfigurationVmBase<T> : CalibConfigurationVmBase<T>
-        where T : ISharedCalibration2dWizardData
+        where T : class, ISharedCalibration2dWizardData
     {
         public HorizontalPositionMonitor CameraPreviewMonitor { get; } = new HorizontalPositionMonitor();
 

@@ -226,7 +226,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			{
 				IsFullGridCalibration = SharedData.IsFullGridCalibration;
 				AvailableCalibrationTypes = GetSupportedCalibrationTypes(IsFullGridCalibration);
-				SelectedCalibrationType = IsFullGridCalibration ? CalibrationTypeLegacy.FullWithGrid : CalibrationTypeLegacy.Simple;
+				SelectedCalibrationType = IsFullGridCalibration ? CalibrationTypeLegacy.FullWithGrid : CalibrationTypeLegacy.ScaleAndOrientation;
 
 				if (SharedData.IsModificationOfExisting)
 				{

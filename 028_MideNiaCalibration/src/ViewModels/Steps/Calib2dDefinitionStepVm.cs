@@ -228,7 +228,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool IsResetAoiRequired => true;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.AllActiveRequestedCameras;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiresEnabled;
 
         /// <summary>
         /// Every selected camera must be active and synchronized for this step. An empty or missing

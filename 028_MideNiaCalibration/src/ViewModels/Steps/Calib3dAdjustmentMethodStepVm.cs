@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MideNia.Common.Wizard;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
+using MideNia.Common.Options;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
@@ -96,7 +97,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
 
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-            RequiredSynchronizationStatus.IgnoreSynchronizationStatus;
+            RequiredSynchronizationStatus.None;
 
         protected override Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
         {

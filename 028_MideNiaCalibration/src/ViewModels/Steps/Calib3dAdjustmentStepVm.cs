@@ -12,7 +12,6 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
-using MideNia.Calibration.RequestExtensions;
 using MideNia.Common.Resources;
 using MideNia.Calibration.ViewModels.Strategies;
 using MideNia.Common.Camera.ViewModels;
@@ -20,6 +19,7 @@ using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils.Tasks;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
 using MediatR;
@@ -28,6 +28,8 @@ using Utils.Common.Extensions;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Overlays.Markers.ViewModels;
 using ViewResources = MideNia.Calibration.Resources.Strings;
+using MideNia.Common.Options;
+using MideNia.Calibration.ViewModels.Markers;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
@@ -329,7 +331,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// </summary>
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
             !SharedData.IsModificationOfCoordinateSystem ? RequiredSynchronizationStatus.None :
-            RequiredSynchronizationStatus.StatusUnknown;
+            RequiredSynchronizationStatus.RequiresEnabled;
 
         protected override string GetValidationErrors()
         {
@@ -345,13 +347,13 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // Undefined is both the starting value and what a missing CoordInfo maps to. It is
                 // skipped only as the previous value, so a defined orientation followed by an
                 // undefined one is still reported as a mismatch.
-                var prevJoinedGridOrientation = CoordinateSystemOrientation.Undefined;
+                var prevJoinedGridOrientation = CoordinateSystemOrientation.Unknown;
                 foreach (var detectionResult in LastDetectionResults)
                 {
                     var joinedGridOrientation =
                         detectionResult.FirstDetectedGrid.CoordInfo?.Orientation ??
-                        CoordinateSystemOrientation.Undefined;
-                    if (prevJoinedGridOrientation != CoordinateSystemOrientation.Undefined && 
+                        CoordinateSystemOrientation.Unknown;
+                    if (prevJoinedGridOrientation != CoordinateSystemOrientation.Unknown && 
                         prevJoinedGridOrientation != joinedGridOrientation)
                     {
                         return ViewResources.CannotFinishWrongCameraXAxisOrientation;
@@ -374,13 +376,13 @@ namespace MideNia.Calibration.ViewModels.Steps
                         .FirstOrDefault()?
                         .FirstDetectedGrid;
                     CoordinateSystemOrientation joinedGridOrientation =
-                        joinedGrid?.CoordInfo?.Orientation ?? CoordinateSystemOrientation.Undefined;
+                        joinedGrid?.CoordInfo?.Orientation ?? CoordinateSystemOrientation.Unknown;
                     // The origin offset is signed by the first pair's orientation. Orientations
                     // with positive Y and Z keep OriginsDistance as given; every other
                     // orientation, Undefined included, negates it. For example, 250 becomes -250
                     // unless the orientation is YPositiveZPositive or ZPositiveYPositive.
-                    double distance = joinedGridOrientation == CoordinateSystemOrientation.YPositiveZPositive ||
-                                      joinedGridOrientation == CoordinateSystemOrientation.ZPositiveYPositive
+                    double distance = joinedGridOrientation == CoordinateSystemOrientation.Right ||
+                                      joinedGridOrientation == CoordinateSystemOrientation.Left
                         ? OriginsDistance
                         : -OriginsDistance;
 
@@ -633,7 +635,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             _calibrationGridInfo = null;
             DetectionErrorMessage = null;
             AoiSizes = Array.Empty<Size2I>();
-            ImageCanvas?.InitializeImages(AoiSizes, suppressUpdateCanvas: false);
+            ImageCanvas?.InitializeImages(AoiSizes, false);
             IsProgressDialogShown = false;
             IsMultiplePairConfig = false;
             LengthUnitName = null;

@@ -31,7 +31,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// <summary>
         /// Model computation works per camera, so no camera synchronization is demanded here.
         /// </summary>
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.NotRequired;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
         /// <summary>
         /// This step always builds new camera models; it is never offered as a modification of an

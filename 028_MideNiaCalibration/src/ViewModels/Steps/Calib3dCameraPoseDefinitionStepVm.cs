@@ -80,7 +80,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         /// <inheritdoc />
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-            RequiredSynchronizationStatus.Required | RequiredSynchronizationStatus.IndependentShutterSynchRequired;
+            RequiredSynchronizationStatus.RequiresEnabled;
 
         /// <inheritdoc />
         protected override async Task OnActivateAsync(bool initialize)

@@ -137,8 +137,8 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// <inheritdoc />
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
             SharedData.IsModificationOfCoordinateSystem
-            ? RequiredSynchronizationStatus.Required | RequiredSynchronizationStatus.IndependentShutterSynchRequired
-            : RequiredSynchronizationStatus.NotRequired;
+            ? RequiredSynchronizationStatus.RequiresEnabled
+            : RequiredSynchronizationStatus.None;
 
         /// <inheritdoc />
         protected override async Task<IReadOnlyList<string>> GetAllRequestedCameraIds()

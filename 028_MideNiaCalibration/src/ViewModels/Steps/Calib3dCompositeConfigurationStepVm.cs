@@ -86,7 +86,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             return cameras;
         }
 
-        public IReadOnlyList<(CameraModelDto VisibleInfo, CameraModelDto ThermalInfo)> GetAssociatedCameraModels()
+        public IReadOnlyList<(CameraModelDto? firstCameraModel, CameraModelDto? secondCameraModel)> GetAssociatedCameraModels()
         {
             var pairs = new List<(CameraModelDto VisibleInfo, CameraModelDto ThermalInfo)>();
             // One entry per pair in sorted order; either model may be null when it still has to be

@@ -10,20 +10,14 @@ using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Infrastructure;
-using Privenex.Infrastructure.Config;
-using Privenex.Infrastructure.Constants;
-using Privenex.Infrastructure.Hub.Logger;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
-using MideNia.Common.Models;
 using MideNia.Common.Wizard;
-using MideNia.Common.Wizard.GridParameters;
 using Dragablz;
 using GalriNor.Types;
-using GalriNor.Types.Arguments.Camera;
 using GalriNor.Types.Wpf;
 using MaterialDesignThemes.Wpf;
 using MediatR;
@@ -35,7 +29,7 @@ using Utils.Wpf.Ui.Dialogs;
 namespace MideNia.Calibration.ViewModels.Steps
 {
 	public abstract class Calib3dConfigurationStepVmBase<T> : CalibConfigurationVmBase<T>, ICalib3dConfigurationStepVm 
-        where T : ISharedCalibration3dWizardData
+        where T : class, ISharedCalibration3dWizardData
 	{
 		private readonly IUiUpdateTimer _uiTimer;
 		private readonly ILicenseManager _licenseManager;
@@ -333,7 +327,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool IsResetAoiRequired { get => true; }
 
-		protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiredAndAllowIfError;
+		protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiresEnabled;
 		
 
 		protected override async Task<IReadOnlyList<string>> GetAllRequestedCameraIds()

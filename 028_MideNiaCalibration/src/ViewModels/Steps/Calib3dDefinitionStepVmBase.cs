@@ -5,7 +5,6 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Infrastructure;
-using Privenex.Infrastructure.Exceptions;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
@@ -27,7 +26,7 @@ public abstract class Calib3dDefinitionStepVmBase<TData, TCalibrationService>(IC
         params DetectedGridHullsViewModel[] cameraDetectedGridHulls)
     : CalibDefinitionStepVmBase<TData, TCalibrationService>(cameraControlViewModel, deviceControlViewModel, dataLocator, dialogService,
         mediator, uiTimer, cameraDetectedGridHulls),
-    ICalib3dDefinitionStepVm where TData : ISharedCalibration3dWizardData where TCalibrationService : class, IGridCalibrationService
+    ICalib3dDefinitionStepVm where TData : class, ISharedCalibration3dWizardData where TCalibrationService : class, IGridCalibrationService
 {
     /// <summary>
     /// One slot per available pair, same order as AvailableCameras; a slot stays null until that

@@ -29,7 +29,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// The standard 3D calibration starts without existing camera models: it returns one null
         /// entry per camera, keeping the array length equal to the camera count.
         /// </summary>
-        protected override Task<IEnumerable<CameraModelDto>[]> GetExistingCameraModels(IList<(string Name, string Path)> cameras)
+        protected override Task<IEnumerable<CameraModelDto>[]> GetExistingCameraModels(IList<(string deviceName, string cameraId)> cameras)
         {
             return Task.FromResult(new IEnumerable<CameraModelDto>[cameras.Count]);
         }

@@ -47,7 +47,7 @@ public sealed class Calib3dStandardDefinitionStepVm : Calib3dDefinitionStepVmBas
     }
 
     protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-        RequiredSynchronizationStatus.Calibration;
+        RequiredSynchronizationStatus.RequiresEnabled;
     protected override bool                          IsAllowedAsModificationOfExisting => true;
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using MideNia.Common.Options;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -17,12 +18,12 @@ using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.ViewModels.Markers;
 using MideNia.Calibration.Views;
 using MideNia.Common.Canvas;
-using MideNia.Common.ComputedItems;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils.Tasks;
 using HelixHelper.Tools;
-using GalriNor.Naming;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
@@ -548,7 +549,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                         .Select(o => o.Size).ToArray();
                     // The images are resized first and then refilled asynchronously; until the
                     // real images arrive, fallback images are shown.
-                    ImageCanvas?.InitializeImages(_aoiSizes!, isFallbackImage: true);
+                    ImageCanvas?.InitializeImages(_aoiSizes!, true);
                     DisplayDetectionResults(_lastDetectionResults);
                     _ = RefreshShownImages().WithLogger(Log, _dialogService, MideNia.Common.Resources.Strings.UpdateImagesFailed);
 
@@ -621,7 +622,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// <summary>
         /// Returns detected points that are on the edges of grid set.
         /// </summary>
-        public (ImagePointPairPx startPoints, ImagePointPairPx endPoints) GetDetectedExtremePoints(int pairIndex)
+        public (ImagePointPairPx firstCameraCenter, ImagePointPairPx secondCameraCenter) GetDetectedExtremePoints(int pairIndex)
         {
             // Throws when the pair has no result, or when none of its points are inliers.
             if (pairIndex < 0 || pairIndex >= _lastDetectionResults.Length) throw new ArgumentOutOfRangeException(nameof(pairIndex));
@@ -721,7 +722,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             _calibrationSettings = null;
 
             StereoCameraAccessor = null;
-            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), isFallbackImage: false);
+            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), false);
             _detectedPoints.Clear();
 
             _lastDetectionResults = Array.Empty<CameraPoseDetectionResultDto?>();

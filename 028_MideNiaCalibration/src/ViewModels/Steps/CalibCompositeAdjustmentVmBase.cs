@@ -1,4 +1,5 @@
 using System;
+using MideNia.Common.Options;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -20,12 +21,14 @@ using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
-using MideNia.Common.ComputedItems;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils.Tasks;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using MediatR;
@@ -248,6 +251,10 @@ namespace MideNia.Calibration.ViewModels.Steps
             }
         }
 
+        public virtual Task OnActivateAsync() => Task.CompletedTask;
+        
+        public virtual Task OnDeactivateAsync() => Task.CompletedTask;
+
         /// <summary>
         /// True iff the canvas is hidden (e.g. while a modal dialog is open).
         /// </summary>
@@ -412,7 +419,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         #region ICorrespondenceFinderOptionsOwner members
 
-        IDisplayCoordinatesMapper ICorrespondenceFinderOptionsOwner.Mapper
+        IDisplayCoordinatesMapperWithOptions3D ICorrespondenceFinderOptionsOwner.Mapper3D
         {
             get
             {
@@ -438,6 +445,10 @@ namespace MideNia.Calibration.ViewModels.Steps
                 DetachableCoordinateSystemViewModel dc = (DetachableCoordinateSystemViewModel)cs;
                 yield return dc;
             }
+        }
+
+        void ICorrespondenceFinderOptionsOwner.CustomizeOptionsOnUpdate(CorrespondenceFinderOptionsDto optionsDto)
+        {
         }
 
         void ICorrespondenceFinderOptionsOwner.RefreshCanvas()
@@ -602,7 +613,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 _caliperLengths.Add(lengthVm);
 
                 Caliper3dViewModel caliper3dVm = _caliper3dViewModelFactory.Create(initialLine, coordinatesMapper,
-                    probeIndex: i,
+                    i,
                     templateSide: CorrespondenceFinderOptions.TemplateSide);
                 // Creation fails outright if the caliper cannot be placed in the camera.
                 if (!caliper3dVm.IsValid)
@@ -631,7 +642,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 DetachableCoordinateSystemViewModel coordinateSystem3dViewModel = _coordinateSystem3dViewModelFactory.Create(coordSystemDto.Pt0,
                     coordSystemDto.EndPtX, coordSystemDto.EndPtXy,
                     coordinatesMapper,
-                    probeIndex: i,
+                    i,
                     templateSide: CorrespondenceFinderOptions.TemplateSide);
                 if (!coordinateSystem3dViewModel.IsValid)
                 {
@@ -841,7 +852,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
 
                 // The AoI of the first camera of pair i is used for the ratio below.
-                int cameraIndex = StereoCameraAccessor.GetCameraIndex(i, isFirstCamera: true);
+                int cameraIndex = StereoCameraAccessor.GetCameraIndex(i, true);
                 Rectangle2I aoi = StereoCameraAccessor.GetImageAoI(cameraIndex);
                 var epipolarPoints = poseDefinition.GetDetectedExtremePoints(i);
                 // Ratio of AoI width to the horizontal pixel distance between the two detected

@@ -18,7 +18,7 @@ namespace MideNia.Calibration.ViewModels.Steps
     /// Base for wizard configuration steps: holds the calibration name, length unit and unit
     /// distance, and validates them against defaults loaded through the mediator.
     /// </summary>
-    public abstract class CalibConfigurationVmBase<T> : StepperWizardPageViewModel<T> where T : ISharedWizardData
+    public abstract class CalibConfigurationVmBase<T> : StepperWizardPageViewModel<T> where T : class, ISharedWizardData
     {
         private IList<string> _existingCalibrationIds;
         private string _calibrationName;

@@ -3,7 +3,6 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
-using MideNia.Common.Scan.ViewModels;
 using MideNia.Common.Wizard;
 using MideNia.Calibration.Resources;
 using MediatR;

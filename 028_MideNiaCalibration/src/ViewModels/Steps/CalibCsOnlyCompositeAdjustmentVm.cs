@@ -13,6 +13,7 @@ using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Calibration.Stereo3D;
 using MediatR;
 using System;

@@ -7,7 +7,6 @@ using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
-using MideNia.Common.Desktop.Behaviors;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
 using WpfCanvas.Overlays;
@@ -16,6 +15,7 @@ using Privenex.WpfUtils;
 using Privenex.WpfUtils.Helpers;
 using Privenex.WpfUtils.Tasks;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Utilities;
 using MediatR;
 using MoreLinq;
@@ -30,13 +30,14 @@ using System.Threading.Tasks;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
 using System.Windows.Media;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
     /// <summary>
     /// Represents a base step that is used to define a calibration.
     /// </summary>
-    public abstract class CalibDefinitionStepVmBase<TData, TCalibrationService> : CalibGridCanvasStepVmBase<TData>, ICalibDefinitionStepVm where TData : ISharedCalibrationWizardData where TCalibrationService : class, IGridCalibrationService
+    public abstract class CalibDefinitionStepVmBase<TData, TCalibrationService> : CalibGridCanvasStepVmBase<TData>, ICalibDefinitionStepVm where TData : class, ISharedCalibrationWizardData where TCalibrationService : class, IGridCalibrationService
     {
         private const int MaxNumberOfRotationPositionsNeeded = 8;
         private const double DetectionValidityRetentionTimeMs = 3000;
@@ -92,7 +93,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // Both timers use AutoReset = false, so each fires once per Start. Their handlers run
             // on a thread-pool thread, not the UI thread.
             _detectionValidityRetentionTimer = new System.Timers.Timer(DetectionValidityRetentionTimeMs) { AutoReset = false };
-            _detectionValidityRetentionTimer.Elapsed += (s, e) => { BestRecentDetectionValidity = DetectedGridValidityType.NoGridDetected; };
+            _detectionValidityRetentionTimer.Elapsed += (s, e) => { BestRecentDetectionValidity = DetectedGridValidityType.Unknown; };
             _detectionFailureWarningTimer = new System.Timers.Timer(DetectionFailureWarningTimeMs) { AutoReset = false };
             _detectionFailureWarningTimer.Elapsed += (s, e) => { ErrorMessage = Strings.UnableToDetectGrid; };
             CameraDetectedGridHulls = cameraDetectedGridHulls;
@@ -219,29 +220,29 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// </summary>
         public Brush GridDetectionValidityBrush => BestRecentDetectionValidity switch
         {
-            DetectedGridValidityType.NoGridDetected => Common.Resources.Colors.NoDetectionBrush,
-            DetectedGridValidityType.GridDetectedButBelowRmsThreshold => Common.Resources.Colors.NoDetectionBrush,
-            DetectedGridValidityType.FirstDetection => Common.Resources.Colors.NoDetectionBrush,
-            DetectedGridValidityType.ImageInvalid => Common.Resources.Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.GridTooBlurry => Common.Resources.Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.GridReprojectionErrorTooHigh => Common.Resources.Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.AlreadyMeasured => Common.Resources.Colors.SimilarDetectionBrush,
-            DetectedGridValidityType.GridValidAndOnDifferentOrientation => Common.Resources.Colors.ValidDetectionBrush,
+            DetectedGridValidityType.Unknown => Common.Resources.Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidNotDetected => Common.Resources.Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidIdenticalToLast => Common.Resources.Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidMovesTooFast => Common.Resources.Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidCameraModelNotComputed => Common.Resources.Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidReprojectionErrorTooHigh => Common.Resources.Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidTooSimilarToOtherDetected => Common.Resources.Colors.SimilarDetectionBrush,
+            DetectedGridValidityType.Valid => Common.Resources.Colors.ValidDetectionBrush,
             _ => throw new ArgumentOutOfRangeException(nameof(BestRecentDetectionValidity))
         };
 
-        public bool IsGridDetectedWithTooHighReprojectionError => BestRecentDetectionValidity == DetectedGridValidityType.GridReprojectionErrorTooHigh;
+        public bool IsGridDetectedWithTooHighReprojectionError => BestRecentDetectionValidity == DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
         public bool HasDetectionErrorMessage => !string.IsNullOrEmpty(DetectionErrorMessage);
         public string DetectionErrorMessage => BestRecentDetectionValidity switch
         {
-            DetectedGridValidityType.NoGridDetected => null,
-            DetectedGridValidityType.GridDetectedButBelowRmsThreshold => null,
-            DetectedGridValidityType.FirstDetection => null,
-            DetectedGridValidityType.ImageInvalid => null,
-            DetectedGridValidityType.GridTooBlurry => Strings.DetectionErrorTooBlurry,
-            DetectedGridValidityType.GridReprojectionErrorTooHigh => Strings.DetectionErrorPxTooHigh,
-            DetectedGridValidityType.AlreadyMeasured => Strings.DetectionErrorAlreadyDetected,
-            DetectedGridValidityType.GridValidAndOnDifferentOrientation => null,
+            DetectedGridValidityType.Unknown => null,
+            DetectedGridValidityType.InvalidNotDetected => null,
+            DetectedGridValidityType.InvalidIdenticalToLast => null,
+            DetectedGridValidityType.InvalidMovesTooFast => null,
+            DetectedGridValidityType.InvalidCameraModelNotComputed => Strings.DetectionErrorTooBlurry,
+            DetectedGridValidityType.InvalidReprojectionErrorTooHigh => Strings.DetectionErrorPxTooHigh,
+            DetectedGridValidityType.InvalidTooSimilarToOtherDetected => Strings.DetectionErrorAlreadyDetected,
+            DetectedGridValidityType.Valid => null,
             _ => throw new ArgumentOutOfRangeException(nameof(BestRecentDetectionValidity))
         };
 
@@ -442,7 +443,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// <summary>
         /// Retrieves the selected camera info from specific data structure.
         /// </summary>
-        protected abstract Task<IReadOnlyList<ICameraInfo>> GetSelectedCameraInfo();
+        protected abstract override Task<IReadOnlyList<ICameraInfo>> GetSelectedCameraInfo();
 
         protected virtual async Task OnStartDetectionCommandAsync()
         {
@@ -475,7 +476,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     throw new InvalidOperationException("Logic error - image canvas must be initialized.");
                 ErrorMessage = null;
                 IsDetectionInProgress = false;
-                BestRecentDetectionValidity = DetectedGridValidityType.NoGridDetected;
+                BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
                 LastKnownRotationInfo = null;
                 _detectionValidityRetentionTimer.Stop();
                 _detectionFailureWarningTimer.Stop();
@@ -516,7 +517,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
                 catch (Exception ex)
                 {
-                    await DialogService.ShowInfo(WpfUtils.Resources.Strings.Error, $"{Strings.ComputationFailed} {ex.Message}").ConfigureAwait(true);
+                    await DialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, $"{Strings.ComputationFailed} {ex.Message}").ConfigureAwait(true);
                     Log.Error("Failed to compute calibration.", ex);
                 }
 
@@ -568,7 +569,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     }
                     catch (Exception ex)
                     {
-                        await DialogService.ShowInfo(WpfUtils.Resources.Strings.Error, Strings.ComputationFailed).ConfigureAwait(true);
+                        await DialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, Strings.ComputationFailed).ConfigureAwait(true);
                         Log.Error("Failed to compute calibration.", ex);
                     }
                     // This relies on a non-null calibration, either the new one or the previous
@@ -597,7 +598,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                         // Once a valid new orientation has been accepted, detection pauses until
                         // the retention timer drops the state back. This holds for up to 3000 ms,
                         // which stops one pose from being counted on consecutive ticks.
-                        if (IsDetectionInProgress && BestRecentDetectionValidity != DetectedGridValidityType.GridValidAndOnDifferentOrientation)
+                        if (IsDetectionInProgress && BestRecentDetectionValidity != DetectedGridValidityType.Valid)
                         {
                             // Invalid images are saved at most once per second, and only in debug
                             // mode.
@@ -644,7 +645,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             // The first detection only primes the service. Returning here keeps the current
             // feedback, hulls and angles exactly as they were.
-            if (gridDetectionResult.Validity == DetectedGridValidityType.FirstDetection)
+            if (gridDetectionResult.Validity == DetectedGridValidityType.InvalidIdenticalToLast)
                 return;
 
             ClearTransientGridInfo();
@@ -663,7 +664,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // The failure warning is cancelled only by results ranked above
                 // GridDetectedButBelowRmsThreshold. If a grid is found but always stays below the
                 // threshold, the "unable to detect" message still appears after 30000 ms.
-                if (gridDetectionResult.Validity > DetectedGridValidityType.GridDetectedButBelowRmsThreshold)
+                if (gridDetectionResult.Validity > DetectedGridValidityType.InvalidNotDetected)
                     _detectionFailureWarningTimer.Stop();
             }
 
@@ -675,7 +676,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // otherwise. With a single grid, the first and last entries are the same object.
             var firstDetectedGrid = gridDetectionResult.DetectedGrids[0];
             var lastDetectedGrid = gridDetectionResult.DetectedGrids[gridDetectionResult.DetectedGrids.Count - 1];
-            if (gridDetectionResult.Validity == DetectedGridValidityType.GridValidAndOnDifferentOrientation)
+            if (gridDetectionResult.Validity == DetectedGridValidityType.Valid)
             {
                 OnPropertyChanged(nameof(DetectedGridPositionCount));
                 OnPropertyChanged(nameof(HasAnyDetectedGrid));
@@ -719,8 +720,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             // ImageInvalid and GridDetectedButBelowRmsThreshold results draw no grid, but
             // coordinate systems are still drawn below.
-            if (gridDetectionResult.Validity != DetectedGridValidityType.ImageInvalid &&
-                gridDetectionResult.Validity != DetectedGridValidityType.GridDetectedButBelowRmsThreshold)
+            if (gridDetectionResult.Validity != DetectedGridValidityType.InvalidMovesTooFast &&
+                gridDetectionResult.Validity != DetectedGridValidityType.InvalidNotDetected)
             {
                 DisplayDetectedCalibrationGrids(gridDetectionResult.DetectedGrids);
             }
@@ -788,7 +789,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // _calibrationServices was already set to null.
             DecimationType = CalibrationGridDecimationType.NotDecimated;
             IsDetectionInProgress = false;
-            BestRecentDetectionValidity = DetectedGridValidityType.NoGridDetected;
+            BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
             _detectionValidityRetentionTimer.Stop();
             _detectionFailureWarningTimer.Stop();
             _numberOfRotationXPositionsNeeded = _numberOfRotationYPositionsNeeded = 0;

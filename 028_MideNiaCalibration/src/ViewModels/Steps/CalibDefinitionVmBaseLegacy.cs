@@ -261,7 +261,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             {
                 if (OriginalCalibrationId == null) throw new ArgumentNullException(nameof(OriginalCalibrationId));
                 // The decimal argument is passed as zero.
-                var query = new GetCoordinateSystems2dForFile(OriginalCalibrationId, 0.0M);
+                var query = new GetCoordinateSystems2dForFile(OriginalCalibrationId, 0.0M, null);
                 AddCoordinateSystems(await Mediator.Send(query).ConfigureAwait(true), _originalCoordinateLines);
             }
 

@@ -9,6 +9,7 @@ using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Calibration.Stereo3D;
 using MediatR;
 using System;
@@ -47,7 +48,7 @@ namespace MideNia.Calibration.ViewModels.Steps
     /// <summary>
     /// Scale is always editable in the full adjustment, so the setter is not overridden.
     /// </summary>
-    public override bool IsScaleLocked => false;
+    public override bool IsScaleLocked { get => false; set { } }
 
 
     /// <summary>

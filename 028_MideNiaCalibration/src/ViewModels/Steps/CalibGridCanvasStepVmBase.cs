@@ -6,17 +6,15 @@ using System.Threading.Tasks;
 using System.Windows;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Infrastructure;
-using Privenex.Infrastructure.Extensions;
 using Privenex.Infrastructure.Notifications;
-using MideNia.Calibration.ViewModels.Wizard;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
-using MideNia.Common.Canvas.ViewModels.Probes.Overlayers;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
@@ -31,7 +29,7 @@ namespace MideNia.Calibration.ViewModels.Steps;
 /// steps supply the selected cameras, the shown original axes and the per-tick refresh.
 /// </summary>
 public abstract class CalibGridCanvasStepVmBase<T> : StepperWizardPageViewModel<T>, IImageCanvasViewModel
-    where T : ISharedCalibrationWizardData
+    where T : class, ISharedCalibrationWizardData
 {
     #region Construction
 

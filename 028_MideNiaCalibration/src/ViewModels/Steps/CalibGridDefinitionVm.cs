@@ -14,6 +14,7 @@ using MediatR;
 using Prism.Commands;
 using Utils.Wpf.Ui.Dialogs;
 using MideNia.Calibration.Resources;
+using MideNia.Common.Options;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
@@ -298,7 +299,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         // [a1, a2] gives [g1, a2].
         result = new GridDetectionResultDto(
           result.DetectedGrids.Select((dto, id) => dto ?? lastResult.DetectedGrids[id]).ToList(),
-          DetectedGridValidityType.All);
+          DetectedGridValidityType.Valid);
       }
 
       // The merged result is stored, so a camera that keeps failing retains its last grid across
@@ -322,7 +323,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
     private async Task<bool> CanDeleteDetectedGridAsync()
     {
-      return IsAffirmative(await DialogService
+      return DialogResultExtensions.IsAffirmative(await DialogService
         .ShowQuestion(Strings.DeleteDetectedGrid, Strings.DeleteDetectedGridQuestion).ConfigureAwait(true));
     }
 

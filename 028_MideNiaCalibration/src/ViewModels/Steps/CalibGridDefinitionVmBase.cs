@@ -8,6 +8,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MediatR;
 using Utils.Common.Extensions;
 using Utils.Wpf.Ui.Dialogs;
@@ -94,7 +95,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
     protected async Task<bool> CanOverrideDetectedGridAsync(bool isSingleDistance)
     {
-      return IsAffirmative(await DialogService
+      return DialogResultExtensions.IsAffirmative(await DialogService
         .ShowQuestion(Strings.GridAlreadyDetected,
           isSingleDistance
             ? Strings.GridAlreadyDetectedSingleDistance
@@ -125,15 +126,15 @@ namespace MideNia.Calibration.ViewModels.Steps
           if (grid == null)
             continue;
 
-          var pointsPx = grid.GridPoints.Select(p => new CameraPointPx(i, p, WorldMappingResult.Success)).ToList();
+          var pointsPx = grid.GridPoints.Select(p => new CameraPointPx(i, p, WorldMappingResult.Found)).ToList();
           var originPointPx = grid.CoordInfo?.ImagePt0Px == null
             ? null
-            : new CameraPointPx(i, grid.CoordInfo.ImagePt0Px, WorldMappingResult.Success) as CameraPointPx?;
+            : new CameraPointPx(i, grid.CoordInfo.ImagePt0Px, WorldMappingResult.Found) as CameraPointPx?;
           var xAxisPointPx = grid.CoordInfo?.ImagePtXPx == null ? null
-            : new CameraPointPx(i, grid.CoordInfo.ImagePtXPx, WorldMappingResult.Success) as CameraPointPx?;
+            : new CameraPointPx(i, grid.CoordInfo.ImagePtXPx, WorldMappingResult.Found) as CameraPointPx?;
 
           var yAxisPointPx = grid.CoordInfo?.ImagePtYPx == null
-            ? null : new CameraPointPx(i, grid.CoordInfo.ImagePtYPx.Value, WorldMappingResult.Success) as CameraPointPx?;
+            ? null : new CameraPointPx(i, grid.CoordInfo.ImagePtYPx.Value, WorldMappingResult.Found) as CameraPointPx?;
 
           var gridViewModel = new CalibrationGridViewModel(pointsPx, grid.GridPositions, originPointPx, xAxisPointPx, yAxisPointPx);
           _detectedCalibGrids.Add(gridViewModel);

@@ -1,13 +1,11 @@
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
-using Privenex.Application.Requests.Camera.Dtos;
 using MideNia.Calibration.Resources;
 using MideNia.Calibration.ViewModels.Markers;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Devices;
 using GalriNor.Types.Calibration;
-using GalriNor.Types.Calibration.Collections;
 using GalriNor.Types.Geometry;
 using MediatR;
 using System;
@@ -18,7 +16,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Utils.Common.Extensions;
 using Utils.Wpf.Ui.Dialogs;
-using WpfCanvas.Common.ViewModels;
 using WpfCanvas.Overlays.Markers.ViewModels;
 
 namespace MideNia.Calibration.ViewModels.Steps

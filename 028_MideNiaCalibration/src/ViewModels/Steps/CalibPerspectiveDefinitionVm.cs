@@ -10,6 +10,7 @@ using Prism.Commands;
 using Privenex.Application.Requests.Calibration.Services;
 using MideNia.Calibration.ViewModels.Markers;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MediatR;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Commands;
@@ -438,10 +439,10 @@ public class CalibPerspectiveDefinitionVm : CalibDefinitionVmBase, ICalibPerspec
 
         var perspectiveVm = new PerspectiveRectangleViewModel(associatedPhysicalRectangleViewModel, helperServiceFactory, cameraModel)
         {
-            Pt0 = new CameraPointPx(cameraId, origin, WorldMappingResult.Success),
-            PtX = new CameraPointPx(cameraId, px, WorldMappingResult.Success),
-            PtY = new CameraPointPx(cameraId, py, WorldMappingResult.Success),
-            PtXy = new CameraPointPx(cameraId, pxy, WorldMappingResult.Success),
+            Pt0 = new CameraPointPx(cameraId, origin, WorldMappingResult.Found),
+            PtX = new CameraPointPx(cameraId, px, WorldMappingResult.Found),
+            PtY = new CameraPointPx(cameraId, py, WorldMappingResult.Found),
+            PtXy = new CameraPointPx(cameraId, pxy, WorldMappingResult.Found),
         };
 
         // Stores the initial corners so the first failed commit has a state to restore.

@@ -274,7 +274,7 @@ public class CalibPerspectiveDefinitionVmLegacy : CalibDefinitionVmBaseLegacy, I
     }
 
     protected override async Task<ICalibrationService> CreateCalibrationServiceAsync(
-        IReadOnlyList<CameraInfoDto> cameraInfoDtos, Application.Requests.Calibration.Dtos.CalibrationSettingsDto calibrationSettings,
+        IReadOnlyList<CameraInfoDto> cameraInfoDtos, CalibrationSettingsDto calibrationSettings,
         IReadOnlyList<IComputedCameraModel> computedCameraModels)
     {
         var unitName = calibrationSettings.GridInfo.UnitName;

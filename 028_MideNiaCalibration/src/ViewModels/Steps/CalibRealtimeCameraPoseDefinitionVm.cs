@@ -6,6 +6,8 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Application.Requests.Methods.Factories;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
 using MediatR;
@@ -94,7 +96,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			return _stereoCameraAccessorFactory.Create(pairs);
 		}
 
-		protected override async Task<IReadOnlyList<(IComputedCalibration CameraModel0, IComputedCalibration CameraModel1)>> GetComputedCameraModelsAsync(IReadOnlyList<StereoCameraInfoDto> selectedCameras)
+		protected override async Task<IReadOnlyList<(IComputedCalibration cameraComputedCalibration0, IComputedCalibration cameraComputedCalibration1)>> GetComputedCameraModelsAsync(IReadOnlyList<StereoCameraInfoDto> selectedCameras)
 		{
 			if (_existingCameraModels == null)
 			{
@@ -157,7 +159,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			}
 		}
 
-		protected override (Rectangle2I FirstImageAoI, Rectangle2I SecondImageAoI) GetImageAoIs(int pairIndex)
+		protected override (Rectangle2I, Rectangle2I) GetImageAoIs(int pairIndex)
 		{
 			if(StereoCameraAccessor == null)
 			{ 

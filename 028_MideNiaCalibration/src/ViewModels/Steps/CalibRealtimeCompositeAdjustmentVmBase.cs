@@ -10,6 +10,8 @@ using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
@@ -116,7 +118,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			}
 		}
 
-		protected override (Rectangle2I PrimaryImageAoI, Rectangle2I SecondaryImageAoI) GetImageAoIs(int pairIndex)
+		protected override (Rectangle2I FirstAoi, Rectangle2I SecondAoi) GetImageAoIs(int pairIndex)
 		{
 			if (StereoCameraAccessor == null)
 			{

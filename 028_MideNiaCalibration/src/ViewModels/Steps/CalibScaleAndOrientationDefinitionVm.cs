@@ -18,6 +18,8 @@ using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Devices;
 using WpfCanvas.Overlays.Markers.ViewModels;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
 
 namespace MideNia.Calibration.ViewModels.Steps {
     public class CalibScaleAndOrientationDefinitionVm : CalibDefinitionVmBase, ICalibScaleAndOrientationDefinitionVm {
@@ -204,7 +206,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
             await RefreshOriginalCoordinateSystem(0).ConfigureAwait(true);
         }
 
-        protected override void InitializeMarkers(IReadOnlyList<GalriNor.Types.Size2I> aoiSizes, IReadOnlyList<IComputedCalibration> cameraModels, bool camerasIndependent) {
+        protected override void InitializeMarkers(IReadOnlyList<GalriNor.Types.Geometry.Size2I> aoiSizes, IReadOnlyList<IComputedCalibration> cameraModels, bool camerasIndependent) {
             _inputCoordinateLines.Clear();
             _lastValidCoordinateLines.Clear();
             _coordinateLengths.Clear();
@@ -259,12 +261,12 @@ namespace MideNia.Calibration.ViewModels.Steps {
         /// Creates coordinate system viewmodel for the specified AOI.
         /// Origin is placed to a lower-left corner, +x axis points towards right, +y axis points upwards.
         /// </summary>
-        private static CoordinateSystemViewModel CreateCoordinateSystemVmForAoi(GalriNor.Types.Size2I imageSize, int axisSize, int cameraId) {
+        private static CoordinateSystemViewModel CreateCoordinateSystemVmForAoi(GalriNor.Types.Geometry.Size2I imageSize, int axisSize, int cameraId) {
             // Centers a square of side axisSize in the image. The origin is at its lower-left
             // corner, because image Y grows downward.
-            var pt0Px = new GalriNor.Types.Point2D(imageSize.Width * 0.5 - axisSize * 0.5, imageSize.Height * 0.5 + axisSize * 0.5);
-            var ptXPx = new GalriNor.Types.Point2D(imageSize.Width * 0.5 + axisSize * 0.5, imageSize.Height * 0.5 + axisSize * 0.5);
-            var ptYPx = new GalriNor.Types.Point2D(imageSize.Width * 0.5 - axisSize * 0.5, imageSize.Height * 0.5 - axisSize * 0.5);
+            var pt0Px = new GalriNor.Types.Geometry.Point2D(imageSize.Width * 0.5 - axisSize * 0.5, imageSize.Height * 0.5 + axisSize * 0.5);
+            var ptXPx = new GalriNor.Types.Geometry.Point2D(imageSize.Width * 0.5 + axisSize * 0.5, imageSize.Height * 0.5 + axisSize * 0.5);
+            var ptYPx = new GalriNor.Types.Geometry.Point2D(imageSize.Width * 0.5 - axisSize * 0.5, imageSize.Height * 0.5 - axisSize * 0.5);
             return new CoordinateSystemViewModel {
                 Pt0 = new CameraPointPx(cameraId, pt0Px),
                 PtX = new CameraPointPx(cameraId, ptXPx),
@@ -303,8 +305,8 @@ namespace MideNia.Calibration.ViewModels.Steps {
                         // in the direction set by the new handedness. IsLeftHanded is flipped
                         // before this, so the ternary reads the new value.
                         var yAxisVector = cs.IsLeftHanded
-                            ? new GalriNor.Types.Point2D(-axis.Y, axis.X)
-                            : new GalriNor.Types.Point2D(axis.Y, -axis.X);
+                            ? new GalriNor.Types.Geometry.Point2D(-axis.Y, axis.X)
+                            : new GalriNor.Types.Geometry.Point2D(axis.Y, -axis.X);
 
                         cs.PtY = new CameraPointPx(i, cs.Pt0.Value.PointPx + yAxisVector);
                         // The last valid state is updated too, so that a later rejected move does

@@ -11,7 +11,6 @@ using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
-using MideNia.Calibration.Services;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using MediatR;

@@ -11,10 +11,11 @@ using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 using MediatR;
 using WpfCanvas.Overlays.Markers.ViewModels;
-using Line2D = GalriNor.Types.Line2D;
+using Line2D = GalriNor.Types.Geometry.Lines.Line2D;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {

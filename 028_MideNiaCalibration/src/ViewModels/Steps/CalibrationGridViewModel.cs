@@ -13,7 +13,17 @@ namespace MideNia.Calibration.ViewModels.Steps;
 /// </summary>
 public class CalibrationGridViewModel : ICalibrationGridViewModel
 {
-    public CalibrationGridViewModel(DetectedGridDto detectedGrid, int cameraIndex)
+    public CalibrationGridViewModel(IReadOnlyList<CameraPointPx> imagePointsPx, IReadOnlyList<Point2I> gridPositions,
+        CameraPointPx? imagePt0, CameraPointPx? imagePtX, CameraPointPx? imagePtY)
+    {
+        ImagePointsPx = imagePointsPx;
+        GridPositions = gridPositions;
+        ImagePt0 = imagePt0;
+        ImagePtX = imagePtX;
+        ImagePtY = imagePtY;
+    }
+
+    public CalibrationGridViewModel(DetectedGridDto detectedGrid, int cameraIndex = 0)
     {
         CameraPointPx? GetCameraPointPx(Point2D? pt, int c) => (pt == null) ? null : new CameraPointPx(c, pt.Value);
         // Every point is tagged with the camera index so overlays draw it only in that camera's

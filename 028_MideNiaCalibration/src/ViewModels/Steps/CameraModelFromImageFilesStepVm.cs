@@ -20,7 +20,6 @@ using Privenex.WpfUtils;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
 using Prism.Commands;
-using Utils.Wpf.MVVM.Common;
 using Utils.Wpf.Ui.Commands;
 using Utils.Wpf.Ui.Dialogs;
 using Path = System.IO.Path;

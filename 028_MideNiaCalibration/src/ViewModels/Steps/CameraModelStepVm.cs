@@ -1,4 +1,5 @@
 using System;
+using GalriNor.Types.Grid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -20,7 +21,6 @@ using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.DataTypes;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
-using MideNia.Common.Wizard.SharedData;
 using Privenex.WpfUtils.Tasks;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Utilities;
@@ -86,7 +86,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         protected override bool IsResetAoiRequired { get; } = true;
 
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus { get; } =
-            RequiredSynchronizationStatus.Strict;
+            RequiredSynchronizationStatus.RequiresDisabled;
 
         public CameraModelStepVm(IMediator mediator, 
             IUiUpdateTimer uiTimer, Utils.Wpf.Ui.Dialogs.IDialogService dialogService, 
@@ -126,7 +126,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // and not on the UI thread.
             _detectionValidityRetentionTimer.Elapsed += (s, e) =>
             {
-                BestRecentDetectionValidity = DetectedGridValidityType.NoDetections;
+                BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
             };
             
             // One-shot warning shown if no grid is seen within 30 s of starting detection.
@@ -251,7 +251,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         public bool RotationYProgressFull => RotationYProgressValue >= 100;
 
         public bool IsGridDetectedWithTooHighReprojectionError =>
-            BestRecentDetectionValidity == DetectedGridValidityType.ReprojectionErrorTooHigh;
+            BestRecentDetectionValidity == DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
 
         public bool HasDetectionErrorMessage => !string.IsNullOrEmpty(DetectionErrorMessage);
 
@@ -280,13 +280,13 @@ namespace MideNia.Calibration.ViewModels.Steps
         public string? DetectionErrorMessage =>
             BestRecentDetectionValidity switch
             {
-                DetectedGridValidityType.NoDetections => null,
-                DetectedGridValidityType.NoGridDetected => null,
-                DetectedGridValidityType.CloseToPreviouslyDetected => null,
-                DetectedGridValidityType.RotationTooSmall => null,
-                DetectedGridValidityType.ImageTooBlurry => Strings.DetectionErrorTooBlurry,
-                DetectedGridValidityType.ReprojectionErrorTooHigh => Strings.DetectionErrorPxTooHigh,
-                DetectedGridValidityType.AlreadyContainsSimilarImage => Strings.DetectionErrorAlreadyDetected,
+                DetectedGridValidityType.Unknown => null,
+                DetectedGridValidityType.InvalidNotDetected => null,
+                DetectedGridValidityType.InvalidIdenticalToLast => null,
+                DetectedGridValidityType.InvalidMovesTooFast => null,
+                DetectedGridValidityType.InvalidCameraModelNotComputed => Strings.DetectionErrorTooBlurry,
+                DetectedGridValidityType.InvalidReprojectionErrorTooHigh => Strings.DetectionErrorPxTooHigh,
+                DetectedGridValidityType.InvalidTooSimilarToOtherDetected => Strings.DetectionErrorAlreadyDetected,
                 DetectedGridValidityType.Valid => null,
                 _ => throw new ArgumentOutOfRangeException(nameof(BestRecentDetectionValidity))
             };
@@ -353,13 +353,13 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         public Brush GridDetectionValidityBrush => BestRecentDetectionValidity switch
         {
-            DetectedGridValidityType.NoDetections => Colors.NoDetectionBrush,
-            DetectedGridValidityType.NoGridDetected => Colors.NoDetectionBrush,
-            DetectedGridValidityType.CloseToPreviouslyDetected => Colors.NoDetectionBrush,
-            DetectedGridValidityType.RotationTooSmall => Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.ImageTooBlurry => Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.ReprojectionErrorTooHigh => Colors.InvalidDetectionBrush,
-            DetectedGridValidityType.AlreadyContainsSimilarImage => Colors.SimilarDetectionBrush,
+            DetectedGridValidityType.Unknown => Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidNotDetected => Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidIdenticalToLast => Colors.NoDetectionBrush,
+            DetectedGridValidityType.InvalidMovesTooFast => Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidCameraModelNotComputed => Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidReprojectionErrorTooHigh => Colors.InvalidDetectionBrush,
+            DetectedGridValidityType.InvalidTooSimilarToOtherDetected => Colors.SimilarDetectionBrush,
             DetectedGridValidityType.Valid => Colors.ValidDetectionBrush,
             _ => throw new ArgumentOutOfRangeException(nameof(BestRecentDetectionValidity))
         };
@@ -438,7 +438,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             IsDetectionInProgress = false;
             IsGraphExpanded = false;
             MaxReprojectionErrorPx = DefaultMaxReprojectionErrorPx;
-            BestRecentDetectionValidity = DetectedGridValidityType.NoDetections;
+            BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
             _detectionValidityRetentionTimer.Stop();
             _detectionFailureWarningTimer.Stop();
 
@@ -484,7 +484,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                     ImageCanvas?.InitializeImages(new List<Size2I> { _cameraImageSize.Value });
 
-                    CameraControlViewModel.SetAvailableCameras(selectedCameraInfo);
+                    CameraControlViewModel.SetAvailableCameras(new[] { selectedCameraInfo });
                 }
             }
             finally
@@ -588,7 +588,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             
             ErrorMessage = null;
             IsDetectionInProgress = false;
-            BestRecentDetectionValidity = DetectedGridValidityType.NoDetections;
+            BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
             LastKnownRotationInfo = null;
             
             _detectionValidityRetentionTimer.Stop();
@@ -831,7 +831,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
 
                 var gridInfo = GetGridInfo();
-                var tmpGrid = await _gridDetectionService.TryDetectAsync(cameraImage.Image, gridInfo);
+                var tmpGrid = await _gridDetectionService.TryDetectAsync(cameraImage.Image, gridInfo, null, CancellationToken.None);
                 var detectionResult = tmpGrid.Item1;
                 var evaluationParams = GetEvaluationParameters(detectionResult, _cameraImageSize.Value);
                 var validity = _gridDetectionService.EvaluateDetectedGridValidity(evaluationParams);
@@ -843,7 +843,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                 // CloseToPreviouslyDetected returns before the overlay is cleared, so the last
                 // drawn grid stays on screen while the board is held still.
-                if (validity == DetectedGridValidityType.CloseToPreviouslyDetected)
+                if (validity == DetectedGridValidityType.InvalidIdenticalToLast)
                 {
                     // Not considered meaningful input at all.
                     return;
@@ -864,7 +864,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     // Any result better than NoGridDetected means the grid is in view, so the 30 s
                     // warning that no grid could be detected is cancelled. It is restarted only by
                     // the start command.
-                    if (validity > DetectedGridValidityType.NoGridDetected)
+                    if (validity > DetectedGridValidityType.InvalidNotDetected)
                     {
                         _detectionFailureWarningTimer.Stop();
                     }
@@ -912,8 +912,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                     LastKnownRotationInfo = $"(X = {detectionResult.AngleXDeg:F3}°; Y = {detectionResult.AngleYDeg:F3}°)";
                 }
 
-                if (detectionResult != null && validity != DetectedGridValidityType.RotationTooSmall &&
-                    validity != DetectedGridValidityType.NoGridDetected)
+                if (detectionResult != null && validity != DetectedGridValidityType.InvalidMovesTooFast &&
+                    validity != DetectedGridValidityType.InvalidNotDetected)
                 {
                     DisplayDetectedCalibrationGrid(detectionResult);
                 }

@@ -1,3 +1,5 @@
+using MideNia.Common.Options;
+
 namespace MideNia.Calibration.ViewModels.Steps
 {
     using System;
@@ -21,6 +23,10 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// </summary>
         private double _specimenThickness = 5.0;
         private double _gridThickness;
+
+        public GridPositionViewModel(GridPosition position) : this(position, Create(position).Image)
+        {
+        }
 
         private GridPositionViewModel(GridPosition position, BitmapImage image)
         {

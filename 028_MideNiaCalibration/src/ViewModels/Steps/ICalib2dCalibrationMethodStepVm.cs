@@ -1,4 +1,5 @@
 using MideNia.Common.Wizard;
+using MideNia.Common.Options;
 
 namespace MideNia.Calibration.ViewModels.Steps;
 

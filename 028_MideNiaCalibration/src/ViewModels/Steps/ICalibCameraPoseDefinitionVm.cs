@@ -1,11 +1,12 @@
 using System;
+using MideNia.Common.Options;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Privenex.Application.Requests.Calibration.Services;
 using MideNia.Common.Canvas;
-using MideNia.Common.ComputedItems;
 using MideNia.Common.Wizard;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 
 namespace MideNia.Calibration.ViewModels.Steps;

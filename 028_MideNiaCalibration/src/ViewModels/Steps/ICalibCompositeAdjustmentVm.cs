@@ -8,6 +8,7 @@ using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Wizard;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 using WpfCanvas.Overlays.Markers.ViewModels;
 

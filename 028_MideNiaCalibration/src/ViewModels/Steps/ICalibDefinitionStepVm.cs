@@ -4,6 +4,7 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using MideNia.Common.Canvas;
 using MideNia.Common.Wizard;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace MideNia.Calibration.ViewModels.Steps;
 

@@ -27,7 +27,7 @@ public interface IStereoCameraSelectionStepVm : IWizardStepVm
     /// <returns>
     /// Collection of pairs. Each pair contains camera model information of one pair.
     /// </returns>
-    IReadOnlyList<(CameraModelDto first, CameraModelDto second)> GetAssociatedCameraModels();
+    IReadOnlyList<(CameraModelDto modelForCamera0, CameraModelDto modelForCamera1)> GetAssociatedCameraModels();
 
     /// <summary>
     /// Takes a camera preview. How it is placed into a pair is left to the implementation.

@@ -15,7 +15,6 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
-using MideNia.Common.Camera.Model;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Devices;
 using MideNia.Common.Wizard;
@@ -76,7 +75,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool IsResetAoiRequired => true;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.Online;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiresEnabled;
 
         public ReadOnlyObservableCollection<CameraPreviewViewModel> CameraPreviews { get; }
 
@@ -164,7 +163,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             }
 
             //tell the camera service that we want to use all the cameras associated with the calibration also on the next use phase even if we are only using a subset
-            var calInfo = await Mediator.Send(new GetCameraCalibrationFileInfo2D(SharedData.CalibrationId)).ConfigureAwait(true);
+            var calInfo = await Mediator.Send(new GetCameraCalibrationFileInfo2D(SharedData.CalibrationId, false, false)).ConfigureAwait(true);
             return calInfo.GetCameraInfos().Cast<CameraInfoDto>().Select(cam => cam.CameraId).ToList();
         }
 
@@ -219,13 +218,13 @@ namespace MideNia.Calibration.ViewModels.Steps
                 {
                     // This query does not depend on the camera, so it returns the same result on
                     // each pass of the loop.
-                    var query = new GetCameraCalibrationFileInfo2D(SharedData.CalibrationId);
+                    var query = new GetCameraCalibrationFileInfo2D(SharedData.CalibrationId, false, false);
                     var calInfo = await Mediator.Send(query).ConfigureAwait(true);
                     if (calInfo.CanReuseCameraModelOnModify)
                     {
                         var existingDto = new CameraModelDto(SharedData.CalibrationId)
                         {
-                            Source = CameraModelSourceDto.EpsFile
+                            Source = CameraModelSourceDto.Calibration2D
                         };
                         // Inserted at index 0 so that First() below preselects the existing
                         // calibration's model in modify mode.
@@ -289,7 +288,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 {
                     // doNotCopy means the images may share buffers, so they are used only inside
                     // this using block and copied into bitmaps before disposal.
-                    using var images = await Mediator.Send(new GetLastCameraImages(doNotCopy: true)).ConfigureAwait(true);
+                    using var images = await Mediator.Send(new GetLastCameraImages(true)).ConfigureAwait(true);
                     if (images == null)
                         return;
 

@@ -29,6 +29,7 @@ using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Overlays.Markers.ViewModels;
 using CoordinateSystemViewModel = MideNia.Common.Canvas.ViewModels.Probes.Common.CoordinateSystemViewModel;
+using MideNia.Common.Options;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
@@ -160,7 +161,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool ConfirmDiscard => true;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.NotRequired;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
         #endregion
 
@@ -301,9 +302,9 @@ namespace MideNia.Calibration.ViewModels.Steps
             if (SharedData.CoordinateSystemStrategySelectionStep == null)
                 throw new InvalidOperationException("Logic error - CoordinateSystemStrategyStep is not set.");
 
-            // GridPosition.None in the selection step means manual markers; any other position
+            // GridPosition.NoGrid in the selection step means manual markers; any other position
             // selects grid detection.
-            CalibrationStrategy = SharedData.CoordinateSystemStrategySelectionStep.SelectedStrategy == GridPosition.None ?
+            CalibrationStrategy = SharedData.CoordinateSystemStrategySelectionStep.SelectedStrategy == GridPosition.NoGrid ?
                 _manualCoordinateSystemStrategyVm :
                 _gridCoordinateSystemStrategyVm;
         }
@@ -507,7 +508,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // The distance is converted to decimal for the query. Null entries in the result
                 // are skipped, but the list index is kept, so each view model stays matched to its
                 // position.
-                var query = new GetCoordinateSystems2dForFile(SharedData.CalibrationId, (decimal)gridDistance);
+                var query = new GetCoordinateSystems2dForFile(SharedData.CalibrationId, (decimal)gridDistance, null);
                 List<CoordinateSystemPointsDto> originalLines = await Mediator.Send(query);
 
                 for (var index = 0; index < originalLines.Count; index++)

@@ -17,7 +17,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// Defaults to grid detection from the top-left position. None would select the manual
         /// strategy in the next step.
         /// </summary>
-        private GridPosition _selectedStrategy = GridPosition.TopLeft;
+        private GridPosition _selectedStrategy = GridPosition.GridOnSample;
         /// <summary>
         /// Gets or sets the selected coordinate system strategy
         /// </summary>
@@ -40,7 +40,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// Gets descriptive information for the selected strategy
         /// </summary>
         public string SelectedStrategyInfo =>
-            SelectedStrategy == GridPosition.None
+            SelectedStrategy == GridPosition.NoGrid
             ? Strings.ManualCoordinateSystemMsg
             : Strings.DetectCoordinateSystemFromGrid;
 
@@ -60,7 +60,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool ConfirmDiscard => false;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.NotRequired;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
         /// <inheritdoc />
         protected override System.Threading.Tasks.Task OnActivateAsync(bool initialize)
@@ -98,7 +98,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         public override void Cleanup()
         {
             // Restores the default, so a new wizard run starts with grid detection selected.
-            SelectedStrategy = GridPosition.TopLeft;
+            SelectedStrategy = GridPosition.GridOnSample;
         }
 
         #endregion

@@ -369,7 +369,7 @@ public class MonoGridCoordinateSystemStrategyVm : IMonoCoordinateSystemStrategyV
             // the same order as cameraIds, which follows _selectedCameraInfos and
             // _selectedCameraModels. The grids are detected for all cameras at once.
             var detectionResults = await Task.WhenAll(images.Select((img, i) =>
-                _gridDetectionService.TryDetectAsync(img.Image, gridInfo, _selectedCameraModels[i])));
+                _gridDetectionService.TryDetectAsync(img.Image, gridInfo, _selectedCameraModels[i], CancellationToken.None)));
             var detectedGrids = detectionResults.Select(r => r.Item1).ToArray();
 
             // Reprojection errors and overlays are shown before the error check, so the user still
@@ -578,7 +578,7 @@ public class MonoGridCoordinateSystemStrategyVm : IMonoCoordinateSystemStrategyV
     {
         // Each distinct failure is listed once. With all results Succeeded, or an empty list, the
         // error text is cleared and false is returned.
-        var detectionErrors = detectionResults.Where(r => r != MarkerDetectionResultDto.Succeeded).Distinct().ToArray();
+        var detectionErrors = detectionResults.Where(r => r != MarkerDetectionResultDto.Ok).Distinct().ToArray();
         var errorsText = string.Join(Environment.NewLine, detectionErrors.Select(r => r.GetDescription()));
         ErrorsChanged?.Invoke(this, errorsText);
         return detectionErrors.Length > 0;

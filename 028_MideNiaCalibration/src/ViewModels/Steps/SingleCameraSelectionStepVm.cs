@@ -158,7 +158,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override async Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
         {
-            return await Mediator.Send(new GetConnectedCameraIds());
+            return await Mediator.Send(new GetConnectedCameraIds(false));
         }
 
         protected override string GetValidationErrors()
@@ -266,6 +266,6 @@ namespace MideNia.Calibration.ViewModels.Steps
         protected override bool IsResetAoiRequired { get; } = true;
 
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus { get; } =
-            RequiredSynchronizationStatus.Start;
+            RequiredSynchronizationStatus.RequiresDisabled;
     }
 }

@@ -79,7 +79,7 @@ namespace MideNia.Calibration.ViewModels.Steps
     protected override bool IsResetAoiRequired => true;
 
     ///  <inheritdoc />
-    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequireOn;
+    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiresEnabled;
 
     /// <inheritdoc />
     public bool IsCreationOfNew => !IsModificationOfExisting;
@@ -127,7 +127,7 @@ namespace MideNia.Calibration.ViewModels.Steps
     public DelegateCommand<CameraPairViewModel> RemovePairCommand { get; }
 
     /// <inheritdoc />
-    public IReadOnlyList<(CameraModelDto cameraModel1, CameraModelDto cameraModel2)> GetAssociatedCameraModels()
+    public IReadOnlyList<(CameraModelDto modelForCamera0, CameraModelDto modelForCamera1)> GetAssociatedCameraModels()
     {
       var associatedModels = new List<(CameraModelDto, CameraModelDto)>();
       // Uses display order so that the returned models line up index for index with
@@ -240,7 +240,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         {
           IsModificationOfExisting = true;
           var calibInfo = await Mediator.Send<CalibrationFileInfoDto>(new GetCameraCalibrationFileInfo3D(SharedData.CalibrationId,
-            includeCameraImages: true, includeModels: false)).ConfigureAwait(true);
+            true, false)).ConfigureAwait(true);
           selectedCameraPairIds = calibInfo.GetCameraInfos().Cast<StereoCameraInfoDto>().Select(cam =>
             (cam.FirstCameraInfo.CameraId, cam.SecondCameraInfo.CameraId)).ToList();
           // For a modification, only the cameras referenced by the stored pairs are opened, each
@@ -250,7 +250,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
         else
         {
-          connectedCameraIds = await Mediator.Send<string[]>(new GetConnectedCameraIds(includeSimulated: false)).ConfigureAwait(true);
+          connectedCameraIds = await Mediator.Send<string[]>(new GetConnectedCameraIds(false)).ConfigureAwait(true);
           selectedCameraPairIds = null;
           canReuseCameraModel = false;
         }
@@ -286,8 +286,8 @@ namespace MideNia.Calibration.ViewModels.Steps
         throw new ArgumentNullException(nameof(SharedData.StereoPoseStrategySelectionStep));
 
       var selectionStep = SharedData.StereoPoseStrategySelectionStep;
-      if (selectionStep.SelectedStrategyPrimary == CameraModelActionType.NoSelection &&
-          selectionStep.SelectedStrategySecondary == CameraModelActionType.NoSelection)
+      if (selectionStep.SelectedStrategyPrimary == StereoPose3dCalibrationStrategyPrimary.HighPrecisionCalibration &&
+          selectionStep.SelectedStrategySecondary == StereoPose3dCalibrationStrategySecondary.CalibrationGrid)
         return null;
 
       var query = new GetApplicableCameraModels(camInfos.OfType<ICameraDescription>().ToArray());
@@ -311,7 +311,7 @@ namespace MideNia.Calibration.ViewModels.Steps
           // modifying.
           if (SharedData.IsModificationOfExisting && canReuseCameraModel)
           {
-            var reuse = new CameraModelDto(SharedData.CalibrationId) { Source = CameraModelSourceDto.Calibration };
+            var reuse = new CameraModelDto(SharedData.CalibrationId) { Source = CameraModelSourceDto.Calibration3D };
             models.Insert(0, reuse);
           }
 
@@ -367,10 +367,10 @@ namespace MideNia.Calibration.ViewModels.Steps
     protected override async Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
     {
       if (!SharedData.IsModificationOfExisting)
-        return await Mediator.Send<string[]>(new GetConnectedCameraIds(includeSimulated: false)).ConfigureAwait(true);
+        return await Mediator.Send<string[]>(new GetConnectedCameraIds(false)).ConfigureAwait(true);
 
       var calibInfo = await Mediator.Send<CalibrationFileInfoDto>(new GetCameraCalibrationFileInfo3D(SharedData.CalibrationId,
-        includeCameraImages: true, includeModels: false)).ConfigureAwait(true);
+        true, false)).ConfigureAwait(true);
       return calibInfo.GetCameraInfos().Cast<StereoCameraInfoDto>().SelectMany(cam => cam.GetCameraIds()).Distinct().ToList();
     }
 

@@ -29,7 +29,6 @@ using MideNia.Common.Resources;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils.Tasks;
 using GalriNor.Types.Calibration;
-using GalriNor.Types.Calibration.Primary;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
@@ -300,13 +299,13 @@ namespace MideNia.Calibration.ViewModels.Steps
                 {
                     // The canvas shows either the primary or the secondary camera of every pair,
                     // so the image sizes are reread from the matching AoIs.
-                    _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(isPrimary: !AreSecondaryCamerasShown)
+                    _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(!AreSecondaryCamerasShown)
                         .Select(o => o.Size)
                         .ToArray();
 
                     // The current images are kept until the refresh below replaces them with those
                     // of the newly shown cameras.
-                    ImageCanvas?.InitializeImages(_cameraImageSizes, keepCurrentImages: true);
+                    ImageCanvas?.InitializeImages(_cameraImageSizes, true);
 
                     // The overlays are rebuilt from the stored detections for the same side of
                     // each pair as the images.
@@ -560,7 +559,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             if (_cameraImageSizes != null)
             {
                 ImageCanvas.CanvasRotation = _initialCanvasRotation;
-                ImageCanvas.InitializeImages(_cameraImageSizes, keepCurrentImages: false);
+                ImageCanvas.InitializeImages(_cameraImageSizes, false);
             }
         }
 
@@ -595,12 +594,12 @@ namespace MideNia.Calibration.ViewModels.Steps
             _pairInfos = selectedCameraPairs;
             _stereoCameraAccessor = _stereoCameraAccessorFactory.Create(cameraPairs);
 
-            _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(isPrimary: !AreSecondaryCamerasShown)
+            _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(!AreSecondaryCamerasShown)
                 .Select(o => o.Size).ToArray();
 
             // If the canvas is set later, SetCanvas initializes it from the sizes and rotation
             // stored here.
-            ImageCanvas?.InitializeImages(_cameraImageSizes, keepCurrentImages: false);
+            ImageCanvas?.InitializeImages(_cameraImageSizes, false);
 
             _initialCanvasRotation = sharedData.StereoPoseStep.CanvasRotation;
             if (ImageCanvas != null)
@@ -613,7 +612,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             var globalSettings = await _mediator.Send(new GetGlobalCalibrationSettings());
             _calibrationSettings = globalSettings.DefaultSettings;
             GridBackground = _calibrationSettings.GridInfo.LightBackground
-                ? CalibrationGridBackgroundType.Bright
+                ? CalibrationGridBackgroundType.Light
                 : CalibrationGridBackgroundType.Dark;
             // The distance between origins matters only when more than one pair shares the
             // coordinate system.
@@ -635,7 +634,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             if (IsModificationOfExisting)
             {
-                _originalCoordinateSystems = await _mediator.Send(new GetCoordinateSystems3dForFile(sharedData.CalibrationId));
+                _originalCoordinateSystems = await _mediator.Send(new GetCoordinateSystems3dForFile(sharedData.CalibrationId, (decimal)SelectedGridPosition.GetGridOffset(), null, null));
 
                 RefreshOriginalCoordinateSystemsIfAny();
             }
@@ -692,10 +691,10 @@ namespace MideNia.Calibration.ViewModels.Steps
             if (_stereoCameraAccessor == null)
                 throw new ArgumentNullException($"{nameof(_stereoCameraAccessor)}");
 
-            var cameraIds = _stereoCameraAccessor.GetCameraIds(isPrimary: !AreSecondaryCamerasShown).ToArray();
+            var cameraIds = _stereoCameraAccessor.GetCameraIds(!AreSecondaryCamerasShown).ToArray();
             // The images are disposed at the end of the method. A null result leaves the canvas
             // unchanged.
-            using var images = await _mediator.Send(new GetLastCameraImages(refreshDisplay: true, cameraIds));
+            using var images = await _mediator.Send(new GetLastCameraImages(true, cameraIds));
             if (images == null)
                 return;
 
@@ -727,7 +726,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             _detectedCalibGrids.Clear();
             _detectedCoordinateSystems.Clear();
 
-            _initialCanvasRotation = ImageCanvasRotationDto.LeaveAsIs;
+            _initialCanvasRotation = ImageCanvasRotationDto.None;
             _pairInfos = Array.Empty<StereoCameraInfoDto>();
             _originalCoordinateSystems = Array.Empty<CoordinateSystemPointsDto>();
             _cameraImageSizes = null;
@@ -735,7 +734,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             _isCalibrationValidated = false;
 
             // Initializing with no sizes empties the canvas.
-            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), keepCurrentImages: false);
+            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), false);
             ImageCanvas?.ResetToolbarToDefault();
 
             // This is reset last. Because the accessor is already null, the setter does not try to
@@ -796,7 +795,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             try
             {
                 var cameraIdsList = _stereoCameraAccessor.UniqueCameraIds.ToArray();
-                using var images = await _mediator.Send(new GetLastCameraImages(refreshDisplay: false, cameraIdsList));
+                using var images = await _mediator.Send(new GetLastCameraImages(false, cameraIdsList));
                 if (images == null)
                     return;
 
@@ -808,8 +807,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                 {
                     // The batch was requested for UniqueCameraIds, so each pair's images are found
                     // through the accessor's camera index rather than by pair position.
-                    var firstImage = images[_stereoCameraAccessor.GetCameraIndex(pairIndex, isPrimary: true)].Image;
-                    var secondImage = images[_stereoCameraAccessor.GetCameraIndex(pairIndex, isPrimary: false)].Image;
+                    var firstImage = images[_stereoCameraAccessor.GetCameraIndex(pairIndex, true)].Image;
+                    var secondImage = images[_stereoCameraAccessor.GetCameraIndex(pairIndex, false)].Image;
 
                     await _imageStorageService.SaveImagesAsync(firstImage, secondImage, string.Empty);
 
@@ -959,7 +958,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 var cts = new CancellationTokenSource();
                 ScaleValidationResultDto validationResult;
 
-                using (_dialogService.ShowProgressDialog(MideNia.Common.Resources.Strings.ScaleValidationInProgress, isProgressCancelEnabled: true, cts))
+                using (_dialogService.ShowProgressDialog(MideNia.Common.Resources.Strings.ScaleValidationInProgress, true, cts))
                 {
                     // The batch is disposed when the progress dialog scope ends. The dialog's
                     // cancel button signals cts.
@@ -1091,7 +1090,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // The settings grid info is copied, then overridden with the values currently shown in
             // the step: background, unit distance and unit name.
             var gridInfo = CalibrationGridInfoDto.CreateFrom(_calibrationSettings.GridInfo);
-            gridInfo.LightBackground = GridBackground == CalibrationGridBackgroundType.Bright;
+            gridInfo.LightBackground = GridBackground == CalibrationGridBackgroundType.Light;
             gridInfo.UnitDistance = GridUnitDistance;
             gridInfo.UnitName = LengthUnitName;
             return gridInfo;
@@ -1102,7 +1101,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // Distinct ensures that each failure kind is listed once, even when several cameras
             // report it.
             var errors = markerDetectionResults
-                .Where(r => r != MarkerDetectionResultDto.Success)
+                .Where(r => r != MarkerDetectionResultDto.Ok)
                 .Distinct()
                 .ToArray();
             if (errors.Length != 0)

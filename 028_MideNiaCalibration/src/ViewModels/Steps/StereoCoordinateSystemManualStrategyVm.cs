@@ -16,8 +16,6 @@ using Privenex.Application.Requests.Methods.Factories;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
-using MideNia.Calibration.Services;
-using MideNia.Calibration.Utility;
 using MideNia.Calibration.ViewModels.Markers;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
@@ -140,6 +138,10 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       }
    }
 
+   public Task OnActivateAsync() => Task.CompletedTask;
+   
+   public Task OnDeactivateAsync() => Task.CompletedTask;
+
    public string InstructionsHeaderText
       => Strings.AdjustImagesClearPicture + " " + Strings.OptPositionCoordSystemToAdjustOrigin;
 
@@ -169,7 +171,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
          {
             // 1. sizes must be changed before transforming the DTO
             _cameraImageSizes = _stereoCameraAccessor
-               .GetImageAoIs(isPrimary: !AreSecondaryCamerasShown)
+               .GetImageAoIs(!AreSecondaryCamerasShown)
                .Select(o => o.Size).ToArray();
             ImageCanvas?.InitializeImages(_cameraImageSizes, true);
          
@@ -359,7 +361,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       OnPropertyChanged(nameof(InstructionsIconKind));
       
       var cameraIdPairs = _selectedCameraPairs.Select(o =>
-         new StereoCameraPair(FirstCameraId: o.FirstCameraInfo.CameraId, SecondCameraId: o.SecondCameraInfo.CameraId)).ToList();
+         new StereoCameraPair(o.FirstCameraInfo.CameraId, o.SecondCameraInfo.CameraId)).ToList();
       _stereoCameraAccessor = _stereoCameraAccessorFactory.Create(cameraIdPairs);
 
       // Options from the pose step are reused when present, so templates match what that step
@@ -370,7 +372,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       CorrespondenceFinderOptions.UpdateFromDto(options);
 
       _cameraImageSizes = _stereoCameraAccessor
-         .GetImageAoIs(isPrimary: !AreSecondaryCamerasShown)
+         .GetImageAoIs(!AreSecondaryCamerasShown)
          .Select(o => o.Size).ToArray();
       ImageCanvas?.InitializeImages(_cameraImageSizes);
       // The canvas rotation is carried over from the pose step.
@@ -392,7 +394,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       var mapperQuery = new GetCoordinatesMapper3dForComputedCalibrations(
          stereoPoses, cameraIdPairs, options, stereoEstimates, 
          // must be corrected later after showing
-         isMapToFirstCameraFromPair: true);
+         true);
       _coordinatesMapperRaw = await _mediator.Send(mapperQuery).ConfigureAwait(true);
       
       // Pair 0 is the reference and gets no entry, so _csOriginOffsets[i - 1] belongs to pair i.
@@ -520,7 +522,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       
       // The camera IDs follow the same primary or secondary choice as the image sizes, so images
       // and sizes stay in step.
-      var cameraIds = _stereoCameraAccessor.GetCameraIds(isPrimary: !AreSecondaryCamerasShown).ToArray();
+      var cameraIds = _stereoCameraAccessor.GetCameraIds(!AreSecondaryCamerasShown).ToArray();
         
       var imageQuery = new GetLastCameraImages(true, cameraIds);
       // The image set is disposed when the method ends, after both display and saving have used
@@ -565,7 +567,7 @@ public class StereoCoordinateSystemManualStrategyVm : IStereoCoordinateSystemMan
       ComputedCalibrations = null;
       WorkingDistancesInfo = null;
       PixelSizesInfo = null;
-      _initialCanvasRotation = ImageCanvasRotationDto.Zero;
+      _initialCanvasRotation = ImageCanvasRotationDto.None;
       _cameraImageSizes = null;
       ImageCanvas?.InitializeImages(Array.Empty<Size2I>());
       ImageCanvas?.ResetToolbarToDefault();

@@ -10,7 +10,6 @@ using MideNia.Common.Resources;
 using MideNia.Common.Wizard;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
-using WpfCanvas.Extensions;
 using WpfCanvas.Services;
 
 namespace MideNia.Calibration.ViewModels.Steps;
@@ -52,7 +51,7 @@ public class StereoCoordinateSystemStepVm
 
     protected override bool ConfirmDiscard => SelectedCoordinateSystemStrategyVm?.ConfirmDiscard ?? false;
     protected override bool IsResetAoiRequired => true;
-    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.NotImportant;
+    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
     public ICameraControlViewModel CameraControlViewModel { get; }
     public IDeviceControlViewModel DeviceControlViewModel { get; }
 

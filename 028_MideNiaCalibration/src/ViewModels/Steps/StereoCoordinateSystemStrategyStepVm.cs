@@ -57,7 +57,7 @@ public class StereoCoordinateSystemStrategyStepVm : StepperWizardPageViewModel<S
     /// <summary>
     /// Every value except MatchingPoints, including the default, shows the calibration grid text.
     /// </summary>
-    public string? SelectedStrategyInfo => SelectedStrategy == GridPosition.MatchingPoints
+    public string? SelectedStrategyInfo => SelectedStrategy == GridPosition.NoGrid
       ? Strings.CoordinateSystem3dManualInfo
       : Strings.CoordinateSystem3dCalibrationGridInfo;
 
@@ -83,8 +83,8 @@ public class StereoCoordinateSystemStrategyStepVm : StepperWizardPageViewModel<S
       // Only the MatchingPoints secondary pose strategy maps to MatchingPoints; anything else
       // falls back to CalibrationGrid.
       SelectedStrategy = SharedData.StereoPoseStrategySelectionStep.SelectedStrategySecondary == StereoPose3dCalibrationStrategySecondary.MatchingPoints
-         ? GridPosition.MatchingPoints
-         : GridPosition.CalibrationGrid;
+         ? GridPosition.NoGrid
+         : GridPosition.GridOnSample;
 
       return Task.CompletedTask;
     }

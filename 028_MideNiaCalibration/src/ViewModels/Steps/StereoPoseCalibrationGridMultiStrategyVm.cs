@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows.Media;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
@@ -15,7 +16,6 @@ using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
-using MideNia.Calibration.Strategies;
 using MideNia.Common;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
@@ -155,7 +155,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // validity goes back to None 3 s after the last improvement.
             _detectionValidityRetentionTimer = new Timer(DetectionValidityRetentionTimeMs) { AutoReset = false };
             // Elapsed runs on a timer thread, not the UI thread.
-            _detectionValidityRetentionTimer.Elapsed += (s, e) => BestRecentDetectionValidity = DetectedGridValidityType.None;
+            _detectionValidityRetentionTimer.Elapsed += (s, e) => BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
 
             // This fires once, 30 s after a start, unless a detection better than UnableToDetect
             // stops it first.
@@ -319,7 +319,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // The sizes are set before UpdateSharedCameraModels and before any detection, both
                 // of which rely on them.
                 _cameraImageSizes = _selectedCameraPair.GetMaxResolutionsPx();
-                ImageCanvas?.InitializeImages(_cameraImageSizes, allowDecimatedDisplay: false);
+                ImageCanvas?.InitializeImages(_cameraImageSizes, false);
 
                 OnPropertyChanged(nameof(AlignmentGrids));
 
@@ -498,19 +498,19 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // value throws.
                 switch (BestRecentDetectionValidity)
                 {
-                    case DetectedGridValidityType.None:
+                    case DetectedGridValidityType.Unknown:
                         return Colors.NoDetectionBrush;
-                    case DetectedGridValidityType.UnableToDetect:
+                    case DetectedGridValidityType.InvalidNotDetected:
                         return Colors.NoDetectionBrush;
-                    case DetectedGridValidityType.AlreadyDetected:
+                    case DetectedGridValidityType.InvalidIdenticalToLast:
                         return Colors.NoDetectionBrush;
-                    case DetectedGridValidityType.UnableToDetectMarkers:
+                    case DetectedGridValidityType.InvalidMovesTooFast:
                         return Colors.InvalidDetectionBrush;
-                    case DetectedGridValidityType.TooBlurry:
+                    case DetectedGridValidityType.InvalidCameraModelNotComputed:
                         return Colors.InvalidDetectionBrush;
-                    case DetectedGridValidityType.HighReprojectionError:
+                    case DetectedGridValidityType.InvalidReprojectionErrorTooHigh:
                         return Colors.InvalidDetectionBrush;
-                    case DetectedGridValidityType.Similar:
+                    case DetectedGridValidityType.InvalidTooSimilarToOtherDetected:
                         return Colors.SimilarDetectionBrush;
                     case DetectedGridValidityType.Valid:
                         return Colors.ValidDetectionBrush;
@@ -521,7 +521,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
 
         public bool IsGridDetectedWithTooHighReprojectionError =>
-            BestRecentDetectionValidity == DetectedGridValidityType.HighReprojectionError;
+            BestRecentDetectionValidity == DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
 
         public bool HasDetectionErrorMessage => !string.IsNullOrEmpty(DetectionErrorMessage);
 
@@ -531,21 +531,21 @@ namespace MideNia.Calibration.ViewModels.Steps
             {
                 switch (BestRecentDetectionValidity)
                 {
-                    case DetectedGridValidityType.None:
+                    case DetectedGridValidityType.Unknown:
                         return null;
-                    case DetectedGridValidityType.UnableToDetect:
+                    case DetectedGridValidityType.InvalidNotDetected:
                         return null;
-                    case DetectedGridValidityType.AlreadyDetected:
+                    case DetectedGridValidityType.InvalidIdenticalToLast:
                         return null;
                     // A missing marker is reported only as a color, not as a message.
-                    case DetectedGridValidityType.UnableToDetectMarkers:
+                    case DetectedGridValidityType.InvalidMovesTooFast:
                         // the proper message will be shown when attempting computations...
                         return null;
-                    case DetectedGridValidityType.TooBlurry:
+                    case DetectedGridValidityType.InvalidCameraModelNotComputed:
                         return Strings.DetectionErrorTooBlurry;
-                    case DetectedGridValidityType.HighReprojectionError:
+                    case DetectedGridValidityType.InvalidReprojectionErrorTooHigh:
                         return Strings.DetectionErrorPxTooHigh;
-                    case DetectedGridValidityType.Similar:
+                    case DetectedGridValidityType.InvalidTooSimilarToOtherDetected:
                         return Strings.DetectionErrorAlreadyDetected;
                     case DetectedGridValidityType.Valid:
                         return null;
@@ -758,7 +758,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             if (_cameraImageSizes != null)
             {
                 // this handles the case when page with canvas gets UNLOADED and loaded again
-                ImageCanvas.InitializeImages(_cameraImageSizes, allowDecimatedDisplay: false);
+                ImageCanvas.InitializeImages(_cameraImageSizes, false);
             }
         }
 
@@ -927,7 +927,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             OnErrorMessageRequested(null);
             IsDetectionInProgress = false;
 
-            BestRecentDetectionValidity = DetectedGridValidityType.None;
+            BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
             LastKnownRotationInfo = null;
             _detectionValidityRetentionTimer.Stop();
             _detectionFailureWarningTimer.Stop();
@@ -1003,7 +1003,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             catch (Exception e)
             {
                 await _dialogService.ShowInfo(
-                    title: WpfUtils.Resources.Strings.Error, message: Strings.ComputationFailed + " " + e.Message);
+                    title: Privenex.WpfUtils.Resources.Strings.Error, message: Strings.ComputationFailed + " " + e.Message);
                 Log.Error("Failed to compute calibration.", e);
             }
 
@@ -1089,7 +1089,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             catch (Exception e)
             {
                 await _dialogService.ShowInfo(
-                    title: WpfUtils.Resources.Strings.Error, message: Strings.ComputationFailed);
+                    title: Privenex.WpfUtils.Resources.Strings.Error, message: Strings.ComputationFailed);
                 Log.Error("Failed to compute calibration.", e);
             }
 
@@ -1191,14 +1191,14 @@ namespace MideNia.Calibration.ViewModels.Steps
                 var (firstDetectedGrid, firstMarkerResult) =
                     await _gridDetectionService.TryDetectAsync(
                         firstCameraImage.Image,
-                        gridInfo: gridInfo,
-                        sharedCameraModel: _firstSharedCameraModel).ConfigureAwait(true);
+                        gridInfo,
+                        _firstSharedCameraModel, CancellationToken.None).ConfigureAwait(true);
 
                 var (secondDetectedGrid, secondMarkerResult) =
                     await _gridDetectionService.TryDetectAsync(
                         secondCameraImage.Image,
-                        gridInfo: gridInfo,
-                        sharedCameraModel: _secondSharedCameraModel).ConfigureAwait(true);
+                        gridInfo,
+                        _secondSharedCameraModel, CancellationToken.None).ConfigureAwait(true);
 
                 // This list is the same instance stored per pair, so adding to it below records
                 // the position for the selected pair.
@@ -1232,7 +1232,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 // An AlreadyDetected result leaves the overlays, the validity indicator and the
                 // error value as they were; the last grids are stored just above so the next frame
                 // compares against this one.
-                if (minValidity == DetectedGridValidityType.AlreadyDetected)
+                if (minValidity == DetectedGridValidityType.InvalidIdenticalToLast)
                 {
                     return;
                 }
@@ -1250,7 +1250,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     _detectionValidityRetentionTimer.Start();
 
                     // stop failure warning timer when first valid
-                    if (minValidity > DetectedGridValidityType.UnableToDetect)
+                    if (minValidity > DetectedGridValidityType.InvalidNotDetected)
                     {
                         _detectionFailureWarningTimer.Stop();
                     }
@@ -1308,8 +1308,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                 // Grids are drawn only when markers were found; coordinate systems below are drawn
                 // regardless, skipping whichever side is null.
-                if (minValidity != DetectedGridValidityType.UnableToDetectMarkers
-                    && minValidity != DetectedGridValidityType.UnableToDetect)
+                if (minValidity != DetectedGridValidityType.InvalidMovesTooFast
+                    && minValidity != DetectedGridValidityType.InvalidNotDetected)
                 {
                     DisplayDetectedCalibrationGrids(
                         firstDetectedGrid, secondDetectedGrid);
@@ -1548,14 +1548,14 @@ namespace MideNia.Calibration.ViewModels.Steps
             IsDetectionInProgress = false;
             IsGraphExpanded = false;
             MaxReprojectionErrorPx = DefaultMaxReprojectionErrorPx;
-            BestRecentDetectionValidity = DetectedGridValidityType.None;
+            BestRecentDetectionValidity = DetectedGridValidityType.Unknown;
 
             _detectionValidityRetentionTimer.Stop();
             _detectionFailureWarningTimer.Stop();
             _numberOfRotationXPositionsNeeded = _numberOfRotationYPositionsNeeded = 0;
 
             _cameraImageSizes = null;
-            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), allowDecimatedDisplay: false);
+            ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), false);
             ImageCanvas?.ResetToolbarToDefault();
 
             // The pair is cleared before the list so that the setter returns early at the null
@@ -1680,7 +1680,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                 // The position in the arguments becomes the id, so 0 is always the first camera
                 // and 1 the second, even when one of them is null and skipped.
-                var gridVm = new CalibrationGridViewModel(detectedGrid, id: i);
+                var gridVm = new CalibrationGridViewModel(detectedGrid, i);
                 _detectedCalibGridVms.Add(gridVm);
             }
         }
@@ -1719,7 +1719,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     continue;
                 }
 
-                var coordSysVm = new CoordinateSystemViewModel(coordInfo, id: i);
+                var coordSysVm = new CoordinateSystemViewModel(coordInfo, i);
                 overlay.Add(coordSysVm);
             }
         }

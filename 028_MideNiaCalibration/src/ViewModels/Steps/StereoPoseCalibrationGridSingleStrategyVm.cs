@@ -16,7 +16,6 @@ using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.Resources;
-using MideNia.Calibration.ViewModels.Overlays;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using Privenex.WpfUtils.Tasks;
@@ -522,7 +521,7 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
     private void NotifyDetectionErrors(IReadOnlyList<MarkerDetectionResultDto> detectionResults)
     {
         var messages = detectionResults
-            .Where(r => r != MarkerDetectionResultDto.Success)
+            .Where(r => r != MarkerDetectionResultDto.Ok)
             .Distinct()
             .ToArray();
         var msg = string.Join(Environment.NewLine, messages.Select(r => r.GetDescription()));

@@ -269,6 +269,10 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
         }
     }
 
+    public Task OnActivateAsync() => Task.CompletedTask;
+    
+    public Task OnDeactivateAsync() => Task.CompletedTask;
+
     public string InstructionsHeaderText => HasCaliperInput
         ? string.Join(" ",
             Strings.PositionCaliperToCoverPhysLength,
@@ -750,8 +754,8 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
             var cancellationTokenSource = _cancellationTokenSource;
             // Primary and secondary id lists are indexed by pair, matching AvailableCameraPairs
             // and _cameraModels.
-            var cameraIds = _stereoCameraAccessor.GetCameraIds(isPrimaryCamera: true);
-            var cameraSecondaryIds = _stereoCameraAccessor.GetCameraIds(isPrimaryCamera: false);
+            var cameraIds = _stereoCameraAccessor.GetCameraIds(true);
+            var cameraSecondaryIds = _stereoCameraAccessor.GetCameraIds(false);
             for (var i = 0; i < size; i++)
             {
                 if (cancellationTokenSource.IsCancellationRequested)
@@ -897,7 +901,7 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
         // The mapper uses the unscaled poses. Scale is applied only to
         // _computedStereoPosesWithScale.
         var coordinatesMapper = await _mediator.Send(
-            new GetCoordinatesMapper3dForComputedCalibrations(_computedStereoPosesNoScale, cameraPairs, optionsDto, estimates, Unadjusted: true)
+            new GetCoordinatesMapper3dForComputedCalibrations(_computedStereoPosesNoScale, cameraPairs, optionsDto, estimates, true)
             ).ConfigureAwait(true);
 
         CaliperCoordinatesMapperRaw = coordinatesMapper;

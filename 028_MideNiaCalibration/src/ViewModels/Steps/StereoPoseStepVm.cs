@@ -11,26 +11,17 @@ using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
-using Privenex.Infrastructure.Ui;
-using MideNia.Calibration.Services;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Canvas;
 using MideNia.Common.Controls.ViewModel;
-using MideNia.Common.Calibration.Options;
-using MideNia.Common.Logging;
-using MideNia.Common.Models.Bodies;
-using MideNia.Common.Models.Positions;
 using MideNia.Common.Options;
 using MideNia.Common.Resources;
-using MideNia.Common.ViewModels;
 using MideNia.Common.Wizard;
 using Utils.Wpf.Ui.Dialogs;
-using Privenex.Application.Requests.Calibration.Events;
 using MideNia.Common.Devices;
 using MediatR;
 using Prism.Events;
-using Utils.Common.Plotting;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
@@ -102,7 +93,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         protected override bool IsResetAoiRequired => true;
 
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-            RequiredSynchronizationStatus.RequiredSynchronized;
+            RequiredSynchronizationStatus.RequiresEnabled;
 
         public ICameraControlViewModel CameraControlViewModel { get; }
         

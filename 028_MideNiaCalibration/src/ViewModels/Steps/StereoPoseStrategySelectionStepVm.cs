@@ -26,7 +26,7 @@ public class StereoPoseStrategySelectionStepVm
     protected override bool ConfirmDiscard => false;
     protected override bool IsResetAoiRequired => false;
     protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-        RequiredSynchronizationStatus.Irrelevant;
+        RequiredSynchronizationStatus.None;
 
     public StereoPose3dCalibrationStrategyPrimary SelectedStrategyPrimary
     {

@@ -38,8 +38,8 @@ namespace MideNia.Calibration.ViewModels.Strategies
 
 			return new CalibrationSettingsDto(
 					gridInfo: calibrationInfo.CalibrationGrid,
-					cameraOriginsDistance: calibrationInfo.CameraOriginsDistance ?? settingsDto.DefaultSettings.CamerasDistance,
-					camerasIndependent: settingsDto.DefaultSettings.CamerasIndependent)
+					calibrationInfo.CameraOriginsDistance ?? settingsDto.DefaultSettings.CamerasDistance,
+					settingsDto.DefaultSettings.CamerasIndependent)
 			{
 				MaxUndistortionErrorPx = settingsDto.DefaultSettings.MaxUndistortionErrorPx,
 				GridThickness = settingsDto.DefaultSettings.GridThickness

@@ -98,10 +98,10 @@ namespace MideNia.Calibration.Views.Steps
             };
 
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
             // Toggling the coordinate system only needs a redraw, since the overlay reads its
             // state while it renders.
-            CameraImagePanel.CoordinateSystemVisibilityChanged += (s, e) => { TheCanvas.Refresh(); };
+            CameraImagePanel.ShowCoordinateSystemButtonCheckedChanged += (s, e) => { TheCanvas.Refresh(); };
             TheCanvas.ImageOverlay.UseImageScaling = true;
 
             // Set last so the DataContextChanged handler finds the panel and canvas already
@@ -127,7 +127,7 @@ namespace MideNia.Calibration.Views.Steps
             set { TheCanvas.MarkerInteractivity = value ? WpfCanvas.Services.Manipulators.MarkerInteractivity.SelectingMarkers : WpfCanvas.Services.Manipulators.MarkerInteractivity.None; }
         }
 
-        void IImageCanvasView.InitializeImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.Size2I> cameraImageSizes, bool switchingPairedCameras)
+        void IImageCanvasView.InitializeImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.Geometry.Size2I> cameraImageSizes, bool switchingPairedCameras)
         {
             TheCanvas.ImageOverlay.InitializeForImages(cameraImageSizes);
 
@@ -143,7 +143,7 @@ namespace MideNia.Calibration.Views.Steps
             }
         }
 
-        void IImageCanvasView.UpdateImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.ImageB> images)
+        void IImageCanvasView.UpdateImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.Grid.ImageB> images)
         {
             TheCanvas.ImageOverlay.UpdateImages(images);
             TheCanvas.Refresh();
@@ -184,6 +184,12 @@ namespace MideNia.Calibration.Views.Steps
         }
         #endregion
 
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public Privenex.Application.Requests.Methods.Dtos.ImageCanvasRotationDto CanvasRotation
         {
             get { return _canvasRotation; }
@@ -194,13 +200,13 @@ namespace MideNia.Calibration.Views.Steps
                 // has already been stored.
                 switch (value)
                 {
-                    case Application.Requests.Methods.Dtos.ImageCanvasRotationDto.None:
+                    case Privenex.Application.Requests.Methods.Dtos.ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None);
                         break;
-                    case Application.Requests.Methods.Dtos.ImageCanvasRotationDto.Rotate90:
+                    case Privenex.Application.Requests.Methods.Dtos.ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90);
                         break;
-                    case Application.Requests.Methods.Dtos.ImageCanvasRotationDto.Rotate180:
+                    case Privenex.Application.Requests.Methods.Dtos.ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180);
                         break;
                     default:
@@ -251,8 +257,8 @@ namespace MideNia.Calibration.Views.Steps
         {
             // The alignment control is shown only when the grid is visible and no other paired
             // camera is shown at the same time.
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible &&
-                                                          !CameraImagePanel.AreOtherPairedCamerasVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked &&
+                                                          !CameraImagePanel.IsShowSecondaryCamerasButtonChecked;
             TheCanvas.Refresh();
         }
 

@@ -13,8 +13,10 @@ using Privenex.Application.Requests.Methods.Dtos;
 using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common;
 using MideNia.Common.Canvas;
-using MideNia.Common.ComputedItems;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
+using MideNia.Common.Options;
 using WpfCanvas.Common.DataTypes.EventArgs;
 using WpfCanvas.Common.Overlays;
 using WpfCanvas.Services.Manipulators;
@@ -98,7 +100,7 @@ namespace MideNia.Calibration.Views.Steps
             Unloaded += OnUnloaded;
 
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
             TheCanvas.ImageOverlay.Orientation              = ImageOverlayOrientation.Left;
 
             TheCanvas.ImageOverlay.UseImageScaling = true;
@@ -150,6 +152,13 @@ namespace MideNia.Calibration.Views.Steps
             set => TheCanvas.ImageOverlay.ShowHighlights = value;
         }
 
+
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         /// <summary>
         /// Only 0, 90 and 270 degrees are accepted; any other value throws after the field and
         /// image panel have already been updated.
@@ -161,15 +170,15 @@ namespace MideNia.Calibration.Views.Steps
                 CameraImagePanel.SetCanvasRotation(value);
 
                 switch (value) {
-                    case ImageCanvasRotationDto.R0:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.R0);
 
                         break;
-                    case ImageCanvasRotationDto.R90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.R90);
 
                         break;
-                    case ImageCanvasRotationDto.R270:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.R270);
 
                         break;
@@ -282,8 +291,8 @@ namespace MideNia.Calibration.Views.Steps
         private void CameraImagePanelOnAlignmentRectangleVisibilityChanged(object sender, EventArgs e) {
             // The alignment control is shown only when the grid is on and no other paired camera
             // image is visible.
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible &&
-                                                          !CameraImagePanel.AreOtherPairedCamerasVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked &&
+                                                          !CameraImagePanel.IsShowSecondaryCamerasButtonChecked;
             TheCanvas.Refresh();
         }
 

@@ -9,6 +9,8 @@ using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common;
 using MideNia.Common.Canvas;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using WpfCanvas.Common.DataTypes.EventArgs;
 using WpfCanvas.Common.Overlays.Elements.ViewModels;
 using WpfCanvas.Overlays;
@@ -84,6 +86,13 @@ namespace MideNia.Calibration.Views.Steps
             TheCanvas.CopyDisplayedImageToClipboard();
         }
 
+
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         /// <summary>
         /// Unlike the pose view, the image panel is not told about the rotation here; values other
         /// than 0, 90 and 270 throw.
@@ -94,15 +103,15 @@ namespace MideNia.Calibration.Views.Steps
                 _canvasRotation = value;
 
                 switch (value) {
-                    case ImageCanvasRotationDto.R0:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.R0);
 
                         break;
-                    case ImageCanvasRotationDto.R90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.R90);
 
                         break;
-                    case ImageCanvasRotationDto.R270:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.R270);
 
                         break;
@@ -160,8 +169,8 @@ namespace MideNia.Calibration.Views.Steps
         }
 
         private void CameraImagePanelOnAlignmentRectangleVisibilityChanged(object sender, EventArgs e) {
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible &&
-                                                          !CameraImagePanel.AreOtherPairedCamerasVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked &&
+                                                          !CameraImagePanel.IsShowSecondaryCamerasButtonChecked;
             TheCanvas.Refresh();
         }
 

@@ -11,6 +11,8 @@ using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Canvas;
 using MideNia.Common.Graph.ViewModels;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using WpfCanvas.Common.DataTypes.EventArgs;
 using WpfCanvas.Services.Manipulators;
 using WpfCanvas.Services.Rendering;
@@ -78,8 +80,8 @@ namespace MideNia.Calibration.Views.Steps
             PlotView.KeyDown += PlotView_OnKeyDown;
 
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
-            CameraImagePanel.CoordinateSystemVisibilityChanged += (s, e) => TheCanvas.Refresh();
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowCoordinateSystemButtonCheckedChanged += (s, e) => TheCanvas.Refresh();
 
             TheCanvas.ImageOverlay.Orientation = ImageOverlayOrientation.Chessboard;
             TheCanvas.ImageOverlay.UseImageScaling = true;
@@ -164,6 +166,12 @@ namespace MideNia.Calibration.Views.Steps
 
         public void CopyImageToClipboard() => TheCanvas.CopyDisplayedImageToClipboard();
 
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public ImageCanvasRotationDto CanvasRotation
         {
             get => _canvasRotation;
@@ -172,15 +180,15 @@ namespace MideNia.Calibration.Views.Steps
                 _canvasRotation = value;
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.R0:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.R0);
                         break;
 
-                    case ImageCanvasRotationDto.R90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.R90);
                         break;
 
-                    case ImageCanvasRotationDto.R180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.R180);
                         break;
 
@@ -225,7 +233,7 @@ namespace MideNia.Calibration.Views.Steps
         private void CameraImagePanelOnAlignmentRectangleVisibilityChanged(object? sender, EventArgs e)
         {
             // Show/hide alignment grids overlay
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked;
             TheCanvas.Refresh();
         }
 

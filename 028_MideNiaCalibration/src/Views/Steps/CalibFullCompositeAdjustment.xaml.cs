@@ -52,7 +52,7 @@ namespace MideNia.Calibration.Views.Steps
             };
 
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
         }
 
         bool IImageCanvasView.IsModificationDisabled { get; set; }
@@ -72,7 +72,7 @@ namespace MideNia.Calibration.Views.Steps
             set;
         }
 
-        void IImageCanvasView.InitializeImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.Size2I> cameraImageSizes,
+        void IImageCanvasView.InitializeImages(System.Collections.Generic.IReadOnlyList<GalriNor.Types.Geometry.Size2I> cameraImageSizes,
             bool switchingPairedCameras)
         {
             TheCanvas.ImageOverlay.InitializeForImages(cameraImageSizes);
@@ -83,7 +83,7 @@ namespace MideNia.Calibration.Views.Steps
         }
 
         void IImageCanvasView.UpdateImages(
-            System.Collections.Generic.IReadOnlyList<GalriNor.Types.ImageB> images)
+            System.Collections.Generic.IReadOnlyList<GalriNor.Types.Grid.ImageB> images)
         {
             TheCanvas.ImageOverlay.UpdateImages(images);
             TheCanvas.Refresh();
@@ -118,6 +118,13 @@ namespace MideNia.Calibration.Views.Steps
         }
 
         private ImageCanvasRotationDto _canvasRotation;
+
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public ImageCanvasRotationDto CanvasRotation
         {
             get => _canvasRotation;
@@ -129,10 +136,10 @@ namespace MideNia.Calibration.Views.Steps
                     case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Rotate90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90);
                         break;
-                    case ImageCanvasRotationDto.Rotate180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180);
                         break;
                     default:
@@ -210,7 +217,7 @@ namespace MideNia.Calibration.Views.Steps
         {
             // The alignment control is shown only when a single camera is displayed, since it
             // edits the grid of one image.
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible && !CameraImagePanel.AreOtherPairedCamerasVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked && !CameraImagePanel.IsShowSecondaryCamerasButtonChecked;
             TheCanvas.Refresh();
         }
 

@@ -10,6 +10,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using MaterialDesignThemes.Wpf;
 using WpfCanvas.Overlays;
 
@@ -58,8 +60,8 @@ namespace MideNia.Calibration.Views.Steps
                 _firstLoaded = true;
             };
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
-            CameraImagePanel.CoordinateSystemVisibilityChanged += (s, e) => TheCanvas.Refresh();
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowCoordinateSystemButtonCheckedChanged += (s, e) => TheCanvas.Refresh();
             // Image scaling is enabled for this step, unlike the composite adjustment view, which
             // leaves it as it is.
             TheCanvas.ImageOverlay.UseImageScaling = true;
@@ -134,6 +136,13 @@ namespace MideNia.Calibration.Views.Steps
         }
 
         private ImageCanvasRotationDto _canvasRotation;
+
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public ImageCanvasRotationDto CanvasRotation
         {
             get => _canvasRotation;
@@ -145,10 +154,10 @@ namespace MideNia.Calibration.Views.Steps
                     case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Rotate90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90);
                         break;
-                    case ImageCanvasRotationDto.Rotate180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180);
                         break;
                     default:
@@ -196,7 +205,7 @@ namespace MideNia.Calibration.Views.Steps
         {
             // Hidden while other paired cameras are visible, because the alignment rectangle
             // applies to a single image.
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible && !CameraImagePanel.AreOtherPairedCamerasVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked && !CameraImagePanel.IsShowSecondaryCamerasButtonChecked;
             TheCanvas.Refresh();
         }
     }

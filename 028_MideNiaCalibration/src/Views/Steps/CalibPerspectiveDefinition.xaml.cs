@@ -85,7 +85,7 @@ namespace MideNia.Calibration.Views.Steps
             }
             else
             {
-                TheCanvas.ResetZoom(suppressAnimation: true);
+                TheCanvas.ResetZoom(true);
             }
         }
 
@@ -163,13 +163,13 @@ namespace MideNia.Calibration.Views.Steps
                 // keep the image upright:
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.Rot0:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot0);
                         break;
-                    case ImageCanvasRotationDto.Rot90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot90);
                         break;
-                    case ImageCanvasRotationDto.Rot180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot180);
                         break;
 
@@ -199,7 +199,7 @@ namespace MideNia.Calibration.Views.Steps
             }
 
             // Only a left-button release commits; other buttons leave TrackMouseMove untouched.
-            if (e.ChangedButton != WpfCanvas.Services.Manipulators.MouseButton.Left)
+            if (e.ChangedButton != System.Windows.Input.MouseButton.Left)
                 return;
 
             // Single throws unless exactly one perspective rectangle overlay is attached.

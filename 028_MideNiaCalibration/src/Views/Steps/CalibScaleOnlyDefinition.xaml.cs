@@ -8,6 +8,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
+using GalriNor.Types.Geometry;
 using WpfCanvas.Overlays;
 using WpfCanvas.Overlays.Markers.ViewModels;
 
@@ -35,8 +37,8 @@ namespace MideNia.Calibration.Views.Steps
             // Unlike the other steps, no Loaded or window Closed handler is registered here, so
             // Dispose is not called from this class.
             CameraImagePanel.SetParentCanvas(this);
-            CameraImagePanel.AlignmentGridVisibilityChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
-            CameraImagePanel.CoordinateSystemVisibilityChanged += (s, e) => TheCanvas.Refresh();
+            CameraImagePanel.ShowAlignmentGridButtonCheckedChanged += CameraImagePanelOnAlignmentRectangleVisibilityChanged;
+            CameraImagePanel.ShowCoordinateSystemButtonCheckedChanged += (s, e) => TheCanvas.Refresh();
             TheCanvas.ImageOverlay.UseImageScaling = true;
         }
 
@@ -89,6 +91,13 @@ namespace MideNia.Calibration.Views.Steps
         }
 
         private ImageCanvasRotationDto _canvasRotation;
+
+        public bool ShowAlignmentControl
+        {
+            get => TheCanvas.ImageOverlay.ShowAlignmentControl;
+            set => TheCanvas.ImageOverlay.ShowAlignmentControl = value;
+        }
+
         public ImageCanvasRotationDto CanvasRotation
         {
             get => _canvasRotation;
@@ -100,10 +109,10 @@ namespace MideNia.Calibration.Views.Steps
                     case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Rotate90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90);
                         break;
-                    case ImageCanvasRotationDto.Rotate180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180);
                         break;
                     default:
@@ -160,7 +169,7 @@ namespace MideNia.Calibration.Views.Steps
         {
             // No paired-camera check here, unlike the other steps; visibility follows only the
             // panel's grid toggle.
-            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsAlignmentGridVisible;
+            TheCanvas.ImageOverlay.ShowAlignmentControl = CameraImagePanel.IsShowAlignmentGridButtonChecked;
             TheCanvas.Refresh();
         }
 

@@ -2,7 +2,6 @@ using System;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Branding.StructureMap.Attributes;
 using MideNia.Calibration.ViewModels.Steps;
-using MideNia.Common.Attributes;
 using MideNia.Common.Canvas;
 using MideNia.Common.Graph.ViewModels;
 using System.Windows;
@@ -199,8 +198,8 @@ namespace MideNia.Calibration.Views.Steps
                 switch (value)
                 {
                     case ImageCanvasRotationDto.None: TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None); break;
-                    case ImageCanvasRotationDto.Rotate90Clockwise: TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90Clockwise); break;
-                    case ImageCanvasRotationDto.Rotate180: TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180); break;
+                    case ImageCanvasRotationDto.Right: TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate90Clockwise); break;
+                    case ImageCanvasRotationDto.Left: TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rotate180); break;
                     default: throw new ArgumentOutOfRangeException(nameof(value), value, null);
                 }
             }

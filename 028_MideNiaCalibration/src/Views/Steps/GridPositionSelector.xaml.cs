@@ -1,4 +1,5 @@
 using System.CodeDom.Compiler;
+using System.Windows.Markup;
 using System.Windows;
 using System.Windows.Controls;
 using Privenex.Infrastructure;
@@ -16,10 +17,10 @@ public partial class GridPositionSelector
     /// <summary>
     /// Identifies the <see cref="GridPosition"/> dependency property.
     /// </summary>
-    [DesignerSerializationOptions(DesignerSerializationOption.SerializeAsAttribute)]
+    [DesignerSerializationOptions(DesignerSerializationOptions.SerializeAsAttribute)]
     public static readonly DependencyProperty GridPositionProperty =
         DependencyProperty.Register(nameof(GridPosition), typeof(GridPosition), typeof(GridPositionSelector),
-            new FrameworkPropertyMetadata(GridPosition.Manual, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+            new FrameworkPropertyMetadata(GridPosition.NoGrid, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 OnGridPositionChanged));
 
     /// <summary>
@@ -47,7 +48,7 @@ public partial class GridPositionSelector
     /// <summary>
     /// Gets or sets the selected <see cref="GridPosition"/>.
     /// </summary>
-    [DesignerSerializationOptions(DesignerSerializationOption.SerializeAsAttribute)]
+    [DesignerSerializationOptions(DesignerSerializationOptions.SerializeAsAttribute)]
     public GridPosition GridPosition
     {
         get => (GridPosition)GetValue(GridPositionProperty);
@@ -71,22 +72,22 @@ public partial class GridPositionSelector
         {
             // Each button is checked only for its own value, so exactly one of the four ends up
             // checked for any of these values.
-            GridOnSampleBtn.IsChecked = newValue == GridPosition.OnSample;
+            GridOnSampleBtn.IsChecked = newValue == GridPosition.GridOnSample;
         }
         
         if (GridInClampsBtn != null)
         {
-            GridInClampsBtn.IsChecked = newValue == GridPosition.InClamps;
+            GridInClampsBtn.IsChecked = newValue == GridPosition.GridInClamps;
         }
         
         if (GridOnReferencePlaneBtn != null)
         {
-            GridOnReferencePlaneBtn.IsChecked = newValue == GridPosition.OnReferencePlane;
+            GridOnReferencePlaneBtn.IsChecked = newValue == GridPosition.GridOnReferencePlane;
         }
         
         if (ManualBtn != null)
         {
-            ManualBtn.IsChecked = newValue == GridPosition.Manual;
+            ManualBtn.IsChecked = newValue == GridPosition.NoGrid;
         }
     }
 
@@ -96,22 +97,22 @@ public partial class GridPositionSelector
     /// </summary>
     private void GridOnSampleBtn_OnChecked(object sender, RoutedEventArgs e)
     {
-        GridPosition = GridPosition.OnSample;
+        GridPosition = GridPosition.GridOnSample;
     }
     
     private void GridInClampsBtn_OnChecked(object sender, RoutedEventArgs e)
     {
-        GridPosition = GridPosition.InClamps;
+        GridPosition = GridPosition.GridInClamps;
     }
     
     private void GridOnReferencePlaneBtn_OnChecked(object sender, RoutedEventArgs e)
     {
-        GridPosition = GridPosition.OnReferencePlane;
+        GridPosition = GridPosition.GridOnReferencePlane;
     }
     
     private void ManualBtn_OnChecked(object sender, RoutedEventArgs e)
     {
-        GridPosition = GridPosition.Manual;
+        GridPosition = GridPosition.NoGrid;
     }
     
     private void OnPossibleAirspaceProblemNotification(PossibleAirspaceProblemNotification obj)
@@ -124,7 +125,7 @@ public partial class GridPositionSelector
         }
     }
 
-    private void CloseAllInfoDialogs()
+    public void CloseAllInfoDialogs()
     {
         GridOnSampleDialogHost.IsOpen = false;
         GridInClampsDialogHost.IsOpen = false;

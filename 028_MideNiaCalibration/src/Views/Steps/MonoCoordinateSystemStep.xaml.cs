@@ -13,6 +13,7 @@ using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels.Probes;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using DataGrid = System.Windows.Controls.DataGrid;
+using System.Windows.Input;
 
 namespace MideNia.Calibration.Views.Steps
 {
@@ -192,7 +193,7 @@ namespace MideNia.Calibration.Views.Steps
             }
             else
             {
-                TheCanvas.ResetZoom(suppressAnimation: true);
+                TheCanvas.ResetZoom(true);
             }
         }
 
@@ -262,13 +263,13 @@ namespace MideNia.Calibration.Views.Steps
                 // keep the image upright:
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.Rot0:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot0);
                         break;
-                    case ImageCanvasRotationDto.Rot90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot90);
                         break;
-                    case ImageCanvasRotationDto.Rot180:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.Rot180);
                         break;
 

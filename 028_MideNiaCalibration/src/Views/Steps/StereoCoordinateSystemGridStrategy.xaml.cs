@@ -7,19 +7,13 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Privenex.Application.Requests.Methods.Dtos;
 using MideNia.Calibration.ViewModels.Steps;
-using MideNia.Calibration.Views.Steps.AlignmentTypeSpecific;
 using MideNia.Common.Canvas;
-using MideNia.Common.Overlays;
-using MideNia.Common.Primitives.Images;
-using MideNia.Common.Primitives.Images.Transformations;
 using WpfCanvas.Common;
 using WpfCanvas.Common.DataTypes.EventArgs;
 using WpfCanvas.Common.Overlays;
 using WpfCanvas.Overlays;
 using WpfCanvas.Services.Manipulators;
 using WpfCanvas.Services.Rendering;
-using WpfCanvasCommon.Services.Transformations;
-using TriangleOverlay = MideNia.Common.Overlays.TriangleOverlay;
 
 namespace MideNia.Calibration.Views.Steps
 {
@@ -239,13 +233,13 @@ namespace MideNia.Calibration.Views.Steps
                 CameraImagePanel.SetCanvasRotation(value);
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.NoRotation:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.Up);
                         break;
-                    case ImageCanvasRotationDto.Cw90:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.Right);
                         break;
-                    case ImageCanvasRotationDto.Ccw90:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.Left);
                         break;
                     default:

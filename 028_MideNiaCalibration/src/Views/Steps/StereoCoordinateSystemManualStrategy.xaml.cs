@@ -185,13 +185,13 @@ public partial class StereoCoordinateSystemManualStrategy : IImageCanvasView, ID
             // panel have already been updated.
             switch (value)
             {
-                case ImageCanvasRotationDto.ImageCanvasRotation0:
+                case ImageCanvasRotationDto.None:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate0);
                     break;
-                case ImageCanvasRotationDto.ImageCanvasRotation90:
+                case ImageCanvasRotationDto.Right:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate90);
                     break;
-                case ImageCanvasRotationDto.ImageCanvasRotation180:
+                case ImageCanvasRotationDto.Left:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate180);
                     break;
                 default:

@@ -193,13 +193,13 @@ public partial class StereoPoseCalibrationGridMultiStrategy : IImageCanvasView, 
 
             switch (value)
             {
-                case ImageCanvasRotationDto.ImageCanvasRotation0:
+                case ImageCanvasRotationDto.None:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate0);
                     break;
-                case ImageCanvasRotationDto.ImageCanvasRotation90:
+                case ImageCanvasRotationDto.Right:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate90);
                     break;
-                case ImageCanvasRotationDto.ImageCanvasRotation180:
+                case ImageCanvasRotationDto.Left:
                     TheCanvas.RotateViewport(ViewportRotation.Rotate180);
                     break;
                 default:

@@ -185,14 +185,14 @@ namespace MideNia.Calibration.Views.Steps
 
 				switch (value)
 				{
-					case ImageCanvasRotationDto.Normal:
+					case ImageCanvasRotationDto.None:
 						TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.None);
 						break;
-					case ImageCanvasRotationDto.ClockwiseUpsideDown:
+					case ImageCanvasRotationDto.Left:
 						TheCanvas.RotateViewport(
 							WpfCanvas.Services.Rendering.ViewportRotation.FullRotationClockwise);
 						break;
-					case ImageCanvasRotationDto.Clockwise:
+					case ImageCanvasRotationDto.Right:
 						TheCanvas.RotateViewport(WpfCanvas.Services.Rendering.ViewportRotation.QuarterRotation);
 						break;
 					default:

@@ -220,11 +220,11 @@ namespace MideNia.Calibration.Views.Steps
                   TheCanvas.RotateViewport(ViewportRotation.Default);
                   break;
 
-               case ImageCanvasRotationDto.Right90:
+               case ImageCanvasRotationDto.Right:
                   TheCanvas.RotateViewport(ViewportRotation.Clockwise);
                   break;
 
-               case ImageCanvasRotationDto.Left90:
+               case ImageCanvasRotationDto.Left:
                   TheCanvas.RotateViewport(ViewportRotation.CounterClockwise);
                   break;
 

@@ -1,0 +1,10 @@
+using MideNia.Common.Wizard;
+
+namespace MideNia.Calibration.ViewModels;
+
+/// <summary>
+/// The view model of the CameraModelWizard page; the view takes it as its data context.
+/// </summary>
+public interface ICameraModelWizardViewModel : IScopedRegionManagerAwareViewModel
+{
+}
