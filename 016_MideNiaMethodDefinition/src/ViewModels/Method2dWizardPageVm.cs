@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using MideNia.Common.Resources;
 using MideNia.Common.Services;
-using MideNia.Common.ViewModels.Regions;
 using MideNia.Common.Wizard;
 using MideNia.Common.Workflow;
 using MideNia.MethodDefinition.Resources;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using MideNia.Common.Region;
 using MideNia.Common.Resources;
 using MideNia.Common.Services;
 using MideNia.Common.Wizard;

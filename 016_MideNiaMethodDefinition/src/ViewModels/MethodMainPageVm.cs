@@ -29,6 +29,7 @@ using MediatR;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using CommonStrings = MideNia.Common.Resources.Strings;
 using RequestStrings = Privenex.Application.Requests.Resources.Strings;
 
@@ -450,9 +451,9 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
          return;
       }
 
-      var navigationParams = NavigationPropertyNames.CreateMethodParameters(SelectedMethod.Name, null, false, IsIn3dMode);
+      var navigationParams = NavigationPropertyNames.CreateMethodParameters(SelectedMethod.Name, null, false, IsIn3dMode, false, false);
 
-      _regionManager.RequestNavigate("MainContent", Infrastructure.MainContentNames.AddRecordPage, navigationParams);
+      _regionManager.RequestNavigate("MainContent", Privenex.Infrastructure.MainContentNames.AddRecordPage, navigationParams);
    }
 
    private async Task OnExportMethodAsync()
@@ -746,7 +747,7 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
          deleteAllRecords = true;
       }
 
-      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedRecords, showCancelButton: true))
+      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedRecords, cancellable: true))
       {
          if (deleteAllRecords)
          {
@@ -788,7 +789,7 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
       // false.
       var isLastRecord = method?.Records.Count == 1;
 
-      using (_dialogService.ShowProgressDialog($"{Strings.DeletingSelectedRecord} '{SelectedRecord.Name}'...", showCancelButton: true))
+      using (_dialogService.ShowProgressDialog($"{Strings.DeletingSelectedRecord} '{SelectedRecord.Name}'...", cancellable: true))
          await _mediator.Send(new DeleteRecord(SelectedMethod.Name, SelectedRecord.Name, IsIn3dMode));
 
       if (isLastRecord)
@@ -849,7 +850,7 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
       if (resultsToDelete.Length == 0)
          return;
 
-      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedResults, showCancelButton: true))
+      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedResults, cancellable: true))
       {
          // When every result is chosen the whole record is cleared in one request instead of
          // deleting the results one by one.
@@ -903,7 +904,7 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
       if ((await _dialogService.ShowQuestion(Strings.DeleteMethod, question)).IsNegative())
          return;
 
-      using (_dialogService.ShowProgressDialog($"{Strings.DeletingSelectedMethod} '{SelectedMethod.Name}'...", showCancelButton: true))
+      using (_dialogService.ShowProgressDialog($"{Strings.DeletingSelectedMethod} '{SelectedMethod.Name}'...", cancellable: true))
       {
          DeleteMethodFileBase deleteRequest = !IsIn3dMode
             ? new DeleteMethodFile2D(SelectedMethod.Name)
@@ -939,7 +940,7 @@ public class MethodMainPageVm : IMethodMainPageVm, INavigationAware, INotifyProp
       if (methodsToDelete.Length == 0)
          return;
 
-      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedMethods, showCancelButton: true))
+      using (_dialogService.ShowProgressDialog(Strings.DeletingSelectedMethods, cancellable: true))
       {
          // Deletions run one by one; if one fails, the rest are not attempted and the list is not
          // refreshed.

@@ -23,7 +23,6 @@ using Prism.Commands;
 using Prism.Regions;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
-using WpfCanvas.Common.ViewModels;
 using MideNia.MethodDefinition.ViewModels.Steps;
 
 namespace MideNia.MethodDefinition.ViewModels;
@@ -53,13 +52,13 @@ public abstract class MethodsOverviewVm:IMethodTabVm, INotifyPropertyChanged
         
         ChangeSpecimenThicknessCommand = new DelegateCommand<MethodFileInfoDto>( info =>
         {
-            ChangeDistanceToMeasuringPlaneAsync( PlaneOffsetTypeDto.SpecimenThickness  )
+            ChangeDistanceToMeasuringPlaneAsync( PlaneOffsetTypeDto.FlatSpecimenThickness  )
                 .WithLogger( Log , DialogService );
         }).ObservesCanExecute( () => CanChangePlaneOffset );
         
         ChangeSpecimenDiameterCommand = new DelegateCommand<MethodFileInfoDto>( info =>
         {
-            ChangeDistanceToMeasuringPlaneAsync( PlaneOffsetTypeDto.SpecimenDiameter  )
+            ChangeDistanceToMeasuringPlaneAsync( PlaneOffsetTypeDto.RoundSpecimenDiameter  )
                 .WithLogger( Log , DialogService );
         }).ObservesCanExecute( () => CanChangePlaneOffset );
         

@@ -27,6 +27,7 @@ using Sentinel.Licensing;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using Utils.Wpf.Ui.Dialogs.Messages;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 using GalriNor.Types.Wpf;

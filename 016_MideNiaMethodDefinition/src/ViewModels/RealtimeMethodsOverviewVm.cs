@@ -4,7 +4,6 @@ using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Infrastructure;
 using MideNia.Common.Dialogs.ViewModels;
-using MideNia.Common.Measurement.Dtos;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Workflow;
 using MideNia.MethodDefinition.Resources;
@@ -114,11 +113,11 @@ public class RealtimeMethodsOverviewVm : MethodsOverviewVm, IRealtimeMethodsOver
 
         using (DialogService.ShowProgressDialog(Strings.LoadingMethods, isIndeterminate: true))
         {
-            // Invalid browsed methods are included so they still appear in the list; CanBeLoaded
+            // Camera status is queried so that methods with missing cameras still appear; CanBeLoaded
             // then keeps them from being opened.
             GetAllRealtimeMethodInfos command = IsIn3dMode
-                ? new GetAllRealtimeMethodInfos3D(IncludeInvalidBrowsedMethods: true)
-                : new GetAllRealtimeMethodInfos2D(IncludeInvalidBrowsedMethods: true);
+                ? new GetAllRealtimeMethodInfos3D(queryCameraStatus: true)
+                : new GetAllRealtimeMethodInfos2D(queryCameraStatus: true);
             var infos = await Mediator.Send(command).ConfigureAwait(true);
             MethodList.AddRange(infos);
         }

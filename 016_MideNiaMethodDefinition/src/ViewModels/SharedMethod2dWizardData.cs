@@ -1,6 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using MideNia.Common.ViewModels;
-using MideNia.Common.ViewModels.Validation;
 using MideNia.Common.Wizard;
 using MideNia.MethodDefinition.ViewModels.Steps;
 using Nito.AsyncEx;

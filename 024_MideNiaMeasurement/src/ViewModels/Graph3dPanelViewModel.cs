@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Privenex.Application.Requests.Methods.Queries;
 using System.Threading.Tasks;
 using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Measurement.Dtos;
@@ -38,7 +39,7 @@ namespace MideNia.Measurement.ViewModels
 					return;
 
 				_isReadOnly = value;
-				RaiseReadOnlyChanged(Arg.IsReadOnly);
+				OnPropertyChanged(nameof(IsReadOnly));
 			}
 		}
 		#endregion
@@ -153,14 +154,14 @@ namespace MideNia.Measurement.ViewModels
 			var ids = StereoCameraAccessor?.GetCameraIds(true).ToArray() ?? Array.Empty<string>();
 			// The image batch is disposed when this method returns, and a null result leaves
 			// images null for UpdateTextures.
-			using var cameraImages = await Mediator.Send(new GetLastCameraImages(primaryOnly: true, ids)).ConfigureAwait(true);
+			using var cameraImages = await Mediator.Send(new GetLastCameraImages(true, ids)).ConfigureAwait(true);
 
 			var images = cameraImages?.Select(img => img.Image).ToArray();
 			UpdateTextures(images);
 
 			if (IsMeasurementRunning)
 			{
-				var lastTracked = await Mediator.Send(new GetLastComputedProbes(MethodId, primaryOnly: true)).ConfigureAwait(true);
+				var lastTracked = await Mediator.Send(new GetLastComputedProbes(MethodId, true)).ConfigureAwait(true);
 				// The measurement may have stopped during the await, so the flag is checked again
 				// before writing tracked positions.
 				if (lastTracked != null && IsMeasurementRunning)

@@ -1,4 +1,5 @@
 using Privenex.Application.Requests.Methods.Dtos;
+using System.ComponentModel;
 using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Infrastructure;
 using MideNia.Common.Graph.ViewModels;
@@ -30,7 +31,7 @@ namespace MideNia.Measurement.ViewModels
                 }
 
                 _isReadOnly = value;
-                OnPropertyChanged(nameof(IsReadOnly));
+                RaisePropertyChanged(new PropertyChangedEventArgs(nameof(IsReadOnly)));
             }
         }
 

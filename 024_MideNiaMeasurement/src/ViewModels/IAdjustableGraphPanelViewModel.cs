@@ -3,7 +3,7 @@ using MideNia.Common.Measurement.ViewModels;
 
 namespace MideNia.Measurement.ViewModels
 {
-    public interface IAdjustableGraphPanelViewModel : Modules.Common.Graph.ViewModels.IDataGraphViewModel,
+    public interface IAdjustableGraphPanelViewModel : MideNia.Common.Graph.ViewModels.IDataGraphViewModel,
         IMethodSpecificViewModel, IActivatableViewModel
     {
         /// <summary>

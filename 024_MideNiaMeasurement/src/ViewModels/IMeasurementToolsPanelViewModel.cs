@@ -4,7 +4,6 @@ using Prism.Commands;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using MideNia.Common.Devices;
-using MideNia.Common.Localization;
 using IActivatableViewModel = MideNia.Common.Controls.ViewModel.IActivatableViewModel;
 
 namespace MideNia.Measurement.ViewModels

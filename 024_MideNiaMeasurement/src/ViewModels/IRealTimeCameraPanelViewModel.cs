@@ -9,7 +9,7 @@ namespace MideNia.Measurement.ViewModels
 {
     public interface IRealTimeCameraPanelViewModel : ICameraPanelViewModel, IVideoRecorderCanvasViewModel,
         IActivatableViewModel,
-        IRealTimeMethodSpecificViewModel
+        IRealTimeMethodSpecificViewModel, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// True while live video export runs; recording-related actions can use this to warn that

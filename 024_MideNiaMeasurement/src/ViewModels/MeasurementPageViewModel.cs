@@ -31,6 +31,7 @@ using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Commands;
 using MideNia.Common.Controls.ViewModel;
+using MideNia.Common.Dialogs;
 using MideNia.Common.Dialogs.ViewModels;
 using MideNia.Common.Graph.ViewModels;
 using MideNia.Common.Graph3D.ViewModels;
@@ -404,9 +405,9 @@ namespace MideNia.Measurement.ViewModels
         CorrespondenceFinderOptions ICorrespondenceFinderOptionsOwner.CorrespondenceFinderOptions =>
             OptionsPanelViewModel.CorrespondenceFinderOptions ?? throw new InvalidOperationException("CorrespondenceFinderOptions should be initialized.");
 
-        Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D
+        Privenex.Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D
             ICorrespondenceFinderOptionsOwner.Mapper3D =>
-            (Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D)
+            (Privenex.Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D)
             CameraPanelViewModel.ProbesCanvasViewModel.Mapper
                 ?? throw new InvalidOperationException("Mapper should be initialized.");
 
@@ -586,7 +587,7 @@ namespace MideNia.Measurement.ViewModels
                             if (status.Type != MeasurementStatusType.Paused && !status.PlaybackNotCamera)
                             {
                                 if (initRecordingConfig != null &&
-                                    initRecordingConfig.RecordingMode != RecordingModeDto.None)
+                                    initRecordingConfig.RecordingMode != RecordingModeDto.Off)
                                 {
                                     CameraPanelViewModel.ProbesCanvasViewModel.IsRecording = true;
                                 }
@@ -599,9 +600,8 @@ namespace MideNia.Measurement.ViewModels
                             OnReferenceProbesImportedNotification);
                         EventNotifier.SubscribeUi<ScaleCompensationFactorChanged>(
                             OnScaleCompensationFactorChanged);
-                        // Published even when loading failed; the success flag is always true
-                        // here.
-                        EventNotifier.Publish(new MethodLoadedNotification(success: true));
+                        // Published even when loading failed.
+                        EventNotifier.Publish(new MethodLoadedNotification(true));
                     }
                 }
             }
@@ -770,7 +770,7 @@ namespace MideNia.Measurement.ViewModels
                                     string msg = Strings.MethodSaveFailed +
                                                  Environment.NewLine + Environment.NewLine + ex.Message;
                                     await _dialogService.ShowInfo(
-                                        WpfUtils.Resources.Strings.Error, msg);
+                                        Privenex.WpfUtils.Resources.Strings.Error, msg);
                                     // Rethrown to the outer catch, which only logs, so
                                     // continuationCallback is never called and navigation does not
                                     // continue after a failed save.
@@ -845,7 +845,7 @@ namespace MideNia.Measurement.ViewModels
         {
             foreach (var vm in ActivatableViewModels)
             {
-                await vm.ActivateAsync();
+                await vm.OnActivateAsync();
             }
         }
 
@@ -853,7 +853,7 @@ namespace MideNia.Measurement.ViewModels
         {
             foreach (var vm in ActivatableViewModels)
             {
-                await vm.DeactivateAsync();
+                await vm.OnDeactivateAsync();
             }
         }
 
@@ -1060,7 +1060,7 @@ namespace MideNia.Measurement.ViewModels
             IsMeasurementStopped = ntx.IsStopped;
             // On Prepared, editing is locked down: probe entry, brightness indicator, coordinate
             // unlock and multi-selection are turned off until Stopped.
-            if (ntx.Status == MeasurementStatusType.Prepared)
+            if (ntx.Status == MeasurementStatusType.Starting)
             {
                 // In this case the updated auto-shutter setting has been applied.
                 CameraControlViewModel.IsAutoShutterActive = await GetIsAutoShutterEnabled();
@@ -1074,7 +1074,7 @@ namespace MideNia.Measurement.ViewModels
                 if (!ntx.PlaybackNotCamera)
                 {
                     var recordingConfig = await _mediator.Send(new GetRecordingConfig());
-                    if (recordingConfig.RecordingMode != RecordingModeDto.None)
+                    if (recordingConfig.RecordingMode != RecordingModeDto.Off)
                     {
                         CameraPanelViewModel.ProbesCanvasViewModel.IsRecording = true;
                     }
@@ -1089,7 +1089,7 @@ namespace MideNia.Measurement.ViewModels
             if (ntx.Status == MeasurementStatusType.Resumed && !ntx.PlaybackNotCamera)
             {
                 var recordingConfig = await _mediator.Send(new GetRecordingConfig());
-                if (recordingConfig.RecordingMode != RecordingModeDto.None)
+                if (recordingConfig.RecordingMode != RecordingModeDto.Off)
                 {
                     CameraPanelViewModel.ProbesCanvasViewModel.IsRecording = true;
                 }
@@ -1293,7 +1293,7 @@ namespace MideNia.Measurement.ViewModels
             if (CameraOrPairCount > 1)
             {
                 var settings = await _mediator.Send(new GetGlobalCameraSettings());
-                if (settings.SynchronizationMode != SynchronizationModeDto.None)
+                if (settings.SynchronizationMode != SynchronizationModeDto.MasterSecondary)
                 {
                     await _dialogService.ShowInfo(
                         CommonStrings.OpenHighSpeedRecorderTitle, CommonStrings.OpenRecorderSynchronizationWarning);

@@ -16,13 +16,11 @@ using Privenex.Application.Requests.PostProcessMeasurement.Commands;
 using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
-using Privenex.Infrastructure.Utils;
 using MideNia.Common;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using MideNia.Common.Dialogs.ViewModels;
 using MideNia.Common.Measurement.ViewModels;
-using MideNia.Common.Measurement.WorkflowStateMachines;
 using MideNia.Common.Services;
 using MideNia.Common.Workflow;
 using Privenex.WpfUtils.Tasks;
@@ -122,9 +120,9 @@ namespace MideNia.Measurement.ViewModels
             ExportVideoCommand = new DelegateCommand(() => ExportVideoAsync().WithLogger(Log, dialogService)).ObservesCanExecute(() => IsLiveMeasurementStopped);
             ChangeDistanceToMeasuringPlaneCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.DistanceToMeasuringPlane).WithLogger(Log, _dialogService))
                 .ObservesCanExecute(() => CanChangePlaneOffset);
-            ChangeSpecimenThicknessCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.SpecimenThickness).WithLogger(Log, _dialogService))
+            ChangeSpecimenThicknessCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.FlatSpecimenThickness).WithLogger(Log, _dialogService))
                 .ObservesCanExecute(() => CanChangePlaneOffset);
-            ChangeSpecimenDiameterCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.SpecimenDiameter).WithLogger(Log, _dialogService))
+            ChangeSpecimenDiameterCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.RoundSpecimenDiameter).WithLogger(Log, _dialogService))
                 .ObservesCanExecute(() => CanChangePlaneOffset);
 
             // A weak handler, so the timer does not keep this view model alive.
@@ -253,7 +251,7 @@ namespace MideNia.Measurement.ViewModels
             // told.
             if (!probesStaySame)
             {
-                await _dialogService.ShowInfo(WpfUtils.Resources.Strings.Error, MideNia.Common.Resources.Strings.ChangeDistanceMapsProbeOutsideOfImageError);
+                await _dialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, MideNia.Common.Resources.Strings.ChangeDistanceMapsProbeOutsideOfImageError);
             }
         }
 
@@ -479,15 +477,15 @@ namespace MideNia.Measurement.ViewModels
 
             switch (RecordingMode)
             {
-                case RecordingModeDto.None:
+                case RecordingModeDto.Off:
                     // nothing to do
                     break;
-                case RecordingModeDto.Playback:
+                case RecordingModeDto.Temporary:
                     // handled by separate button
                     break;
                 // In Post mode a record without data is deleted at once, so it never shows up in
                 // the list or the count.
-                case RecordingModeDto.Post:
+                case RecordingModeDto.PostProcessing:
                     var info = new GetLatestRecordInfo(MethodId, Is3D);
                     var fileInfoDto = await _mediator.Send(info);
                     if (!(fileInfoDto is MethodRecordInfoDto methodRecordInfoDto) || methodRecordInfoDto.HasRecordedData == false)
@@ -555,7 +553,7 @@ namespace MideNia.Measurement.ViewModels
 
             var dr = await _dialogService.ShowCustomDialog(vm, settings);
 
-            if (dr == DialogResult.Custom)
+            if (dr == DialogResult.CustomAction)
             {
                 // Discarding needs a second confirmation. Answering no keeps the record under its
                 // current name, not the one typed in the dialog.
@@ -796,7 +794,7 @@ namespace MideNia.Measurement.ViewModels
 
             if (IsAnyRecordingSelected)
             {
-                if (_lastDiskStatus == DiskUsageStatus.RunningOutOfSpace)
+                if (_lastDiskStatus == DiskUsageStatus.Caution)
                 {
                     var answer = await _dialogService.ShowQuestion(Common.Resources.Strings.Warning, Strings.DriveRunningOutOfSpaceQuestion);
                     if (answer.IsNegative())
@@ -804,7 +802,7 @@ namespace MideNia.Measurement.ViewModels
                         return;
                     }
                 }
-                else if (_lastDiskStatus == DiskUsageStatus.OutOfSpace)
+                else if (_lastDiskStatus == DiskUsageStatus.Critical)
                 {
                     await _dialogService.ShowInfo(Common.Resources.Strings.Warning, Strings.DriveOutOfSpaceUnableToStart);
                     return;
@@ -915,7 +913,7 @@ namespace MideNia.Measurement.ViewModels
                     return;
                 }
 
-                if (RecordingMode == RecordingModeDto.Post)
+                if (RecordingMode == RecordingModeDto.PostProcessing)
                 {
                     _renameRecordAfterStop = true;
                 }
@@ -1090,7 +1088,7 @@ namespace MideNia.Measurement.ViewModels
 
         public double MinRecordingFps => IsRecordingFpsOneInN ? 1 : 0;
 
-        public bool RecordImages => RecordingMode != RecordingModeDto.None;
+        public bool RecordImages => RecordingMode != RecordingModeDto.Off;
 
         public RecordingModeDto RecordingMode
         {
@@ -1115,15 +1113,15 @@ namespace MideNia.Measurement.ViewModels
             }
         }
 
-        public bool IsPlaybackPlaySaveVisible => RecordingMode == RecordingModeDto.Playback && IsPlayBackStopped;
+        public bool IsPlaybackPlaySaveVisible => RecordingMode == RecordingModeDto.Temporary && IsPlayBackStopped;
 
-        public bool IsPlaybackStopVisible => RecordingMode == RecordingModeDto.Playback && !IsPlayBackStopped;
+        public bool IsPlaybackStopVisible => RecordingMode == RecordingModeDto.Temporary && !IsPlayBackStopped;
 
-        public bool IsPlaybackRecordingSelected => RecordingMode == RecordingModeDto.Playback;
+        public bool IsPlaybackRecordingSelected => RecordingMode == RecordingModeDto.Temporary;
 
-        public bool IsPostProcessRecordingSelected => RecordingMode == RecordingModeDto.Post;
+        public bool IsPostProcessRecordingSelected => RecordingMode == RecordingModeDto.PostProcessing;
 
-        public bool IsAnyRecordingSelected => RecordingMode is RecordingModeDto.Playback or RecordingModeDto.Post;
+        public bool IsAnyRecordingSelected => RecordingMode is RecordingModeDto.Temporary or RecordingModeDto.PostProcessing;
 
         public bool IsRealtimeExportActive => IsDataExportActive || IsVideoExportActive || IsResultsSavingActive;
 
@@ -1561,7 +1559,7 @@ namespace MideNia.Measurement.ViewModels
                 IsExportActive = options.IsExportActive,
                 AppendTimestampToFilename = options.AppendTimestampToFilename,
                 ExportFilePath = exportFilePath,
-                SelectedEncoder = options.Encoder,
+                SelectedEncoder = options.Encoder.GetValueOrDefault(),
                 SelectedCodec = options.Codec
             };
 
@@ -1658,9 +1656,9 @@ namespace MideNia.Measurement.ViewModels
                     // never left null after a successful poll.
                     DriveUsageBrush = hwResUsageInfo.Status switch
                     {
-                        DiskUsageStatus.Ok => _normalBrush,
-                        DiskUsageStatus.RunningOutOfSpace => _cautionBrush,
-                        DiskUsageStatus.OutOfSpace => _criticalBrush,
+                        DiskUsageStatus.Normal => _normalBrush,
+                        DiskUsageStatus.Caution => _cautionBrush,
+                        DiskUsageStatus.Critical => _criticalBrush,
                         _ => _normalBrush
                     };
 
@@ -1675,13 +1673,13 @@ namespace MideNia.Measurement.ViewModels
                         // The warning fires only on the Ok to RunningOutOfSpace change, so it is
                         // published once per change and not every second. Starting from Unknown
                         // (right after activation) does not warn.
-                        if (_lastDiskStatus == DiskUsageStatus.Ok && hwResUsageInfo.Status == DiskUsageStatus.RunningOutOfSpace)
+                        if (_lastDiskStatus == DiskUsageStatus.Normal && hwResUsageInfo.Status == DiskUsageStatus.Caution)
                         {
                             EventNotifier.Publish(new UiUpdateErrorNotification(Strings.DriveRunningOutOfSpace));
                         }
-                        else if (_lastDiskStatus is DiskUsageStatus.Ok or DiskUsageStatus.RunningOutOfSpace)
+                        else if (_lastDiskStatus is DiskUsageStatus.Normal or DiskUsageStatus.Caution)
                         {
-                            if (hwResUsageInfo.Status == DiskUsageStatus.OutOfSpace)
+                            if (hwResUsageInfo.Status == DiskUsageStatus.Critical)
                             {
                                 // The flag is set before stopping, so that
                                 // OnMeasurementStoppedAsync, triggered by the stop notification,

@@ -18,11 +18,8 @@ using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Factories;
 using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Infrastructure;
-using MideNia.Common.Canvas.Services.Rpc;
-using MideNia.Common.Canvas.Services.RTMeasurementService;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
-using MideNia.Common.Controls.GrabImage;
 using MideNia.Common.Dialogs.ViewModels;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Notifications;
@@ -42,7 +39,7 @@ using Utils.Wpf.Ui.Dialogs.ViewModels;
 
 namespace MideNia.Measurement.ViewModels
 {
-    public class OptionsPanelViewModel : ComputationOptionsViewModel, IOptionsPanelViewModel
+    public class OptionsPanelViewModel : ComputationOptionsViewModel, IOptionsPanelViewModel, INotifyPropertyChanged
     {
         private readonly IMediator _mediator;
         private readonly IDialogService _dialogService;
@@ -323,7 +320,7 @@ namespace MideNia.Measurement.ViewModels
 
             // Confirmation is asked only when replacing would actually remove existing reference
             // probes; an empty probe set imports without asking.
-            if (dialogVm.Mode.HasFlag(ImportProbesModeDto.ReplaceExisting))
+            if (dialogVm.Mode.HasFlag(ImportProbesModeDto.Probes))
             {
                 var refProbesDto = await _mediator
                     .Send(new GetMethodReferenceProbes(MethodId))
@@ -397,5 +394,12 @@ namespace MideNia.Measurement.ViewModels
         private bool _isMeasurementStopped = true;
         private bool _isReadOnly;
         private IRealTimeCameraPanelViewModel _cameraPanelViewModel;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

@@ -6,7 +6,6 @@ using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
-using MideNia.Common.Boundary;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Options;
 using MideNia.Common.Resources;
@@ -44,7 +43,6 @@ namespace MideNia.Measurement.ViewModels
                 if (this._isReadOnly == value)
                     return;
                 this._isReadOnly = value;
-                this.NotifyOfPropertyChange(() => this.IsReadOnly);
             }
         }
 
@@ -108,13 +106,13 @@ namespace MideNia.Measurement.ViewModels
                 var color = Colors.GetGraphSeriesColor(num++);
                 var config = outputConfigs.Values.FirstOrDefault(item =>
                     item.ProbeId == dto.ProbeId && item.ComputedValueType == dto.ValueType);
-                var thresholdActive = config != null && config.ThresholdCondition != ThresholdConditionDto.None;
+                var thresholdActive = config != null && config.ThresholdCondition != ThresholdConditionTypeDto.None;
 
                 // Only configurable value types get the default averaging window; all others are
                 // built with 0 seconds.
                 var output = new OutputValueViewModel(this.MethodId, this.Mediator, dto,
                     dto.ValueType.IsConfigurableValueType()
-                        ? trackingSettings.DefaultAveragingSeconds
+                        ? (decimal)trackingSettings.DefaultAveragingSeconds
                         : 0, color, trackingSettings.DisplayDecimalPlaces,
                     this.IsAdminLoggedIn, IsReadOnly, thresholdActive);
                 this.OutputValues.Add(output);
@@ -128,7 +126,7 @@ namespace MideNia.Measurement.ViewModels
 
         protected override async Task OnMeasurementNotification(MeasurementNotification ntx)
         {
-            if (ntx.Status == MeasurementStatusType.MeasurementFinished)
+            if (ntx.Status == MeasurementStatusType.Stopped)
                 await this.UpdateReferenceValues(this.MethodId);
         }
 

@@ -27,7 +27,6 @@ using System.Windows.Controls;
 using Utils.Common.Extensions;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.ProbeServices;
-using WpfCanvas.ProbeServices.Layout;
 using Utils.Logger;
 
 namespace MideNia.Measurement.ViewModels
@@ -209,7 +208,7 @@ namespace MideNia.Measurement.ViewModels
                 throw new InvalidOperationException("Logic error - image canvas must be initialized.");
             }
 
-            if (measurement.Status == MeasurementStatusType.Running)
+            if (measurement.Status == MeasurementStatusType.Started)
             {
                 await StartVideoRecording().ConfigureAwait(true);
             }
@@ -266,7 +265,7 @@ namespace MideNia.Measurement.ViewModels
                 ImageCanvas.StartVideoRecording(
                     exportFilePath,
                     settings.UiRefreshRateHz,
-                    videoExportOptions.Encoder,
+                    videoExportOptions.Encoder.GetValueOrDefault(),
                     videoExportOptions.Codec);
 
                 EventNotifier.Publish(new VideoRecordingChangedNotification(true));
@@ -280,7 +279,7 @@ namespace MideNia.Measurement.ViewModels
                 // The message shows the configured path, not the timestamped path that was
                 // actually tried.
                 Log.Error("Failed to start video export to " + videoExportOptions.ExportFilePath, ex);
-                await DialogService.ShowInfo(WpfUtils.Resources.Strings.Error, Resources.Strings.VideoExportStartFailed + " " + videoExportOptions.ExportFilePath).ConfigureAwait(true);
+                await DialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error, Resources.Strings.VideoExportStartFailed + " " + videoExportOptions.ExportFilePath).ConfigureAwait(true);
             }
         }
 

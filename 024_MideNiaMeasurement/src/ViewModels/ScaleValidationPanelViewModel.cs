@@ -10,11 +10,9 @@ using Privenex.Infrastructure;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.DataTypes;
 using MideNia.Common.Dialogs.ViewModels;
-using MideNia.Common.Measurement.Models;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Options;
 using MideNia.Common.Resources;
-using MideNia.Outputs.Options.MethodSpecific;
 using Privenex.WpfUtils;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
@@ -99,7 +97,7 @@ namespace MideNia.Measurement.ViewModels
 
             // Options are created once and live as long as this view model; activation only
             // refills them.
-            ScaleValidationOptions = new ScaleValidationOptions(mediator, isVerificationOptions: true);
+            ScaleValidationOptions = new ScaleValidationOptions(mediator, isRuntimeContext: true);
 
             // Exceptions from the asynchronous validation are logged and shown through the dialog
             // service instead of being lost in the command handler.
@@ -196,8 +194,8 @@ namespace MideNia.Measurement.ViewModels
             // for _cameraIndexMap.
             _cameraIds = calibrationInfo.Cameras.SelectMany(c => c.GetCameraIds()).Distinct().ToList();
             var cameraModelSource = Is3D ?
-                CameraModelSourceDto.ComputedStereoCameraModel :
-                CameraModelSourceDto.ComputedMonocularCameraModel;
+                CameraModelSourceDto.Calibration3D :
+                CameraModelSourceDto.Calibration2D;
             // Models are loaded in parallel and then keyed by id, so the order in which the
             // requests finish does not matter.
             var cameraIdModelTuples = await Task.WhenAll(_cameraIds.Select(
@@ -254,8 +252,8 @@ namespace MideNia.Measurement.ViewModels
             // A grid is placed on top only when the method gives a specimen thickness or diameter;
             // otherwise its position stays unassigned.
             var gridPosition = methodFileInfo.SpecimenThickness != null || methodFileInfo.SpecimenDiameter != null ?
-                GridPosition.Top :
-                GridPosition.NotAssigned;
+                GridPosition.GridOnSample :
+                GridPosition.NoGrid;
 
             // Thickness wins over diameter, and the global default is used only when the method
             // gives neither.
@@ -349,7 +347,7 @@ namespace MideNia.Measurement.ViewModels
             if (imageAcquisitionFailed)
                 {
                 Log.Error("Image acquisition timed out before the required number of images was collected.");
-                _ = await _dialogService.ShowInfo(Strings.ScaleValidationFailed, Strings.ImageAcquisitionFailed);
+                await _dialogService.ShowInfo(Strings.ScaleValidationFailed, Strings.ImageAcquisitionFailed);
                 return;
                 }
 
@@ -358,7 +356,7 @@ namespace MideNia.Measurement.ViewModels
             if (validationResult == null)
                 {
                 Log.Error("Grid was not successfully detected in all images for any camera or camera pair.");
-                _ = await _dialogService.ShowInfo(Strings.ScaleValidationFailed, Strings.ScaleValidationInsufficientMeasurements);
+                await _dialogService.ShowInfo(Strings.ScaleValidationFailed, Strings.ScaleValidationInsufficientMeasurements);
                 return;
                 }
 
@@ -401,8 +399,8 @@ namespace MideNia.Measurement.ViewModels
                 // The stored factor is read again at the moment of applying it, not taken from
                 // activation, so that a change made in the meantime is still taken into account.
                 var oldCalibrationInfo = Is3D ?
-                    await _mediator.Send(new GetCameraCalibrationFileInfo3D(_calibrationName, GetForEditing: false, GetNonePresetCalibration: false)) :
-                    await _mediator.Send(new GetCameraCalibrationFileInfo2D(_calibrationName, GetForEditing: false, GetNonePresetCalibration: false));
+                    await _mediator.Send(new GetCameraCalibrationFileInfo3D(_calibrationName, false, false)) :
+                    await _mediator.Send(new GetCameraCalibrationFileInfo2D(_calibrationName, false, false));
 
                 // Corrections accumulate by multiplication. For example, a stored factor of 1.002
                 // and a measured factor of 0.999 give 1.002 × 0.999 = 1.000998.
@@ -411,7 +409,7 @@ namespace MideNia.Measurement.ViewModels
                 }
             else
                 {
-                _ = await _dialogService.ShowInfo(Strings.ScaleValidationResults, Strings.ScaleValidationSuccessfulInfo);
+                await _dialogService.ShowInfo(Strings.ScaleValidationResults, Strings.ScaleValidationSuccessfulInfo);
                 }
             }
 

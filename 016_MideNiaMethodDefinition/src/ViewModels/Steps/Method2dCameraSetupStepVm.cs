@@ -57,7 +57,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 		/// </summary>
 		protected override IReadOnlyList<int> ActiveCameraIndices => _activeCameraIndices!;
 
-		protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.Optional;
+		protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
 
 		/// <summary>
@@ -92,7 +92,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 
 			// Image canvas needs to be updated with AOI size and count - to reserve array sizes.
 			IReadOnlyList<Size2I> AoISizesOfActiveCameras = GetCurrentAoISizeOfActiveCameras();
-			ImageCanvas.InitializeImages(AoISizesOfActiveCameras);
+			ImageCanvas.InitializeImages(AoISizesOfActiveCameras, false);
 
 			// Initial update of coordinate plane based on distance from file.
 			await UpdateCoordinateSystemAsync().ConfigureAwait(true);

@@ -7,7 +7,6 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Infrastructure;
-using MideNia.Calibration.Dtos;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels.Probes.Common;
@@ -65,7 +64,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
         protected override IReadOnlyList<int> ActiveCameraIndices => _activeCameraIndices!;
 
         protected override RequiredSynchronizationStatus RequiredSynchronizationStatus =>
-            RequiredSynchronizationStatus.IfRequired;
+            RequiredSynchronizationStatus.None;
 
         protected override async Task InitializeAsync()
         {

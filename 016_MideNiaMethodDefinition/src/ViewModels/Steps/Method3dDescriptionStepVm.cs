@@ -55,7 +55,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
                 // Specimen diameter in the dialog with the specific measuring point shouldn't be used to prevent mistakes.
                 if (value == CorrespondenceFindingModeDto.Cylindrical)
                 {
-                    PlaneOffsetType = PlaneOffsetTypeDto.CoordinateSystem;
+                    PlaneOffsetType = PlaneOffsetTypeDto.DistanceToMeasuringPlane;
                 }
 
                 // Runs the license check without awaiting; the setter returns before a possible
@@ -122,12 +122,12 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 
         protected override async Task<List<FileInfoDto>> GetAvailableCalibrationFileInfos()
         {
-            return await Mediator.Send(new GetAllCalibrationFileInfos3D(false, true)).ConfigureAwait(true);
+            return await Mediator.Send(new GetAllCalibrationFileInfos3D(false, true, false)).ConfigureAwait(true);
         }
 
         protected override async Task<CalibrationFileInfoDto> GetCameraCalibrationInfo(string calibrationName)
         {
-            return (await Mediator.Send(new GetCameraCalibrationFileInfo3D(calibrationName))
+            return (await Mediator.Send(new GetCameraCalibrationFileInfo3D(calibrationName, false, false))
                 .ConfigureAwait(true))!;
         }
 
@@ -162,7 +162,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
             // is informed.
             if (CorrespondenceFindingMode == CorrespondenceFindingModeDto.Regular && !_licenseManager.IsFeatureAvailable(Feature.Use3DMatchingAlgorithm))
             {
-                await DialogService.ShowInfo(WpfUtils.Resources.Strings.Error,
+                await DialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error,
                     Common.Resources.Strings.RegularFindingModeIsNotSupportedByLicense).ConfigureAwait(true);
 
                 // Prevents exception if property change requires user to use regular mode without the prerequisite

@@ -11,7 +11,6 @@ using Privenex.Infrastructure.Notifications;
 using MideNia.Common;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Canvas;
-using MideNia.Common.Controls.Notifier;
 using MideNia.Common.Controls.ViewModel;
 using MideNia.Common.Devices;
 using MideNia.Common.Resources;
@@ -341,7 +340,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 			}
 
 			IReadOnlyList<Size2I> AoISizesOfActiveCameras = GetCurrentAoISizeOfActiveCameras();
-			ImageCanvas.InitializeImages(AoISizesOfActiveCameras);
+			ImageCanvas.InitializeImages(AoISizesOfActiveCameras, false);
 			UpdateCoordinateSystemAsync().WithLogger(Log);
 		}
 
@@ -484,7 +483,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 				throw new InvalidOperationException("Logic error - image canvas must be initialized.");
 			}
 			// Sets an empty image list so the canvas keeps no buffers from this method.
-			ImageCanvas.InitializeImages(Array.Empty<Size2I>());
+			ImageCanvas.InitializeImages(Array.Empty<Size2I>(), false);
 			ImageCanvas.ResetToolbarToDefault();
 			_aoIs = null;
 			_shutterMs = null;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Common.Dtos;
 using Privenex.Application.Requests.Methods.Dtos;
-using MideNia.Common.Pages;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
@@ -151,13 +150,13 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
                 _existingMethodNames = ids;
                 // Runs only when initialize is true, so revisiting the step keeps the existing
                 // list and names.
-                CalibrationsNotifyTask = NotifyTask.Create(UpdateAvailableCalibrationFileInfosAsync).WithLogger(Log, Modules.Common.Resources.Strings.GetAvailableCalibrationsFailed);
+                CalibrationsNotifyTask = NotifyTask.Create(UpdateAvailableCalibrationFileInfosAsync).WithLogger(Log, MideNia.Common.Resources.Strings.GetAvailableCalibrationsFailed);
             }
         }
 
         protected override bool IsResetAoiRequired => false;
 
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.OnActivation;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
         protected override Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
         {

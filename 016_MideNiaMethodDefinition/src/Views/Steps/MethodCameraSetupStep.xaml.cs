@@ -187,18 +187,18 @@ namespace MideNia.MethodDefinition.Views.Steps
             {
                 _canvasRotation = value;
                 CameraImagePanel.SetCanvasRotation(value);
-                // Only none, 90 and 180 are mapped; any other value throws after the field and
+                // Only none, right and left are mapped; any other value throws after the field and
                 // panel have already been updated.
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.RotationNone:
+                    case ImageCanvasRotationDto.None:
                         this.TheCanvas.RotateViewport(ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.Rotation90:
+                    case ImageCanvasRotationDto.Right:
                         this.TheCanvas.RotateViewport(ViewportRotation.Rotate90);
                         break;
-                    case ImageCanvasRotationDto.Rotation180:
-                        this.TheCanvas.RotateViewport(ViewportRotation.Rotate180);
+                    case ImageCanvasRotationDto.Left:
+                        this.TheCanvas.RotateViewport(ViewportRotation.RotateLeftBy90Deg);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(value), value, null);

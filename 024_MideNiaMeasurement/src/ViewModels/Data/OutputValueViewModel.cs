@@ -188,7 +188,7 @@ namespace MideNia.Measurement.ViewModels.Data
             {
                 await _mediator.Send(new UpdateComputedValueSelection(_associatedMethodId, dto, false)).ConfigureAwait(true);
             }
-            else if (ValueOrigin == ComputedValueOriginDto.Output)
+            else if (ValueOrigin == ComputedValueOriginDto.Input)
             {
                 await _mediator.Send(new RemoveUsedInputValue(_associatedMethodId, dto)).ConfigureAwait(true);
             }

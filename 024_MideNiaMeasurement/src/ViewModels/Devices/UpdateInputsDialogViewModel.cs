@@ -91,7 +91,7 @@ namespace MideNia.Measurement.ViewModels.Devices
             // Every device starts from the global default averaging; saved per-channel values
             // replace it later in SelectInputChannels.
             InputDevices = runningInputDevices.Select(o =>
-				new InputDeviceViewModel(o, trackingSettings.DefaultAveragingSeconds)).ToList();
+				new InputDeviceViewModel(o, (decimal)trackingSettings.DefaultAveragingSeconds)).ToList();
 
             // Always select the firs device by default.
             SelectedInputDevice = InputDevices.FirstOrDefault();

@@ -27,6 +27,7 @@ using Utils.Common.Extensions;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 using CommonStrings = MideNia.Common.Resources.Strings;
 
@@ -234,9 +235,9 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                         continuationCallback(true);
                         break;
 
-                    // Default is the third choice of the tri-state dialog: leave without saving
+                    // Cancel is the third choice of the tri-state dialog: leave without saving
                     // and discard the pending record.
-                    case DialogResult.Default:
+                    case DialogResult.Cancel:
                         continuationCallback(true);
                         break;
 

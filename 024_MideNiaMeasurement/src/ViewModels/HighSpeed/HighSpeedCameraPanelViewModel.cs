@@ -20,6 +20,7 @@ using Utils.Logger;
 namespace MideNia.Measurement.ViewModels.HighSpeed
 {
     /// <inheritdoc cref="IHighSpeedCameraPanelViewModel"/>
+    [PropertyChanged.AddINotifyPropertyChangedInterface]
     public class HighSpeedCameraPanelViewModel : IHighSpeedCameraPanelViewModel
     {
         private readonly IMediator _mediator;
@@ -101,7 +102,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                 // The canvas is emptied rather than disposed, so the same view can be initialized
                 // again on the next activation.
                 ImageCanvas.InitializeImages(Array.Empty<Size2I>(), false);
-                ImageCanvas.CanvasRotation = ImageCanvasRotationDto.Rotate0;
+                ImageCanvas.CanvasRotation = ImageCanvasRotationDto.None;
             }
 
             MethodId = null;

@@ -20,6 +20,7 @@ using Prism.Commands;
 namespace MideNia.Measurement.ViewModels.HighSpeed
 {
     /// <inheritdoc cref="IHighSpeedRecordRangeSelectorViewModel"/>
+    [AddINotifyPropertyChangedInterface]
     public class HighSpeedRecordRangeSelectorViewModel : IHighSpeedRecordRangeSelectorViewModel
     {
         private readonly IMediator _mediator;

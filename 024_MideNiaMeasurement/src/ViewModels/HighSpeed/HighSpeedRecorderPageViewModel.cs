@@ -28,6 +28,7 @@ using Utils.Common.Extensions;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 
 namespace MideNia.Measurement.ViewModels.HighSpeed;
@@ -97,7 +98,7 @@ public class HighSpeedRecorderPageViewModel : IHighSpeedRecorderPageViewModel, I
     /// A new array on every access, always in the same order; OnAppClosing uses the first entry,
     /// the tools panel, as the activation indicator for all four.
     /// </summary>
-    private IReadOnlyList<IMethodSpecificViewModel> ActivatableViewModels => new[]
+    private IReadOnlyList<IMethodSpecificViewModel> ActivatableViewModels => new IMethodSpecificViewModel[]
     {
         ToolsPanel, RecordRangeSelector, CameraPanel, StorageControlPanel
     };
@@ -221,10 +222,10 @@ public class HighSpeedRecorderPageViewModel : IHighSpeedRecorderPageViewModel, I
                 case DialogResult.Cancel:
                     continuationCallback(false); // Abort navigation.
                     break;
-                // The tri-state dialog maps "save" to CancelWithSave; the record is saved under
+                // The tri-state dialog maps "save" to Yes; the record is saved under
                 // the proposed timestamp name with the closing flag set, so no post-process
                 // question is asked while leaving.
-                case DialogResult.CancelWithSave:
+                case DialogResult.Yes:
                     await SaveRecordAsync(newRecordName, true);
                     continuationCallback(true); // Continue navigation.
                     break;
@@ -290,7 +291,7 @@ public class HighSpeedRecorderPageViewModel : IHighSpeedRecorderPageViewModel, I
         try
         {
             var range = RecordRangeSelector.SelectedRange;
-            using (var progressDialog = _dialogService.ShowProgressDialog(MideNia.Common.Resources.Strings.Saving, cancellation: cts))
+            using (var progressDialog = _dialogService.ShowProgressDialog(MideNia.Common.Resources.Strings.Saving, cts: cts))
             {
                 await _mediator.Send(
                     new SaveHighSpeedRecord(_associatedMethodId, recordName, _is3D, range, progressDialog),

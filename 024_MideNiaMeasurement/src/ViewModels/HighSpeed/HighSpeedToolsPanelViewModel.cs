@@ -10,8 +10,6 @@ using Privenex.Application.Requests.HighSpeed.Queries;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Infrastructure;
 using MideNia.Common.Controls.ViewModel;
-using MideNia.Common.Measurement.Tools.HighSpeed;
-using MideNia.Common.Measurement.Tools.HighSpeed.ViewModels;
 using MideNia.Measurement.Resources;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
@@ -400,7 +398,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
 
             using (_dialogService.ShowProgressDialog(
                        Strings.PreparingCameras,
-                       isCancelable: true))
+                       cancellable: true))
             {
                 // The pre-trigger share is split off by truncation, and the remainder goes to
                 // post-trigger frames. Together they always equal FrameCount. Example: 999 frames
@@ -439,7 +437,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
 
             using (_dialogService.ShowProgressDialog(
                        Strings.DynamicRecorder_StoppingCameras,
-                       isCancelable: true))
+                       cancellable: true))
             {
                 // IsRecordingRunning is not cleared here. It changes only when a recorder
                 // notification arrives.

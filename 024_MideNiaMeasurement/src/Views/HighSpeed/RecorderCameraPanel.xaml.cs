@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Privenex.Application.Requests.Methods.Dtos;
-using MideNia.Measurement.Converters;
 using MideNia.Measurement.ViewModels.HighSpeed;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
@@ -53,9 +52,9 @@ namespace MideNia.Measurement.Views.HighSpeed
                 // rotation throws before anything changes on screen.
                 Selector.SelectedItem = _canvasRotation switch
                 {
-                    ImageCanvasRotationDto.Normal => ResetRotation,
-                    ImageCanvasRotationDto.Rotated90Left => RotateLeft,
-                    ImageCanvasRotationDto.Rotated90Right => RotateRight,
+                    ImageCanvasRotationDto.None => ResetRotation,
+                    ImageCanvasRotationDto.Left => RotateLeft,
+                    ImageCanvasRotationDto.Right => RotateRight,
                     _ => throw new ArgumentOutOfRangeException(nameof(value), value, null)
                 };
 
@@ -64,13 +63,13 @@ namespace MideNia.Measurement.Views.HighSpeed
                 
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.Normal:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.Normal);
                         break;
-                    case ImageCanvasRotationDto.Rotated90Left:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.Rotated90Left);
                         break;
-                    case ImageCanvasRotationDto.Rotated90Right:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.Rotated90Right);
                         break;
                     default:
@@ -116,7 +115,7 @@ namespace MideNia.Measurement.Views.HighSpeed
             if(TheCanvas == null)
                 return;
 
-            CanvasRotation = ImageCanvasRotationDto.Rotated90Left;
+            CanvasRotation = ImageCanvasRotationDto.Left;
             TheCanvas.Refresh();
         }
 
@@ -125,7 +124,7 @@ namespace MideNia.Measurement.Views.HighSpeed
             if(TheCanvas == null)
                 return;
 
-            CanvasRotation = ImageCanvasRotationDto.Rotated90Right;
+            CanvasRotation = ImageCanvasRotationDto.Right;
             TheCanvas.Refresh();
         }
 
@@ -134,7 +133,7 @@ namespace MideNia.Measurement.Views.HighSpeed
             if(TheCanvas == null)
                 return;
 
-            CanvasRotation = ImageCanvasRotationDto.Normal;
+            CanvasRotation = ImageCanvasRotationDto.None;
             TheCanvas.Refresh();
         }
 

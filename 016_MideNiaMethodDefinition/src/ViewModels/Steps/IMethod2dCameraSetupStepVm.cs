@@ -1,0 +1,6 @@
+namespace MideNia.MethodDefinition.ViewModels.Steps
+{
+    public interface IMethod2dCameraSetupStepVm : IMethodCameraSetupStepVm
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MideNia.MethodDefinition.ViewModels.Steps
+{
+    public interface IMethod2dDescriptionStepVm : IMethodDescriptionStepVm
+    {
+    }
+}

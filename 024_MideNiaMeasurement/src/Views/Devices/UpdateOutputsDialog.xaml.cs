@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MideNia.Measurement.Views.Devices
+{
+    public partial class UpdateOutputsDialog : UserControl
+    {
+        public UpdateOutputsDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
