@@ -33,6 +33,7 @@ using GalriNor.Types.Utilities;
 using MediatR;
 using Prism.Commands;
 using Prism.Regions;
+using Utils.Common.Extensions;
 using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 using WpfCanvas.Overlays.Markers.ViewModels;
@@ -270,7 +271,7 @@ namespace MideNia.Calibration.ViewModels
                 await ActivatableViewModels.ActivateAllAsync().ConfigureAwait(true);
 
                 var calibInfoDto = await _mediator.Send(new GetCameraCalibrationInfo2D(_calibrationId, false, false)).ConfigureAwait(true);
-                CameraControlViewModel.SetAvailableCameras(calibInfoDto.Cameras);
+                CameraControlViewModel.SetAvailableCameras(calibInfoDto.GetCameraInfos());
                 CameraControlViewModel.IsThermalRangeAdjustmentVisible = calibInfoDto.Cameras.Any(info => info.IsCameraNonTrackable);
                 // Image slots are created from the current camera AoI sizes, so
                 // SetAvailableCameras must run first.
@@ -330,7 +331,7 @@ namespace MideNia.Calibration.ViewModels
         private void DetectCalibrationBar()
         {
             if (_calibrationService == null) throw new InvalidOperationException("Calibration service must be initialized.");
-            var config = new CalibrationBarDto(SpecimenType, LineSpacing, CalibrationBarDiameterOrThickness, null);
+            var config = new CalibrationBarDto(SpecimenType.ConvertTo<CalibrationBarTypeDto>(), LineSpacing, CalibrationBarDiameterOrThickness, null);
             CalibrationBarDetectionResultDto result;
             try
             {

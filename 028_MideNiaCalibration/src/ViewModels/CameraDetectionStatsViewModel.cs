@@ -10,10 +10,16 @@ namespace MideNia.Calibration.ViewModels
         {
             DetectedPointCount = detectedPointCount;
         }
+
+        public CameraDetectionStatsViewModel(double worldRmse, int detectedPointCount) : this(detectedPointCount)
+        {
+            WorldRmse = worldRmse;
+        }
         #endregion Constructor
         
         #region Statistics items
         public int DetectedPointCount { get; }
+        public double? WorldRmse { get; }
         #endregion Statistics items
     }
 }

@@ -65,10 +65,10 @@ namespace MideNia.Common.Camera.ViewModels
         public abstract bool NonTrackable { get; }
 
         /// <summary>
-        /// The DTO carries the preview's own fields and no area of interest.
+        /// The DTO carries the preview's own fields, its non-trackable flag and no area of interest.
         /// </summary>
         public CameraInfoDto GetCameraInfoDto()
-            => new CameraInfoDto(ProductName, ModelName, Id, Resolution);
+            => new CameraInfoDto(ProductName, ModelName, Id, Resolution) { IsCameraNonTrackable = NonTrackable };
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -22,6 +22,16 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         {
         }
 
+        /// <summary>
+        /// Result of a rod adjustment: one world RMSE per camera and whether any exceeds the limit.
+        /// </summary>
+        public CalibrationBarDetectionResultDto(IReadOnlyList<DetectedCalibrationBarDto> detectedBars, IReadOnlyList<double> worldRmse, bool maxErrorExceeded, string lastStatusCode, DetectionFailureReason reasonOfFailure)
+            : this(detectedBars, lastStatusCode, reasonOfFailure)
+        {
+            WorldRmse = worldRmse;
+            MaxErrorExceeded = maxErrorExceeded;
+        }
+
         public CalibrationBarDetectionResultDto(IReadOnlyList<DetectedCalibrationBarDto> detectedBars, string lastStatusCode, DetectionFailureReason reasonOfFailure)
         {
             DetectedBars = detectedBars;
@@ -40,5 +50,9 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         public string LastStatusCode { get; }
 
         public DetectionFailureReason ReasonOfFailure { get; }
+
+        public IReadOnlyList<double> WorldRmse { get; }
+
+        public bool MaxErrorExceeded { get; }
     }
 }

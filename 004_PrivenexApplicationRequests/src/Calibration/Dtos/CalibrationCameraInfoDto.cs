@@ -26,6 +26,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         /// </summary>
         public bool IsCameraConnected => CameraInfo.ProductName != null;
 
+        public bool IsCameraNonTrackable => CameraInfo.IsCameraNonTrackable;
+
         public string UnitName { get; }
 
         /// <summary>

@@ -52,6 +52,10 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         public double ScaleCompensationFactor { get; set; }
 
         public double? CameraOriginsDistance { get; set; }
+        /// <summary>
+        /// The grid the calibration was made with; null when unknown, so callers fall back to the default grid.
+        /// </summary>
+        public CalibrationGridInfoDto CalibrationGrid { get; set; }
 
         public bool HasCameraOriginsDistance => CameraOriginsDistance != null;
 

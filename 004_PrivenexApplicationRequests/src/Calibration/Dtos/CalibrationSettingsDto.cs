@@ -11,7 +11,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
             return new CalibrationSettingsDto(CalibrationGridInfoDto.CreateFrom(dto.GridInfo), dto.UseComplexDistortions, dto.CamerasDistance) {
                 MaxUndistortionErrorPx = dto.MaxUndistortionErrorPx,
                 GridThickness = dto.GridThickness,
-                SpecimenThickness = dto.SpecimenThickness
+                SpecimenThickness = dto.SpecimenThickness,
+                CamerasIndependent = dto.CamerasIndependent
             };
         }
 
@@ -46,5 +47,10 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
         public double GridThickness { get; set; }
 
         public double SpecimenThickness { get; set; }
+
+        /// <summary>
+        /// True when the cameras of a multi-camera setup are calibrated each on its own instead of joined.
+        /// </summary>
+        public bool CamerasIndependent { get; set; }
     }
 }

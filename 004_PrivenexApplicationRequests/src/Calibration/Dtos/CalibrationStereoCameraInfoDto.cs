@@ -49,6 +49,10 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
             get { return this.FirstCameraInfo.IsCameraConnected && this.SecondCameraInfo.IsCameraConnected; }
         }
 
+        public bool IsCameraNonTrackable {
+            get { return this.FirstCameraInfo.IsCameraNonTrackable || this.SecondCameraInfo.IsCameraNonTrackable; }
+        }
+
         private string FirstCameraIdShortened {
             get { return CameraInfoDto.ShortenIdIfNeeded(this.FirstCameraInfo.CameraIdShortened, StereoCameraInfoDto.ShortenedIdCharacters); }
         }

@@ -57,6 +57,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
 
         public Rectangle2I? AreaOfInterestPx { get; }
 
+        public bool IsCameraNonTrackable { get; set; }
+
         /// <summary>
         /// Ids longer than the limit keep limit minus 3 characters plus "...", so the result is
         /// exactly the limit long. For example, 35 characters become 27 plus "..." with the default

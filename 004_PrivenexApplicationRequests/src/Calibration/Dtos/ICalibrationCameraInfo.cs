@@ -11,6 +11,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos
 
         bool IsCameraConnected { get; }
 
+        bool IsCameraNonTrackable { get; }
+
         ICameraInfo ToCameraInfo();
     }
 }

@@ -11,6 +11,11 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         
         string CameraInfoString { get; }
 
+        /// <summary>
+        /// True for a camera (or a pair holding one) whose images cannot be tracked, e.g. a thermal camera.
+        /// </summary>
+        bool IsCameraNonTrackable { get; }
+
         string[] GetCameraIds();
 
         Size2I[] GetMaxResolutionsPx();

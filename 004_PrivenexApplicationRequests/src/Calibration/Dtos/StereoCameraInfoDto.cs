@@ -30,6 +30,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
             get { return (this.FirstCameraInfo.ProductName ?? Strings.Unknown) + " [" + this.FirstCameraIdShortened + "] + " + (this.SecondCameraInfo.ProductName ?? Strings.Unknown) + " [" + this.SecondCameraIdShortened + "]"; }
         }
 
+        public bool IsCameraNonTrackable => this.FirstCameraInfo.IsCameraNonTrackable || this.SecondCameraInfo.IsCameraNonTrackable;
+
         private string FirstCameraIdShortened {
             get { return CameraInfoDto.ShortenIdIfNeeded(this.FirstCameraInfo.CameraIdShortened, ShortenedIdCharacters); }
         }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Privenex.Application.Requests.Calibration.Services
 {
     public interface IComputedCalibration
@@ -7,6 +9,14 @@ namespace Privenex.Application.Requests.Calibration.Services
         /// factor.
         /// </summary>
         double WorkingDistance { get; }
+
+        /// <summary>
+        /// Reprojection quality: the RMS error and, where kept, one error per calibration image (else null).
+        /// </summary>
+        double RmsReprojectionErrorPx { get; }
+        IReadOnlyList<double> ImageReprojectionErrorsPx { get; }
+
+        bool IsFocalLengthCalibrated { get; }
 
         void ChangeScaleCompensationFactor(double scaleCompensationFactor);
     }

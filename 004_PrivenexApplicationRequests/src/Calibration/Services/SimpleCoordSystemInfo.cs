@@ -15,5 +15,6 @@ namespace Privenex.Application.Requests.Calibration.Services
         /// </summary>
         public double PixelSize { get; set; }
         public Point2D WorldOrigin { get; set; }
+        public bool IsLeftHanded { get; set; }
     }
 }

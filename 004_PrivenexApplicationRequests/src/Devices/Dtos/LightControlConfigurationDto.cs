@@ -24,5 +24,10 @@ namespace Privenex.Application.Requests.Devices.Dtos
         /// Gets or sets the trigger mode.
         /// </summary>
         public TriggerModeDto TriggerMode { get; set; }
+
+        /// <summary>
+        /// Gets or sets the serial port names available when the configuration was created.
+        /// </summary>
+        public string[] PortNames { get; set; }
     }
 }

@@ -11,4 +11,5 @@ public enum MeasurementStatusType
     Resumed,
     Stopping,
     Stopped,
+    Error,
 }

@@ -8,5 +8,6 @@ public enum ComputedValueOriginDto
     Probe,
     Input,
     FrameInfo,
-    CustomValueScript
+    CustomValueScript,
+    SpectrumValue
 }

@@ -151,6 +151,10 @@ public enum ComputedValueTypeDto
     FrameId,
     AbsoluteFrameTimeStampSeconds,
     RelativeFrameTimeStampSeconds,
+    BendAngle,
+    MeshHoleArea,
+    SurfaceArea,
+    RosetteDirectionalStrain,
     /// <summary>
     /// The origin of these final members is described by ComputedValueOriginDto rather than by a
     /// probe.

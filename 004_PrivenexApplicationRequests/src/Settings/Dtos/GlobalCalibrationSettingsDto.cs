@@ -2,7 +2,7 @@ using Privenex.Application.Requests.Calibration.Dtos;
 
 namespace Privenex.Application.Requests.Settings.Dtos {
     /// <summary>
-    /// Immutable: all three parts are set once in the constructor, and null is not rejected.
+    /// The three constructor parts are set once, and null is not rejected.
     /// </summary>
     public class GlobalCalibrationSettingsDto {
         public GlobalCalibrationSettingsDto(
@@ -17,5 +17,9 @@ namespace Privenex.Application.Requests.Settings.Dtos {
         public CalibrationSettingsDto DefaultSettings { get; }
         public ScaleValidationDefaultSettingsDto ScaleValidationDefaultSettings { get; }
         public CalibrationBarDetectionSettingsDto CalibrationBarDetectionSettings { get; }
+        /// <summary>
+        /// The rod adjustment settings, with their maximum RMS error; null until the handler fills them.
+        /// </summary>
+        public RodCalibrationAdjustmentSettingsDto RodCalibrationAdjustmentSettings { get; set; }
     }
 }

@@ -87,7 +87,7 @@ namespace MideNia.Calibration.ViewModels.Markers
             }
         }
 
-        public bool IsVisible => true;
+        public bool IsVisible { get; set; } = true;
         public bool IsValid => StartPoint != null && EndPoint != null;
         public CameraPointPx? StartPoint
         {

@@ -239,7 +239,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             
             var dto = await Mediator.Send(new GetCameraCalibrationInfo2D(SharedData.OriginalCalibrationId, 
                 false, false)).ConfigureAwait(true);
-            return dto.Cameras.OfType<CameraInfoDto>().Select(cam => cam.CameraId).ToList();
+            return dto.GetCameraInfos().OfType<CameraInfoDto>().Select(cam => cam.CameraId).ToList();
         }
 
 

@@ -377,13 +377,13 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             // At most one thermal camera may be selected, and it cannot be the only selected
             // camera.
-            if (CameraPreviews.Count(o => o.Selected && o is CameraPreviewViewModel { IsThermalCamera: true }) > 1)
+            if (CameraPreviews.Count(o => o.Selected && o.NonTrackable) > 1)
             {
                 sb.AppendLine(Strings.MultiThermalCameraSelected);
             }
 
             if (CameraPreviews.Count(o => o.Selected) == 1 &&
-                CameraPreviews.Single(o => o.Selected) is CameraPreviewViewModel { IsThermalCamera: true })
+                CameraPreviews.Single(o => o.Selected).NonTrackable)
             {
                 sb.AppendLine(Strings.OnlyThermalCameraSelected);
             }

@@ -166,7 +166,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                         .ToArray();
                 }
                 return _lastDetectionResults
-                    .Select(vm => AreOtherPairedCamerasShown ? vm.SecondDetectedGrid.CoordInfo : vm.FirstDetectedGrid.CoordInfo)
+                    .Select(vm => (AreOtherPairedCamerasShown ? vm.SecondDetectedGrid.CoordInfo : vm.FirstDetectedGrid.CoordInfo).ToGridPoints())
                     .ToArray();
             }
         }

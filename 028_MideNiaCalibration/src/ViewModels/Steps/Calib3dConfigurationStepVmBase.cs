@@ -239,7 +239,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 				{
 					var originalCalib =
 						await Mediator.Send(new GetCameraCalibrationInfo3D(SharedData.OriginalCalibrationId, true, false)).ConfigureAwait(true);
-					selectedCameraPairIds = originalCalib.Cameras.OfType<StereoCameraInfoDto>().Select(cam => (cam.FirstCameraInfo.CameraId, cam.SecondCameraInfo.CameraId)).ToArray();
+					selectedCameraPairIds = originalCalib.GetCameraInfos().OfType<StereoCameraInfoDto>().Select(cam => (cam.FirstCameraInfo.CameraId, cam.SecondCameraInfo.CameraId)).ToArray();
 					StepWarningHintText = Strings.WizardCameraPairCreationModifyingCalibrationHint;
                 }
 
@@ -341,7 +341,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			}
 
 			var info = (CalibrationFileInfoDto) await Mediator.Send(new GetCameraCalibrationInfo3D(SharedData.OriginalCalibrationId, true, false)).ConfigureAwait(true);
-			return info.Cameras.OfType<StereoCameraInfoDto>()
+			return info.GetCameraInfos().OfType<StereoCameraInfoDto>()
 				.SelectMany(cam => cam.GetCameraIds())
 				.Distinct()
 				.ToList();

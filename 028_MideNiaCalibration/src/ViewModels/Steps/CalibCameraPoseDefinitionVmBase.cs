@@ -400,7 +400,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                         // same template side that was used for detection.
                         _usedTemplateSide = opts.CorrespondenceFinderOptions.TemplateSide;
 
-                        computedCalibration = (IComputedCalibration3D)calibrationService.ComputeAndGetCalibration();
+                        computedCalibration = (IComputedCalibration3D)calibrationService.ComputeAndGetCalibrations()?.FirstOrDefault();
                         calibrationInfos[pairIndex].ReprojectionErrorPx = computedCalibration?.RmsReprojectionErrorPx;
                         calibrationInfos[pairIndex].CoveragePercent = result?.CoveragePercent;
                         _computedCalibrations[pairIndex] = computedCalibration!;
@@ -527,7 +527,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                     var result = _lastDetectionResults[index] ?? throw new InvalidOperationException("Logic error - cannot have a result visual without a matching detection result.");
 
-                    _ = UpdatePoseResultVisual(result, visual).WithLogger(Log, _dialogService);
+                    UpdatePoseResultVisual(result, visual).WithLogger(Log, _dialogService);
                 }
             }
         }
@@ -551,7 +551,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                     // real images arrive, fallback images are shown.
                     ImageCanvas?.InitializeImages(_aoiSizes!, true);
                     DisplayDetectionResults(_lastDetectionResults);
-                    _ = RefreshShownImages().WithLogger(Log, _dialogService, MideNia.Common.Resources.Strings.UpdateImagesFailed);
+                    RefreshShownImages().WithLogger(Log, _dialogService, MideNia.Common.Resources.Strings.UpdateImagesFailed);
 
                     // Alignment grids are shown only for the first camera side, so they are
                     // re-raised when switching back to it.

@@ -107,8 +107,9 @@ namespace MideNia.Calibration.ViewModels.Steps
                 var request = CreateGetCameraCalibrationInfoRequest(CalibrationName);
                 var info = await Mediator.Send(request).ConfigureAwait(true);
                 CalibrationGridInfoDto grid = info.CalibrationGrid ?? globalSettings.DefaultSettings.GridInfo;
-                DefaultSettings = new CalibrationSettingsDto(grid, info.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance, globalSettings.DefaultSettings.CamerasIndependent)
+                DefaultSettings = new CalibrationSettingsDto(grid, globalSettings.DefaultSettings.UseComplexDistortions, info.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance)
                 {
+                    CamerasIndependent = globalSettings.DefaultSettings.CamerasIndependent,
                     MaxUndistortionErrorPx = globalSettings.DefaultSettings.MaxUndistortionErrorPx,
                     GridThickness = globalSettings.DefaultSettings.GridThickness,
                 };

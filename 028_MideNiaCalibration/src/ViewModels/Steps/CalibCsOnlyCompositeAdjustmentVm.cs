@@ -89,10 +89,10 @@ namespace MideNia.Calibration.ViewModels.Steps
         throw new InvalidOperationException("Logic error - PreInitialize() must be called first.");
       // ConfigureAwait(true) keeps the continuation on the UI thread, which the view model's bound
       // state needs.
-      var calibrationInfo = await Mediator.Send(new GetCameraCalibrationInfo3D(_originalCalibrationId)).ConfigureAwait(true);
+      var calibrationInfo = await Mediator.Send(new GetCameraCalibrationInfo3D(_originalCalibrationId, false, false)).ConfigureAwait(true);
       // Only stereo camera entries are used; other camera info kinds in the calibration are
       // dropped.
-      return calibrationInfo.Cameras.OfType<StereoCameraInfoDto>().ToList();
+      return calibrationInfo.GetCameraInfos().OfType<StereoCameraInfoDto>().ToList();
     }
 
     protected override async Task<CalibrationSettingsDto> GetInitialCalibrationSettingsAsync()
@@ -100,15 +100,16 @@ namespace MideNia.Calibration.ViewModels.Steps
       if (_originalCalibrationId == null)
         throw new InvalidOperationException("Logic error - PreInitialize() must be called first.");
 
-      var calibrationInfo = await Mediator.Send(new GetCameraCalibrationInfo3D(_originalCalibrationId)).ConfigureAwait(true);
+      var calibrationInfo = await Mediator.Send(new GetCameraCalibrationInfo3D(_originalCalibrationId, false, false)).ConfigureAwait(true);
       if (calibrationInfo.CalibrationGrid == null)
         throw new NotSupportedException("Logic error - 3D calibration infos are expected to have calibration grid info as a part of them.");
       var settings = await Mediator.Send(new GetGlobalCalibrationSettings()).ConfigureAwait(true);
       // Grid comes from the stored calibration; the camera distance falls back to the global
       // default only when the calibration has none, and the remaining values always come from
       // global defaults.
-      var calibrationSettings = new CalibrationSettingsDto(calibrationInfo.CalibrationGrid, calibrationInfo.CameraOriginsDistance ?? settings.DefaultSettings.CamerasDistance, settings.DefaultSettings.CamerasIndependent)
+      var calibrationSettings = new CalibrationSettingsDto(calibrationInfo.CalibrationGrid, settings.DefaultSettings.UseComplexDistortions, calibrationInfo.CameraOriginsDistance ?? settings.DefaultSettings.CamerasDistance)
       {
+        CamerasIndependent = settings.DefaultSettings.CamerasIndependent,
         MaxUndistortionErrorPx = settings.DefaultSettings.MaxUndistortionErrorPx,
         GridThickness = settings.DefaultSettings.GridThickness
       };

@@ -726,7 +726,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 DisplayDetectedCalibrationGrids(gridDetectionResult.DetectedGrids);
             }
 
-            var currentCoordinateSystems = gridDetectionResult.DetectedGrids.Select(grid => grid?.CoordInfo).ToList();
+            var currentCoordinateSystems = gridDetectionResult.DetectedGrids.Select(grid => grid?.CoordInfo.ToGridPoints()).ToList();
             DisplayDetectedCoordinateSystems(currentCoordinateSystems);
         }
 

@@ -141,7 +141,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
 
         // Keeps nulls so that list positions still match camera indexes.
-        var usedCoordGridPoints = result.DetectedGrids.Select(grid => grid?.CoordInfo).ToList();
+        var usedCoordGridPoints = result.DetectedGrids.Select(grid => grid?.CoordInfo.ToGridPoints()).ToList();
         AddCoordinateSystems(usedCoordGridPoints, _detectedCoordinateLines);
 
         DetectionErrorMessage = null;

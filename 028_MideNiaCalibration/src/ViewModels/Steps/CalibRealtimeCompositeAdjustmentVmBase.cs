@@ -94,7 +94,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 			var request = new GetCoordinatesMapper3dForComputedCalibrations(AdjustedCalibrations,
 				pairs,
 				correspondenceFinderOptionsDto,
-				used3DPoints);
+				used3DPoints,
+				false);
 
 			return await Mediator.Send(request).ConfigureAwait(true);
 		}

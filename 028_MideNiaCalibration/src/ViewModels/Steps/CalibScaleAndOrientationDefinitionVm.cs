@@ -180,7 +180,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
                     Pt0 = coordinateSystemVm.Pt0,
                     PtX = coordinateSystemVm.PtX,
                     PtY = coordinateSystemVm.PtY,
-                    Text = coordinateSystemVm.Text,
+                    TextX = coordinateSystemVm.TextX,
                 };
                 _coordinateLengths[i].Value = apls * multiplier;
             } else {
@@ -191,7 +191,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
                     Pt0 = actualCs.Pt0,
                     PtX = actualCs.PtX,
                     PtY = actualCs.PtY,
-                    Text = actualCs.Text,
+                    TextX = actualCs.TextX,
                 };
             }
         }
@@ -226,13 +226,13 @@ namespace MideNia.Calibration.ViewModels.Steps {
                 var lengthVm = new PhysicalLengthViewModel($"C{i}", axisSize, LengthUnit);
                 // Lets a length edit update the axis label on the canvas.
                 lengthVm.PropertyChanged += LengthVmOnPropertyChanged;
-                inputCsVm.Text = lengthVm.GetCanvasString();
+                inputCsVm.TextX = lengthVm.GetCanvasString();
                 _inputCoordinateLines.Add(inputCsVm);
 
                 // A separate instance with the same geometry, so the last valid state is not
                 // affected by edits to the input line.
                 var lastCsVm = CreateCoordinateSystemVmForAoi(aoiSize, axisSize, i);
-                lastCsVm.Text = lengthVm.GetCanvasString();
+                lastCsVm.TextX = lengthVm.GetCanvasString();
                 _lastValidCoordinateLines.Add(lastCsVm);
 
                 _coordinateLengths.Add(lengthVm);
@@ -240,7 +240,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
                 if (HasOffsetSelection && i > 0) {
                     // The label names the pair, and index i - 1 in the offset list belongs to
                     // camera i.
-                    var offsetVm = new OriginOffsetViewModel($"C0 → C{i}");
+                    var offsetVm = new OriginOffsetViewModel($"C0 → C{i}", 0);
                     _coordinateOffsets.Add(offsetVm);
                 }
             }
@@ -284,7 +284,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
             // Index into the parallel lists. Lengths and coordinate lines are added at the same
             // index for each camera.
             int i = CoordinateLengths.IndexOf(lengthVm);
-            _inputCoordinateLines[i].Text = lengthVm.GetCanvasString();
+            _inputCoordinateLines[i].TextX = lengthVm.GetCanvasString();
             ImageCanvas.RefreshCanvas();
         }
 
@@ -315,7 +315,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
                             Pt0 = cs.Pt0,
                             PtX = cs.PtX,
                             PtY = cs.PtY,
-                            Text = cs.Text,
+                            TextX = cs.TextX,
                             IsLeftHanded = cs.IsLeftHanded,
                         };
                     }

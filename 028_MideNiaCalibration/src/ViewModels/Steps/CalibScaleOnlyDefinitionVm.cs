@@ -366,7 +366,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             var physicalLengthVm = (PhysicalLengthViewModel)sender;
             var lengthIndex = CaliperLengths.IndexOf(physicalLengthVm);
 
-            _caliperLines[lengthIndex].Text = physicalLengthVm.GetCanvasString();
+            ((Caliper2dViewModel)_caliperLines[lengthIndex]).Text = physicalLengthVm.GetCanvasString();
 
             ImageCanvas.RefreshCanvas();
         }

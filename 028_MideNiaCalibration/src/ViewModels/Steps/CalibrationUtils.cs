@@ -221,4 +221,10 @@ public static class CalibrationUtils
         // covers the half pixel beyond the outermost pixel centers.
         return cameraIndex == intendedCameraIndex && cameraImageSizes[cameraIndex].Contains(imagePx, 0.5);
     }
+
+    /// <summary>
+    /// The image points of a detected grid's coordinate system, as the overlays take them; null stays null.
+    /// </summary>
+    public static CoordinateGridPointsDto? ToGridPoints(this CoordinateSystemPointsDto? cs) => cs == null ? null
+        : new CoordinateGridPointsDto { ImagePt0Px = cs.ImagePt0Px, ImagePtXPx = cs.ImagePtXPx, ImagePtYPx = cs.ImagePtYPx, Orientation = cs.Orientation };
 }

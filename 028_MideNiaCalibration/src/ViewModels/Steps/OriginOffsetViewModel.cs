@@ -54,6 +54,11 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// </summary>
         public bool IsModified { get; private set; }
 
+        /// <summary>
+        /// Marks an offset taken over from an existing calibration as already corrected by the user.
+        /// </summary>
+        public void SetToManuallyCorrected() => IsModified = true;
+
         public GalriNor.Types.Geometry.Point2D WorldOrigin => new GalriNor.Types.Geometry.Point2D(OffsetX, OffsetY);
         
         public string GetOffsetCanvasString()

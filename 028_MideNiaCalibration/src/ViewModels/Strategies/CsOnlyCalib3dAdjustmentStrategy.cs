@@ -21,7 +21,7 @@ namespace MideNia.Calibration.ViewModels.Strategies
 			var lastCalibrationInfo = await _mediator.Send(
 				new GetCameraCalibrationInfo3D(_originalCalibrationId, false, false)).ConfigureAwait(true);
 
-			return lastCalibrationInfo.Cameras.OfType<StereoCameraInfoDto>().ToList();
+			return lastCalibrationInfo.GetCameraInfos().OfType<StereoCameraInfoDto>().ToList();
 		}
 
 		public async Task<CalibrationSettingsDto> GetInitialCalibrationSettings()
@@ -38,9 +38,10 @@ namespace MideNia.Calibration.ViewModels.Strategies
 
 			return new CalibrationSettingsDto(
 					gridInfo: calibrationInfo.CalibrationGrid,
-					calibrationInfo.CameraOriginsDistance ?? settingsDto.DefaultSettings.CamerasDistance,
-					settingsDto.DefaultSettings.CamerasIndependent)
+					settingsDto.DefaultSettings.UseComplexDistortions,
+					calibrationInfo.CameraOriginsDistance ?? settingsDto.DefaultSettings.CamerasDistance)
 			{
+				CamerasIndependent = settingsDto.DefaultSettings.CamerasIndependent,
 				MaxUndistortionErrorPx = settingsDto.DefaultSettings.MaxUndistortionErrorPx,
 				GridThickness = settingsDto.DefaultSettings.GridThickness
 			};

@@ -24,6 +24,13 @@ public class CoordinateSystemViewModel : ICoordinateSystemViewModel
         TextPt0 = csPoints.WorldOrigin.ToString();
     }
         
+    /// <summary>
+    /// Empty axes, for callers that set the points themselves.
+    /// </summary>
+    public CoordinateSystemViewModel()
+    {
+    }
+
     public CoordinateSystemViewModel(Point2D pt0Px, Point2D ptXPx, Point2D? ptYPx, int cameraIndex)
     {
         Pt0 = new CameraPointPx(cameraIndex, pt0Px, WorldMappingResult.NotFound);
@@ -42,6 +49,11 @@ public class CoordinateSystemViewModel : ICoordinateSystemViewModel
     public string TextX { get; set; }
 
     public string TextPt0 { get; set; }
+
+    /// <summary>
+    /// True when the Y axis points the other way round, making the system left-handed.
+    /// </summary>
+    public bool IsLeftHanded { get; set; }
 
     public void StoreAllPoints()
     {
