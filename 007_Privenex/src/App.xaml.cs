@@ -95,7 +95,7 @@ namespace Privenex
                         c.AddRegistry<BrandingRegistry>();
                         c.For<IResourceDictionaryRegister>().Use<ResourceDictionaryRegister>()
                             .Ctor<ResourceDictionary>().Is(o => Resources);
-                        c.For<IMapper>().Use<Mapper>(new Mapper(new MapperConfiguration(config, new Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory())));
+                        c.For<IMapper>().Use<Mapper>(new Mapper(new MapperConfiguration(config)));
                     }
             );
 

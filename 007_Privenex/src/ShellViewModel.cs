@@ -9,13 +9,14 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Shell;
 using Privenex.Application.Requests.Cameras;
+using Privenex.Application.Requests.Cameras.Commands;
 using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Calibration;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Devices;
 using Privenex.Application.Requests.Devices.Commands;
-using Privenex.Application.Requests.Devices.Commands.PrivenexApiOutput;
+using Privenex.Application.Requests.Devices.Commands.PrivenexApi;
 using Privenex.Application.Requests.Devices.Commands.LightControl;
 using Privenex.Application.Requests.Devices.Dtos;
 using Privenex.Application.Requests.Devices.Queries;
@@ -47,7 +48,6 @@ using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Branding;
 using Privenex.Domain.Common;
-using Privenex.Domain.Logging;
 using Privenex.Infrastructure;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Common.Commands;
@@ -485,12 +485,12 @@ namespace Privenex
                         await _mediator.Send(enumerateCamerasCommand);
 
                         GlobalCameraSettingsDto cameraSettings = await _mediator.Send(new GetGlobalCameraSettings());
-                        var connectedIds = await _mediator.Send(new GetConnectedCameraIds(requireCameraDataReady: true));
+                        var connectedIds = await _mediator.Send(new GetConnectedCameraIds(true));
 
                         // A missing master camera is reported only in master synchronization mode
                         // with an id configured. Cameras count as connected only once their data
                         // is ready.
-                        if (cameraSettings.SynchronizationMode == SynchronizationModeDto.Master &&
+                        if (cameraSettings.SynchronizationMode == SynchronizationModeDto.MasterSecondary &&
                             cameraSettings.MasterCameraId != null &&
                             connectedIds.Contains(cameraSettings.MasterCameraId) == false)
                         {
@@ -769,7 +769,7 @@ namespace Privenex
                     {
                         var performanceInfo =
                             await _mediator
-                                .Send(new GetMeasuredFps(considerReportingCamerasOnly: true))
+                                .Send(new GetMeasuredFps(true))
                                 .ConfigureAwait(true);
 
                         MeasuredFps = performanceInfo.Fps;
@@ -866,7 +866,7 @@ namespace Privenex
                 await ReleaseAsyncResources()
                     .ConfigureAwait(true);
 
-                await _mediator.Send(new SetPrivenexAlreadyRun(privenexAlreadyRun: true)).ConfigureAwait(true);
+                await _mediator.Send(new SetPrivenexAlreadyRun(true)).ConfigureAwait(true);
             }
         }
 
