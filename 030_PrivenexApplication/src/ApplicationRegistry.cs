@@ -37,6 +37,7 @@ using Utility.QueueableRequest;
 using CameraLibrary.Common.Utilities;
 using Privenex.Domain.Devices.LightControl;
 using Privenex.Domain.Calibrations;
+using Privenex.Domain.Settings;
 
 namespace Privenex.Application
 {
@@ -56,7 +57,7 @@ namespace Privenex.Application
             _handlerCreationLock = new object();
 
             For<IMediator>()
-                .Use<Mediator>();
+                .Use(ctx => new Mediator(new MediatorServiceProvider(ctx.GetInstance<SingleInstanceFactory>(), ctx.GetInstance<MultiInstanceFactory>())));
 
             // The factory closes over the resolving context but routes every lookup through the
             // shared lock.
@@ -150,6 +151,7 @@ namespace Privenex.Application
             // ********************************
 
             For<ICustomValueScriptManager>().Use<CustomValueScriptManager>();
+            For<IGenericScriptManager>().Use<GenericScriptManager>();
 
             // register Singletons last since they need others services which need to be initialized first.
 
@@ -184,17 +186,35 @@ namespace Privenex.Application
             // Calibration Services
             // ********************************
 
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IGridImagesProviderFactory>().Singleton().Use<GridImagesProviderFactory>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IGridDetectionService>().Singleton().Use<GridDetectionService>();
+#endif
             For<ICameraModelImageStorageService>().Singleton().Use<CameraModelImageStorageService>();
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ICameraModelCalibrationService>().Singleton().Use<CameraModelCalibrationService>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IMonoCalibrationService>().Singleton().Use<MonoCalibrationService>();
+#endif
             For<IStereoCalibrationImageStorageService>().Singleton().Use<StereoCalibrationImageStorageService>();
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IStereoPoseCalibrationService>().Singleton().Use<StereoPoseCalibrationService>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IStereoCoordinateSystemService>().Singleton().Use<StereoCoordinateSystemService>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ICylinderDetectionService>().Singleton().Use<CylinderDetectionService>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ISuccessfulCoordinateSystemDetectionFinder>().Singleton().Use<SuccessfulCoordinateSystemDetectionFinder>();
+#endif
+#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IScaleValidationService>().Singleton().Use<ScaleValidationService>();
+#endif
             For<IDebugImagesStorageService>().Singleton().Use<DebugImagesStorageService>();
         }
 
@@ -287,7 +307,7 @@ namespace Privenex.Application
             config.CreateMap<Epsilon3590VhrInputConfiguration, Epsilon3590VhrInputConfigurationDto>().ReverseMap();
             // The domain keeps endianness and byte swapping as two fields; the DTO folds them into
             // one of four values. For example, BigEndian with IsByteSwapped true becomes
-            // BigEndianReverse, and mapping back splits it into BigEndian plus true.
+            // BigEndianByteSwap, and mapping back splits it into BigEndian plus true.
             config.CreateMap<ModbusInputConfiguration, ModbusInputConfigurationDto>()
                 .ForMember(o => o.Endianness, opts => opts.MapFrom(c => ToEndiannessDto(c.Endianness, c.IsByteSwapped)))
                 .ReverseMap()
@@ -346,7 +366,7 @@ namespace Privenex.Application
         }
 
         /// <summary>
-        /// The byte-swap flag selects the Reverse variant of the same word order. An endianness
+        /// The byte-swap flag selects the ByteSwap variant of the same word order. An endianness
         /// value outside the two handled cases throws instead of defaulting.
         /// </summary>
         private static ModbusEndiannessDto ToEndiannessDto(ModbusEndianness endianness, bool isByteSwapped)
@@ -354,16 +374,16 @@ namespace Privenex.Application
             switch (endianness)
             {
                 case ModbusEndianness.LittleEndian:
-                    return isByteSwapped ? ModbusEndiannessDto.LittleEndianReverse : ModbusEndiannessDto.LittleEndian;
+                    return isByteSwapped ? ModbusEndiannessDto.LittleEndianByteSwap : ModbusEndiannessDto.LittleEndian;
                 case ModbusEndianness.BigEndian:
-                    return isByteSwapped ? ModbusEndiannessDto.BigEndianReverse : ModbusEndiannessDto.BigEndian;
+                    return isByteSwapped ? ModbusEndiannessDto.BigEndianByteSwap : ModbusEndiannessDto.BigEndian;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(endianness));
             }
         }
 
         /// <summary>
-        /// Drops the swap information, because both plain and Reverse collapse to the same base
+        /// Drops the swap information, because both plain and ByteSwap collapse to the same base
         /// endianness. IsByteSwapped recovers that bit separately.
         /// </summary>
         private static ModbusEndianness ToEndianness(ModbusEndiannessDto endianness)
@@ -371,10 +391,10 @@ namespace Privenex.Application
             switch (endianness)
             {
                 case ModbusEndiannessDto.LittleEndian:
-                case ModbusEndiannessDto.LittleEndianReverse:
+                case ModbusEndiannessDto.LittleEndianByteSwap:
                     return ModbusEndianness.LittleEndian;
                 case ModbusEndiannessDto.BigEndian:
-                case ModbusEndiannessDto.BigEndianReverse:
+                case ModbusEndiannessDto.BigEndianByteSwap:
                     return ModbusEndianness.BigEndian;
                 default: 
                     throw new ArgumentOutOfRangeException(nameof(endianness));
@@ -382,11 +402,11 @@ namespace Privenex.Application
         }
 
         /// <summary>
-        /// True exactly for the two Reverse values. Together with ToEndianness this inverts
+        /// True exactly for the two ByteSwap values. Together with ToEndianness this inverts
         /// ToEndiannessDto for all four DTO values.
         /// </summary>
         private static bool IsByteSwapped(ModbusEndiannessDto endianness) =>
-            endianness == ModbusEndiannessDto.LittleEndianReverse || endianness == ModbusEndiannessDto.BigEndianReverse;
+            endianness == ModbusEndiannessDto.LittleEndianByteSwap || endianness == ModbusEndiannessDto.BigEndianByteSwap;
 
         #endregion
     }

@@ -16,7 +16,18 @@ namespace CameraLibrary.Common
         IReadOnlyList<ICameraDevice> AvailableCameras { get; }
         void EnumerateCameras(CameraTypes cameraTypes);
         void AddFolderCamera(string id, string folder, string fileMask, CameraImagesPlayStyle playStyle, int cachedImageCount);
+        void RemoveFolderCamera(string id);
         void Release();
+        /// <summary>Raised when a hardware camera drops off or comes back; folder cameras never do.</summary>
+        event EventHandler<CameraConnectionEventArgs> CameraDisconnected;
+        event EventHandler<CameraConnectionEventArgs> CameraReconnected;
+    }
+
+    public class CameraConnectionEventArgs : EventArgs
+    {
+        public CameraConnectionEventArgs(string cameraId, string cameraModelName) { CameraId = cameraId; CameraModelName = cameraModelName; }
+        public string CameraId { get; }
+        public string CameraModelName { get; }
     }
 
     /// <summary>
@@ -187,6 +198,11 @@ namespace CameraLibrary
             _cameras.Add(new FolderCamera(id, folder, fileMask, playStyle));
         }
 
+        public void RemoveFolderCamera(string id) => _cameras.RemoveAll(c => c is FolderCamera && c.Id == id);
+
         public void Release() => _cameras.Clear();
+
+        public event EventHandler<CameraConnectionEventArgs> CameraDisconnected { add { } remove { } }
+        public event EventHandler<CameraConnectionEventArgs> CameraReconnected { add { } remove { } }
     }
 }

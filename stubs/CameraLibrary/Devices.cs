@@ -5,7 +5,7 @@ using GalriNor.Types.Grid;
 
 namespace CameraLibrary.Common.Devices
 {
-    public enum CameraImagesPlayStyle { Loop, Once }
+    public enum CameraImagesPlayStyle { Loop, Once, BackAndForth }
 
     public interface ICameraDevice
     {
@@ -46,7 +46,7 @@ namespace CameraLibrary.Common.Devices
     {
         private readonly string[] _files;
         private readonly CameraImagesPlayStyle _playStyle;
-        private int _next;
+        private int _next, _step = 1;
 
         public FolderCamera(string id, string folder, string fileMask, CameraImagesPlayStyle playStyle)
         {
@@ -71,6 +71,13 @@ namespace CameraLibrary.Common.Devices
         /// <summary>The next image, or null after the last one when playing once.</summary>
         public ImageB Grab()
         {
+            if (_playStyle == CameraImagesPlayStyle.BackAndForth)
+            {
+                if (_next < 0 || _next >= _files.Length) { _step = -_step; _next += 2 * _step; }
+                _next = Math.Clamp(_next, 0, _files.Length - 1);
+                var file = _files[_next]; _next += _step;
+                return ImageFile.Read(file);
+            }
             if (_next >= _files.Length)
             {
                 if (_playStyle != CameraImagesPlayStyle.Loop) return null;

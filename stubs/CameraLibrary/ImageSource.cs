@@ -1,5 +1,6 @@
 // Stand-in for CameraLibrary, which no registry here serves: image sets of several cameras, the recording settings and the reader of recorded image sets (one PGM file per camera and frame).
 using CameraLibrary.Common.ImageSource.PlayerRecorder;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 
@@ -115,8 +116,14 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
     {
         int FramesCount { get; }
         int CameraCount { get; }
+        /// <summary>Image size of each camera, read from the first recorded set.</summary>
+        IReadOnlyList<Size2I> ResolutionsPx { get; }
         RecordedImageInfo GetImageInfo(int frameIndex);
-        DisposableList<CameraImageB> GetImages(int frameIndex);
+        /// <summary>The frame whose time stamp, counted from the first frame, is nearest to the given time.</summary>
+        int GetNearestImageIndex(double timeSec);
+        /// <summary>Keeps only the listed frames (in that order), renumbered from 0; reports the count of frames removed so far.</summary>
+        void CropImages(IReadOnlyList<int> keptFrameIndices, IProgress<int> progress);
+        RetainableList<CameraImageB> GetImages(int frameIndex);
         RetainableList<CameraImageB> GetImages(int frameIndex, IReadOnlyList<int> cameraIndices);
     }
 
@@ -134,7 +141,7 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
     public class RecordedImagesAccessor : IRecordedImagesAccessor
     {
         private readonly string _folder;
-        private readonly RecordedImageInfo[] _frames;
+        private RecordedImageInfo[] _frames;
 
         public RecordedImagesAccessor(int cameraCount, string folder)
         {
@@ -152,7 +159,50 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
 
         public RecordedImageInfo GetImageInfo(int frameIndex) => _frames[frameIndex];
 
-        public DisposableList<CameraImageB> GetImages(int frameIndex) => new DisposableList<CameraImageB>(Read(frameIndex, Enumerable.Range(0, CameraCount).ToArray()));
+        public static bool HaveRecordedData(int cameraCount, IImagePlayerRecorderSettings settings) =>
+            Directory.Exists(settings.WorkingDirectoryPath) && new RecordedImagesAccessor(cameraCount, settings.WorkingDirectoryPath).FramesCount > 0;
+
+        public IReadOnlyList<Size2I> ResolutionsPx
+        {
+            get
+            {
+                using var images = GetImages(0);
+                return images.Select(i => i.Image.Size).ToArray();
+            }
+        }
+
+        public int GetNearestImageIndex(double timeSec)
+        {
+            if (_frames.Length == 0) throw new InvalidOperationException("Nothing was recorded.");
+            double t0 = _frames[0].TimeStampSec;
+            int best = 0;
+            for (int i = 1; i < _frames.Length; i++)
+                if (Math.Abs(_frames[i].TimeStampSec - t0 - timeSec) < Math.Abs(_frames[best].TimeStampSec - t0 - timeSec)) best = i;
+            return best;
+        }
+
+        public void CropImages(IReadOnlyList<int> keptFrameIndices, IProgress<int> progress)
+        {
+            var kept = keptFrameIndices.Select(i => _frames[i]).ToArray();
+            var temp = Path.Combine(_folder, "crop.tmp");
+            Directory.CreateDirectory(temp);
+            for (int n = 0; n < kept.Length; n++)
+                for (int c = 0; c < CameraCount; c++)
+                    File.Move(Path.Combine(_folder, RecordedImages.FileName(keptFrameIndices[n], c)), Path.Combine(temp, RecordedImages.FileName(n, c)));
+            int removed = 0;
+            foreach (var f in Enumerable.Range(0, _frames.Length).Except(keptFrameIndices))
+            {
+                for (int c = 0; c < CameraCount; c++) File.Delete(Path.Combine(_folder, RecordedImages.FileName(f, c)));
+                progress?.Report(++removed);
+            }
+            foreach (var file in Directory.GetFiles(temp)) File.Move(file, Path.Combine(_folder, Path.GetFileName(file)));
+            Directory.Delete(temp);
+            File.WriteAllLines(Path.Combine(_folder, RecordedImages.IndexFileName),
+                kept.Select(k => $"{k.Id}\t{k.TimeStampSec.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
+            _frames = kept;
+        }
+
+        public RetainableList<CameraImageB> GetImages(int frameIndex) => new RetainableList<CameraImageB>(Read(frameIndex, Enumerable.Range(0, CameraCount).ToArray()));
 
         public RetainableList<CameraImageB> GetImages(int frameIndex, IReadOnlyList<int> cameraIndices) => new RetainableList<CameraImageB>(Read(frameIndex, cameraIndices));
 

@@ -1,7 +1,7 @@
 // Stand-in for GalriNor.Calibration, which no registry here serves: the description of a calibration grid.
 namespace GalriNor.Calibration.Common.CalibrationSetup
 {
-    public class CalibrationGridInfo
+    public partial class CalibrationGridInfo
     {
         public CalibrationGridInfo(double gridUnitDistance, string unitName, int gridType)
         {

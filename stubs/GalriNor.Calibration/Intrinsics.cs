@@ -5,7 +5,7 @@ using GalriNor.Types.Geometry;
 namespace GalriNor.Calibration.Intrinsics
 {
     [DataContract(Name = "CameraMatrix", Namespace = "")]
-    public class CameraMatrix
+    public partial class CameraMatrix
     {
         public CameraMatrix(double fx, double fy, double cx, double cy) { Fx = fx; Fy = fy; Cx = cx; Cy = cy; }
 
@@ -27,13 +27,13 @@ namespace GalriNor.Calibration.Intrinsics
     }
 
     [DataContract(Name = "CameraInfo", Namespace = "")]
-    public class CameraInfo
+    public partial class CameraInfo
     {
         [DataMember] public string CameraModelName { get; set; }
     }
 
     [DataContract(Name = "CameraModelInfo", Namespace = "")]
-    public class CameraModelInfo
+    public partial class CameraModelInfo
     {
         [DataMember] public double ReprojectionErrorPx { get; set; }
         [DataMember] public double CoveredAreaPercent { get; set; }

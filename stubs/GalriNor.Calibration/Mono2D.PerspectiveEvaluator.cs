@@ -73,3 +73,19 @@ namespace GalriNor.Calibration.Mono2D.PerspectiveEvaluator
         public override string ToString() => Info is { } i ? $"Scale={i.Scale:F6} DeltaZ={i.DeltaZ:F3}" : "No info";
     }
 }
+
+namespace GalriNor.Calibration.Mono2D.PerspectiveEvaluator
+{
+    /// <summary>Chooses the cameras of a 2D calibration that see a world point.</summary>
+    public static class PerspectiveMotionEvaluator
+    {
+        /// <summary>The indexes of the cameras whose region of interest holds the world point, when at least two do (an overlap); otherwise null.</summary>
+        public static int[] TryGetBestCameraIndexes(Point2D worldPoint, JoinedMonoMapper mapper)
+        {
+            var seen = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < mapper.CameraCount; i++)
+                if (mapper.Mappers[i].IsInRoi(mapper.Mappers[i].WorldToImage(worldPoint))) seen.Add(i);
+            return seen.Count >= 2 ? seen.ToArray() : null;
+        }
+    }
+}

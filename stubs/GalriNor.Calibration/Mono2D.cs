@@ -54,12 +54,12 @@ namespace GalriNor.Calibration.Mono2D
         [DataMember] public MonoCoordinates Coordinates { get; private set; }
 
         /// <summary>A mapper for the camera's region of interest (the full image when null).</summary>
-        public MonoMapper ToMapper(Rectangle2I? roiPx, CoordinateSystemOffset csOffset)
+        public MonoMapper ToMapper(Rectangle2I? calibrationRect0Px, CoordinateSystemOffset calibOffset)
         {
-            var roi = roiPx ?? new Rectangle2I(0, 0, Model.FullImageSizePx.Width, Model.FullImageSizePx.Height);
+            var roi = calibrationRect0Px ?? new Rectangle2I(0, 0, Model.FullImageSizePx.Width, Model.FullImageSizePx.Height);
             double wd = Coordinates.CsPose.WorkingDistance;
             // A plane moved towards the camera is seen larger: world lengths shrink by the distance ratio.
-            double offsetFactor = wd > 0 ? (wd - csOffset.DistanceTowardsCamera) / wd : 1;
+            double offsetFactor = wd > 0 ? (wd - calibOffset.DistanceTowardsCamera) / wd : 1;
             return new MonoMapper(this, roi, offsetFactor);
         }
     }

@@ -7,7 +7,7 @@ using GalriNor.Types.Geometry.Transforms;
 namespace GalriNor.Calibration.Pose
 {
     /// <summary>Rigid pose of an object relative to the world.</summary>
-    public class ObjectPose
+    public partial class ObjectPose
     {
         public ObjectPose(RigidTransform3D transform) { Transform = transform; }
         public RigidTransform3D Transform { get; }

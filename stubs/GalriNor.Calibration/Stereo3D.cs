@@ -26,7 +26,7 @@ namespace GalriNor.Calibration.Stereo3D
     /// WorldScale; StereoPose maps camera 0's frame into camera 1's.
     /// </summary>
     [DataContract(Name = "StereoCalibration", Namespace = "")]
-    public class StereoCalibration
+    public partial class StereoCalibration
     {
         public StereoCalibration(CameraModel cameraModel0, CameraModel cameraModel1, RigidTransform3D stereoPose)
         {
@@ -56,7 +56,7 @@ namespace GalriNor.Calibration.Stereo3D
     /// Projects world points into both cameras of a pair and triangulates pairs of image points;
     /// image points are relative to each camera's region of interest when regions are given.
     /// </summary>
-    public class StereoCalibrationMapper
+    public partial class StereoCalibrationMapper
     {
         private readonly double _offset;
         private readonly Rectangle2I _roi0, _roi1;
@@ -69,6 +69,10 @@ namespace GalriNor.Calibration.Stereo3D
         }
 
         public StereoCalibration Calibration { get; }
+
+        /// <summary>Regions of interest of the two cameras that image points are relative to.</summary>
+        public Rectangle2I Roi0Px => _roi0;
+        public Rectangle2I Roi1Px => _roi1;
 
         /// <summary>World size of a pixel of camera 0 at the working distance.</summary>
         public double AveragePixelSize => Calibration.CoordinateSystem.WorkingDistance / Calibration.CameraModel0.Matrix.Fx * Calibration.WorldScale;
@@ -120,7 +124,7 @@ namespace GalriNor.Calibration.Stereo3D
     }
 
     /// <summary>All camera pairs of a 3D calibration; a world point maps to the first pair that sees it.</summary>
-    public class JoinedStereoMapper
+    public partial class JoinedStereoMapper
     {
         private JoinedStereoMapper(IReadOnlyList<StereoCalibrationMapper> mappers) { Mappers = mappers; }
 

@@ -17,10 +17,13 @@ namespace GalriNor.Tracking.Options
         MatchOnlyWithBracingVerticalMotion = 32,
         DecideMotionTypeIndependentlyForMatching = 64,
         DecideMotionTypeIndependentlyForLocalViews = 128,
+        Original = 256,
+        AxialOrTransversal = MatchOnlyWithHorizontalMotion | MatchOnlyWithVerticalMotion,
+        All = Original | AxialOrTransversal,
     }
 
     [DataContract(Name = "SubpixelConfig", Namespace = "")]
-    public class SubpixelConfig
+    public partial class SubpixelConfig
     {
         [DataMember] public double GradientScaleFactor { get; set; }
         [DataMember] public int FilterLength { get; set; }

@@ -10,16 +10,16 @@ using GalriNor.Tracking.Search;
 
 namespace GalriNor.Tracking.Search.Stereo
 {
-    public enum CorrespondenceFinderComputationMethod { Distorted, Undistorted }
+    public enum CorrespondenceFinderComputationMethod { Distorted, Undistorted, D1 }
 
-    public class MatcherOptions
+    public partial class MatcherOptions
     {
         public int TemplateSide { get; set; }
         public double MaxFinalEpipolarUndistPx { get; set; } = 1;
     }
 
     [DataContract(Name = "CorrespondenceFinderOptions", Namespace = "")]
-    public class CorrespondenceFinderOptions
+    public partial class CorrespondenceFinderOptions
     {
         public CorrespondenceFinderOptions(int templateSide) { MatcherOptions = new MatcherOptions { TemplateSide = templateSide }; }
 

@@ -50,6 +50,14 @@ namespace MideNia.PostProcess.Resources
             }
         }
 
+        public static string CameraPose {
+            get => ResourceManager.GetString("CameraPose", resourceCulture);
+        }
+
+        public static string SaveRecalibrationFailed {
+            get => ResourceManager.GetString("SaveRecalibrationFailed", resourceCulture);
+        }
+
         public static string ActiveRecord {
             get => ResourceManager.GetString("ActiveRecord", resourceCulture);
         }

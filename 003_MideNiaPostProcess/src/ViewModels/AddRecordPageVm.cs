@@ -28,6 +28,7 @@ using Utils.Common.Extensions;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 
 namespace MideNia.PostProcess.ViewModels
 {
@@ -63,7 +64,7 @@ namespace MideNia.PostProcess.ViewModels
                 }
                 // Going back reopens the method main page with the same 3D flag that arrived with
                 // navigation.
-                var parameters = NavigationPropertyNames.CreateMethodParameters(_methodId, null, false, _is3D);
+                var parameters = NavigationPropertyNames.CreateMethodParameters(_methodId, null, false, _is3D, false, false);
                 regionManager.RequestNavigate("MainContent", MainContentNames.MethodMainPage, parameters);
             });
             ChangeFileSortOrderCommand = new DelegateCommand<FileSortOrder?>(order =>
@@ -261,7 +262,7 @@ namespace MideNia.PostProcess.ViewModels
             }
 
             _is3D = is3D;
-            var fileInfo = await _mediator.Send(new GetOfflineMethodFileInfo(_methodId, is3D));
+            var fileInfo = await _mediator.Send(new GetOfflineMethodFileInfo(_methodId, is3D, false, false));
             AvailableRecords = fileInfo.Records.Select(r => r.Name).ToList();
             // Only non-legacy records are listed, so a method without any of them cannot be used
             // as a reference.

@@ -81,7 +81,7 @@ namespace MideNia.PostProcess.ViewModels
             StartPlaybackCommand = new DelegateCommand(
                 () =>
                 {
-                    _ = StartPlaybackAsync().WithLogger(Log);
+                    StartPlaybackAsync().WithLogger(Log);
                 },
                 () => CanSeek)
                 .ObservesProperty(() => CanSeek);
@@ -89,7 +89,7 @@ namespace MideNia.PostProcess.ViewModels
             StopPlaybackCommand = new DelegateCommand(
                 () =>
                 {
-                    _ = _playbackService.StopAsync().WithLogger(Log);
+                    _playbackService.StopAsync().WithLogger(Log);
                 },
                 () => IsActivated && !IsMeasurementRunning && IsPlaybackRunning)
                 .ObservesProperty(() => IsMeasurementRunning)
@@ -106,7 +106,7 @@ namespace MideNia.PostProcess.ViewModels
                     // Keeps start <= end: setting the start past the end collapses the range onto
                     // the end index.
                     ComputationRangeStartIndex = Math.Min(CurrentImageIndex, ComputationRangeEndIndex);
-                    _ = CommitComputationRangeToDomainAsync().WithLogger(Log);
+                    CommitComputationRangeToDomainAsync().WithLogger(Log);
                 },
                 () => CanSeek)
                 .ObservesProperty(() => CanSeek);
@@ -117,7 +117,7 @@ namespace MideNia.PostProcess.ViewModels
                     // Keeps end >= start: setting the end before the start collapses the range
                     // onto the start index.
                     ComputationRangeEndIndex = Math.Max(CurrentImageIndex, ComputationRangeStartIndex);
-                    _ = CommitComputationRangeToDomainAsync().WithLogger(Log);
+                    CommitComputationRangeToDomainAsync().WithLogger(Log);
                 },
                 () => CanSeek)
                 .ObservesProperty(() => CanSeek);
@@ -125,7 +125,7 @@ namespace MideNia.PostProcess.ViewModels
             ReverseComputationDirectionCommand = new DelegateCommand(
                 () =>
                 {
-                    _ = ReverseComputationDirectionAsync().WithLogger(Log);
+                    ReverseComputationDirectionAsync().WithLogger(Log);
                 },
                 () => CanSeek)
                 .ObservesProperty(() => CanSeek);
@@ -137,7 +137,7 @@ namespace MideNia.PostProcess.ViewModels
         /// </summary>
         private void OnMeasurementNotification(MeasurementNotification ntx)
         {
-            _ = OnMeasurementNotificationAsync(ntx).WithLogger(Log);
+            OnMeasurementNotificationAsync(ntx).WithLogger(Log);
         }
 
         private async Task OnMeasurementNotificationAsync(MeasurementNotification ntx)

@@ -15,6 +15,7 @@ using Utils.Logger;
 using Utils.Wpf.Ui.Dialogs;
 
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Wpf;
 
 using MediatR;
@@ -64,7 +65,7 @@ namespace MideNia.PostProcess.ViewModels
 
                 // Each change of folder starts a new refresh that is not awaited; failures are
                 // logged under RetrieveImageMaskFailed and not thrown to the setter's caller.
-                NotifyTask.Create(RefreshImageMaskAsync).WithLogger(Log, Strings.RetrieveImageMaskFailed);
+                NotifyTask.Create(RefreshImageMaskAsync).WithLogger(Log, Common.Resources.Strings.RetrieveImageMaskFailed);
             }
         }
 
@@ -141,20 +142,18 @@ namespace MideNia.PostProcess.ViewModels
         /// </summary>
         public string ImageInfo =>
             String.IsNullOrEmpty(ImageFolder) ? String.Empty :
-            ImageMaskDto is null ? Strings.NoImageFound :
+            ImageMaskDto is null ? Common.Resources.Strings.NoImageFound :
             $"{ImageMaskDto.NumberOfOccurrences} {Common.Resources.Strings.Images} ({ImageMaskDto.ImageMask}, {TotalImageSizeMb:F0} MB)";
 
         private async Task BrowseImageFolderAsync()
         {
             OpenDirectoryDialogSettings settings = new OpenDirectoryDialogSettings()
                                                    {
-                                                       CurrentDirectory = ImageFolder,
-                                                       ShowHiddenFilesAndDirectories = true
+                                                       InitialDirectory = ImageFolder
                                                    };
             // ConfigureAwait(true) keeps the continuation on the UI thread, since setting
             // ImageFolder raises property change notifications.
-            var result = await _dialogService.ShowOpenDirectoryDialog(settings)
-                                             .ConfigureAwait(true);
+            var result = _dialogService.ShowOpenDirectoryDialog(settings);
             if (result.Canceled)
                 return;
 

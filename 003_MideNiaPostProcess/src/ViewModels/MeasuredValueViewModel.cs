@@ -28,8 +28,8 @@ public class MeasuredValueViewModel : MeasuredValueViewModelBase
     protected override bool CanUnselectValue()
     {
         // Only computed or reference values can be dropped; input values always stay.
-        return (ValueOrigin == ComputedValueOriginDto.Computed ||
-               ValueOrigin == ComputedValueOriginDto.Reference) && base.CanUnselectValue();
+        return (ValueOrigin == ComputedValueOriginDto.Probe ||
+               ValueOrigin == ComputedValueOriginDto.CustomValueScript) && base.CanUnselectValue();
     }
 
     protected override async Task UnselectComputedValueAsync(ValueConfigDto dto)

@@ -12,7 +12,6 @@ using Privenex.Infrastructure;
 using MideNia.Common.Commands;
 using MideNia.Common.Measurement.ViewModels;
 using MideNia.Common.Options;
-using MideNia.Common.ViewModels;
 using Privenex.WpfUtils.Tasks;
 using MediatR;
 using Prism.Commands;
@@ -81,7 +80,7 @@ public class MeasuredValuesPanelViewModel : MeasuredValuesPanelViewModel<Measure
         if (descriptions == null) return;
         var globalTrackingSettings = await Mediator.Send(new GetGlobalTrackingSettings()).ConfigureAwait(true);
         int colorIndex = 0;
-        foreach (ComputedValueDescriptionDto item in descriptions)
+        foreach (var item in descriptions)
         {
             var computedQuantityItem = item.ValueType.ToComputedQuantityItem(item.UnitName);
             var probeComputedItem =

@@ -33,6 +33,7 @@ using Sentinel.Licensing;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 using CommonStrings = MideNia.Common.Resources.Strings;
 using IMediator = MediatR.IMediator;
@@ -152,7 +153,7 @@ namespace MideNia.PostProcess.ViewModels
                     return;
                 }
 
-                var clearCommand = new Application.Requests.PostProcessMeasurement.Commands.ClearComputedDataStorage(MethodId);
+                var clearCommand = new Privenex.Application.Requests.PostProcessMeasurement.Commands.ClearComputedDataStorage(MethodId);
                 await _mediator.Send(clearCommand);
 
                 // This is set before navigating so that the deactivation triggered by the
@@ -724,7 +725,7 @@ namespace MideNia.PostProcess.ViewModels
                 // does not appear over it.
                 using (var progressDialog = _dialogService.ShowProgressDialog(CommonStrings.Exporting, false, cts))
                 {
-                    var command = new Application.Requests.PostProcessMeasurement.Commands.ExportRecordedData(MethodId, dialog.ExportPath) {
+                    var command = new Privenex.Application.Requests.PostProcessMeasurement.Commands.ExportRecordedData(MethodId, dialog.ExportPath) {
                         Progress = progressDialog,
                         ExportSelectionNotAll = dialog.ExportSelectionNotAll,
                         DicAreaExportType = dialog.DicAreaExportType
@@ -829,7 +830,7 @@ namespace MideNia.PostProcess.ViewModels
             using (var cts = new System.Threading.CancellationTokenSource())
             using (var progressDialog = _dialogService.ShowProgressDialog(CommonStrings.Saving, false, cts))
             {
-                var command = new Application.Requests.PostProcessMeasurement.Commands.SaveResults(MethodId, vm.ResultsName)
+                var command = new Privenex.Application.Requests.PostProcessMeasurement.Commands.SaveResults(MethodId, vm.ResultsName)
                                   {
                                       Progress = progressDialog
                                   };
@@ -874,7 +875,7 @@ namespace MideNia.PostProcess.ViewModels
 
             var recordInfoQuery = new GetCurrentRecordInfo(MethodId);
             var recordInfo = await _mediator.Send(recordInfoQuery);
-            var command = new Application.Requests.PostProcessMeasurement.Commands.OpenLastSavedResultsFile(MethodId, recordInfo.Name, Is3D);
+            var command = new Privenex.Application.Requests.PostProcessMeasurement.Commands.OpenLastSavedResultsFile(MethodId, recordInfo.Name, Is3D);
             await _mediator.Send(command);
         }
 

@@ -49,7 +49,7 @@ namespace MideNia.PostProcess.ViewModels
                            IconKind = PackIconKind.CameraAccount,
                            OrderNumber = 1
                        },
-                       new WizardStepInfo(Common.Resources.Strings.Adjustment, nameof(MethodRecalibrationAdjustmentStep))
+                       new WizardStepInfo(Calibration.Resources.Strings.Adjustment, nameof(MethodRecalibrationAdjustmentStep))
                        {
                            IconKind = PackIconKind.CameraFlip,
                            OrderNumber = 2
@@ -97,7 +97,7 @@ namespace MideNia.PostProcess.ViewModels
                 int templateSide = ((Common.Canvas.ViewModels.ICorrespondenceFinderOptionsOwner)SharedData.AdjustmentStep).CorrespondenceFinderOptions.TemplateSide;
 
                 // This send lacks ConfigureAwait(true), unlike the others in this method.
-                await Mediator.Send(new UpdateOfflineMethodStereoEstimates(SharedData.MethodName, stereoEstimates, aois, templateSide));
+                await Mediator.Send(new UpdateOfflineMethodStereoEstimates(SharedData.MethodName, SharedData.RecordName, stereoEstimates, aois, templateSide));
                 
                 return true;
             }
@@ -112,11 +112,11 @@ namespace MideNia.PostProcess.ViewModels
             }
         }
 
-        protected override async Task OnNavigateBackAsync()
+        protected override async Task OnNavigateBackAsync(bool wizardCancelling)
         {
             // Going back reopens the method's post-processing view for the same record instead of
             // returning to a previous step.
-            await _uiWorkflowManager.OpenMethodForPostProcessAsync(SharedData.MethodName, SharedData.RecordName, keepOpen: true)
+            await _uiWorkflowManager.OpenMethodForPostProcessAsync(SharedData.MethodName, SharedData.RecordName, is3dMethod: true)
                                     .ConfigureAwait(true);
         }
     }

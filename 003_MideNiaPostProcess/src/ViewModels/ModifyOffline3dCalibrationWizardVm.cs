@@ -19,6 +19,7 @@ using Nito.AsyncEx;
 using Prism.Regions;
 using Utils.Wpf.Ui.Dialogs;
 
+using MideNia.PostProcess.Views.Steps;
 namespace MideNia.PostProcess.ViewModels {
 
     using R = Resources.Strings;
@@ -149,7 +150,7 @@ namespace MideNia.PostProcess.ViewModels {
                 // the saved estimates match the calibrations just computed there rather than the
                 // AoIs passed in through navigation.
                 IReadOnlyList<IStereoEstimates> stereoEstimates = SharedData.CoordinateSystemStep.GetStereoEstimates();
-                List<Rectangle2I> aois = SharedData.CoordinateSystemStep.StereoCameraAccessor.GetImageAoIs();
+                List<Rectangle2I> aois = SharedData.CoordinateSystemStep.StereoCameraAccessor.GetImageAoIs(true);
                 int templateSide = SharedData.CoordinateSystemStep.CorrespondenceFinderOptions.TemplateSide;
 
                 var updateOfflineMethodStereoEstimatesCommand = new UpdateOfflineMethodStereoEstimates(
@@ -172,7 +173,7 @@ namespace MideNia.PostProcess.ViewModels {
         protected override async Task OnNavigateBackAsync(bool wizardCancelling) {
             // Back navigation and cancelling both reopen the same method and recording in
             // post-processing, whatever the value of wizardCancelling.
-            await _uiWorkflowManager.OpenMethodForPostProcessAsync(SharedData.MethodName, SharedData.RecordName, optimizeEvaluation: true).ConfigureAwait(true);
+            await _uiWorkflowManager.OpenMethodForPostProcessAsync(SharedData.MethodName, SharedData.RecordName, is3dMethod: true).ConfigureAwait(true);
         }
     }
 }

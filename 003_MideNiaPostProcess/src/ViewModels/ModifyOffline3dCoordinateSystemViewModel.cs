@@ -8,12 +8,12 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
-using Privenex.Application.Requests.Calibration.Strategy;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Application.Requests.Common.Services;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Factories;
 using Privenex.Application.Requests.PostProcessMeasurement.Commands;
+using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using Privenex.Infrastructure.Notifications;
 using MideNia.Calibration.ViewModels.Markers;
 using MideNia.Calibration.ViewModels.Steps;
@@ -185,7 +185,7 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
                 if (ImageCanvas != null)
                 {
                     ImageCanvas.CanEditMarkersByMouse = !value;
-                    ImageCanvas.InitializeImages(_cameraImageSizes, centerViews: true);
+                    ImageCanvas.InitializeImages(_cameraImageSizes, true);
                 }
 
                 if (_coordinatesMapper != null)
@@ -358,29 +358,27 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
     {
         IsActivated = true;
 
-        var parameter = (ModifyOfflineCalibrationWizardNavigationParameter)navigationContext.Parameter;
+        var parameter = navigationContext.Parameters.GetModifyOfflineCalibrationWizardParameters();
 
         _methodName = parameter.MethodName;
         _recordName = parameter.RecordName;
 
-        using var _ = await _apiCommandAvailabilityService.AddRequestLockAsync().ConfigureAwait(true);
+        using var _ = _apiCommandAvailabilityService.BlockApiCommandsScope();
 
-        var stereoPairs = parameter.Cameras.Select(o => new StereoCameraPair(o.FirstCameraInfo.CameraId, o.SecondCameraInfo.CameraId)).ToList();
+        // The record's camera pairs come with its calibration info; the navigation parameter holds none.
+        var info = await _mediator.Send(new GetOfflineCalibration3dInfo(_methodName, _recordName)).ConfigureAwait(true);
 
-        _stereoCameraAccessor = await _stereoCameraAccessorFactory.CreateOfflineCameraAccessorAsync(_methodName, _recordName, stereoPairs).ConfigureAwait(true);
+        var stereoPairs = info.CameraPairs.Select(o => new StereoCameraPair(o.FirstCameraInfo.CameraId, o.SecondCameraInfo.CameraId)).ToList();
 
-        var info = await _mediator.Send(new GetOfflineCalibrations3DInformation(_methodName, _recordName)).ConfigureAwait(true);
+        _stereoCameraAccessor = _stereoCameraAccessorFactory.Create(stereoPairs, parameter.AoIs, _methodName, _recordName, parameter.FrameIndex);
 
-        _distanceToMeasuringPlane = info.DistanceToMeasuringPlane;
+        _distanceToMeasuringPlane = (double)(parameter.DistanceToMeasuringPlane ?? 0);
 
-        var cameraCount = _stereoCameraAccessor.Cameras.Count;
-
-        _originalCalibrations = await _mediator.Send(new GetOfflineCalibrations3DData(_methodName, _recordName)).ConfigureAwait(true);
+        _originalCalibrations = await _mediator.Send(new GetOfflineStereoCalibrationsForModification(_methodName, _recordName)).ConfigureAwait(true);
+        LengthUnitName = info.UnitName;
         foreach (var originalCalibration in _originalCalibrations)
         {
-            // LengthUnitName is never assigned in this class, so these view models and info
-            // strings receive its current value, which stays null.
-            _csOriginOffsets.Add(new OriginOffsetViewModel(originalCalibration, LengthUnitName));
+            _csOriginOffsets.Add(new OriginOffsetViewModel($"C0 → C{_csOriginOffsets.Count + 1}", 0));
         }
 
         if (ImageCanvas != null)
@@ -399,13 +397,14 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
 
         // The mapper must exist before InitializeMarkers, which throws without it. The camera
         // count sizes the mapper to the accessor's cameras.
-        _coordinatesMapper = await _mediator.Send(new GetDisplayCoordinatesMapperWith3DOptions(_methodName, _recordName, "OfflineCorrespondenceFinder", cameraCount)).ConfigureAwait(true);
+        _coordinatesMapper = await _mediator.Send(new GetCoordinatesMapper3dForComputedCalibrationsOffline(_originalCalibrations, stereoPairs,
+            parameter.CorrespondenceFinderOptions, parameter.AoIs, _methodName, _recordName, parameter.FrameIndex, parameter.StereoEstimates)).ConfigureAwait(true);
 
         InitializeMarkers();
 
         // _selectedCameraPairs is set only after the markers are built. Until then,
         // IsMultiCameraPairSetup is false.
-        _selectedCameraPairs = parameter.Cameras;
+        _selectedCameraPairs = info.CameraPairs;
 
         foreach (var originOffset in _csOriginOffsets)
         {
@@ -429,7 +428,7 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
     {
         IsActivated = false;
 
-        using var _ = await _apiCommandAvailabilityService.AddRequestLockAsync().ConfigureAwait(true);
+        using var _ = _apiCommandAvailabilityService.BlockApiCommandsScope();
 
         foreach (var originOffset in _csOriginOffsets)
         {

@@ -22,6 +22,7 @@ namespace MideNia.PostProcess.ViewModels
 
         bool ICustomDialogViewModel.ShowCustomCloseButton { get; set; }
         string ICustomDialogViewModel.CustomCloseButtonText { get; set; }
+        public IDialogHost DialogHost { get; set; }
 
         /// <summary>
         /// Closing is never vetoed, whatever the dialog result.

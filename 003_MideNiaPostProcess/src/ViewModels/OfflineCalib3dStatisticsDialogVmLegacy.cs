@@ -1,5 +1,3 @@
-using MideNia.Common.Service;
-using MideNia.Common.ViewModels;
 using Utils.Wpf.Ui.Dialogs;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 

@@ -25,7 +25,7 @@ public class OfflineMethod2dWizardPageVmLegacy(
     IApiCommandAvailabilityService apiCommandAvailabilityService,
     StepperWizardSharedDataLocator dataLocator) :
     StepperWizardViewModel<SharedOfflineMethod2dWizardDataLegacy>(mediator, dialogService, apiCommandAvailabilityService,
-        stepInfos:
+        steps:
         [
             new WizardStepInfo(Common.Resources.Strings.Configuration, "OfflineMethodConfigurationStep")
             {
@@ -107,7 +107,7 @@ public class OfflineMethod2dWizardPageVmLegacy(
             return base.OnNavigateBackAsync(wizardCancelling);
         }
 
-        var navigationParameters = NavigationPropertyNames.CreateMethodParameters(SharedData.ConfigurationStep.MethodName);
+        var navigationParameters = NavigationPropertyNames.CreateMethodParameters(SharedData.ConfigurationStep.MethodName, null, false, false, false, false);
         regionManager.RequestNavigate("MainContent",
             MainContentNames.AddRecordPage, navigationParameters);
 

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Privenex.Application.Requests.Bundles.Dtos;
-using Privenex.Application.Requests.Bundles.Queries;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
@@ -21,7 +19,6 @@ using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Infrastructure;
 using MideNia.Common.Camera.ViewModels;
-using MideNia.Common.Data;
 using MideNia.Common.Navigation;
 using MideNia.Common.Services;
 using MideNia.PostProcess.Resources;
@@ -162,7 +159,7 @@ namespace MideNia.PostProcess.ViewModels
             var result = await CreateEmptyOfflineMethod(calibration, PrimaryCameraInfo.ImageResolution, SecondaryCameraInfo.ImageResolution);
             if (result)
             {
-                var navigationParams = NavigationPropertyNames.CreateMethodParameters(MethodName, null, false, true, false);
+                var navigationParams = NavigationPropertyNames.CreateMethodParameters(MethodName, null, false, true, false, false);
                 // The method name is passed on so the add-record page opens the method just
                 // created.
                 _regionManager.RequestNavigate("MainContent", MainContentNames.AddRecordPage, navigationParams);
@@ -388,7 +385,6 @@ namespace MideNia.PostProcess.ViewModels
 
         #region BoilerPlate
         
-        [SuppressPropertyChangedWarnings]
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         [SuppressPropertyChangedWarnings]

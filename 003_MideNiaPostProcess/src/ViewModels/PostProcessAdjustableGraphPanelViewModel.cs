@@ -108,7 +108,7 @@ namespace MideNia.PostProcess.ViewModels
                 .Send(new GetAllComputedValues(MethodId));
             foreach (var valuesForMoment in allValues)
             {
-                AddDataPointForMoment(valuesForMoment, updatePlot: false);
+                AddDataPointForMoment(valuesForMoment, false);
             }
 
             PlotModel.InvalidatePlot(updateData: true);

@@ -18,7 +18,6 @@ using Privenex.Infrastructure.Notifications;
 using MideNia.Common.Canvas;
 using MideNia.Common.Canvas.ViewModels;
 using MideNia.Common.Commands;
-using MideNia.Common.Measurement.Dtos;
 using MideNia.Common.Resources;
 using Privenex.WpfUtils.Collections;
 using Privenex.WpfUtils.Tasks;
@@ -194,7 +193,7 @@ namespace MideNia.PostProcess.ViewModels
                     }
                     catch (InvalidOperationException ex)
                     {
-                        ProbesCanvas.ImageLoadStatus = ImageLoadStatus.FailedToLoad;
+                        ProbesCanvas.ImageLoadStatus = ImageLoadStatus.Corrupt;
                         Log.Error("Image file(s) failed to load.", ex);
                     }
 
@@ -295,7 +294,7 @@ namespace MideNia.PostProcess.ViewModels
             if (ImageCanvas == null) throw new InvalidOperationException("Logic error - image canvas must be initialized.");
             // A null image list shows as NotLoaded, not as FailedToLoad. The canvas images stay
             // unchanged.
-            ProbesCanvas.ImageLoadStatus = images != null ? ImageLoadStatus.Loaded : ImageLoadStatus.NotLoaded;
+            ProbesCanvas.ImageLoadStatus = images != null ? ImageLoadStatus.Ok : ImageLoadStatus.Missing;
             if (images == null) return;
             var refImgs = images.Select(img => img.Image).ToArray();
             ImageCanvas.UpdateImages(refImgs);
@@ -420,7 +419,7 @@ namespace MideNia.PostProcess.ViewModels
             }
             catch (InvalidOperationException ex)
             {
-                ProbesCanvas.ImageLoadStatus = ImageLoadStatus.FailedToLoad;
+                ProbesCanvas.ImageLoadStatus = ImageLoadStatus.Corrupt;
                 Log.Error("Image file(s) failed to load.", ex);
             }
         }

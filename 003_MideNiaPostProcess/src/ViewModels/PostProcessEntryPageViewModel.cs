@@ -17,10 +17,8 @@ using System.Windows.Input;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Calibration.Services;
-using Privenex.Application.Requests.Commands;
 using Privenex.Application.Requests.Common.Dtos;
 using Privenex.Application.Requests.Common.Services;
-using Privenex.Application.Requests.Common.Types;
 using Privenex.Application.Requests.Measurement.Commands;
 using Privenex.Application.Requests.Measurement.Notifications;
 using Privenex.Application.Requests.Measurement.Queries;
@@ -28,7 +26,6 @@ using Privenex.Application.Requests.Methods.Commands;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Notifications;
 using Privenex.Application.Requests.Methods.Queries;
-using Privenex.Application.Requests.OnlineMeasurement.Commands;
 using Privenex.Application.Requests.PostProcessMeasurement.Commands;
 using Privenex.Application.Requests.PostProcessMeasurement.Dtos;
 using Privenex.Application.Requests.PostProcessMeasurement.Queries;
@@ -60,10 +57,10 @@ using Utils.Common.Extensions;
 using Utils.Logger;
 using Utils.Wpf.Interfaces.Dialogs;
 using Utils.Wpf.Ui.Dialogs;
+using IDialogService = Utils.Wpf.Ui.Dialogs.IDialogService;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 using DialogResult = Utils.Wpf.Ui.Dialogs.DialogResult;
 using ApplicationStrings = MideNia.Common.Resources.Strings;
-using ImageCoordinatesMapper = GalriNor.Types.Calibration.ImageCoordinatesMapper;
 using TaskExtensions = Privenex.WpfUtils.Tasks.TaskExtensions;
 
 namespace MideNia.PostProcess.ViewModels
@@ -168,9 +165,9 @@ namespace MideNia.PostProcess.ViewModels
 
             ChangeDistanceToMeasuringPlaneCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.DistanceToMeasuringPlane).WithLogger(Log, _dialogService));
 
-            ChangeSpecimenThicknessCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.SpecimenThickness).WithLogger(Log, _dialogService));
+            ChangeSpecimenThicknessCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.FlatSpecimenThickness).WithLogger(Log, _dialogService));
 
-            ChangeSpecimenDiameterCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.SpecimenDiameter).WithLogger(Log, _dialogService));
+            ChangeSpecimenDiameterCommand = new DelegateCommand(() => ChangeDistanceToMeasuringPlaneAsync(PlaneOffsetTypeDto.RoundSpecimenDiameter).WithLogger(Log, _dialogService));
         }
 
         public ICommand NavigateToEvaluationPageCommand { get; }
@@ -539,9 +536,9 @@ namespace MideNia.PostProcess.ViewModels
                     EventNotifier.SubscribeUi<MethodClosedNotification>(OnMethodClosedNotification);
                     EventNotifier.SubscribeUi<MeasurementNotification>(OnMeasurementNotification);
                     EventNotifier.SubscribeUi<ReferenceProbesImportedNotification>(OnReferenceProbesImportedNotification);
-                    EventNotifier.SubscribeUi<Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
+                    EventNotifier.SubscribeUi<Privenex.Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
 
-                    EventNotifier.Publish(new MethodLoadedNotification(isOfflineOnly: true));
+                    EventNotifier.Publish(new MethodLoadedNotification(true));
                 }
             }
         }
@@ -566,7 +563,7 @@ namespace MideNia.PostProcess.ViewModels
                 EventNotifier.Unsubscribe<MethodClosedNotification>(OnMethodClosedNotification);
                 EventNotifier.Unsubscribe<MeasurementNotification>(OnMeasurementNotification);
                 EventNotifier.Unsubscribe<ReferenceProbesImportedNotification>(OnReferenceProbesImportedNotification);
-                EventNotifier.Unsubscribe<Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
+                EventNotifier.Unsubscribe<Privenex.Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
 
                 try
                 {
@@ -731,25 +728,25 @@ namespace MideNia.PostProcess.ViewModels
         {
             // All children start activating in parallel; OnActivated runs for each only after
             // every OnActivatingAsync has completed.
-            var tasks = ActivatableViewModels.Select(o => o.OnActivatingAsync());
+            var tasks = ActivatableViewModels.Select(o => o.OnActivateAsync());
 
             await TaskExtensions.WhenAll(tasks, o => o.WithLogger(Log, _dialogService));
 
             foreach (var activatableViewModel in ActivatableViewModels)
             {
-                activatableViewModel.OnActivated();
+                activatableViewModel.IsActivated = true;
             }
         }
 
         private async Task DeactivateVmsAsync()
         {
-            var tasks = ActivatableViewModels.Select(o => o.OnReleasingAsync());
+            var tasks = ActivatableViewModels.Select(o => o.OnDeactivateAsync());
 
             await TaskExtensions.WhenAll(tasks, o => o.WithLogger(Log, _dialogService));
 
             foreach (var activatableViewModel in ActivatableViewModels)
             {
-                activatableViewModel.OnReleased();
+                activatableViewModel.IsActivated = false;
             }
         }
 
@@ -763,7 +760,7 @@ namespace MideNia.PostProcess.ViewModels
             EventNotifier.Unsubscribe<MethodClosedNotification>(OnMethodClosedNotification);
             EventNotifier.Unsubscribe<MeasurementNotification>(OnMeasurementNotification);
             EventNotifier.Unsubscribe<ReferenceProbesImportedNotification>(OnReferenceProbesImportedNotification);
-            EventNotifier.Unsubscribe<Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
+            EventNotifier.Unsubscribe<Privenex.Application.Requests.Methods.Notifications.CalibrationParametersChanged>(OnCalibrationParametersChanged);
 
             try
             {
@@ -817,7 +814,7 @@ namespace MideNia.PostProcess.ViewModels
 
             var command = new UpdateMethodReference(_associatedMethodId,
                     updates, computationOptions, correspondenceFinderOptions, coordinatesMapper,
-                    isRealtimeReference: false);
+                    onlyPosition: false);
 
             await _mediator.Send(command);
         }
@@ -894,7 +891,7 @@ namespace MideNia.PostProcess.ViewModels
         private async Task TrimDataAsync()
         {
             var fileInfo = await _mediator.Send(
-                new GetOfflineMethodFileInfo(_associatedMethodId, Is3D, loadRecords: true));
+                new GetOfflineMethodFileInfo(_associatedMethodId, Is3D, queryRecordSizes: true, includeLegacyRecords: true));
 
             var recordFileInfo = fileInfo.Records
                 .First(o => o.Name == _selectedRecord.Name);
@@ -1081,7 +1078,7 @@ namespace MideNia.PostProcess.ViewModels
             if ((await _dialogService.ShowCustomDialog(dialogVm)).IsNegative())
                 return;
 
-            if (dialogVm.Mode.HasFlag(ImportProbesModeDto.ProbePositions))
+            if (dialogVm.Mode.HasFlag(ImportProbesModeDto.Probes))
             {
                 var referenceProbes = await _mediator.Send(new GetMethodReferenceProbes(_associatedMethodId));
 
@@ -1183,8 +1180,8 @@ namespace MideNia.PostProcess.ViewModels
                 return;
 
             var parameters = NavigationPropertyNames.CreateMethodParameters(
-                _associatedMethodId, _selectedRecord.Name, isOffline: true, Is3D,
-                isRealtimeMethod: false, apiNavigationRequest);
+                _associatedMethodId, _selectedRecord.Name, true, Is3D,
+                false, apiNavigationRequest);
 
             _regionManager.RequestNavigate(
                 "MainContent",
@@ -1225,7 +1222,7 @@ namespace MideNia.PostProcess.ViewModels
             if (_isNavigatingToEvaluationPage)
                 return;
 
-            if (ntx.Status != MeasurementStatusType.Running)
+            if (ntx.Status != MeasurementStatusType.Started)
                 return;
 
             if (ntx.IsRealtimeMeasurement)
@@ -1258,12 +1255,12 @@ namespace MideNia.PostProcess.ViewModels
             }
         }
 
-        private void OnCalibrationParametersChanged(Application.Requests.Methods.Notifications.CalibrationParametersChanged ntx)
+        private void OnCalibrationParametersChanged(Privenex.Application.Requests.Methods.Notifications.CalibrationParametersChanged ntx)
         {
             OnCalibrationParametersChangedAsync(ntx).WithLogger(Log);
         }
 
-        private async Task OnCalibrationParametersChangedAsync(Application.Requests.Methods.Notifications.CalibrationParametersChanged ntx)
+        private async Task OnCalibrationParametersChangedAsync(Privenex.Application.Requests.Methods.Notifications.CalibrationParametersChanged ntx)
         {
             if (_associatedMethodId != ntx.MethodId)
                 return;

@@ -38,7 +38,6 @@ using MediatR;
 using Privenex.WpfUtils.Commands;
 using Prism.Commands;
 using Privenex.WpfUtils.Tasks;
-using WpfCanvas.Common.Commands;
 
 using LoggerExtensions = Privenex.WpfUtils.LoggerExtensions;
 using CommonStrings = MideNia.Common.Resources.Strings;
@@ -430,11 +429,11 @@ namespace MideNia.PostProcess.ViewModels
 
                     switch (dialogResult)
                     {
-                        case DialogResult.Affirmative:
+                        case DialogResult.Yes:
                             await _mediator.Send(new SaveOpenOfflineMethod(_associatedMethodId));
                             continuationCallback(true);
                             break;
-                        case DialogResult.Negative:
+                        case DialogResult.No:
                             continuationCallback(true);
                             break;
                         case DialogResult.Cancel:
@@ -443,8 +442,7 @@ namespace MideNia.PostProcess.ViewModels
                             MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod = false;
                             continuationCallback(false);
                             break;
-                        case DialogResult.Custom1:
-                        case DialogResult.Custom2:
+                        case DialogResult.CustomAction:
                         default:
                             // The tri-state dialog is expected to return only Affirmative,
                             // Negative or Cancel; any other result is reported as an error and

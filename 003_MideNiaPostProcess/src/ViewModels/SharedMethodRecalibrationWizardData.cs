@@ -13,6 +13,9 @@ using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Wizard;
 using Privenex.WpfUtils;
 
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 namespace MideNia.PostProcess.ViewModels
 {
     /// <summary>
@@ -22,6 +25,10 @@ namespace MideNia.PostProcess.ViewModels
     public class SharedMethodRecalibrationWizardData : ISharedWizardData
     {
         public AsyncLock NavigationSequenceAsyncLock { get; } = new AsyncLock();
+
+        public bool IsSynchronizationWarningSuppressed { get; set; }
+
+        public bool IsCancelWizardDialogSuppressed { get; set; }
 
         public ICalibCameraPoseDefinitionVm PoseDefinitionStep { get; set; }
         public ICalibCompositeAdjustmentVm AdjustmentStep { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Wizard;
 using MideNia.PostProcess.ViewModels.Steps;
 using Privenex.WpfUtils;
@@ -7,7 +8,7 @@ using Prism.Regions;
 
 namespace MideNia.PostProcess.ViewModels;
 
-public class SharedOfflineMethod2dWizardDataLegacy : ISharedCalibration2dWizardDataLegacy
+public class SharedOfflineMethod2dWizardDataLegacy : ISharedCalibration2dWizardDataLegacy, ISharedCalibrationWizardData
 {
     public IOfflineCalibDefinitionVmLegacy? DefinitionStep { get; set; }
     public IOfflineMethodConfigurationStepVmLegacy? ConfigurationStep { get; set; }

@@ -165,9 +165,9 @@ namespace MideNia.PostProcess.Views
                 CameraImagePanel.SetCanvasRotation(value);
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.Rotation0: TheCanvas.RotateViewport(ViewportRotation.Rotation0); break;
-                    case ImageCanvasRotationDto.Rotation90: TheCanvas.RotateViewport(ViewportRotation.Rotation90); break;
-                    case ImageCanvasRotationDto.Rotation180: TheCanvas.RotateViewport(ViewportRotation.Rotation180); break;
+                    case ImageCanvasRotationDto.None: TheCanvas.RotateViewport(ViewportRotation.Rotation0); break;
+                    case ImageCanvasRotationDto.Right: TheCanvas.RotateViewport(ViewportRotation.Rotation90); break;
+                    case ImageCanvasRotationDto.Left: TheCanvas.RotateViewport(ViewportRotation.Rotation180); break;
                     default: throw new ArgumentOutOfRangeException(nameof(value), value, null);
                 }
             }

@@ -48,7 +48,7 @@ namespace MideNia.PostProcess.Views
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // If the view model wants to reset the probe selection, do it
-            if (e.PropertyName == nameof(ICameraPanelViewModel.EntryProbeType) && ((ICameraPanelViewModel)_vm.CameraPanelViewModel).EntryProbeType == ProbeTypeDto.NONE)
+            if (e.PropertyName == nameof(ICameraPanelViewModel.EntryProbeType) && ((ICameraPanelViewModel)_vm.CameraPanelViewModel).EntryProbeType == ProbeTypeDto.None)
             {
                 // A view model reset to NONE clears the panel selection, which feeds back through
                 // the selection-changed handler with NONE.
@@ -65,7 +65,7 @@ namespace MideNia.PostProcess.Views
         {
             // Cross cursor only while a probe is picked, signalling that clicking the camera image
             // places it.
-            TheCameraPanel.ProbeCanvasView.CanvasCursor = e.ProbeType == ProbeTypeDto.NONE ? null : Cursors.Cross;
+            TheCameraPanel.ProbeCanvasView.CanvasCursor = e.ProbeType == ProbeTypeDto.None ? null : Cursors.Cross;
 
             // Set view model probe type
             ((ICameraPanelViewModel)_vm.CameraPanelViewModel).EntryProbeType = e.ProbeType;

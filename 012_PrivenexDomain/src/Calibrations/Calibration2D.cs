@@ -24,7 +24,7 @@ namespace Privenex.Domain.Calibrations
         /// Needs at least one camera, one entry per camera in info when info is given, and the same
         /// world scale for every camera.
         /// </summary>
-        public Calibration2D(string name, IReadOnlyList<MonoCalibration> monoCalibrations, LegacyCalibrationInfo? info)
+        public Calibration2D(string name, IReadOnlyList<MonoCalibration> monoCalibrations, LegacyCalibrationInfo? info = null)
             : base(name, UVector3D.UnitZ, info)
         {
             if (monoCalibrations.Count == 0)

@@ -28,7 +28,7 @@ namespace Privenex.Domain.Calibrations
 
     public Calibration3D(string name,
                          IReadOnlyList<StereoCalibration> stereoCalibrations,
-                         LegacyCalibrationInfo info)
+                         LegacyCalibrationInfo info = null)
       : base(name, UVector3D.From(stereoCalibrations[0].CoordinateSystem.TowardsCameraDirection), info)
     {
       if (stereoCalibrations.Count == 0) throw new ArgumentException("At least one calibration needed.", nameof(stereoCalibrations));

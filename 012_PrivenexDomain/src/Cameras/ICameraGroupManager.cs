@@ -320,5 +320,13 @@ namespace Privenex.Domain.Cameras
 		/// Dispose.
 		/// </summary>
 		void Release();
+
+		int CameraCount { get; }
+
+		void ResetNewImageData();
+
+		event EventHandler SavingQueueFull;
+
+		event EventHandler SavingQueueEmpty;
 	}
 }

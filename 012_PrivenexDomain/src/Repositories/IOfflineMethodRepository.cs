@@ -26,4 +26,10 @@ public interface IOfflineMethodRepository : IMultipleEntitiesRepository
     IEnumerable<string> MoveRepository(string destinationPath, Action incrementProgressAction, CancellationToken ct);
 
     IEnumerable<string> FindAllLegacyMethodPaths();
+
+    /// <summary>The method's most recent record folder, or null when it has no record.</summary>
+    string GetLatestRecordFolder(string methodName) => CreateRecordRepository(methodName).GetLatestRecordFolder(false);
+
+    /// <summary>Whether the method has a record with data (cameraCount: cameras, or probes for 2D).</summary>
+    bool HasRecordedData(string methodName, int cameraCount) => GetLatestRecordFolder(methodName) is string folder && CreateRecordRepository(methodName).HasRecordedData(System.IO.Path.GetFileName(folder));
 }

@@ -43,4 +43,6 @@ public interface IRepository<T> : IRepository, IMultipleEntitiesRepository
 
     DateTime GetEntityLastWriteTime(string name);
 
+    DateTime GetEntityCreationTime(string name) => System.IO.File.GetCreationTime(GetEntityFilePath(name));
+
 }

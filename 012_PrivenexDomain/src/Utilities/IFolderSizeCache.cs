@@ -7,7 +7,7 @@ public interface IFolderSizeCache
 {
     float? TryGetFolderSizeMb(string folder);
 
-    float GetFolderSizeMb(string folder, string fileMask);
+    float GetFolderSizeMb(string folder, string fileMask = "*");
 
     void InvalidateFolder(string folder);
 

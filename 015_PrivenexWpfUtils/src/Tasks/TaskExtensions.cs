@@ -5,7 +5,7 @@ using Utils.Wpf.Ui.Dialogs;
 
 namespace Privenex.WpfUtils.Tasks;
 
-public static class TaskExtensions
+public static partial class TaskExtensions
 {
   /// <summary>
   /// Fire and forget: every exception is caught and logged here, none is rethrown.

@@ -241,6 +241,8 @@ namespace Utility.Messaging.Serial
             CheckNotDisposed();
             // The task returned completes only after ProcessServerStopped has run.
             _cts.Cancel();
+            // The blocking read ignores the token; disposing the port ends it.
+            _comPort?.Dispose();
 
             return _mainServerTask;
         }

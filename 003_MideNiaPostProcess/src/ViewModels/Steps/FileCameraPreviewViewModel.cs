@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using MideNia.Common.Camera.ViewModels;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace MideNia.PostProcess.ViewModels.Steps
 {

@@ -13,5 +13,5 @@ public interface IOfflineCalibDefinitionVm : ICalibDefinitionVm, IImageCanvasVie
     /// <summary>
     /// The list is disposable, so the receiver must handle how long the images live.
     /// </summary>
-    void SetCalibrationImages(DisposableList<GalriNor.Types.ImageB> images);
+    void SetCalibrationImages(DisposableList<GalriNor.Types.Grid.ImageB> images);
 }

@@ -1,3 +1,4 @@
+using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -343,7 +344,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
         /// <summary>
         /// Explicit interface member; it throws instead of returning null before the mapper is set.
         /// </summary>
-        Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D ICorrespondenceFinderOptionsOwner.Mapper3D =>
+        Privenex.Application.Requests.Common.Services.IDisplayCoordinatesMapperWithOptions3D ICorrespondenceFinderOptionsOwner.Mapper3D =>
             _coordinatesMapperRaw ?? throw new InvalidOperationException("Mapper should be initialized.");
 
         public IStereoCameraAccessor StereoCameraAccessor => _stereoCameraAccessor;
@@ -466,6 +467,44 @@ namespace MideNia.PostProcess.ViewModels.Steps
         /// reset, so the setter returns after its null accessor check and does not reposition
         /// markers or reload images.
         /// </summary>
+        /// <summary>
+        /// Entering the step takes the poses found in the stereo pose step and builds the accessor,
+        /// the 3D mapper, the origin offsets and the coordinate-system markers for them.
+        /// </summary>
+        protected override async Task OnActivateAsync(bool initialize)
+        {
+            if (!initialize)
+                return;
+
+            // Poses may have been detected again since the last visit, so the step starts afresh.
+            Cleanup();
+            _stereoPoses = SharedData.StereoPoseStep?.ComputedStereoPoses ?? throw new ArgumentNullException(nameof(SharedData.StereoPoseStep));
+            var info = await Mediator.Send(new GetOfflineCalibration3dInfo(SharedData.MethodName, SharedData.RecordName)).ConfigureAwait(true);
+            LengthUnitName = info.UnitName;
+            _selectedCameraPairs = info.CameraPairs;
+            CorrespondenceFinderOptions.UpdateFromDto(SharedData.CorrespondenceFinderOptions);
+
+            var pairs = info.CameraPairs.Select(o => new StereoCameraPair(o.FirstCameraInfo.CameraId, o.SecondCameraInfo.CameraId)).ToList();
+            _stereoCameraAccessor = _stereoCameraAccessorFactory.Create(pairs, SharedData.AoIs, SharedData.MethodName, SharedData.RecordName, SharedData.FrameIndex);
+            _coordinatesMapperRaw = await Mediator.Send(new GetCoordinatesMapper3dForComputedCalibrationsOffline(_stereoPoses, pairs,
+                SharedData.CorrespondenceFinderOptions, SharedData.AoIs, SharedData.MethodName, SharedData.RecordName, SharedData.FrameIndex, null)).ConfigureAwait(true);
+            _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(true).Select(o => o.Size).ToArray();
+            ImageCanvas?.InitializeImages(_cameraImageSizes);
+
+            // Pair 0 is the reference; every further pair gets an offset from it.
+            for (var i = 1; i < pairs.Count; i++)
+            {
+                var offset = new OriginOffsetViewModel($"C0 → C{i}", 0);
+                offset.PropertyChanged += OriginOffsetOnPropertyChanged;
+                _csOriginOffsets.Add(offset);
+            }
+
+            InitializeMarkers();
+            RecomputeCalibration();
+        }
+
+        protected override Task OnDeactivateAsync(bool commit) => Task.CompletedTask;
+
         public override void Cleanup()
         {
             foreach (var offset in _csOriginOffsets)

@@ -129,7 +129,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
         /// </summary>
         protected override bool ConfirmDiscard => DetectStereoPoseTask.IsNotCompleted || _lastDetectionResults.Any(item => item != null);
         protected override bool IsResetAoiRequired => true;
-        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.Synchronized;
+        protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.RequiresEnabled;
 
         private IDisplayCoordinatesMapperWithOptions3D CaliperCoordinatesMapperRaw
         {
@@ -941,7 +941,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
                     var pt = AreSecondaryCamerasShown
                         ? pairDetectionResult.PointPairs[pointIndex].Pt1Px
                         : pairDetectionResult.PointPairs[pointIndex].Pt0Px;
-                    detectedPoints[pointIndex] = new CameraPointPx(resultIndex, pt, WorldMappingResult.Mapped);
+                    detectedPoints[pointIndex] = new CameraPointPx(resultIndex, pt, WorldMappingResult.Found);
                 }
 
                 var detectedPointsForCamera = new PointCloudViewModel(detectedPoints, pairDetectionResult.InlierMasks);
@@ -1129,6 +1129,30 @@ namespace MideNia.PostProcess.ViewModels.Steps
                 ImageCanvas.UpdateImages(images.Select(img => img.Image).ToArray());
             }
         }
+
+        /// <summary>
+        /// Entering the step loads the record's camera pairs, their models and length unit, and
+        /// builds the accessor to the recorded images of the chosen frame; detection starts from
+        /// its command.
+        /// </summary>
+        protected override async Task OnActivateAsync(bool initialize)
+        {
+            if (!initialize)
+                return;
+
+            var info = await Mediator.Send(new GetOfflineCalibration3dInfo(SharedData.MethodName, SharedData.RecordName)).ConfigureAwait(true);
+            LengthUnitName = info.UnitName;
+            _cameraModels = info.CameraModels;
+            AvailableCameraPairs = info.CameraPairs;
+            CorrespondenceFinderOptions.UpdateFromDto(SharedData.CorrespondenceFinderOptions);
+
+            var pairs = info.CameraPairs.Select(o => new StereoCameraPair(o.FirstCameraInfo.CameraId, o.SecondCameraInfo.CameraId)).ToList();
+            _stereoCameraAccessor = _stereoCameraAccessorFactory.Create(pairs, SharedData.AoIs, SharedData.MethodName, SharedData.RecordName, SharedData.FrameIndex);
+            _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(!AreSecondaryCamerasShown).Select(o => o.Size).ToArray();
+            ImageCanvas?.InitializeImages(_cameraImageSizes);
+        }
+
+        protected override Task OnDeactivateAsync(bool commit) => Task.CompletedTask;
 
         public override void Cleanup()
         {

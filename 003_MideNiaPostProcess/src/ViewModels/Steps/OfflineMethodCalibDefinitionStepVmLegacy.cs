@@ -82,7 +82,7 @@ public class OfflineMethodCalibDefinitionStepVmLegacy : StepperWizardPageViewMod
         // effect when returning here.
         SelectedDefinitionVm = SharedData.ConfigurationStep.SelectedCalibrationType switch
         {
-            CalibrationTypeLegacy.Grid => _gridDefinitionVm,
+            CalibrationTypeLegacy.FullWithGrid => _gridDefinitionVm,
             CalibrationTypeLegacy.Perspective => _perspectiveDefinitionVm,
             CalibrationTypeLegacy.ScaleAndOrientation => _scaleAndOrientationDefinitionVm,
             _ => throw new ArgumentOutOfRangeException()

@@ -13,13 +13,9 @@ using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Queries;
-using MideNia.Calibration.Attributes;
 using MideNia.Calibration.ViewModels;
 using MideNia.Common.Camera.ViewModels;
 using MideNia.Common.Wizard;
-using MideNia.PostProcess.ViewModels.SequenceView;
-using MideNia.PostProcess.ViewModels.Steps.Aoi;
-using MideNia.PostProcess.ViewModels.Steps.CalibrationPoints;
 using GalriNor.Common.Types;
 using GalriNor.Types;
 using GalriNor.Types.Grid;
@@ -76,7 +72,7 @@ public class OfflineMethodConfigurationStepVmLegacy :
     }
 
     protected override bool IsResetAoiRequired => false;
-    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.DontCare;
+    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
     protected override Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
     {
@@ -105,7 +101,7 @@ public class OfflineMethodConfigurationStepVmLegacy :
         var cameraModels = SortedCameraPreviews.Where(o => o.Selected).Select(o =>
             o.CameraModelSelector?.SelectedCameraModel ?? throw new InvalidOperationException("SelectedCameraModel is null.")).ToArray();
 
-        return await cameraModels.LoadCameraModelsAsync(cameraIds, Mediator).WhenAll();
+        return await CalibrationUtils.LoadCameraModelsAsync(cameraModels, cameraIds, Mediator).WhenAll();
     }
 
     public ICommand AddCameraCommand { get; }

@@ -19,6 +19,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Utils.Wpf.Ui.Dialogs;
 
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 namespace MideNia.PostProcess.ViewModels.Steps;
 
 /// <summary>
@@ -87,8 +90,8 @@ public class RecalibCameraPoseDefinitionVm : CalibCameraPoseDefinitionVmBase
         // undistortion error and grid thickness always come from the global defaults.
         var settings = new CalibrationSettingsDto(
             calibrationInfo.CalibrationGrid, 
-            calibrationInfo.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance,
-            globalSettings.DefaultSettings.CamerasIndependent)
+            globalSettings.DefaultSettings.UseComplexDistortions,
+            calibrationInfo.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance)
         {
             MaxUndistortionErrorPx = globalSettings.DefaultSettings.MaxUndistortionErrorPx,
             GridThickness = globalSettings.DefaultSettings.GridThickness
@@ -137,22 +140,22 @@ public class RecalibCameraPoseDefinitionVm : CalibCameraPoseDefinitionVmBase
     /// Models are loaded from the repository's custom calibration of the named calibration, one
     /// pair per selected stereo entry, in the same order.
     /// </summary>
-    protected override async Task<IReadOnlyList<(IComputedCalibration Camera0Model, IComputedCalibration Camera1Model)>> 
+    protected override async Task<IReadOnlyList<(IComputedCalibration cameraComputedCalibration0, IComputedCalibration cameraComputedCalibration1)>> 
         GetComputedCameraModelsAsync(IReadOnlyList<StereoCameraInfoDto> selectedCameras)
     {
         if(_calibrationName is null)
             throw new InvalidOperationException("Logic error - Initialize() must be called first.");
     
-        var cameraModels = new List<(IComputedCalibration Camera0Model, IComputedCalibration Camera1Model)>();
+        var cameraModels = new List<(IComputedCalibration cameraComputedCalibration0, IComputedCalibration cameraComputedCalibration1)>();
 
         for(var i = 0; i < selectedCameras.Count; i++)
         {
             var cameraInfo = selectedCameras[i];
 
             var cam0CameraModel = await Mediator.Send(new GetCameraModelFromRepository(_calibrationName, cameraInfo.FirstCameraInfo.CameraId,
-                CameraModelSourceDto.CustomCalibration)).ConfigureAwait(true);
+                CameraModelSourceDto.Calibration3D)).ConfigureAwait(true);
             var cam1CameraModel = await Mediator.Send(new GetCameraModelFromRepository(_calibrationName, cameraInfo.SecondCameraInfo.CameraId,
-                CameraModelSourceDto.CustomCalibration)).ConfigureAwait(true);
+                CameraModelSourceDto.Calibration3D)).ConfigureAwait(true);
 
             cameraModels.Add((cam0CameraModel, cam1CameraModel));
         }
@@ -194,7 +197,7 @@ public class RecalibCameraPoseDefinitionVm : CalibCameraPoseDefinitionVmBase
         return Task.FromResult(accessor.GetImages(firstNotSecond));
     }
 
-    protected override (Rectangle2I Aoi0, Rectangle2I Aoi1) GetImageAoIs(int pairIndex)
+    protected override (Rectangle2I, Rectangle2I) GetImageAoIs(int pairIndex)
     {
         if(StereoCameraAccessor is null)
             throw new InvalidOperationException("Logic error - CreateStereoCameraAccessor() must be called (and assigned) first.");

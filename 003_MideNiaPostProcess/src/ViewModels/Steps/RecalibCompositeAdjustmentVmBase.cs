@@ -20,6 +20,9 @@ using GalriNor.Types.Utilities;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
 
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 namespace MideNia.PostProcess.ViewModels.Steps;
 
 /// <summary>
@@ -78,12 +81,12 @@ public abstract class RecalibCompositeAdjustmentVmBase : CalibCompositeAdjustmen
     protected RecalibCompositeAdjustmentVmBase(IDialogService dialogService, IMediator mediator,
         ICaliper3dViewModelFactory caliper3dViewModelFactory, IDetachableCoordinateSystemViewModelFactory coordinateSystem3dViewModelFactory, IComputationOptionsFactory optionsFactory,
         IRecalibrationStereoCameraAccessorFactory stereoCameraAccessorFactory)
-        : base(dialogService, mediator, caliper3dViewModelFactory, coordinateSystem3dViewModelFactory, optionsFactory)
+        : base(dialogService, mediator, caliper3dViewModelFactory, coordinateSystem3dViewModelFactory, optionsFactory, null, null)
     {
         _stereoCameraAccessorFactory = stereoCameraAccessorFactory ?? throw new ArgumentNullException(nameof(stereoCameraAccessorFactory));
     }
 
-    public override void SetCanvas(Modules.Common.Canvas.IImageCanvasView imageCanvas)
+    public override void SetCanvas(MideNia.Common.Canvas.IImageCanvasView imageCanvas)
     {
         base.SetCanvas(imageCanvas);
         // Nothing is pending when images were shown directly or SetCanvas is called a second time.
@@ -188,7 +191,7 @@ public abstract class RecalibCompositeAdjustmentVmBase : CalibCompositeAdjustmen
         var globalSettings = await Mediator.Send(new GetGlobalCalibrationSettings()).ConfigureAwait(true);
         // The stored camera origin distance wins; the global default is used only when the
         // calibration has none.
-        return new CalibrationSettingsDto(calibrationInfo.CalibrationGrid, calibrationInfo.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance, globalSettings.DefaultSettings.CamerasIndependent)
+        return new CalibrationSettingsDto(calibrationInfo.CalibrationGrid, globalSettings.DefaultSettings.UseComplexDistortions, calibrationInfo.CameraOriginsDistance ?? globalSettings.DefaultSettings.CamerasDistance)
         {
             MaxUndistortionErrorPx = globalSettings.DefaultSettings.MaxUndistortionErrorPx,
             GridThickness = globalSettings.DefaultSettings.GridThickness

@@ -15,6 +15,9 @@ using GalriNor.Types.Calibration.Stereo3D;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
 
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 namespace MideNia.PostProcess.ViewModels.Steps;
 
 /// <summary>
@@ -58,7 +61,7 @@ public class RecalibCsOnlyCompositeAdjustmentVm : RecalibCompositeAdjustmentVmBa
     {
     }
 
-    public override void SetCanvas(Modules.Common.Canvas.IImageCanvasView imageCanvas)
+    public override void SetCanvas(MideNia.Common.Canvas.IImageCanvasView imageCanvas)
     {
         base.SetCanvas(imageCanvas);
         // The rotation is reapplied here because Initialize may run before the canvas is attached.
@@ -121,6 +124,6 @@ public class RecalibCsOnlyCompositeAdjustmentVm : RecalibCompositeAdjustmentVmBa
     {
         base.Cleanup();
         IsScaleLocked = true;
-        _initialCameraRotation = ImageCanvasRotationDto.Deg0;
+        _initialCameraRotation = ImageCanvasRotationDto.None;
     }
 }

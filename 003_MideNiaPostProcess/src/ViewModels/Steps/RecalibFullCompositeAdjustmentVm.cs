@@ -12,6 +12,9 @@ using GalriNor.Types;
 using MediatR;
 using Utils.Wpf.Ui.Dialogs;
 
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 namespace MideNia.PostProcess.ViewModels.Steps;
 
 /// <summary>
@@ -25,7 +28,7 @@ public class RecalibFullCompositeAdjustmentVm : RecalibCompositeAdjustmentVmBase
     /// <summary>
     /// Scaling is never locked in this mode, and there is no setter to change that.
     /// </summary>
-    public override bool IsScaleLocked => false; // since the can be set in the pose definition step
+    public override bool IsScaleLocked { get => false; set { } } // since the can be set in the pose definition step
 
     public RecalibFullCompositeAdjustmentVm(IDialogService dialogService, IMediator mediator,
         ICaliper3dViewModelFactory caliper3dViewModelFactory, IDetachableCoordinateSystemViewModelFactory coordinateSystem3dViewModelFactory, IComputationOptionsFactory optionsFactory,

@@ -152,8 +152,8 @@ public partial class ModifyCoordinateSystemOfflineStep : UserControl, IImageCanv
             switch(value)
             {
                 case ImageCanvasRotationDto.None: TheCanvas.RotateViewport(ViewportRotation.None); break;
-                case ImageCanvasRotationDto.Rotate90InClockwiseDirection: TheCanvas.RotateViewport(ViewportRotation.Rotate90InClockwiseDirection); break;
-                case ImageCanvasRotationDto.Rotate90InCounterclockwiseDirection: TheCanvas.RotateViewport(ViewportRotation.Rotate90InCounterclockwiseDirection); break;
+                case ImageCanvasRotationDto.Right: TheCanvas.RotateViewport(ViewportRotation.Rotate90InClockwiseDirection); break;
+                case ImageCanvasRotationDto.Left: TheCanvas.RotateViewport(ViewportRotation.Rotate90InCounterclockwiseDirection); break;
                 default: throw new ArgumentOutOfRangeException(nameof(value), value, null);
             }
         }

@@ -182,13 +182,13 @@ namespace MideNia.PostProcess.Views.Steps
                 CameraImagePanel.SetCanvasRotation(value);
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.NoRotation:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.ClockWise:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.ClockWise);
                         break;
-                    case ImageCanvasRotationDto.CounterClockWise:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.CounterClockWise);
                         break;
                     default:
@@ -252,7 +252,7 @@ namespace MideNia.PostProcess.Views.Steps
             if (_viewModel == null)
                 return;
 
-            if (e.ChangedButton != CanvasMouseButton.Left)
+            if (e.ChangedButton != System.Windows.Input.MouseButton.Left)
                 return;
 
             var lineMarker = TheCanvas.AttachableOverlays.OfType<LineOverlay>().Single().GetSelectedMarkerVms().SingleOrDefault();

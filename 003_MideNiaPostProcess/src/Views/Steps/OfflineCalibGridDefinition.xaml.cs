@@ -167,13 +167,13 @@ namespace MideNia.PostProcess.Views.Steps
                 CameraImagePanel.SetCanvasRotation(value);
                 switch (value)
                 {
-                    case ImageCanvasRotationDto.NoRotation:
+                    case ImageCanvasRotationDto.None:
                         TheCanvas.RotateViewport(ViewportRotation.None);
                         break;
-                    case ImageCanvasRotationDto.ClockWise:
+                    case ImageCanvasRotationDto.Right:
                         TheCanvas.RotateViewport(ViewportRotation.ClockWise);
                         break;
-                    case ImageCanvasRotationDto.CounterClockWise:
+                    case ImageCanvasRotationDto.Left:
                         TheCanvas.RotateViewport(ViewportRotation.CounterClockWise);
                         break;
                     default:

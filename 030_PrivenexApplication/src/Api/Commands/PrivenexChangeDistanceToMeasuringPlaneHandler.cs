@@ -37,7 +37,7 @@ namespace Privenex.Application.Api.Commands
                 null, 
                 realtimeMethod.Is3D, 
                 request.DistanceToMeasuringPlane, 
-                PlaneOffsetTypeDto.WorldDistance);
+                PlaneOffsetTypeDto.DistanceToMeasuringPlane);
 
             // A false result means a probe would map outside the image, so an ArgumentException is
             // returned to the caller.

@@ -45,7 +45,7 @@ namespace Privenex.Application.Api.Commands
                 null,
                 realtimeMethod.Is3D,
                 planeDistance,
-                PlaneOffsetTypeDto.Distance);
+                PlaneOffsetTypeDto.DistanceToMeasuringPlane);
 
             // A false result means the shifted plane would map a probe outside the image, which is
             // reported to the caller as a bad argument.

@@ -47,7 +47,7 @@ namespace Privenex.Application.Api.Commands
                 null,
                 realtimeMethod.Is3D,
                 planeDistance,
-                PlaneOffsetTypeDto.Thickness);
+                PlaneOffsetTypeDto.FlatSpecimenThickness);
 
             // A false result means some probe would map outside the image, so the request is
             // rejected.

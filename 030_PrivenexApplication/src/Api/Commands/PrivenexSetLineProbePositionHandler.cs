@@ -41,7 +41,7 @@ namespace Privenex.Application.Api.Commands
                 throw new InvalidOperationException("Measurement is running, cannot set line position.");
 
             // Ambiguous or missing targets are refused: exactly one line probe must exist.
-            List<Probe> lineProbes = method.Probes.Where(p => p.Type == ProbeType.Line).ToList();
+            List<Probe> lineProbes = method.Probes.Where(p => p.Type == ProbeType.LineProbe).ToList();
             
             if (lineProbes.Count != 1)
                 throw new InvalidOperationException("Method does not have exactly one line probe, cannot set line position.");

@@ -35,7 +35,7 @@ namespace Privenex.Application.Api.Queries
             // definition.
             if (this._app.MethodComputer == null)
             {
-                var probes = this._app.Method.Probes.Where(item => item.Type == ProbeType.Line).ToList();
+                var probes = this._app.Method.Probes.Where(item => item.Type == ProbeType.LineProbe).ToList();
                 if (probes.Count != 1)
                 {
                     throw new InvalidOperationException("Method does not have exactly one line probe, cannot get line position.");
@@ -60,7 +60,7 @@ namespace Privenex.Application.Api.Queries
                     throw new InvalidOperationException("Measurement is running, but nothing is computed, cannot get line position.");
                 }
 
-                var probes = computedProbes.Where(item => item.Type == ProbeType.Line).ToList();
+                var probes = computedProbes.Where(item => item.Type == ProbeType.LineProbe).ToList();
                 // Zero or several line probes are both rejected, since the answer must be a single
                 // line.
                 if (probes.Count != 1)

@@ -12,10 +12,11 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Utility.QueueableRequest;
-using Domain = Privenex.Domain.Calibrations;
 
 namespace Privenex.Application.Calibration.Commands
 {
+    using Domain = Privenex.Domain.Calibrations;
+
     /// <summary>Handles <see cref="CreateRodSystemCalibrationService"/> request.</summary>
     public class CreateRodSystemCalibrationServiceHandler : IQueueableRequestHandler<CreateRodSystemCalibrationService, IRodSystemCalibrationService>
     {

@@ -39,7 +39,7 @@ namespace Privenex.Application.Calibration.Commands
             // ModelWithNameAlreadyExists even for a file of the wrong type.
             if (_repository.Contains(name))
             {
-                return Task.FromResult(ImportCameraModelResultDto.ModelWithNameAlreadyExists);
+                return Task.FromResult(ImportCameraModelResultDto.NameAlreadyExists);
             }
 
             CameraModelEntity model;
@@ -50,7 +50,7 @@ namespace Privenex.Application.Calibration.Commands
             }
             else
             {
-                return Task.FromResult(ImportCameraModelResultDto.InvalidFile);
+                return Task.FromResult(ImportCameraModelResultDto.NotSupportedFile);
             }
 
             _repository.Save(model);

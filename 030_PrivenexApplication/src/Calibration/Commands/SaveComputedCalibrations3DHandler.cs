@@ -35,8 +35,8 @@ namespace Privenex.Application.Calibration.Commands
             if (!this._licenseManager.IsFeatureAvailable(Feature.Measurement3D))
                 throw new NotSupportedException("3D license is required.");
 
-            // The cast throws if any item is not a ComputedCalibration3D.
-            var stereoCalibrations = request.ComputedCalibrations.Cast<Services.ComputedCalibration3D>().Select(item => item.Calibration).ToArray();
+            // The cast throws if any item is not a StandardCalibration3D.
+            var stereoCalibrations = request.ComputedCalibrations.Cast<Services.StandardCalibration3D>().Select(item => item.Calibration).ToArray();
             var calibrationTemp = new Domain.Calibrations.Calibration3D(request.Name, stereoCalibrations);
 
             _calibrationRepository.Save(calibrationTemp);

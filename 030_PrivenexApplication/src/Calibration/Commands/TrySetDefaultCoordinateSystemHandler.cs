@@ -17,7 +17,7 @@ namespace Privenex.Application.Calibration.Commands
         public Task<bool> Handle(TrySetDefaultCoordinateSystemLegacy request, CancellationToken cancellationToken)
         {
             // The cast sits outside the try, so a wrong type throws instead of returning false.
-            var computedCalibration = (ComputedCalibration3D)request.ComputedCalibration;
+            var computedCalibration = (StandardCalibration3D)request.ComputedCalibration;
             try
             {
                 // Any failure while creating or cloning returns false and leaves the calibration

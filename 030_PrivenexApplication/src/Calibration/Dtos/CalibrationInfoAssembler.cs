@@ -239,15 +239,15 @@ namespace Privenex.Application.Calibration.Dtos
             switch (ori)
             {
                 case VectorOrientation.Left:
-                    return CoordinateSystemOrientation.XAxisLeft;
+                    return CoordinateSystemOrientation.Left;
                 case VectorOrientation.Right:
-                    return CoordinateSystemOrientation.XAxisRight;
+                    return CoordinateSystemOrientation.Right;
                 case VectorOrientation.Up:
-                    return CoordinateSystemOrientation.XAxisUp;
+                    return CoordinateSystemOrientation.Up;
                 case VectorOrientation.Down:
-                    return CoordinateSystemOrientation.XAxisDown;
-                case VectorOrientation.DefaultError:
-                    return CoordinateSystemOrientation.UnknownError;
+                    return CoordinateSystemOrientation.Down;
+                case VectorOrientation.Unknown:
+                    return CoordinateSystemOrientation.Unknown;
                 default:
                     // Any orientation value not listed here is rejected rather than mapped to a
                     // default.

@@ -2,6 +2,7 @@ using Privenex.Application.Calibration.Services;
 using Privenex.Application.Requests.Calibration.Factories;
 using Privenex.Application.Requests.Calibration.Services;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Calibration.Factories
 {

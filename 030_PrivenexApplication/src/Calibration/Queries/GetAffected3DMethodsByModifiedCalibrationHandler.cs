@@ -37,9 +37,9 @@ namespace Privenex.Application.Calibration.Queries
 
         public Task<AffectedMethodsDto> Handle(GetAffected3DMethodsByModifiedCalibration request, CancellationToken cancellationToken)
         {
-            // Every item in Calibrations must be a ComputedCalibration3D; any other type makes the
+            // Every item in Calibrations must be a StandardCalibration3D; any other type makes the
             // Cast throw before a repository is read.
-            var stereoCalibrations = request.Calibrations.Cast<ComputedCalibration3D>().Select(v => v.Calibration).ToArray();
+            var stereoCalibrations = request.Calibrations.Cast<StandardCalibration3D>().Select(v => v.Calibration).ToArray();
             var calibName = request.CalibrationName;
             // The modified calibration keeps the request's name, so it stands in for whichever
             // stored calibration methods reference by that name.

@@ -75,7 +75,7 @@ namespace Privenex.Application.Calibration.Queries
                     {
                         // Each method has its own measuring plane distance, so the offset and
                         // mapper are rebuilt per method rather than shared.
-                        var offset = CoordinateSystemOffset.TowardsCamera(method.MethodConfig.DistanceToMeasuringPlane);
+                        var offset = CoordinateSystemOffset.TowardsCamera((double)method.MethodConfig.DistanceToMeasuringPlane);
                         var aoIs = method.ImageSetup.AoIs;
                         // Create a point position checker for the new calibration
                         var checker = PointPositionChecker.Create(calibration.CreateJoinedMapper(offset, aoIs));

@@ -79,13 +79,13 @@ namespace Privenex.Application.Calibration.Queries {
           continue;
 
         // Exact id beats model name, which beats any model of the right size.
-        var priority = model.CameraId == cameraDescription.Id ? CameraModelPriorityDto.ExactSameId
-          : model.Info.Camera.CameraModelName == cameraDescription.ModelName ? CameraModelPriorityDto.SameModelName
-          : CameraModelPriorityDto.Any;
+        var priority = model.CameraId == cameraDescription.Id ? CameraModelPriorityDto.MatchingId
+          : model.Info.Camera.CameraModelName == cameraDescription.ModelName ? CameraModelPriorityDto.MatchingModelName
+          : CameraModelPriorityDto.MatchingResolution;
         var dto = new CameraModelDto(entity.Id)
         {
           Priority = priority,
-          Source = CameraModelSourceDto.CameraModelRepository,
+          Source = CameraModelSourceDto.CameraModelDatabase,
           LastWriteTime = lastWriteTime
         };
         filteredModels.Add(dto);

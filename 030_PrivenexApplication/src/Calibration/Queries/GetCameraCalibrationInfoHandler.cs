@@ -98,12 +98,11 @@ namespace Privenex.Application.Calibration.Queries
             var cameras = request.QueryCameraStatus ? _domainApp.AvailableCameras : new List<Domain.Cameras.CameraDevice>();
             var assembler = new CalibrationInfoAssembler(cameras);
 
-            var dto = assembler.CalibrationInfoToDto(
+            var dto = assembler.CalibrationInfoToFileInfoDto(
                 request.CalibrationId,
                 calibrationFilePath,
                 calibrationCreationTime,
                 calibrationInfo,
-                isCalibrationFromOffline,
                 methodsReferencingCalibration);
             
             // The work is synchronous, so the DTO is returned as an already completed task.

@@ -7,6 +7,7 @@ using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MediatR;
 using Utility.QueueableRequest;
 

@@ -30,7 +30,7 @@ namespace Privenex.Application.Calibration.Queries
             var calibration = _calibrationRepository.Load(request.CalibrationName);
             // ToArray materialises the wrappers once so the returned list does not re-run the
             // projection.
-            var computedCalibrations = calibration.StereoCalibrations.Select(item => new ComputedCalibration3D(item)).ToArray();
+            var computedCalibrations = calibration.StereoCalibrations.Select(item => new StandardCalibration3D(item)).ToArray();
             return Task.FromResult<IReadOnlyList<IComputedCalibration3D>>(computedCalibrations);
         }
     }

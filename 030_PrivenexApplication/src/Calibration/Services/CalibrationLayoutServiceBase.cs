@@ -3,6 +3,7 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Domain.Calibrations;
 using GalriNor.Calibration.Common;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 
 namespace Privenex.Application.Calibration.Services {
     public abstract class CalibrationLayoutServiceBase {

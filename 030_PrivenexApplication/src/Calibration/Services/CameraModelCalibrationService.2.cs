@@ -9,6 +9,7 @@ using Privenex.Domain.Repositories;
 using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 
 namespace Privenex.Application.Calibration.Services
 {

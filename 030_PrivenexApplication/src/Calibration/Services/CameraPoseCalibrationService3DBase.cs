@@ -18,6 +18,8 @@ using GalriNor.Common.PointSearchers;
 using GalriNor.Tracking.Search.Stereo;
 using GalriNor.Tracking.TransformEstimation;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
 

@@ -10,6 +10,8 @@ using GalriNor.Calibration.Common;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Common.LinearAlgebra;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Transforms;
 
 namespace Privenex.Application.Calibration.Services
 {

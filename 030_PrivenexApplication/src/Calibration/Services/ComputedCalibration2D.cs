@@ -26,6 +26,11 @@ namespace Privenex.Application.Calibration.Services
 
         public double WorkingDistance => this.Calibration.Coordinates.CsPose.WorkingDistance;
 
+        public double RmsReprojectionErrorPx => this.Calibration.Model.Info.ReprojectionErrorPx;
+        // The mono calibration keeps no error per calibration image.
+        public System.Collections.Generic.IReadOnlyList<double> ImageReprojectionErrorsPx => null;
+        public bool IsFocalLengthCalibrated => this.Calibration.Model.FocalLengthCalibrated;
+
         public double GetProjectionErrorsPx()
         {
             return this.Calibration.Coordinates.ProjectionErrorPx;

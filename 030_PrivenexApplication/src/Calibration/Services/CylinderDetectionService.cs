@@ -127,7 +127,7 @@ public class CylinderDetectionService : ICylinderDetectionService
     {
         //Clone the calibrations to work with copies (in case of failure discard will be easy)
         var cloned =
-            (from ComputedCalibration3D c in calibrations
+            (from StandardCalibration3D c in calibrations
              select c.Calibration.CloneWith(c.Calibration.CoordinateSystem, 1)).ToArray();
         // Only stereo calibration mappers are taken from the joined mapper, and their order must
         // match the cloned calibrations.
@@ -142,7 +142,7 @@ public class CylinderDetectionService : ICylinderDetectionService
         cloned.AddIncrementalCoordinateSystem(innerMappers, rotation);
 
         return
-            cloned.ConvertAllToArray(c => new ComputedCalibration3D(c));
+            cloned.ConvertAllToArray(c => new StandardCalibration3D(c));
     }
     #endregion
     #endregion

@@ -6,6 +6,8 @@ using Privenex.Domain.Repositories;
 using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using System;
 using System.Collections.Generic;

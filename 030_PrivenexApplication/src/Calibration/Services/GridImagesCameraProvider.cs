@@ -5,6 +5,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Cameras;
 using GalriNor.Types.Utilities;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 
 namespace Privenex.Application.Calibration.Services
 {

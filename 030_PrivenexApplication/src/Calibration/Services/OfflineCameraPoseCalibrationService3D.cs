@@ -8,6 +8,7 @@ using GalriNor.Common;
 using GalriNor.Common.LinearAlgebra;
 using GalriNor.Drawing;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using static GalriNor.Common.Helpers;
 using Math = System.Math;

@@ -11,6 +11,8 @@ using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Plane2D;
 using GalriNor.Common.Types;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using Utils.Logger;
 

@@ -4,6 +4,8 @@ using GalriNor.Calibration.Plane2D;
 using GalriNor.Common.LinearAlgebra;
 using GalriNor.Tracking;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Transforms;
 using static GalriNor.Common.Helpers;
 
 namespace Privenex.Application.Calibration.Services

@@ -5,6 +5,7 @@ using Privenex.Domain.Calibrations;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Repositories;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 
 namespace Privenex.Application.Calibration.Services

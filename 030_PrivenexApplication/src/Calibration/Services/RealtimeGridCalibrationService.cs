@@ -12,6 +12,7 @@ using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.Common;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 
 namespace Privenex.Application.Calibration.Services

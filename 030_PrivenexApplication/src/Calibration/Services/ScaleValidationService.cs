@@ -50,9 +50,9 @@ namespace Privenex.Application.Calibration.Services
                     $"Logic error - The number of grids detected by first and second cameras must be the same.");
             }
 
-            // Any IComputedCalibration3D that is not a ComputedCalibration3D fails this cast with
+            // Any IComputedCalibration3D that is not a StandardCalibration3D fails this cast with
             // InvalidCastException.
-            return Validate3D(((ComputedCalibration3D)computedCalibration3D).Calibration, firstCoordInfos,
+            return Validate3D(((StandardCalibration3D)computedCalibration3D).Calibration, firstCoordInfos,
                 secondCoordInfos, gridDistanceToReferencePlane, referenceLength);
         }
 

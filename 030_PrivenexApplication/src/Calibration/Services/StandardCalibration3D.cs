@@ -2,6 +2,8 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Calibration.Stereo3D;
 using System;
 using System.Collections.Generic;
@@ -105,6 +107,37 @@ namespace Privenex.Application.Calibration.Services
 			var imagePts1 = pointPairs.Select(item => item.Pt1Px).ToArray();
 			return mapper.TriangulateWorldPositionsMt(imagePts0, imagePts1);
 		}
+
+		public double WorkingDistance => Calibration.CoordinateSystem.WorkingDistance;
+		public IComputedCameraModel Model0 => new ComputedCameraModel(Calibration.CameraModel0);
+		public IComputedCameraModel Model1 => new ComputedCameraModel(Calibration.CameraModel1);
+		public double DistanceBetweenCameras => Calibration.DistanceBetweenCameras;
+		public double StereoAngleDeg => Calibration.StereoAngleDeg;
+
+		public void ChangeScaleCompensationFactor(double scaleCompensationFactor) => Calibration.ScaleCompensationFactor = scaleCompensationFactor;
+
+		public double GetPixelSize(Rectangle2I roi0Px, Rectangle2I roi1Px) => Calibration.ToMapper(default, (roi0Px, roi1Px)).AveragePixelSize;
+
+		public DetachableCoordinateSystemDto GetCoordinateSystem(Rectangle2I roi0Px, Rectangle2I roi1Px, bool useRawMapper, double offsetTowardsCamera = 0) =>
+			GetCoordinateSystem(roi0Px, roi1Px, GetPixelSize(roi0Px, roi1Px));
+
+		public Point3D TriangulateWorldPositionRaw(Point2D imagePt0, Point2D imagePt1, Rectangle2I roi0Px, Rectangle2I roi1Px) =>
+			TriangulateWorldPosition(imagePt0, imagePt1, roi0Px, roi1Px);
+
+		public Point3D[] TriangulateWorldPositionsRaw(IReadOnlyList<ImagePointPairPx> pointPairs, Rectangle2I roi0Px, Rectangle2I roi1Px) =>
+			TriangulateWorldPositions(pointPairs, roi0Px, roi1Px);
+
+		public IComputedCalibration3D CloneWithScale(double scaleFactor)
+		{
+			var clone = Calibration.Clone();
+			clone.ScaleCompensationFactor = scaleFactor;
+			return new StandardCalibration3D(clone);
+		}
+
+		public IComputedCalibration3D CloneWithRawCoordinateSystem(DetachableCoordinateSystemDto coordinateSystemDto) => new StandardCalibration3D(Calibration.Clone());
+
+		public IComputedCalibration3D CloneWithIncrementalCoordinateSystem(DetachableCoordinateSystemDto coordinateSystemDto, double offsetFromCamera = 0) =>
+			new StandardCalibration3D(Calibration.Clone());
 		#endregion
 
 		#region Auxiliary Methods

@@ -10,6 +10,8 @@ using GalriNor.Calibration.CameraModel;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;
+using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 
 namespace Privenex.Application.Calibration.Services

@@ -114,7 +114,7 @@ namespace Privenex.Application.Calibration.Services
 
             return new IComputedCalibration[]
             {
-                new ComputedCalibration3D(calibration)
+                new StandardCalibration3D(calibration)
                 {
                     ImageReprojectionErrorsPx = reprojectionErrors,
                 },

@@ -50,9 +50,9 @@ namespace Privenex.Application.Calibration.Services
             DetectedGridDto firstGrid, DetectedGridDto secondGrid, CalibrationGridInfoDto gridInfoDto,
             double gridDistanceToReferencePlane, double stereoPoseScale = 1.0)
         {
-            // Only the concrete ComputedCalibration3D exposes the underlying stereo calibration,
+            // Only the concrete StandardCalibration3D exposes the underlying stereo calibration,
             // so any other implementation of the interface is rejected here.
-            if (!(calibration is ComputedCalibration3D computedCalibration3D))
+            if (!(calibration is StandardCalibration3D computedCalibration3D))
                 throw new ArgumentException("Stereo calibration is required.", nameof(calibration));
 
             // Zero is rejected because the pose is cloned with a factor of 1.0 / stereoPoseScale,
@@ -85,18 +85,18 @@ namespace Privenex.Application.Calibration.Services
             // The shift runs along the outward grid normal. A positive distance moves the origin
             // away from the camera.
             var offset = CoordinateSystemOffset.AwayFromCamera(gridDistanceToReferencePlane);
-            return (new ComputedCalibration3D(correctedCalibration.CreateShifted(offset)), avgReErr0Px);
+            return (new StandardCalibration3D(correctedCalibration.CreateShifted(offset)), avgReErr0Px);
         }
 
         /// <summary>
         /// Arranges several stereo units along a horizontal line spaced by gridOriginsDistance.
         /// Only the first camera info of each pair is used, and every calibration must be a
-        /// ComputedCalibration3D or the cast throws.
+        /// StandardCalibration3D or the cast throws.
         /// </summary>
         public void ConfigureLayout(IReadOnlyList<IComputedCalibration3D> computedCalibrations3d, IReadOnlyList<StereoCameraInfoDto> stereoCameraInfoDtos, double gridOriginsDistance)
         {
             var cameraInfos = stereoCameraInfoDtos.ConvertAllToArray(item => CalibrationInfoAssembler.CreateDomainCameraInfo(item.FirstCameraInfo));
-            var computedCalibrations = computedCalibrations3d.ConvertAllToArray(c => ((ComputedCalibration3D)c).Calibration);
+            var computedCalibrations = computedCalibrations3d.ConvertAllToArray(c => ((StandardCalibration3D)c).Calibration);
 
             var layout = PlanarCameraLayout.CreateHorizontal(gridOriginsDistance, cameraInfos);            
             layout.ConfigureLayout(computedCalibrations);
@@ -120,7 +120,7 @@ namespace Privenex.Application.Calibration.Services
             }
 
             var cameraInfos = stereoCameraInfoDtos.ConvertAllToArray(CalibrationInfoAssembler.CreateDomainCameraInfo);
-            var computedCalibrations = computedCalibrations3d.ConvertAllToArray(c => ((ComputedCalibration3D)c).Calibration);
+            var computedCalibrations = computedCalibrations3d.ConvertAllToArray(c => ((StandardCalibration3D)c).Calibration);
             var layout = new FreeformCameraLayout();
             for (int i = 0; i < worldOrigins.Count; i++)
             {

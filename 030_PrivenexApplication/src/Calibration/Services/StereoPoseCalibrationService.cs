@@ -57,7 +57,7 @@ namespace Privenex.Application.Calibration.Services
                 .Select(g => calibration.RawMapper.ComputeEpipolarErrorUndist(g.ImagePointsPx0, g.ImagePointsPx1))
                 .ToArray();
 
-            return new ComputedCalibration3D(calibration) { ImageReprojectionErrorsPx = imgReErrors };
+            return new StandardCalibration3D(calibration) { ImageReprojectionErrorsPx = imgReErrors };
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Privenex.Application.Calibration.Services
                 // valid.
                 double maxErr = calibration.RawMapper.ComputeEpipolarErrorUndist(poseResult.GetValidPointsPx());
 
-                var computedCalibration3D = new ComputedCalibration3D(calibration) { MaxEpipolarErrorPx = maxErr };
+                var computedCalibration3D = new StandardCalibration3D(calibration) { MaxEpipolarErrorPx = maxErr };
 
                 return (stereoPoseDetectionResult, computedCalibration3D);
             }, ct).ConfigureAwait(false);

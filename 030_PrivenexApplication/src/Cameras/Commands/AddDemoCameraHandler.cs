@@ -57,16 +57,16 @@ namespace Privenex.Application.Cameras.Commands
         }
 
         /// <summary>
-        /// Any play style other than Random or Sequential is rejected, not given a default.
+        /// Any play style other than ThereAndSkip or ThereAndBackAgain is rejected, not given a default.
         /// </summary>
         private static CameraImagesPlayStyle PlayStyleDtoToDomain(Requests.Cameras.Dtos.CameraImagesPlayStyleDto dto)
         {
             switch (dto)
             {
-                case Requests.Cameras.Dtos.CameraImagesPlayStyleDto.Random:
-                    return CameraImagesPlayStyle.Random;
-                case Requests.Cameras.Dtos.CameraImagesPlayStyleDto.Sequential:
-                    return CameraImagesPlayStyle.Sequential;
+                case Requests.Cameras.Dtos.CameraImagesPlayStyleDto.ThereAndSkip:
+                    return CameraImagesPlayStyle.Loop;
+                case Requests.Cameras.Dtos.CameraImagesPlayStyleDto.ThereAndBackAgain:
+                    return CameraImagesPlayStyle.BackAndForth;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(dto), dto, null);
             }

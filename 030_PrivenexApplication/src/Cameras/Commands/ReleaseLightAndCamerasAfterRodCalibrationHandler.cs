@@ -35,9 +35,9 @@ namespace Privenex.Application.Cameras.Commands
         {
             // Lights are switched off before the camera steps. An exception from SetState is not
             // caught here and prevents the cameras from being stopped.
-            if (_lightControlDeviceManager.IsConnected)
+            if (_lightControlDeviceManager.IsAnyConnected())
             {
-                _lightControlDeviceManager.SetState(false);
+                _lightControlDeviceManager.SetStateToAll(false);
             }
 
             // Failures while stopping or closing are logged and swallowed, so the release never

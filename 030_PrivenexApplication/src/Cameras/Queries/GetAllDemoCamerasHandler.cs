@@ -65,8 +65,8 @@ public class GetAllDemoCamerasHandler : IQueueableRequestHandler<GetAllDemoCamer
     {
         return playStyle switch
         {
-            CameraImagesPlayStyle.Random => CameraImagesPlayStyleDto.Random,
-            CameraImagesPlayStyle.Replay => CameraImagesPlayStyleDto.Replay,
+            CameraImagesPlayStyle.Loop => CameraImagesPlayStyleDto.ThereAndSkip,
+            CameraImagesPlayStyle.BackAndForth => CameraImagesPlayStyleDto.ThereAndBackAgain,
             _ => throw new ArgumentOutOfRangeException(nameof(playStyle), playStyle, null)
         };
     }

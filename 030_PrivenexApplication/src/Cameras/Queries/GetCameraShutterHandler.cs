@@ -39,9 +39,9 @@ namespace Privenex.Application.Cameras.Queries
             for (int i = 0; i < cameras.Count; ++i)
             {
                 ret[i] = new CameraFeatureDto(
-                    curExpTime: retVal[i],
-                    minExpTime: minVal[i],
-                    maxExpTime: maxVal[i]
+                    value: retVal[i],
+                    min: minVal[i],
+                    max: maxVal[i]
                 );
             }
 

@@ -65,14 +65,14 @@ namespace Privenex.Application.Cameras.Queries
                 throw new InvalidOperationException($"Camera '{cameraDevice.Id}' is not open.");
             }
 
-            // A master camera exists only in software trigger mode; in other modes every camera
+            // A master camera exists only in master-secondary mode; in other modes every camera
             // reports false even if its id matches MasterCameraId.
-            bool isMasterCamera = (cameraSettings.SynchronizationMode == Domain.Cameras.SynchronizationMode.SoftwareTrigger)
+            bool isMasterCamera = (cameraSettings.SynchronizationMode == Domain.Cameras.SynchronizationMode.MasterSecondary)
                 && (cameraDevice.Id == cameraSettings.MasterCameraId);
             // The circle range is derived from the camera's maximum resolution, so it stays the
             // same whatever AoI is currently set.
             Range2D circleSizeRangePx = CalibrationGridInfo.GetCircleMinMaxDiameterPx(cameraDevice.Info.MaxResolution, calibrationSettings.DefaultGridOptions.CircleDiameterRangePercent);
-            var cam = new CameraDescriptionDto(uniqueCameraId: cameraDevice.Id, productName: cameraDevice.ProductName, modelName: cameraDevice.ModelName)
+            var cam = new CameraDescriptionDto(id: cameraDevice.Id, productName: cameraDevice.ProductName, modelName: cameraDevice.ModelName)
             {
                 MinResolution = cameraDevice.Info.MinResolution,
                 MaxResolution = cameraDevice.Info.MaxResolution,

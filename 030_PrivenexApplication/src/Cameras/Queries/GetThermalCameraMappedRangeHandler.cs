@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Domain.Common;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Cameras.Queries

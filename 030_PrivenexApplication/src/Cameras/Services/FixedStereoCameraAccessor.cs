@@ -49,11 +49,9 @@ namespace Privenex.Application.Cameras.Services
             return GetCameraAoi(_joinedMapper.Mappers[pairIndex], primaryNotSecondary);
         }
 
-        private static Rectangle2I GetCameraAoi(IStereoCalibrationMapper mapper, bool primaryNotSecondary)
+        private static Rectangle2I GetCameraAoi(StereoCalibrationMapper mapper, bool primaryNotSecondary)
         {
-            // Only StereoCalibrationMapper mappers are supported; any other type throws
-            // InvalidCastException.
-            var stereoMapper = (StereoCalibrationMapper)mapper;
+            var stereoMapper = mapper;
             return primaryNotSecondary ? stereoMapper.Roi0Px : stereoMapper.Roi1Px;
         }
 

@@ -1,4 +1,3 @@
-using GalriNor.Calibration.CameraModel;
 using GalriNor.Types.Calibration.Stereo3D;
 using OpenCvSharp;
 using Privenex.Application.Requests.Cameras.Services;
@@ -11,9 +10,10 @@ using Utility.QueueableRequest;
 namespace Privenex.Application.Cameras.Services
 {
     /// <summary>
-    /// Builds stereo camera access from an offline method instead of live cameras.
+    /// Builds stereo camera access from an offline method instead of live cameras, besides the
+    /// public factory's accessor for a recorded frame.
     /// </summary>
-    public interface IOfflineStereoCameraAccessorFactory
+    public interface IOfflineStereoCameraAccessorFactoryInternal : Privenex.Application.Requests.Cameras.Services.IOfflineStereoCameraAccessorFactory
     {
         IStereoCameraAccessor Create(OfflineMethod method);
     }

@@ -69,7 +69,7 @@ public class OfflineStereoCameraAccessor : StereoCameraIndexMapper, IOfflineSter
     /// The tuple element names differ from the local names, but the first element is always the
     /// first camera's AoI.
     /// </summary>
-    public (Rectangle2I firstNotSecond, Rectangle2I notFirstSecond) GetImageAoIPair(int pairIndex)
+    public (Rectangle2I, Rectangle2I) GetImageAoIPair(int pairIndex)
     {
         if (pairIndex < 0 || pairIndex >= PairCount)
             throw new ArgumentOutOfRangeException(nameof(pairIndex));
@@ -82,7 +82,7 @@ public class OfflineStereoCameraAccessor : StereoCameraIndexMapper, IOfflineSter
         return (firstNotSecond, secondNotFirst);
     }
 
-    public (Rectangle2I firstNotSecond, Rectangle2I notFirstSecond)[] GetImageAoIPairs()
+    public (Rectangle2I, Rectangle2I)[] GetImageAoIPairs()
     {
         return Enumerable.Range(0, PairCount)
             .Select(GetImageAoIPair)

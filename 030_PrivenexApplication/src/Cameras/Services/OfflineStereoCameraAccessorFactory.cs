@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Privenex.Application.Common.Helpers;
+using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
 using Privenex.Domain.Methods;

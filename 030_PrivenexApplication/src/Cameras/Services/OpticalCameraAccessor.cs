@@ -4,6 +4,7 @@ using System.Linq;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Domain.Cameras;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 
 namespace Privenex.Application.Cameras.Services;

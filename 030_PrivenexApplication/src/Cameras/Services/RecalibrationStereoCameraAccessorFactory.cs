@@ -6,6 +6,7 @@ using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Domain.Cameras;
 using CameraLibrary.Common.ImageSource.RandomAccess;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration.Stereo3D;
 
 namespace Privenex.Application.Cameras.Services

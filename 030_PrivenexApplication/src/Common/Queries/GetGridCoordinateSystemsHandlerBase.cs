@@ -7,6 +7,7 @@ using Privenex.Domain.Calibrations;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Calibration;
 
 namespace Privenex.Application.Common.Queries;

@@ -1,5 +1,6 @@
 #region
 
+using System;
 using Privenex.Application.Requests.Common.Requests;
 using Privenex.Domain.Common;
 using Privenex.Domain.Methods;

@@ -1,3 +1,4 @@
+using System;
 namespace Privenex.Application.Common.Services;
 
 using System.Collections.Generic;
@@ -15,8 +16,6 @@ using Privenex.Domain.Probes.Reference;
 using GalriNor.Calibration.CoordinateSystem;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Tracking.Search.Probing;
-using GalriNor.Tracking.Search.Probing.FlatC;
-using GalriNor.Tracking.Search.Probing.Rod;
 using GalriNor.Tracking.Search.Stereo;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
@@ -100,13 +99,13 @@ class DisplayCoordinatesMapperFactory : IDisplayCoordinatesMapperFactory
         // point finders and ignore the camera accessor; only Raster uses it.
         switch (config3D.CorrespondenceFindingMode)
         {
-            case CorrespondenceFindingMode.Plane:
+            case CorrespondenceFindingMode.Planar:
                 return joinedMapper.CreatePrimaryCameraMapper(ShapeStereoPairPointFinder.CreateAllForPlanar(joinedMapper));
-            case CorrespondenceFindingMode.Cylinder:
+            case CorrespondenceFindingMode.Cylindrical:
                 // The cylindrical finder is built around the X axis at the configured distance to
                 // the measuring plane.
                 return joinedMapper.CreatePrimaryCameraMapper(ShapeStereoPairPointFinder.CreateAllForCylindricalX(joinedMapper, config3D.DistanceToMeasuringPlane));
-            case CorrespondenceFindingMode.Raster:
+            case CorrespondenceFindingMode.Regular:
                 // Raster search cannot run without finder options, so their absence is an error
                 // rather than a default.
                 if (config3D.CorrespondenceFinderOptions == null)
@@ -121,7 +120,7 @@ class DisplayCoordinatesMapperFactory : IDisplayCoordinatesMapperFactory
                     mapper.SetStereoEstimates(config3D.StereoEstimateData.Estimates);
                 }
                 return mapper;
-            case CorrespondenceFindingMode.WithStereoCalibration:
+            case CorrespondenceFindingMode.Manual:
                 return joinedMapper.CreatePrimaryCameraMapper(ClosestStereoPairPointFinder.CreateAll(joinedMapper));
             default:
                 throw new ArgumentOutOfRangeException("CorrespondenceFindingMode", "Unsupported correspondence finding mode.");
@@ -148,8 +147,8 @@ class DisplayCoordinatesMapperFactory : IDisplayCoordinatesMapperFactory
             throw new ArgumentException("calibrations.Count != stereoEstimates.Count");
         }
 
-        // The cast throws if any calibration is not a ComputedCalibration3D.
-        var calibs = calibrations.Cast<ComputedCalibration3D>().Select(c => c.Calibration);
+        // The cast throws if any calibration is not a StandardCalibration3D.
+        var calibs = calibrations.Cast<StandardCalibration3D>().Select(c => c.Calibration);
         // The raw mapper takes no coordinate-system offset; the other uses a zero offset.
         var joinedMapper = useRawMapper
           ? JoinedStereoMapper.CreateRaw(calibs.ToList())
@@ -189,7 +188,7 @@ class DisplayCoordinatesMapperFactory : IDisplayCoordinatesMapperFactory
         }
         // The accessor is created first because the joined mapper needs its image AoI pairs.
         var offlineAccessor = _offlineStereoCameraAccessorFactory.Create(cameraPairs, aoIs, methodName, recordName, frameIndex);
-        var calibs = calibrations.Cast<ComputedCalibration3D>().Select(c => c.Calibration);
+        var calibs = calibrations.Cast<StandardCalibration3D>().Select(c => c.Calibration);
         var imageAoIs = offlineAccessor.GetImageAoIPairs();
         // Unlike the online overload, the non-raw mapper shifts the coordinate system towards the
         // camera by the given offset.

@@ -42,7 +42,7 @@ namespace Privenex.Application.Common.Services
             return _mapper.GetAveragePixelSize(cameraIndex);
         }
 
-        public (Point3D WorldPhysicalPoint, bool IsWithinRoI)? SingleImageToWorld(CameraPointPx cameraPointPx)
+        public (Point3D wPt, bool is3D)? SingleImageToWorld(CameraPointPx cameraPointPx)
         {
             return _mapper.SingleImageToWorld(cameraPointPx);
         }

@@ -1,5 +1,6 @@
 namespace Privenex.Application.Common.Services;
 
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Privenex.Application.Requests.Common.Dtos;
@@ -52,7 +53,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 CanBeAveraged = Probe.CanValueTypeBeAveraged(domainProbeType, v)
             }).ToList();
 
-        // None and unknown values throw; RectX always yields an empty list.
+        // None and unknown values throw; AnchorPoint always yields an empty list.
         switch(probeType)
         {
             case ProbeTypeDto.None:
@@ -65,24 +66,24 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 }
                 return ToDto(PointProbe.PointValueTypes(include3dTypes, true, rosetteEnabled));
 
-            case ProbeTypeDto.RectX:
+            case ProbeTypeDto.AnchorPoint:
                 return Empty;
 
-            case ProbeTypeDto.LinearProfile:
+            case ProbeTypeDto.Line:
                 if (!_licenseManager.IsFeatureAvailable(Feature.TW_LINE))
                 {
                     return Empty;
                 }
                 return ToDto(LineProbe.LineValueTypes(showSlopeInEveryDirection, include3dTypes, true));
 
-            case ProbeTypeDto.Extreme:
+            case ProbeTypeDto.ExtremeLine:
                 if (!_licenseManager.IsFeatureAvailable(Feature.TW_EXTREME))
                 {
                     return Empty;
                 }
                 return ToDto(ExtremeLineProbe.ExtremeLineValueTypes(showSlopeInEveryDirection));
 
-            case ProbeTypeDto.Rod:
+            case ProbeTypeDto.RodLine:
                 if (!_licenseManager.IsFeatureAvailable(Feature.RODLINEPROBE))
                 {
                     return Empty;
@@ -91,7 +92,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 
             // Either the line or the translation license enables this; the third flag is true only
             // when the line license is missing.
-            case ProbeTypeDto.Translation:
+            case ProbeTypeDto.TransLine:
                 bool trans_lin = _licenseManager.IsFeatureAvailable(Feature.TW_LINE);
                 bool trans_trn = _licenseManager.IsFeatureAvailable(Feature.TW_TRANSLATION);
                 if (!trans_lin && !trans_trn)
@@ -102,7 +103,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
             
             // The first flag is true only when the basic line license is missing but bending is
             // licensed.
-            case ProbeTypeDto.Bend:
+            case ProbeTypeDto.BendLine:
                 bool bend_is_basic = _licenseManager.IsFeatureAvailable(Feature.TW_LINE);
                 bool bend_is_bending = _licenseManager.IsFeatureAvailable(Feature.TW_BENDING);
                 if (!bend_is_basic && !bend_is_bending)
@@ -113,7 +114,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
             
             // Same rule as translation: line or torsion license suffices; the third flag marks
             // torsion-only licensing.
-            case ProbeTypeDto.Torsion:
+            case ProbeTypeDto.TorsionLine:
                 bool torsion_lin = _licenseManager.IsFeatureAvailable(Feature.TW_LINE);
                 bool torsion_tn = _licenseManager.IsFeatureAvailable(Feature.TW_TORSION);
                 if (!torsion_lin && !torsion_tn)
@@ -123,7 +124,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 return ToDto(TorsionLineProbe.TorsionLineValueTypes(include3dTypes, !torsion_lin, showSlopeInEveryDirection, false));
             
             // Either the DIC area or the crack-path-with-DIC license enables DIC values.
-            case ProbeTypeDto.DigitalImageCorrelation:
+            case ProbeTypeDto.DicArea:
                 if (!_licenseManager.IsFeatureAvailable(Feature.TW_DIC_AREA) && 
                     !_licenseManager.IsFeatureAvailable(Feature.TW_CRACK_PATH_WITH_DIC))
                 {
@@ -145,7 +146,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 }
                 return ToDto(RosetteProbe.RosetteProbeValueTypes);
             
-            case ProbeTypeDto.CrackPath:
+            case ProbeTypeDto.CrackProbe:
                 if (!_licenseManager.IsFeatureAvailable(Feature.TW_CRACK_PATH))
                 {
                     return Empty;
@@ -176,7 +177,7 @@ public class ProbeInfoProvider : IProbeInfoProvider
                 throw new ArgumentOutOfRangeException(nameof(probeType), probeType,
                     "ProbeType must be specified.");
 
-            case ProbeTypeDto.DigitalImageCorrelation:
+            case ProbeTypeDto.DicArea:
                 if (!_licenseManager.IsFeatureAvailable(Feature.TW_DIC_AREA) &&
                     !_licenseManager.IsFeatureAvailable(Feature.TW_CRACK_PATH_WITH_DIC))
                 {

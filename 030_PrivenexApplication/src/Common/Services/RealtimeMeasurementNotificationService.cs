@@ -34,7 +34,7 @@ public class RealtimeMeasurementNotificationService
 
   public void NotifyStarted()
   {
-    Notify(MeasurementStatusType.Measuring);
+    Notify(MeasurementStatusType.Started);
   }
 
   public void NotifyPaused()

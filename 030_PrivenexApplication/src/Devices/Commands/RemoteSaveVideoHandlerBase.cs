@@ -83,7 +83,7 @@ namespace Privenex.Application.Devices.Commands
             try
             {
                 // A null codec stays null; otherwise it is upper-cased before reaching the writer.
-                _videoWriterService.SaveRecordToVideo(videoPath, _appFilePaths.TempMeasurementImageDataFolder, codec?.ToUpper(), cameraCount, framesPerSecond ?? DefaultFps, cancellationToken);
+                _videoWriterService.SaveRecordToVideo(videoPath, _appFilePaths.TempMeasurementImageDataFolder, codec?.ToUpper(), cameraCount, framesPerSecond ?? DefaultFps, cancellationToken, null);
 
                 Log.Info("Video saving finished successfully.");
 

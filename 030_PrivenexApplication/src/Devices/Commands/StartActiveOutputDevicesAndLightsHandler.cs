@@ -5,7 +5,6 @@ using Privenex.Domain.Devices.LightControl;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Settings;
 using AutoMapper;
-using GalriNor.Types.Pictures;
 using MediatR;
 using System;
 using System.Collections.Generic;

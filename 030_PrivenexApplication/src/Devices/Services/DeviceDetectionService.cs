@@ -49,7 +49,7 @@ namespace Privenex.Application.Devices.Services
 
             var availableDevices = new List<DeviceInfoDto>();
 
-            if (deviceType.HasFlag(DetectionDeviceTypeDto.AnalogInputDaqBoards))
+            if (deviceType.HasFlag(DetectionDeviceTypeDto.AdvantechInput))
             {
                 try
                 {
@@ -62,12 +62,12 @@ namespace Privenex.Application.Devices.Services
                     // detected.
                     availableDevices.Add(new ErrorDeviceInfoDto(
                         "Analog Input",
-                        DetectionDeviceTypeDto.AnalogInputDaqBoards,
+                        DetectionDeviceTypeDto.AdvantechInput,
                         e));
                 }
             }
 
-            if (deviceType.HasFlag(DetectionDeviceTypeDto.AdvantechDaqBoards))
+            if (deviceType.HasFlag(DetectionDeviceTypeDto.AdvantechOutput))
             {
                 try
                 {
@@ -78,15 +78,15 @@ namespace Privenex.Application.Devices.Services
                 {
                     availableDevices.Add(new ErrorDeviceInfoDto(
                         "Advantech DAQ",
-                        DetectionDeviceTypeDto.AdvantechDaqBoards,
+                        DetectionDeviceTypeDto.AdvantechOutput,
                         e));
                 }
             }
 
             // Any of the three serial-based types requires the full pass, because each known port
             // must be claimed before unclaimed ports are probed.
-            if (deviceType.HasFlag(DetectionDeviceTypeDto.ComPorts) || deviceType.HasFlag(DetectionDeviceTypeDto.PulseGens) ||
-                deviceType.HasFlag(DetectionDeviceTypeDto.LightControls))
+            if (deviceType.HasFlag(DetectionDeviceTypeDto.ComPortDevice) || deviceType.HasFlag(DetectionDeviceTypeDto.PulseGen) ||
+                deviceType.HasFlag(DetectionDeviceTypeDto.LightControl))
                 // COM port devices
             {
                 // Every port already accounted for goes here, even when its device type is not
@@ -199,16 +199,16 @@ namespace Privenex.Application.Devices.Services
 
         /// <summary>
         /// Probes one port, trying a pulse generator first and then a light controller; a port
-        /// answering neither becomes a plain COM port entry only when ComPorts is requested,
+        /// answering neither becomes a plain COM port entry only when ComPortDevice is requested,
         /// otherwise null.
         /// </summary>
         private async Task<DeviceInfoDto> DetectSerialDeviceAsync(
             DetectionDeviceTypeDto deviceType,
             string portName)
         {
-            // ComPorts also triggers the probes so a recognised device is reported by its real
+            // ComPortDevice also triggers the probes so a recognised device is reported by its real
             // type instead of as a bare port.
-            if (deviceType.HasFlag(DetectionDeviceTypeDto.PulseGens) || deviceType.HasFlag(DetectionDeviceTypeDto.ComPorts))
+            if (deviceType.HasFlag(DetectionDeviceTypeDto.PulseGen) || deviceType.HasFlag(DetectionDeviceTypeDto.ComPortDevice))
             {
                 PulseGenOutputDeviceInfo pulseGenDeviceInfo =
                     await PulseGenOutputDevice.TryDetectAsync(portName, TimeoutMs).ConfigureAwait(false);
@@ -218,7 +218,7 @@ namespace Privenex.Application.Devices.Services
                 }
             }
 
-            if (deviceType.HasFlag(DetectionDeviceTypeDto.LightControls) || deviceType.HasFlag(DetectionDeviceTypeDto.ComPorts))
+            if (deviceType.HasFlag(DetectionDeviceTypeDto.LightControl) || deviceType.HasFlag(DetectionDeviceTypeDto.ComPortDevice))
             {
                 LightControlDeviceInfo deviceInfo =
                     await _lightControlDeviceManger.TryDetectDeviceAsync(portName, TimeoutMs).ConfigureAwait(false);
@@ -228,7 +228,7 @@ namespace Privenex.Application.Devices.Services
                 }
             }
 
-            return deviceType.HasFlag(DetectionDeviceTypeDto.ComPorts) ? new ComPortDeviceInfoDto(portName, portName) : null;
+            return deviceType.HasFlag(DetectionDeviceTypeDto.ComPortDevice) ? new ComPortDeviceInfoDto(portName, portName) : null;
         }
     }
 }

@@ -143,7 +143,7 @@ namespace Privenex.Application.HighSpeed.Commands
                     settings.MasterCameraId);
                 Log.Info($"Master / Secondary synchronization of dynamic camera group is enabled.");
             }
-            else if (settings.SynchronizationMode == SynchronizationMode.External)
+            else if (settings.SynchronizationMode == SynchronizationMode.ExternalTrigger)
             {
                 dynamicRecorderGroup.EnableExternalTrigger(
                     settings.InputPinPortNumber, settings.TriggerOnFallingEdge);

@@ -133,7 +133,7 @@ namespace Privenex.Application.HighSpeed.Commands
                     settings.MasterCameraId);
                 Log.Info($"Master / Secondary synchronization of high-speed camera group is enabled.");
             }
-            else if (settings.SynchronizationMode == SynchronizationMode.External)
+            else if (settings.SynchronizationMode == SynchronizationMode.ExternalTrigger)
             {
                 hsRecorderGroup.EnableExternalSynchronization(
                     settings.InputPinPortNumber, settings.InvertInputHighSpeedSignal, settings.TriggerOnFallingEdge);

@@ -1,6 +1,5 @@
 using Privenex.Application.Requests.HighSpeed.Commands;
 using Privenex.Domain.Common;
-using Privenex.Domain.Extensions;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
 

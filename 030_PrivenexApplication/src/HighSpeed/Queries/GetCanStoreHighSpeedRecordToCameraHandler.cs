@@ -1,5 +1,6 @@
 namespace Privenex.Application.HighSpeed.Queries;
 
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Requests.Measurement.Commands;
 using Privenex.Domain.Common;
-using Privenex.Domain.Exceptions;
 using MediatR;
 
 namespace Privenex.Application.Measurement.Commands;
@@ -26,7 +25,7 @@ public class OpenLiveSavedComputedDataFileHandler : IRequestHandler<OpenLiveSave
     {
         // The file name is the method name plus the configured extension, so a method name
         // containing path characters changes the folder used.
-        string filename = Path.Combine(_appFilePaths.TempMeasurementComputedDataFolder, $"{request.MethodName}.{_appFilePaths.SigmaPointDataFileExtension}");
+        string filename = Path.Combine(_appFilePaths.TempMeasurementResultsFolder, $"{request.MethodName}.{_appFilePaths.SigmaPointDataFileExtension}");
         // Runs synchronously and does not wait for the started program; a missing file or
         // association surfaces as an exception from this call.
         Process.Start(filename);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privenex.Application.Common.Exceptions;
 using Privenex.Application.Requests.Api.Commands;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
@@ -11,10 +10,8 @@ using Privenex.Domain.Methods.ValueConverters;
 using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Outputs;
 using Privenex.Domain.Probes;
-using Privenex.Domain.Probes.Inspections;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Probes.Reference.Common;
-using Privenex.Domain.Probes.Reference.Extensions.Peaks;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types.Calibration;

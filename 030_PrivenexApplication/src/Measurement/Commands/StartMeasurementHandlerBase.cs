@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Privenex.Application.Common.Extensions;
 using Privenex.Application.Common.Services;
 using Privenex.Application.Measurement.Services;
 using Privenex.Application.Requests.Devices.Notifications;
@@ -155,13 +154,13 @@ public abstract class StartMeasurementHandlerBase
             // ignored.
             RecordingMode recordingMode = _loginService.IsAdminLoggedIn
                 ? method.MeasurementConfig.RecordingMode
-                : RecordingMode.None;
+                : RecordingMode.Off;
 
             PrepareForRecording(recordingMode, method, cam);
 
-            MeasurementMode mode = recordingMode == RecordingMode.None
-                ? MeasurementMode.Realtime
-                : MeasurementMode.RealtimeWithRecording;
+            MeasurementMode mode = recordingMode == RecordingMode.Off
+                ? MeasurementMode.Run
+                : MeasurementMode.RunWithRecording;
             // The callback runs when the measurement ends. The recording stop and stopping notice
             // run only on error, while lights and shutter are always reset.
             await App.StartRealtimeMeasurement(mode, () => _notificationService.NotifyStarted(),
@@ -248,7 +247,7 @@ public abstract class StartMeasurementHandlerBase
     /// </summary>
     private void PrepareForRecording(RecordingMode recordingMode, RealtimeMethod method, ICameraGroupManager cam)
     {
-        if (recordingMode == RecordingMode.None)
+        if (recordingMode == RecordingMode.Off)
         {
             method.ChangeWorkingDirectory(null);
         }
@@ -267,7 +266,7 @@ public abstract class StartMeasurementHandlerBase
 
             // Only saved-frame recordings store a shallow offline method beside the frames, so the
             // record can be reopened later.
-            if (recordingMode == RecordingMode.SavedFrames)
+            if (recordingMode == RecordingMode.PostProcessing)
             {
                 OfflineMethod offlineMethod = method.ToShallowOfflineMethod(recordedDataFolder);
                 recordRepository.Save(offlineMethod);
@@ -276,12 +275,12 @@ public abstract class StartMeasurementHandlerBase
             cam.StartRecording();
             // The folder size cache is invalidated because recording changes the folder contents.
             _folderSizeCache.InvalidateFolder(recordedDataFolder);
-            _log.Info($"Saving buffer size [{recorderSettings.SavingBufferMaxSize}] will be used for recording.");
+            _log.Info($"Saving buffer size [{recorderSettings.BufferSize}] will be used for recording.");
         }
 
-        // The temporary in-memory folder is deleted in every mode except InMemory, which writes
+        // The temporary in-memory folder is deleted in every mode except Temporary, which writes
         // into that same folder.
-        if (recordingMode != RecordingMode.InMemory)
+        if (recordingMode != RecordingMode.Temporary)
         {
             if (System.IO.Directory.Exists(_appFilePaths.TempMeasurementImageDataFolder))
             {
@@ -292,16 +291,16 @@ public abstract class StartMeasurementHandlerBase
     }
 
     /// <summary>
-    /// None has no folder and must not reach this point, because PrepareForRecording handles it
+    /// Off has no folder and must not reach this point, because PrepareForRecording handles it
     /// before calling.
     /// </summary>
     private static string GetRecordedDataFolder(RecordingMode recordingMode, IRecordRepository repository, IAppFilePaths appFilePaths)
     {
         return recordingMode switch
         {
-            RecordingMode.InMemory => appFilePaths.TempMeasurementImageDataFolder,
-            RecordingMode.SavedFrames => repository.GetNewRecordFolder(),
-            RecordingMode.None => throw new NotSupportedException($"RecordingMode {recordingMode} is not supported."),
+            RecordingMode.Temporary => appFilePaths.TempMeasurementImageDataFolder,
+            RecordingMode.PostProcessing => repository.GetNewRecordFolder(),
+            RecordingMode.Off => throw new NotSupportedException($"RecordingMode {recordingMode} is not supported."),
             _ => throw new ArgumentOutOfRangeException(nameof(recordingMode), recordingMode, null)
         };
     }

@@ -72,7 +72,7 @@ namespace Privenex.Application.Measurement.Commands
                 throw new InvalidOperationException("Realtime method must be open.");
             }
 
-            _notificationService.Notify(recordingMode: true, MeasurementStatusType.StartRequested);
+            _notificationService.Notify(isPlayback: true, MeasurementStatusType.Starting, isRealtimeMeasurement: true);
 
             // Live cameras are stopped so playback can take over; OnMeasurementStopped restarts
             // them when the measurement ends.
@@ -97,8 +97,8 @@ namespace Privenex.Application.Measurement.Commands
             {
                 await _app.StartRealtimeMeasurement(MeasurementMode.Playback, onStarted: () =>
                 {
-                    _notificationService.Notify(recordingMode: true, MeasurementStatusType.Starting);
-                }, onEnded: ex => 
+                    _notificationService.Notify(isPlayback: true, MeasurementStatusType.Starting, isRealtimeMeasurement: true);
+                }, onStopped: ex => 
                 { 
                     // A null exception means the measurement was stopped on request, so no
                     // playback stop or failure notification is needed.
@@ -118,7 +118,7 @@ namespace Privenex.Application.Measurement.Commands
             }
             catch (Exception)
             {
-                // If starting throws, the onEnded callback may never fire, so the same cleanup is
+                // If starting throws, the onStopped callback may never fire, so the same cleanup is
                 // done here before rethrowing.
                 OnExceptionOccurred(cam);
                 OnMeasurementStopped();
@@ -127,7 +127,7 @@ namespace Privenex.Application.Measurement.Commands
 
             // Playback starts only after the realtime measurement is running, so frames have a
             // consumer from the first image.
-            cam.StartPlayback(onStop: ex =>
+            cam.StartPlayback(onFinished: ex =>
             {
                 OnPlaybackStopped(_app, _notificationService, isPlayback: IsPlayback, ex);
             });
@@ -135,7 +135,7 @@ namespace Privenex.Application.Measurement.Commands
 
         private void OnExceptionOccurred(ICameraGroupManager cam)
         {
-            _notificationService.Notify(recordingMode: IsPlayback, MeasurementStatusType.Stopping);
+            _notificationService.Notify(isPlayback: IsPlayback, MeasurementStatusType.Stopping, isRealtimeMeasurement: true);
 
             cam.RequestPlaybackStop();
         }
@@ -150,7 +150,7 @@ namespace Privenex.Application.Measurement.Commands
                 _app.CameraManager.StartCameras();
             }
 
-            _notificationService.Notify(recordingMode: IsPlayback, MeasurementStatusType.Idle);
+            _notificationService.Notify(isPlayback: IsPlayback, MeasurementStatusType.Stopped, isRealtimeMeasurement: true);
         }
 
         private static void OnPlaybackStopped(IDomainApp app, IMeasurementNotificationService notificationService, bool isPlayback, Exception ex)
@@ -162,7 +162,7 @@ namespace Privenex.Application.Measurement.Commands
                 return;
             }
 
-            notificationService.Notify(recordingMode: isPlayback, MeasurementStatusType.Stopping);            
+            notificationService.Notify(isPlayback: isPlayback, MeasurementStatusType.Stopping, isRealtimeMeasurement: true);            
 
             app.RequestMeasurementStop();
 

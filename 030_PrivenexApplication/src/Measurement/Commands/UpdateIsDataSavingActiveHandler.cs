@@ -37,7 +37,7 @@ public class UpdateIsDataSavingActiveHandler : IQueueableRequestHandler<UpdateIs
         }
 
         // no dependencies and no events triggered
-        method.MethodConfig.IsDataSavingActive = request.IsDataSavingActive;
+        method.MethodConfig.IsResultsSavingActive = request.IsDataSavingActive;
         return Task.CompletedTask;
     }
 }

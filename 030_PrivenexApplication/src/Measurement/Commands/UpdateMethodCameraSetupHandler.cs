@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Common.Requests;
-using Privenex.Application.Geometry.Dtos;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Commands;
 using Privenex.Domain.Common;

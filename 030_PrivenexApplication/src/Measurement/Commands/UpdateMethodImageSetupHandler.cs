@@ -1,10 +1,8 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Common.Requests;
-using Privenex.Application.Geometry.Dtos;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Commands;
-using Privenex.Domain.Cameras.Drawings;
 using Privenex.Domain.Common;
 using MediatR;
 using Utility.QueueableRequest;

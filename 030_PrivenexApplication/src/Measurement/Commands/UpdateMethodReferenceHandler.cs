@@ -15,7 +15,6 @@ using Privenex.Application.Common.Requests;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Common.Services;
 using Utility.QueueableRequest;
-using Privenex.Domain.Validations;
 using Privenex.Infrastructure;
 using Privenex.Application.Measurement.Dtos;
 using GalriNor.Tracking.Search.Stereo;

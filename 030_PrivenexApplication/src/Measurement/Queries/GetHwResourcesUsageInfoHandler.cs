@@ -9,7 +9,6 @@ using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Dtos;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Domain.Common;
-using Privenex.Domain.Config;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Settings;

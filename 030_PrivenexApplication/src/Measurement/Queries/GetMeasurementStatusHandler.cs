@@ -6,7 +6,6 @@ using Privenex.Application.Common.Services;
 using Privenex.Application.Requests.Measurement.Dtos;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Domain.Common;
-using Privenex.Domain.Services;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Measurement.Queries {

@@ -6,7 +6,6 @@ using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Domain.Common;
-using Privenex.Domain.Services;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Measurement.Queries {

@@ -169,7 +169,7 @@ namespace Privenex.Application.Measurement.Services
                 _isWaitingForComputationQueue = measurement.IsComputedQueueInUse;
                 _isWaitingForSavingQueue = _app.CameraManager.IsRecording;
             }
-            else if (notification.Status == MeasurementStatusType.Completed)
+            else if (notification.Status == MeasurementStatusType.Stopped)
             {
                 _isWaitingForComputationQueue = false;
                 _isWaitingForSavingQueue = false;

@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CameraLibrary.Common.ImageSource.RandomAccess;
-using Privenex.Domain.Cameras;
 using GalriNor.Common.Utilities;
+using Privenex.Domain.Cameras;
 using GalriNor.Types.Geometry;
 using Utils.Wpf.Interfaces.Dialogs;
 

@@ -87,7 +87,7 @@ namespace Privenex.Application.Methods.Commands
             {
                 // Cast throws if any computed calibration is not the 3D kind, so a 3D config with
                 // 2D calibrations fails here rather than producing a mixed calibration.
-                var calibrations = request.ComputedCalibrations.Cast<ComputedCalibration3D>().Select(c => c.Calibration).ToArray();
+                var calibrations = request.ComputedCalibrations.Cast<StandardCalibration3D>().Select(c => c.Calibration).ToArray();
                 calibration = new Calibration3D(request.MethodConfig.CalibrationName, calibrations);
             }
             else

@@ -69,12 +69,12 @@ namespace Privenex.Application.Methods.Commands
 
             // The mode is a flag set, so one request may import probes, options, both or neither;
             // probes are imported first.
-            if (request.Mode.HasFlag(ImportProbesModeDto.REFERENCE_PROBES))
+            if (request.Mode.HasFlag(ImportProbesModeDto.Probes))
             {
                 ImportProbes(sourceMethod, _app.Method);
             }
 
-            if (request.Mode.HasFlag(ImportProbesModeDto.GLOBAL_TRACKING_OPTIONS))
+            if (request.Mode.HasFlag(ImportProbesModeDto.TrackingOptions))
             {
                 ImportGlobalTrackingOptions(sourceMethod, _app.Method);
             }

@@ -105,12 +105,12 @@ namespace Privenex.Application.Methods.Dtos
         {
             switch (rotationDto)
             {
-                case ImageCanvasRotationDto.NoRotation:
+                case ImageCanvasRotationDto.None:
                     return CameraRotation.None;
-                case ImageCanvasRotationDto.Rotate90CW:
-                    return CameraRotation.Rotate_90_deg_CW;
-                case ImageCanvasRotationDto.Rotate90CCW:
-                    return CameraRotation.Rotate_90_deg_CCW;
+                case ImageCanvasRotationDto.Right:
+                    return CameraRotation.Right;
+                case ImageCanvasRotationDto.Left:
+                    return CameraRotation.Left;
                 default:
                     throw new ArgumentOutOfRangeException("rotationDto", rotationDto, null);
             }
@@ -120,11 +120,11 @@ namespace Privenex.Application.Methods.Dtos
             switch (rotation)
             {
                 case CameraRotation.None:
-                    return ImageCanvasRotationDto.NoRotation;
-                case CameraRotation.Rotate_90_deg_CW:
-                    return ImageCanvasRotationDto.Rotate90CW;
-                case CameraRotation.Rotate_90_deg_CCW:
-                    return ImageCanvasRotationDto.Rotate90CCW;
+                    return ImageCanvasRotationDto.None;
+                case CameraRotation.Right:
+                    return ImageCanvasRotationDto.Right;
+                case CameraRotation.Left:
+                    return ImageCanvasRotationDto.Left;
                 default:
                     throw new ArgumentOutOfRangeException("rotation", rotation, null);
             }
@@ -318,13 +318,13 @@ namespace Privenex.Application.Methods.Dtos
         {
             switch (dto)
             {
-                case TensorTypeDto.RightStrainTensorFirstPK:
+                case TensorTypeDto.LagrangianFiniteStrain:
                     return TensorType.LagrangianStrain2D;
-                case TensorTypeDto.RightCauchyGreenTensor:
+                case TensorTypeDto.LogarithmicStrain:
                     return TensorType.RightCauchyGreenTensor;
-                case TensorTypeDto.LeftStrainTensorSecondPK:
+                case TensorTypeDto.EulerianFiniteStrain:
                     return TensorType.EulerianStrain2D;
-                case TensorTypeDto.BiotStrainTensor:
+                case TensorTypeDto.BiotStrain:
                     return TensorType.OrthogonalBiotStrain;
                 default:
                     throw new ArgumentOutOfRangeException("dto", dto, null);
@@ -335,13 +335,13 @@ namespace Privenex.Application.Methods.Dtos
             switch (domain)
             {
                 case TensorType.LagrangianStrain2D:
-                    return TensorTypeDto.RightStrainTensorFirstPK;
+                    return TensorTypeDto.LagrangianFiniteStrain;
                 case TensorType.RightCauchyGreenTensor:
-                    return TensorTypeDto.RightCauchyGreenTensor;
+                    return TensorTypeDto.LogarithmicStrain;
                 case TensorType.EulerianStrain2D:
-                    return TensorTypeDto.LeftStrainTensorSecondPK;
+                    return TensorTypeDto.EulerianFiniteStrain;
                 case TensorType.OrthogonalBiotStrain:
-                    return TensorTypeDto.BiotStrainTensor;
+                    return TensorTypeDto.BiotStrain;
                 default:
                     // A defined domain tensor with no UI counterpart gets NotSupportedException,
                     // while a value outside the enum gets ArgumentOutOfRangeException, so callers

@@ -75,13 +75,13 @@ namespace Privenex.Application.Methods.Dtos
         {
             switch (mode)
             {
-                case CorrespondenceFindingMode.Undefined:
+                case CorrespondenceFindingMode.Manual:
                     return false;
-                case CorrespondenceFindingMode.BilateralSearch:
+                case CorrespondenceFindingMode.Regular:
                     return true;
-                case CorrespondenceFindingMode.NearestToLastPoint:
+                case CorrespondenceFindingMode.Planar:
                     return true;
-                case CorrespondenceFindingMode.SignedDistanceMeasurement:
+                case CorrespondenceFindingMode.Cylindrical:
                     return false;
                 default:
                     // Every enum value is listed on purpose, so an unknown mode throws instead of
@@ -115,13 +115,13 @@ namespace Privenex.Application.Methods.Dtos
             {
                 switch (method.MethodConfig.PlaneOffsetType)
                 {
-                    case PlaneOffsetType.SpecimenThickness:
+                    case PlaneOffsetType.FlatSpecimenThickness:
                         // DistanceToMeasuringPlane holds half the specimen size, so thickness is
                         // twice it: a stored 1.5 gives a thickness of 3.
                         dto.SpecimenThickness = method.MethodConfig.DistanceToMeasuringPlane * 2;
                         break;
 
-                    case PlaneOffsetType.SpecimenDiameter:
+                    case PlaneOffsetType.RoundSpecimenDiameter:
                         // Same halving rule as thickness: a distance of 4 reports a diameter of 8.
                         dto.SpecimenDiameter = method.MethodConfig.DistanceToMeasuringPlane * 2;
                         break;

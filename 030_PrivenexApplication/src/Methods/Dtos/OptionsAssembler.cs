@@ -5,6 +5,7 @@ using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Probes.Reference.Common;
 using Privenex.Domain.Vectors;
 using Privenex.Domain.Vibrography;
+using Privenex.Domain.Settings;
 using GalriNor.Tracking;
 using GalriNor.Tracking.Options;
 using GalriNor.Tracking.Search.Stereo;
@@ -223,9 +224,9 @@ internal static class OptionsAssembler
     {
         return motionType switch
         {
-            MotionType.Original or MotionType.Axial => PointTrackingDirection.Axial,
-            MotionType.OriginalTransversal or MotionType.Transversal => PointTrackingDirection.Transversal,
-            MotionType.OriginalBalanced or MotionType.Balanced or MotionType.OriginalBalancedTransversal => PointTrackingDirection.Original,
+            MotionType.ScaledAxial or MotionType.Axial => PointTrackingDirection.Axial,
+            MotionType.ScaledTransversal or MotionType.Transversal => PointTrackingDirection.Transversal,
+            MotionType.ScaledOmnidirectional or MotionType.Omnidirectional or MotionType.Any => PointTrackingDirection.Original,
             _ => throw new ArgumentOutOfRangeException(nameof(motionType), motionType, null)
         };
     }
@@ -238,15 +239,15 @@ internal static class OptionsAssembler
     {
         switch (motionType)
         {
-            case MotionType.Original:
-            case MotionType.OriginalTransversal:
-            case MotionType.OriginalBalanced:
+            case MotionType.ScaledAxial:
+            case MotionType.ScaledTransversal:
+            case MotionType.ScaledOmnidirectional:
                 return MotionTypes.Original;
             case MotionType.Axial:
             case MotionType.Transversal:
-            case MotionType.Balanced:
+            case MotionType.Omnidirectional:
                 return MotionTypes.AxialOrTransversal;
-            case MotionType.OriginalBalancedTransversal:
+            case MotionType.Any:
                 return MotionTypes.All;
             default:
                 throw new ArgumentOutOfRangeException(nameof(motionType), motionType, null);
@@ -274,9 +275,9 @@ internal static class OptionsAssembler
     {
         return motionTypes switch
         {
-            MotionTypes.Original => MotionType.OriginalBalanced,
-            MotionTypes.AxialOrTransversal => MotionType.Balanced,
-            MotionTypes.All => MotionType.OriginalBalancedTransversal,
+            MotionTypes.Original => MotionType.ScaledOmnidirectional,
+            MotionTypes.AxialOrTransversal => MotionType.Omnidirectional,
+            MotionTypes.All => MotionType.Any,
             _ => throw new ArgumentOutOfRangeException(nameof(motionTypes), motionTypes, null)
         };
     }
@@ -285,7 +286,7 @@ internal static class OptionsAssembler
     {
         return motionTypes switch
         {
-            MotionTypes.Original => MotionType.Original,
+            MotionTypes.Original => MotionType.ScaledAxial,
             MotionTypes.AxialOrTransversal => MotionType.Axial,
             _ => throw new ArgumentOutOfRangeException(nameof(motionTypes), motionTypes, null)
         };
@@ -295,7 +296,7 @@ internal static class OptionsAssembler
     {
         return motionTypes switch
         {
-            MotionTypes.Original => MotionType.OriginalTransversal,
+            MotionTypes.Original => MotionType.ScaledTransversal,
             MotionTypes.AxialOrTransversal => MotionType.Transversal,
             _ => throw new ArgumentOutOfRangeException(nameof(motionTypes), motionTypes, null)
         };

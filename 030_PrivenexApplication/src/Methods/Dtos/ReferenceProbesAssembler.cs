@@ -6,6 +6,7 @@ using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Probes.Reference;
 using Privenex.Domain.Settings;
 using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.Mono2D.PerspectiveEvaluator;
 using GalriNor.Common.LinearAlgebra.RobustRegression;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
@@ -225,7 +226,7 @@ namespace Privenex.Application.Methods.Dtos
                     break;
                 // Unknown means the DTO type was never set. Any other unlisted value falls through
                 // to ArgumentOutOfRangeException below.
-                case ProbeTypeDto.Unknown:
+                case ProbeTypeDto.None:
                     throw new InvalidOperationException("Probe type not initialized: " + probeDto);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(probeDto));
@@ -277,7 +278,7 @@ namespace Privenex.Application.Methods.Dtos
             ReferenceProbeDto dto;
             switch (probe.Type)
             {
-                case ProbeType.TorsionLine:
+                case ProbeType.TorsionLineProbe:
                     var torsionLineProbe = (TorsionLineProbe)probe;
                     // DetectAxisAtStart travels inside the edge detection DTO as its
                     // DetectEdgesAtStart flag. Loading reads it back from there.
@@ -311,7 +312,7 @@ namespace Privenex.Application.Methods.Dtos
                         ShowWidthLines = crackProbe.ShowWidthLines,
                     };
                     break;
-                case ProbeType.ExtremeLine:
+                case ProbeType.ExtremeLineProbe:
                     var extremeLineProbe = (ExtremeLineProbe)probe;
                     var tensileTrackerOptions = OptionsAssembler.MapTensileTrackerOptionsToDto(extremeLineProbe.TensileTrackerOptions);
                     var detectionOptions = OptionsAssembler.ProbeDetectionOptionsToDto(extremeLineProbe.ProbeDetectionOptions);
@@ -331,7 +332,7 @@ namespace Privenex.Application.Methods.Dtos
                         ApiTotalLengthOffset = extremeLineProbe.TotalLengthOffset,
                     };
                     break;
-                case ProbeType.RodLine:
+                case ProbeType.RodLineProbe:
                     var rodLine = (RodLineProbe)probe;
                     var rodSpecimenAiOptions = OptionsAssembler.ProbeDetectionOptionsToDto(rodLine.ProbeDetectionOptions);
                     dto = new ReferenceRodLineProbeDto(probe.Id, computedValueTypes, computationOptions, rodSpecimenAiOptions)
@@ -349,7 +350,7 @@ namespace Privenex.Application.Methods.Dtos
                         ApiTotalLengthOffset = rodLine.TotalLengthOffset,
                     };
                     break;
-                case ProbeType.BendLine:
+                case ProbeType.BendLineProbe:
                     var bendLine = (BendLineProbe)probe;
                     var bendSpecimenAiOptions = OptionsAssembler.ProbeDetectionOptionsToDto(bendLine.ProbeDetectionOptions);
                     dto = new ReferenceBendLineProbeDto(probe.Id, computedValueTypes, computationOptions, bendSpecimenAiOptions)
@@ -365,7 +366,7 @@ namespace Privenex.Application.Methods.Dtos
                         InitialDeflection = bendLine.InitialDeflection,
                     };
                     break;
-                case ProbeType.TransLine:
+                case ProbeType.TransLineProbe:
                     var transLine = (TransLineProbe)probe;
                     var edgeDetectionOptions = OptionsAssembler.MapEdgeDetectorOptionsToDto(transLine.EdgeDetection, transLine.DetectEdgesAtStart);
                     var transTensileTrackerOptions = OptionsAssembler.MapTensileTrackerOptionsToDto(transLine.TensileTrackerOptions);
@@ -389,11 +390,11 @@ namespace Privenex.Application.Methods.Dtos
                         AlignAxialLine = transLine.AlignAxialLine,
                     };
                     break;
-                case ProbeType.Line:
+                case ProbeType.LineProbe:
                     var lineProbeOptions = OptionsAssembler.ProbeDetectionOptionsToDto(((LineProbe)probe).ProbeDetectionOptions);
                     dto = new ReferenceLineProbeDto(probe.Id, computedValueTypes, computationOptions, lineProbeOptions);
                     break;
-                case ProbeType.AnchorPoint:
+                case ProbeType.AnchorPointProbe:
                     var anchorProbe = (AnchorPointProbe)probe;
                     dto = new ReferenceAnchorPointProbeDto(probe.Id, computedValueTypes, computationOptions)
                     {
@@ -403,14 +404,14 @@ namespace Privenex.Application.Methods.Dtos
                         Method = anchorProbe.Method.ConvertTo<EvaluationMethodDto>(),
                     };
                     break;
-                case ProbeType.Point:
+                case ProbeType.PointProbe:
                     var pointProbe = (PointProbe)probe;
                     dto = new ReferencePointProbeDto(probe.Id, computedValueTypes, computationOptions)
                     {
                         Point = pointProbe.ReferencePoint,
                     };
                     break;
-                case ProbeType.DicArea:
+                case ProbeType.DicAreaProbe:
                     var dicAreaProbe = (DicAreaProbe)probe;
                     dto = new ReferenceDicAreaProbeDto(probe.Id, computedValueTypes, computationOptions)
                     {
@@ -449,7 +450,7 @@ namespace Privenex.Application.Methods.Dtos
                         DetectionMode = dicAreaProbe.DetectionMode.ConvertTo<DicAreaMeshDetectionModeDto>(),
                     };
                     break;
-                case ProbeType.Net:
+                case ProbeType.NetProbe:
                     var netProbe = (NetProbe)probe;
                     dto = new ReferenceNetProbeDto(probe.Id, computedValueTypes, computationOptions)
                     {
@@ -461,7 +462,7 @@ namespace Privenex.Application.Methods.Dtos
                         CustomMaxMapValue = netProbe.CustomMaxMapValue,
                     };
                     break;
-                case ProbeType.Rosette:
+                case ProbeType.RosetteProbe:
                     var rosetteProbe = (RosetteProbe)probe;
                     var circleDetectionOptions = OptionsAssembler.CircleDetectionOptionsToDto(rosetteProbe.CircleDetectionOptions);
                     dto = new ReferenceRosetteProbeDto(probe.Id, computedValueTypes, computationOptions, circleDetectionOptions)
@@ -476,7 +477,7 @@ namespace Privenex.Application.Methods.Dtos
                         EdgeIndices = rosetteProbe.EdgeIndices,
                     };
                     break;
-                case ProbeType.ValsaBexool:
+                case ProbeType.ValsaBexoolProbe:
                     var valsaBexoolProbe = (ValsaBexoolProbe)probe;
                     dto = new ReferenceValsaBexoolProbeDto(probe.Id, computedValueTypes, computationOptions)
                     {
@@ -490,7 +491,7 @@ namespace Privenex.Application.Methods.Dtos
                     break;
                 // These two errors mirror the ones on the loading side: an uninitialized type
                 // versus a type this method does not handle.
-                case ProbeType.Unknown:
+                case ProbeType.None:
                     throw new InvalidOperationException("Probe type not initialized: " + probe);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(probe));

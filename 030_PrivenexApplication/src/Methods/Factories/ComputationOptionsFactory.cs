@@ -63,9 +63,9 @@ namespace Privenex.Application.Methods.Factories
             // Only the two known detection types are mapped; any other stored value throws.
             return settings.DefaultDetectionType switch
             {
-                DetectionType.CirclePairDetection =>
+                DetectionType.Circle =>
                     OptionsAssembler.ProbeDetectionOptionsToDto(settings.DefaultCirclePairDetectionOptions),
-                DetectionType.SpecimenAiDetection =>
+                DetectionType.SpecimenShapeAi =>
                     OptionsAssembler.ProbeDetectionOptionsToDto(settings.DefaultSpecimenAiDetectionOptions),
                 _ => throw new ArgumentOutOfRangeException()
             };

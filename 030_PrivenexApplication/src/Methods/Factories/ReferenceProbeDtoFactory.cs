@@ -78,7 +78,7 @@ namespace Privenex.Application.Methods.Factories
             // consumes a new id even if the dto is later discarded.
             var id = _probeIdGeneratorService.CreateId("Pt");
             
-            var resultTypes = new[] { is3D ? ComputedValueTypeDto.Disp3D : ComputedValueTypeDto.Disp2D };
+            var resultTypes = new[] { is3D ? ComputedValueTypeDto.PositionDeltaXYZ : ComputedValueTypeDto.PositionDeltaXY };
             var requiredOptions = _optionsFactory.CreateDefault();
 
             var dto = new ReferencePointProbeDto(id, resultTypes, requiredOptions);
@@ -98,8 +98,8 @@ namespace Privenex.Application.Methods.Factories
             var dto = new ReferenceAnchorPointProbeDto(id, resultTypes, requiredOptions)
             {
                 Multiplier = 1,
-                Mode = MotionRemovalModeDto.Affine,
-                Method = EvaluationMethodDto.RobustCenter
+                Mode = MotionRemovalModeDto.PartialPerspective,
+                Method = EvaluationMethodDto.PointDisparity
             };
 
             return dto;
@@ -139,7 +139,7 @@ namespace Privenex.Application.Methods.Factories
                 L0 = 20m,
                 L0SegmentCount = 5,
                 TensileTrackerOptions = tensileTrackerOptions,
-                ScaleType = MapScaleRangeTypeDto.ScaleToCustomRange,
+                ScaleType = MapScaleRangeTypeDto.Custom,
                 CustomMaxMapValue = 10,
                 CustomMinMapValue = -10,
                 AverageUntilAbsStrainPercentReached = 1.0m,
@@ -155,7 +155,7 @@ namespace Privenex.Application.Methods.Factories
 
             var resultTypes = new []
             {
-                ComputedValueTypeDto.Length, ComputedValueTypeDto.Width
+                ComputedValueTypeDto.Length, ComputedValueTypeDto.AverageWidth
             };
 
             var requiredOptions = _optionsFactory.CreateDefault();
@@ -215,11 +215,11 @@ namespace Privenex.Application.Methods.Factories
                 L0 = 20m,
                 InnerPoints = new Point3D?[10],
                 SegmentValueType = ColoredSegmentValueTypeDto.Strain,
-                ScaleType = MapScaleRangeTypeDto.ScaleToCustomRange,
+                ScaleType = MapScaleRangeTypeDto.Custom,
                 CustomMaxMapValue = 10,
                 CustomMinMapValue = -10,
                 MaxRadius = 10000,
-                ComputationMethod = BendLineComputationMethodDto.ArcAngle
+                ComputationMethod = BendLineComputationMethodDto.SmoothCurve
             };
 
             return dto;
@@ -235,7 +235,7 @@ namespace Privenex.Application.Methods.Factories
 
             var resultTypes = new[]
             {
-                ComputedValueTypeDto.Length, ComputedValueTypeDto.TorsionAngle
+                ComputedValueTypeDto.Length, ComputedValueTypeDto.TwistDegrees
             };
 
             var requiredOptions = _optionsFactory.CreateDefault();
@@ -263,8 +263,8 @@ namespace Privenex.Application.Methods.Factories
 
             var resultTypes = strainValuesSupported ? new []
             {
-                ComputedValueTypeDto.StrainLinear, ComputedValueTypeDto.StrainMechanicalLogarithmic
-            } : new [] { ComputedValueTypeDto.LineFractionalStrain };
+                ComputedValueTypeDto.StrainPercent, ComputedValueTypeDto.TrueStrainPercent
+            } : new [] { ComputedValueTypeDto.StrainPercent };
             
             var requiredOptions = _optionsFactory.CreateDefault();
             var colorScaleOptions = _optionsFactory.CreateDicAreaColorScaleDefault();
@@ -272,21 +272,21 @@ namespace Privenex.Application.Methods.Factories
             var dto = new ReferenceDicAreaProbeDto(id, resultTypes, requiredOptions)
             {
                 ApproximatePointCount = 30,
-                AreaMeshType = DicAreaMeshTypeDto.Regular,
+                AreaMeshType = DicAreaMeshTypeDto.InnerRegularEquilateralTriangles,
                 AveragingPointCount = 7,
                 ClusteringFactor = 2.0,
                 CustomMaxMapValue = 10.0,
                 CustomMinMapValue = -10.0,
                 DetectedPointSpacingPx = 37,
-                DetectionMode = DicAreaMeshDetectionModeDto.Automatic,
+                DetectionMode = DicAreaMeshDetectionModeDto.SinglePolygonWithInnerPoints,
                 MainEllipsePointCount = 36,
                 HoleEllipsePointCount = 12,
-                MapScaleRangeType = MapScaleRangeTypeDto.ScaleToCustomRange,
-                MapValueType = strainValuesSupported ? DicMapValueTypeDto.StrainLinear : DicMapValueTypeDto.FractionalStrain,
+                MapScaleRangeType = MapScaleRangeTypeDto.Custom,
+                MapValueType = strainValuesSupported ? DicMapValueTypeDto.E1Percent : DicMapValueTypeDto.DeltaXY,
                 PatternQuality = 1.4,
-                TensorType = TensorTypeDto.Displacement,
-                ColorScaleType = colorScaleOptions.scaleType.ConvertTo<DicAreaColorScaleTypeDto>(),
-                DiscreteColorScaleSteps = colorScaleOptions.steps,
+                TensorType = TensorTypeDto.LagrangianFiniteStrain,
+                ColorScaleType = colorScaleOptions.dicAreaColorScaleType.ConvertTo<DicAreaColorScaleTypeDto>(),
+                DiscreteColorScaleSteps = colorScaleOptions.contourLinesCount,
             };
 
             return dto;
@@ -302,7 +302,7 @@ namespace Privenex.Application.Methods.Factories
 
             var resultTypes = new[]
             {
-                ComputedValueTypeDto.CrackWidth
+                ComputedValueTypeDto.MaxWidth
             };
 
             var requiredOptions = _optionsFactory.CreateDefault();
@@ -352,7 +352,7 @@ namespace Privenex.Application.Methods.Factories
                 L0SegmentCount = 5,
                 VelocityThresholdPxPerFrame = 1,
                 LinearStrainThresholdPercent = 2.0m,
-                ScaleType = MapScaleRangeTypeDto.ScaleToCustomRange,
+                ScaleType = MapScaleRangeTypeDto.Custom,
                 CustomMaxMapValue = 10,
                 CustomMinMapValue = -10
             };
@@ -378,7 +378,7 @@ namespace Privenex.Application.Methods.Factories
 
             var dto = new ReferenceNetProbeDto(id, resultTypes, requiredOptions)
             {
-                ScaleType = MapScaleRangeTypeDto.ScaleToCustomRange,
+                ScaleType = MapScaleRangeTypeDto.Custom,
                 CustomMaxMapValue = 10,
                 CustomMinMapValue = -10
             };
@@ -407,6 +407,17 @@ namespace Privenex.Application.Methods.Factories
             };
 
             return dto;
+        }
+
+        private ReferenceProbeDto CreateValsaBexoolProbe()
+        {
+            var id = _probeIdGeneratorService.CreateId("VB");
+
+            // A bridge tool probe reports no values of its own; its control points are placed by the user.
+            var resultTypes = Array.Empty<ComputedValueTypeDto>();
+            var requiredOptions = _optionsFactory.CreateDefault();
+
+            return new ReferenceValsaBexoolProbeDto(id, resultTypes, requiredOptions);
         }
     }
 }

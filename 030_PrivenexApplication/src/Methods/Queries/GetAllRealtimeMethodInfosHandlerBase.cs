@@ -100,8 +100,8 @@ namespace Privenex.Application.Methods.Queries
 				catch (Exception ex)
 				{
 					var realtimeMethodDto = new ErrorFileInfoDto(
-						fileName: methodName,
-						filePath: "",
+						name: methodName,
+						path: "",
 						ex.InnerException?.Message ?? ex.Message);
 					lock (methodInfos)
 					{

@@ -123,7 +123,7 @@ namespace Privenex.Application.Methods.Queries
 
             if (id.IsCustomValue)
             {
-                return ComputedValueOriginDto.CustomValue;
+                return ComputedValueOriginDto.CustomValueScript;
             }
 
             if (id.IsInput)

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Common.Requests;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Methods.Queries

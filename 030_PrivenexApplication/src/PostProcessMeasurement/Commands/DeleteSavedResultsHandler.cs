@@ -1,6 +1,5 @@
 using Privenex.Application.Requests.PostProcessMeasurement.Commands;
 using Privenex.Domain.Repositories;
-using Privenex.Domain.Results;
 using JetBrains.Annotations;
 using MediatR;
 using System;

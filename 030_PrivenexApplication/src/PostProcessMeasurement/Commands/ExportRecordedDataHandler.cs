@@ -58,7 +58,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
 
             exportOptions = new ExportOptions
             {
-                Mode = DataExportMode.Recorded,
+                Mode = DataExportMode.PostponedFlush,
                 DicAreaExportType = dicAreaExportType,
                 ExportPath = request.ExportPath,
                 ExportSelectionNotAll = request.ExportSelectionNotAll

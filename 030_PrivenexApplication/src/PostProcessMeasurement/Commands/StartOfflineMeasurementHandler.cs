@@ -65,7 +65,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             });
 
             // initialize processing
-            _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Initializing);
+            _notificationService.Notify(true, MeasurementStatusType.Starting, IsRealtimeMeasurement);
 
             try
             {
@@ -73,15 +73,15 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                     // onStart
                     () =>
                     {
-                        _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Started);
+                        _notificationService.Notify(true, MeasurementStatusType.Started, IsRealtimeMeasurement);
                     },
                     // onStop
                     ex =>
                     {
                         // notify end of processing
                         if (ex != null)
-                            _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Error);
-                        _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Stopped);
+                            _notificationService.Notify(true, MeasurementStatusType.Error, IsRealtimeMeasurement);
+                        _notificationService.Notify(true, MeasurementStatusType.Stopped, IsRealtimeMeasurement);
 
                         if (ex != null)
                             EventNotifier.Publish(new MeasurementFailedNotification(ex));
@@ -91,8 +91,8 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             }
             catch (Exception)
             {
-                _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Error);
-                _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Stopped);
+                _notificationService.Notify(true, MeasurementStatusType.Error, IsRealtimeMeasurement);
+                _notificationService.Notify(true, MeasurementStatusType.Stopped, IsRealtimeMeasurement);
                 throw;
             }
         }

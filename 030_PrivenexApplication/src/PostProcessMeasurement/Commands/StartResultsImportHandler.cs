@@ -39,7 +39,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                 throw new InvalidOperationException("Measurement is already running.");
 
             // inform about processing
-            _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Initializing);
+            _notificationService.Notify(true, MeasurementStatusType.Starting, IsRealtimeMeasurement);
 
             try
             {
@@ -49,15 +49,15 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                     // onStart
                     () =>
                     {
-                        _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Started);
+                        _notificationService.Notify(true, MeasurementStatusType.Started, IsRealtimeMeasurement);
                     },
                     // onStop
                     ex =>
                     {
                         // notify end of processing
                         if (ex != null)
-                            _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Error);
-                        _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Stopped);
+                            _notificationService.Notify(true, MeasurementStatusType.Error, IsRealtimeMeasurement);
+                        _notificationService.Notify(true, MeasurementStatusType.Stopped, IsRealtimeMeasurement);
 
                         if (ex != null)
                             EventNotifier.Publish(new MeasurementFailedNotification(ex));
@@ -66,8 +66,8 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             }
             catch (Exception)
             {
-                _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Error);
-                _notificationService.Notify(IsRealtimeMeasurement, MeasurementStatusType.Stopped);
+                _notificationService.Notify(true, MeasurementStatusType.Error, IsRealtimeMeasurement);
+                _notificationService.Notify(true, MeasurementStatusType.Stopped, IsRealtimeMeasurement);
                 throw;
             }
 

@@ -37,7 +37,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                 throw new InvalidOperationException("Computation is not running.");
 
             // inform about processing
-            _notificationService.Notify(true, MeasurementStatusType.Error);
+            _notificationService.Notify(true, MeasurementStatusType.Error, false);
 
             // This only requests a stop; the Stopped notification comes from the onStop callback
             // set when computation started.

@@ -19,8 +19,8 @@ namespace Privenex.Application.PostProcessMeasurement.Dtos
             // added here.
             return exportType switch
             {
-                DicAreaExportTypeDto.Basic => DicAreaExportType.Basic,
-                DicAreaExportTypeDto.Advanced => DicAreaExportType.Advanced,
+                DicAreaExportTypeDto.Basic => DicAreaExportType.Tsv,
+                DicAreaExportTypeDto.Advanced => DicAreaExportType.Vtk,
                 _ => throw new ArgumentOutOfRangeException(nameof(exportType), exportType, null),
             };
         }

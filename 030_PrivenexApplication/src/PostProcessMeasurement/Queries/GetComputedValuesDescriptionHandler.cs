@@ -21,6 +21,7 @@ using Sentinel.Licensing;
 using Utility.QueueableRequest;
 using Utils.Common.Extensions;
 using Feature = Sentinel.Licensing.Feature;
+using ComputedValueDescriptionDto = Privenex.Application.Requests.PostProcessMeasurement.Dtos.ComputedValueDescriptionDto;
 
 namespace Privenex.Application.PostProcessMeasurement.Queries
 {
@@ -173,7 +174,7 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
             if (id.IsFrameInfo)
                 return ComputedValueOriginDto.FrameInfo;
             if (id.IsCustomValue)
-                return ComputedValueOriginDto.CustomValue;
+                return ComputedValueOriginDto.CustomValueScript;
             if (id.IsInput)
                 return ComputedValueOriginDto.Input;
 

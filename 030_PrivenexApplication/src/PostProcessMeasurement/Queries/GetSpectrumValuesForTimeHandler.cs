@@ -69,13 +69,13 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
                 // A value type with no stored values at this time gives null, which is passed on
                 // rather than skipped, so list positions stay aligned.
                 var values = computedValues[valueType];
-                return Measurement.Queries.GetLastSpectrumValuesHandler.GetFreqHz(values?.prominentFrequencyInfo);
+                return Measurement.Queries.GetLastSpectrumValuesHandler.GetFreqHz(values?.Info);
             }));
 
             var transformations = new List<Complex[]?>(valueTypes.Select(valueType =>
             {
                 var values = computedValues[valueType];
-                return values?.signalFft;
+                return values?.Spectrum;
             }));
 
             return Task.FromResult(new SpectrumValuesDto(imageInfo.TimeStampSec, frequencies, transformations))!;

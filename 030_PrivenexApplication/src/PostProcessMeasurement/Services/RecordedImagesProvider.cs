@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Privenex.Application.Requests.PostProcessMeasurement.Services;
 using Privenex.Domain.Common;
@@ -39,7 +40,7 @@ namespace Privenex.Application.PostProcessMeasurement.Services
 
             // Frame loading runs on the thread pool so the caller is not blocked while images are
             // read.
-            return await Task.Run(() => offlineMethod.ImagesAccessor.GetImages(index, requestedCameraIndices)).ConfigureAwait(false);
+            return await Task.Run(() => offlineMethod.ImagesAccessor.GetImages(index, requestedCameraIndices.ToList())).ConfigureAwait(false);
         }
     }
 }

@@ -27,10 +27,25 @@ namespace Privenex.Application.Scripts.Dtos
         }
 
         /// <summary>
+        /// Copies every generic script document field into the DTO.
+        /// </summary>
+        public static GenericScriptDocumentDto ScriptDocumentToDto(GenericScriptDocument script)
+        {
+            return new GenericScriptDocumentDto
+            {
+                Name = script.Name,
+                ScriptFolderPath = script.ScriptFolderPath,
+                Code = script.Code,
+                AssemblyReferences = script.AssemblyReferences,
+                Imports = script.Imports,
+            };
+        }
+
+        /// <summary>
         /// Only name, folder, code, references and imports come back; unit, globals type and linked
         /// method are left out of the domain document.
         /// </summary>
-        public static CustomValueScriptDocument ScriptDocumentDtoToDomain(CustomValueScriptDocumentDto scriptDto)
+        public static CustomValueScriptDocument ScriptDocumentDtoToDomain(ScriptDocumentDto scriptDto)
         {
             if (scriptDto == null) { throw new ArgumentNullException(nameof(scriptDto)); }
             return new CustomValueScriptDocument(scriptDto.Name, scriptDto.ScriptFolderPath, scriptDto.Code)

@@ -44,7 +44,7 @@ namespace Privenex.Application.Scripts.Services
             IList<Assembly> assemblyReferences = GetAssemblyReferences();
             IList<string> namespaceImports = GetNamespaceImports();
             
-            IList<string> filePaths = _scriptRepository.FindAll();
+            IList<string> filePaths = _scriptRepository.FindAll().ToList();
 
             foreach (string filePath in filePaths)
             {

@@ -52,7 +52,7 @@ namespace Privenex.Application.Scripts.Services
         // unavailable instead of failing later at compile time.
         assemblyReferences = new[] {
           typeof(object).Assembly, typeof(CameraImageB).Assembly, //  Standard library / Grid
-          typeof(IProbeDetectionService).Assembly, typeof(LibraryLoader).Assembly, //  Application
+          typeof(IProbeDetectionService).Assembly, typeof(GenericScriptManager).Assembly, //  Application
           typeof(ScriptGlobals).Assembly, //  Domain
           Assembly.Load("Microsoft.ML.OnnxRuntime"),
           Assembly.Load("Yolov5Net.Scorer")

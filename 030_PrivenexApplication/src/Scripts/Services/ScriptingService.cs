@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Privenex.Application.Requests.Scripts.Dtos;
 using Privenex.Application.Requests.Scripts.Services;
 using Privenex.Application.Scripts.Dtos;
@@ -8,7 +9,7 @@ using Microsoft.CodeAnalysis.Scripting;
 namespace Privenex.Application.Scripts.Services
 {
     /// <summary>
-    /// Checks a script document by compiling it, without running it.
+    /// Checks a script document by compiling it, or runs it.
     /// </summary>
     public class ScriptingService : IScriptingService
     {
@@ -17,7 +18,7 @@ namespace Privenex.Application.Scripts.Services
         /// The script document must not be null; the value returned is the compile result from
         /// ScriptHelper.
         /// </summary>
-        public string TryCompile(CustomValueScriptDocumentDto scriptDto)
+        public string TryCompile(ScriptDocumentDto scriptDto)
         {
             if (scriptDto == null) throw new ArgumentNullException(nameof(scriptDto));
 
@@ -25,6 +26,18 @@ namespace Privenex.Application.Scripts.Services
 
             Script<object> script = ScriptHelper.Create(scriptDocument);
             return ScriptHelper.Compile(script);
+        }
+
+        /// <summary>
+        /// Runs the script with globals pointing at its folder and returns the value it produces.
+        /// </summary>
+        public Task<T> RunAsync<T>(ScriptDocumentDto scriptDto)
+        {
+            if (scriptDto == null) throw new ArgumentNullException(nameof(scriptDto));
+
+            CustomValueScriptDocument scriptDocument = ScriptDocumentAssembler.ScriptDocumentDtoToDomain(scriptDto);
+
+            return ScriptHelper.RunAsync(ScriptHelper.Create<T>(scriptDocument), new ScriptGlobals { ScriptFolder = scriptDocument.ScriptFolderPath });
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Privenex.Application.Requests.Settings.Commands;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Repositories;
+using Privenex.Domain.Settings;
 using MediatR;
 using Utility.QueueableRequest;
 

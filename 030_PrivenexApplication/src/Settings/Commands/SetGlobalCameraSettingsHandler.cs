@@ -7,6 +7,7 @@ using Privenex.Domain.Cameras;
 using Privenex.Domain.Repositories;
 using CameraLibrary.Common;
 using MediatR;
+using Utils.Common.Extensions;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Settings.Commands
@@ -40,8 +41,8 @@ namespace Privenex.Application.Settings.Commands
             var settings = new GlobalCameraSettings(
                 CameraTypesToDomain(request.Settings.CameraTypes),
                 request.Settings.LoadDefaultUserSet,
-                request.Settings.SynchronizationMode,
-                request.Settings.SynchronizationPreset,
+                request.Settings.SynchronizationMode.ConvertTo<SynchronizationMode>(),
+                request.Settings.SynchronizationPreset.ConvertTo<SynchronizationPreset>(),
                 request.Settings.OutputPinPortNumber,
                 request.Settings.InvertOutputSignal,
                 request.Settings.InvertOutputHighSpeedTrigger,
@@ -80,21 +81,9 @@ namespace Privenex.Application.Settings.Commands
                     // the two enums may use different bit values.
                     result |= value switch
                     {
-                        CameraTypesDto.Nil => CameraTypes.Nil,
-                        CameraTypesDto.SimulationCam => CameraTypes.SimulationCam,
-                        CameraTypesDto.MccDaqCam => CameraTypes.MccDaqCam,
-                        CameraTypesDto.AcquisitionCam => CameraTypes.AcquisitionCam,
-                        CameraTypesDto.BaumerGigeCam => CameraTypes.BaumerGigeCam,
-                        CameraTypesDto.BaumerUsb3Cam => CameraTypes.BaumerUsb3Cam,
-                        CameraTypesDto.XimeaUsb3Cam => CameraTypes.XimeaUsb3Cam,
-                        CameraTypesDto.XimeaUsb2Cam => CameraTypes.XimeaUsb2Cam,
-                        CameraTypesDto.MikrotronCLCam => CameraTypes.MikrotronCLCam,
-                        CameraTypesDto.MikrotronGigeCam => CameraTypes.MikrotronGigeCam,
-                        CameraTypesDto.MccDaqKernelMem => CameraTypes.MccDaqKernelMem,
-                        CameraTypesDto.HighspeedNodeCam => CameraTypes.HighspeedNodeCam,
-                        CameraTypesDto.MccDaqContDev => CameraTypes.MccDaqContDev,
-                        CameraTypesDto.BaumerBitFlow => CameraTypes.BaumerBitFlow,
-                        CameraTypesDto.ImportImageFiles => CameraTypes.ImportImageFiles,
+                        CameraTypesDto.IdsUEyeCamera => CameraTypes.Ids,
+                        CameraTypesDto.FlirCamera => CameraTypes.Flir | CameraTypes.W3Flir,
+                        CameraTypesDto.XimeaCamera => CameraTypes.XimeaDevice,
                         _ => throw new ArgumentOutOfRangeException("flag")
                     };
 

@@ -5,7 +5,6 @@ using Privenex.Application.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
-using Privenex.Domain.Image;
 using Privenex.Domain.Repositories;
 using AutoMapper;
 using MediatR;

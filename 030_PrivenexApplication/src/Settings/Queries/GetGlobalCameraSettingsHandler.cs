@@ -8,6 +8,7 @@ using Privenex.Domain.Cameras;
 using Privenex.Domain.Repositories;
 using CameraLibrary.Common;
 using MediatR;
+using Utils.Common.Extensions;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Settings.Queries
@@ -35,8 +36,8 @@ namespace Privenex.Application.Settings.Queries
             {
                 CameraTypes = CameraTypesToDto(settings.InitializedCameraTypes),
                 LoadDefaultUserSet = settings.LoadDefaultUserSet,
-                SynchronizationMode = settings.SynchronizationMode,
-                SynchronizationPreset = settings.SynchronizationPreset,
+                SynchronizationMode = settings.SynchronizationMode.ConvertTo<SynchronizationModeDto>(),
+                SynchronizationPreset = settings.SynchronizationPreset.ConvertTo<SynchronizationPresetDto>(),
                 OutputPinPortNumber = settings.OutputPinPortNumber,
                 InvertOutputSignal = settings.InvertOutputSignal,
                 InvertOutputHighSpeedTrigger = settings.InvertOutputHighSpeedTrigger,
@@ -56,7 +57,7 @@ namespace Privenex.Application.Settings.Queries
         /// </summary>
         private static CameraTypesDto CameraTypesToDto(CameraTypes types)
         {
-            CameraTypesDto retVal = CameraTypesDto.None;
+            CameraTypesDto retVal = default;
 
             // Every defined enum value is tested, including composites. With types holding
             // PointGrey and Ids, only those two cases fire and the result is PointGrey | Ids.
@@ -70,57 +71,16 @@ namespace Privenex.Application.Settings.Queries
                         // it from adding anything.
                         case CameraTypes.None:
                             break;
-                        // All is true only when every flag is set; it is skipped because the
-                        // individual flags are mapped on their own.
-                        case CameraTypes.All:
-                            break;
-                        case CameraTypes.XimeaXiApi:
-                            retVal |= CameraTypesDto.XimeaXiApi;
-                            break;
-                        case CameraTypes.XimeaMultiCam:
-                            retVal |= CameraTypesDto.XimeaMultiCam;
-                            break;
-                        case CameraTypes.PointGrey:
-                            retVal |= CameraTypesDto.PointGrey;
-                            break;
-                        case CameraTypes.BaslerGigE:
-                            retVal |= CameraTypesDto.BaslerGigE;
-                            break;
-                        case CameraTypes.BaslerUsb:
-                            retVal |= CameraTypesDto.BaslerUsb;
-                            break;
                         case CameraTypes.Ids:
-                            retVal |= CameraTypesDto.Ids;
+                            retVal |= CameraTypesDto.IdsUEyeCamera;
                             break;
-                        case CameraTypes.DemoCamera:
-                            retVal |= CameraTypesDto.DemoCamera;
+                        case CameraTypes.Flir:
+                        case CameraTypes.W3Flir:
+                            retVal |= CameraTypesDto.FlirCamera;
                             break;
-                        case CameraTypes.AvtVimba:
-                            retVal |= CameraTypesDto.AvtVimba;
+                        case CameraTypes.XimeaDevice:
+                            retVal |= CameraTypesDto.XimeaCamera;
                             break;
-                        case CameraTypes.PointGreyFlySdk:
-                            retVal |= CameraTypesDto.PointGreyFlySdk;
-                            break;
-                        case CameraTypes.FlirSpinnakerSdk:
-                            retVal |= CameraTypesDto.FlirSpinnakerSdk;
-                            break;
-                        case CameraTypes.PleoraEbus:
-                            retVal |= CameraTypesDto.PleoraEbus;
-                            break;
-                        case CameraTypes.ImagingSourceSdk:
-                            retVal |= CameraTypesDto.ImagingSourceSdk;
-                            break;
-                        case CameraTypes.Uvc:
-                            retVal |= CameraTypesDto.Uvc;
-                            break;
-                        case CameraTypes.AvtPvapi:
-                            retVal |= CameraTypesDto.AvtPvapi;
-                            break;
-                        case CameraTypes.BaslerPylonXpSdk:
-                            retVal |= CameraTypesDto.BaslerPylonXpSdk;
-                            break;
-                        // A flag added to CameraTypes without a matching case here throws whenever
-                        // a stored setting contains it.
                         default:
                             throw new ArgumentOutOfRangeException(nameof(flag));
                     }

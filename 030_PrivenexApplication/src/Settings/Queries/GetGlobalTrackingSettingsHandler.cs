@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Privenex.Application.Requests.Settings.Dtos;
 using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Domain.Repositories;
+using Privenex.Domain.Settings;
 using Utils.Common.Extensions;
 using MediatR;
 using Utility.QueueableRequest;

@@ -1,5 +1,8 @@
 #region
 
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using AutoMapper;
 using Privenex.Application.Requests.Devices.Commands.HeController;
 using Privenex.Domain.Devices;

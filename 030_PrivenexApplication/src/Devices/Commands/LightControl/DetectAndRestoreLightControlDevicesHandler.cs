@@ -1,5 +1,10 @@
 #region
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Privenex.Application.Requests.Devices.Commands.LightControl;
 using Privenex.Application.Requests.Devices.Dtos;
 using Privenex.Application.Requests.Devices.Services;

@@ -1,5 +1,8 @@
 #region
 
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using AutoMapper;
 using Privenex.Application.Requests.Devices.Commands.LightControl;
 using Privenex.Application.Requests.Devices.Dtos;

@@ -1,5 +1,9 @@
 #region
 
+using System.Linq;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using AutoMapper;
 using Privenex.Application.Requests.Devices.Commands.LightControl;
 using Privenex.Application.Requests.Devices.Dtos;

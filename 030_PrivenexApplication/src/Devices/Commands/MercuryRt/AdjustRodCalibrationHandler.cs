@@ -13,7 +13,6 @@ using Privenex.Application.Requests.Cameras.Commands;
 using Privenex.Application.Requests.Methods.Commands;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
-using Privenex.Domain.FileStorage;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
 using Privenex.Infrastructure;

@@ -29,7 +29,7 @@ public class LoadProjectForDiameterHandler : SwitchMethodHandlerBase, IApiComman
         _mercuryRtOutputDevice.EnableLoadedNotification();
 
         var value = (decimal)request.Value / (decimal)ProductMultiplier;
-        return Handle(request.ProjectPath, value, PlaneOffsetTypeDto.Up, cancellationToken);
+        return Handle(request.ProjectPath, value, PlaneOffsetTypeDto.RoundSpecimenDiameter, cancellationToken);
     }
 
     public LoadProjectForDiameterHandler(IDomainApp app, MethodRepositoryHelper methodRepositoryHelper,

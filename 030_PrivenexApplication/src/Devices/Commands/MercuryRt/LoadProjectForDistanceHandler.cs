@@ -33,7 +33,7 @@ namespace Privenex.Application.Devices.Commands.MercuryRt
             _mercuryRtOutputDevice.EnableLoadedNotification();
 
             // The value is converted to decimal before the base handler applies it as the offset.
-            return Handle(request.ProjectPath, (decimal)request.Value, PlaneOffsetTypeDto.Distance, cancellationToken);
+            return Handle(request.ProjectPath, (decimal)request.Value, PlaneOffsetTypeDto.DistanceToMeasuringPlane, cancellationToken);
         }
     }
 }

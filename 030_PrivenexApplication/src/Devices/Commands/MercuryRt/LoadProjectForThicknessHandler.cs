@@ -35,7 +35,7 @@ namespace Privenex.Application.Devices.Commands.MercuryRt
             // For example, a thickness of 10 gives an offset of 5 per fixture point.
             var halfOfThickness = (decimal)request.Value / numberOfFixturePoints;
 
-            return Handle(request.ProjectPath, halfOfThickness, PlaneOffsetTypeDto.Thickness, cancellationToken);
+            return Handle(request.ProjectPath, halfOfThickness, PlaneOffsetTypeDto.FlatSpecimenThickness, cancellationToken);
         }
     }
 }

@@ -34,7 +34,7 @@ public class SetDiameterHandler : ChangeDistanceToMeasuringPlaneHandlerBase,
         }
 
         var changeDistanceRequest = new ChangeDistanceToMeasuringPlane(realtimeMethod.Id, RecordName,
-            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.Up);
+            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.RoundSpecimenDiameter);
         // A false result means the new distance would map a probe outside the image; the request
         // is rejected.
         if (!Handle(changeDistanceRequest, false))

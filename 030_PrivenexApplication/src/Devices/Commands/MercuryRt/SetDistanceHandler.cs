@@ -36,7 +36,7 @@ public class SetDistanceHandler : ChangeDistanceToMeasuringPlaneHandlerBase,
         }
 
         var changeDistanceRequest = new ChangeDistanceToMeasuringPlane(realtimeMethod.Id, RecordName,
-            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.Distance);
+            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.DistanceToMeasuringPlane);
         // A false result means the new distance would map a probe outside the image; the request
         // is rejected.
         if (!Handle(changeDistanceRequest, false))

@@ -34,7 +34,7 @@ public class SetThicknessHandler : ChangeDistanceToMeasuringPlaneHandlerBase,
         }
 
         var changeDistanceRequest = new ChangeDistanceToMeasuringPlane(realtimeMethod.Id, RecordName,
-            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.Middle);
+            realtimeMethod.Is3D, value, PlaneOffsetTypeDto.FlatSpecimenThickness);
         // A false result means the new distance would map a probe outside the image; the request
         // is rejected.
         if (!Handle(changeDistanceRequest, false))

@@ -6,7 +6,6 @@ using Privenex.Application.Common;
 using Privenex.Application.Measurement.Commands;
 using Privenex.Domain.Common;
 using Privenex.Domain.Probes.Reference.Common;
-using Privenex.Domain.Projects.ProbeValues.Common;
 using MediatR;
 using Utility.Messaging.Protocols.MercuryRt;
 

@@ -8,8 +8,6 @@ using Privenex.Domain.Devices;
 using Privenex.Domain.Devices.Devices;
 using Privenex.Domain.Devices.LightControl;
 using Privenex.Domain.Methods;
-using Privenex.Domain.Methods.Methods2d;
-using Privenex.Domain.Methods.Methods3d;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Settings;
 using Privenex.Domain.Utilities;

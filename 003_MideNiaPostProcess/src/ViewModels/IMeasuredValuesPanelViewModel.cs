@@ -1,0 +1,8 @@
+using MideNia.Common.Measurement.ViewModels;
+
+namespace MideNia.PostProcess.ViewModels
+{
+    public interface IMeasuredValuesPanelViewModel : IMethodSpecificViewModel
+    {
+    }
+}

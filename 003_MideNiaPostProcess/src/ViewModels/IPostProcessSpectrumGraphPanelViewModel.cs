@@ -1,0 +1,8 @@
+using MideNia.Common.Graph.ViewModels;
+
+namespace MideNia.PostProcess.ViewModels
+{
+    public interface IPostProcessSpectrumGraphPanelViewModel : ISpectrumGraphPanelViewModel
+    {
+    }
+}

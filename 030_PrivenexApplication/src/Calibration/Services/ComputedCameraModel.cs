@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using GalriNor.Calibration.Intrinsics;
+using GalriNor.Types.Geometry;
+using Privenex.Application.Requests.Calibration.Services;
+
+namespace Privenex.Application.Calibration.Services
+{
+    /// <summary>A computed camera model handed to the UI; the services cast back to it to reach <see cref="CameraModel"/>.</summary>
+    internal class ComputedCameraModel : IComputedCameraModel
+    {
+        public ComputedCameraModel(CameraModel cameraModel)
+        {
+            CameraModel = cameraModel ?? throw new ArgumentNullException(nameof(cameraModel));
+        }
+
+        public CameraModel CameraModel { get; }
+
+        public Size2I FullImageSizePx => CameraModel.FullImageSizePx;
+
+        public double RmsReprojectionErrorPx => CameraModel.Info.ReprojectionErrorPx;
+
+        public IReadOnlyList<double> ImageReprojectionErrorsPx => CameraModel.Info.ImageReprojectionErrorsPx;
+    }
+}

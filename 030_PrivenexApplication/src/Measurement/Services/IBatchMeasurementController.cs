@@ -1,0 +1,9 @@
+namespace Privenex.Application.Measurement.Services
+{
+    public interface IBatchMeasurementController
+    {
+        void Activate();
+
+        void Deactivate();
+    }
+}
