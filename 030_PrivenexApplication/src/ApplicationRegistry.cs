@@ -186,9 +186,7 @@ namespace Privenex.Application
             // Calibration Services
             // ********************************
 
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IGridImagesProviderFactory>().Singleton().Use<GridImagesProviderFactory>();
-#endif
 #if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IGridDetectionService>().Singleton().Use<GridDetectionService>();
 #endif

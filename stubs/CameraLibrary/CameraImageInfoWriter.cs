@@ -1,6 +1,7 @@
 // Stand-in for CameraLibrary, which no registry here serves: writes the image list of one camera of a record (file, frame index, time stamp), one line per image.
 using System.Globalization;
 using System.IO;
+using System.Text;
 using CameraLibrary.Common.ImageSource.PlayerRecorder;
 
 namespace CameraLibrary.Common.Utilities
@@ -8,6 +9,8 @@ namespace CameraLibrary.Common.Utilities
     public interface ICameraImageInfoWriter
     {
         void AddCameraImageInfo(string imageFileName, int frameIndex, double timeStampSec, object metadata);
+
+        void SaveAll();
     }
 
     public interface ICameraImageInfoWriterFactory
@@ -21,14 +24,19 @@ namespace CameraLibrary.Common.Utilities
             new CameraImageInfoWriter(Path.Combine(settings.WorkingDirectoryPath, $"cam{cameraId}_images.tsv"));
     }
 
-    /// <summary>Appends "frame&lt;TAB&gt;time&lt;TAB&gt;file" lines to the camera's image list.</summary>
+    /// <summary>Collects "frame&lt;TAB&gt;time&lt;TAB&gt;file" lines for the camera's image list.</summary>
     public class CameraImageInfoWriter : ICameraImageInfoWriter
     {
         private readonly string _filePath;
 
         public CameraImageInfoWriter(string filePath) => _filePath = filePath;
 
+        private readonly StringBuilder _lines = new StringBuilder();
+
         public void AddCameraImageInfo(string imageFileName, int frameIndex, double timeStampSec, object metadata) =>
-            File.AppendAllText(_filePath, $"{frameIndex}\t{timeStampSec.ToString(CultureInfo.InvariantCulture)}\t{imageFileName}\n");
+            _lines.Append($"{frameIndex}\t{timeStampSec.ToString(CultureInfo.InvariantCulture)}\t{imageFileName}\n");
+
+        /// <summary>Writes the lines added so far to the image list.</summary>
+        public void SaveAll() => File.AppendAllText(_filePath, _lines.ToString());
     }
 }

@@ -17,8 +17,8 @@ namespace GalriNor.Tracking.Options
         MatchOnlyWithBracingVerticalMotion = 32,
         DecideMotionTypeIndependentlyForMatching = 64,
         DecideMotionTypeIndependentlyForLocalViews = 128,
-        Original = 256,
-        AxialOrTransversal = MatchOnlyWithHorizontalMotion | MatchOnlyWithVerticalMotion,
+        Original = MatchOnlyWithHorizontalMotion | MatchOnlyWithReversedHorizontalMotion | MatchOnlyWithVerticalMotion | MatchOnlyWithReversedVerticalMotion,
+        AxialOrTransversal = MatchOnlyWithBracingHorizontalMotion | MatchOnlyWithBracingVerticalMotion,
         All = Original | AxialOrTransversal,
     }
 

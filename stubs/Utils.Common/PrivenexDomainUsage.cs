@@ -73,7 +73,8 @@ namespace Utils.Common.Extensions
         public static string ToCompactString(this DateTime time, string separator) =>
             time.ToString("yyyy-MM-dd") + separator + time.ToString("HH-mm-ss");
 
-        /// <summary>The member of another enum type with the same name.</summary>
-        public static TEnum ConvertTo<TEnum>(this Enum value) where TEnum : struct, Enum => Enum.Parse<TEnum>(value.ToString());
+        /// <summary>The member of another enum type with the same name, else the one with the same value (ProbeType.LineProbe is ProbeTypeDto.Line).</summary>
+        public static TEnum ConvertTo<TEnum>(this Enum value) where TEnum : struct, Enum =>
+            Enum.TryParse<TEnum>(value.ToString(), out var byName) && Enum.IsDefined(byName) ? byName : (TEnum)Enum.ToObject(typeof(TEnum), Convert.ToInt64(value));
     }
 }

@@ -58,6 +58,8 @@ namespace Privenex.Domain.Common
         /// </summary>
         public string ComputedDataFolder3dSuffix => ".data3D";
 
+        public string ComputedDataFolderPrefix => "ComputedData";
+
         /// <summary>
         /// Folder that children the <see cref="IAppFilePaths.Method2dFileExtension"/> and
         /// <see cref="IAppFilePaths.ComputedDataFolder3dSuffix"/> subfolders.

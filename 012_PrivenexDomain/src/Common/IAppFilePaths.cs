@@ -46,6 +46,11 @@ namespace Privenex.Domain.Common
 		string ComputedDataFolder3dSuffix { get; }
 
 		/// <summary>
+		/// Start of the name of each computed data folder inside a record folder.
+		/// </summary>
+		string ComputedDataFolderPrefix { get; }
+
+		/// <summary>
 		/// Label of the method folder under the PRIVENEX directory.
 		/// </summary>
 		string MethodFolderName { get; }

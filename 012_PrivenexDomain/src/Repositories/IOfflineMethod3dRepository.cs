@@ -1,3 +1,5 @@
+using Privenex.Domain.Calibrations;
+
 namespace Privenex.Domain.Repositories;
 
 public interface IOfflineMethod3dRepository : IOfflineMethodRepository
@@ -7,4 +9,10 @@ public interface IOfflineMethod3dRepository : IOfflineMethodRepository
     bool HasLocalCalibration(string methodName);
 
     string GetLocalCalibrationFilePath(string methodName);
+
+    void SaveLocalCalibration(string methodName, Calibration3D calibration);
+
+    ICalibration3D LoadLocalCalibration(string methodName);
+
+    void RemoveLocalCalibration(string methodName);
 }

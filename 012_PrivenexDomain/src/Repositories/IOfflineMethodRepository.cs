@@ -27,6 +27,13 @@ public interface IOfflineMethodRepository : IMultipleEntitiesRepository
 
     IEnumerable<string> FindAllLegacyMethodPaths();
 
+    string GetRecordFolder(string methodName, string recordName);
+
+    /// <summary>The record's computed data folders, newest first.</summary>
+    IEnumerable<string> GetAllComputedDataFolders(string methodName, string recordName);
+
+    void RemoveComputedData(string methodName, string recordName, string computedDataName);
+
     /// <summary>The method's most recent record folder, or null when it has no record.</summary>
     string GetLatestRecordFolder(string methodName) => CreateRecordRepository(methodName).GetLatestRecordFolder(false);
 

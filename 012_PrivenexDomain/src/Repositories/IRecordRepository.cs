@@ -47,6 +47,9 @@ public interface IRecordRepository : IRepository<OfflineMethod>
 
     IEnumerable<string> GetAllResultsFolderNames(string recordName);
 
+    /// <summary>The first of GetAllResultsFolderNames (newest first), or null when the record has no results.</summary>
+    string GetLatestResultsFolderName(string recordName) => System.Linq.Enumerable.FirstOrDefault(GetAllResultsFolderNames(recordName));
+
     OfflineMethod LoadResults(string recordName, string resultsName);
 
     IEnumerable<string> FindAllLegacyRecordFolderPaths();

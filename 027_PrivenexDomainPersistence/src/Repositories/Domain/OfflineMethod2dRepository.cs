@@ -2,6 +2,7 @@ using System.IO;
 using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
+using Sentinel.Licensing;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {
@@ -16,8 +17,8 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         /// </summary>
         private static readonly string EntityFolderSuffix = string.Empty;
 
-        public OfflineMethod2dRepository(IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache, IRecordRepositoryFactory recordRepositoryFactory)
-            : base(recordRepositoryFactory, appFilePaths, folderSizeCache, EntityFolderSuffix, LegacyMethodFileExtension)
+        public OfflineMethod2dRepository(IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache, IRecordRepositoryFactory recordRepositoryFactory, ILicenseManager licenseManager)
+            : base(recordRepositoryFactory, appFilePaths, folderSizeCache, EntityFolderSuffix, LegacyMethodFileExtension, licenseManager)
         {
         }
 

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
+using Sentinel.Licensing;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
 {
@@ -17,8 +19,8 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         private readonly string _computedDataFolder3dSuffix;
 
         public OfflineMethod3dRepository(IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache,
-            IRecordRepositoryFactory recordRepositoryFactory)
-            : base(recordRepositoryFactory, appFilePaths, folderSizeCache, appFilePaths.ComputedDataFolder3dSuffix, LegacyMethodFileExtension)
+            IRecordRepositoryFactory recordRepositoryFactory, ILicenseManager licenseManager)
+            : base(recordRepositoryFactory, appFilePaths, folderSizeCache, appFilePaths.ComputedDataFolder3dSuffix, LegacyMethodFileExtension, licenseManager)
         {
             _computedDataFolder3dSuffix = appFilePaths.ComputedDataFolder3dSuffix;
         }
@@ -59,6 +61,12 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         public bool HasLocalCalibration(string methodName) => File.Exists(GetLocalCalibrationFilePath(methodName));
 
         public string GetLocalCalibrationFilePath(string methodName) => Path.Combine(GetMethodDataFolder(methodName), LocalCalibrationFileName);
+
+        public void SaveLocalCalibration(string methodName, Calibration3D calibration) => CalibrationRepository3D.SaveEntity(calibration, GetLocalCalibrationFilePath(methodName));
+
+        public ICalibration3D LoadLocalCalibration(string methodName) => CalibrationRepository3D.LoadEntity(string.Empty, GetLocalCalibrationFilePath(methodName));
+
+        public void RemoveLocalCalibration(string methodName) => File.Delete(GetLocalCalibrationFilePath(methodName));
 
         public IRecord3dRepository CreateRecord3dRepository(string methodName)
         {

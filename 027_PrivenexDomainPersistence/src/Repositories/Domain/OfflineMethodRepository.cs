@@ -7,6 +7,7 @@ using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
 using GalriNor.Types;
+using Sentinel.Licensing;
 using Utils.Common;
 
 namespace Privenex.Domain.Persistence.Repositories.Domain
@@ -21,9 +22,13 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         private readonly string _folderName;
         private readonly string _entityFolderSuffix;
         private readonly string _legacyMethodFileExtension;
+        private readonly ILicenseManager _licenseManager;
+        private readonly string _computedDataFolderPrefix;
 
-        protected OfflineMethodRepository(IRecordRepositoryFactory recordRepositoryFactory, IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache, string entityFolderSuffix, string legacyMethodFileExtension)
+        protected OfflineMethodRepository(IRecordRepositoryFactory recordRepositoryFactory, IAppFilePaths appFilePaths, IFolderSizeCache folderSizeCache, string entityFolderSuffix, string legacyMethodFileExtension, ILicenseManager licenseManager)
         {
+            _licenseManager = licenseManager ?? throw new ArgumentNullException(nameof(licenseManager));
+            _computedDataFolderPrefix = appFilePaths.ComputedDataFolderPrefix;
             _folderSizeCache = folderSizeCache;
             _folderName = appFilePaths.OfflineMethodFolderName;
             _entityFolderSuffix = entityFolderSuffix;
@@ -160,6 +165,54 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
             string searchPattern = "*." + _legacyMethodFileExtension;
             // Throws if the repository folder does not exist.
             return Directory.EnumerateFiles(RepositoryFolder, searchPattern, SearchOption.TopDirectoryOnly);
+        }
+
+        public string GetRecordFolder(string methodName, string recordName)
+        {
+            if (string.IsNullOrEmpty(methodName))
+            {
+                throw new ArgumentException("The value cannot be null or empty.", nameof(methodName));
+            }
+
+            return CreateRecordRepository(methodName).GetRecordFolder(recordName);
+        }
+
+        /// <summary>
+        /// Computed data is licensed: without the feature there is none to list, and removing it
+        /// throws.
+        /// </summary>
+        public IEnumerable<string> GetAllComputedDataFolders(string methodName, string recordName)
+        {
+            if (methodName == null) throw new ArgumentNullException(nameof(methodName));
+            if (recordName == null) throw new ArgumentNullException(nameof(recordName));
+            if (!_licenseManager.IsFeatureAvailable(Feature.Track3Dv2))
+            {
+                return Enumerable.Empty<string>();
+            }
+
+            var recordFolder = GetRecordFolder(methodName, recordName);
+            if (!Directory.Exists(recordFolder))
+            {
+                return Enumerable.Empty<string>();
+            }
+
+            return new DirectoryInfo(recordFolder).GetDirectories(_computedDataFolderPrefix + "*")
+                .OrderByDescending(d => d.LastAccessTimeUtc)
+                .Select(o => o.FullName);
+        }
+
+        public void RemoveComputedData(string methodName, string recordName, string computedDataName)
+        {
+            if (!_licenseManager.IsFeatureAvailable(Feature.Track3Dv2))
+            {
+                throw new NotSupportedException("This feature is not available in the currently active license.");
+            }
+
+            var computedData = Path.Combine(GetRecordFolder(methodName, recordName), computedDataName);
+            if (Directory.Exists(computedData))
+            {
+                Directory.Delete(computedData, true);
+            }
         }
 
         private void RenameLegacyMethod(string legacyMethodPath, string newMethodName)

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Privenex.Application.Cameras.Commands;
+using Privenex.Application.HighSpeed.Commands;
 using Privenex.Application.Requests.Api.Commands;
 using Privenex.Application.Requests.HighSpeed.Commands;
 

@@ -108,7 +108,7 @@ namespace Privenex.Application.Measurement.Commands
 
                 // Estimates are rebuilt only when the config uses the correspondence finder; other
                 // modes keep what they have.
-                if (cfg3D != null && cfg3D.CorrespondenceFindingMode == CorrespondenceFindingMode.WithCorrespondenceFinder)
+                if (cfg3D != null && cfg3D.CorrespondenceFindingMode == CorrespondenceFindingMode.Regular)
                 {
                     if (cfg3D.CorrespondenceFinderOptions == null)
                     {

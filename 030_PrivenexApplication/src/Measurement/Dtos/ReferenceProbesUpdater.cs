@@ -4,8 +4,10 @@ using System.Linq;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Domain.Methods.Values;
+using Privenex.Domain.Probes;
 using Privenex.Domain.Probes.Reference;
 using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.Mono2D.PerspectiveEvaluator;
 using GalriNor.Common.LinearAlgebra.RobustRegression;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.PolygonArea;
@@ -58,7 +60,7 @@ namespace Privenex.Application.Measurement.Dtos
 			// changed.
 			switch (probe.Type)
 			{
-				case ProbeType.TorsionLine:
+				case ProbeType.TorsionLineProbe:
 				{
 					TorsionLineProbe torsionLineProbe = (TorsionLineProbe)probe;
 					ReferenceTorsionLineProbeDto torsionLineProbeDto = (ReferenceTorsionLineProbeDto)dto;
@@ -67,11 +69,11 @@ namespace Privenex.Application.Measurement.Dtos
 					// not here.
 					torsionLineProbe.TryUpdateProbe(new TorsionLineProbeParameters(
 						l0: torsionLineProbeDto.L0,
-						line: torsionLineProbeDto.Line,
+						movedReferenceLine: torsionLineProbeDto.Line,
 						circularSampleDiameter: torsionLineProbeDto.CircularSampleDiameter,
 						innerPointCount: torsionLineProbeDto.InnerPointCount,
 						startOffset: torsionLineProbeDto.StartOffset,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -87,17 +89,17 @@ namespace Privenex.Application.Measurement.Dtos
 					}
 					break;
 				}
-				case ProbeType.Crack:
+				case ProbeType.CrackProbe:
 				{
 
 					CrackProbe crackProbe = (CrackProbe)probe;
 					ReferenceCrackProbeDto crackProbeDto = (ReferenceCrackProbeDto)dto;
 					crackProbe.TryUpdateProbe(new CrackProbeParameters(
-						guidingLine: crackProbeDto.GuidingLine,
+						movedGuidingLine: crackProbeDto.GuidingLine,
 						lineCount: crackProbeDto.LineCount,
-						uniformWidth: crackProbeDto.UniformWidth,
-						startOffset: crackProbeDto.StartOffset,
-						onlyPosition: onlyPosition,
+						changedWidth: crackProbeDto.UniformWidth,
+						changedOffset: crackProbeDto.StartOffset,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper: mapper));
 
 					if (!onlyPosition)
@@ -127,9 +129,9 @@ namespace Privenex.Application.Measurement.Dtos
 					ReferenceExtremeLineProbeDto extremeLineProbeDto = (ReferenceExtremeLineProbeDto)dto;
 					extremeLineProbe.TryUpdateProbe(new ExtremeLineProbeParameters(
 						l0: extremeLineProbeDto.L0,
-						directionLine: extremeLineProbeDto.DirectionLine,
+						movedDirectionLine: extremeLineProbeDto.DirectionLine,
 						l0SegmentCount: extremeLineProbeDto.L0SegmentCount,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -160,10 +162,10 @@ namespace Privenex.Application.Measurement.Dtos
 					ReferenceRodLineProbeDto rodLineProbeDto = (ReferenceRodLineProbeDto)dto;
 					rodLineProbe.TryUpdateProbe(new RodLineProbeParameters(
 						l0: rodLineProbeDto.L0,
-						directionLine: rodLineProbeDto.DirectionLine,
+						movedDirectionLine: rodLineProbeDto.DirectionLine,
 						l0SegmentCount: rodLineProbeDto.L0SegmentCount,
 						pointsDistance: rodLineProbeDto.PointsDistance,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -181,15 +183,15 @@ namespace Privenex.Application.Measurement.Dtos
 					}
 					break;
 				}
-				case ProbeType.BendLine:
+				case ProbeType.BendLineProbe:
 				{
 					BendLineProbe bendLineProbe = (BendLineProbe)probe;
 					ReferenceBendLineProbeDto bendLineProbeDto = (ReferenceBendLineProbeDto)dto;
 					bendLineProbe.TryUpdateProbe(new BendLineProbeParameters(
 						l0: bendLineProbeDto.L0,
-						line: bendLineProbeDto.Line,
+						movedReferenceLine: bendLineProbeDto.Line,
 						innerPoints: bendLineProbeDto.InnerPoints,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -209,15 +211,15 @@ namespace Privenex.Application.Measurement.Dtos
 					}
 					break;
 				}
-				case ProbeType.TransLine:
+				case ProbeType.TransLineProbe:
 				{
 					TransLineProbe transLineProbe = (TransLineProbe)probe;
 					ReferenceTransLineProbeDto transLineProbeDto = (ReferenceTransLineProbeDto)dto;
 					transLineProbe.TryUpdateProbe(new TransLineProbeParameters(
 						l0: transLineProbeDto.L0,
-						line: transLineProbeDto.Line,
-						uniformWidth: transLineProbeDto.WidthLines,
-						onlyPosition: onlyPosition,
+						movedReferenceLine: transLineProbeDto.Line,
+						widthLines: transLineProbeDto.WidthLines,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -253,7 +255,7 @@ namespace Privenex.Application.Measurement.Dtos
 					// the order the LineProbeParameters constructor expects.
 					lineProbe.TryUpdateProbe(new LineProbeParameters(
 						l0: lineProbeDto.L0,
-						line: lineProbeDto.Line,
+						movedReferenceLine: lineProbeDto.Line,
 						onlyPosition,
 						mapper));
 
@@ -265,15 +267,15 @@ namespace Privenex.Application.Measurement.Dtos
 				}
 				// The anchor point and plain point cases build the same PointProbeParameters, but
 				// only the anchor point has settings applied beyond its position.
-				case ProbeType.AnchorPoint:
+				case ProbeType.AnchorPointProbe:
 				{
 					AnchorPointProbe pointProbe = (AnchorPointProbe)probe;
 					ReferenceAnchorPointProbeDto anchorPointProbeDto = (ReferenceAnchorPointProbeDto)dto;
 					// The variable name pointProbe is reused in the next case; each lives in its
 					// own braced block, so they do not clash.
 					pointProbe.TryUpdateProbe(new PointProbeParameters(
-						point: anchorPointProbeDto.Point,
-						onlyPosition: onlyPosition,
+						movedReferencePoint: anchorPointProbeDto.Point,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -291,8 +293,8 @@ namespace Privenex.Application.Measurement.Dtos
 					// A plain point probe has nothing beyond its position to update, so
 					// onlyPosition only reaches TryUpdateProbe.
 					pointProbe.TryUpdateProbe(new PointProbeParameters(
-						point: pointProbeDto.Point,
-						onlyPosition: onlyPosition,
+						movedReferencePoint: pointProbeDto.Point,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 					break;
 				}
@@ -304,17 +306,17 @@ namespace Privenex.Application.Measurement.Dtos
 					// geometry update together, so any mesh regeneration happens inside
 					// TryUpdateProbe, before the display and detection settings below are applied.
 					dicAreaProbe.TryUpdateProbe(new DicAreaProbeParameters(
-						worldPolygon: dicAreaProbeDto.WorldPolygon,
+						polygonVertices: dicAreaProbeDto.WorldPolygon,
 						customPoints: dicAreaProbeDto.CustomPoints,
-						worldHoles: dicAreaProbeDto.WorldHoles,
+						holeVertices: dicAreaProbeDto.WorldHoles,
 
 						meshPoints: dicAreaProbeDto.MeshPoints,
-						triangles: dicAreaProbeDto.Triangles,
+						meshTriangles: dicAreaProbeDto.Triangles,
 
 						approximatePointCount: dicAreaProbeDto.ApproximatePointCount,
 						areaMeshType: dicAreaProbeDto.AreaMeshType.ConvertTo<PolygonAreaGeneratorType>(),
 						smoothingStepCount: dicAreaProbeDto.SmoothingStepCount,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper: mapper));
 
 					if (!onlyPosition)
@@ -365,7 +367,7 @@ namespace Privenex.Application.Measurement.Dtos
 					netProbe.TryUpdateProbe(new NetProbeParameters(
 						nodes: netProbeDto.Nodes,
 						edgeNodeIndices: netProbeDto.EdgeNodeIndices,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper: mapper));
 
 					if (!onlyPosition)
@@ -384,7 +386,7 @@ namespace Privenex.Application.Measurement.Dtos
 					// Only the center point is geometry here; radius, ring and radial counts are
 					// settings and keep their old values on a position-only edit.
 					rosetteProbe.TryUpdateProbe(new RosetteProbeParameters(
-						centerPoint: rosetteProbeDto.CenterPoint,
+						movedCenterPoint: rosetteProbeDto.CenterPoint,
 						onlyPosition,
 						mapper));
 
@@ -405,7 +407,7 @@ namespace Privenex.Application.Measurement.Dtos
 					ReferenceValsaBexoolProbeDto valsaBexoolProbeDto = (ReferenceValsaBexoolProbeDto)dto;
 					valsaBexoolProbe.TryUpdateProbe(new ValsaBexoolProbeParameters(
 						controlPoints: valsaBexoolProbeDto.ControlPoints,
-						onlyPosition: onlyPosition,
+						updateOnlyPositionKeepL0: onlyPosition,
 						mapper));
 
 					if (!onlyPosition)
@@ -420,10 +422,10 @@ namespace Privenex.Application.Measurement.Dtos
 					}
 					break;
 				}
-				// NoneProbe marks a probe whose type was never set; it throws
+				// None marks a probe whose type was never set; it throws
 				// InvalidOperationException after the alias and options above may already have
 				// been changed.
-				case ProbeType.NoneProbe:
+				case ProbeType.None:
 					throw new InvalidOperationException($"Probe type not initialized: {probe}");
 				// Any probe type without a case here throws, so adding a ProbeType requires adding
 				// its update branch.

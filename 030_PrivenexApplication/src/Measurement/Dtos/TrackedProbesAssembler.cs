@@ -28,7 +28,7 @@ namespace Privenex.Application.Measurement.Dtos
 
             switch (trackedProbe.Type)
             {
-                case ProbeType.RadialLineTorsion:
+                case ProbeType.TorsionLineProbe:
                     var radialLineTorsionProbe = (IComputedTorsionLineProbe)trackedProbe;
                     var warpedInnerTwists = radialLineTorsionProbe.GetInnerPointTwistsComputedValues();
                     var warpedInnerDistances = radialLineTorsionProbe.GetInnerPointDistancesToFixtureComputedValues();
@@ -51,14 +51,14 @@ namespace Privenex.Application.Measurement.Dtos
                         TrackedInnerPoints = radialLineTorsionProbe.TrackedInnerPoints,
                         DisplayInnerPoints = radialLineTorsionProbe.GetDisplayInnerPoints(),
                         StartTwistDegrees = radialLineTorsionProbe.GetStartPointTwistComputedValue().ToComputedValueDto(),
-                        EndTwistDegrees = radialLineTorsionProbe.GetCurrentValue(ComputedValueType.LineProbeTwist).ToComputedValueDto(),
+                        EndTwistDegrees = radialLineTorsionProbe.GetCurrentValue(ComputedValueType.TwistDegrees, false).ToComputedValueDto(),
                         InnerTwistsDegrees = tltWarpedInnerTwistDtos,
                         StartDistanceToFixture = radialLineTorsionProbe.GetStartPointDistanceToFixtureComputedValue().ToComputedValueDto(),
                         EndDistanceToFixture = radialLineTorsionProbe.GetEndPointDistanceToFixtureComputedValue().ToComputedValueDto(),
                         InnerDistancesToFixture = tltWarpedInnerDistancesToFixtureDtos
                     };
                     break;
-                case ProbeType.Crack:
+                case ProbeType.CrackProbe:
                     var crackLineProbe = (IComputedCrackProbe)trackedProbe;
                     dto = new TrackedCrackProbeDto
                     {
@@ -68,10 +68,10 @@ namespace Privenex.Application.Measurement.Dtos
                         ReferenceWidthLines = crackLineProbe.ReferenceWidthLines,
                         TrackedWidthLines = crackLineProbe.TrackedWidthLines,
                         DisplayWidthLines = crackLineProbe.GetDisplayWidthLines(),
-                        CrackLength = crackLineProbe.GetCurrentValue(ComputedValueType.CrackLength).ToComputedValueDto()
+                        CrackLength = crackLineProbe.GetCurrentValue(ComputedValueType.CrackLength, false).ToComputedValueDto()
                     };
                     break;
-                case ProbeType.StrainLine:
+                case ProbeType.ExtremeLineProbe:
                     var exLineProbe = (IComputedExtremeLineProbe)trackedProbe;
                     dto = new TrackedExtremeLineProbeDto
                     {
@@ -79,14 +79,14 @@ namespace Privenex.Application.Measurement.Dtos
                         TrackedPoints = exLineProbe.TrackedPoints,
                         DisplayPoints = exLineProbe.GetDisplayPoints(),
                         MaxL0PointStartIndex = exLineProbe.MaxL0LineIndex,
-                        StrainPercent = exLineProbe.GetCurrentValue(ComputedValueType.LineProbeStrain).ToComputedValueDto(),
+                        StrainPercent = exLineProbe.GetCurrentValue(ComputedValueType.StrainPercent, false).ToComputedValueDto(),
                         LocalRange = exLineProbe.GetValueRange(MapScaleRangeType.Local),
                         GlobalRange = exLineProbe.GetValueRange(MapScaleRangeType.Global),
                         UnifiedRange = exLineProbe.GetValueRange(MapScaleRangeType.Unified),
                         SegmentValues = exLineProbe.SegmentValues
                     };
                     break;
-                case ProbeType.Rod:
+                case ProbeType.RodLineProbe:
                     var localLineProbe = (IComputedRodLineProbe)trackedProbe;
                     // Unlike the extreme-line DTO, the rod DTO gets no reference points.
                     dto = new TrackedRodLineProbeDto
@@ -94,28 +94,28 @@ namespace Privenex.Application.Measurement.Dtos
                         TrackedPoints = localLineProbe.TrackedPoints,
                         DisplayPoints = localLineProbe.GetDisplayPoints(),
                         MaxL0PointStartIndex = localLineProbe.MaxL0LineIndex,
-                        StrainPercent = localLineProbe.GetCurrentValue(ComputedValueType.LineProbeStrain).ToComputedValueDto(),
+                        StrainPercent = localLineProbe.GetCurrentValue(ComputedValueType.StrainPercent, false).ToComputedValueDto(),
                         LocalRange = localLineProbe.GetValueRange(MapScaleRangeType.Local),
                         GlobalRange = localLineProbe.GetValueRange(MapScaleRangeType.Global),
                         UnifiedRange = localLineProbe.GetValueRange(MapScaleRangeType.Unified),
                         SegmentValues = localLineProbe.SegmentValues
                     };
                     break;
-                case ProbeType.RadialLineBend:
+                case ProbeType.BendLineProbe:
                     var radialLineBendProbe = (IComputedBendLineProbe)trackedProbe;
                     dto = new TrackedBendLineProbeDto
                     {
                         ReferenceInnerPoints = radialLineBendProbe.ReferenceInnerPoints,
                         TrackedInnerPoints = radialLineBendProbe.TrackedInnerPoints,
                         DisplayInnerPoints = radialLineBendProbe.GetDisplayInnerPoints(),
-                        MaxDeflection = radialLineBendProbe.GetCurrentValue(ComputedValueType.LineProbeBend).ToComputedValueDto(),
+                        MaxDeflection = radialLineBendProbe.GetCurrentValue(ComputedValueType.MaxDeflection, false).ToComputedValueDto(),
                         LocalRange = radialLineBendProbe.GetSegmentValueRange(MapScaleRangeType.Local),
                         GlobalRange = radialLineBendProbe.GetSegmentValueRange(MapScaleRangeType.Global),
                         UnifiedRange = radialLineBendProbe.GetSegmentValueRange(MapScaleRangeType.Unified),
                         SegmentValues = radialLineBendProbe.SegmentValues
                     };
                     break;
-                case ProbeType.TransLine:
+                case ProbeType.TransLineProbe:
                     var transLineProbe = (IComputedTransLineProbe)trackedProbe;
                     dto = new TrackedTransLineProbeDto
                     {
@@ -123,19 +123,19 @@ namespace Privenex.Application.Measurement.Dtos
                         TrackedWidthLines = transLineProbe.TrackedWidthLines,
                         DisplayWidthLines = transLineProbe.GetDisplayWidthLines(),
                         MinWidthLine = transLineProbe.MinWidthLine,
-                        MinWidth = transLineProbe.GetCurrentValue(ComputedValueType.MinPairDistance).ToComputedValueDto(),
+                        MinWidth = transLineProbe.GetCurrentValue(ComputedValueType.MinWidth, false).ToComputedValueDto(),
                     };
                     break;
-                case ProbeType.Line:
+                case ProbeType.LineProbe:
                     var lineDto = (IComputedLineProbe)trackedProbe;
                     // Only the length change is set here. The line geometry shared by all line
                     // probe DTOs is filled in after the switch.
                     dto = new TrackedLineProbeDto
                     {
-                        DeltaLength = lineDto.GetCurrentValue(ComputedValueType.DeltaLength).ToComputedValueDto()
+                        DeltaLength = lineDto.GetCurrentValue(ComputedValueType.DeltaLength, false).ToComputedValueDto()
                     };
                     break;
-                case ProbeType.AnchorPoint:
+                case ProbeType.AnchorPointProbe:
                     // Anchor points share the point probe interface but carry only positions, with
                     // no kinematic values.
                     var anchorPointDto = (IComputedPointProbe)trackedProbe;
@@ -146,11 +146,11 @@ namespace Privenex.Application.Measurement.Dtos
                         DisplayPoint = anchorPointDto.GetDisplayPoint()
                     };
                     break;
-                case ProbeType.Point:
+                case ProbeType.PointProbe:
                     var pointDto = (IComputedPointProbe)trackedProbe;
-                    var dx = pointDto.GetCurrentValue(ComputedValueType.PointProbeVelocityX);
-                    var dy = pointDto.GetCurrentValue(ComputedValueType.PointProbeVelocityY);
-                    var dz = pointDto.GetCurrentValue(ComputedValueType.PointProbeVelocityZ);
+                    var dx = pointDto.GetCurrentValue(ComputedValueType.VelocityX, false);
+                    var dy = pointDto.GetCurrentValue(ComputedValueType.VelocityY, false);
+                    var dz = pointDto.GetCurrentValue(ComputedValueType.VelocityZ, false);
                     // The velocity vector is built only when all three components have a value. If
                     // any axis is missing the whole vector is null, so a partly computed vector is
                     // never shown.
@@ -158,9 +158,9 @@ namespace Privenex.Application.Measurement.Dtos
                         ? (Vector3D?)null
                         : new Vector3D(dx.Value.Value, dy.Value.Value, dz.Value.Value);
 
-                    var ax = pointDto.GetCurrentValue(ComputedValueType.PointProbeAccelerationX);
-                    var ay = pointDto.GetCurrentValue(ComputedValueType.PointProbeAccelerationY);
-                    var az = pointDto.GetCurrentValue(ComputedValueType.PointProbeAccelerationZ);
+                    var ax = pointDto.GetCurrentValue(ComputedValueType.AccelerationX, false);
+                    var ay = pointDto.GetCurrentValue(ComputedValueType.AccelerationY, false);
+                    var az = pointDto.GetCurrentValue(ComputedValueType.AccelerationZ, false);
                     // Acceleration follows the same all-or-nothing rule as velocity.
                     var aVelocityDto = ax.Value == null || ay.Value == null || az.Value == null
                         ? (Vector3D?)null
@@ -170,13 +170,13 @@ namespace Privenex.Application.Measurement.Dtos
                         ReferencePoint = pointDto.ReferencePoint,
                         TrackedPoint = pointDto.TrackedPoint,
                         DisplayPoint = pointDto.GetDisplayPoint(),
-                        PositionDeltaXY = pointDto.GetCurrentValue(ComputedValueType.PointProbePositionDeltaXY)
+                        PositionDeltaXY = pointDto.GetCurrentValue(ComputedValueType.PositionDeltaXY, false)
                             .ToComputedValueDto(),
                         VelocityVector = velocityDto,
                         AccelerationVector = aVelocityDto
                     };
                     break;
-                case ProbeType.DICArea:
+                case ProbeType.DicAreaProbe:
                     var dicAreaProbe = (IComputedDicAreaProbe)trackedProbe;
                     dto = new TrackedDicAreaProbeDto
                     {
@@ -190,7 +190,7 @@ namespace Privenex.Application.Measurement.Dtos
                         UnifiedRange = dicAreaProbe.GetUnifiedRange(),
                     };
                     break;
-                case ProbeType.Net:
+                case ProbeType.NetProbe:
                     var netProbe = (IComputedNetProbe)trackedProbe;
                     dto = new TrackedNetProbeDto
                     {
@@ -203,7 +203,7 @@ namespace Privenex.Application.Measurement.Dtos
                         EdgeValues = netProbe.GetEdgeValues(),
                     };
                     break;
-                case ProbeType.Rosette:
+                case ProbeType.RosetteProbe:
                     var rosetteProbe = (IComputedRosetteProbe)trackedProbe;
                     dto = new TrackedRosetteProbeDto
                     {
@@ -212,7 +212,7 @@ namespace Privenex.Application.Measurement.Dtos
                         DisplayPoints = rosetteProbe.GetDisplayPoints()
                     };
                     break;
-                case ProbeType.ValsaBexool:
+                case ProbeType.ValsaBexoolProbe:
                     var bridgeProbe = (IComputedValsaBexoolProbe)trackedProbe;
                     dto = new TrackedValsaBexoolProbeDto
                     {
@@ -221,7 +221,7 @@ namespace Privenex.Application.Measurement.Dtos
                         DisplayPoints = bridgeProbe.GetDisplayPoints()
                     };
                     break;
-                case ProbeType.Unknown:
+                case ProbeType.None:
                     throw new InvalidOperationException($"Probe type not initialized: {trackedProbe}");
                 default:
                     throw new ArgumentOutOfRangeException(nameof(trackedProbe));

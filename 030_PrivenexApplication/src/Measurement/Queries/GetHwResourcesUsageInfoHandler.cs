@@ -68,7 +68,7 @@ public class GetHwResourcesUsageInfoHandler : IQueueableRequestHandler<GetHwReso
                 // The folder size comes from a cache, so it may lag behind the real contents of
                 // the folder.
                 var tempFolderSizeMb = _folderSizeCache.GetFolderSizeMb(_appFilePaths.TempMeasurementImageDataFolder);
-                dto.FreeSpaceGb += tempFolderSizeMb.Convert(MemoryUnit.Mb, MemoryUnit.Gb);
+                dto.FreeSpaceGb += ((double)tempFolderSizeMb).Convert(MemoryUnit.Mb, MemoryUnit.Gb);
             }
         }
 
@@ -83,12 +83,12 @@ public class GetHwResourcesUsageInfoHandler : IQueueableRequestHandler<GetHwReso
         // Status and remaining time
         var generalSettings = _settingsRepository.TryLoad() ?? new GeneralSettings();
         // The buckets are checked in order, so the Critical threshold must be below the Caution
-        // threshold for Caution ever to be reached. Zero or less counts as Full.
+        // threshold for Caution ever to be reached. Zero or less counts as Critical.
         dto.Status = dto.RemainingTime.TotalMinutes switch {
-            <= 0d => DiskUsageStatus.Full,
+            <= 0d => DiskUsageStatus.Critical,
             var remainingMinutes when remainingMinutes <= generalSettings.RecordingSettings.CriticalMin => DiskUsageStatus.Critical,
             var remainingMinutes when remainingMinutes <= generalSettings.RecordingSettings.CautionMin => DiskUsageStatus.Caution,
-            _ => DiskUsageStatus.Good
+            _ => DiskUsageStatus.Normal
         };
 
         // Recorded data size

@@ -49,7 +49,7 @@ public class GetLastComputedProbesHandler : IQueueableRequestHandler<GetLastComp
                 case ProbeTypeDto.TorsionLine:
                     dto.TorsionLines.Add((TrackedTorsionLineProbeDto)probeDto);
                     break;
-                case ProbeTypeDto.Crack:
+                case ProbeTypeDto.CrackProbe:
                     dto.CrackProbes.Add((TrackedCrackProbeDto)probeDto);
                     break;
                 case ProbeTypeDto.ExtremeLine:
@@ -85,8 +85,8 @@ public class GetLastComputedProbesHandler : IQueueableRequestHandler<GetLastComp
                 case ProbeTypeDto.ValsaBexool:
                     dto.ValsaBexools.Add((TrackedValsaBexoolProbeDto)probeDto);
                     break;
-                // NullRefType means the tracked probe's type was never set.
-                case ProbeTypeDto.NullRefType:
+                // None means the tracked probe's type was never set.
+                case ProbeTypeDto.None:
                     throw new InvalidOperationException($"Probe type not initialized: {probeDto}");
                 // This switch must be kept in step with the reference probe handler and with any
                 // new ProbeTypeDto value.

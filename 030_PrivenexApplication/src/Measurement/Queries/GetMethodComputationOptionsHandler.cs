@@ -5,6 +5,7 @@ using Privenex.Application.Common.Requests;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
+using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Domain.Common;
 using Utility.QueueableRequest;
 

@@ -2,6 +2,7 @@ using Privenex.Application.Common.Requests;
 using Privenex.Application.Methods.Dtos;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
+using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Probes.Reference;
 using Utility.QueueableRequest;
@@ -42,7 +43,7 @@ public class GetMethodReferenceProbesHandler : IQueueableRequestHandler<GetMetho
                 case ProbeTypeDto.TorsionLine:
                     dto.TorsionLines.Add((ReferenceTorsionLineProbeDto)probeDto);
                     break;
-                case ProbeTypeDto.Crack:
+                case ProbeTypeDto.CrackProbe:
                     dto.CrackProbes.Add((ReferenceCrackProbeDto)probeDto);
                     break;
                 case ProbeTypeDto.ExtremeLine:
@@ -78,9 +79,9 @@ public class GetMethodReferenceProbesHandler : IQueueableRequestHandler<GetMetho
                 case ProbeTypeDto.ValsaBexool:
                     dto.ValsaBexools.Add((ReferenceValsaBexoolProbeDto)probeDto);
                     break;
-                // NullRefType means the probe's type was never set, so it fails with the probe's
+                // None means the probe's type was never set, so it fails with the probe's
                 // text in the message.
-                case ProbeTypeDto.NullRefType:
+                case ProbeTypeDto.None:
                     throw new InvalidOperationException($"Probe type not initialized: {probeDto}");
                 // A new ProbeTypeDto value must get bridator own case here, or the query throws
                 // for every method that contains such a probe.

@@ -42,7 +42,7 @@ namespace Privenex.Application.Measurement.Queries
 
             // Input, output and computed values together with probes are merged into one DTO list;
             // the script repository is passed so custom-value entries can be resolved.
-            var values = realtimeMethodConfig.InputValues.ValueConfigDomainToDto(
+            var values = MethodAssembler.ValueConfigDomainToDto(realtimeMethodConfig.InputValues,
                 realtimeMethodConfig.OutputValues,
                 realtimeMethodConfig.ComputedValues,
                 realtimeMethodConfig.Probes,

@@ -8,6 +8,7 @@ using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Domain.Common;
 using MediatR;
+using Privenex.Application.Requests.Methods.Queries;
 using Utility.QueueableRequest;
 
 namespace Privenex.Application.Measurement.Queries
@@ -37,7 +38,7 @@ namespace Privenex.Application.Measurement.Queries
             if (refProbe is null)
                 return Task.FromResult((ReferenceProbeDto)null);
 
-            return Task.FromResult(refProbe.ReferenceProbeToDto());
+            return Task.FromResult(ReferenceProbesAssembler.ReferenceProbeToDto(refProbe));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Privenex.Application.Methods.Commands
         {
             // Existing frames are reused, so the distance change is applied without capturing new
             // images.
-            return Task.FromResult(Handle(request, reuseFrames: true));
+            return Task.FromResult(Handle(request, canResetProbes: true));
         }
     }
 }

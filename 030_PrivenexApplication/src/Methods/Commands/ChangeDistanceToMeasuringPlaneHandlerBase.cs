@@ -158,12 +158,12 @@ namespace Privenex.Application.Methods.Commands
             // The Distance Closest To Target mode requires the target plane offset type.
             // Otherwise change mode to Virtual Plane.
             if (method.MethodConfig is MethodConfig3D config3D &&
-                config3D.CorrespondenceFindingMode == CorrespondenceFindingMode.DISTANCE_CLOSEST_TO_TARGET &&
-                preferredPlaneOffsetTypeDto != PlaneOffsetTypeDto.TARGET_PLANE)
+                config3D.CorrespondenceFindingMode == CorrespondenceFindingMode.Cylindrical &&
+                preferredPlaneOffsetTypeDto != PlaneOffsetTypeDto.RoundSpecimenDiameter)
             {
                 // Returning true tells listeners the correspondence mode, and so the calibration,
                 // was changed as a side effect.
-                config3D.CorrespondenceFindingMode = CorrespondenceFindingMode.VIRTUAL_PLANE;
+                config3D.CorrespondenceFindingMode = CorrespondenceFindingMode.Planar;
                 return true;
             }
 
@@ -205,12 +205,12 @@ namespace Privenex.Application.Methods.Commands
             // than passing silently.
             switch (config3D.CorrespondenceFindingMode)
             {
-                case CorrespondenceFindingMode.PERPENDICULAR_IN_RIGHT_CAMERA:
-                case CorrespondenceFindingMode.NONE:
+                case CorrespondenceFindingMode.Regular:
+                case CorrespondenceFindingMode.Manual:
                     // The probe position does not depend on distance to measuring plane.
                     return true;
-                case CorrespondenceFindingMode.VIRTUAL_PLANE:
-                case CorrespondenceFindingMode.DISTANCE_CLOSEST_TO_TARGET:
+                case CorrespondenceFindingMode.Planar:
+                case CorrespondenceFindingMode.Cylindrical:
                     if (!(mapperFactory.Create(method) is IDisplayCoordinatesMapper3D mapper))
                     {
                         throw new InvalidOperationException("Logic error - IDisplayCoordinatesMapper3D is expected.");

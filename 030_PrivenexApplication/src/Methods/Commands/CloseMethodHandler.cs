@@ -1,4 +1,5 @@
 using Privenex.Application.Cameras.Commands;
+using Privenex.Application.Common.Requests;
 using Privenex.Application.Requests.Cameras.Commands;
 using Privenex.Application.Requests.Methods.Commands;
 using Privenex.Application.Requests.Methods.Notifications;

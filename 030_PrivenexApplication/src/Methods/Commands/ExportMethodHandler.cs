@@ -194,10 +194,10 @@ namespace Privenex.Application.Methods.Commands
                             }
 
                             // Entry names are paths relative to the data folder, for example
-                            // "<DataFolder>\\X\\a.m" becomes "X\\a.m", which the import combines
+                            // "<DataFolder>/X/a.m" becomes "X/a.m" (the platform separator), which the import combines
                             // back with its own data folder.
                             var fileEntryName = fileToExport.Replace(
-                                _appFilePaths.DataFolder + "\\", string.Empty);
+                                _appFilePaths.DataFolder + Path.DirectorySeparatorChar, string.Empty);
                             zip.CreateEntryFromFile(fileToExport, fileEntryName);
                             request.Progress.Value++;
                         }

@@ -199,7 +199,7 @@ internal static class OptionsAssembler
     /// <summary>
     /// Updates the computation options of a domain Probe from a ReferenceProbeDto.
     /// </summary>
-    internal static void TryUpdateDomainProbeComputationOptionsFromDto(Probe probeToUpdate, ReferenceProbeDto sourceDto)
+    internal static void TryUpdateDomainProbeComputationOptionsFromDto(this Probe probeToUpdate, ReferenceProbeDto sourceDto)
     {
         probeToUpdate.ComputationOptions = ComputationOptionsDtoToDomain(sourceDto.ComputationOptions);
 
@@ -309,7 +309,7 @@ internal static class OptionsAssembler
     /// Dispatches on the runtime DTO type to the typed overloads below. A null or unknown subtype
     /// throws ArgumentOutOfRangeException.
     /// </summary>
-    internal static IProbeDetectionOptions ProbeDetectionOptionsDtoToDomain(ProbeDetectionOptionsDto dto)
+    internal static IProbeDetectionOptions ProbeDetectionOptionsDtoToDomain(this ProbeDetectionOptionsDto dto)
     {
         return dto switch
         {
@@ -333,7 +333,7 @@ internal static class OptionsAssembler
         };
     }
 
-    internal static CirclePairDetectionOptions ProbeDetectionOptionsDtoToDomain(CirclePairDetectionOptionsDto dto)
+    internal static CirclePairDetectionOptions ProbeDetectionOptionsDtoToDomain(this CirclePairDetectionOptionsDto dto)
     {
         return new CirclePairDetectionOptions(dto.DetectAtStart, dto.MaintainsL0, CircleDetectionOptionsDtoToDomain(dto.CircleDetectionOptions));
     }
@@ -348,7 +348,7 @@ internal static class OptionsAssembler
         };
     }
 
-    internal static CircleDetectionOptions CircleDetectionOptionsDtoToDomain(CircleDetectionOptionsDto dto)
+    internal static CircleDetectionOptions CircleDetectionOptionsDtoToDomain(this CircleDetectionOptionsDto dto)
     {
         return new CircleDetectionOptions(dto.CircleDiameter, dto.SearchDistanceMultiplier, dto.CircleTolerancePx, dto.LowContrast);
     }
@@ -364,7 +364,7 @@ internal static class OptionsAssembler
         };
     }
 
-    internal static SpecimenAiDetectionOptions ProbeDetectionOptionsDtoToDomain(SpecimenAiDetectionOptionsDto dto)
+    internal static SpecimenAiDetectionOptions ProbeDetectionOptionsDtoToDomain(this SpecimenAiDetectionOptionsDto dto)
     {
         return new SpecimenAiDetectionOptions(dto.DetectAtStart);
     }
@@ -396,7 +396,7 @@ internal static class OptionsAssembler
     /// <summary>
     /// A null DTO produces default tracker options rather than throwing.
     /// </summary>
-    internal static TensileTrackerOptions MapTensileTrackerDtoToDomain(TensileTrackerOptionsDto dto)
+    internal static TensileTrackerOptions MapTensileTrackerDtoToDomain(this TensileTrackerOptionsDto dto)
     {
         if (dto == null)
             return new TensileTrackerOptions();
@@ -431,7 +431,7 @@ internal static class OptionsAssembler
     /// DetectEdgesAtStart is dropped here because the domain options have no matching field; the
     /// caller must read it from the DTO itself.
     /// </summary>
-    internal static EdgeDetectionOptions MapEdgeDetectionOptionsDtoToDomain(EdgeDetectionOptionsDto dto)
+    internal static EdgeDetectionOptions MapEdgeDetectionOptionsDtoToDomain(this EdgeDetectionOptionsDto dto)
     {
         return new EdgeDetectionOptions
         {

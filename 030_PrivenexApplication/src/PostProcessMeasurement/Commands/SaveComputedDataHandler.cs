@@ -95,7 +95,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                          if (cancellationToken.IsCancellationRequested)
                              break;
 
-                         ImageInfo imageInfo = method.ImagesAccessor.GetImageInfo(i);
+                         var imageInfo = method.ImagesAccessor.GetImageInfo(i);
 
                          exporter.Write(imageInfo.Id, imageInfo.TimeStampSec, method.DataStorage.ComputedProbes[i]);
 

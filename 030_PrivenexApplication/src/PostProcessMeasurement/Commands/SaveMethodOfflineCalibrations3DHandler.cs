@@ -33,10 +33,10 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             if (!_licenseManager.IsFeatureAvailable(Feature.MINIMUM_FEATURE_3D))
                 throw new NotSupportedException("3D license is required.");
 
-            // Items that are not ComputedCalibration3D are dropped silently; an empty result still
+            // Items that are not StandardCalibration3D are dropped silently; an empty result still
             // builds and saves a calibration.
             var calibrations = request.ComputedCalibrations
-                .OfType<ComputedCalibration3D>()
+                .OfType<StandardCalibration3D>()
                 .Select(item => item.Calibration)
                 .ToArray();
             // The combined calibration gets an empty name.

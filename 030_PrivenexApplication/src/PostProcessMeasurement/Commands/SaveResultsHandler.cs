@@ -74,7 +74,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                         if (cancellationToken.IsCancellationRequested)
                             break;
 
-                        ImageInfo imageInfo = method.ImagesAccessor.GetImageInfo(imageIndex);
+                        var imageInfo = method.ImagesAccessor.GetImageInfo(imageIndex);
                         var customValues = method.GetComputedValues(imageIndex)
                             .Where(item => item.Key.IsCustomValue)
                             .ToDictionary(item => item.Key, item => item.Value);

@@ -78,7 +78,7 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
                      case ProbeTypeDto.ValsaBexool: dto.ValsaBexools.Add((TrackedValsaBexoolProbeDto)dtoItem); break;
                      // A probe whose type was never set throws, so a half-built probe is never
                      // shown.
-                     case ProbeTypeDto.NotInitialized: throw new InvalidOperationException($"Probe type not initialized: {dtoItem}");
+                     case ProbeTypeDto.None: throw new InvalidOperationException($"Probe type not initialized: {dtoItem}");
                      default: throw new ArgumentOutOfRangeException(nameof(dto));
                   }
                }

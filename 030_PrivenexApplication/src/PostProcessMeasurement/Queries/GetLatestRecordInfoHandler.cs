@@ -51,7 +51,7 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
          IRecordRepository recordRepository = offlineRepository.CreateRecordRepository(request.MethodId);
          // Legacy folders are included, so the latest folder may be one the current repository
          // cannot load.
-         string recordPath = recordRepository.GetLatestRecordFolder(includeLegacy: true);
+         string recordPath = recordRepository.GetLatestRecordFolder(includeLegacyRecords: true);
 
          if (recordPath is null)
             return Task.FromResult<FileInfoDto>(null);
@@ -64,7 +64,7 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
          if (recordRepository.Contains(recordName))
          {
             var method = recordRepository.Load(recordName);
-            var extendedInfo = GetAllPostProcessableMethodInfosHandler.GetRecordInfoDto(realtimeRepository, recordRepository, _folderSizeCache, method); 
+            var extendedInfo = GetAllPostProcessableMethodInfosHandler.GetRecordInfoDto(realtimeRepository, recordRepository, _folderSizeCache, method, queryRecordSizes: true);
             
             return Task.FromResult<FileInfoDto>(extendedInfo);
          }

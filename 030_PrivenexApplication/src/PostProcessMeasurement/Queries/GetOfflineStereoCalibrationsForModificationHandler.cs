@@ -53,9 +53,9 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
             if (calibration is null)
                 throw new NotSupportedException("Logic error: Calibration has not been loaded.");
 
-            // One ComputedCalibration3D is created per stereo calibration, in the same order.
+            // One StandardCalibration3D is created per stereo calibration, in the same order.
             return Task.FromResult<IReadOnlyList<IComputedCalibration3D>>(calibration.StereoCalibrations
-                .Select(item => new ComputedCalibration3D(item)).ToArray());
+                .Select(item => new StandardCalibration3D(item)).ToArray());
         }
     }
 }

@@ -1,0 +1,129 @@
+using GalriNor.Calibration.Intrinsics;
+using GalriNor.Calibration.Mono2D;
+using GalriNor.Types.Geometry;
+using Privenex.Application.Calibration.Services;
+using Privenex.Application.Requests.Calibration.Commands;
+using Privenex.Application.Requests.Calibration.Services;
+using Privenex.Application.Requests.Methods.Commands;
+using Privenex.Application.Requests.Methods.Dtos;
+using Privenex.Application.Requests.Methods.Queries;
+using Utils.Wpf.Interfaces.Dialogs;
+using Xunit;
+
+namespace Privenex.Application.Tests
+{
+    /// <summary>The realtime method library and method archives, 2D, on the container of <see cref="AppFixture"/>.</summary>
+    public class MethodsTests : IClassFixture<AppFixture>
+    {
+        private readonly AppFixture _f;
+
+        public MethodsTests(AppFixture fixture) => _f = fixture;
+
+        /// <summary>A one-camera calibration as a calibration service hands it on, saved under the given name.</summary>
+        internal static Task SaveCalibration2D(AppFixture f, string name) =>
+            f.Mediator.Send(new SaveComputedCalibrations2D(name, new IComputedCalibration2D[]
+            {
+                new ComputedCalibration2D(new MonoCalibration(
+                    new SingleCameraModel("cam0", new Size2I(64, 48), new CameraMatrix(100, 100, 32, 24)), new MonoCoordinates()))
+            }));
+
+        internal static Task CreateMethod2D(AppFixture f, string name, string calibrationName)
+        {
+            // As in the settings tests: the offline-methods folder is listed before anything creates it.
+            Directory.CreateDirectory(Path.Combine(f.DataFolder, "OfflineMethods"));
+            return f.Mediator.Send(new CreateMethodCommand(
+                new Method2dConfigDto { MethodName = name, CalibrationName = calibrationName, PlaneOffsetType = PlaneOffsetTypeDto.FlatSpecimenThickness, DistanceToMeasuringPlane = 1.5m, MethodNotes = "notes" },
+                new MethodCameraSetupDto { Fps = 10, ShutterMs = new[] { 1.0 }, AoIs = new[] { new Rectangle2I(0, 0, 64, 48) } }));
+        }
+
+        [Fact]
+        public async Task RealtimeMethodIsCreatedListedRenamedAnnotatedAndDeleted()
+        {
+            await SaveCalibration2D(_f, "lib-cal");
+            await CreateMethod2D(_f, "lib-m", "lib-cal");
+
+            Assert.Contains("lib-m", await _f.Mediator.Send(new GetAllExistingMethodNames(false)));
+            var listed = Assert.Single((await _f.Mediator.Send(new GetAllRealtimeMethodInfos2D(false))).OfType<RealtimeMethodFileInfoDto>(), m => m.Name == "lib-m");
+            Assert.Equal(3m, listed.SpecimenThickness);
+
+            await _f.Mediator.Send(new ChangeMethodNotesInFile("lib-m", "changed", false));
+            await _f.Mediator.Send(new RenameMethod("lib-m", "lib-m2", false));
+            var info = await _f.Mediator.Send(new GetRealtimeMethodFileInfo2D("lib-m2"));
+            Assert.Equal(("lib-m2", "changed"), (info.Name, info.Notes));
+            Assert.DoesNotContain("lib-m", await _f.Mediator.Send(new GetAllExistingMethodNames(false)));
+
+            await _f.Mediator.Send(new DeleteMethodFile2D("lib-m2"));
+            Assert.DoesNotContain("lib-m2", await _f.Mediator.Send(new GetAllExistingMethodNames(false)));
+        }
+
+        [Fact]
+        public async Task MethodWithATakenNameIsRefused()
+        {
+            await SaveCalibration2D(_f, "dup-cal");
+            await CreateMethod2D(_f, "dup-m", "dup-cal");
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => CreateMethod2D(_f, "dup-m", "dup-cal"));
+        }
+    
+
+        [Fact]
+        public async Task ArchiveReportsTheClashThenImportsTheDeletedMethodBackAndItsCalibrationCanBeSwapped()
+        {
+            await SaveCalibration2D(_f, "arc-cal");
+            await CreateMethod2D(_f, "arc-m", "arc-cal");
+            var archive = Path.Combine(_f.DataFolder, "arc-m.zip");
+            await _f.Mediator.Send(new ExportMethod("arc-m", new string[0], new string[0], archive, false, new Progress()));
+
+            Assert.Contains(await _f.Mediator.Send(new GetImportMethodConflicts(archive)), name => name.StartsWith("arc-m."));
+            await _f.Mediator.Send(new DeleteMethodFile2D("arc-m"));
+            Assert.DoesNotContain(await _f.Mediator.Send(new GetImportMethodConflicts(archive)), name => name.StartsWith("arc-m."));
+            await _f.Mediator.Send(new ImportMethod(archive, new Progress()));
+            Assert.Contains("arc-m", await _f.Mediator.Send(new GetAllExistingMethodNames(false)));
+
+            await SaveCalibration2D(_f, "arc-cal2");
+            await _f.Mediator.Send(new SwapCalibrationInMethod("arc-m", "arc-cal2", false));
+            Assert.Equal("arc-cal2", (await _f.Mediator.Send(new GetRealtimeMethodFileInfo2D("arc-m"))).CalibrationName);
+            await Assert.ThrowsAsync<FileNotFoundException>(() => _f.Mediator.Send(new SwapCalibrationInMethod("arc-m", "none", false)));
+        }
+
+        [Fact]
+        public async Task OfflineMethodIsCreatedListedClearedAndReverted()
+        {
+            Directory.CreateDirectory(Path.Combine(_f.DataFolder, "OfflineMethods"));
+            var calibration = new ComputedCalibration2D(new MonoCalibration(
+                new SingleCameraModel("cam0", new Size2I(64, 48), new CameraMatrix(100, 100, 32, 24)), new MonoCoordinates()));
+            await _f.Mediator.Send(new CreateOfflineMethodCommand(
+                new Method2dConfigDto { MethodName = "off-m", CalibrationName = "off-cal", PlaneOffsetType = PlaneOffsetTypeDto.DistanceToMeasuringPlane, DistanceToMeasuringPlane = 2m },
+                new ImageSetupDto { AoIs = new[] { new Rectangle2I(0, 0, 64, 48) } }, new IComputedCalibration[] { calibration }));
+
+            Assert.Contains(await _f.Mediator.Send(new GetAllPostProcessableMethodInfos(false)), m => m.Name == "off-m");
+            await _f.Mediator.Send(new ClearMethod("off-m", false, true));
+            Assert.Contains(await _f.Mediator.Send(new GetAllPostProcessableMethodInfos(false)), m => m.Name == "off-m");
+
+            await _f.Mediator.Send(new RevertMethod("off-m", false));
+            Assert.DoesNotContain(await _f.Mediator.Send(new GetAllPostProcessableMethodInfos(false)), m => m.Name == "off-m");
+            await _f.Mediator.Send(new DeleteTemporaryRecordedData());
+        }
+
+        [Fact]
+        public async Task OpeningARealtimeMethodIsRefusedByTheLicenceAndLeavesNoMethodOpen()
+        {
+            await SaveCalibration2D(_f, "open-cal");
+            await CreateMethod2D(_f, "open-m", "open-cal");
+
+            // Real-time measurement is licensed: the licence stand-in grants no camera group, so opening stops there.
+            await Assert.ThrowsAsync<NotSupportedException>(() => _f.Mediator.Send(new OpenMethodCommand("open-m", false)));
+            Assert.False(await _f.Mediator.Send(new IsMethodOpen()));
+            await _f.Mediator.Send(new CloseMethodCommand("open-m"));
+        }
+
+        private sealed class Progress : IProgressDialog
+        {
+            public int Value { get; set; }
+            public string Message { get; set; }
+            public int Min { get; set; }
+            public int Max { get; set; }
+            public void Dispose() { }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using CameraLibrary.Common.ImageSource.PlayerRecorder;
+using GalriNor.Types.Grid;
+using MediatR;
+using Privenex.Application.Requests.PostProcessMeasurement.Commands;
+using Privenex.Application.Requests.PostProcessMeasurement.Queries;
+using Privenex.Domain.Common;
+using Privenex.Domain.Methods;
+using Privenex.Domain.Repositories;
+using Xunit;
+
+namespace Privenex.Application.Tests
+{
+    public class PostProcessTests : IClassFixture<AppFixture>
+    {
+        private readonly AppFixture _f;
+
+        public PostProcessTests(AppFixture fixture) => _f = fixture;
+
+        private IMediator M => _f.Mediator;
+
+        /// <summary>A record of three frames of the method's camera, saved as a measurement with recording saves it.</summary>
+        private string SaveRecord(string methodName)
+        {
+            var method = MeasurementTests.SaveMethod(_f, methodName, "cam0");
+            var records = _f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository(methodName);
+            var folder = records.GetNewRecordFolder();
+            var recorder = new ImagePlayerRecorder(new ImagePlayerRecorderSettings(folder, 10, 0, 0, "*.pgm"), 1);
+            for (int i = 0; i < 3; i++)
+            {
+                using var image = new ImageB(64, 48, true);
+                image[10 + i, 10] = 255;
+                recorder.Save(new[] { new CameraImageB(i, i * 0.1, image) }, i * 0.1);
+            }
+            var offline = method.ToShallowOfflineMethod(folder);
+            records.Save(offline);
+            return offline.RecordName;
+        }
+
+        [Fact]
+        public async Task RecordIsComputedExportedRenamedAndDeleted()
+        {
+            var record = SaveRecord("pp");
+            await Assert.ThrowsAsync<NotSupportedException>(() => M.Send(new StartOfflineMeasurement()));
+
+            // The record is opened as OpenMethodForPostProcess does behind its licence check.
+            var app = _f.Container.GetInstance<IDomainApp>();
+            app.OpenMethod(_f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pp").Load(record));
+            try
+            {
+                Assert.Contains(record, (await M.Send(new GetAllMethodRecords("pp", false))).Select(r => r.Name));
+                await M.Send(new StartOfflineMeasurement());
+                for (int i = 0; i < 200 && app.MethodComputer != null; i++) await Task.Delay(20);
+                Assert.Null(app.MethodComputer);
+
+                var export = Directory.CreateTempSubdirectory("privenex-export-").FullName;
+                await M.Send(new ExportRecordedData("pp", export));
+                // The probe's table: a header and a line for each of the three recorded frames.
+                Assert.Equal(4, File.ReadAllLines(Path.Combine(export, "PointProbe-P1.tsv")).Length);
+
+                await M.Send(new SaveResults("pp", "res"));
+                Assert.Equal(new[] { "res" }, await M.Send(new GetAllMethodResultsOfRecord("pp", false)));
+                await M.Send(new RenameResults("pp", record, "res", "res2", false));
+                Assert.Equal(new[] { "res2" }, await M.Send(new GetAllMethodResultsOfRecord("pp", false)));
+                await M.Send(new DeleteSavedResults("pp", record, "res2", false));
+                Assert.Empty(await M.Send(new GetAllMethodResultsOfRecord("pp", false)));
+
+                // Renaming the open record reopens it under the new name.
+                await M.Send(new RenameRecord("pp", record, "renamed", false));
+                Assert.Equal(new[] { "renamed" }, (await M.Send(new GetAllMethodRecords("pp", false))).Select(r => r.Name));
+            }
+            finally
+            {
+                app.CloseMethod();
+            }
+            await M.Send(new DeleteRecord("pp", "renamed", false));
+            Assert.False(_f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pp").Contains("renamed"));
+        }
+    }
+}
