@@ -28,6 +28,8 @@ namespace Privenex.Domain.Persistence.Tests
                 c.AddRegistry<DomainRegistry>();
                 c.AddRegistry<PersistenceRegistry>();
                 c.AddRegistry<AccountServicesRegistry>();
+                // the refusing licence manager, as the program's PrivenexRegistry registers it
+                c.For<Sentinel.Licensing.ILicenseManager>().Use<Sentinel.Licensing.SentinelLicenseManager>();
             });
             var persistence = Container.GetInstance<IPersistenceSettingsRepository>();
             _previousSettings = File.Exists(SettingsFilePath) ? persistence.Load() : null;

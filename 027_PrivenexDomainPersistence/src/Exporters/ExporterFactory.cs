@@ -153,6 +153,17 @@ namespace Privenex.Domain.Persistence.Exporters
             return CreateResultsExporterImpl(method, exportDirectory);
         }
 
+        public IBinaryDataExporter CreateBinaryDataExporter(OfflineMethod method, bool createDirectory)
+        {
+            var exportDirectory = Path.Combine(method.WorkingDirectory, _appFilePaths.ComputedDataFolderPrefix + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
+            if (createDirectory)
+            {
+                Directory.CreateDirectory(exportDirectory);
+            }
+
+            return new SigmaDataExporter(_appFilePaths, method, _offlineMethod3dRepository, _calibrationRepository2D, _calibrationRepository3D, _scriptRepository, exportDirectory);
+        }
+
         /// <summary>
         /// Prepares the export folder and builds the results exporter. Any files left in the folder
         /// are deleted first, so a reused results name never mixes old and new files.

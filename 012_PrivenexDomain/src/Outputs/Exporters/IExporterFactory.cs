@@ -23,4 +23,10 @@ public interface IExporterFactory
     IResultsExporter CreateResultsExporter(Method method);
 
     IResultsExporter CreateResultsExporter(OfflineMethod method, string resultsName);
+
+    /// <summary>
+    /// Exports the computed data of an offline method into a new computed data folder of its
+    /// record; createDirectory creates that folder, else it must exist.
+    /// </summary>
+    IBinaryDataExporter CreateBinaryDataExporter(OfflineMethod method, bool createDirectory);
 }

@@ -32,15 +32,18 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
         /// </summary>
         private readonly IExporterFactory _exporterFactory;
 
+        private readonly IAppFilePaths _appFilePaths;
+
         /// <summary>
         /// The constructor.
         /// </summary>
         /// <param name="app">A domain application.</param>
         /// <param name="exporterFactory">An exporter factory instance.</param>
-        public SaveComputedDataHandler(IDomainApp app, IExporterFactory exporterFactory)
+        public SaveComputedDataHandler(IDomainApp app, IExporterFactory exporterFactory, IAppFilePaths appFilePaths)
         {
             _app = app ?? throw new ArgumentNullException(nameof(app));
             _exporterFactory = exporterFactory ?? throw new ArgumentNullException(nameof(exporterFactory));
+            _appFilePaths = appFilePaths;
         }
 
         /// <summary>
@@ -106,7 +109,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                      }
 
                      // Copy the recorded input values file to the export directory.
-                     var recordedInputValuesFilePath = method.GetRecordedInputValuesFilePath();
+                     var recordedInputValuesFilePath = method.GetRecordedInputValuesFilePath(_appFilePaths);
                      // The input values file is optional, and an empty path or a missing file is
                      // skipped.
                      if (!string.IsNullOrEmpty(recordedInputValuesFilePath) && File.Exists(recordedInputValuesFilePath))
