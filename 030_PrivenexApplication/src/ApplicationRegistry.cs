@@ -187,13 +187,9 @@ namespace Privenex.Application
             // ********************************
 
             For<IGridImagesProviderFactory>().Singleton().Use<GridImagesProviderFactory>();
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IGridDetectionService>().Singleton().Use<GridDetectionService>();
-#endif
             For<ICameraModelImageStorageService>().Singleton().Use<CameraModelImageStorageService>();
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ICameraModelCalibrationService>().Singleton().Use<CameraModelCalibrationService>();
-#endif
 #if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IMonoCalibrationService>().Singleton().Use<MonoCalibrationService>();
 #endif

@@ -27,7 +27,7 @@ namespace GalriNor.Calibration.GridDetection
     }
 
     /// <summary>Detected grid: image point i lies at grid position i; the grid origin is (0,0), its axes run through (1,0) and (0,1).</summary>
-    public class CalibrationGridPoints
+    public partial class CalibrationGridPoints
     {
         public CalibrationGridPoints(IReadOnlyList<Point2D> imagePointsPx, IReadOnlyList<Point2I> gridPositions)
         {

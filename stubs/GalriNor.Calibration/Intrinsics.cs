@@ -46,7 +46,7 @@ namespace GalriNor.Calibration.Intrinsics
     /// </summary>
     [DataContract(Name = "CameraModel", Namespace = "")]
     [KnownType(typeof(SingleCameraModel))]
-    public class CameraModel
+    public partial class CameraModel
     {
         public CameraModel(string cameraId, Size2I fullImageSizePx, CameraMatrix matrix, Distortions distortions = null)
         {
@@ -112,7 +112,7 @@ namespace GalriNor.Calibration.Intrinsics
     }
 
     /// <summary>When undistorting by iteration counts as converged.</summary>
-    public class UndistortionCriteria
+    public partial class UndistortionCriteria
     {
         private UndistortionCriteria(double maxDistancePx) { MaxDistancePx = maxDistancePx; }
         public double MaxDistancePx { get; }

@@ -7,6 +7,8 @@ using MediatR;
 using Privenex.Application.Requests.Measurement.Commands;
 using Privenex.Application.Requests.Measurement.Notifications;
 using Privenex.Application.Requests.Measurement.Queries;
+using Privenex.Application.Requests.Methods.Dtos;
+using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
@@ -27,14 +29,14 @@ namespace Privenex.Application.Tests
 
         private IMediator M => _f.Mediator;
 
-        /// <summary>A stored 2D real-time method on one 64x48 camera, with its calibration.</summary>
+        /// <summary>A stored 2D real-time method on one 64x48 camera, with its calibration; its point probe lies where its 37x37 template fits the image.</summary>
         internal static RealtimeMethod SaveMethod(AppFixture f, string name, string cameraId)
         {
             var camera = new SingleCameraModel(cameraId, new Size2I(64, 48), new CameraMatrix(100, 100, 32, 24));
             f.Container.GetInstance<IRepository<Calibration2D>>().Save(new Calibration2D(name + "Cal", new[] { new MonoCalibration(camera, new MonoCoordinates()) }, null));
             var method = new RealtimeMethod(new MethodConfig2D(name, name + "Cal", 0, PlaneOffsetType.FlatSpecimenThickness, ""),
                 new CameraSetup(10, null, new[] { 1.0 }, false, false, false, false, null, new[] { new Rectangle2I(0, 0, 64, 48) }),
-                new RealtimeMeasurementConfig(), new Probe[] { new PointProbe("P1", false, "mm", new Point3D(1, 2, 0)) });
+                new RealtimeMeasurementConfig(), new Probe[] { new PointProbe("P1", false, "mm", new Point3D(20, 20, 0)) });
             f.Container.GetInstance<IRealtimeMethod2dRepository>().Save(method);
             return f.Container.GetInstance<IRealtimeMethod2dRepository>().Load(name);
         }
@@ -52,6 +54,12 @@ namespace Privenex.Application.Tests
                 Assert.Equal(MeasurementStatusType.Stopped, (await M.Send(new GetMeasurementStatus("m1"))).Type);
                 // Without a licence no camera group is kept, so the measurement cannot start.
                 await Assert.ThrowsAsync<InvalidOperationException>(() => M.Send(new StartMeasurement()));
+
+                // A reference probe is read and moved through its DTO.
+                var probe = (ReferencePointProbeDto)await M.Send(new GetReferenceProbe("m1", "P1"));
+                probe.Point = new Point3D(30, 25, 0);
+                await M.Send(new UpdateReferenceProbe("m1", probe, true));
+                Assert.Equal(30, ((PointProbe)method.Probes.Single()).ReferencePoint.X);
 
                 await M.Send(new UpdateIsDataSavingActive("m1", true));
                 Assert.True(method.MethodConfig.IsResultsSavingActive);

@@ -7,6 +7,11 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Application.Requests.Methods.Commands;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Queries;
+using Privenex.Application.Requests.Methods.Notifications;
+using Privenex.Application.Requests.Measurement.Queries;
+using Privenex.Domain.Common;
+using Privenex.Domain.Measurement;
+using Privenex.Infrastructure;
 using Utils.Wpf.Interfaces.Dialogs;
 using Xunit;
 
@@ -115,6 +120,39 @@ namespace Privenex.Application.Tests
             await Assert.ThrowsAsync<NotSupportedException>(() => _f.Mediator.Send(new OpenMethodCommand("open-m", false)));
             Assert.False(await _f.Mediator.Send(new IsMethodOpen()));
             await _f.Mediator.Send(new CloseMethodCommand("open-m"));
+        }
+
+        [Fact]
+        public async Task OpenMethodTakesAndDropsAProbeAndKeepsItsRecordingConfig()
+        {
+            var app = _f.Container.GetInstance<IDomainApp>();
+            // The method is opened as OpenMethod does behind its licence check.
+            var method = MeasurementTests.SaveMethod(_f, "edit-m", "cam0");
+            app.OpenMethod(method);
+            var changed = new List<ReferenceProbesAddedOrRemovedNotification>();
+            Action<ReferenceProbesAddedOrRemovedNotification> onChanged = changed.Add;
+            EventNotifier.Subscribe(onChanged);
+            try
+            {
+                var p1 = (ReferencePointProbeDto)await _f.Mediator.Send(new GetReferenceProbe("edit-m", "P1"));
+                await _f.Mediator.Send(new AddReferenceProbe("edit-m", new ReferencePointProbeDto("P2", p1.ComputedValueTypes, p1.ComputationOptions) { Point = new Point3D(5, 5, 0) }));
+                Assert.Equal(new[] { "P1", "P2" }, (await _f.Mediator.Send(new GetMethodReferenceProbes("edit-m"))).Points.Select(p => p.Id));
+                await _f.Mediator.Send(new DeleteReferenceProbe("edit-m", "P2"));
+                Assert.Equal("P1", Assert.Single((await _f.Mediator.Send(new GetMethodReferenceProbes("edit-m"))).Points).Id);
+                Assert.NotEmpty(changed);
+
+                await _f.Mediator.Send(new SetRecordingConfig(new RecordingConfigDto { RecordingMode = RecordingModeDto.Temporary, RecordingFps = 5 }));
+                var config = await _f.Mediator.Send(new GetRecordingConfig());
+                Assert.Equal((RecordingModeDto.Temporary, 5.0), (config.RecordingMode, config.RecordingFps));
+                Assert.Equal(RecordingMode.Temporary, method.MeasurementConfig.RecordingMode);
+            }
+            finally
+            {
+                EventNotifier.Unsubscribe(onChanged);
+                app.CloseMethod();
+            }
+            // With no method open, recording settings are refused.
+            await Assert.ThrowsAsync<InvalidOperationException>(() => _f.Mediator.Send(new SetRecordingConfig(new RecordingConfigDto())));
         }
 
         private sealed class Progress : IProgressDialog

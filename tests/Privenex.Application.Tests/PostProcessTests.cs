@@ -1,4 +1,5 @@
 using CameraLibrary.Common.ImageSource.PlayerRecorder;
+using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using MediatR;
 using Privenex.Application.Requests.PostProcessMeasurement.Commands;
@@ -6,6 +7,7 @@ using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
+using Utils.Common.Extensions;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -54,11 +56,23 @@ namespace Privenex.Application.Tests
 
                 var export = Directory.CreateTempSubdirectory("privenex-export-").FullName;
                 await M.Send(new ExportRecordedData("pp", export));
-                // The probe's table: a header and a line for each of the three recorded frames.
-                Assert.Equal(4, File.ReadAllLines(Path.Combine(export, "PointProbe-P1.tsv")).Length);
+                // The probe's table: a header and a line for each of the three recorded frames, the
+                // last with the point followed 2 px along the moving dot.
+                var rows = File.ReadAllLines(Path.Combine(export, "PointProbe-P1.tsv"));
+                Assert.Equal(4, rows.Length);
+                Assert.Equal("0.2\t22\t20\t22\t20", string.Join("\t", rows[3].Split('\t').Take(5)));
+                Assert.Equal(22, (await M.Send(new GetCurrentComputedProbes("pp", 2))).Points.Single().TrackedPoint?.X);
+
+                // Computed data is saved into a new folder of the record; listing and removing it is licensed.
+                await M.Send(new SaveComputedData("pp"));
+                var recordFolder = _f.Container.GetInstance<IOfflineMethod2dRepository>().GetRecordFolder("pp", record);
+                Assert.True(File.Exists(Path.Combine(Directory.GetDirectories(recordFolder, "ComputedData*").Single(), "pp.sigmaPoints")));
+                await M.Send(new OpenLastSavedComputedDataFile("pp", record, false));
+                await Assert.ThrowsAsync<NotSupportedException>(() => M.Send(new DeleteSavedComputedData("pp", record, "ComputedData", false)));
 
                 await M.Send(new SaveResults("pp", "res"));
                 Assert.Equal(new[] { "res" }, await M.Send(new GetAllMethodResultsOfRecord("pp", false)));
+                Assert.Equal("res", await M.Send(new GetLatestResultsName("pp", record, false)));
                 await M.Send(new RenameResults("pp", record, "res", "res2", false));
                 Assert.Equal(new[] { "res2" }, await M.Send(new GetAllMethodResultsOfRecord("pp", false)));
                 await M.Send(new DeleteSavedResults("pp", record, "res2", false));
@@ -74,6 +88,32 @@ namespace Privenex.Application.Tests
             }
             await M.Send(new DeleteRecord("pp", "renamed", false));
             Assert.False(_f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pp").Contains("renamed"));
+        }
+
+        [Fact]
+        public async Task ImagesOfAFolderAreImportedIntoARecord()
+        {
+            var record = SaveRecord("pi");
+            var records = _f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pi");
+            var source = Directory.CreateTempSubdirectory("privenex-import-").FullName;
+            foreach (var image in Directory.GetFiles(records.GetRecordFolder(record), "*.pgm", SearchOption.AllDirectories))
+                File.Copy(image, Path.Combine(source, Path.GetFileName(image)));
+            var images = new ImportImageParameters("*.pgm", new[] { source }, false, FileSortOrder.Natural, new[] { new Point2I(0, 0) }, RecordAoiMode.Full);
+
+            // The reference record holds no camera folder yet, so the images are imported into it.
+            await M.Send(new ImportRecord("pi", record, images, new Progress(), 10, false));
+            Assert.True(records.HasRecordedData(record));
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(records.GetRecordFolder(record), "cam0"), "*.pgm").Length);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => M.Send(new ImportRecord("pi", "none", images, new Progress(), 10, false)));
+        }
+
+        private sealed class Progress : Utils.Wpf.Interfaces.Dialogs.IProgressDialog
+        {
+            public int Value { get; set; }
+            public string Message { get; set; }
+            public int Min { get; set; }
+            public int Max { get; set; }
+            public void Dispose() { }
         }
     }
 }

@@ -1,6 +1,10 @@
+using Privenex.Application.Requests.Measurement.Notifications;
 using Privenex.Application.Requests.Scripts.Commands;
 using Privenex.Application.Requests.Scripts.Dtos;
 using Privenex.Application.Requests.Scripts.Queries;
+using Privenex.Domain.Common;
+using Privenex.Domain.Methods.Values;
+using Privenex.Infrastructure;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -61,6 +65,35 @@ namespace Privenex.Application.Tests
             // The detector needs the ONNX and YOLO runtimes, which this machine lacks.
             Assert.Null(await _f.Mediator.Send(new GetProbeDetectionScript()));
             Assert.Empty((await _f.Mediator.Send(new GetAllGenericScripts())).Scripts);
+        }
+    
+        [Fact]
+        public async Task RenamingAScriptRenamesTheCustomValueOfTheOpenMethod()
+        {
+            await _f.Mediator.Send(new SaveCustomValueScript(await _f.Mediator.Send(new GetCustomValueScriptTemplate("Gap", "mm", "rn-m", false))));
+            var app = _f.Container.GetInstance<IDomainApp>();
+            // The method is opened as OpenMethodHandler does behind its licence check.
+            var method = MeasurementTests.SaveMethod(_f, "rn-m", "cam0");
+            method.SetComputedValues(new[] { new ComputedValueConfig(new ProbeValueId("Gap", ComputedValueType.CustomValue)) { AveragingSec = 2 } });
+            app.OpenMethod(method);
+            var updated = new List<string>();
+            Action<MeasuredValuesUpdatedNotification> onUpdated = n => updated.Add(n.MethodId);
+            EventNotifier.Subscribe(onUpdated);
+            try
+            {
+                await _f.Mediator.Send(new RenameCustomValueScript("Width", "Gap", "rn-m"));
+
+                Assert.Equal(new[] { "Width" }, await Names());
+                var value = Assert.Single(method.ComputedValues);
+                Assert.Equal(("Width", 2m), (value.Id.ProbeId, value.AveragingSec));
+                Assert.Equal(new[] { "rn-m" }, updated);
+            }
+            finally
+            {
+                EventNotifier.Unsubscribe(onUpdated);
+                app.CloseMethod();
+                await _f.Mediator.Send(new RemoveCustomValueScript("Width"));
+            }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Privenex.Domain.Calibrations
     /// <summary>
     /// The result of Mono2D calibration, can be saved and loaded.
     /// </summary>
-    public class Calibration2D : CalibrationBase, ICalibration2D
+    public partial class Calibration2D : CalibrationBase, ICalibration2D
     {
         readonly MonoCalibration[] _monoCalibrations;
         public IReadOnlyList<MonoCalibration> MonoCalibrations => _monoCalibrations;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Privenex.Application.Requests.Calibration.Services
 {
@@ -7,6 +8,9 @@ namespace Privenex.Application.Requests.Calibration.Services
     /// </summary>
     public interface ICalibrationService
     {
-        IReadOnlyList<IComputedCalibration> ComputeAndGetCalibrations();
+        // Services implement one of the two forms; each default hands on to the other.
+        IReadOnlyList<IComputedCalibration> ComputeAndGetCalibrations() => ComputeAndGetCalibration() is { } calibration ? new[] { calibration } : null;
+
+        IComputedCalibration ComputeAndGetCalibration() => ComputeAndGetCalibrations()?.FirstOrDefault();
     }
 }

@@ -15,8 +15,8 @@ namespace Privenex.Application.Requests.Calibration.Services
         /// The first overload takes an image in memory, the second reads the image from a file
         /// path.
         /// </summary>
-        Task<(DetectedGridDto, MarkerDetectionResultDto)> TryDetectAsync(ImageB cameraImage, CalibrationGridInfoDto gridInfoDto, IComputedCameraModel cameraModel, CancellationToken ct);
-        Task<(DetectedGridDto, MarkerDetectionResultDto)> TryDetectAsync(string imagePath, CalibrationGridInfoDto gridInfoDto, IComputedCameraModel cameraModel, CancellationToken ct);
+        Task<(DetectedGridDto detectedGrid, MarkerDetectionResultDto detectionResult)> TryDetectAsync(ImageB cameraImage, CalibrationGridInfoDto gridInfoDto, IComputedCameraModel cameraModel, CancellationToken ct);
+        Task<(DetectedGridDto detectedGrid, MarkerDetectionResultDto detectionResult)> TryDetectAsync(string imagePath, CalibrationGridInfoDto gridInfoDto, IComputedCameraModel cameraModel, CancellationToken ct);
         /// <summary>
         /// Classifies a detected grid from the given evaluation parameters.
         /// </summary>

@@ -9,7 +9,7 @@ namespace Privenex.Application.Requests.Calibration.Services
     /// </summary>
     public interface IStereoCoordinateSystemService
     {
-        (IComputedCalibration3D, double) DetectCoordinateSystem(
+        (IComputedCalibration3D calibration, double avgReErr0Px) DetectCoordinateSystem(
             IComputedCalibration3D calibration,
             DetectedGridDto firstGrid,
             DetectedGridDto secondGrid,

@@ -4,7 +4,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Common.LinearAlgebra;
 using MediatR;
 using Sentinel.Licensing;

@@ -62,7 +62,7 @@ namespace Privenex.Application.Calibration.Commands
         {
             // The cast is unchecked, so a computed calibration that is not a ComputedCalibration2D
             // throws InvalidCastException.
-            var calibration = new Domain.Calibration2D(request.Name, ((ComputedCalibration2D)request.ComputedCalibration).Calibration);
+            var calibration = new Domain.Calibration2D(request.Name, new[] { ((ComputedCalibration2D)request.ComputedCalibration).Calibration });
             // When replacing an existing entry, the new calibration must cover the same cameras in
             // the same order. Otherwise Save overwrites it without any comparison.
             if (request.ModifyExisting)

@@ -206,6 +206,9 @@ namespace Privenex.Application.Calibration.Dtos
             return dto;
         }
         
+        internal static DetectedGridDto CreateDetectedGridDto(GalriNor.Calibration.GridDetection.CalibrationGridPoints gridPoints,
+            GalriNor.Calibration.Intrinsics.CameraModel cameraModel) => GridPointsToDetectedGridDto(gridPoints, cameraModel.Info.ReprojectionErrorPx);
+
         internal static DetectedGridDto GridPointsToDetectedGridDto(
             GalriNor.Calibration.GridDetection.CalibrationGridPoints gridPoints, double avgReprojectionError)
         {
@@ -257,7 +260,7 @@ namespace Privenex.Application.Calibration.Dtos
 
         internal static CameraInfo CreateDomainCameraInfo(CameraInfoDto dto)
         {
-            return new CameraInfo(dto.CameraId, dto.ModelName);
+            return new CameraInfo(dto.CameraId, dto.ModelName) { FullResolutionPx = dto.MaxResolutionPx };
         }
 
         internal static CameraInfo CreateDomainCameraInfo(StereoCameraInfoDto dto)

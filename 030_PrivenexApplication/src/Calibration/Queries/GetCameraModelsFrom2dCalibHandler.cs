@@ -8,7 +8,7 @@ using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using MediatR;
 using Utility.QueueableRequest;
 

@@ -7,7 +7,7 @@ using Privenex.Application.Requests.Calibration.Queries;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using MediatR;
 using Utility.QueueableRequest;
 

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Domain.Calibrations;
-using GalriNor.Calibration.Common;
+using GalriNor.Calibration.Common.CameraLayout;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Types;
 using GalriNor.Types.Geometry;
 

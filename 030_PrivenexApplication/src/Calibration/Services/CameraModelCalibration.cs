@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Privenex.Application.Requests.Calibration.Services;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Types;
 
 namespace Privenex.Application.Calibration.Services
@@ -28,5 +28,10 @@ namespace Privenex.Application.Calibration.Services
 
 		public double RmsReprojectionErrorPx => CameraModel.ReprojectionErrorPx;
 		public IReadOnlyList<double> ImageReprojectionErrorsPx => CameraModel.RmsReprojectionErrorsPx;
+
+		// A camera model alone maps onto no plane: it has no working distance and no scale.
+		public double WorkingDistance => 0;
+		public void ChangeScaleCompensationFactor(double scaleCompensationFactor) =>
+			throw new NotSupportedException("A camera model has no scale to compensate.");
 	}
 }

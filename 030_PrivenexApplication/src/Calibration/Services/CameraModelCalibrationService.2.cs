@@ -6,7 +6,7 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Types;
 using GalriNor.Types.Grid;
@@ -17,7 +17,7 @@ namespace Privenex.Application.Calibration.Services
     /// Calibrates the lens model of one camera; every array passed through the base class must hold
     /// exactly one element.
     /// </summary>
-    public class CameraModelCalibrationService<T> : GridCalibrationServiceBase<T>, ICameraModelCalibrationService where T : class, ICalibration
+    public class CameraModelCalibrationService<T> : GridCalibrationServiceBase<T>, ICameraModelCalibrationService, ICalibrationService where T : class, ICalibration
     {
         private readonly string _cameraId;
         private readonly string _cameraModelName;
@@ -69,6 +69,14 @@ namespace Privenex.Application.Calibration.Services
             var foundGrid = GridFinder.TryFindPoints(detectionImages[0], out var localGrid) == MarkerDetectionResult.Valid ? localGrid : null;
             return Task.FromResult(new CalibrationGridPoints[] { foundGrid });
         }
+
+        // The model computation from given grids and the centered model are those of the registered service.
+        public IComputedCameraModel Compute(IReadOnlyList<DetectedGridDto> grids, CameraInfoDto cameraInfo, CalibrationGridInfoDto gridInfo,
+            GalriNor.Types.Geometry.Size2I imageSize, bool useComplexDistortions) =>
+            new CameraModelCalibrationService().Compute(grids, cameraInfo, gridInfo, imageSize, useComplexDistortions);
+
+        public IComputedCameraModel CreateCentered(CameraInfoDto cameraInfoDto, double focalLengthPx) =>
+            new CameraModelCalibrationService().CreateCentered(cameraInfoDto, focalLengthPx);
 
         public IComputedCalibration ComputeAndGetCalibration()
         {

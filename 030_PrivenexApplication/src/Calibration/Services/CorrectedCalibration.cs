@@ -15,6 +15,6 @@ namespace Privenex.Application.Calibration.Services
 
 		internal Calibration2D Calibration { get; }
 
-		public int CameraCount => Calibration.CameraCount;
+		public int CameraCount => Calibration.CameraOrPairCount;
 	}
 }

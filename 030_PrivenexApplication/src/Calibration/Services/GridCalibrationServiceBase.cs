@@ -3,7 +3,8 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
+using GalriNor.Calibration.Common.CalibrationSetup;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Types;
 using GalriNor.Types.Geometry;
@@ -56,7 +57,7 @@ namespace Privenex.Application.Calibration.Services
 		{
 			_gridImagesProvider = gridImagesProvider ?? throw new ArgumentNullException(nameof(gridImagesProvider));
 			_calibrationRepository = calibrationRepository ?? throw new ArgumentNullException(nameof(calibrationRepository));
-			_gridInfo = gridInfo.CreateDomainCalibrationInfo();
+			_gridInfo = CalibrationInfoAssembler.CreateDomainCalibrationInfo(gridInfo);
 
 			GridFinder = new CircleGridPointFinder(_gridInfo);
 			_singleModelComputer = new CameraModelComputer
@@ -212,7 +213,7 @@ namespace Privenex.Application.Calibration.Services
 			// reported before any reprojection error check.
 			if (gridDto == null)
 			{
-				return DetectedGridValidityType.Undetected;
+				return DetectedGridValidityType.InvalidNotDetected;
 			}
 
 			if (gridDto.CoordInfo != null && lastDetectedGridDto?.CoordInfo != null)
@@ -220,30 +221,30 @@ namespace Privenex.Application.Calibration.Services
 				// An origin identical within 1e-6 px to the previous frame's origin is treated as
 				// the same image delivered again.
 				if (gridDto.CoordInfo.ImagePt0Px.AlmostEqual(lastDetectedGridDto.CoordInfo.ImagePt0Px, 1e-6))
-					return DetectedGridValidityType.Duplicated;
+					return DetectedGridValidityType.InvalidIdenticalToLast;
 			}
 
 			// Checking whether the grid is moving too fast
 			if (!acceptFastMovement && lastDetectedGridDto != null &&
 				AreDetectedGridsTooFarAway(gridDto, lastDetectedGridDto, imageSize))
 			{
-				return DetectedGridValidityType.TooQuickMovement;
+				return DetectedGridValidityType.InvalidMovesTooFast;
 			}
 
 			// A zero or negative error is taken to mean no plane fit was made.
 			if (gridDto.AvgReprojectionError <= 0)
 			{
-				return DetectedGridValidityType.NotFittedToPlane;
+				return DetectedGridValidityType.InvalidCameraModelNotComputed;
 			}
 
 			if (gridDto.AvgReprojectionError > maxReprojectionErrorPx)
 			{
-				return DetectedGridValidityType.TooLargeReprojectionError;
+				return DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
 			}
 
 			if (previousValidDetectedGrids != null && previousValidDetectedGrids.Any(dto => AreDetectedGridsTooSimilar(gridDto, dto, imageSize)))
 			{
-				return DetectedGridValidityType.TooSimilarToPreviousResults;
+				return DetectedGridValidityType.InvalidTooSimilarToOtherDetected;
 			}
 
 			return DetectedGridValidityType.Valid;

@@ -54,7 +54,7 @@ namespace Privenex.Application.Calibration.Services
 					var gridFinderInfo = CalibrationInfoAssembler.CreateDomainCalibrationInfo(gridInfoDto);
 					var gridFinder = new CircleGridPointFinder(gridFinderInfo);
 					var detectionResult = gridFinder.TryFindPoints(cameraImage, out CalibrationGridPoints? gridPoints).ConvertTo<MarkerDetectionResultDto>();
-					if (detectionResult != MarkerDetectionResultDto.Success || gridPoints is null)
+					if (detectionResult != MarkerDetectionResultDto.Ok || gridPoints is null)
 						return (detectedGrid: null, detectionResult);
 					// Only a ComputedCameraModel supplies a matrix; any other implementation, or
 					// null, falls back to pose estimation without distortion correction.
@@ -104,28 +104,28 @@ namespace Privenex.Application.Calibration.Services
 				evaluationParams.PreviousDetectedGrid, evaluationParams.PreviousValidDetectedGrids);
 
 			if (currentGrid is null)
-				return DetectedGridValidityType.Undetected;
+				return DetectedGridValidityType.InvalidNotDetected;
 			// Point 0 identical to within 1E-6 px of the previous frame means the same image was
 			// delivered again.
 			if (currentGrid.CoordInfo is not null &&
 				previousGrid?.CoordInfo is not null &&
 				currentGrid.CoordInfo.ImagePt0Px.AlmostEqual(previousGrid.CoordInfo.ImagePt0Px, 1E-6))
-				return DetectedGridValidityType.Frozen;
+				return DetectedGridValidityType.InvalidIdenticalToLast;
 			if (!evaluationParams.AcceptFastMovement && previousGrid is not null &&
 				AreDetectedGridsTooFarAway(currentGrid, previousGrid, evaluationParams.ImageSize))
-				return DetectedGridValidityType.TooFastMovement;
+				return DetectedGridValidityType.InvalidMovesTooFast;
 			// A zero or negative error is treated as not computed rather than as a perfect fit.
 			if (currentGrid.AvgReprojectionError <= 0.0)
-				return DetectedGridValidityType.ReprojectionErrorNotAvailable;
+				return DetectedGridValidityType.InvalidCameraModelNotComputed;
 			if (currentGrid.AvgReprojectionError > evaluationParams.MaxReprojectionErrorPx)
-				return DetectedGridValidityType.ReprojectionErrorTooHigh;
+				return DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
 			// A grid counts as too similar only if it is too similar to at least one earlier valid
 			// grid.
 			if (previousValidGrids is not null && previousValidGrids.Any(dto =>
 				    AreDetectedGridsTooSimilar(currentGrid, dto, evaluationParams.ImageSize,
 					    evaluationParams.MinRotationDeltaDeg)))
-				return DetectedGridValidityType.TooSimilarToPrevious;
-			return DetectedGridValidityType.Ok;
+				return DetectedGridValidityType.InvalidTooSimilarToOtherDetected;
+			return DetectedGridValidityType.Valid;
 		}
 
 		/// <summary>

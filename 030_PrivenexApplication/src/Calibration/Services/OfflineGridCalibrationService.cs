@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using Privenex.Application.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
-using GalriNor.Calibration.CameraModel;
-using GalriNor.Calibration.Common;
+using GalriNor.Calibration.Intrinsics;
+using GalriNor.Calibration.Common.CameraLayout;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Plane2D;
 using GalriNor.Common.Types;
@@ -99,7 +99,7 @@ namespace Privenex.Application.Calibration.Services
 
                     // The alias shares the source pixels, so it is deep-copied before the source
                     // is disposed; the copy replaces the slot so the list disposes it later.
-                    imagesDisp[i] = image.GetSubGridAlias(new Rectangle2I(camFullResolution)).ToDeepCopy();
+                    imagesDisp[i] = (ImageB)image.GetSubGridAlias(new Rectangle2I(camFullResolution)).ToDeepCopy();
                     image.Dispose();
 
                     Log.Warn($"Supplied calibration image '{gridImageFilePaths[i]}' for " +
@@ -143,7 +143,7 @@ namespace Privenex.Application.Calibration.Services
                     if (res.DetectionResult != MarkerDetectionResult.Valid && !camerasIndependent)
                     {
                         var errMsg = $"[{res.DetectionResult}] Failed to detect calibration grid in camera image '{ci:00}'.";
-                        throw new ExtendedCalibrationFailedException(errMsg, new MarkerDetectionResultDto[] { res.DetectionResult });
+                        throw new ExtendedCalibrationFailedException(errMsg, new MarkerDetectionResultDto[] { (MarkerDetectionResultDto)res.DetectionResult });
                     }
 
                     return res;
@@ -162,7 +162,7 @@ namespace Privenex.Application.Calibration.Services
                 string errMsg = "[" + string.Join<MarkerDetectionResult>(", ", distinctResults) + "] " +
                                  "Failed to detect calibration grid in all camera images.";
                 // Each detection result converts to its DTO form through the element selector.
-                var detailedInfo = distinctResults.Select<MarkerDetectionResult, MarkerDetectionResultDto>(result => result);
+                var detailedInfo = distinctResults.Select<MarkerDetectionResult, MarkerDetectionResultDto>(result => (MarkerDetectionResultDto)result);
                 throw new ExtendedCalibrationFailedException(errMsg, detailedInfo);
             }
 
@@ -180,7 +180,7 @@ namespace Privenex.Application.Calibration.Services
                 })
                 .ToList();
 
-            return new GridDetectionResultDto(detectedGridTaskResults, DetectedGridValidityType.All);
+            return new GridDetectionResultDto(detectedGridTaskResults, DetectedGridValidityType.Valid);
         }
 
 

@@ -1,5 +1,5 @@
 using Privenex.Application.Requests.Calibration.Services;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Plane2D;
 using GalriNor.Common.LinearAlgebra;
 using GalriNor.Tracking;

@@ -6,7 +6,7 @@ using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;

@@ -66,7 +66,7 @@ namespace Privenex.Application.Cameras.Commands
             // Missing stored settings fall back to default-constructed settings, so the handler
             // still runs on a fresh install.
             var settings = this._calibrationSettingsRepository.TryLoad() ?? new GlobalCalibrationSettings();
-            RodCalibrationAdjustmentSettings calibrationSettings = settings.RodCalibrationAdjustmentSettings;
+            var calibrationSettings = settings.CalibrationBarDetectionSettings;
             var lightSettings = this._lightSettingsRepository.TryLoad() ?? new LightControlSettings();
             // Assumes the repository returns a CalibrationBase; any other type throws
             // InvalidCastException.
@@ -76,10 +76,10 @@ namespace Privenex.Application.Cameras.Commands
             // wait below.
             var sw = System.Diagnostics.Stopwatch.StartNew();
 
-            if (this._lightControlDeviceManager.IsConnected)
+            if (this._lightControlDeviceManager.IsAnyConnected())
             {
                 bool setLigtsOn = calibrationSettings.LightsOnNotOff;
-                this._lightControlDeviceManager.SetState(setLigtsOn);
+                this._lightControlDeviceManager.SetStateToAll(setLigtsOn);
             }
 
             // Only the cameras listed in the calibration are opened. AoIs are then reset so the
@@ -97,7 +97,7 @@ namespace Privenex.Application.Cameras.Commands
 
             double[] shutterTimes = Enumerable.Repeat(
                     Math.Min(Math.Max(calibrationSettings.ShutterTimeMs, shutterMax), shutterMin),
-                    ((CameraLibrary.Common.ImageSource.IMultiImageSource)this._app.CameraManager).CameraCount)
+                    this._app.CameraManager.CameraCount)
                 .ToArray();
 
             // All cameras receive the same shutter time, one entry per camera.
@@ -123,7 +123,7 @@ namespace Privenex.Application.Cameras.Commands
             // shutter time, whichever is longer, minus the time already spent. For example, a 500
             // ms wait, a 20 ms shutter and 120 ms elapsed give a 380 ms sleep.
             double minSleepMs = Math.Max(
-                this._lightControlDeviceManager.IsConnected ? lightSettings.WaitBeforeStartWithManualShutterMs : 0,
+                this._lightControlDeviceManager.IsAnyConnected() ? lightSettings.WaitBeforeStartWithManualShutterMs : 0,
                 calibrationSettings.ShutterTimeMs) - sw.ElapsedMilliseconds;
             if (minSleepMs > 0)
             {

@@ -30,7 +30,7 @@ namespace Privenex.Application.Methods.Commands
                 throw new InvalidOperationException("A realtime method must be open!");
             }
             
-            realtimeMethod.MeasurementConfig.RecordingMode = request.RecordingConfig.RecordingMode;
+            realtimeMethod.MeasurementConfig.RecordingMode = (global::Privenex.Domain.Measurement.RecordingMode)request.RecordingConfig.RecordingMode;
             realtimeMethod.MeasurementConfig.RecordingFps = request.RecordingConfig.RecordingFps;
             
             return Task.CompletedTask;

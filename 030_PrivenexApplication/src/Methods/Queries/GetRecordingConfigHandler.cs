@@ -33,7 +33,7 @@ namespace Privenex.Application.Methods.Queries
 
             var result = new RecordingConfigDto
             {
-                RecordingMode = method.MeasurementConfig.RecordingMode,
+                RecordingMode = (RecordingModeDto)method.MeasurementConfig.RecordingMode,
                 RecordingFps = method.MeasurementConfig.RecordingFps
             };
 
