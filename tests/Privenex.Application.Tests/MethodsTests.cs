@@ -123,7 +123,7 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
-        public async Task OpenMethodTakesAndDropsAProbeAndKeepsItsRecordingConfig()
+        public async Task OpenMethodTakesAndDropsAProbeAndKeepsItsRecordingAndAmbientOptions()
         {
             var app = _f.Container.GetInstance<IDomainApp>();
             // The method is opened as OpenMethod does behind its licence check.
@@ -145,6 +145,10 @@ namespace Privenex.Application.Tests
                 var config = await _f.Mediator.Send(new GetRecordingConfig());
                 Assert.Equal((RecordingModeDto.Temporary, 5.0), (config.RecordingMode, config.RecordingFps));
                 Assert.Equal(RecordingMode.Temporary, method.MeasurementConfig.RecordingMode);
+
+                await _f.Mediator.Send(new SetAmbientDetectionOptions(new AmbientDetectionOptionsDto { DetectByAmbientLighting = true, AmbientDetectionShutterMs = 2 }));
+                var ambient = await _f.Mediator.Send(new GetAmbientDetectionOptions());
+                Assert.Equal((true, 2.0), (ambient.DetectByAmbientLighting, ambient.AmbientDetectionShutterMs));
             }
             finally
             {

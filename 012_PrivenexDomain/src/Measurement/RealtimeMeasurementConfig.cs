@@ -48,6 +48,9 @@ public class RealtimeMeasurementConfig
     [DataMember(Name = "VideoExportOptions")]
     public VideoExportOptions VideoExportOptions { get; private set; } = null!;
 
+    [DataMember(Name = "AmbientDetectionOptions")]
+    public Probes.Reference.Common.AmbientDetectionOptions AmbientDetectionOptions { get; private set; } = null!;
+
     /// <summary>
     /// The constructor ensures both option objects exist, so the null! initializers never remain
     /// null after construction.
@@ -72,5 +75,6 @@ public class RealtimeMeasurementConfig
         // The ??= assignment keeps deserialized options and only fills in missing ones.
         DataExportOptions ??= new();
         VideoExportOptions ??= new();
+        AmbientDetectionOptions ??= new();
     }
 }

@@ -9,7 +9,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
-using GalriNor.Calibration.CameraModel;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Calibration.Stereo3D.Pose;
 using GalriNor.Common.Features;
