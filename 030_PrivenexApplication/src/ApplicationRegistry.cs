@@ -131,6 +131,7 @@ namespace Privenex.Application
             // yields its own OfflineStereoCameraAccessorFactory instance.
             For<IOfflineStereoCameraAccessorFactoryInternal>().Use<OfflineStereoCameraAccessorFactory>();
             For<IOfflineStereoCameraAccessorFactory>().Use<OfflineStereoCameraAccessorFactory>();
+            For<IRecalibrationStereoCameraAccessorFactory>().Use<RecalibrationStereoCameraAccessorFactory>();
 
             // ********************************
             // Common Services

@@ -23,6 +23,7 @@ namespace Privenex.Domain.Cameras
         private readonly EventsPerSecondCounter _fpsCounter;
         private readonly object _lockObject = new object();
         private readonly CameraLibrary.Common.Devices.IRecordableCameraGroup _cameraGroup;
+        private readonly CameraLibrary.Common.Devices.IThermalCameraDevice[] _thermalCameras;
         private DisposableList<CameraImageB> _lastImages;
         private CancellationTokenSource _stopPlaybackCts;
         private bool _isDisposed;
@@ -79,6 +80,7 @@ namespace Privenex.Domain.Cameras
             // The wrappers are built in the same order as the devices, which keeps Cameras indexes
             // in line with the group's own indexes.
             Cameras = cameraDevices.Select(c => new CameraDevice(c)).ToList();
+            _thermalCameras = cameraDevices.OfType<CameraLibrary.Common.Devices.IThermalCameraDevice>().ToArray();
         }
 
         public bool IsCameraRunning => _cameraGroup.IsRunning;
@@ -108,6 +110,20 @@ namespace Privenex.Domain.Cameras
 		public bool HasDynamicRecordingCapability => _cameraGroup.HasDynamicRecordingCapability;
 
         public bool HasHighSpeedRecordingCapability => _cameraGroup.HasHighSpeedRecordingCapability;
+
+        public bool HasThermalCameras => _thermalCameras.Length > 0;
+
+        public Range2D? GetMappedTemperatureRange() => _thermalCameras.FirstOrDefault()?.GetMappedTemperatureRange();
+
+        public void SetMappedTemperatureRange(Range2D range)
+        {
+            foreach (var camera in _thermalCameras) camera.SetMappedTemperatureRange(range);
+        }
+
+        public void SetRadiationParameters(float emissivity, float transmittance, float? ambientTemperature)
+        {
+            foreach (var camera in _thermalCameras) camera.SetRadiationParameters(emissivity, transmittance, ambientTemperature);
+        }
 
         /// <summary>
         /// Gets a list of all handled cameras.

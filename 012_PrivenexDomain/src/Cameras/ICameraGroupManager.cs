@@ -78,6 +78,26 @@ namespace Privenex.Domain.Cameras
 #endregion
 
 		/// <summary>
+		/// Returns true when thermal cameras are in use.
+		/// </summary>
+		bool HasThermalCameras { get; }
+
+		/// <summary>
+		/// Gets the temperature range mapped to image values; null without thermal cameras.
+		/// </summary>
+		Range2D? GetMappedTemperatureRange();
+
+		/// <summary>
+		/// Sets the temperature range mapped to image values on the thermal cameras.
+		/// </summary>
+		void SetMappedTemperatureRange(Range2D range);
+
+		/// <summary>
+		/// Sets the radiation parameters on the thermal cameras.
+		/// </summary>
+		void SetRadiationParameters(float emissivity, float transmittance, float? ambientTemperature);
+
+		/// <summary>
 		/// Dropped images while saving.
 		/// </summary>
 		int DroppedImageCount { get; }

@@ -17,7 +17,7 @@ namespace Privenex.Application.Cameras.Services;
 /// positions in UniqueCameraIds, and the same position selects the AoI and the recorded image
 /// stream.
 /// </summary>
-public class OfflineStereoCameraAccessor : StereoCameraIndexMapper, IOfflineStereoCameraAccessor
+public class OfflineStereoCameraAccessor : StereoCameraIndexMapper, IOfflineStereoCameraAccessor, IRecalibrationStereoCameraAccessor
 {
     private readonly IReadOnlyList<Rectangle2I> _aoIs;
     private readonly IRecordedImagesAccessor _recordedImagesAccessor;
@@ -99,4 +99,7 @@ public class OfflineStereoCameraAccessor : StereoCameraIndexMapper, IOfflineSter
         List<int> indices = GetCameraIndices(cameraIds);
         return _recordedImagesAccessor.GetImages(_frameIndexProvider.FrameIndex, indices);
     }
+
+    RetainableList<CameraImageB> IRecalibrationStereoCameraAccessor.GetImages(bool firstNotSecond) =>
+        ((IOfflineStereoCameraAccessor)this).GetImages(firstNotSecond);
 }

@@ -323,7 +323,7 @@ internal static class OptionsAssembler
     /// Dispatches on the runtime domain type. Adding a new detection option type requires a case
     /// both here and in the method above.
     /// </summary>
-    internal static ProbeDetectionOptionsDto ProbeDetectionOptionsToDto(IProbeDetectionOptions domain)
+    internal static ProbeDetectionOptionsDto ProbeDetectionOptionsToDto(this IProbeDetectionOptions domain)
     {
         return domain switch
         {

@@ -7,12 +7,12 @@ using Privenex.Domain.Methods;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Computation;
 using Privenex.Domain.Probes.Services;
+using Privenex.Domain.Settings;
 using GalriNor.Types.Calibration;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Grid;
-using GalriNor.Types.Transform;
 using GalriNor.Types.Utilities;
 
 namespace Privenex.Application.Methods.Services;
