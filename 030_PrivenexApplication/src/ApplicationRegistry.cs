@@ -139,6 +139,7 @@ namespace Privenex.Application
 
             For<IDisplayCoordinatesMapperFactory>().Use<DisplayCoordinatesMapperFactory>();
             For<IFixedDisplayCoordinatesMapperFactory>().Use<FixedDisplayCoordinatesMapperFactory>();
+            For<Requests.Calibration.Factories.IPerspectiveHelperServiceFactory>().Use<Calibration.Factories.PerspectiveHelperServiceFactory>();
             For<ICameraImageInfoWriterFactory>().Use<CameraImageInfoWriterFactory>();
 
             // ********************************

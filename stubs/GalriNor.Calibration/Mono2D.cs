@@ -65,7 +65,7 @@ namespace GalriNor.Calibration.Mono2D
     }
 
     /// <summary>Maps between one camera's region-of-interest pixels and world (plane) coordinates.</summary>
-    public class MonoMapper
+    public partial class MonoMapper
     {
         private readonly MonoCoordinates _cs;
         private readonly double _offsetFactor;
@@ -117,7 +117,7 @@ namespace GalriNor.Calibration.Mono2D
     /// All cameras of a 2D calibration mapped into one world plane; a world point maps to the first
     /// camera whose region of interest holds it.
     /// </summary>
-    public class JoinedMonoMapper
+    public partial class JoinedMonoMapper
     {
         public JoinedMonoMapper(IReadOnlyList<MonoMapper> mappers)
         {

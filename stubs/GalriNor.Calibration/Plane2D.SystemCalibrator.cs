@@ -247,7 +247,7 @@ namespace GalriNor.Calibration.Plane2D
     }
 
     /// <summary>A coordinate system given by the image corners of a rectangle of known size.</summary>
-    public class PerspectiveCoordSystemInfo
+    public partial class PerspectiveCoordSystemInfo
     {
         public PerspectiveCoordSystemInfo(PerspectiveCoordinates coordinates, double width, double height) { Coordinates = coordinates; Width = width; Height = height; }
         public PerspectiveCoordinates Coordinates { get; }

@@ -47,9 +47,9 @@ namespace Privenex.Application.Calibration.Services
             var images = _cameraManager.GetLastImages();
             if (images == null)
             {
-                // No images means there is nothing to detect in, and this is reported as missing
-                // initial calibration.
-                return new CalibrationBarDetectionResultDto(DetectionFailureReason.NoInitialCalibration);
+                // No images means there is nothing to detect in, and this is reported as
+                // ImagesNotProvided.
+                return new CalibrationBarDetectionResultDto(DetectionFailureReason.ImagesNotProvided);
             }
 
             // The images are disposed only when they exist; the null case returned earlier.
@@ -120,9 +120,9 @@ namespace Privenex.Application.Calibration.Services
             if (cameraSpecimenPoints == null)
             {
                 // The flag is false only when a central line was not found, which is reported as
-                // DetectionFailed. When central-line detection succeeded but point detection
-                // failed, the flag is true and LowFocus is reported.
-                failureReason = areImagesFocused ? DetectionFailureReason.LowFocus : DetectionFailureReason.DetectionFailed;
+                // FailedToDetectCentralLine. When central-line detection succeeded but point detection
+                // failed, the flag is true and FailedToDetectAnyPoints is reported.
+                failureReason = areImagesFocused ? DetectionFailureReason.FailedToDetectAnyPoints : DetectionFailureReason.FailedToDetectCentralLine;
                 lastStatus = status.ToString();
                 return null;
             }
@@ -132,7 +132,7 @@ namespace Privenex.Application.Calibration.Services
             {
                 // The points were found in every camera but could not be joined with the given
                 // line spacing; the null result is still returned.
-                failureReason = DetectionFailureReason.PointsMismatch;
+                failureReason = DetectionFailureReason.TooFewPointsDetected;
             }
 
             return result;
@@ -212,8 +212,8 @@ namespace Privenex.Application.Calibration.Services
                 {
                     Log.Info($"Failed to detect central line for camera {iCam}: {status} " +
                         $"(SpecimenType = {specimenType}, Offset = {calibrationBar.DistanceToReferencePlane}, Spacing = {stripSpacing})");
-                    // The focus flag is false here, so the caller reports DetectionFailed rather
-                    // than LowFocus.
+                    // The focus flag is false here, so the caller reports FailedToDetectCentralLine rather
+                    // than FailedToDetectAnyPoints.
                     return (null, status, false);
                 }
 
@@ -222,7 +222,7 @@ namespace Privenex.Application.Calibration.Services
                 {
                     Log.Info($"Failed to detect points for camera {iCam}: {statusPts}" +
                         $"(SpecimenType = {specimenType}, Offset = {calibrationBar.DistanceToReferencePlane}, Spacing = {stripSpacing})");
-                    // The focus flag is true here, so the caller reports LowFocus.
+                    // The focus flag is true here, so the caller reports FailedToDetectAnyPoints.
                     return (null, statusPts, true);
                 }
 

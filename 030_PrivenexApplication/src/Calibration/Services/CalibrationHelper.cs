@@ -11,7 +11,7 @@ using GalriNor.Types.Grid;
 namespace Privenex.Application.Calibration.Services
 {
     /// <summary>Steps shared by the grid calibration services.</summary>
-    internal static class CalibrationHelper
+    internal static partial class CalibrationHelper
     {
         /// <summary>Saves the images of one detection as '{prefix}{sequence:000}-{camera:00}{reason}.bmp'.</summary>
         public static void SaveCalibrationImages<T>(IImageRepository<T> repository, IReadOnlyList<ImageB> images,

@@ -13,13 +13,14 @@ using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Common.Features;
-using GalriNor.Common.Features.Detail;
 using GalriNor.Common.Types;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using OpenCvSharp;
 using Utils.Logger;
+using MonoCalibrationMapper = GalriNor.Calibration.Mono2D.MonoMapper;
+using MonoCoordinateSystem = GalriNor.Calibration.Mono2D.MonoCoordinates;
 
 namespace Privenex.Application.Calibration.Services;
 

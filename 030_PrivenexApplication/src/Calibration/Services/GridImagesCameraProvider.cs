@@ -50,7 +50,7 @@ namespace Privenex.Application.Calibration.Services
         /// </summary>
         public DisposableList<CameraImageB>? GetNext()
         {
-            return HasNext ? _cameraManager.GetLastImages(_cameraIds) : null;
+            return HasNext ? _cameraManager.GetLastImagesById(_cameraIds) : null;
         }
 
         private static void CheckCameraResolutions(ICameraInfo cameraInfo, ICameraGroupManager cameraManager)

@@ -44,7 +44,7 @@ namespace Privenex.Application.Calibration.Services
 
         public Point2D Transform(Point2D point)
         {
-            return _transform.Map(ref point);
+            return _transform.Map(point);
         }
     }
 }

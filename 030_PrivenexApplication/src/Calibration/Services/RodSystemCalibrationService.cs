@@ -9,7 +9,10 @@ using Privenex.Domain.Cameras;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
 using GalriNor.Calibration.Plane2D;
-using GalriNor.Calibration.Plane2D.Misc;
+using GalriNor.Calibration.CoordinateSystem;
+using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.Mono2D.Reverse;
+using GalriNor.Calibration.Mono2D.StrippedRod;
 using GalriNor.Tracking.ShapeDetectors;
 using GalriNor.Types;
 using GalriNor.Types.Geometry;
@@ -54,7 +57,7 @@ namespace Privenex.Application.Calibration.Services
         {
             using var images = _cameraManager.GetLastImages();
             if (images == null)
-                return new CalibrationBarDetectionResultDto(DetectionFailureReason.OperationFailed);
+                return new CalibrationBarDetectionResultDto(DetectionFailureReason.ImagesNotProvided);
             var joinedPoints = TryDetect(calibrationBar, images, out var failureReason, out var lastStatus, out bool isIndependent);
             if (joinedPoints == null)
                 return new CalibrationBarDetectionResultDto(lastStatus, failureReason);
@@ -79,7 +82,7 @@ namespace Privenex.Application.Calibration.Services
             // can still be applied.
             if (corrTransfs == null)
                 return new CalibrationBarDetectionResultDto(null, null, false, string.Empty,
-                    DetectionFailureReason.UnexpectedResult);
+                    DetectionFailureReason.TooFewPointsDetected);
             _detectedTransform = corrTransfs.Select(o => o.Transform).ToArray();
             var rmseVals = corrTransfs.Select(o => o.WorldRmse).ToArray();
 
@@ -122,11 +125,11 @@ namespace Privenex.Application.Calibration.Services
             // The ROIs cover each whole image, so the loop below throws if the stored calibration
             // expects a different full image size.
             var roiRects = images.Select(im => im.Image.Size).Select(s=>new Rectangle2I(s)).ToArray();
-            var calibration = _calibration.CreateCalibrationForDistance((decimal)calibrationBar.DistanceToReferencePlane, roiRects);
+            var calibration = _calibration.CreateJoinedMapper(CoordinateSystemOffset.TowardsCamera(calibrationBar.DistanceToReferencePlane), roiRects);
             isIndependent = calibration.CamerasIndependent;
             for(int i = 0; i < images.Count; i++)
             {
-                var fc = calibration.RoiCalibrations[i].FullCalibration;
+                var fc = calibration.Mappers[i];
                 if (roiRects[i].Size != fc.FullImageSizePx)
                     throw new InvalidOperationException("ROI must be set to full image size.");
             }
@@ -134,17 +137,17 @@ namespace Privenex.Application.Calibration.Services
             var (points, status, isIndependentImg) = TryDetectLinePoints(images, calibration, calibrationBar);
             if (points == null)
             {
-                // A failure at central-line detection is reported as DependentRod, and a failure
-                // at point detection as IndependentRod, following the flag TryDetectLinePoints
+                // A failure at central-line detection is reported as FailedToDetectCentralLine, and a failure
+                // at point detection as FailedToDetectAnyPoints, following the flag TryDetectLinePoints
                 // returns.
-                failureReason = isIndependentImg ? DetectionFailureReason.IndependentRod : DetectionFailureReason.DependentRod;
+                failureReason = isIndependentImg ? DetectionFailureReason.FailedToDetectAnyPoints : DetectionFailureReason.FailedToDetectCentralLine;
                 lastStatus = status.ToString();
                 return null;
             }
             var joinedPoints = EquidistantPointTransformComputer.TryExtractJoinedPoints(calibration, points, calibrationBar.LineSpacingWorld, calibration.CamerasIndependent);
             // A null result here still leaves lastStatus empty.
             if (joinedPoints == null)
-                failureReason = DetectionFailureReason.UnexpectedResult;
+                failureReason = DetectionFailureReason.TooFewPointsDetected;
             return joinedPoints;
         }
 
@@ -195,17 +198,17 @@ namespace Privenex.Application.Calibration.Services
         /// stage failed: false means the central line, true means the points.
         /// </summary>
         private static (IReadOnlyList<Point2D>[]? points, StatusCode status, bool isIndependent) TryDetectLinePoints(IReadOnlyList<CameraImageB> images,
-            IJoinedCameraCalibration joinedCalibration, CalibrationBarDto calibrationBar)
+            JoinedMonoMapper joinedCalibration, CalibrationBarDto calibrationBar)
         {
             // Extract points progressively, by scanning along the line.
             var linePoints = new IReadOnlyList<Point2D>[images.Count];
-            var specimenType = calibrationBar.SpecimenTypeDto.ConvertTo<RodSpecimenType>();
+            var specimenType = calibrationBar.CalibrationBarTypeDto.ConvertTo<RodSpecimenType>();
             var spacing = calibrationBar.LineSpacingWorld;
 
             for (int camIndex = 0; camIndex < images.Count; camIndex++)
             {
-                var roiCalibration = joinedCalibration.RoiCalibrations[camIndex];
-                var fullCalibration = roiCalibration.FullCalibration;
+                var roiCalibration = joinedCalibration.Mappers[camIndex];
+                var fullCalibration = roiCalibration;
                 var prms = StrippedRodDetector2Params.Create(specimenType, fullCalibration);
                 prms.StripeWorldSpacing = spacing;
                 
@@ -228,23 +231,23 @@ namespace Privenex.Application.Calibration.Services
                 if (line == null)
                 {
                     Log.Info($"Failed to detect central line for camera {camIndex}: {status} " +
-                             $"(SpecimenType = {specimenType}, Offset = {joinedCalibration.RelativeDistance}, Spacing = {spacing})");
+                             $"(SpecimenType = {specimenType}, Offset = {calibrationBar.DistanceToReferencePlane}, Spacing = {spacing})");
                     return (null, status, false);
                 }
 
                 var (points, dotStatus) =
-                    StrippedRodDetector2.TryDetectLinePoints(img, line.Value, roiCalibration, prms);
+                    StrippedRodDetector2.TryDetectLinePoints(img, line.Value, roiCalibration.PlaneMapper, prms);
                 if (points == null)
                 {
                     Log.Info($"Failed to detect points for camera {camIndex}: {dotStatus}" +
-                             $"(SpecimenType = {specimenType}, Offset = {joinedCalibration.RelativeDistance}, Spacing = {spacing})");
+                             $"(SpecimenType = {specimenType}, Offset = {calibrationBar.DistanceToReferencePlane}, Spacing = {spacing})");
                     return (null, dotStatus, true);
                 }
 
                 linePoints[camIndex] = points;
             }
 
-            return (linePoints, StatusCode.Success, true);
+            return (linePoints, StatusCode.Ok, true);
         }
 
         #endregion

@@ -41,10 +41,10 @@ public abstract class CrackProbeDetectionServiceBase
         var mapper = _mapperFactory.Create(method);
 
         var optionsDomain = options.MapEdgeDetectionOptionsDtoToDomain();
-        // uniformWidth is passed by ref and may be changed by the fit. The returned DTO carries
-        // that possibly updated width.
+        // uniformWidth is set by the fit (out parameter). The returned DTO carries
+        // that fitted width.
         var result = EdgeDetectionService.FitLineToDetectedClosestEdge(optionsDomain, imgs, widthLines, mapper,
-            offset, ref uniformWidth);
+            offset, out uniformWidth);
         // A null result means no line could be fitted, and it is reported as a null DTO rather
         // than an exception.
         if (result == null)
@@ -53,8 +53,8 @@ public abstract class CrackProbeDetectionServiceBase
         return new DetectedCrackProbeDto(result.Value, uniformWidth);
     }
 
-    public (CameraPointPx? Start, CameraPointPx? End) GetDetectionRangeLine(
-        (CameraPointPx? Start, CameraPointPx? End) widthLine)
+    public (CameraPointPx? start, CameraPointPx? end) GetDetectionRangeLine(
+        (CameraPointPx? start, CameraPointPx? end) widthLine)
     {
         return EdgeDetectionService.GetDetectionRangeLine(widthLine);
     }

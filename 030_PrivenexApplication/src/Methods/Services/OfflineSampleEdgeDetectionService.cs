@@ -1,7 +1,5 @@
 using System;
 using GalriNor.Types.Calibration;
-using GalriNor.Common.Helpers.AutoScale;
-using GalriNor.Tracking.Helpers.AutoScale;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Utilities;

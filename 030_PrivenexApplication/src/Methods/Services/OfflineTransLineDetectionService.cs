@@ -1,7 +1,5 @@
 using GalriNor.Calibration;
 using GalriNor.Types.Calibration;
-using GalriNor.Common.Helpers.AutoScale;
-using GalriNor.Tracking.Helpers.AutoScale;
 using GalriNor.Types.Calibration.Stereo3D;
 using System;
 using System.Collections.Generic;
@@ -12,8 +10,6 @@ using Privenex.Application.Requests.Methods.Services;
 using Privenex.Domain.Common;
 using Privenex.Domain.Methods;
 using Privenex.Domain.Probes.Reference.Common;
-using Privenex.Domain.Probes.Reference.Full;
-using Privenex.Domain.Probes.Reference.Transflective;
 using Privenex.Domain.Probes.Services;
 
 namespace Privenex.Application.Methods.Services

@@ -29,7 +29,7 @@ public class TransLineDetectionService : SampleEdgeDetectionService, ITransLineD
     /// mutable list.
     /// </summary>
     public void DetectClosestEdgesPx(EdgeDetectionOptionsDto options,
-        IList<(CameraPointPx? Start, CameraPointPx? End)> widthLines, bool alignEdges)
+        IList<(CameraPointPx? start, CameraPointPx? end)> widthLines, bool alignEdges)
     {
         // Checked before any images are captured, so a null argument costs no capture.
         if (widthLines == null)
@@ -58,8 +58,8 @@ public class TransLineDetectionService : SampleEdgeDetectionService, ITransLineD
         }
     }
 
-    public (CameraPointPx? Start, CameraPointPx? End) GetDetectionRangeLine(
-        (CameraPointPx? Start, CameraPointPx? End) widthLine)
+    public (CameraPointPx? start, CameraPointPx? end) GetDetectionRangeLine(
+        (CameraPointPx? start, CameraPointPx? end) widthLine)
     {
         return EdgeDetectionService.GetDetectionRangeLine(widthLine);
     }

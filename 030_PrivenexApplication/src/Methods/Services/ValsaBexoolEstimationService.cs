@@ -50,7 +50,7 @@ namespace Privenex.Application.Methods.Services
         /// Every point is expected to come from the camera of the first point. An empty list throws
         /// when element 0 is read.
         /// </summary>
-        public (double[] Differences, double LocalAngle, double ValsaBexoolDistanceFromZero)
+        public (double[]? optimizedOffsets, double linearFit, double spindleSpeed)
             ComputeOffsets(IReadOnlyList<CameraPointPx> cameraPointsPx, double segmentWidth, double segmentLength,
                 bool tryOptimize)
         {

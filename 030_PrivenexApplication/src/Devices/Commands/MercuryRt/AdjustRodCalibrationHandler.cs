@@ -97,7 +97,7 @@ public class AdjustRodCalibrationHandler : IApiCommandHandler<MercuryRtAdjustRod
         Log.Info($"ROD calibration adjustment is starting. Parameters: {request}");
         // Every path past this point publishes the matching finished notification in the finally
         // block.
-        EventNotifier.Publish(new CalibrationBarDetectionStartingNotification(request.CalibrationId, CalibrationBarDetectionType.Rod));
+        EventNotifier.Publish(new CalibrationBarDetectionStartingNotification(request.CalibrationId));
 
         // Missing stored settings fall back to defaults instead of failing.
         var settings = (_settingsRepository.TryLoad() ?? new GlobalCalibrationSettings())
@@ -115,9 +115,9 @@ public class AdjustRodCalibrationHandler : IApiCommandHandler<MercuryRtAdjustRod
             var calibrationService = await _createCalibrationServiceHandler.Handle(createCalibrationServiceRequest, ct)
                 .ConfigureAwait(false);
 
-            RodSpecimenTypeDto calibrationBarType = request.IsRoundSampleType ? RodSpecimenTypeDto.Rod : RodSpecimenTypeDto.Strip;
+            CalibrationBarTypeDto calibrationBarType = request.IsRoundSampleType ? CalibrationBarTypeDto.Round : CalibrationBarTypeDto.Flat;
             var calibrationBar = new CalibrationBarDto(calibrationBarType, settings.LineSpacing, 
-                settings.BarDiameterOrThickness);
+                settings.BarDiameterOrThickness, null);
 
             // An invalid result and an exceeded error are checked separately so the notification
             // can tell "not detected" from "out of tolerance".
@@ -166,14 +166,14 @@ public class AdjustRodCalibrationHandler : IApiCommandHandler<MercuryRtAdjustRod
             // once a valid result exists.
             if (result == null || !result.IsValid)
             {
-                notificationResult = CalibrationBarDetectionResult.Failure;
+                notificationResult = CalibrationBarDetectionResult.NoBarDetected;
             }
             else if (result.MaxErrorExceeded)
             {
-                notificationResult = CalibrationBarDetectionResult.ResultOutOfTolerance;
+                notificationResult = CalibrationBarDetectionResult.MaxErrorExceeded;
             }
             EventNotifier.Publish(new CalibrationBarDetectionFinishedNotification(request.CalibrationId, 
-                CalibrationBarDetectionType.Rod, notificationResult));
+                notificationResult));
         }
     }
 

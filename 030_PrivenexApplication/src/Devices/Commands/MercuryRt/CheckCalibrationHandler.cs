@@ -83,7 +83,7 @@ public class CheckCalibrationHandler(
             var calibrationService = await createCalibrationServiceHandler.Handle(createCalibrationServiceRequest, ct)
                 .ConfigureAwait(false);
 
-            var barType = request.IsRoundSampleType ? CalibrationBarTypeDto.Round : CalibrationBarTypeDto.Step;
+            var barType = request.IsRoundSampleType ? CalibrationBarTypeDto.Round : CalibrationBarTypeDto.Flat;
             var calibrationBarInfo = new CalibrationBarDto(barType, request.LineSpacing, request.SampleDiameterOrThickness, request.MinGradient);
 
             detectedBars = calibrationService.TryDetect(calibrationBarInfo);
@@ -124,7 +124,7 @@ public class CheckCalibrationHandler(
             // point still leaves detectedBars set.
             var result = detectedBars != null
                 ? CalibrationBarDetectionResult.Success
-                : CalibrationBarDetectionResult.Failed;
+                : CalibrationBarDetectionResult.NoBarDetected;
 
             EventNotifier.Publish(new CalibrationBarDetectionFinishedNotification(request.CalibrationId, result));
         }
