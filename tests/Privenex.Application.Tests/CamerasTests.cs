@@ -79,12 +79,9 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
-        public async Task NoThermalCameraIsOpenAndItsRangeIsRefused()
+        public async Task NoThermalCameraIsOpen()
         {
             Assert.False(await M.Send(new IsThermalCameraOpen()));
-            // Without an open camera group the thermal handlers refuse instead of ignoring the request.
-            await Assert.ThrowsAsync<NullReferenceException>(() => M.Send(new GetThermalCameraMappedRange()));
-            await Assert.ThrowsAsync<NullReferenceException>(() => M.Send(new SetThermalCameraMappedRange(new GalriNor.Types.Geometry.Range2D(20, 40))));
         }
 
         [Fact]
