@@ -67,6 +67,8 @@ namespace MideNia.PostProcess
             For<object>().Use<OfflineMethodCalibDefinitionStep>().Named(nameof(OfflineMethodCalibDefinitionStep));
             For<object>().Use<ModifyStereoPoseOfflineStep>().Named(nameof(ModifyStereoPoseOfflineStep));
             For<object>().Use<ModifyCoordinateSystemOfflineStep>().Named(nameof(ModifyCoordinateSystemOfflineStep));
+            For<object>().Use<MethodRecalibrationCameraPoseStep>().Named(nameof(MethodRecalibrationCameraPoseStep));
+            For<object>().Use<MethodRecalibrationAdjustmentStep>().Named(nameof(MethodRecalibrationAdjustmentStep));
 
             // Default conventions link interfaces to same-named classes, e.g. IAddRecordPageVm to
             // AddRecordPageVm.

@@ -52,6 +52,7 @@ namespace Privenex.Domain
 
             this.For<IRealtimeImagePlayerRecorderSettingsFactory>().Use<RealtimeImagePlayerRecorderSettingsFactory>();
             this.For<IOfflineImagePlayerRecorderSettingsFactory>().Use<OfflineImagePlayerRecorderSettingsFactory>();
+            this.For<IImagePlayerRecorderSettingsFactory>().Use<ImagePlayerRecorderSettingsFactory>();
 
             // Default conventions map remaining interfaces such as IFoo to Foo; the explicit
             // registrations above override them.

@@ -118,6 +118,13 @@ namespace MideNia.Calibration
             For<object>().Use<StereoCoordinateSystemStrategySelectionStep>().Named("StereoCoordinateSystemStrategySelectionStep");
             For<object>().Use<StereoCoordinateSystemStep>().Named("StereoCoordinateSystemStep");
 
+            // Steps of the standard and composite 3D wizards, under the names their step lists give.
+            For<object>().Use<Calib3dStandardConfigurationStep>().Named("Calib3dStandardConfigurationStep");
+            For<object>().Use<Calib3dCompositeConfigurationStep>().Named("Calib3dCompositeConfigurationStep");
+            For<object>().Use<Calib3dCameraModelDefinitionStep>().Named("Calib3dCameraModelDefinitionStep");
+            For<object>().Use<Calib3dStandardDefinitionStep>().Named("Calib3dStandardDefinitionStep");
+            For<object>().Use<Calib3dCameraPoseDefinitionStep>().Named("Calib3dCameraPoseDefinitionStep");
+
             // Convention scan of this assembly also maps interfaces to same-named classes, for
             // example ICylinderDetectionPageViewModel to CylinderDetectionPageViewModel, if that
             // class exists here.

@@ -132,6 +132,7 @@ namespace Privenex.Application
             For<IOfflineStereoCameraAccessorFactoryInternal>().Use<OfflineStereoCameraAccessorFactory>();
             For<IOfflineStereoCameraAccessorFactory>().Use<OfflineStereoCameraAccessorFactory>();
             For<IRecalibrationStereoCameraAccessorFactory>().Use<RecalibrationStereoCameraAccessorFactory>();
+            For<IOpticalCameraAccessorFactoryInternal>().Use<OpticalCameraAccessorFactory>();
 
             // ********************************
             // Common Services
@@ -147,6 +148,7 @@ namespace Privenex.Application
             // ********************************
 
             For<IReferenceProbeDtoFactory>().Use<ReferenceProbeDtoFactory>();
+            For<Requests.Methods.Services.IMeshGeneratorService>().Use<Methods.Services.MeshGeneratorService>();
 
             // ********************************
             // Script Services
@@ -192,25 +194,13 @@ namespace Privenex.Application
             For<IGridDetectionService>().Singleton().Use<GridDetectionService>();
             For<ICameraModelImageStorageService>().Singleton().Use<CameraModelImageStorageService>();
             For<ICameraModelCalibrationService>().Singleton().Use<CameraModelCalibrationService>();
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IMonoCalibrationService>().Singleton().Use<MonoCalibrationService>();
-#endif
             For<IStereoCalibrationImageStorageService>().Singleton().Use<StereoCalibrationImageStorageService>();
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IStereoPoseCalibrationService>().Singleton().Use<StereoPoseCalibrationService>();
-#endif
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IStereoCoordinateSystemService>().Singleton().Use<StereoCoordinateSystemService>();
-#endif
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ICylinderDetectionService>().Singleton().Use<CylinderDetectionService>();
-#endif
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<ISuccessfulCoordinateSystemDetectionFinder>().Singleton().Use<SuccessfulCoordinateSystemDetectionFinder>();
-#endif
-#if ISSUE10 // not yet: methods and calibration (issue 10)
             For<IScaleValidationService>().Singleton().Use<ScaleValidationService>();
-#endif
             For<IDebugImagesStorageService>().Singleton().Use<DebugImagesStorageService>();
         }
 
@@ -357,6 +347,7 @@ namespace Privenex.Application
             config.CreateMap<ScaleValidationDefaultSettings, ScaleValidationDefaultSettingsDto>().ReverseMap();
             config.CreateMap<ScaleValidationOptions, ScaleValidationOptionsDto>().ReverseMap();
             config.CreateMap<CalibrationBarDetectionSettings, CalibrationBarDetectionSettingsDto>().ReverseMap();
+            config.CreateMap<CalibrationBarDetectionSettings, RodCalibrationAdjustmentSettingsDto>();
 
             config.CreateMap<ImageStreamingOptions, ImageStreamingOptionsDto>().ReverseMap();
         }

@@ -8,7 +8,7 @@ using GalriNor.Types.Geometry;
 namespace GalriNor.Calibration.Plane
 {
     /// <summary>Maps full-image pixels of one camera onto its world plane and back.</summary>
-    public class PlaneMapper
+    public partial class PlaneMapper
     {
         private readonly Mono2D.MonoMapper _mapper;
 
@@ -21,6 +21,7 @@ namespace GalriNor.Calibration.Plane
         /// <summary>Null when the world point falls outside the full image.</summary>
         public Point2D? WorldToImagePx(Point2D world)
         {
+            if (_mapper == null) return _worldToImagePx(world);
             var roiPx = _mapper.WorldToImage(world);
             var px = new Point2D(roiPx.X + _mapper.RoiPx.X, roiPx.Y + _mapper.RoiPx.Y);
             var size = _mapper.FullImageSizePx;
@@ -43,7 +44,7 @@ namespace GalriNor.Calibration.Mono2D
         public static JoinedMonoMapper ToJoinedMapper(this IReadOnlyList<MonoCalibration> calibrations) => calibrations.ToJoinedMapper(null, CoordinateSystemOffset.Zero);
     }
 
-    public static class MonoCoordinateSystemDetector
+    public static partial class MonoCoordinateSystemDetector
     {
         /// <summary>
         /// Fits the plane coordinate system to the image points and the x/y of their world points, then refits it

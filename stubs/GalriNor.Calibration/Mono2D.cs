@@ -35,10 +35,11 @@ namespace GalriNor.Calibration.Mono2D
         [DataMember] public double ProjectionErrorPx { get; set; }
         public double MaxProjectionError => ProjectionErrorPx;
         public object CalibrationSetup { get; set; }
-        public IReadOnlyList<Point2D> GridPoints { get; set; } = Array.Empty<Point2D>();
+        /// <summary>The detected grid the coordinate system was fitted to; null when it was given by hand.</summary>
+        public GridDetection.CalibrationGridPoints GridPoints { get; set; }
 
         /// <summary>World position of the image's top-left pixel.</summary>
-        public Point2D WorldOrigin => new Point2D(C * WorldScale, F * WorldScale);
+        public Point2D WorldOrigin { get => new Point2D(C * WorldScale, F * WorldScale); set { C = value.X / WorldScale; F = value.Y / WorldScale; } }
     }
 
     [DataContract(Name = "MonoCalibration", Namespace = "")]

@@ -24,19 +24,11 @@ namespace GalriNor.Calibration.Pose
 
 namespace GalriNor.Calibration.Mono2D
 {
-    /// <summary>The world coordinate system seen by one camera.</summary>
-    public class MonoCsProvider
-    {
-        public MonoCsProvider(Point2D centerPoint) { CenterPoint = centerPoint; }
-
-        /// <summary>World position of the centre of the camera's region of interest.</summary>
-        public Point2D CenterPoint { get; }
-    }
-
     public static class MonoIncrementalCsExtensions
     {
-        public static MonoCsProvider GetCsProvider(this MonoMapper mapper) =>
-            new MonoCsProvider(mapper.ImageToWorld(new Point2D(mapper.RoiPx.Width / 2.0, mapper.RoiPx.Height / 2.0)));
+        public static GalriNor.Calibration.CoordinateSystem.CoordinateSystemProvider GetCsProvider(this MonoMapper mapper) =>
+            new GalriNor.Calibration.CoordinateSystem.CoordinateSystemProvider(mapper.ImageToWorld(new Point2D(mapper.RoiPx.Width / 2.0, mapper.RoiPx.Height / 2.0)),
+                w => mapper.WorldToImage(w), mapper.RoiPx.Width, mapper.RoiPx.Height, mapper.AveragePixelSize);
 
         /// <summary>
         /// Moves every camera's world plane by the pose: the in-plane rotation and translation of

@@ -80,7 +80,7 @@ namespace GalriNor.Calibration.Common.CameraLayout
         protected void Add(CameraInfo camInfo, Point2D offset) => _units.Add((camInfo, offset));
     }
 
-    public class FreeformCameraLayout : CameraUnitLayout
+    public partial class FreeformCameraLayout : CameraUnitLayout
     {
         public FreeformCameraLayout(bool camerasIndependent) { CamerasIndependent = camerasIndependent; }
         public bool CamerasIndependent { get; }
@@ -102,7 +102,7 @@ namespace GalriNor.Calibration.Common.CameraLayout
 namespace GalriNor.Calibration.Intrinsics
 {
     /// <summary>A camera model that a calibration may be given instead of computing one.</summary>
-    public interface ICameraModelExt
+    public partial interface ICameraModelExt
     {
         bool FocalLengthCalibrated { get; }
         double ReprojectionErrorPx { get; }
@@ -214,8 +214,12 @@ namespace GalriNor.Calibration.Plane2D
             }
         }
 
-        private MonoCoordinates Fit(CalibrationGridPoints points) =>
-            PlaneFit.Affine(points.ImagePointsPx, points.GridPositions.Select(p => new Point2D(p.X * _gridInfo.GridUnitDistance, p.Y * _gridInfo.GridUnitDistance)).ToArray(), _gridInfo.UnitName);
+        private MonoCoordinates Fit(CalibrationGridPoints points)
+        {
+            var cs = PlaneFit.Affine(points.ImagePointsPx, points.GridPositions.Select(p => new Point2D(p.X * _gridInfo.GridUnitDistance, p.Y * _gridInfo.GridUnitDistance)).ToArray(), _gridInfo.UnitName);
+            cs.GridPoints = points;
+            return cs;
+        }
     }
 }
 
@@ -332,7 +336,6 @@ namespace GalriNor.Calibration.Plane2D
                 sq += dx * dx + dy * dy;
             }
             cs.ProjectionErrorPx = pixelSize > 0 ? Math.Sqrt(sq / n) / pixelSize : 0;
-            cs.GridPoints = img;
             return cs;
         }
 

@@ -7,7 +7,7 @@ using GalriNor.Types.Geometry;
 namespace GalriNor.Calibration.Stereo3D
 {
     /// <summary>Maps between the world and the two images of one camera pair.</summary>
-    public interface IStereoPointMapperExt
+    public interface IStereoPointMapperExt : IEpipolarRegionProvider
     {
         Point2D? ProjectWorldPointToCamera(Point3D worldPoint, bool firstCamera);
         double GetWeightForImagePointPx(Point2D imagePointPx, bool firstCamera);

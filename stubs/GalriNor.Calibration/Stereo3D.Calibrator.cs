@@ -22,7 +22,7 @@ namespace GalriNor.Calibration.Stereo3D
     }
 
     /// <summary>Grid view i of camera 0 pairs with view i of camera 1; the pose maps camera-0 coordinates to camera-1 coordinates.</summary>
-    public class StereoCalibrator
+    public partial class StereoCalibrator
     {
         private readonly CameraModel _model0, _model1;
         private readonly CalibrationGridPoints[] _grids0, _grids1;

@@ -13,12 +13,12 @@ using GalriNor.Types.Geometry.Transforms;
 namespace GalriNor.Calibration.Stereo3D
 {
     [DataContract(Name = "StereoCoordinateSystem", Namespace = "")]
-    public class StereoCoordinateSystem
+    public partial class StereoCoordinateSystem
     {
         [DataMember] public double WorkingDistance { get; set; }
 
         /// <summary>Unit vector from the measuring plane towards the cameras (world -Z, cameras look along +Z).</summary>
-        public Vector3D TowardsCameraDirection => new Vector3D(0, 0, -1);
+        public Vector3D TowardsCameraDirection => Pose is { } p ? p.ToRigidTransform3D().Map(new Vector3D(0, 0, -1)) : new Vector3D(0, 0, -1);
     }
 
     /// <summary>
@@ -88,8 +88,8 @@ namespace GalriNor.Calibration.Stereo3D
             }
         }
 
-        private Point3D ToCamera0(Point3D world) => new Point3D(world.X / Calibration.WorldScale, world.Y / Calibration.WorldScale, world.Z / Calibration.WorldScale + Calibration.CoordinateSystem.WorkingDistance - _offset);
-        private Point3D FromCamera0(Point3D cam) => new Point3D(cam.X * Calibration.WorldScale, cam.Y * Calibration.WorldScale, (cam.Z - Calibration.CoordinateSystem.WorkingDistance + _offset) * Calibration.WorldScale);
+        private Point3D ToCamera0(Point3D world) => Calibration.CoordinateSystem.Pose is { } p ? p.Invert().Map(world + Calibration.CoordinateSystem.TowardsCameraDirection * _offset) / Calibration.WorldScale : new Point3D(world.X / Calibration.WorldScale, world.Y / Calibration.WorldScale, world.Z / Calibration.WorldScale + Calibration.CoordinateSystem.WorkingDistance - _offset);
+        private Point3D FromCamera0(Point3D cam) => Calibration.CoordinateSystem.Pose is { } p ? p.Map(cam * Calibration.WorldScale) - Calibration.CoordinateSystem.TowardsCameraDirection * _offset : new Point3D(cam.X * Calibration.WorldScale, cam.Y * Calibration.WorldScale, (cam.Z - Calibration.CoordinateSystem.WorkingDistance + _offset) * Calibration.WorldScale);
 
         /// <summary>Image point of a world point in the first or second camera; null behind the camera.</summary>
         public Point2D? WorldToImage(Point3D world, bool firstCamera)

@@ -6,7 +6,7 @@ using OpenCvSharp;
 
 namespace GalriNor.Common.Features
 {
-    public enum FeatureKind { ORB, AKAZE, BRISK, SIFT, SURF }
+    public enum FeatureKind { ORB, AKAZE, BRISK, SIFT, SURF, AcceleratedMatching, AcceleratedKeyPoints, Density, Harris, GoodFeaturesToTrack }
 
     public interface IFeatureDetector : IDisposable
     {
@@ -55,7 +55,7 @@ namespace GalriNor.Common.Features
         protected override Feature2D Create() => OpenCvSharp.XFeatures2D.SURF.Create(HessianThreshold);
     }
 
-    public static class FeatureFactory
+    public static partial class FeatureFactory
     {
         public static IFeature Create(FeatureKind kind) => kind switch
         {

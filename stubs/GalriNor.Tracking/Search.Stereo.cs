@@ -34,7 +34,7 @@ namespace GalriNor.Tracking.Search.Stereo
     }
 
     [DataContract(Name = "ComputedStereoPoint", Namespace = "")]
-    public class ComputedStereoPoint : IStereoEstimate
+    public partial class ComputedStereoPoint : IStereoEstimate
     {
         public ComputedStereoPoint(Point2D location, Point3D worldPoint) { Location = location; WorldPoint = worldPoint; }
         [DataMember] public Point2D Location { get; private set; }

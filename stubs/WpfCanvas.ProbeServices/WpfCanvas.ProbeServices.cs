@@ -53,5 +53,8 @@ namespace WpfCanvas.ProbeServices
         IReadOnlyList<Point3D> TransformPolygonIfNeeded(IReadOnlyList<Point3D> vertices, PolygonShape shape, int ellipsePointCount);
         PolygonAreaResults CreateMesh(IReadOnlyList<Point3D> region, IReadOnlyList<IReadOnlyList<Point3D>> holes, IReadOnlyList<Point3D> customPoints);
         PolygonAreaResults CreateMesh(int approximatePointCount, IReadOnlyList<Point3D> region, IReadOnlyList<IReadOnlyList<Point3D>> holes, PolygonAreaGeneratorType meshType, int smoothingStepCount);
+        /// <summary>The forms without holes that Privenex.Application's mesh generator calls.</summary>
+        PolygonAreaResults CreateMesh(IReadOnlyCollection<Point3D> region, IReadOnlyCollection<Point3D> customPoints) => CreateMesh(region.ToList(), Array.Empty<IReadOnlyList<Point3D>>(), customPoints.ToList());
+        PolygonAreaResults CreateMesh(int approximatePointCount, IReadOnlyList<Point3D> region, PolygonAreaGeneratorType meshType, int smoothingStepCount) => CreateMesh(approximatePointCount, region, Array.Empty<IReadOnlyList<Point3D>>(), meshType, smoothingStepCount);
     }
 }

@@ -62,13 +62,14 @@ namespace GalriNor.Types.Calibration
 
 		public override string ToString()
 		{
-			// Found gets no marker, Estimated gets "*" and NotFound gets "x". Any value outside
+			// Found and Projected get no marker, Estimated gets "*" and NotFound gets "x". Any value outside
 			// the enum, for example from a cast, throws instead of printing.
 			string str = WorldMappingResult switch
 			{
 				WorldMappingResult.Found => "",
 				WorldMappingResult.Estimated => "*",
 				WorldMappingResult.NotFound => "x",
+				WorldMappingResult.Projected => "",
 				_ => throw new ArgumentOutOfRangeException(nameof(WorldMappingResult))
 			};
 			// Example: camera 2 with an estimated result gives "[2]* " followed by the point and

@@ -16,6 +16,8 @@ namespace GalriNor.Types.Calibration
 		/// </summary>
 		[EnumMember(Value = "Found")] Found = 0,
 		[EnumMember(Value = "Estimated")] Estimated = 1,
-		[EnumMember(Value = "NotFound")] NotFound = 2
+		[EnumMember(Value = "NotFound")] NotFound = 2,
+		/// <summary>A world point projected into the image by the calibration.</summary>
+		[EnumMember(Value = "Projected")] Projected = 3
 	}
 }

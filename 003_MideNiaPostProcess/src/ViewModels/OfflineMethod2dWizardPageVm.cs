@@ -5,8 +5,10 @@ using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Resources;
 using MideNia.Common.Services;
 using MideNia.Common.Wizard;
+using MideNia.PostProcess.Views.Steps;
 using Privenex.WpfUtils;
 using GalriNor.Types;
+using GalriNor.Types.Geometry;
 using MaterialDesignThemes.Wpf;
 using MediatR;
 using System;
@@ -16,7 +18,7 @@ using Utils.Wpf.Ui.Dialogs;
 
 namespace MideNia.PostProcess.ViewModels
 {
-    public interface IOfflineMethod2dWizardPageVm : IStepperWizardVm { }
+    public interface IOfflineMethod2dWizardPageVm : IScopedRegionManagerAwareViewModel { }
 
     /// <summary>
     /// The step order is configuration first and calibration second, set by OrderNumber.
@@ -82,7 +84,7 @@ namespace MideNia.PostProcess.ViewModels
                     throw new InvalidOperationException("Logic error - validation passed but calibration cannot be computed.");
                 }
 
-                await Mediator.Send(new CreateOfflineMethodCommand(configDto, imageSetup, compCalibration)).ConfigureAwait(true);
+                await Mediator.Send(new CreateOfflineMethodCommand(configDto, imageSetup, new[] { compCalibration })).ConfigureAwait(true);
                 return true;
             }
             catch (Exception ex)

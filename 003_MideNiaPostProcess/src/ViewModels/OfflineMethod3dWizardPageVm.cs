@@ -24,6 +24,7 @@ using MediatR;
 using Prism.Commands;
 using Prism.Regions;
 using Utils.Logger;
+using Utils.Wpf.Ui.Dialogs;
 using Utils.Wpf.Ui.Dialogs.ViewModels;
 using OfflineMethodStrings = MideNia.PostProcess.Resources.Strings;
 using CalibrationStrings = MideNia.Calibration.Resources.Strings;
@@ -198,9 +199,9 @@ namespace MideNia.PostProcess.ViewModels
             SecondaryCameraInfo = new FolderCameraInfoViewModel(_mediator, _dialogService);
             try
             {
-                // Online methods are included, so a new offline method cannot take the name of any
-                // existing method.
-                var existingMethodNames = await _mediator.Send(new GetAllExistingMethodNames(IncludeOnlineMethods: true)).ConfigureAwait(true);
+                // Realtime and offline 3D methods are listed, so a new offline method cannot take the
+                // name of any existing 3D method.
+                var existingMethodNames = await _mediator.Send(new GetAllExistingMethodNames(true)).ConfigureAwait(true);
                 _existingMethodNames = existingMethodNames;
 
                 existingMethodNames = await _mediator.Send(new GetAllCalibrationNames3D()).ConfigureAwait(true);
@@ -296,8 +297,8 @@ namespace MideNia.PostProcess.ViewModels
             // masks and the AoIs created later.
             var imageFolders = new[] { PrimaryCameraInfo.ImageFolder, SecondaryCameraInfo.ImageFolder };
             var imageMasks = new[] { PrimaryCameraInfo.ImageMaskDto, SecondaryCameraInfo.ImageMaskDto };
-            var primaryCameraInfo = CameraInfoDto.CreateFromDirectory(PrimaryCameraInfo.ImageFolder, PrimaryCameraInfo.ImageResolution);
-            var secondaryCameraInfo = CameraInfoDto.CreateFromDirectory(SecondaryCameraInfo.ImageFolder, SecondaryCameraInfo.ImageResolution);
+            var primaryCameraInfo = CameraInfoDto.CreateFolderCameraInfo(PrimaryCameraInfo.ImageFolder, PrimaryCameraInfo.ImageResolution);
+            var secondaryCameraInfo = CameraInfoDto.CreateFolderCameraInfo(SecondaryCameraInfo.ImageFolder, SecondaryCameraInfo.ImageResolution);
             var stereoCameraInfo = new StereoCameraInfoDto(primaryCameraInfo, secondaryCameraInfo);
 
             // Copies the current unit entries into the stored default settings before the service
@@ -353,7 +354,7 @@ namespace MideNia.PostProcess.ViewModels
         /// same name, which validation checked against both name lists. Returns false after logging
         /// and showing the error.
         /// </summary>
-        private async Task<bool> CreateEmptyOfflineMethod(IComputedCalibration calibration, GalriNor.Types.Size2I primaryImageResolution, GalriNor.Types.Size2I secondaryImageResolution)
+        private async Task<bool> CreateEmptyOfflineMethod(IComputedCalibration calibration, GalriNor.Types.Geometry.Size2I primaryImageResolution, GalriNor.Types.Geometry.Size2I secondaryImageResolution)
         {
             bool success = false;
 
@@ -366,14 +367,14 @@ namespace MideNia.PostProcess.ViewModels
             {
                 AoIs = new[]
                 {
-                    new GalriNor.Types.Rectangle2I(primaryImageResolution),
-                    new GalriNor.Types.Rectangle2I(secondaryImageResolution)
+                    new GalriNor.Types.Geometry.Rectangle2I(primaryImageResolution),
+                    new GalriNor.Types.Geometry.Rectangle2I(secondaryImageResolution)
                 }
             };
 
             try
             {
-                var createMethodRequest = new CreateOfflineMethodCommand(method3dConfigDto, imageSetupDto, calibration);
+                var createMethodRequest = new CreateOfflineMethodCommand(method3dConfigDto, imageSetupDto, new[] { calibration });
                 await _mediator.Send(createMethodRequest).ConfigureAwait(true);
                 success = true;
             }
@@ -434,7 +435,7 @@ namespace MideNia.PostProcess.ViewModels
                 throw new InvalidOperationException("Logic error - ImageMaskDto must be specified.");
             }
 
-            using var progressDialog = _dialogService.ShowProgressDialog(OfflineMethodStrings.DetectionInProgress, showCloseButton: false, cts);
+            using var progressDialog = _dialogService.ShowProgressDialog(OfflineMethodStrings.DetectionInProgress, false, cts);
             // The total is the primary mask's count; validation requires the secondary count to
             // match, so one step is taken per image pair.
             progressDialog.Max = PrimaryCameraInfo.ImageMaskDto.NumberOfOccurrences;
@@ -456,7 +457,7 @@ namespace MideNia.PostProcess.ViewModels
 
                 // Only pairs whose points are all valid go into the statistics; each adds the
                 // larger of its two cameras' average reprojection errors.
-                if (gridsPair.Validity == DetectedGridValidityType.AllPointsValid)
+                if (gridsPair.Validity == DetectedGridValidityType.Valid)
                 {
                     var maxReprojectionError = gridsPair.AvgReprojectionErrors.Max();
                     maxReprojectionErrors.Add(maxReprojectionError.Value);
@@ -501,7 +502,7 @@ namespace MideNia.PostProcess.ViewModels
             // Names are compared ignoring case, so "Test" clashes with an existing "test".
             if (_existingCalibrationIds.Contains(MethodName, StringComparer.InvariantCultureIgnoreCase))
             {
-                return OfflineMethodStrings.CalibrationNameAlreadyExists;
+                return CalibrationStrings.CalibrationNameAlreadyExists;
             }
 
             if (_existingMethodNames.Contains(MethodName, StringComparer.InvariantCultureIgnoreCase))
@@ -511,7 +512,7 @@ namespace MideNia.PostProcess.ViewModels
 
             if (PrimaryCameraInfo?.Image == null || SecondaryCameraInfo?.Image == null)
             {
-                return OfflineMethodStrings.NotSpecifiedOrEmptyImageFolder;
+                return Common.Resources.Strings.NotSpecifiedOrEmptyImageFolder;
             }
 
             // Folders are compared as plain strings, so two spellings of the same path are not

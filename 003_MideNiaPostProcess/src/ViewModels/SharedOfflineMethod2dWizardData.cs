@@ -18,6 +18,8 @@ namespace MideNia.PostProcess.ViewModels
 {
     public class SharedOfflineMethod2dWizardData : ISharedCalibration2dWizardData
     {
+        public bool IsSynchronizationWarningSuppressed { get; set; }
+        public bool IsCancelWizardDialogSuppressed { get; set; }
         public AsyncLock NavigationSequenceAsyncLock { get; } = new AsyncLock();
 
         public IOfflineCalibDefinitionVm DefinitionStep { get; set; }

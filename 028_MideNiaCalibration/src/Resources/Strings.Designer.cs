@@ -426,6 +426,15 @@ namespace MideNia.Calibration.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Camera model computed.
+        /// </summary>
+        public static string CameraModelComputed {
+            get {
+                return ResourceManager.GetString("CameraModelComputed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Once camera model is created, you can handle stereo-pairs calibration in the &apos;stereo calibration&apos; step. Click on &apos;Compute&apos; to create a calibration object from given parameters..
         /// </summary>
         public static string CameraModelFromParametersInfo {

@@ -15,7 +15,7 @@ namespace MideNia.Common.Camera.ViewModels
     /// View model for one camera preview tile, built from explicit values, from a camera
     /// description, or from an image file standing in for a camera.
     /// </summary>
-    public sealed class CameraPreviewViewModel : INotifyPropertyChanged
+    public sealed partial class CameraPreviewViewModel : INotifyPropertyChanged
     {
         private static readonly string DemoCameraModelPrefix = "Demo";
 
@@ -71,7 +71,7 @@ namespace MideNia.Common.Camera.ViewModels
         public string FpsInfo { get; }
         public string ResolutionInfo { get; }
         public WriteableBitmap? Image { get; set; }
-        private Size2I Resolution { get; }
+        public Size2I Resolution { get; }
         public bool Selected { get; set; }
         /// <summary>
         /// Prefix match is case-sensitive, so only model names that start with "Demo" exactly count

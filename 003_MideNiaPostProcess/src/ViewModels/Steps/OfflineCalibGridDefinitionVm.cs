@@ -3,6 +3,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Canvas;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using MediatR;
 using System;
@@ -89,7 +90,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
                                                                                          CalibrationSettingsDto calibrationSettings,
                                                                                          IReadOnlyList<IComputedCalibration> computedCameraModels)
         {
-            var request = new Application.Requests.Calibration.Commands.CreateOfflineGridCalibrationService(cameraInfoDtos, calibrationSettings);
+            var request = new Privenex.Application.Requests.Calibration.Commands.CreateOfflineGridCalibrationService(cameraInfoDtos, calibrationSettings);
             return await Mediator.Send(request).ConfigureAwait(true);
         }
 
@@ -148,7 +149,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
                 }
             }
 
-            DetectedGridInfo = await DetectSingleGridAsync().ConfigureAwait(true);
+            DetectedGridInfo = await DetectSingleGridAsync(0).ConfigureAwait(true);
             // Validation errors depend on the detected grid and are refreshed after each
             // detection.
             FireErrorsChanged();

@@ -4,6 +4,7 @@ using Privenex.Application.Requests.Calibration.Services;
 using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Canvas;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using MediatR;
 using System;

@@ -4,6 +4,7 @@ using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Canvas;
 using MideNia.Common.Devices;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using MediatR;
 using System;

@@ -2,6 +2,7 @@ using Privenex.Application.Requests.Cameras.Queries;
 using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Wizard;
 using GalriNor.Types;
+using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using MediatR;
 using System;
@@ -57,9 +58,9 @@ public class OfflineMethodCalibDefinitionStepVm : StepperWizardPageViewModel<Sha
 
         SelectedDefinitionVm = SharedData.ConfigurationStep.SelectedCalibrationType switch
         {
-            CalibrationType.Grid => _gridDefinitionVm,
-            CalibrationType.CornerPerspective => _perspectiveDefinitionVm,
-            CalibrationType.ScaleWithOrientation => _scaleAndOrientationDefinitionVm,
+            CalibrationType.FullWithGrid => _gridDefinitionVm,
+            CalibrationType.Perspective => _perspectiveDefinitionVm,
+            CalibrationType.ScaleAndOrientation => _scaleAndOrientationDefinitionVm,
             CalibrationType.ScaleOnly => _scaleOnlyDefinitionVm,
             _ => throw new ArgumentOutOfRangeException()
         };
@@ -77,7 +78,7 @@ public class OfflineMethodCalibDefinitionStepVm : StepperWizardPageViewModel<Sha
         // activation.
         if (initialize)
         {
-            await SelectedDefinitionVm.InitializeAsync(SharedData.ConfigurationStep).ConfigureAwait(true);
+            await SelectedDefinitionVm.InitializeAsync(SharedData.ConfigurationStep, null, null, null).ConfigureAwait(true);
         }
         await ShowCalibrationImages(cameraInfos).ConfigureAwait(true);
     }
@@ -94,7 +95,7 @@ public class OfflineMethodCalibDefinitionStepVm : StepperWizardPageViewModel<Sha
 
     protected override bool IsResetAoiRequired => false;
 
-    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.Nothing;
+    protected override RequiredSynchronizationStatus RequiredSynchronizationStatus => RequiredSynchronizationStatus.None;
 
     protected override Task<IReadOnlyList<string>> GetAllRequestedCameraIds()
     {

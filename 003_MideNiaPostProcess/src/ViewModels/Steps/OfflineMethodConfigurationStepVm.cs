@@ -12,7 +12,6 @@ using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Queries;
 using MideNia.Calibration.ViewModels.Steps;
 using MideNia.Common.Camera.ViewModels;
-using MideNia.Common.Interfaces.Geometry.Aoi;
 using MideNia.Common.Wizard;
 using MideNia.PostProcess.Resources;
 using Privenex.WpfUtils.Tasks;
@@ -127,23 +126,23 @@ namespace MideNia.PostProcess.ViewModels.Steps
             await base.OnActivateAsync(initialize).ConfigureAwait(true);
             if (initialize)
             {
-                // Only offline methods are fetched, so a name used by an online method is not
+                // Realtime and offline 2D methods are listed, so a name of any existing 2D method is
                 // reported as a duplicate here.
-                var existingMethodNames = await Mediator.Send(new GetAllExistingMethodNames(includeOnlineMethods: false)).ConfigureAwait(true);
+                var existingMethodNames = await Mediator.Send(new GetAllExistingMethodNames(false)).ConfigureAwait(true);
                 _existingMethodNames = existingMethodNames;
             }
         }
 
         private async Task AddCameraAsync()
         {
-            var settings = new OpenFileDialogSettings { ShowHiddenFilesAndDirectories = true };
+            var settings = new OpenFileDialogSettings();
 
             if (!string.IsNullOrEmpty(_lastOpenDirectory))
             {
-                settings.CurrentDirectory = _lastOpenDirectory;
+                settings.InitialDirectory = _lastOpenDirectory;
             }
 
-            var res = await DialogService.ShowOpenFileDialog(settings).ConfigureAwait(true);
+            var res = DialogService.ShowOpenFileDialog(settings);
             if (res.Canceled || res.FileInfo == null)
             {
                 return;
@@ -238,10 +237,10 @@ namespace MideNia.PostProcess.ViewModels.Steps
             // lists.
             if (existingCalibrationIds != null && existingCalibrationIds.Contains(CalibrationName, StringComparer.InvariantCultureIgnoreCase))
             {
-                return Strings.CalibrationNameAlreadyExists;
+                return Calibration.Resources.Strings.CalibrationNameAlreadyExists;
             }
 
-            // Method names are compared case-insensitively against offline methods loaded on the
+            // Method names are compared case-insensitively against the 2D methods loaded on the
             // first activation; a name differing only in case counts as a duplicate.
             if (_existingMethodNames.Contains(MethodName, StringComparer.InvariantCultureIgnoreCase))
             {

@@ -18,6 +18,8 @@ namespace Privenex.Application.Requests.Calibration.Dtos {
 
         public CameraModelSourceDto Source { get; set; }
 
+        public Size2I Resolution { get; set; }
+
         public DateTime LastWriteTime { get; set; }
     }
 }

@@ -4,9 +4,10 @@ using System.Collections.Generic;
 namespace Privenex.Application.Requests.Calibration.Services
 {
     /// <summary>
-    /// Intrinsic camera model with its reprojection quality in pixels.
+    /// Intrinsic camera model with its reprojection quality in pixels; the calibration steps hand it on
+    /// as the camera's computed calibration.
     /// </summary>
-    public interface IComputedCameraModel
+    public interface IComputedCameraModel : IComputedCalibration
     {
         Size2I FullImageSizePx { get; }
         double RmsReprojectionErrorPx { get; }

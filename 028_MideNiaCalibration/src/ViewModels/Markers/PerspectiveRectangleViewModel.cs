@@ -20,7 +20,7 @@ namespace MideNia.Calibration.ViewModels.Markers
     /// the origin, PtX lies along the X axis, PtY along the Y axis, and PtXy is opposite the
     /// origin. Its labels follow the linked physical rectangle and origin offset.
     /// </summary>
-    public class PerspectiveRectangleViewModel : IPerspectiveRectangleViewModel
+    public partial class PerspectiveRectangleViewModel : IPerspectiveRectangleViewModel
     {
         private readonly PhysicalRectangleViewModel _associatedPhysicalRectangle;
         private readonly OriginOffsetViewModel _associatedOriginOffset;
@@ -97,6 +97,7 @@ namespace MideNia.Calibration.ViewModels.Markers
 
         public void UpdateHelperLines()
         {
+            ComputeHelperLines();
         }
 
         /// <summary>
@@ -109,6 +110,7 @@ namespace MideNia.Calibration.ViewModels.Markers
             _lastPtX = PtX;
             _lastPtY = PtY;
             _lastPtXy = PtXy;
+            UpdateHelperLines();
         }
 
         public void RestoreAllPoints()
@@ -117,6 +119,7 @@ namespace MideNia.Calibration.ViewModels.Markers
             PtX = _lastPtX;
             PtY = _lastPtY;
             PtXy = _lastPtXy;
+            UpdateHelperLines();
         }
 
         /// <summary>
@@ -255,6 +258,7 @@ namespace MideNia.Calibration.ViewModels.Markers
         {
             TextX = GetAxisXString();
             TextY = _associatedPhysicalRectangle.GetHeightCanvasString();
+            UpdateHelperLines();
         }
 
         private void OriginOffsetOnPropertyChanged(object sender, PropertyChangedEventArgs e)

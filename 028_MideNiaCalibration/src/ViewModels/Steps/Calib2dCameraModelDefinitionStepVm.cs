@@ -17,7 +17,7 @@ using Colors = MideNia.Common.Resources.Colors;
 
 namespace MideNia.Calibration.ViewModels.Steps
 {
-	public sealed class Calib2dCameraModelDefinitionStepVm : CalibDefinitionStepVmBase<SharedCalibrationWizardData, ICameraModelCalibrationService>,
+	public sealed class Calib2dCameraModelDefinitionStepVm : CalibDefinitionStepVmBase<SharedCalibrationWizardData, IGridCalibrationService>,
 		ICalib2dCameraModelDefinitionStepVm
 	{
 		#region Constructors
@@ -67,7 +67,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
 		public override string NotComputedText => Strings.CameraModelNotComputed;
 
-		protected override async Task<ICameraModelCalibrationService> CreateCalibrationServiceForCamera(ICameraInfo cameraInfo)
+		protected override async Task<IGridCalibrationService> CreateCalibrationServiceForCamera(ICameraInfo cameraInfo)
 		{
 			if (SharedData.ConfigurationStep is null)
 			{
@@ -76,7 +76,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 
 			var calibrationSettings = SharedData.ConfigurationStep.GetCalibrationSettings();
 
-			return await Mediator.Send(new CreatePartialGridCalibrationService2D((CameraInfoDto)cameraInfo, calibrationSettings.GridInfo)).ConfigureAwait(true);
+			// The partial grid service that the request creates is a grid calibration service too.
+			return (IGridCalibrationService)await Mediator.Send(new CreatePartialGridCalibrationService2D((CameraInfoDto)cameraInfo, calibrationSettings.GridInfo)).ConfigureAwait(true);
 		}
 
 		protected override CalibrationGridDecimationType GetInitialDecimationType()

@@ -97,7 +97,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // The order of SortedCameraPreviews is kept, so this list lines up with
             // GetSelectedCameraModels for the cameras involved.
             return SortedCameraPreviews
-                .Cast<CameraPreviewViewModel>()
+                .Cast<LiveCameraPreviewViewModel>()
                 .Where(o => o.Selected && o.SelectedCameraModel == null)
                 .Select(o => o.GetCameraInfoDto())
                 .ToArray();
@@ -108,7 +108,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             if (CalibrateCameraModel)
             {
                 return SortedCameraPreviews
-                    .Cast<CameraPreviewViewModel>()
+                    .Cast<LiveCameraPreviewViewModel>()
                     .Where(o => o.Selected)
                     .Select(o =>
                     {
@@ -176,7 +176,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 
                 var calibrationSettings = GetCalibrationSettings();
                 
-                var camVm = new CameraPreviewViewModel(cameraInfo, cameraModelsForCamera, 
+                var camVm = new LiveCameraPreviewViewModel(cameraInfo, cameraModelsForCamera, 
                     calibrationSettings.GridInfo.IsGridFiducial)
                 {
                     Selected = CalibrationName != null,
@@ -298,7 +298,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
                 catch (Exception e)
                 {
-                    EventNotifier.Publish(new UiUpdateErrorNotification(Modules.Common.Resources.Strings.UpdateImagesFailed + " " + e.Message));
+                    EventNotifier.Publish(new UiUpdateErrorNotification(Common.Resources.Strings.UpdateImagesFailed + " " + e.Message));
                     Log.Error("Update camera preview image failed.", e);
                     _loopErrorOccurred = true;
                 }

@@ -338,6 +338,25 @@ namespace MideNia.Calibration.ViewModels.Steps
             CamerasIndependent = DefaultSettings.CamerasIndependent;
         }
 
+        // Same start as the legacy base: the calibration types, then the existing calibration, then the defaults
+        // (GetSupportedCalibrationTypes and InitializeForModificationOfExisting are only called from here).
+        protected override async Task OnActivateAsync(bool initialize)
+        {
+            if (initialize)
+            {
+                IsFullGridCalibration = SharedData.IsFullGridCalibration;
+                AvailableCalibrationTypes = GetSupportedCalibrationTypes(IsFullGridCalibration);
+                SelectedCalibrationType = IsFullGridCalibration ? CalibrationType.FullWithGrid : CalibrationType.ScaleAndOrientation;
+
+                if (SharedData.IsModificationOfExisting)
+                {
+                    await InitializeForModificationOfExisting().ConfigureAwait(true);
+                }
+
+                await InitializeCalibrationDefaultsAsync().ConfigureAwait(true);
+            }
+        }
+
         protected virtual Task InitializeForModificationOfExisting() => Task.CompletedTask;
 
         protected override Task OnDeactivateAsync(bool commit)

@@ -18,7 +18,7 @@ namespace MideNia.Calibration.ViewModels.Steps
     /// Wizard step that computes camera models for cameras the configuration step left without a
     /// selected model; each calibration service covers a single camera.
     /// </summary>
-    public class Calib3dCameraModelDefinitionStepVm : Calib3dDefinitionStepVmBase<Shared3dCompositeCalibrationWizardData, ICameraModelCalibrationService>, ICalib3dCameraModelDefinitionStepVm
+    public class Calib3dCameraModelDefinitionStepVm : Calib3dDefinitionStepVmBase<Shared3dCompositeCalibrationWizardData, IGridCalibrationService>, ICalib3dCameraModelDefinitionStepVm
     {
         public Calib3dCameraModelDefinitionStepVm(ICameraControlViewModel cameraControlViewModel, IDeviceControlViewModel deviceControlViewModel, StepperWizardSharedDataLocator dataLocator, IDialogService dialogService, IMediator mediator, IUiUpdateTimer uiTimer)
             : base(cameraControlViewModel, deviceControlViewModel, dataLocator, dialogService, mediator, uiTimer, new[] { new DetectedGridHullsViewModel(MideNia.Common.Resources.Colors.DetectedHullsPrimaryColor) })
@@ -84,7 +84,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
 
         /// <inheritdoc />
-        protected override async Task<ICameraModelCalibrationService> CreateCalibrationServiceForCamera(ICameraInfo cameraInfo)
+        protected override async Task<IGridCalibrationService> CreateCalibrationServiceForCamera(ICameraInfo cameraInfo)
         {
             if (SharedData.ConfigurationStep == null)
             {
@@ -95,7 +95,8 @@ namespace MideNia.Calibration.ViewModels.Steps
             // to that grid after creation are not seen by an existing service.
             var calibrationSettingsDto = SharedData.ConfigurationStep.GetCalibrationSettings();
             //(this derived view model is to be intended as partial as it always calibrates one camera only)
-            return await Mediator.Send(new CreatePartialGridCalibrationService3D((CameraInfoDto)cameraInfo, calibrationSettingsDto.GridInfo))
+            // The partial grid service that the request creates is a grid calibration service too.
+            return (IGridCalibrationService)await Mediator.Send(new CreatePartialGridCalibrationService3D((CameraInfoDto)cameraInfo, calibrationSettingsDto.GridInfo))
                 .ConfigureAwait(true);
         }
 
@@ -104,7 +105,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         {
             // Acts on the service of the currently selected camera; one must be selected before
             // computing.
-            return SelectedCalibrationService.ComputeAndGetCalibration();
+            return ((ICalibrationService)SelectedCalibrationService).ComputeAndGetCalibration();
         }
     }
 }

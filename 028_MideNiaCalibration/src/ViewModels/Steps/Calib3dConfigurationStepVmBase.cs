@@ -134,6 +134,40 @@ namespace MideNia.Calibration.ViewModels.Steps
 		    }
         }
 
+        // The step's hints, shown above the camera pairs: an icon, an instruction and a warning.
+        private PackIconKind _stepHintIconKind;
+        public PackIconKind StepHintIconKind
+        {
+	        get => _stepHintIconKind;
+	        private set
+	        {
+		        _stepHintIconKind = value;
+		        OnPropertyChanged(nameof(StepHintIconKind));
+	        }
+        }
+
+        private string _stepInstructionHintText;
+        public string StepInstructionHintText
+        {
+	        get => _stepInstructionHintText;
+	        private set
+	        {
+		        _stepInstructionHintText = value;
+		        OnPropertyChanged(nameof(StepInstructionHintText));
+	        }
+        }
+
+        private string _stepWarningHintText;
+        public string StepWarningHintText
+        {
+	        get => _stepWarningHintText;
+	        private set
+	        {
+		        _stepWarningHintText = value;
+		        OnPropertyChanged(nameof(StepWarningHintText));
+	        }
+        }
+
         protected override bool ConfirmDiscard { get => false; }
 
         protected override GetAllCalibrationNamesBase CreateGetAvailableCalibrationNamesRequest()
@@ -241,7 +275,13 @@ namespace MideNia.Calibration.ViewModels.Steps
 						await Mediator.Send(new GetCameraCalibrationInfo3D(SharedData.OriginalCalibrationId, true, false)).ConfigureAwait(true);
 					selectedCameraPairIds = originalCalib.GetCameraInfos().OfType<StereoCameraInfoDto>().Select(cam => (cam.FirstCameraInfo.CameraId, cam.SecondCameraInfo.CameraId)).ToArray();
 					StepWarningHintText = Strings.WizardCameraPairCreationModifyingCalibrationHint;
+					// As in the 2D step: the original calibration's name, which also picks each camera's model below.
+					CalibrationName = SharedData.OriginalCalibrationId;
+					IsModificationOfExisting = true;
                 }
+
+				// The previews read the grid settings, so the defaults are loaded first.
+				await InitializeCalibrationDefaultsAsync().ConfigureAwait(true);
 
 				// Initializing "IsMultiCameraSupportedByLicense" with breaking MVVM architecture
 				// because making initialization in constructor will be working item of Calibrator,
@@ -518,6 +558,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
 	        IsModificationOfExisting = false;
 	        SelectedPairInfo = null;
+	        StepWarningHintText = null;
 	        _cameraPreviews.Clear();
 	        _cameraPairs.Clear();
 	        // The sorted list is cleared in place as well, since after init it can be a separate

@@ -386,7 +386,7 @@ public class CalibPerspectiveDefinitionVm : CalibDefinitionVmBase, ICalibPerspec
             if(HasOffsetSelection && i > 0)
             {
                 // The label names the offset from camera 0's origin to camera i.
-                var offsetVm = new OriginOffsetViewModel($"C0 → C{i}");
+                var offsetVm = new OriginOffsetViewModel($"C0 → C{i}", 0);
                 _rectangleOffsets.Add(offsetVm);
             }
         }

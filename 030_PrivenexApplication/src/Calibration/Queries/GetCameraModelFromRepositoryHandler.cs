@@ -40,7 +40,7 @@ namespace Privenex.Application.Calibration.Queries
             {
                 CameraModelSourceDto.Calibration2D => LoadFrom(_calibrationRepository2D, request.ModelOrCalibrationName, request.CameraId),
                 CameraModelSourceDto.Calibration3D => LoadFrom(_calibrationRepository3D, request.ModelOrCalibrationName, request.CameraId),
-                CameraModelSourceDto.CameraModelRepository => LoadFrom(_cameraModelRepository, request.ModelOrCalibrationName, request.CameraId),
+                CameraModelSourceDto.CameraModelDatabase => LoadFrom(_cameraModelRepository, request.ModelOrCalibrationName, request.CameraId),
                 _ => throw new ArgumentOutOfRangeException(),
             };
             return Task.FromResult<IComputedCameraModel>(new ComputedCameraModel(model));
@@ -82,7 +82,7 @@ namespace Privenex.Application.Calibration.Queries
         private static CameraModel LoadFrom(IRepository<CameraModelEntity> repository, string cameraModelName, string cameraId)
         {
             var model = repository.Load(cameraModelName).CameraModel;
-            return new CameraModel(new CameraModelInfo(new CameraInfo(cameraId, model.Info.Camera.CameraModelName)),
+            return new CameraModel(new CameraModelInfo(new CameraInfo(cameraId, model.Info.Camera.CameraModelName) { FullResolutionPx = model.FullImageSizePx }),
                 model.Matrix, model.Distortions);
         }
     }

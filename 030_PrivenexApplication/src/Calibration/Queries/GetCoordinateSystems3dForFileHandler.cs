@@ -32,7 +32,7 @@ namespace Privenex.Application.Calibration.Queries
             var calibration = _calibrationRepository.Load(request.CalibrationFileId);
             // The grid distance is measured towards the camera, so it becomes a coordinate system
             // offset before extraction.
-            var offset = CoordinateSystemOffset.TowardsCamera(request.GridDistance);
+            var offset = CoordinateSystemOffset.TowardsCamera((double)request.GridDistance);
             var cs = CoordinateSystemPointsExtractor.ExtractCsFromCalibration3D(calibration, offset, request.LeftCameraRoIs, request.RightCameraRoIs);
             // The task is already completed when returned; cancellation is never observed.
             return Task.FromResult(cs);

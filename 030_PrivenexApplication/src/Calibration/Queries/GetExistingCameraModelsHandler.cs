@@ -87,7 +87,7 @@ namespace Privenex.Application.Calibration.Queries
                 // camera ID. Models without a calibrated focal length are left out.
                 if (galriNorModel.FocalLengthCalibrated && galriNorModel.CameraModelName == cameraModelName)
                 {
-                    yield return new CameraModelDto(entity.Id) { Resolution = galriNorModel.FullImageSizePx, Source = CameraModelSourceDto.Intrinsics };
+                    yield return new CameraModelDto(entity.Id) { Resolution = galriNorModel.FullImageSizePx, Source = CameraModelSourceDto.CameraModelDatabase };
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace Privenex.Application.Calibration.Queries
                     {
                         // The DTO carries the calibration's ID, so one calibration can yield one
                         // entry for each matching camera model it contains.
-                        yield return new CameraModelDto(calibration.Id) { Resolution = extCamModel.FullImageSizePx, Source = calibration is Calibration2D ? CameraModelSourceDto.WorkspaceCal : CameraModelSourceDto.CalibrationFile};
+                        yield return new CameraModelDto(calibration.Id) { Resolution = extCamModel.FullImageSizePx, Source = calibration is Calibration2D ? CameraModelSourceDto.Calibration2D : CameraModelSourceDto.Calibration3D};
                     }
                 }
             }

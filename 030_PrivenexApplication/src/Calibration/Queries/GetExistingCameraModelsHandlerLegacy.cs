@@ -76,7 +76,7 @@ namespace Privenex.Application.Calibration.Queries {
           continue;
         yield return new CameraModelDto(cameraModelEntity.Id)
         {
-          Source = CameraModelSourceDto.CameraModelRepository
+          Source = CameraModelSourceDto.CameraModelDatabase
         };
       }
     }
@@ -101,7 +101,7 @@ namespace Privenex.Application.Calibration.Queries {
           // The DTO carries the calibration's id, not the id of the camera model.
           yield return new CameraModelDto(calibration.Id)
           {
-            Source = calibration is Calibration2D ? CameraModelSourceDto.Calibration2 : CameraModelSourceDto.Calibration3
+            Source = calibration is Calibration2D ? CameraModelSourceDto.Calibration2D : CameraModelSourceDto.Calibration3D
           };
         }
       }

@@ -42,7 +42,7 @@ namespace Privenex.Application.Calibration.Services
 			IReadOnlyList<StereoCameraInfoDto> stereoCameraInfos,
 			double unitDistance)
 		{
-			var camInfos = stereoCameraInfos.Select(item => item.FirstCameraInfo.CreateDomainCameraInfo()).ToArray();
+			var camInfos = stereoCameraInfos.Select(item => CalibrationInfoAssembler.CreateDomainCameraInfo(item.FirstCameraInfo)).ToArray();
 			var independentCameraLayout = CreateIndependentCameraLayout(camInfos, unitDistance);
 			var calibrations = new StereoCalibration[_computedCalibrations.Count];
 #pragma warning disable S3217
@@ -103,7 +103,7 @@ namespace Privenex.Application.Calibration.Services
 
 				if (calib.CoordinateSystem.HasValue)
 				{
-					var adjustmentCoordSysRigidTransform = calib.CoordinateSystem.Value.ToRigidTransform();
+					var adjustmentCoordSysRigidTransform = calib.CoordinateSystem.Value.ToRigidTransform3D();
 					// An existing coordinate system is combined with the detected one rather than
 					// replaced.
 					var combined = detectedCoordSys * adjustmentCoordSysRigidTransform;

@@ -99,7 +99,7 @@ public class CylinderDetectionService : ICylinderDetectionService
         var cyl1 = CylinderFitter.EstimateUsingPolynomial(worldPoints, diameter * 0.5);
         if (cyl1 == null)
         {
-            error = CylinderDetectionError.NoPolynomialFit;
+            error = CylinderDetectionError.FailedToEstimate;
             return null;
         }
 
@@ -107,11 +107,11 @@ public class CylinderDetectionService : ICylinderDetectionService
         var result = CylinderFitter.Optimize(ref cyl1, worldPoints, diameter != null);
         if (result.Code == Solution.Error)
         {
-            error = CylinderDetectionError.NoParametricFit;
+            error = CylinderDetectionError.FailedToOptimize;
             return null;
         }
 
-        error = CylinderDetectionError.None;
+        error = CylinderDetectionError.Ok;
 
         return new Requests.Calibration.Dtos.ParametricCylinderDto(
             cyl1.P0, cyl1.ZAxis, cyl1.Radius, cylinWidth, mean1);

@@ -6,12 +6,10 @@ using Privenex.Application.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
-using Privenex.Domain.Persisting;
 using Privenex.Domain.Repositories;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Pose;
-using GalriNor.Calibration.Undistorting;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using GalriNor.Calibration.Common.CalibrationSetup;
@@ -281,7 +279,7 @@ namespace Privenex.Application.Calibration.Services
             // every other problem.
             if (gridDto == null)
             {
-                return DetectedGridValidityType.GridNotFound;
+                return DetectedGridValidityType.InvalidNotDetected;
             }
 
             if (gridDto.CoordInfo != null)
@@ -292,7 +290,7 @@ namespace Privenex.Application.Calibration.Services
                     // a new shot.
                     if (gridDto.CoordInfo.ImagePt0Px.AlmostEqual(lastDetectedGridDto.CoordInfo.ImagePt0Px, 1e-6))
                     {
-                        return DetectedGridValidityType.SamePosition;
+                        return DetectedGridValidityType.InvalidIdenticalToLast;
                     }
                 }
             }
@@ -301,24 +299,24 @@ namespace Privenex.Application.Calibration.Services
             // fails for speed.
             if (!acceptFastMovement && lastDetectedGridDto != null && AreDetectedGridsTooFarAway(gridDto, lastDetectedGridDto, imageSize))
             {
-                return DetectedGridValidityType.MovementTooFast;
+                return DetectedGridValidityType.InvalidMovesTooFast;
             }
 
             // A zero or negative error means the error could not be computed, not that it is
             // perfect.
             if (gridDto.AvgReprojectionError <= 0)
             {
-                return DetectedGridValidityType.ReprojectionErrorNotAvailable;
+                return DetectedGridValidityType.InvalidCameraModelNotComputed;
             }
             if (gridDto.AvgReprojectionError > maxReprojectionErrorPx)
             {
-                return DetectedGridValidityType.ReprojectionErrorTooBig;
+                return DetectedGridValidityType.InvalidReprojectionErrorTooHigh;
             }
 
             // Runs last and only for the first camera, as the caller passes null for the others.
             if (previousValidDetectedGrids != null && previousValidDetectedGrids.Any(dto => AreDetectedGridsTooSimilar(gridDto, dto, imageSize)))
             {
-                return DetectedGridValidityType.GridTooSimilarToPrevious;
+                return DetectedGridValidityType.InvalidTooSimilarToOtherDetected;
             }
 
             return DetectedGridValidityType.Valid;

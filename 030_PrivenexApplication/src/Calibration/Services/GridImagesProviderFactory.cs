@@ -10,6 +10,19 @@ namespace Privenex.Application.Calibration.Services
 	/// </summary>
 	internal class GridImagesProviderFactory:IGridImagesProviderFactory
 	{
+		private readonly Privenex.Domain.Common.IDomainApp _app;
+
+		public GridImagesProviderFactory(Privenex.Domain.Common.IDomainApp app)
+		{
+			_app = app ?? throw new System.ArgumentNullException(nameof(app));
+		}
+
+		/// <summary>Live images of the cameras of cameraInfo; the cameras must be active.</summary>
+		public IGridImagesProvider Create(Requests.Calibration.Dtos.ICameraInfo cameraInfo)
+		{
+			var cameraManager = _app.CameraManager ?? throw new System.InvalidOperationException("Cameras manager must be active.");
+			return new GridImagesCameraProvider(cameraManager, cameraInfo);
+		}
 
 		public IGridImagesProvider Create(IReadOnlyList<string> imageFolders, IReadOnlyList<ImageMaskDto> imageMasks)
 		{

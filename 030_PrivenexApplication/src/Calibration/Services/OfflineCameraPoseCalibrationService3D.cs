@@ -1,21 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Repositories;
 using CameraLibrary.Common.ImageSource.RandomAccess;
 using GalriNor.Common;
 using GalriNor.Common.LinearAlgebra;
-using GalriNor.Drawing;
 using GalriNor.Types;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using static GalriNor.Common.Helpers;
 using Math = System.Math;
-using Matrix = GalriNor.Types.Matrix;
 using GalriNor.Calibration.Stereo3D;
-using GalriNor.Calibration.CircleGrid;
-using GalriNor.Types.Calibration.CircleGrid;
 
 namespace Privenex.Application.Calibration.Services
 {
@@ -53,7 +50,7 @@ namespace Privenex.Application.Calibration.Services
         /// </summary>
         protected override RetainableList<CameraImageB> GetDetectionImages()
         {
-            return _imagesAccessor.GetImages(_frameIndex, _cameraIndices);
+            return _imagesAccessor.GetImages(_frameIndex, _cameraIndices.ToArray());
         }
     }
 }

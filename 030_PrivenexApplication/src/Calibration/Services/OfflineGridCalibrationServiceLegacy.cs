@@ -104,7 +104,7 @@ namespace Privenex.Application.Calibration.Services
                             // The alias shares the source pixels, so it is deep-copied before the
                             // source is disposed; the copy replaces the slot so the list disposes
                             // it later.
-                            images[c] = image.GetSubGridAlias(new GalriNor.Types.Geometry.Rectangle2I(expectedSize)).ToDeepCopy();
+                            images[c] = (GalriNor.Types.Grid.ImageB)image.GetSubGridAlias(new GalriNor.Types.Geometry.Rectangle2I(expectedSize)).ToDeepCopy();
                             image.Dispose();
 
                             Log.Warn($"Supplied calibration image '{gridImageFilePaths[c]}' for " +
@@ -155,7 +155,7 @@ namespace Privenex.Application.Calibration.Services
                     if (result.DetectionResult != MarkerDetectionResult.Ok)
                     {
                         string failMessage = $"[{result.DetectionResult}] Failed to detect calibration grid in camera image '{ci:00}'.";
-                        MarkerDetectionResultDto detectionResult = result.DetectionResult;
+                        MarkerDetectionResultDto detectionResult = (MarkerDetectionResultDto)result.DetectionResult;
                         // A failure in any camera faults its task, and Task.WhenAll then rethrows
                         // the first of these exceptions.
                         throw new ExtendedCalibrationFailedException(failMessage, new[] { detectionResult });
@@ -191,7 +191,7 @@ namespace Privenex.Application.Calibration.Services
 
             return new GridDetectionResultDto(
                     results.Select((res, i) => CalibrationInfoAssembler.GridPointsToDetectedGridDto(res.GridPoints, res.ProjectionErrorPx.Value)).ToList(),
-                    DetectedGridValidityType.Ok);
+                    DetectedGridValidityType.Valid);
         }
 
         protected GalriNor.Calibration.Common.CameraLayout.ICameraLayout GetCameraLayout()
@@ -211,7 +211,7 @@ namespace Privenex.Application.Calibration.Services
             // any other orientation gives 100.
             var lastOrientation = _computedCalibrations[_computedCalibrations.Length - 1].Coordinates.GridPoints.GetXAxisOrientation();
             double cameraDistance = _calibrationParameters.CamerasDistance;
-            if(lastOrientation == GalriNor.Types.Utilities.VectorOrientation.RightToLeft || lastOrientation == GalriNor.Types.Utilities.VectorOrientation.LeftToRight)
+            if(lastOrientation == GalriNor.Types.Utilities.VectorOrientation.Left || lastOrientation == GalriNor.Types.Utilities.VectorOrientation.Right)
             {
                 cameraDistance = -cameraDistance; 
             }

@@ -38,7 +38,7 @@ namespace Privenex.Application.Calibration.Services
         {
             // The live list is disposed after it is copied, so only the retainable copy outlives
             // this call. When no images are available, the result is null.
-            using var images = _cameraManager.GetLastImages(_cameraIds);
+            using var images = _cameraManager.GetLastImagesById(_cameraIds);
             return images?.ToRetainableList(true);
         }
     }

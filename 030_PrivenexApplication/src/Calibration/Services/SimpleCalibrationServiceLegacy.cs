@@ -170,7 +170,7 @@ namespace Privenex.Application.Calibration.Services
                 var camMod = _cameraModels[i];
                 // The four clicked corners plus the real width and height define the perspective
                 // mapping for this camera.
-                MonoCoordinateSystem locCoordSys = new PerspectiveCoordSystemInfo(
+                MonoCoordinates locCoordSys = new PerspectiveCoordSystemInfo(
                     new PerspectiveCoordinatesPx
                     {
                         OriginPx = info.RectanglePx.Pt0,

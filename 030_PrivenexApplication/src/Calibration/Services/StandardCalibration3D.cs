@@ -4,6 +4,7 @@ using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Calibration.Stereo3D;
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ namespace Privenex.Application.Calibration.Services
 
 		#region Internal Properties
 
-		internal StereoCalibration Calibration { get; }
+		internal StereoCalibration Calibration { get; set; }
 
 		#endregion
 
@@ -122,10 +123,10 @@ namespace Privenex.Application.Calibration.Services
 			GetCoordinateSystem(roi0Px, roi1Px, GetPixelSize(roi0Px, roi1Px));
 
 		public Point3D TriangulateWorldPositionRaw(Point2D imagePt0, Point2D imagePt1, Rectangle2I roi0Px, Rectangle2I roi1Px) =>
-			TriangulateWorldPosition(imagePt0, imagePt1, roi0Px, roi1Px);
+			Calibration.ToRawMapper(roi0Px, roi1Px).TriangulateWorldPosition(imagePt0, imagePt1);
 
 		public Point3D[] TriangulateWorldPositionsRaw(IReadOnlyList<ImagePointPairPx> pointPairs, Rectangle2I roi0Px, Rectangle2I roi1Px) =>
-			TriangulateWorldPositions(pointPairs, roi0Px, roi1Px);
+			Calibration.ToRawMapper(roi0Px, roi1Px).TriangulateWorldPositionsMt(pointPairs.Select(p => p.Pt0Px).ToArray(), pointPairs.Select(p => p.Pt1Px).ToArray());
 
 		public IComputedCalibration3D CloneWithScale(double scaleFactor)
 		{
@@ -134,10 +135,26 @@ namespace Privenex.Application.Calibration.Services
 			return new StandardCalibration3D(clone);
 		}
 
-		public IComputedCalibration3D CloneWithRawCoordinateSystem(DetachableCoordinateSystemDto coordinateSystemDto) => new StandardCalibration3D(Calibration.Clone());
+		/// <summary>The picked points are in the camera-0 frame.</summary>
+		public IComputedCalibration3D CloneWithRawCoordinateSystem(DetachableCoordinateSystemDto coordinateSystemDto) =>
+			CloneWithCoordinateSystem(coordinateSystemDto, RigidTransform3D.Identity, 0);
 
+		/// <summary>The picked points are in the current world; the new origin then moves offsetFromCamera towards the cameras.</summary>
 		public IComputedCalibration3D CloneWithIncrementalCoordinateSystem(DetachableCoordinateSystemDto coordinateSystemDto, double offsetFromCamera = 0) =>
-			new StandardCalibration3D(Calibration.Clone());
+			CloneWithCoordinateSystem(coordinateSystemDto, Calibration.CoordinateSystem.Pose?.ToRigidTransform3D()
+				?? RigidTransform3D.Translation(0, 0, -Calibration.CoordinateSystem.WorkingDistance * Calibration.WorldScale), offsetFromCamera);
+
+		private StandardCalibration3D CloneWithCoordinateSystem(DetachableCoordinateSystemDto dto, RigidTransform3D current, double offsetFromCamera)
+		{
+			Point3D pt0 = dto.Pt0, endPtX = dto.EndPtX, endPtY = dto.EndPtXy;
+			Point3D? startPtX = dto.StartPtX, startPtY = dto.StartPtXy;
+			Vector3D[] axisPoints = null;
+			var picked = CoordinateSystemDetector3D.ComputeFromPoints(ref pt0, ref startPtX, ref endPtX, ref startPtY, ref endPtY, ref axisPoints);
+			var clone = Calibration.Clone();
+			clone.CoordinateSystem = (RigidTransform3D.Translation(0, 0, offsetFromCamera) * picked * current).ToRigidPose();
+			clone.HasExplicitCoordinateSystem = true;
+			return new StandardCalibration3D(clone);
+		}
 		#endregion
 
 		#region Auxiliary Methods

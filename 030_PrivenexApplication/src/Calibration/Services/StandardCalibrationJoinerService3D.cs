@@ -9,6 +9,8 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Repositories;
 using GalriNor.Calibration.Common;
+using GalriNor.Calibration.Common.CalibrationSetup;
+using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Common.LinearAlgebra;
@@ -18,7 +20,8 @@ using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Utilities;
-using Rectangle = GalriNor.Types.Rectangle2I;
+using Rectangle = GalriNor.Types.Geometry.Rectangle2I;
+using GalriNor.Calibration.Common.CameraLayout;
 using System.Threading.Tasks;
 
 namespace Privenex.Application.Calibration.Services {
@@ -53,7 +56,7 @@ namespace Privenex.Application.Calibration.Services {
             _computedCalibrations = computedCalibrations;
             // The accessor is built from the same calibration list, so pair index i here matches
             // pair index i in every accessor call.
-            _stereoCameraAccessor = stereoCameraAccessorFactory.Create(computedCalibrations);
+            _stereoCameraAccessor = stereoCameraAccessorFactory.Create(computedCalibrations.Select(c => new StereoCameraPair(c.Calibration.CameraId0, c.Calibration.CameraId1)).ToArray());
             _cameraManager = cameraManager ?? throw new ArgumentNullException(nameof(cameraManager));
             _calibrationRepository = calibrationRepository ?? throw new ArgumentNullException(nameof(calibrationRepository));
             UpdateCalibrationGridInfo(gridInfo);
@@ -91,9 +94,7 @@ namespace Privenex.Application.Calibration.Services {
 
                 StereoCalibration stereoCalib = _computedCalibrations[i].Calibration;
                 RigidTransform3D coordinateSystem = stereoCalib.TryCreateDefaultRightHandedCoordinateSystem();
-                // A null default system is stored as a null pose on the calibration, but it is
-                // still recorded in the arrays below.
-                stereoCalib.CoordinateSystem = coordinateSystem?.ToRigidPose();
+                stereoCalib.CoordinateSystem = coordinateSystem.ToRigidPose();
                 IStereoPointMapperExt mapper = stereoCalib.CreateMapperFull();
                 int camIdx = _stereoCameraAccessor.GetCameraIndex(i, true);
                 Rectangle aoi = _stereoCameraAccessor.GetImageAoI(camIdx);
@@ -171,7 +172,7 @@ namespace Privenex.Application.Calibration.Services {
                     
                     // Applied after the detected transform, this shifts the origin by gridOffset
                     // along Z.
-                    RigidTransform3D offsetTransform = RigidTransform3D.CreateTranslation(0, 0, gridOffset);
+                    RigidTransform3D offsetTransform = RigidTransform3D.Translation(0, 0, gridOffset);
                     RigidTransform3D resultingTransform = offsetTransform * coordinateSystem;
 
                     return (
@@ -199,9 +200,7 @@ namespace Privenex.Application.Calibration.Services {
                 detectedGrids[i*2 + 1] = CalibrationInfoAssembler.GridPointsToDetectedGridDto(grid1, gridUnitDist);
             }
 
-            DetectedGridValidityType validityType = DetectedGridValidityType.UncertainCoordinateSystem | 
-                                                    DetectedGridValidityType.StraightXAxis | 
-                                                    DetectedGridValidityType.ValidCoordinates;
+            DetectedGridValidityType validityType = DetectedGridValidityType.Valid;
             return new GridDetectionResultDto((IReadOnlyList<DetectedGridDto>)detectedGrids, validityType);
         }
 

@@ -1,3 +1,4 @@
+using Privenex.Application.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Application.Requests.Methods.Dtos;

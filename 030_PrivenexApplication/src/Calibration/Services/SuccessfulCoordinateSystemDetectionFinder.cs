@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Services;
@@ -111,7 +112,7 @@ public class SuccessfulCoordinateSystemDetectionFinder :
         // so the returned list lines up index for index with the images.
         var results =
             await Task.WhenAll(from img in images
-                select _gridDetectionService.TryDetectAsync(img.Image, gridInfoDto, cameraModel));
+                select _gridDetectionService.TryDetectAsync(img.Image, gridInfoDto, cameraModel, CancellationToken.None));
 
         // Both a missing detection result and a result without a coordinate system count as
         // failure, and one failure rejects the whole camera.

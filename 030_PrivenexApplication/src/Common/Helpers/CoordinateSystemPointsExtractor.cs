@@ -1,6 +1,8 @@
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Domain.Calibrations;
 using GalriNor.Calibration.CoordinateSystem;
+using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.Plane;
 using GalriNor.Calibration.Pose;
 using GalriNor.Types.Geometry;
 using System.Collections.Generic;
@@ -85,7 +87,7 @@ namespace Privenex.Application.Common.Helpers
 		{
 			var mappers = calibration.CreateJoinedMapper(csOffset, firstCameraRoIs, secondCameraRoIs);
 			var result = new List<CoordinateSystemPointsDto>();
-			for(var i = 0; i < mappers.StereoPairCount; i++)
+			for(var i = 0; i < mappers.PairCount; i++)
 			{
 				var mapper = mappers.Mappers[i];
 				var csProvider0 = mapper.GetCsProvider();

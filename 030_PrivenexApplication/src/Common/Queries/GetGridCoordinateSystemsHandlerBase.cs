@@ -4,6 +4,7 @@ using System.Linq;
 using Privenex.Application.Calibration.Services;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Domain.Calibrations;
+using GalriNor.Calibration.CoordinateSystem;
 using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Stereo3D;
 using GalriNor.Types;
@@ -42,9 +43,9 @@ public abstract class GetGridCoordinateSystemsHandlerBase
             throw new ArgumentNullException(nameof(calibration));
         }
 
-        var joinedCalibration = calibration.CreateCalibrationForDistance(planeDistance, cameraRoIs);
+        var joinedCalibration = calibration.CreateJoinedMapper(CoordinateSystemOffset.TowardsCamera((double)planeDistance), cameraRoIs);
         var extractedCs = new List<CoordinateGridPointsDto?>();
-        foreach (var cameraCalibration in joinedCalibration.RoiCalibrations)
+        foreach (var cameraCalibration in joinedCalibration.Mappers)
         {
             var info = DetectedGridPositionInfo.CreateFrom(cameraCalibration);
             // Without an origin or X end point no axis can be drawn, so the camera gets a null
@@ -85,9 +86,9 @@ public abstract class GetGridCoordinateSystemsHandlerBase
             throw new ArgumentNullException(nameof(calibration));
         }
 
-        var joinedCalibration = calibration.CreateCalibration(firstCameraRoIs, secondCameraRoIs);
+        var joinedCalibration = calibration.CreateJoinedMapper(CoordinateSystemOffset.Zero, firstCameraRoIs, secondCameraRoIs);
         var extractedCs = new List<CoordinateGridPointsDto?>();
-        for (int pairIndex = 0; pairIndex < joinedCalibration.StereoPairCount; pairIndex++)
+        for (int pairIndex = 0; pairIndex < joinedCalibration.PairCount; pairIndex++)
         {
             var stereoCalibration = ((Calibration3D)calibration).StereoCalibrations.ElementAt(pairIndex);
             

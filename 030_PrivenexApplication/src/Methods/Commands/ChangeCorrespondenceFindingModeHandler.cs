@@ -61,26 +61,25 @@ namespace Privenex.Application.Methods.Commands
                 return Task.FromResult(false);
             }
 
-            // Any mode other than Default discards the stored stereo estimate, so switching back
-            // to Default does not restore it.
-            if (request.FindingMode != CorrespondenceFindingModeDto.Default)
+            // Any mode other than Regular discards the stored stereo estimate, so switching back
+            // to Regular does not restore it.
+            if (request.FindingMode != CorrespondenceFindingModeDto.Regular)
             {
                 methodConfig3D.StereoEstimateData = null;
             }
 
-            // Re-applies the current distance with proportional offsets so that Full mode
+            // Re-applies the current distance with the current offset type so that Planar mode
             // recomputes the plane-dependent values without changing the distance itself.
-            if (request.FindingMode == CorrespondenceFindingModeDto.Full)
+            if (request.FindingMode == CorrespondenceFindingModeDto.Planar)
             {
                 methodConfig3D.ChangeDistanceToMeasuringPlane(methodConfig3D.DistanceToMeasuringPlane,
-                    PlaneOffsetType.AdjustProportionally);
+                    methodConfig3D.PlaneOffsetType);
             }
 
             Log.Info($"Correspondence finding mode has been changed to {request.FindingMode}.");
-            // Published only on success, with calibration data and output space both reported
-            // unchanged.
+            // Published only on success; the mode was chosen, not reset, and no probe was reset.
             EventNotifier.Publish(new CalibrationParametersChanged(request.MethodId,
-                calibrationDataChanged: false, outputSpaceChanged: false));
+                correspondenceFindingModeReset: false, probesReset: false));
             return Task.FromResult(true);
         }
     }

@@ -148,7 +148,7 @@ internal static class OptionsAssembler
     /// <summary>
     /// Converts a CorrespondenceFinderOptionsDto to a CorrespondenceFinderOptions domain object.
     /// </summary>
-    internal static CorrespondenceFinderOptions CorrespondenceFinderOptionsDtoToDomain(CorrespondenceFinderOptionsDto dto)
+    internal static CorrespondenceFinderOptions CorrespondenceFinderOptionsDtoToDomain(this CorrespondenceFinderOptionsDto dto)
     {
         // The computation method is always set to D1, since the DTO has no field for it.
         var options = new CorrespondenceFinderOptions(dto.TemplateSide)

@@ -74,10 +74,10 @@ namespace Privenex.Application.Methods.Queries
                     {
                         DistanceToMeasuringPlane = ((MethodConfig3D)method.MethodConfig).CorrespondenceFindingMode switch
                         {
-                            CorrespondenceFindingMode.OneDParamTransform => null,
-                            CorrespondenceFindingMode.SplineWithDefaultDistance => method.MethodConfig.DistanceToMeasuringPlane,
-                            CorrespondenceFindingMode.MarkerCountShapeRegistering3D => method.MethodConfig.DistanceToMeasuringPlane,
-                            CorrespondenceFindingMode.MeanCurvatureRegistering => null,
+                            CorrespondenceFindingMode.Cylindrical => null,
+                            CorrespondenceFindingMode.Regular => method.MethodConfig.DistanceToMeasuringPlane,
+                            CorrespondenceFindingMode.Planar => method.MethodConfig.DistanceToMeasuringPlane,
+                            CorrespondenceFindingMode.Manual => null,
                             _ => throw new ArgumentOutOfRangeException()
                         },
                         RecordedMeasurementCount = recordedMeasurementCount,

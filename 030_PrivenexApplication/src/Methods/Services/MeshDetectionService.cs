@@ -39,7 +39,7 @@ namespace Privenex.Application.Methods.Services
             // With no image received yet, a NoImage result is returned instead of an exception.
             if (firstCameraImages is null)
             {
-                return new MeshDetectionResultsDto(MeshDetectionValidity.NoImage);
+                return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoImage);
             }
 
             DetectionServiceHelper.SaveDetectionImages(_imageRepository, firstCameraImages);

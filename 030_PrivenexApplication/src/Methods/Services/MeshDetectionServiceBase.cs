@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using AForge;
+using System.Threading.Tasks;
 using GalriNor.Calibration;
 using GalriNor.Types.Calibration;
 using GalriNor.Common.PolygonArea;
@@ -13,7 +13,6 @@ using GalriNor.Types.PolygonArea;
 using GalriNor.Types.Utilities;
 using MoreLinq;
 using Privenex.Application.Requests.Methods.Dtos;
-using Privenex.Domain.Geometry;
 
 namespace Privenex.Application.Methods.Services
 {
@@ -72,7 +71,7 @@ namespace Privenex.Application.Methods.Services
             DicAreaMeshDetectionModeDto detectionMode)
         {
             // update mode
-            _generator.JoinPolygons = detectionMode == DicAreaMeshDetectionModeDto.JoinTriangles;
+            _generator.JoinPolygons = detectionMode == DicAreaMeshDetectionModeDto.JoinedPolygonsWithInnerPoints;
 
             // detection
             _generator.TemplateSide = spacingPx;
@@ -86,14 +85,14 @@ namespace Privenex.Application.Methods.Services
             var pointsPx = _generator.DetectQualityPoints(image.Image);
             // At least four detected points are needed before any triangulation or polygon is
             // attempted.
-            if (pointsPx.Length < 4) return new MeshDetectionResultsDto(MeshDetectionValidity.InsufficientGridPoints);
+            if (pointsPx.Length < 4) return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoPoints);
 
             // pre-filter invalid camera/world points
             (var preFilteredPtsPx, var preFilteredPtsWorld) = FilterPointsByWorldMappingParallel(mapper, pointsPx);
             // Only points whose mapping returned a value remain here, so pointsPx and
             // preFilteredPtsWorld stay index-aligned from this step on.
             pointsPx = preFilteredPtsPx.Select(item => item.PointPx).ToArray();
-            if (pointsPx.Length < 4) return new MeshDetectionResultsDto(MeshDetectionValidity.InsufficientValidPoints);
+            if (pointsPx.Length < 4) return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoCorrespondences);
 
             // building polygons
             var nonConvexMesh = _generator.CreateNonConvexTriangleMesh(pointsPx);
@@ -101,23 +100,23 @@ namespace Privenex.Application.Methods.Services
             // without a world mapping never shape the boundary.
             var nonConvexPolygons = _generator.CreateNonConvexPolygons(nonConvexMesh.Triangles, pointsPx);
             if (nonConvexPolygons.Count == 0)
-                return new MeshDetectionResultsDto(MeshDetectionValidity.InsufficientValidArea);
+                return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoPoints);
 
             // building polygon
             var polygonPtsPx = (_generator.JoinPolygons
                     ? nonConvexPolygons.Single()
-                    : nonConvexPolygons.MaxBy(item => item.Area).First())
+                    : nonConvexPolygons.MaxBy(item => item.Area))
                 .GetSimplifiedShape(pointsPx, maximumBoundaryDistancePx);
             // A simplified shape of three or fewer vertices is reported as an insufficient area,
             // so at least four boundary vertices are always returned.
             if (polygonPtsPx.Length <= 3)
-                return new MeshDetectionResultsDto(MeshDetectionValidity.InsufficientValidArea);
+                return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoPoints);
 
             // map actual points
             (var completePtsPx, var completePtsWorld) = FilterPointsByWorldMapping(mapper, polygonPtsPx);
 
             // return results
-            if (detectionMode == DicAreaMeshDetectionModeDto.WholeRegion)
+            if (detectionMode == DicAreaMeshDetectionModeDto.SinglePolygonBoundaryOnly)
                 return new MeshDetectionResultsDto(
                     completePtsPx,
                     completePtsWorld);
@@ -150,20 +149,20 @@ namespace Privenex.Application.Methods.Services
             Parallel.For(0, pointsPx.Count, i =>
                 {
                     var pt = pointsPx[i];
-                    var itemPx = new CameraPointPx(0, pt, WorldMappingResult.ConversionError);
+                    var itemPx = new CameraPointPx(0, pt, WorldMappingResult.Estimated);
                     var mapResult = mapper.SingleImageToWorld(itemPx);
 
                     // skip invalid data
                     if (!mapResult.HasValue) return;
-                    // A point whose mapping returned a value is kept even when isValid is false;
-                    // it is only tagged with ConversionError.
-                    itemPx = itemPx.WithResult(mapResult.Value.isValid ? WorldMappingResult.Success : WorldMappingResult.ConversionError);
+                    // A point whose mapping returned a value is kept even when it is not as full as the mapper
+                    // (a 3D mapper falling back to one camera); it is only tagged as estimated.
+                    itemPx = itemPx.WithResult(mapResult.Value.is3D == mapper.Is3D ? WorldMappingResult.Found : WorldMappingResult.Estimated);
 
                     // store
                     lock (filteredPtsPx)
                     {
                         filteredPtsPx.Add(itemPx);
-                        filteredPtsWorld.Add(mapResult.Value.world);
+                        filteredPtsWorld.Add(mapResult.Value.wPt);
                     }
                 }
             );
@@ -187,16 +186,16 @@ namespace Privenex.Application.Methods.Services
             // depends on.
             foreach (var pt in pointsPx)
             {
-                var itemPx = new CameraPointPx(0, pt, WorldMappingResult.ConversionError);
+                var itemPx = new CameraPointPx(0, pt, WorldMappingResult.Estimated);
                 var mapResult = mapper.SingleImageToWorld(itemPx);
 
                 // skip invalid data
                 if (!mapResult.HasValue) continue;
-                itemPx = itemPx.WithResult(mapResult.Value.isValid ? WorldMappingResult.Success : WorldMappingResult.ConversionError);
+                itemPx = itemPx.WithResult(mapResult.Value.is3D == mapper.Is3D ? WorldMappingResult.Found : WorldMappingResult.Estimated);
 
                 // store
                 filteredPtsPx.Add(itemPx);
-                filteredPtsWorld.Add(mapResult.Value.world);
+                filteredPtsWorld.Add(mapResult.Value.wPt);
             }
             return (filteredPtsPx, filteredPtsWorld);
         }

@@ -1,8 +1,6 @@
 using System;
-using AForge;
 using GalriNor.Calibration;
 using GalriNor.Types.Calibration;
-using GalriNor.Tracking.Helpers.AutoScale;
 using GalriNor.Common.PolygonArea;
 using GalriNor.Tracking.ShapeDetectors;
 using GalriNor.Types.Calibration.Stereo3D;
@@ -15,9 +13,7 @@ using Privenex.Application.Requests.Methods.Dtos;
 using Privenex.Application.Requests.Methods.Services;
 using Privenex.Domain.Common;
 using Privenex.Domain.Computation;
-using Privenex.Domain.Geometry;
 using Privenex.Domain.Methods;
-using Privenex.Domain.Probes.Reference.Full;
 
 namespace Privenex.Application.Methods.Services
 {
@@ -70,7 +66,7 @@ namespace Privenex.Application.Methods.Services
             using (var images = DetectionServiceHelper.GetOfflineReferenceImages(method, StereoCameraAccessor))
             {
                 // quit if data no longer available
-                if (images == null) return new MeshDetectionResultsDto(MeshDetectionValidity.ReferenceDataUnavailable);
+                if (images == null) return new MeshDetectionResultsDto(MeshDetectionValidity.InvalidNoImage);
 
                 // run detection
                 return DetectPoints(

@@ -55,6 +55,9 @@ namespace Privenex.Application.Settings.Commands
             ScaleValidationDefaultSettings scaleValidationDefaultSettings = _mapper.Map<ScaleValidationDefaultSettings>(request.Settings.ScaleValidationDefaultSettings);
 
             CalibrationBarDetectionSettings calibrationBarDetectionSettingsDefaults = _mapper.Map<CalibrationBarDetectionSettings>(request.Settings.CalibrationBarDetectionSettings);
+            // Rod calibration adjustment shares these settings; only its error limit is its own.
+            if (request.Settings.RodCalibrationAdjustmentSettings != null)
+                calibrationBarDetectionSettingsDefaults.MaxRmsError = request.Settings.RodCalibrationAdjustmentSettings.MaxRmsError;
 
             var settings = new GlobalCalibrationSettings(
                 gridInfo,

@@ -53,7 +53,10 @@ namespace Privenex.Application.Settings.Queries
                 _mapper.Map<CalibrationBarDetectionSettingsDto>(settings.CalibrationBarDetectionSettings);
             
             var dto = new GlobalCalibrationSettingsDto(
-                calibrationSettings, scaleValidationSettings, calibrationBarDetectionSettings);
+                calibrationSettings, scaleValidationSettings, calibrationBarDetectionSettings)
+            {
+                RodCalibrationAdjustmentSettings = _mapper.Map<RodCalibrationAdjustmentSettingsDto>(settings.CalibrationBarDetectionSettings)
+            };
 
             return Task.FromResult(dto);
         }

@@ -101,7 +101,7 @@ public class AdjustRodCalibrationHandler : IApiCommandHandler<MercuryRtAdjustRod
 
         // Missing stored settings fall back to defaults instead of failing.
         var settings = (_settingsRepository.TryLoad() ?? new GlobalCalibrationSettings())
-            .RodCalibrationAdjustmentSettings;
+            .CalibrationBarDetectionSettings;
 
         var prepareCmd = new PrepareLightAndCamerasForRodCalibration(request.CalibrationId);
         var createCalibrationServiceRequest = new CreateRodSystemCalibrationService(request.CalibrationId);

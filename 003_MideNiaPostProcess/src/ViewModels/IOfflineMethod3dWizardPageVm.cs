@@ -1,0 +1,6 @@
+namespace MideNia.PostProcess.ViewModels
+{
+    public interface IOfflineMethod3dWizardPageVm
+    {
+    }
+}
