@@ -18,7 +18,13 @@ using Privenex.Application.Requests.Measurement.Commands;
 using Privenex.Infrastructure;
 using GalriNor.Types.Calibration;
 using Privenex.Domain.Calibrations;
+using Privenex.Domain.Cameras;
 using Privenex.Domain.Common;
+using Privenex.Domain.Measurement;
+using Privenex.Domain.Methods;
+using Privenex.Domain.Methods.Values;
+using Privenex.Domain.Probes.Reference;
+using GalriNor.Tracking.Search.Stereo;
 using Privenex.Domain.Repositories;
 using Xunit;
 
@@ -115,7 +121,48 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
-        public async Task MonoCalibrationFromAGivenAxisPutsTheOriginOnItsFirstPixel()
+        public async Task AnOpen3dMethodShowsBothCamerasAndTakesTheRegularCorrespondenceMode()
+        {
+            _f.Container.GetInstance<IRepository<Calibration3D>>().Save(new Calibration3D("csm3Cal", new[] { Stereo() }));
+            var config = new MethodConfig3D("csm3", "csm3Cal", 0, PlaneOffsetType.DistanceToMeasuringPlane, CorrespondenceFindingMode.Planar, "")
+            {
+                StereoEstimateData = new StereoEstimateData(new[] { new List<IStereoEstimate> { new ComputedStereoPoint(new Point2D(1, 2), new Point3D(3, 4, 5)) } })
+            };
+            var repository = _f.Container.GetInstance<IRealtimeMethod3dRepository>();
+            repository.Save(new RealtimeMethod(config, new CameraSetup(10, null, new[] { 1.0, 1.0 }, false, false, false, false, null, new[] { FullImage, FullImage }),
+                new RealtimeMeasurementConfig(), new Probe[0]));
+            var method = repository.Load("csm3");
+            var app = _f.Container.GetInstance<IDomainApp>();
+            app.OpenMethod(method); // as OpenMethodHandler does behind its licence check
+            try
+            {
+                Assert.Equal(new[] { new Point2D(32, 24), new Point2D(22, 24) }, (await _f.Mediator.Send(new GetCoordinateSystemsForMethod("csm3"))).Select(c => c.ImagePt0Px));
+                Assert.Equal(2, (await _f.Mediator.Send(new GetGridCoordinateSystemsForMethod("csm3"))).Count(g => g != null));
+
+                var announced = 0;
+                Action<CalibrationParametersChanged> onChanged = n => announced += n.MethodId == "csm3" && !n.CorrespondenceFindingModeReset ? 1 : 0;
+                EventNotifier.Subscribe(onChanged);
+                try
+                {
+                    // Without open cameras the planar modes cannot check the probes, so the test returns to the regular mode.
+                    Assert.True(await _f.Mediator.Send(new ChangeCorrespondenceFindingMode("csm3", CorrespondenceFindingModeDto.Regular)));
+                }
+                finally
+                {
+                    EventNotifier.Unsubscribe(onChanged);
+                }
+                var changed = (MethodConfig3D)method.MethodConfig;
+                // The regular mode keeps the stereo estimate.
+                Assert.Equal((CorrespondenceFindingMode.Regular, true, 1), (changed.CorrespondenceFindingMode, changed.StereoEstimateData != null, announced));
+            }
+            finally
+            {
+                app.CloseMethod();
+            }
+        }
+
+        [Fact]
+        public async Task MonoCalibrationFromAGivenAxisOrADetectedGridPutsTheOriginOnItsFirstPoint()
         {
             var service = _f.Container.GetInstance<IMonoCalibrationService>();
             var models = new IComputedCameraModel[] { new ComputedCameraModel(Camera("cam0")) };
@@ -128,6 +175,14 @@ namespace Privenex.Application.Tests
             // Axes of 6 mm at 0.5 mm a pixel.
             Assert.Equal((new Point2D(10, 10), new Point2D(22, 10)), (cs.ImagePt0Px, cs.ImagePtXPx));
             Assert.Throws<ArgumentException>(() => service.ComputeCalibration(models, cameras, new[] { axis, axis }, "mm"));
+
+            // From a detected 4x3 grid of 2 mm, 12 px apart from (14,12): the origin on its first dot.
+            var positions = Enumerable.Range(0, 12).Select(i => new Point2I(i % 4, i / 4)).ToArray();
+            var grid = new DetectedGridDto(positions.Select(p => new Point2D(14 + 12 * p.X, 12 + 12 * p.Y)).ToArray(), positions, 0);
+            var fromGrid = service.ComputeCalibration(models, new[] { grid }, cameras, new CalibrationGridInfoDto(false, true, false, new Size2I(4, 3), 2, "mm"), 0, 100);
+            await _f.Mediator.Send(new SaveComputedCalibrations2D("csgrid", fromGrid.ToArray()));
+            cs = Assert.Single(await _f.Mediator.Send(new GetCoordinateSystems2dForFile("csgrid", 0, null)));
+            Assert.True(cs.ImagePt0Px.DistanceTo(new Point2D(14, 12)) + cs.ImagePtXPx.DistanceTo(new Point2D(26, 12)) < 1e-6);
         }
 
         [Fact]
@@ -152,7 +207,7 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
-        public void StereoCoordinateSystemIsTheGridShiftedAwayFromTheCamera()
+        public void StereoCoordinateSystemIsTheGridShiftedAwayFromTheCameraAndPairsAreLaidOut()
         {
             var service = _f.Container.GetInstance<IStereoCoordinateSystemService>();
             // A 4x3 grid of 100 mm whose origin lies at (-150, -100) on the plane 1000 mm before camera 0.
@@ -166,7 +221,15 @@ namespace Privenex.Application.Tests
             var origin = result.TriangulateWorldPosition(new Point2D(17, 14), new Point2D(7, 14), FullImage, FullImage);
             Assert.True(origin.DistanceTo(new Point3D(0, 0, -50)) < 1e-6, origin.ToString());
 
+            // Laid out 500 mm apart, the second pair's world sees the same pixels 500 mm further along X.
+            var pairs = new IComputedCalibration3D[] { new StandardCalibration3D(Stereo()), new StandardCalibration3D(Stereo()) };
+            var info = new StereoCameraInfoDto(CameraInfoDto.CreateCenteredCameraInfo("cam0", new Size2I(64, 48)), CameraInfoDto.CreateCenteredCameraInfo("cam1", new Size2I(64, 48)));
+            service.ConfigureLayout(pairs, new[] { info, info }, 500);
+            var x = pairs.Select(p => p.TriangulateWorldPosition(new Point2D(32, 24), new Point2D(22, 24), FullImage, FullImage).X).ToArray();
+            Assert.Equal(500, x[1] - x[0], 6);
+
             Assert.Throws<ArgumentException>(() => service.DetectCoordinateSystem(calibration, Grid(0), Grid(100), gridInfo, 0, 0));
+            Assert.Throws<ArgumentException>(() => service.ConfigureLayout(pairs, new[] { info }, new[] { new Point2D(0, 0), new Point2D(500, 0) }));
             Assert.Throws<ArgumentException>(() => service.DetectCoordinateSystem(null, Grid(0), Grid(100), gridInfo, 0));
         }
     }

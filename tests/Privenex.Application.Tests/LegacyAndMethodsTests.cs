@@ -1,11 +1,16 @@
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Common.Types;
 using GalriNor.Calibration.Mono2D;
+using GalriNor.Calibration.CoordinateSystem;
+using GalriNor.Calibration.Stereo3D;
+using GalriNor.Tracking.Search.Stereo;
 using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Geometry.Lines;
 using GalriNor.Types.Grid;
 using GalriNor.Types.PolygonArea;
 using Privenex.Application.Calibration.Services;
+using Privenex.Application.Common.Services;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Dtos;
 using Privenex.Application.Requests.Calibration.Queries;
@@ -189,6 +194,23 @@ namespace Privenex.Application.Tests
             var triangles = service.TriangulateCluster(new[] { 3, 5, 7, 9 }, Enumerable.Range(0, 10).Select(i => new Point2D(i / 2 % 2 * 10, i / 4 * 10)).ToArray());
             Assert.Equal(2, triangles.Length);
             Assert.All(triangles, t => Assert.Subset(new HashSet<int> { 3, 5, 7, 9 }, new HashSet<int> { t.IdxA, t.IdxB, t.IdxC }));
+        }
+
+        [Fact]
+        public void CylinderGivesTheCalibrationsItsCoordinateSystem()
+        {
+            var stereo = new StereoCalibration(Model("c-a", 640, 480, 500), Model("c-b", 640, 480, 500), RigidTransform3D.Translation(-50, 0, 0))
+            { CoordinateSystem = new StereoCoordinateSystem { WorkingDistance = 300 } };
+            var old = stereo.ToMapper();
+            var mapper = new DisplayCoordinatesMapperWithOptions3D(JoinedStereoMapper.Create(CoordinateSystemOffset.Zero, new[] { stereo }), null, new CorrespondenceFinderOptions(15));
+            // Axis along world X through (0, 5, 0), radius 20, X towards the surface point (0, 5, -20).
+            var cylinder = new ParametricCylinderDto(new Point3D(3, 5, 0), UVector3D.UnitX, 20, 60, new Point3D(0, 5, -20));
+
+            var result = (StandardCalibration3D)Assert.Single(_f.Container.GetInstance<ICylinderDetectionService>().GetCalibration(cylinder, new[] { new StandardCalibration3D(stereo) }, mapper));
+            Point3D InNew(Point3D world) => result.Calibration.ToMapper().TriangulateWorldPosition(old.WorldToImage(world, true).Value, old.WorldToImage(world, false).Value);
+            Assert.True(InNew(new Point3D(0, 5, 0)).DistanceTo(new Point3D(0, 0, 0)) < 1e-6);
+            Assert.True(InNew(new Point3D(0, 5, -20)).DistanceTo(new Point3D(20, 0, 0)) < 1e-6);
+            Assert.True(InNew(new Point3D(10, 5, 0)).DistanceTo(new Point3D(0, 0, 10)) < 1e-6);
         }
 
         [Fact]
