@@ -124,6 +124,9 @@ namespace MideNia.Calibration
             For<object>().Use<Calib3dCameraModelDefinitionStep>().Named("Calib3dCameraModelDefinitionStep");
             For<object>().Use<Calib3dStandardDefinitionStep>().Named("Calib3dStandardDefinitionStep");
             For<object>().Use<Calib3dCameraPoseDefinitionStep>().Named("Calib3dCameraPoseDefinitionStep");
+            For<object>().Use<Calib3dAdjustmentMethodStep>().Named("Calib3dAdjustmentMethodStep");
+            For<object>().Use<Calib3dAdjustmentStep>().Named("Calib3dAdjustmentStep");
+            For<object>().Use<Calib3dCompositeAdjustmentStep>().Named("Calib3dCompositeAdjustmentStep");
 
             // Convention scan of this assembly also maps interfaces to same-named classes, for
             // example ICylinderDetectionPageViewModel to CylinderDetectionPageViewModel, if that
