@@ -346,8 +346,8 @@ namespace Privenex.Application
 
             config.CreateMap<ScaleValidationDefaultSettings, ScaleValidationDefaultSettingsDto>().ReverseMap();
             config.CreateMap<ScaleValidationOptions, ScaleValidationOptionsDto>().ReverseMap();
-            config.CreateMap<CalibrationBarDetectionSettings, CalibrationBarDetectionSettingsDto>().ReverseMap();
-            config.CreateMap<CalibrationBarDetectionSettings, RodCalibrationAdjustmentSettingsDto>();
+            config.CreateMap<RodCalibrationAdjustmentSettings, CalibrationBarDetectionSettingsDto>().ReverseMap();
+            config.CreateMap<RodCalibrationAdjustmentSettings, RodCalibrationAdjustmentSettingsDto>();
 
             config.CreateMap<ImageStreamingOptions, ImageStreamingOptionsDto>().ReverseMap();
         }

@@ -1,5 +1,6 @@
 using CameraLibrary.Common;
 using CameraLibrary.Common.Devices;
+using GalriNor.Calibration.GridDetection;
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Calibration.Stereo3D;
@@ -8,6 +9,7 @@ using GalriNor.Types.Calibration.Stereo3D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
+using Privenex.Application.Calibration.Dtos;
 using Privenex.Application.Calibration.Services;
 using Privenex.Application.Cameras.Services;
 using Privenex.Application.Requests.Calibration.Commands;
@@ -137,6 +139,49 @@ namespace Privenex.Application.Tests
                 new ComputedCameraModel(Model("join-l")), new ComputedCameraModel(Model("join-r")), new Size2I(320, 240), new Size2I(320, 240));
             Assert.InRange(fromGrids.Calibration.StereoPose.TVec3.X, -31, -29);
             cameras.StopCameras();
+        }
+
+        [Fact]
+        public async Task JoinerDefaultsTheCoordinateSystemBeforeTheCameraAndJoinsDetectedPairsSideBySide()
+        {
+            // Two pairs, each 30 mm apart, both over one 5x4 grid of 10 mm 150 mm away.
+            var positions = Enumerable.Range(0, 20).Select(i => new Point2I(i % 5, i / 5)).ToArray();
+            var dots = new Point2D[2][];
+            var images = new (string, ImageB)[4];
+            for (int c = 0; c < 4; c++)
+            {
+                dots[c % 2] = positions.Select(p => new Point2D(160 + 2.0 * (p.X * 10 - 20 - 30 * (c % 2)), 120 + 2.0 * (p.Y * 10 - 15))).ToArray();
+                var image = new ImageB(320, 240);
+                image.SetAll(255);
+                foreach (var d in dots[c % 2])
+                    for (int py = (int)d.Y - 3; py <= d.Y + 3; py++)
+                        for (int px = (int)d.X - 3; px <= d.X + 3; px++)
+                            if ((px - d.X) * (px - d.X) + (py - d.Y) * (py - d.Y) <= 6.25) image[px, py] = 0;
+                images[c] = ($"jd{c}", image);
+            }
+            var gridInfo = new CalibrationGridInfoDto(false, true, false, new Size2I(5, 4), 10, "mm");
+            var pairs = new[] { 0, 2 }.Select(c => new StereoCalibration(Model($"jd{c}"), Model($"jd{c + 1}"), RigidTransform3D.Translation(-30, 0, 0))
+                { CoordinateSystem = new StereoCoordinateSystem { WorkingDistance = 150 } }).ToArray();
+            var cameras = await OpenCameras(images);
+            var joiner = new StandardCalibrationJoinerService3D(pairs.Select(p => new StandardCalibration3D(p)).ToArray(), gridInfo, cameras,
+                _f.Container.GetInstance<IImageRepository<Calibration3D>>(), new AccessorFactory(cameras));
+            var infos = new[] { 0, 2 }.Select(c => new StereoCameraInfoDto(CameraInfoDto.CreateCenteredCameraInfo($"jd{c}", new Size2I(320, 240)), CameraInfoDto.CreateCenteredCameraInfo($"jd{c + 1}", new Size2I(320, 240)))).ToArray();
+
+            // The default system: origin on camera 0's axis at the working distance, X a quarter image (0.5 mm/px) to the right.
+            var grid = dots.Select(d => new CalibrationGridPoints(new Size2I(320, 240), CalibrationInfoAssembler.CreateDomainCalibrationInfo(gridInfo), d, positions)).ToArray();
+            var defaults = joiner.SetDefaultCoordinateSystems(new[] { new DetectedStereoGrids(grid[0], grid[1]), new DetectedStereoGrids(grid[0], grid[1]) });
+            Assert.Equal(4, defaults.Length);
+            Assert.True(defaults[0].ImagePt0Px.DistanceTo(new Point2D(160, 120)) < 1e-6 && defaults[0].ImagePtXPx.DistanceTo(new Point2D(240, 120)) < 1e-6);
+            Assert.True(defaults[1].ImagePt0Px.DistanceTo(new Point2D(100, 120)) < 1e-6);
+            // The joined layout takes detected systems only.
+            Assert.Throws<InvalidOperationException>(() => joiner.ApplyJoinedCoordinateSystems(infos, 100));
+
+            await joiner.DetectCameraGridsAsync(0);
+            joiner.ApplyJoinedCoordinateSystems(infos, 100);
+            cameras.StopCameras();
+            var seen = pairs.Select(p => p.CreateMapperFull().TriangulateWorldPosition(dots[0][7], dots[1][7])).ToArray();
+            Assert.InRange(seen[1].X - seen[0].X, 99.5, 100.5);
+            Assert.InRange(seen[1].Y - seen[0].Y, -0.5, 0.5);
         }
 
         private sealed class AccessorFactory : IStereoCameraAccessorFactory

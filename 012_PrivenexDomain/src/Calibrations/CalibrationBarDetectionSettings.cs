@@ -22,11 +22,5 @@ namespace Privenex.Domain.Calibrations
     /// </summary>
     [DataMember(Name = "BarDiameter")]
     public double BarDiameterOrThickness { get; set; } = 15.0;
-
-    /// <summary>
-    /// Largest RMS error (world units) of a detected bar that rod calibration adjustment accepts.
-    /// </summary>
-    [DataMember(Name = "MaxRmsError")]
-    public double MaxRmsError { get; set; } = 0.1;
   }
 }

@@ -44,7 +44,7 @@ namespace Privenex.Domain.Calibrations
     /// must stay as is for stored data to map.
     /// </summary>
     [DataMember(Name = "RodCalibrationAdjustmentSettings")]
-    public CalibrationBarDetectionSettings CalibrationBarDetectionSettings { get; private set; }
+    public RodCalibrationAdjustmentSettings CalibrationBarDetectionSettings { get; private set; }
 
     [DataMember(Name = "UseComplexDistortions")]
     public bool UseComplexDistortions { get; private set; }
@@ -56,7 +56,7 @@ namespace Privenex.Domain.Calibrations
       double defaultGridThickness,
       double defaultSpecimenThickness,
       ScaleValidationDefaultSettings scaleValidationDefaultSettings,
-      CalibrationBarDetectionSettings calibrationBarDetectionSettings,
+      RodCalibrationAdjustmentSettings calibrationBarDetectionSettings,
       bool useComplexDistortions)
     {
       DefaultGridOptions = defaultGridInfo ?? throw new ArgumentNullException(nameof(defaultGridInfo));
@@ -83,7 +83,7 @@ namespace Privenex.Domain.Calibrations
        InitialDefaultGridThickness, 
        InitialDefaultSpecimenThickness, 
        new ScaleValidationDefaultSettings(),
-       new CalibrationBarDetectionSettings(),
+       new RodCalibrationAdjustmentSettings(),
        useComplexDistortions:false)
     {
     }
@@ -126,7 +126,7 @@ namespace Privenex.Domain.Calibrations
         ScaleValidationDefaultSettings = new ScaleValidationDefaultSettings();
 
       if (CalibrationBarDetectionSettings == null)
-        CalibrationBarDetectionSettings = new CalibrationBarDetectionSettings();
+        CalibrationBarDetectionSettings = new RodCalibrationAdjustmentSettings();
     }
   }
 }

@@ -51,7 +51,7 @@ namespace Privenex.Application.Cameras.Commands
         {
             // Missing settings fall back to defaults, so a detection can run on a fresh install.
             GlobalCalibrationSettings globalSettings = _calibrationSettingsRepository.TryLoad() ?? new GlobalCalibrationSettings();
-            CalibrationBarDetectionSettings calibrationSettings = globalSettings.CalibrationBarDetectionSettings;
+            RodCalibrationAdjustmentSettings calibrationSettings = globalSettings.CalibrationBarDetectionSettings;
             LightControlSettings lightSettings = _lightSettingsRepository.TryLoad() ?? new LightControlSettings();
             CalibrationInfoBase calibrationInfo = calibration.GetCalibrationInfo();
 

@@ -54,7 +54,7 @@ namespace Privenex.Application.Settings.Commands
             // AutoMapper, so they depend on the mappings configured for those types.
             ScaleValidationDefaultSettings scaleValidationDefaultSettings = _mapper.Map<ScaleValidationDefaultSettings>(request.Settings.ScaleValidationDefaultSettings);
 
-            CalibrationBarDetectionSettings calibrationBarDetectionSettingsDefaults = _mapper.Map<CalibrationBarDetectionSettings>(request.Settings.CalibrationBarDetectionSettings);
+            RodCalibrationAdjustmentSettings calibrationBarDetectionSettingsDefaults = _mapper.Map<RodCalibrationAdjustmentSettings>(request.Settings.CalibrationBarDetectionSettings);
             // Rod calibration adjustment shares these settings; only its error limit is its own.
             if (request.Settings.RodCalibrationAdjustmentSettings != null)
                 calibrationBarDetectionSettingsDefaults.MaxRmsError = request.Settings.RodCalibrationAdjustmentSettings.MaxRmsError;
