@@ -9,9 +9,8 @@ namespace GalriNor.Pipeline.FitShapes
 
     public class FitResult
     {
-        public FitResult(Solution code, double rmsErrorDistance) { Code = code; RmsErrorDistance = rmsErrorDistance; }
+        public FitResult(Solution code) { Code = code; }
         public Solution Code { get; }
-        public double RmsErrorDistance { get; }
     }
 
     public static class CylinderFitter
@@ -84,16 +83,16 @@ namespace GalriNor.Pipeline.FitShapes
                     res.Add(dist - r);
                 }
                 var step = LeastSquares(jac.ToArray(), res.ToArray());
-                if (step == null) return new FitResult(Solution.Error, double.NaN);
+                if (step == null) return new FitResult(Solution.Error);
                 cu += step[0]; cv += step[1];
                 if (!radiusFixed) r += step[2];
                 if (step.Sum(s => s * s) < 1e-20) break;
             }
             double rms = Math.Sqrt(pts.Average(p => Math.Pow(Math.Sqrt((p.u - cu) * (p.u - cu) + (p.v - cv) * (p.v - cv)) - r, 2)));
-            if (!double.IsFinite(rms) || !(r > 0)) return new FitResult(Solution.Error, rms);
+            if (!double.IsFinite(rms) || !(r > 0)) return new FitResult(Solution.Error);
             var c = p0 + x * cu + y * cv;
             cylinder = new InfiniteCylinder3D(new Point3D(c.X, c.Y, c.Z), cylinder.ZAxis, r);
-            return new FitResult(Solution.Ok, rms);
+            return new FitResult(Solution.Ok);
         }
 
         /// <summary>Solution of the normal equations of rows · k = values; null when singular.</summary>

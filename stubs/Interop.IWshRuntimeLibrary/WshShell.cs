@@ -7,7 +7,6 @@ namespace IWshRuntimeLibrary
 {
     public interface IWshShortcut
     {
-        string FullName { get; }
         string TargetPath { get; set; }
         string WorkingDirectory { get; set; }
         string Arguments { get; set; }

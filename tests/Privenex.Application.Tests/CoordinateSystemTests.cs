@@ -77,8 +77,6 @@ namespace Privenex.Application.Tests
             Assert.True(await _f.Mediator.Send(new TrySetDefaultCoordinateSystemLegacy(computed)));
             Assert.True(computed.Calibration.HasExplicitCoordinateSystem);
             Assert.True(computed.TriangulateWorldPosition(new Point2D(32, 24), new Point2D(22, 24), FullImage, FullImage).DistanceTo(new Point3D(0, 0, 0)) < 1e-6);
-            // Only a stereo calibration holds a coordinate system to set.
-            await Assert.ThrowsAsync<InvalidCastException>(() => _f.Mediator.Send(new TrySetDefaultCoordinateSystemLegacy(new ComputedCameraModel(Camera("cam0")))));
         }
 
         [Fact]

@@ -134,7 +134,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 		    }
         }
 
-        // The step's hints, shown above the camera pairs: an icon, an instruction and a warning.
+        // The step's hints: an icon, an instruction and a warning.
         private PackIconKind _stepHintIconKind;
         public PackIconKind StepHintIconKind
         {
@@ -558,7 +558,6 @@ namespace MideNia.Calibration.ViewModels.Steps
 
 	        IsModificationOfExisting = false;
 	        SelectedPairInfo = null;
-	        StepWarningHintText = null;
 	        _cameraPreviews.Clear();
 	        _cameraPairs.Clear();
 	        // The sorted list is cleared in place as well, since after init it can be a separate
