@@ -12,13 +12,10 @@ namespace ApiClient.UI
         public MessageViewModel(string name, Type type)
         {
             Name = name ?? throw new ArgumentNullException(nameof(name));
-            Type = type ?? throw new ArgumentNullException(nameof(type));
-            Kind = MessageTypeScanner.GetMessageType(type);
+            Kind = MessageTypeScanner.GetMessageType(type ?? throw new ArgumentNullException(nameof(type)));
         }
 
         public string Name { get; }
-
-        public Type Type { get; }
 
         public MessageKind Kind { get; }
 

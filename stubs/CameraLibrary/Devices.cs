@@ -85,8 +85,6 @@ namespace CameraLibrary.Common.Devices
             }
             return ImageFile.Read(_files[_next++]);
         }
-
-        public void Rewind() => _next = 0;
     }
 
     /// <summary>A group of cameras run, triggered and recorded together.</summary>

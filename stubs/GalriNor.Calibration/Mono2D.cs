@@ -54,6 +54,16 @@ namespace GalriNor.Calibration.Mono2D
         [DataMember] public CameraModel Model { get; private set; }
         [DataMember] public MonoCoordinates Coordinates { get; private set; }
 
+        /// <summary>Six affine coefficients (sx, sxy, tx, syx, sy, ty) of the world correction; null: none.</summary>
+        [DataMember] private double[] _worldCorrection;
+
+        /// <summary>World correction (rod calibration) applied after the plane mapping; null: none.</summary>
+        public Types.Geometry.Transforms.ITransform2D WorldCorrectiveTransform
+        {
+            get => _worldCorrection == null ? null : Types.Geometry.Transforms.AffineTransform2D.FromCoeffs(_worldCorrection[0], _worldCorrection[1], _worldCorrection[2], _worldCorrection[3], _worldCorrection[4], _worldCorrection[5]);
+            set => _worldCorrection = value == null ? null : new[] { value.Sx, value.Sxy, value.Tx, value.Syx, value.Sy, value.Ty };
+        }
+
         /// <summary>A mapper for the camera's region of interest (the full image when null).</summary>
         public MonoMapper ToMapper(Rectangle2I? calibrationRect0Px, CoordinateSystemOffset calibOffset)
         {
@@ -85,16 +95,22 @@ namespace GalriNor.Calibration.Mono2D
         private double Scale => _cs.WorldScale * _offsetFactor;
 
         /// <summary>World length of one pixel, averaged over both image axes.</summary>
-        public double AveragePixelSize => Math.Sqrt(Math.Abs(_cs.A * _cs.E - _cs.B * _cs.D)) * Scale;
+        public double AveragePixelSize => Math.Sqrt(Math.Abs((_cs.A * _cs.E - _cs.B * _cs.D) * (Calibration.WorldCorrectiveTransform is { } t ? t.Sx * t.Sy - t.Sxy * t.Syx : 1))) * Scale;
 
         public Point2D ImageToWorld(Point2D roiPx)
         {
             double x = roiPx.X + RoiPx.X, y = roiPx.Y + RoiPx.Y;
-            return new Point2D((_cs.A * x + _cs.B * y + _cs.C) * Scale, (_cs.D * x + _cs.E * y + _cs.F) * Scale);
+            var world = new Point2D((_cs.A * x + _cs.B * y + _cs.C) * Scale, (_cs.D * x + _cs.E * y + _cs.F) * Scale);
+            return Calibration.WorldCorrectiveTransform?.Map(world) ?? world;
         }
 
         public Point2D WorldToImage(Point2D world)
         {
+            if (Calibration.WorldCorrectiveTransform is { } t)
+            {
+                double tDet = t.Sx * t.Sy - t.Sxy * t.Syx, ux = world.X - t.Tx, uy = world.Y - t.Ty;
+                world = new Point2D((t.Sy * ux - t.Sxy * uy) / tDet, (-t.Syx * ux + t.Sx * uy) / tDet);
+            }
             double wx = world.X / Scale - _cs.C, wy = world.Y / Scale - _cs.F;
             double det = _cs.A * _cs.E - _cs.B * _cs.D;
             double x = (_cs.E * wx - _cs.B * wy) / det, y = (-_cs.D * wx + _cs.A * wy) / det;

@@ -6,6 +6,7 @@ using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Geometry.Transforms;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
 using IntrinsicsModel = GalriNor.Calibration.Intrinsics.CameraModel;
@@ -341,15 +342,14 @@ namespace GalriNor.Calibration.Plane2D
 
         private static double[] Solve(double[,] m, double b0, double b1, double b2)
         {
-            static double Det(double[,] a) => a[0, 0] * (a[1, 1] * a[2, 2] - a[1, 2] * a[2, 1]) - a[0, 1] * (a[1, 0] * a[2, 2] - a[1, 2] * a[2, 0]) + a[0, 2] * (a[1, 0] * a[2, 1] - a[1, 1] * a[2, 0]);
-            double d = Det(m);
+            double d = Mat3D.FromArray3X3(m).Determinant();
             if (Math.Abs(d) < 1e-12) throw new InvalidOperationException("Grid points are degenerate.");
             var res = new double[3];
             for (int c = 0; c < 3; c++)
             {
                 var a = (double[,])m.Clone();
                 a[0, c] = b0; a[1, c] = b1; a[2, c] = b2;
-                res[c] = Det(a) / d;
+                res[c] = Mat3D.FromArray3X3(a).Determinant() / d;
             }
             return res;
         }

@@ -77,22 +77,12 @@ namespace GalriNor.Common.CurveFitting
                 for (int it = 0; it < maxIterations && b - a > tolerance; it++)
                 {
                     double c = b - g * (b - a), d = a + g * (b - a);
-                    if (Distance(line, Eval(c)) > Distance(line, Eval(d))) b = d; else a = c;
+                    if (line.GetDistanceToPoint(Eval(c)) > line.GetDistanceToPoint(Eval(d))) b = d; else a = c;
                 }
-                double t = (a + b) / 2, dist = Distance(line, Eval(t));
+                double t = (a + b) / 2, dist = line.GetDistanceToPoint(Eval(t));
                 if (dist > best) { best = dist; bestT = t; }
             }
             return best < 0 ? null : bestT;
-        }
-
-        private static double Distance(Line3D line, Point3D p)
-        {
-            var dir = line.Pt1 - line.Pt0;
-            var w = p - line.Pt0;
-            double len2 = dir.Dot(dir);
-            if (len2 == 0) return w.Length;
-            var proj = dir * (w.Dot(dir) / len2);
-            return (w - proj).Length;
         }
 
         private (Point3D, Point3D, Point3D, Point3D, double) Segment(double t)

@@ -5,7 +5,6 @@ namespace GalriNor.Common
 {
     public static partial class Helpers
     {
-        public static Point3D Mean(this IReadOnlyCollection<Point3D> points) =>
-            new Point3D(points.Average(p => p.X), points.Average(p => p.Y), points.Average(p => p.Z));
+        public static Point3D Mean(this IReadOnlyList<Point3D> points) => points.GetMean();
     }
 }

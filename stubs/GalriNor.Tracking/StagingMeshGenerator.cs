@@ -2,7 +2,6 @@
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using GalriNor.Types.PolygonArea;
-using OpenCvSharp;
 
 namespace GalriNor.Tracking.ShapeDetectors
 {
@@ -53,7 +52,7 @@ namespace GalriNor.Tracking.ShapeDetectors
             double linkDistance = MinClusterDistanceFactor * TemplateSide, maxRadius = MaxTriangleRadiusFactor * TemplateSide;
             var parent = Enumerable.Range(0, points.Count).ToArray();
             int Root(int i) => parent[i] == i ? i : parent[i] = Root(parent[i]);
-            var delaunay = Delaunay(points);
+            var delaunay = GalriNor.Common.PolygonArea.PolygonAreaGenerator.TriangulatePoints(points, Array.Empty<Point2D>());
             foreach (var t in delaunay)
                 foreach (var (a, b) in new[] { (t.IdxA, t.IdxB), (t.IdxB, t.IdxC), (t.IdxC, t.IdxA) })
                     if (points[a].DistanceTo(points[b]) <= linkDistance) parent[Root(a)] = Root(b);
@@ -97,27 +96,6 @@ namespace GalriNor.Tracking.ShapeDetectors
                 joined.InsertRange(i + 1, bridge);
             }
             return new List<NonConvexPolygon> { new NonConvexPolygon(joined, points, result.Sum(p => p.Area)) };
-        }
-
-        private static List<PlaneIndexedTriangle> Delaunay(IReadOnlyList<Point2D> points)
-        {
-            var result = new List<PlaneIndexedTriangle>();
-            if (points.Count < 3) return result;
-            int minX = (int)Math.Floor(points.Min(p => p.X)) - 1, minY = (int)Math.Floor(points.Min(p => p.Y)) - 1;
-            using var subdiv = new Subdiv2D(new Rect(minX, minY, (int)Math.Ceiling(points.Max(p => p.X)) + 2 - minX, (int)Math.Ceiling(points.Max(p => p.Y)) + 2 - minY));
-            var index = new Dictionary<(float, float), int>();
-            for (int i = 0; i < points.Count; i++)
-            {
-                var p = new Point2f((float)points[i].X, (float)points[i].Y);
-                if (index.TryAdd((p.X, p.Y), i)) subdiv.Insert(p);
-            }
-            foreach (var t in subdiv.GetTriangleList())
-                if (index.TryGetValue((t.Item0, t.Item1), out var a) && index.TryGetValue((t.Item2, t.Item3), out var b) && index.TryGetValue((t.Item4, t.Item5), out var c))
-                {
-                    var cross = Cross(points[a], points[b], points[c]);
-                    if (cross != 0) result.Add(cross > 0 ? new PlaneIndexedTriangle(a, b, c) : new PlaneIndexedTriangle(a, c, b));
-                }
-            return result;
         }
 
         private static double Cross(Point2D a, Point2D b, Point2D c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);

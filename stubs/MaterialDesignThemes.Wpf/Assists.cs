@@ -14,15 +14,9 @@ namespace MaterialDesignThemes.Wpf
         public static readonly DependencyProperty IsIndeterminateProperty = DependencyProperty.RegisterAttached(
             "IsIndeterminate", typeof(bool), typeof(ButtonProgressAssist), new PropertyMetadata(false));
 
-        public static double GetValue(DependencyObject element) => (double)element.GetValue(ValueProperty);
-
         public static void SetValue(DependencyObject element, double value) => element.SetValue(ValueProperty, value);
 
-        public static bool GetIsIndicatorVisible(DependencyObject element) => (bool)element.GetValue(IsIndicatorVisibleProperty);
-
         public static void SetIsIndicatorVisible(DependencyObject element, bool value) => element.SetValue(IsIndicatorVisibleProperty, value);
-
-        public static bool GetIsIndeterminate(DependencyObject element) => (bool)element.GetValue(IsIndeterminateProperty);
 
         public static void SetIsIndeterminate(DependencyObject element, bool value) => element.SetValue(IsIndeterminateProperty, value);
     }

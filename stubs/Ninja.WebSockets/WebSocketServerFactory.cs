@@ -13,8 +13,6 @@ namespace Ninja.WebSockets
     public class WebSocketServerOptions
     {
         public TimeSpan KeepAliveInterval { get; set; } = TimeSpan.FromSeconds(60);
-
-        public string SubProtocol { get; set; }
     }
 
     public class WebSocketHttpContext
@@ -70,13 +68,12 @@ namespace Ninja.WebSockets
 
             string accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key.Groups[1].Value + WebSocketGuid)));
             string response = "HTTP/1.1 101 Switching Protocols\r\nConnection: Upgrade\r\nUpgrade: websocket\r\n" +
-                              (options.SubProtocol != null ? $"Sec-WebSocket-Protocol: {options.SubProtocol}\r\n" : "") +
                               $"Sec-WebSocket-Accept: {accept}\r\n\r\n";
             byte[] bytes = Encoding.ASCII.GetBytes(response);
             await context.Stream.WriteAsync(bytes, 0, bytes.Length, token).ConfigureAwait(false);
             await context.Stream.FlushAsync(token).ConfigureAwait(false);
 
-            return WebSocket.CreateFromStream(context.Stream, isServer: true, options.SubProtocol, options.KeepAliveInterval);
+            return WebSocket.CreateFromStream(context.Stream, isServer: true, null, options.KeepAliveInterval);
         }
     }
 }

@@ -22,15 +22,9 @@ namespace Nito.Mvvm
         /// </summary>
         public Task TaskCompleted { get; }
 
-        public TaskStatus Status => Task.Status;
-
         public bool IsCompleted => Task.IsCompleted;
 
         public bool IsNotCompleted => !Task.IsCompleted;
-
-        public bool IsSuccessfullyCompleted => Task.Status == TaskStatus.RanToCompletion;
-
-        public bool IsCanceled => Task.IsCanceled;
 
         public bool IsFaulted => Task.IsFaulted;
 
@@ -66,17 +60,9 @@ namespace Nito.Mvvm
             if (handler == null)
                 return;
 
-            if (task.IsCanceled)
+            if (task.IsFaulted)
             {
-                Raise(handler, nameof(Status), nameof(IsCanceled));
-            }
-            else if (task.IsFaulted)
-            {
-                Raise(handler, nameof(Exception), nameof(InnerException), nameof(ErrorMessage), nameof(Status), nameof(IsFaulted));
-            }
-            else
-            {
-                Raise(handler, nameof(Status), nameof(IsSuccessfullyCompleted));
+                Raise(handler, nameof(Exception), nameof(InnerException), nameof(ErrorMessage), nameof(IsFaulted));
             }
 
             Raise(handler, nameof(IsCompleted), nameof(IsNotCompleted));

@@ -40,17 +40,5 @@ namespace Prism.StructureMap.Ioc
             Instance.Configure(c => c.For(from).Use(to));
             return this;
         }
-
-        public IContainerRegistry Register(Type from, Type to, string name)
-        {
-            Instance.Configure(c => c.For(from).Use(to).Named(name));
-            return this;
-        }
-
-        public bool IsRegistered(Type type) => Instance.Model.HasDefaultImplementationFor(type);
-
-        public void FinalizeExtension()
-        {
-        }
     }
 }

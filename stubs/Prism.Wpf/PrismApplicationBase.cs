@@ -32,7 +32,6 @@ namespace Prism
             _moduleCatalog = CreateModuleCatalog();
             RegisterRequiredTypes(_containerExtension);
             RegisterTypes(_containerExtension);
-            _containerExtension.FinalizeExtension();
 
             ConfigureModuleCatalog(_moduleCatalog);
             ConfigureDefaultRegionBehaviors(_containerExtension.Resolve<IRegionBehaviorFactory>());

@@ -7,7 +7,6 @@ namespace SpecimenDetection.Scorer.Models
 {
     public class SpecimenModelConfig
     {
-        public IReadOnlyList<string> Labels { get; init; } = new[] { "specimen" };
     }
 
     public class SpecimenModelConfigBuilder
@@ -31,11 +30,8 @@ namespace SpecimenDetection.Scorer
 
         public SpecimenScorer(SpecimenModelConfig config, byte[] modelBytes, object sessionOptions)
         {
-            Config = config;
             _model = modelBytes ?? throw new ArgumentNullException(nameof(modelBytes));
         }
-
-        public SpecimenModelConfig Config { get; }
 
         /// <summary>Without a model runtime nothing is recognised.</summary>
         public List<SpecimenPrediction> Predict(ImageB image) => new List<SpecimenPrediction>();

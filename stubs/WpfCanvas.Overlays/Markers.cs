@@ -11,18 +11,13 @@ namespace WpfCanvas.Overlays
         public PointMarker(TViewModel viewModel) : base(viewModel) { }
 
         public ISelectablePointElement SelectableElement => Element<PointElement>("point");
-
-        /// <summary>The n-th control point of a marker drawn from several points.</summary>
-        public ISelectablePointElement GetPointElement(int index) => Element<PointElement>(("point", index));
     }
 
     public class LineMarker<TViewModel> : Marker<TViewModel> where TViewModel : class
     {
         public LineMarker(TViewModel viewModel) : base(viewModel) { }
 
-        public ISelectablePointElement StartMarker => Element<PointElement>("start");
         public ISelectablePointElement EndMarker => Element<PointElement>("end");
-        public ISelectableLineElement LineElement => Element<LineElement>("line");
     }
 
     public interface IPolyLineMarker
@@ -65,7 +60,6 @@ namespace WpfCanvas.Overlays
         public bool IsVertex(ISelectablePointElement point) => TryGetKey<(string, int, int, bool)>(point, out var key) && key.Item1 == "vertex";
         public (int index, int shapeIndex, bool isHole) GetVertexIndex(ISelectablePointElement point) => Key(point, "vertex");
         public (int index, int shapeIndex, bool isHole) GetEdgeIndex(ISelectableLineElement edge) => Key(edge, "edge");
-        public ISelectableLineElement GetEdgeElement(int index, int shapeIndex, bool isHole) => Element<LineElement>(("edge", index, shapeIndex, isHole));
 
         public (int shapeIndex, bool isHole) GetPolygonIndex(ISelectablePolygonElement polygon)
         {
@@ -73,7 +67,6 @@ namespace WpfCanvas.Overlays
             return (key.shapeIndex, key.isHole);
         }
 
-        public ISelectablePolygonElement GetPolygonElement(int shapeIndex, bool isHole) => Element<PolygonElement>(("polygon", -1, shapeIndex, isHole));
         public ISelectablePointElement GetCustomPointElement(int index) => Element<PointElement>(("custom", index));
         public int GetCustomPointIndex(ISelectablePointElement point) => TryGetKey<(string, int)>(point, out var key) && key.Item1 == "custom" ? key.Item2 : -1;
 
@@ -99,7 +92,6 @@ namespace WpfCanvas.Overlays
         public NetMarker(INetMarkerViewModel viewModel) : base(viewModel) { }
 
         public IMouseMovableElement GetNodeElement(int index) => Element<PointElement>(("node", index));
-        public ISelectableLineElement GetEdgeElement(int index) => Element<LineElement>(("edge", index));
         public int GetNodeIndex(ISelectablePointElement node) => Index(node, "node");
         public int GetEdgeIndex(ISelectableLineElement edge) => Index(edge, "edge");
 

@@ -25,7 +25,6 @@ namespace WpfCanvas.Common.Overlays.Elements
 
     public sealed class PointElement : MovableElement, ISelectablePointElement { }
     public sealed class LineElement : MovableElement, ISelectableLineElement { }
-    public sealed class PolygonElement : ISelectablePolygonElement { }
 }
 
 namespace WpfCanvas.Common.Overlays.Elements.ViewModels

@@ -158,11 +158,6 @@ namespace WpfCanvas.Common.DataTypes.Geometry
             }
         }
 
-        public static double Distance(CameraPointPx p, CameraPointPx q)
-        {
-            var dx = p.PointPx.X - q.PointPx.X;
-            var dy = p.PointPx.Y - q.PointPx.Y;
-            return Math.Sqrt(dx * dx + dy * dy);
-        }
+        public static double Distance(CameraPointPx p, CameraPointPx q) => p.PointPx.DistanceTo(q.PointPx);
     }
 }

@@ -9,7 +9,7 @@ namespace GalriNor.Types.Tests;
 public class TransformTests
 {
     [Fact]
-    public void Affine2D_MapsComposesAndInverts()
+    public void Affine2D_MapsAndComposes()
     {
         var rot = AffineTransform2D.RotationDeg(90);
         var move = AffineTransform2D.Translation(10, 0);
@@ -17,16 +17,10 @@ public class TransformTests
         // move * rot rotates first, then translates.
         var both = move * rot;
         Assert.True(both.Map(new Point2D(1, 0)).AlmostEqual(new Point2D(10, 1)));
-        Assert.True(both.Invert().Map(new Point2D(10, 1)).AlmostEqual(new Point2D(1, 0)));
-        Assert.True((both * both.Invert()).AlmostEqual(AffineTransform2D.Identity));
         Assert.Equal(new Point2I(10, 0), move.AsIntegralTranslation());
         Assert.Null(both.AsIntegralTranslation());
         Assert.Null(AffineTransform2D.Translation(0.5, 0).AsIntegralTranslation());
     }
-
-    [Fact]
-    public void Affine2D_SingularMatrixCannotBeInverted()
-        => Assert.Throws<InvalidOperationException>(() => AffineTransform2D.Scale(0, 1).Invert());
 
     [Fact]
     public void Perspective2D_MapsComposesAndInverts()
@@ -50,7 +44,6 @@ public class TransformTests
         var plane = rigid.MapPlane(ParametricPlane3D.PlaneXy);
         Assert.True(plane.P0.AlmostEqual(new Point3D(1, 2, 3)));
         Assert.True(plane.Normal.AlmostEqual(-Vector3D.UnitY));
-        Assert.True(rigid.ToAffine3D().Invert().AlmostEqual(rigid.Invert().ToAffine3D()));
         var pose = RigidTransform3D.FromRVecTVec(rigid.RMat3.ToRodriguesVector(), rigid.TVec3);
         Assert.True(pose.AlmostEqual(rigid));
     }

@@ -66,4 +66,14 @@ namespace Privenex.Application.Tests
             public bool IsDialogOpen { get; set; }
         }
     }
+
+    /// <summary>A progress dialog for the requests that report to one.</summary>
+    internal sealed class Progress : IProgressDialog
+    {
+        public int Value { get; set; }
+        public string Message { get; set; }
+        public int Min { get; set; }
+        public int Max { get; set; }
+        public void Dispose() { }
+    }
 }

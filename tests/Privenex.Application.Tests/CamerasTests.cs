@@ -74,14 +74,9 @@ namespace Privenex.Application.Tests
             // The domain app keeps a camera group only under a real-time licence, which the stand-in refuses.
             await Assert.ThrowsAsync<NotSupportedException>(() => M.Send(new OpenCameras(new[] { "demo1" })));
             Assert.False(await M.Send(new IsCameraOpen()));
+            Assert.False(await M.Send(new IsThermalCameraOpen()));
             Assert.Null(await M.Send(new GetLastCameraImages(false, "demo1")));
             await Assert.ThrowsAsync<InvalidOperationException>(() => M.Send(new StartCameras()));
-        }
-
-        [Fact]
-        public async Task NoThermalCameraIsOpen()
-        {
-            Assert.False(await M.Send(new IsThermalCameraOpen()));
         }
 
         [Fact]

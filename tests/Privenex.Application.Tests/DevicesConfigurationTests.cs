@@ -72,8 +72,8 @@ namespace Privenex.Application.Tests
                 d => (d.OutputMode, d.DefaultIncrementSize, d.ConnectionOptions) = (PulseGenOutputModeDto.Differential, 0.01, com));
             await RoundTrip(d => new SavePrivenexApiConfiguration(d), new LoadPrivenexApiConfiguration(),
                 d => (d.IsBinary, d.ConnectionOptions, d.MessageDelimiter) = (true, tcp, TextMessageDelimiterDto.LineFeed));
-            await RoundTrip(d => new SaveAdvantechConfiguration(d), new LoadAdvantechConfiguration(), d => (d.DeviceId, d.ProfileFilePath) = (2, "daq.xml"));
-            await RoundTrip(d => new SaveMccConfiguration(d), new LoadMccConfiguration(), d => d.DeviceId = 1);
+            await RoundTrip(d => new SaveAdvantechConfiguration(d), new LoadAdvantechAnalogOutputConfiguration(), d => (d.DeviceId, d.ProfileFilePath) = (2, "daq.xml"));
+            await RoundTrip(d => new SaveMccConfiguration(d), new LoadMccAnalogOutputConfiguration(), d => d.DeviceId = 1);
 
             await _f.Mediator.Send(new ResetOutputDeviceConfiguration(OutputDeviceNames.ModbusOutput));
             Assert.Equal(defaults, Json(await _f.Mediator.Send(new LoadModbusOutputConfiguration())));

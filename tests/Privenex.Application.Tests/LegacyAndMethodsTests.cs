@@ -22,7 +22,6 @@ using Privenex.Application.Requests.Methods.Queries;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Common;
 using Privenex.Domain.Repositories;
-using Utils.Wpf.Interfaces.Dialogs;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -256,15 +255,6 @@ namespace Privenex.Application.Tests
             Assert.Equal(0x4C, link[0]);
             var ext = _f.Container.GetInstance<IAppFilePaths>().Method3dFileExtension;
             Assert.True(link.AsSpan().IndexOf(System.Text.Encoding.Unicode.GetBytes($"\"short-m.{ext}\"")) > 0);
-        }
-
-        private sealed class Progress : IProgressDialog
-        {
-            public int Value { get; set; }
-            public string Message { get; set; }
-            public int Min { get; set; }
-            public int Max { get; set; }
-            public void Dispose() { }
         }
     }
 }

@@ -110,14 +110,5 @@ namespace Privenex.Application.Tests
                 app.CloseMethod();
             }
         }
-
-        private sealed class Progress : Utils.Wpf.Interfaces.Dialogs.IProgressDialog
-        {
-            public int Value { get; set; }
-            public string Message { get; set; }
-            public int Min { get; set; }
-            public int Max { get; set; }
-            public void Dispose() { }
-        }
     }
 }

@@ -12,7 +12,6 @@ using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Measurement;
 using Privenex.Infrastructure;
-using Utils.Wpf.Interfaces.Dialogs;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -157,15 +156,6 @@ namespace Privenex.Application.Tests
             }
             // With no method open, recording settings are refused.
             await Assert.ThrowsAsync<InvalidOperationException>(() => _f.Mediator.Send(new SetRecordingConfig(new RecordingConfigDto())));
-        }
-
-        private sealed class Progress : IProgressDialog
-        {
-            public int Value { get; set; }
-            public string Message { get; set; }
-            public int Min { get; set; }
-            public int Max { get; set; }
-            public void Dispose() { }
         }
     }
 }

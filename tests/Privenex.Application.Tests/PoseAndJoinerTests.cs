@@ -20,8 +20,6 @@ using Privenex.Application.Requests.Calibration.Services;
 using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Cameras.Services;
 using Privenex.Application.Requests.Methods.Dtos;
-using Privenex.Application.Requests.Settings.Commands;
-using Privenex.Application.Requests.Settings.Queries;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Cameras;
 using Privenex.Domain.Repositories;
@@ -236,11 +234,6 @@ namespace Privenex.Application.Tests
                 EventNotifier.Unsubscribe(onFinished);
             }
             Assert.Equal(new[] { CalibrationBarDetectionResult.NoBarDetected }, finished);
-            // The error limit the adjustment reads is kept with the calibration settings.
-            var settings = await _f.Mediator.Send(new GetGlobalCalibrationSettings());
-            settings.RodCalibrationAdjustmentSettings.MaxRmsError = 0.3;
-            await _f.Mediator.Send(new SetGlobalCalibrationSettings(settings));
-            Assert.Equal(0.3, (await _f.Mediator.Send(new GetGlobalCalibrationSettings())).RodCalibrationAdjustmentSettings.MaxRmsError);
 
             // What the adjustment saves behind that check: a corrected calibration.
             calibration.ChangeScaleCompensationFactor(1.02);

@@ -106,14 +106,5 @@ namespace Privenex.Application.Tests
             Assert.Equal(3, Directory.GetFiles(Path.Combine(records.GetRecordFolder(record), "cam0"), "*.pgm").Length);
             await Assert.ThrowsAsync<InvalidOperationException>(() => M.Send(new ImportRecord("pi", "none", images, new Progress(), 10, false)));
         }
-
-        private sealed class Progress : Utils.Wpf.Interfaces.Dialogs.IProgressDialog
-        {
-            public int Value { get; set; }
-            public string Message { get; set; }
-            public int Min { get; set; }
-            public int Max { get; set; }
-            public void Dispose() { }
-        }
     }
 }

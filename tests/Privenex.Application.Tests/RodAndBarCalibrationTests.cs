@@ -40,12 +40,13 @@ namespace Privenex.Application.Tests
             for (int i = 0; i < 100 && cameras.GetLastImages() == null; i++)
                 await Task.Delay(20);
             var calibration = new Calibration2D("rod-cal", new[] { new MonoCalibration(
-                new SingleCameraModel("rod0", new Size2I(200, 60), new CameraMatrix(100, 100, 100, 30)), new MonoCoordinates()) });
+                new SingleCameraModel("rod0", new Size2I(200, 60), new CameraMatrix(100, 100, 100, 30)), new MonoCoordinates { WorldScale = 1.02 }) });
             var repository = _f.Container.GetInstance<IImageRepository<Calibration2D>>();
             repository.Save(calibration);
             var bar = new CalibrationBarDto(CalibrationBarTypeDto.Round, 20, 0, null);
 
-            var result = new RodSystemCalibrationService(cameras, calibration, repository).TryDetectAndComputeTransform(bar, 0.5);
+            var rod = new RodSystemCalibrationService(cameras, calibration, repository);
+            var result = rod.TryDetectAndComputeTransform(bar, 0.5);
 
             Assert.Equal(DetectionFailureReason.None, result.ReasonOfFailure);
             var detected = Assert.Single(result.DetectedBars);
@@ -53,6 +54,14 @@ namespace Privenex.Application.Tests
             Assert.False(result.MaxErrorExceeded);
             Assert.True(result.WorldRmse.Single() < 0.1);
             Assert.Equal(9, new CalibrationBarDetectionService(cameras, calibration, repository).TryDetect(bar).Single().OrdinalIndices.Count);
+
+            // Applied, the correction puts the stripes (20.4 mm apart by the 2% too large scale) on the bar's 20 mm pitch, and is saved.
+            rod.ApplyAndGetCalibration();
+            var mapper = calibration.MonoCalibrations[0].ToMapper();
+            Assert.Equal(20, mapper.ImageToWorld(new Point2D(25, 30)).DistanceTo(mapper.ImageToWorld(new Point2D(5, 30))), 2);
+            repository.Save(calibration);
+            var saved = repository.Load("rod-cal").MonoCalibrations[0].ToMapper();
+            Assert.Equal(mapper.ImageToWorld(new Point2D(25, 30)).DistanceTo(saved.ImageToWorld(new Point2D(25, 30))), 0, 9);
             cameras.StopCameras();
         }
     }

@@ -48,6 +48,7 @@ namespace Privenex.Application.Tests
         public async Task ScriptThatDoesNotCompileReportsItsErrorsAndTheTemplateCanBeReplaced()
         {
             var script = await _f.Mediator.Send(new GetCustomValueScriptTemplate("Broken", "", null, false));
+            Assert.Contains("ICustomValueScript", script.Code);
             script.Code = "return undefinedName +;";
             var errors = (await _f.Mediator.Send(new GetScriptingService())).TryCompile(script);
             Assert.Contains("error", errors);

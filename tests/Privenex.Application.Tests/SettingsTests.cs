@@ -1,7 +1,6 @@
 using Privenex.Application.Requests.Cameras.Dtos;
 using Privenex.Application.Requests.Settings.Commands;
 using Privenex.Application.Requests.Settings.Queries;
-using Utils.Wpf.Interfaces.Dialogs;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -75,8 +74,11 @@ namespace Privenex.Application.Tests
             var calibration = await _f.Mediator.Send(new GetGlobalCalibrationSettings());
             var defaultThickness = calibration.DefaultSettings.GridThickness;
             calibration.DefaultSettings.GridThickness = defaultThickness + 3;
+            // The error limit the rod adjustment reads is kept with the calibration settings.
+            calibration.RodCalibrationAdjustmentSettings.MaxRmsError = 0.3;
             await _f.Mediator.Send(new SetGlobalCalibrationSettings(calibration));
-            Assert.Equal(defaultThickness + 3, (await _f.Mediator.Send(new GetGlobalCalibrationSettings())).DefaultSettings.GridThickness);
+            var read = await _f.Mediator.Send(new GetGlobalCalibrationSettings());
+            Assert.Equal((defaultThickness + 3, 0.3), (read.DefaultSettings.GridThickness, read.RodCalibrationAdjustmentSettings.MaxRmsError));
             await _f.Mediator.Send(new ResetGlobalCalibrationSettings());
             Assert.Equal(defaultThickness, (await _f.Mediator.Send(new GetGlobalCalibrationSettings())).DefaultSettings.GridThickness);
         }
@@ -86,15 +88,6 @@ namespace Privenex.Application.Tests
         {
             await Assert.ThrowsAsync<DirectoryNotFoundException>(() =>
                 _f.Mediator.Send(new ChangeApplicationDataFolder(Path.Combine(_f.DataFolder, "missing"), new Progress())));
-        }
-
-        private sealed class Progress : IProgressDialog
-        {
-            public int Value { get; set; }
-            public string Message { get; set; }
-            public int Min { get; set; }
-            public int Max { get; set; }
-            public void Dispose() { }
         }
     }
 }

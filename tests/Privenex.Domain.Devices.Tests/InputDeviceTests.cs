@@ -90,18 +90,6 @@ namespace Privenex.Domain.Devices.Tests
         }
 
         [Fact]
-        public async Task Epsilon3590Vhr_AsksForTheValueOnEachRead()
-        {
-            using var pty = new Pty("\r");
-            pty.Answer(line => line == "?" ? "1.234\r" : null);
-            var device = _devices.Input(InputDeviceNames.Epsilon3590Vhr);
-            await device.StartAsync(new Epsilon3590VhrInputConfiguration { ConnectionOptions = new SerialPortOptions(pty.PortName) });
-            device.ReadChannels();
-            Assert.Equal(1.234, Value(device, 0));
-            await device.StopAsync();
-        }
-
-        [Fact]
         public async Task HeController_StartsTheTest_AndStopsAllWhenARealtimeMeasurementStops()
         {
             using var pty = new Pty("\n");

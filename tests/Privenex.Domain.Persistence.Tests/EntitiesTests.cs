@@ -1,12 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using CameraLibrary.Common.Devices;
 using GalriNor.Types.Grid;
 using Privenex.Domain.Calibrations;
-using Privenex.Domain.Cameras;
-using Privenex.Domain.Devices;
-using Privenex.Domain.Devices.Configurations;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Scripts;
 using Xunit;
@@ -49,22 +45,6 @@ namespace Privenex.Domain.Persistence.Tests
             Assert.Equal(new[] { "M1", "M2" }, models.FindAll().OrderBy(n => n));
             Assert.Equal("cam7", models.Load("M2").CameraModel.CameraId);
             await Assert.ThrowsAsync<DirectoryNotFoundException>(() => models.ImportFromDirectoryPath(Path.Combine(importFolder, "missing")));
-        }
-
-        [Fact]
-        public void DemoCamerasAndDeviceConfigurationsSaveAndLoad()
-        {
-            var demoCameras = _f.Get<IRepository<DemoCamera>>();
-            demoCameras.Save(new DemoCamera("demo1", "/images", "*.png", CameraImagesPlayStyle.Loop, 3));
-            Assert.Equal("/images", demoCameras.Load("demo1").ImageFolder);
-
-            var inputs = _f.Get<IRepository<IInputConfiguration>>();
-            inputs.Save(new DigitalInputConfiguration { ValueDelimiter = ";" });
-            Assert.Equal(";", ((DigitalInputConfiguration)inputs.Load("Digital Input")).ValueDelimiter);
-
-            var outputs = _f.Get<IRepository<IOutputConfiguration>>();
-            outputs.Save(new DigitalOutputConfiguration());
-            Assert.IsType<DigitalOutputConfiguration>(outputs.Load("Digital Output"));
         }
 
         [Fact]

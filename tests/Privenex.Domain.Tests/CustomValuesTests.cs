@@ -47,10 +47,4 @@ public class CustomValuesTests
         Assert.Null(results[broken].Value);
         Assert.Contains("Nope", results[broken].ErrorMessage);
     }
-
-    [Fact]
-    public void TemplateScriptShipsWithTheDomain()
-    {
-        Assert.Contains("ICustomValueScript", new CustomValueScriptSettings().ScriptTemplateCode);
-    }
 }

@@ -88,6 +88,7 @@ public class RealtimeMethodTests
         var container = new StructureMap.Container(new DomainRegistry());
         container.GetInstance<CameraLibrary.Common.ICameraLibrary>().AddFolderCamera("cam", folder, "*.pgm", CameraImagesPlayStyle.Once, 0);
         var cameras = container.GetInstance<ICameraGroupManagerFactory>().Create(new[] { "cam" });
+        Assert.Throws<InvalidOperationException>(() => container.GetInstance<ICameraGroupManagerFactory>().Create(new[] { "none" }));
 
         var line = new LineProbe("line", false, "mm", 20m, new Line3D(new Point3D(-10, 0, 0), new Point3D(10, 0, 0)));
         var point = new PointProbe("point", false, "mm", new Point3D(5, 0, 0));

@@ -1,22 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using MediatR;
-using Microsoft.Extensions.DependencyInjection;
-using Privenex.Application.Requests.Api.Commands;
-using Privenex.Application.Requests.Api.Notifications;
 using Privenex.Infrastructure.Notifications;
-using Utility.Messaging.Common;
-using Utility.Messaging.Resolvers;
-using Utility.Messaging.Protocols.Common;
-using Utility.Messaging.Tcp;
-using Utility.Messaging.Utilities;
 using Xunit;
 
 namespace Privenex.Infrastructure.Tests
@@ -66,46 +53,6 @@ namespace Privenex.Infrastructure.Tests
             Assert.Same(Thread.CurrentThread, publisherThread.Task.Result);
             EventNotifier.Unsubscribe(onUi);
             EventNotifier.Unsubscribe(onPublisher);
-        }
-
-        [Fact]
-        public async Task Publish_ReachesTheClientOfAMessagingServerHandedTheEventAggregator()
-        {
-            // As the Privenex API output device builds its server: the API messages, the hub's aggregator.
-            var resolver = ContractMessageTypeResolver.CreateFromAssemblies(Assembly.GetAssembly(typeof(PrivenexStartTest)));
-            var factory = new DefaultMessageSerializerFactory(MessageSerializerType.Text, resolver);
-            var mediator = new ServiceCollection().AddMediatR(c => c.RegisterServicesFromAssemblyContaining<EventNotifierTests>())
-                                                  .BuildServiceProvider().GetRequiredService<IMediator>();
-            using var server = ConnectionFactory.CreateServer(ConnectionType.Tcp, factory, mediator, EventNotifier.EventAggregator);
-            int port = FreePort();
-            server.Start(new TcpServerOptions(port, useDatagram: false));
-            try
-            {
-                using var client = ConnectionFactory.CreateClient(ConnectionType.Tcp, factory);
-                await client.ConnectAsync(new TcpClientOptions("127.0.0.1", port, false));
-                var processor = client.GetProcessor();
-                var received = new TaskCompletionSource<PrivenexRealTimeValues>();
-                processor.SubscribeMessageType<PrivenexRealTimeValues>(n => received.TrySetResult(n));
-                await processor.Send(processor.TryCreateServerEventSubscriptionCommand<PrivenexRealTimeValues>());
-
-                EventNotifier.Publish(new PrivenexRealTimeValues(new double?[] { 1.5, null }));
-
-                var values = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
-                Assert.Equal(new double?[] { 1.5, null }, values.Values);
-            }
-            finally
-            {
-                await server.StopAsync();
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>A UI-like thread: runs what is posted to it, one at a time.</summary>

@@ -8,7 +8,6 @@ using SyncApp.Domain.Commands.WirelessSync;
 using SyncApp.Domain.Configurations.Synchron;
 using SyncApp.Domain.Configurations.WirelessSync;
 using SyncApp.Domain.Devices;
-using SyncApp.Domain.Extensions;
 using SyncApp.Domain.Managers;
 using SyncApp.Domain.Services;
 using SyncApp.Domain.Services.Connections;
@@ -30,19 +29,6 @@ public class SyncAppDomainTests
         connections.PrivenexEndPoint = privenexEndPoint;
         if (privenexEndPoint != null) await _manager.OpenPrivenexConnectionAsync(connections);
         return connections;
-    }
-
-    [Theory]
-    [InlineData(SynchronId, DeviceType.Synchron)]
-    [InlineData(MasterId, DeviceType.WirelessSyncMaster)]
-    [InlineData(SlaveId, DeviceType.WirelessSyncSlave)]
-    public async Task DetectsAndIdentifiesUnitOnPort(string id, DeviceType expected)
-    {
-        using var unit = new Unit(id);
-        var connection = new SerialPortConnection(Log);
-        await connection.OpenAsync(unit.PortName);
-        Assert.Equal(expected, await connection.IdentifyDeviceAsync());
-        await connection.CloseAsync();
     }
 
     [Fact]

@@ -6,10 +6,8 @@ using System.Text;
 using MediatR;
 using Utility.Messaging.Common;
 using Utility.Messaging.Protocols.Common;
-using Utility.Messaging.Protocols.CylalixBinary;
 using Utility.Messaging.Protocols.DoliBinary;
 using Utility.Messaging.Protocols.DorriRoDevices;
-using Utility.Messaging.Protocols.DorriRoDevices.DynaBridge;
 using Utility.Messaging.Protocols.Epsilon3590Vhr;
 using Utility.Messaging.Protocols.Generic;
 using Utility.Messaging.Protocols.HeController;
@@ -21,7 +19,6 @@ using Utility.Messaging.Serializers;
 using Xunit;
 using static Utility.Messaging.Protocols.Tests.Wire;
 using DorriRoPulseGen = Utility.Messaging.Protocols.DorriRoDevices.PulseGen;
-using PulseGen = Utility.Messaging.Protocols.PulseGen;
 
 namespace Utility.Messaging.Protocols.Tests
 {
@@ -112,24 +109,6 @@ namespace Utility.Messaging.Protocols.Tests
         }
 
         [Fact]
-        public void CylalixBinary_RoundTripsFrames_AndRejectsBadChecksumOrFooter()
-        {
-            var factory = Factory(MessageSerializerType.CylalixBinary);
-            byte[] frame = WriteBytes(factory, new CylalixBinaryStartTransmission(3));
-            Assert.Equal(new byte[] { 0xAA, 0x80, 0x03 }, frame.Take(3));
-            Assert.Equal(3, ((CylalixBinaryStartTransmission)Read(factory, frame)).ChannelCount);
-            var values = new CylalixBinaryRealTimeValuesNotification();
-            values.Values.AddRange(new double?[] { 1.5, -2 });
-            Assert.Equal(new double?[] { 1.5, -2 }, ((CylalixBinaryRealTimeValuesNotification)Read(factory, WriteBytes(factory, values))).Values);
-
-            frame[3] ^= 0xFF;
-            Assert.Equal(CommunicationStatusCode.InvalidDataFormat, Assert.Throws<CommunicationException>(() => Read(factory, frame)).Code);
-            frame[3] ^= 0xFF;
-            frame[5] = 0;
-            Assert.Equal(CommunicationStatusCode.InvalidDataFormat, Assert.Throws<CommunicationException>(() => Read(factory, frame)).Code);
-        }
-
-        [Fact]
         public void Epsilon3590Vhr_AsksWithQuestionMark_AndReadsValues()
         {
             var factory = Factory(MessageSerializerType.Epsilon3590Vhr);
@@ -159,16 +138,6 @@ namespace Utility.Messaging.Protocols.Tests
         }
 
         [Fact]
-        public void PulseGen_WritesPulsesAndReadsStatusReplies()
-        {
-            var factory = Factory(MessageSerializerType.PulseGen);
-            Assert.Equal("POS 1|2\r\n", Write(factory, new PulseGen.PulseGenIssuePulses(new[] { 1, 2 })));
-            Assert.Equal(new[] { 1, 2 }, ((PulseGen.PulseGenIssuePulses)Read(factory, "POS 1|2\r\n")).PulseCountPerChannel);
-            Assert.Equal(CommunicationStatusCode.NegativeAcknowledgeging, ((StatusData)Read(factory, "POS <nok>\r\n")).StatusCode);
-            Assert.Equal(CommunicationStatusCode.MessageTypeNotSupported, ((StatusData)Read(factory, "UNKNOWN CMD\r\n")).StatusCode);
-        }
-
-        [Fact]
         public void DorriRoPulseGen_WritesPulses_AndReadsVersionAndStatusReplies()
         {
             var factory = Factory(MessageSerializerType.DorriRoPulseGen);
@@ -176,19 +145,6 @@ namespace Utility.Messaging.Protocols.Tests
             var version = (DorriRoVersionMessage)Read(factory, "VER HW:2 SW:15\n");
             Assert.Equal((2, 15), (version.HardwareVersion, version.SoftwareVersion));
             Assert.Equal(CommunicationStatusCode.NegativeAcknowledgeging, ((StatusData)Read(factory, "POS <nok>\n")).StatusCode);
-        }
-
-        [Fact]
-        public void DorriRoDynaBridge_RoundTripsAxisCommands_ReadsReplies_AndRejectsUnknownAxes()
-        {
-            var factory = Factory(MessageSerializerType.DynaBridge);
-            var move = new DynaBridgeMoveCameraAxis(new DynaBridgeCameraAddress("0x21", 1), DynaBridgeCameraAxis.Zoom, 100);
-            Assert.Equal("SMM 0x21|2|100\n", Write(factory, move));
-            var read = (DynaBridgeMoveCameraAxis)Read(factory, "SMM 0x21|2|100\n");
-            Assert.Equal((move.CameraAddress, DynaBridgeCameraAxis.Zoom, 100), (read.CameraAddress, read.CameraAxis, read.TargetPosition));
-            var acceleration = (DynaBridgeAccelerationMessage)Read(factory, "GSA 0x21|0.1|0.2|9.8\n");
-            Assert.Equal((0.1, 0.2, 9.8), (acceleration.X, acceleration.Y, acceleration.Z));
-            Assert.Equal(CommunicationStatusCode.NegativeAcknowledgeging, Assert.Throws<CommunicationException>(() => Read(factory, "SMM 0x21|7|100\n")).Code);
         }
     }
 }

@@ -31,7 +31,6 @@ namespace GalriNor.Types.Utilities
             return keysToRemove.Count;
         }
 
-        // Plain static helpers: as extensions they clash with the same methods of .NET's CollectionExtensions.
         public static TValue GetValueOrDefault<TKey, TValue>(IReadOnlyDictionary<TKey, TValue> dictionary, TKey key)
         {
             // A missing key gives default(TValue), which is null for reference types and zero for

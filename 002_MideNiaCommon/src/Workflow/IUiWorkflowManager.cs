@@ -23,6 +23,5 @@ public interface IUiWorkflowManager
     Task PauseMeasurementAsync();
     Task ResumeMeasurementAsync();
     Task StopMeasurementAsync();
-    Task StartOfflineMeasurementAsync();
     Task StopOfflineMeasurementAsync();
 }

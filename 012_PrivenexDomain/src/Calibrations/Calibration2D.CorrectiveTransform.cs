@@ -5,12 +5,11 @@ namespace Privenex.Domain.Calibrations
 {
     public partial class Calibration2D
     {
-        /// <summary>The world corrective transforms of the cameras (rod calibration); null when none is set.</summary>
-        public IReadOnlyList<ITransform2D> WorldCorrectiveTransforms { get; private set; }
-
+        /// <summary>Sets each camera's world corrective transform (rod calibration), in camera order; null removes them.</summary>
         public void ChangeCorrectiveTransform(IReadOnlyList<ITransform2D> worldCorrectiveTransforms)
         {
-            WorldCorrectiveTransforms = worldCorrectiveTransforms;
+            for (int i = 0; i < MonoCalibrations.Count; i++)
+                MonoCalibrations[i].WorldCorrectiveTransform = worldCorrectiveTransforms?[i];
         }
     }
 }

@@ -18,7 +18,7 @@ using Utils.Logger;
 namespace Privenex.Domain.Devices.Devices
 {
     /// <summary>
-    /// Reads the main temperature from the PIX Connect program over TCP by request and response,
+    /// Reads the main temperature from the PIX Connect program over a serial port by request and response,
     /// and can embed its window.
     /// </summary>
     public class PixConnectInputDevice : IPixConnectDeviceInternal

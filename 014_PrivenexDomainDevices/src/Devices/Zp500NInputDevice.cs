@@ -18,7 +18,7 @@ using Utils.Logger;
 namespace Privenex.Domain.Devices.Devices
 {
     /// <summary>
-    /// Force gauge input whose readings are pushed by the device over TCP, so ReadChannels has
+    /// Force gauge input whose readings are pushed by the device over a serial port, so ReadChannels has
     /// nothing to do.
     /// </summary>
     public class Zp500NInputDevice : IInputDevice

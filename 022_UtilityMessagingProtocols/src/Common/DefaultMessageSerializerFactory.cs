@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using Utility.Messaging.Common;
-using Utility.Messaging.Protocols.CylalixBinary;
 using Utility.Messaging.Protocols.DoliBinary;
-using Utility.Messaging.Protocols.DorriRoDevices.DynaBridge;
 using Utility.Messaging.Protocols.Epsilon3590Vhr;
 using Utility.Messaging.Protocols.Generic;
 using Utility.Messaging.Protocols.HeController;
@@ -16,7 +14,6 @@ using Utility.Messaging.Resolvers;
 using Utility.Messaging.Serial;
 using Utility.Messaging.Serializers;
 using DorriRoPulseGen = Utility.Messaging.Protocols.DorriRoDevices.PulseGen;
-using PulseGen = Utility.Messaging.Protocols.PulseGen;
 
 namespace Utility.Messaging.Protocols.Common
 {
@@ -32,13 +29,10 @@ namespace Utility.Messaging.Protocols.Common
         MercuryRt,
         HpVideo,
         DoliBinary,
-        CylalixBinary,
         Epsilon3590Vhr,
         HeController,
         PixConnect,
-        PulseGen,
-        DorriRoPulseGen,
-        DynaBridge
+        DorriRoPulseGen
     }
 
     /// <summary>
@@ -64,13 +58,10 @@ namespace Utility.Messaging.Protocols.Common
                 MessageSerializerType.MercuryRt => new MercuryRtConfiguration(),
                 MessageSerializerType.HpVideo => new HpVideoConfiguration(HpVideoOutputFlags.ExtensionMm | HpVideoOutputFlags.TransversalStrain),
                 MessageSerializerType.DoliBinary => new DoliBinaryConfiguration(DoliBinaryEncoderType.OnlyDiffValues),
-                MessageSerializerType.CylalixBinary => new CylalixBinaryConfiguration(),
                 MessageSerializerType.Epsilon3590Vhr => new Epsilon3590VhrConfiguration(),
                 MessageSerializerType.HeController => new HeControllerConfiguration(),
                 MessageSerializerType.PixConnect => new PixConnectConfiguration(),
-                MessageSerializerType.PulseGen => new PulseGen.PulseGenConfiguration(),
                 MessageSerializerType.DorriRoPulseGen => new DorriRoPulseGen.PulseGenConfiguration(),
-                MessageSerializerType.DynaBridge => new DynaBridgeConfiguration(),
                 _ => throw new ArgumentOutOfRangeException(nameof(serializerType), serializerType, null)
             };
         }
@@ -121,8 +112,6 @@ namespace Utility.Messaging.Protocols.Common
                     return new OneCharMessageSerializer(HpVideoConfiguration.KnownOneCharMessages, stream, new HpVideoMessageMapper(hpVideo));
                 case DoliBinaryConfiguration doli:
                     return new DoliBinaryMessageSerializer(doli, stream);
-                case CylalixBinaryConfiguration cylalix:
-                    return new CylalixBinaryMessageSerializer(cylalix, stream);
                 case Epsilon3590VhrConfiguration epsilon:
                     return LineSerializer(stream, serialPort, new Epsilon3590VhrMessageMapper(epsilon));
                 case HeControllerConfiguration heController:
@@ -130,12 +119,8 @@ namespace Utility.Messaging.Protocols.Common
                 case PixConnectConfiguration pixConnect:
                     var pixMapper = new PixConnectMessageMapper(pixConnect);
                     return serialPort != null ? new PixConnectMessageSerializer(stream, pixMapper, serialPort) : new TextMessageSerializer(stream, pixMapper);
-                case PulseGen.PulseGenConfiguration pulseGen:
-                    return new TextMessageSerializer(stream, new PulseGen.PulseGenMessageMapper(pulseGen));
                 case DorriRoPulseGen.PulseGenConfiguration dorriRoPulseGen:
                     return new TextMessageSerializer(stream, new DorriRoPulseGen.PulseGenMessageMapper(dorriRoPulseGen));
-                case DynaBridgeConfiguration dynaBridge:
-                    return new TextMessageSerializer(stream, new DynaBridgeMessageMapper(dynaBridge));
                 default:
                     throw new NotSupportedException($"No serializer for {Config.GetType().Name}.");
             }

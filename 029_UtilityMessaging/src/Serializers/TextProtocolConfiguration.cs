@@ -56,7 +56,7 @@ namespace Utility.Messaging.Serializers
 					break;
 
 				default:
-					// Raised when the property holds a value outside the three known delimiters,
+					// Raised when the property holds a value outside the five known delimiters,
 					// such as a cast integer.
 					throw new ArgumentOutOfRangeException("MessageDelimiter", MessageDelimiter, "Unknown delimiter.");
 			}

@@ -37,19 +37,6 @@ namespace Prism.Commands
             OnCanExecuteChanged();
         }
 
-        public void UnregisterCommand(ICommand command)
-        {
-            bool removed;
-            lock (_registeredCommands)
-                removed = _registeredCommands.Remove(command);
-
-            if (removed)
-            {
-                command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
-                OnCanExecuteChanged();
-            }
-        }
-
         /// <summary>
         /// Executable only when at least one command is registered and all of them can execute.
         /// </summary>

@@ -14,8 +14,6 @@ namespace Prism.Modularity
 
     public interface IModuleInfo
     {
-        string ModuleName { get; }
-
         string ModuleType { get; }
     }
 
@@ -23,11 +21,8 @@ namespace Prism.Modularity
     {
         public ModuleInfo(Type moduleType)
         {
-            ModuleName = moduleType.Name;
             ModuleType = moduleType.AssemblyQualifiedName;
         }
-
-        public string ModuleName { get; }
 
         public string ModuleType { get; }
     }

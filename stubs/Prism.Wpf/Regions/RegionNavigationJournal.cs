@@ -1,4 +1,4 @@
-// Stand-in for Prism.Wpf (navigation journal), which no registry here serves: back and forward stacks of the pages a region showed.
+// Stand-in for Prism.Wpf (navigation journal), which no registry here serves: the back stack of the pages a region showed.
 using System.Collections.Generic;
 
 namespace Prism.Regions
@@ -7,13 +7,9 @@ namespace Prism.Regions
     {
         bool CanGoBack { get; }
 
-        bool CanGoForward { get; }
-
         IRegionNavigationService NavigationTarget { get; set; }
 
         void GoBack();
-
-        void GoForward();
 
         void RecordNavigation(NavigationContext context);
 
@@ -23,13 +19,10 @@ namespace Prism.Regions
     public class RegionNavigationJournal : IRegionNavigationJournal
     {
         private readonly Stack<NavigationContext> _backStack = new Stack<NavigationContext>();
-        private readonly Stack<NavigationContext> _forwardStack = new Stack<NavigationContext>();
         private NavigationContext _current;
         private bool _isNavigatingInternal;
 
         public bool CanGoBack => _backStack.Count > 0;
-
-        public bool CanGoForward => _forwardStack.Count > 0;
 
         public IRegionNavigationService NavigationTarget { get; set; }
 
@@ -39,24 +32,7 @@ namespace Prism.Regions
                 return;
 
             var target = _backStack.Peek();
-            NavigateInternal(target, () =>
-            {
-                if (_current != null) _forwardStack.Push(_current);
-                _current = _backStack.Pop();
-            });
-        }
-
-        public void GoForward()
-        {
-            if (!CanGoForward)
-                return;
-
-            var target = _forwardStack.Peek();
-            NavigateInternal(target, () =>
-            {
-                if (_current != null) _backStack.Push(_current);
-                _current = _forwardStack.Pop();
-            });
+            NavigateInternal(target, () => _current = _backStack.Pop());
         }
 
         public void RecordNavigation(NavigationContext context)
@@ -66,7 +42,6 @@ namespace Prism.Regions
 
             if (_current != null)
                 _backStack.Push(_current);
-            _forwardStack.Clear();
             _current = context;
         }
 
@@ -74,7 +49,6 @@ namespace Prism.Regions
         {
             _current = null;
             _backStack.Clear();
-            _forwardStack.Clear();
         }
 
         private void NavigateInternal(NavigationContext target, System.Action onSuccess)

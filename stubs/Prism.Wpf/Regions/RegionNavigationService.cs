@@ -12,11 +12,7 @@ namespace Prism.Regions
 
         IRegionNavigationJournal Journal { get; }
 
-        event EventHandler<RegionNavigationEventArgs> Navigating;
-
         event EventHandler<RegionNavigationEventArgs> Navigated;
-
-        event EventHandler<RegionNavigationEventArgs> NavigationFailed;
 
         void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters);
     }
@@ -36,27 +32,13 @@ namespace Prism.Regions
 
         public IRegionNavigationJournal Journal { get; }
 
-        public event EventHandler<RegionNavigationEventArgs> Navigating;
-
         public event EventHandler<RegionNavigationEventArgs> Navigated;
-
-        public event EventHandler<RegionNavigationEventArgs> NavigationFailed;
 
         public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters)
         {
             var callback = navigationCallback ?? (_ => { });
             var context = new NavigationContext(this, target, navigationParameters);
             var current = Region.ActiveViews.FirstOrDefault();
-
-            try
-            {
-                Navigating?.Invoke(this, new RegionNavigationEventArgs(context));
-            }
-            catch (Exception ex)
-            {
-                Fail(context, callback, ex);
-                return;
-            }
 
             // The active view, then its view model, may hold the navigation back.
             Confirm(current, context, viewConfirmed =>
@@ -108,7 +90,6 @@ namespace Prism.Regions
         private void Fail(NavigationContext context, Action<NavigationResult> callback, Exception error)
         {
             callback(new NavigationResult(context, error));
-            NavigationFailed?.Invoke(this, new RegionNavigationEventArgs(context));
         }
 
         /// <summary>

@@ -149,31 +149,8 @@ namespace WpfCanvas.ProbeServices.DefaultServices
             new PolygonAreaResults(customPoints.Where(p => Inside(region, holes, p)).ToArray(), Array.Empty<PlaneIndexedTriangle>(), new PolygonAreaInfo());
 
         /// <summary>A square grid of about approximatePointCount points inside the region and out of the holes, two triangles per full cell.</summary>
-        public PolygonAreaResults CreateMesh(int approximatePointCount, IReadOnlyList<Point3D> region, IReadOnlyList<IReadOnlyList<Point3D>> holes, PolygonAreaGeneratorType meshType, int smoothingStepCount)
-        {
-            double minX = region.Min(p => p.X), maxX = region.Max(p => p.X), minY = region.Min(p => p.Y), maxY = region.Max(p => p.Y), z = region[0].Z;
-            double step = Math.Sqrt(Math.Max(1e-12, (maxX - minX) * (maxY - minY) / Math.Max(1, approximatePointCount)));
-            int nx = (int)((maxX - minX) / step) + 1, ny = (int)((maxY - minY) / step) + 1;
-            var index = new int[nx, ny];
-            var points = new List<Point3D>();
-            for (int j = 0; j < ny; j++)
-                for (int i = 0; i < nx; i++)
-                {
-                    var p = new Point3D(minX + i * step, minY + j * step, z);
-                    index[i, j] = Inside(region, holes, p) ? points.Count : -1;
-                    if (index[i, j] >= 0) points.Add(p);
-                }
-            var triangles = new List<PlaneIndexedTriangle>();
-            for (int j = 0; j + 1 < ny; j++)
-                for (int i = 0; i + 1 < nx; i++)
-                {
-                    int a = index[i, j], b = index[i + 1, j], c = index[i + 1, j + 1], d = index[i, j + 1];
-                    if (a < 0 || b < 0 || c < 0 || d < 0) continue;
-                    triangles.Add(new PlaneIndexedTriangle(a, b, c));
-                    triangles.Add(new PlaneIndexedTriangle(a, c, d));
-                }
-            return new PolygonAreaResults(points, triangles, new PolygonAreaInfo { MinTriangleAngleDegrees = 45, MaxTriangleAngleDegrees = 90, MinTriangleArea = step * step / 2, MaxTriangleArea = step * step / 2, LargestAspectRation = Math.Sqrt(2) });
-        }
+        public PolygonAreaResults CreateMesh(int approximatePointCount, IReadOnlyList<Point3D> region, IReadOnlyList<IReadOnlyList<Point3D>> holes, PolygonAreaGeneratorType meshType, int smoothingStepCount) =>
+            new GalriNor.Common.PolygonArea.PolygonTriangulationProvider().Triangulate(approximatePointCount, region, holes, null);
 
         private static bool Inside(IReadOnlyList<Point3D> region, IReadOnlyList<IReadOnlyList<Point3D>> holes, Point3D p) =>
             InPolygon(region, p) && !(holes ?? Array.Empty<IReadOnlyList<Point3D>>()).Any(h => h != null && InPolygon(h, p));

@@ -30,10 +30,6 @@ namespace GalriNor.Types.Calibration.Stereo3D
 			CameraId1 = cameraId1 ?? throw new ArgumentNullException(nameof(cameraId1));
 		}
 
-		/// <summary>
-		/// Returns a new array each call with the first camera first. The mapper's unique index
-		/// order depends on this.
-		/// </summary>
 		public bool IsCamera0NonTrackable { get; }
 
 		public bool IsCamera1NonTrackable { get; }
@@ -48,6 +44,10 @@ namespace GalriNor.Types.Calibration.Stereo3D
 			IsCamera1NonTrackable = isCamera1NonTrackable;
 		}
 
+		/// <summary>
+		/// Returns a new array each call with the first camera first. The mapper's unique index
+		/// order depends on this.
+		/// </summary>
 		[Pure] public string[] GetCameraIds() => new[] { CameraId0, CameraId1 };
 	}
 }

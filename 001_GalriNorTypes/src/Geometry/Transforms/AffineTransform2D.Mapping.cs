@@ -21,26 +21,10 @@ namespace GalriNor.Types.Geometry.Transforms
 		public Point2D Map(Point2D pt) => (Point2D)(Mat2 * (Vector2D)pt + TVec2);
 
 		/// <summary>
-		/// Maps a direction: only the linear part acts, the translation is ignored.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.AggressiveInlining), Pure]
-		public Vector2D Map(Vector2D vec) => Mat2 * vec;
-
-		/// <summary>
 		/// The transformation that applies <paramref name="other" /> first and then this one.
 		/// </summary>
 		[Pure]
 		public AffineTransform2D Compose(in AffineTransform2D other)
 			=> new AffineTransform2D(Mat2 * other.Mat2, Mat2 * other.TVec2 + TVec2);
-
-		/// <summary>
-		/// The inverse transformation; throws when the linear part is singular.
-		/// </summary>
-		[Pure]
-		public AffineTransform2D Invert()
-		{
-			var invMat = Mat2.Invert();
-			return new AffineTransform2D(invMat, -(invMat * TVec2));
-		}
 	}
 }

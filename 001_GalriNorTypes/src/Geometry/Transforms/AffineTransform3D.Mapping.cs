@@ -14,8 +14,6 @@ namespace GalriNor.Types.Geometry.Transforms
 		{
 		}
 
-		public bool IsPureTranslation => Mat3 == Mat3D.Identity;
-
 		/// <inheritdoc />
 		[MethodImpl(MethodImplOptions.AggressiveInlining), Pure]
 		public Point3D Map(Point3D pt) => (Point3D)(Mat3 * (Vector3D)pt + TVec3);
@@ -45,15 +43,5 @@ namespace GalriNor.Types.Geometry.Transforms
 		[Pure]
 		public AffineTransform3D Compose(in AffineTransform3D other)
 			=> new AffineTransform3D(Mat3 * other.Mat3, Mat3 * other.TVec3 + TVec3);
-
-		/// <summary>
-		/// The inverse transformation; throws when the linear part is singular.
-		/// </summary>
-		[Pure]
-		public AffineTransform3D Invert()
-		{
-			var invMat = Mat3.Invert();
-			return new AffineTransform3D(invMat, -(invMat * TVec3));
-		}
 	}
 }

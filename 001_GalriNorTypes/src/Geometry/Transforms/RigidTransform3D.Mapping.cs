@@ -6,8 +6,6 @@ namespace GalriNor.Types.Geometry.Transforms;
 
 public readonly partial struct RigidTransform3D
 {
-    public bool IsPureTranslation => Mat3X3 == Mat3D.Identity;
-
     [MethodImpl(MethodImplOptions.AggressiveInlining), Pure]
     public Point3D Map(Point3D pt) => (Point3D)(Mat3X3 * (Vector3D)pt + TVec3);
 

@@ -16,9 +16,6 @@ public interface IGraph3dPanelViewModelBase : IMethodSpecificViewModel, INotifyP
     event EventHandler<OffsetCameraEventArgs> OffsetCamera;
     event EventHandler<ZoomExtentsEventArgs> ZoomExtents;
     ReadOnlyObservableCollection<IProbeVisual3dVm> Probes { get; }
-    DicAreaVisual3dDisplayMode DicAreaDisplayMode { get; set; }
-    int SelectedScaleFactor { get; set; }
-    string FocusedProbeId { get; set; }
     bool IsSuspended { get; set; }
     bool IsViewLoaded { get; set; }
     void SetCameraDirection(Vector3D cameraDirection, double? cameraFov, Matrix3D mvpMatrix);

@@ -6,7 +6,6 @@ namespace MideNia.Common.Measurement.ViewModels
     public interface ICorrespondenceFindingModeSelectorViewModel : IMethodSpecificViewModel, INotifyPropertyChanged
     {
         CorrespondenceFindingModeDto FindingMode { get; set; }
-        bool IsNonRegularModeSelected { get; }
         bool IsPlanarModeSelected { get; }
         string Tooltip { get; }
     }

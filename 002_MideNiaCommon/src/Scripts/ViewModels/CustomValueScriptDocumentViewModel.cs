@@ -22,10 +22,7 @@ namespace MideNia.Common.Scripts.ViewModels
             IMediator mediator, bool isReadOnly) : base(dto, scriptingService, mediator)
         {
             _dto = dto;
-            IsReadOnly = isReadOnly;
         }
-
-        public bool IsReadOnly { get; }
 
         public string Unit
         {

@@ -7,7 +7,6 @@ namespace MideNia.Common.Scripts.ViewModels
     {
         bool DetectsOnRecordedImages { get; set; }
         bool IsScriptAvailable { get; }
-        bool IsDetectingProbe { get; set; }
         ICommand TryDetectProbeCommand { get; }
     }
 }

@@ -43,7 +43,7 @@ using Strings = MideNia.Calibration.Resources.Strings;
 namespace MideNia.Calibration.ViewModels.Steps
 {
     public class StereoPoseCalibrationGridMultiStrategyVm
-        : IStereoPoseCalibrationGridMultiStrategyVm
+        : IStereoPoseCalibrationGridMultiStrategyVm, IStereoPoseMultiStrategyTopPanelVm
     {
         private const double DetectionValidityRetentionTimeMs = 3000;
         private const double DetectionFailureWarningTimeMs = 30000;

@@ -39,6 +39,6 @@ namespace Privenex.Application.Calibration.Services
 
         /// <summary>The detected grid with the reprojection error of its camera model; null without a model.</summary>
         public static DetectedGridDto GridPointsAndCameraModelToDetectedGridDto(this CalibrationGridPoints gridPoints, SingleCameraModel cameraModel) =>
-            cameraModel == null ? null : CalibrationInfoAssembler.GridPointsToDetectedGridDto(gridPoints, cameraModel.Info.ReprojectionErrorPx);
+            cameraModel == null ? null : CalibrationInfoAssembler.CreateDetectedGridDto(gridPoints, cameraModel);
     }
 }

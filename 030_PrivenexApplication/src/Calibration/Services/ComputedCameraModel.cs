@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Types.Geometry;
 using Privenex.Application.Requests.Calibration.Services;
@@ -18,9 +17,5 @@ namespace Privenex.Application.Calibration.Services
         public new CameraModel CameraModel { get; }
 
         public Size2I FullImageSizePx => CameraModel.FullImageSizePx;
-
-        public double RmsReprojectionErrorPx => CameraModel.Info.ReprojectionErrorPx;
-
-        public IReadOnlyList<double> ImageReprojectionErrorsPx => CameraModel.Info.ImageReprojectionErrorsPx;
     }
 }

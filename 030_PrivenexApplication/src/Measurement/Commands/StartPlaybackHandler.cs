@@ -97,7 +97,7 @@ namespace Privenex.Application.Measurement.Commands
             {
                 await _app.StartRealtimeMeasurement(MeasurementMode.Playback, onStarted: () =>
                 {
-                    _notificationService.Notify(isPlayback: true, MeasurementStatusType.Starting, isRealtimeMeasurement: true);
+                    _notificationService.Notify(isPlayback: true, MeasurementStatusType.Started, isRealtimeMeasurement: true);
                 }, onStopped: ex => 
                 { 
                     // A null exception means the measurement was stopped on request, so no

@@ -10,9 +10,6 @@ namespace Privenex.Branding.StructureMap.Attributes
     {
         public PrivenexBrandingViewAttribute(Type viewModelType)
         {
-            ViewModelType = viewModelType ?? throw new ArgumentNullException(nameof(viewModelType));
         }
-
-        public Type ViewModelType { get; }
     }
 }

@@ -9,8 +9,7 @@ namespace Privenex.Branding.StructureMap.Attributes
     {
         public enum ViewType
         {
-            Transient,
-            Singleton
+            Transient
         }
     }
 
@@ -22,10 +21,7 @@ namespace Privenex.Branding.StructureMap.Attributes
     {
         public RegisterTypeAttribute(RegisterType.ViewType viewType)
         {
-            ViewType = viewType;
         }
-
-        public RegisterType.ViewType ViewType { get; }
     }
 
     /// <summary>
@@ -33,7 +29,6 @@ namespace Privenex.Branding.StructureMap.Attributes
     /// </summary>
     public enum SuppressedMembers
     {
-        None,
         AllPublic
     }
 
@@ -45,9 +40,6 @@ namespace Privenex.Branding.StructureMap.Attributes
     {
         public SuppresserAttribute(SuppressedMembers members)
         {
-            Members = members;
         }
-
-        public SuppressedMembers Members { get; }
     }
 }
