@@ -239,7 +239,6 @@ namespace Privenex.Application.Tests
             await _f.Mediator.Send(new ExportMethod("exp-m", new string[0], new string[0], archive, false, new Progress()));
 
             using var other = new AppFixture();
-            Directory.CreateDirectory(Path.Combine(other.DataFolder, "OfflineMethods"));
             Assert.DoesNotContain("exp-m", await other.Mediator.Send(new GetAllExistingMethodNames(false)));
             await other.Mediator.Send(new ImportMethod(archive, new Progress()));
             Assert.Contains("exp-m", await other.Mediator.Send(new GetAllExistingMethodNames(false)));

@@ -60,7 +60,6 @@ namespace Privenex.Application.Tests
                 await M.Send(new UpdateOutputValues("mo", values));
                 await M.Send(new RemoveUsedInputValue("mo", input));
 
-                Directory.CreateDirectory(Path.Combine(_f.DataFolder, "OfflineMethods")); // as in MethodsTests: listed before anything creates it
                 await M.Send(new SaveOpenMethodAs("mo", "mo2"));
                 var saved = _f.Container.GetInstance<IRealtimeMethod2dRepository>().Load("mo2");
                 Assert.Equal(("/tmp/out", "MJPG", true), (saved.MeasurementConfig.DataExportOptions.ExportPath, saved.MeasurementConfig.VideoExportOptions.Codec, saved.MeasurementConfig.IsTriggeredRecordingModeEnabled));

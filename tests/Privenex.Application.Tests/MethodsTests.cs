@@ -33,8 +33,6 @@ namespace Privenex.Application.Tests
 
         internal static Task CreateMethod2D(AppFixture f, string name, string calibrationName)
         {
-            // As in the settings tests: the offline-methods folder is listed before anything creates it.
-            Directory.CreateDirectory(Path.Combine(f.DataFolder, "OfflineMethods"));
             return f.Mediator.Send(new CreateMethodCommand(
                 new Method2dConfigDto { MethodName = name, CalibrationName = calibrationName, PlaneOffsetType = PlaneOffsetTypeDto.FlatSpecimenThickness, DistanceToMeasuringPlane = 1.5m, MethodNotes = "notes" },
                 new MethodCameraSetupDto { Fps = 10, ShutterMs = new[] { 1.0 }, AoIs = new[] { new Rectangle2I(0, 0, 64, 48) } }));
@@ -93,7 +91,6 @@ namespace Privenex.Application.Tests
         [Fact]
         public async Task OfflineMethodIsCreatedListedClearedAndReverted()
         {
-            Directory.CreateDirectory(Path.Combine(_f.DataFolder, "OfflineMethods"));
             var calibration = new ComputedCalibration2D(new MonoCalibration(
                 new SingleCameraModel("cam0", new Size2I(64, 48), new CameraMatrix(100, 100, 32, 24)), new MonoCoordinates()));
             await _f.Mediator.Send(new CreateOfflineMethodCommand(

@@ -41,8 +41,6 @@ namespace Privenex.Application.Tests
             var general = await _f.Mediator.Send(new GetGeneralSettings());
             general.DecimalSeparator = ",";
             await _f.Mediator.Send(new SetGeneralSettings(general));
-            // The offline-methods repository lists its folder before moving it; a fresh folder has none yet.
-            Directory.CreateDirectory(Path.Combine(_f.DataFolder, "OfflineMethods"));
             var newFolder = Directory.CreateDirectory(Path.Combine(_f.DataFolder, "moved")).FullName;
             Assert.Empty(await _f.Mediator.Send(new ChangeApplicationDataFolder(newFolder, new Progress())));
             Assert.Equal(newFolder, await _f.Mediator.Send(new GetApplicationDataFolder()));

@@ -37,7 +37,6 @@ namespace Privenex.Domain.Persistence.Tests
             var estimates = ((MethodConfig3D)methods3d.Load("M3b").MethodConfig).StereoEstimateData.Estimates;
             Assert.Equal(1, estimates.Sum(e => e.Count));
 
-            Directory.CreateDirectory(Path.Combine(_f.DataFolder, "OfflineMethods"));
             var cache = _f.Get<IMethodsReferencingCalibration2dCache>();
             Assert.Equal(new[] { "M2" }, cache.GetMethodNamesReferencingCalibration("C2"));
             methods2d.Remove("M2");

@@ -1,29 +1,29 @@
 using System;
 using System.Globalization;
 using CsvHelper;
+using CsvHelper.Configuration;
+using CsvHelper.TypeConversion;
 
 namespace Privenex.Domain.Persistence.Utility
 {
-    internal class CultureAgnosticDoubleTypeConverter : ICsvConverter<double>
+    internal class CultureAgnosticDoubleTypeConverter : DefaultTypeConverter
     {
         /// <summary>
         /// Commas become dots before parsing, so "1,5" and "1.5" both give 1.5. A value with a
         /// thousands separator such as "1,234.5" becomes "1.234.5", fails here and falls to the
         /// default converter.
         /// </summary>
-        public double Read(CsvReader row, int index)
+        public override object ConvertFromString(string text, IReaderRow row, MemberMapData memberMapData)
         {
-            // NumberStyles.Float does not allow thousands separators.
-            var text = row.GetString(index);
-            var style = NumberStyles.Float;
+            // If no style is configured, NumberStyles.Float is used, which does not allow
+            // thousands separators.
+            var style = memberMapData.TypeConverterOptions.NumberStyle ?? NumberStyles.Float;
             if(double.TryParse(text.Replace(',','.'),style,  CultureInfo.InvariantCulture, out double d))
             {
                 return d;
             }
 
-            return row.Parse<double>(index);
+            return base.ConvertFromString(text, row, memberMapData);
         }
-
-        public void Write(CsvWriter writer, double value) => writer.WriteField(value, default);
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 
 using CsvHelper;
+using CsvHelper.Configuration;
 
 namespace Privenex.Domain.Persistence.Utility
 {
@@ -28,7 +29,7 @@ namespace Privenex.Domain.Persistence.Utility
     /// <summary>
     /// Reads and writes whole tables of T, mapping columns through TMap.
     /// </summary>
-    public class TsvDataFile<T, TMap> : TsvDataFile where TMap : CsvRecordMapper<T>
+    public class TsvDataFile<T, TMap> : TsvDataFile where TMap : ClassMap<T>
     {
         /// <summary>
         /// Affects writing only; reading always uses the invariant culture, so a file written under
@@ -51,8 +52,9 @@ namespace Privenex.Domain.Persistence.Utility
 
             // Disposing the CsvWriter flushes it; it may also dispose the caller's writer,
             // depending on the CsvHelper version.
-            using (var csv = CsvWriter.Create(writer, new CsvWriterOptions { Separator = FieldDelimiter[0], FormatProvider = CultureInfo }))
+            using (var csv = new CsvWriter(writer))
             {
+                SetTsvWriterConfig(csv.Configuration);
                 csv.WriteRecords(records);
             }
         }
@@ -73,9 +75,9 @@ namespace Privenex.Domain.Persistence.Utility
             if (reader == null)
                 throw new ArgumentNullException(nameof(reader));
 
-            using (var csv = CsvReader.Create(reader, TsvReaderOptions))
+            using (var csv = new CsvReader(reader))
             {
-                RegisterMapper();
+                SetTsvReaderConfig(csv.Configuration);
                 return csv.GetRecords<T>().ToList();
             }
         }
@@ -88,9 +90,9 @@ namespace Privenex.Domain.Persistence.Utility
             if (keyGetter == null)
                 throw new ArgumentNullException(nameof(keyGetter));
 
-            using (var csv = CsvReader.Create(reader, TsvReaderOptions))
+            using (var csv = new CsvReader(reader))
             {
-                RegisterMapper();
+                SetTsvReaderConfig(csv.Configuration);
                 // ToDictionary throws on a duplicate key, so every row must give a distinct key.
                 return csv.GetRecords<T>().ToDictionary(keyGetter, r => r);
             }
@@ -118,16 +120,30 @@ namespace Privenex.Domain.Persistence.Utility
             }
         }
 
-        // Use tab as the field delimiter
-        private static readonly CsvReaderOptions TsvReaderOptions = new CsvReaderOptions
-            { Separator = FieldDelimiter[0], FormatProvider = CultureInfo.InvariantCulture };
-
-        /// <summary>
-        /// Records are read through TMap, which finds its columns in the reader's header.
-        /// </summary>
-        private static void RegisterMapper()
+        private void SetTsvWriterConfig(IWriterConfiguration config)
         {
-            CsvRecordMapper.Register<T>(csv => (TMap)Activator.CreateInstance(typeof(TMap), csv));
+            // Doubles use the culture-agnostic converter; other numeric types still follow
+            // CultureInfo.
+            config.TypeConverterCache.AddConverter<double>(new CultureAgnosticDoubleTypeConverter());
+
+            // Use tab as the field delimiter
+            config.Delimiter = FieldDelimiter;
+
+            config.CultureInfo = CultureInfo;
+
+            config.RegisterClassMap<TMap>();
+        }
+
+        private static void SetTsvReaderConfig(IReaderConfiguration config)
+        {
+            config.TypeConverterCache.AddConverter<double>(new CultureAgnosticDoubleTypeConverter());
+
+            // Use tab as the field delimiter
+            config.Delimiter = FieldDelimiter;
+
+            config.CultureInfo = CultureInfo.InvariantCulture;
+
+            config.RegisterClassMap<TMap>();
         }
     }
 }

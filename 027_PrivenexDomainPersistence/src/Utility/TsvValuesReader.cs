@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 
 using CsvHelper;
+using CsvHelper.Configuration;
 
 using Privenex.Domain.Utilities;
 
@@ -37,7 +37,8 @@ namespace Privenex.Domain.Persistence.Utility
             // follow.
             try
             {
-                _csv = CsvReader.Create(_stream, TsvReaderOptions);
+                _csv = new CsvReader(_stream);
+                SetTsvReaderConfig(_csv.Configuration);
             }
             catch (Exception)
             {
@@ -51,9 +52,10 @@ namespace Privenex.Domain.Persistence.Utility
             if (HeaderRead)
                 throw new InvalidOperationException("Header has already been read.");
 
+            _csv.Read();
             _csv.ReadHeader();
 
-            var headerRecord = _csv.Headers.ToArray();
+            var headerRecord = _csv.Context.HeaderRecord;
 
             if (headerRecord.Length == 0)
                 throw new FileLoadException("Specified input data file does not contain any header.");
@@ -80,14 +82,14 @@ namespace Privenex.Domain.Persistence.Utility
 
             while (_csv.Read())
             {
-                var frameId = _csv.Parse<long>(0);
+                var frameId = _csv.GetField<long>(0);
 
                 var values = new double?[_valueCount];
 
                 for (int i = 0; i < _valueCount; ++i)
                 {
                     // Empty fields become null; columns after the header's count are ignored.
-                    values[i] = _csv.IsEmpty(i + 1) ? null : DoubleConverter.Read(_csv, i + 1);
+                    values[i] = _csv.GetField<double?>(i + 1);
                 }
 
                 // Add throws if a frame id appears twice.
@@ -97,11 +99,14 @@ namespace Privenex.Domain.Persistence.Utility
             return dictionary;
         }
 
-        private static readonly CultureAgnosticDoubleTypeConverter DoubleConverter = new CultureAgnosticDoubleTypeConverter();
+        private static void SetTsvReaderConfig(IReaderConfiguration config)
+        {
+            config.TypeConverterCache.AddConverter<double>(new CultureAgnosticDoubleTypeConverter());
 
-        // Use tab as the field delimiter
-        private static readonly CsvReaderOptions TsvReaderOptions = new CsvReaderOptions
-            { Separator = TsvDataFile.FieldDelimiter[0], FormatProvider = CultureInfo.InvariantCulture };
+            // Use tab as the field delimiter
+            config.Delimiter = TsvDataFile.FieldDelimiter;
+            config.CultureInfo = CultureInfo.InvariantCulture;
+        }
 
         #region * IDisposable implementation
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 
 using CsvHelper;
+using CsvHelper.Configuration;
 
 using Privenex.Domain.Utilities;
 
@@ -36,7 +37,8 @@ namespace Privenex.Domain.Persistence.Utility
 
             try
             {
-                _csv = CsvWriter.Create(_streamWriter, CreateTsvWriterOptions(decimalSeparator));
+                _csv = new CsvWriter(_streamWriter);
+                SetTsvWriterConfig(_csv.Configuration, decimalSeparator);
             }
             catch (Exception)
             {
@@ -62,10 +64,10 @@ namespace Privenex.Domain.Persistence.Utility
                 _csv.WriteField(valueName);
             }
 
-            _csv.EndRecord();
+            _csv.NextRecord();
 
             if (_flushEveryLine)
-                _csv.Flush();
+                _streamWriter.Flush();
 
             _headerWritten = true;
         }
@@ -95,31 +97,32 @@ namespace Privenex.Domain.Persistence.Utility
                 _csv.WriteField(value);
             }
 
-            _csv.EndRecord();
+            _csv.NextRecord();
 
             if (_flushEveryLine)
             {
-                _csv.Flush();
+                _streamWriter.Flush();
                 // Flush(true) also pushes OS buffers to disk, so each completed row survives a
                 // crash, at a cost in speed.
                 _fileStream.Flush(true);
             }
         }
 
-        private static CsvWriterOptions CreateTsvWriterOptions(string decimalSeparator)
+        private static void SetTsvWriterConfig(IWriterConfiguration config, string decimalSeparator)
         {
-            var culture = CultureInfo.CurrentCulture;
+            config.TypeConverterCache.AddConverter<double>(new CultureAgnosticDoubleTypeConverter());
+
+            // Use tab as the field delimiter
+            config.Delimiter = TsvDataFile.FieldDelimiter;
 
             if (!string.IsNullOrEmpty(decimalSeparator))
             {
                 // Clone, because the configured culture may be shared and read-only; a null or
                 // empty separator keeps the default culture.
-                culture = (CultureInfo)culture.Clone();
+                var culture = (CultureInfo)config.CultureInfo.Clone();
                 culture.NumberFormat.NumberDecimalSeparator = decimalSeparator;
+                config.CultureInfo = culture;
             }
-
-            // Use tab as the field delimiter
-            return new CsvWriterOptions { Separator = TsvDataFile.FieldDelimiter[0], FormatProvider = culture };
         }
 
         #region * IDisposable implementation

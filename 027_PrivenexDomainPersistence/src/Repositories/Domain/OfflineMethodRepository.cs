@@ -163,7 +163,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         public IEnumerable<string> FindAllLegacyMethodPaths()
         {
             string searchPattern = "*." + _legacyMethodFileExtension;
-            // Throws if the repository folder does not exist.
+            Directory.CreateDirectory(RepositoryFolder);
             return Directory.EnumerateFiles(RepositoryFolder, searchPattern, SearchOption.TopDirectoryOnly);
         }
 
@@ -226,6 +226,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         private IEnumerable<string> GetOfflineMethodFolderPaths()
         {
             var searchPattern = "*" + _entityFolderSuffix;
+            Directory.CreateDirectory(RepositoryFolder);
             return Directory.EnumerateDirectories(RepositoryFolder, searchPattern, SearchOption.TopDirectoryOnly);
         }
 
