@@ -432,10 +432,9 @@ namespace ApiClient.UI
                         break;
 
                     case MessageKind.Query:
-                        // The dynamic cast lets the runtime choose the generic Send<TResponse>
-                        // overload for the query's concrete response type, which a plain
-                        // IBaseRequest reference would not allow.
-                        TheReceivedMessageObject = await mediator.Send((dynamic)(IBaseRequest)TheSelectedMessageObject);
+                        // The untyped Send(object) overload carries a query of any response type
+                        // and returns its reply as an object.
+                        TheReceivedMessageObject = await mediator.Send((object)TheSelectedMessageObject);
                         ExpandIEnumerableProperties(TheReceivedPg);
 
                         Log.Info($"Query {TheSelectedMessageObject} executed fine.");

@@ -1,6 +1,9 @@
-// Stand-in for Prism.Wpf (application bootstrapping), which no registry here serves: builds the container, registers Prism's services, creates the shell and starts the modules.
+// Stand-in for Prism.Wpf (application bootstrapping), which no registry here serves: builds the container, registers Prism's services, sets CommonServiceLocator over the container, creates the shell and starts the modules.
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Markup;
+using CommonServiceLocator;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -29,6 +32,7 @@ namespace Prism
         {
             _containerExtension = CreateContainerExtension();
             ContainerLocator.SetContainerExtension(() => _containerExtension);
+            ServiceLocator.SetLocatorProvider(() => new ContainerServiceLocator(_containerExtension));
             _moduleCatalog = CreateModuleCatalog();
             RegisterRequiredTypes(_containerExtension);
             RegisterTypes(_containerExtension);
@@ -58,6 +62,7 @@ namespace Prism
         protected virtual void RegisterRequiredTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterInstance(typeof(IContainerExtension), _containerExtension);
+            containerRegistry.RegisterInstance(typeof(IContainerProvider), _containerExtension);
             containerRegistry.RegisterInstance(typeof(IModuleCatalog), _moduleCatalog);
             containerRegistry.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
             containerRegistry.RegisterSingleton(typeof(IRegionManager), typeof(RegionManager));
@@ -79,5 +84,18 @@ namespace Prism
         protected virtual void InitializeModules() => _containerExtension.Resolve<IModuleManager>().Run();
 
         protected virtual void OnInitialized() => MainWindow?.Show();
+
+        private sealed class ContainerServiceLocator : ServiceLocatorImplBase
+        {
+            private readonly IContainerProvider _container;
+
+            public ContainerServiceLocator(IContainerProvider container) => _container = container;
+
+            protected override object DoGetInstance(Type serviceType, string key)
+                => key == null ? _container.Resolve(serviceType) : _container.Resolve(serviceType, key);
+
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+                => (IEnumerable<object>)_container.Resolve(typeof(IEnumerable<>).MakeGenericType(serviceType));
+        }
     }
 }

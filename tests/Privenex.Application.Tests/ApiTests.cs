@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using MediatR;
 using Privenex.Application.Common.Services;
 using Privenex.Application.Requests.Api.Commands;
+using Privenex.Application.Requests.Api.Dtos;
 using Privenex.Application.Requests.Api.Notifications;
 using Privenex.Application.Requests.Api.Queries;
 using Privenex.Application.Requests.Devices.Commands.LightControl;
@@ -79,6 +80,17 @@ namespace Privenex.Application.Tests
             await _f.Mediator.Send(new ApplyLightControlConfiguration(light, 0, true));
             await Remote.Send(new PrivenexSetLight(true));
             Assert.True(await _f.Mediator.Send(new TryToGetStateOfLightControl()));
+        }
+
+        [Fact]
+        public async Task EveryContractMessageIsCreatedEmpty_AndAQuerySentAsAnObjectIsAnswered()
+        {
+            // As ApiClient.UI lists the loaded contract, creates the selected message empty, logs it and sends it.
+            var resolver = ContractMessageTypeResolver.CreateFromAssemblies(typeof(PrivenexStartTest).Assembly);
+            var factory = new DefaultMessageSerializerFactory(MessageSerializerType.Text, resolver);
+            Assert.Equal(resolver.MessageNames.Count(), MessageLister.ListAllClientMessages(resolver, factory).Count());
+            var version = await Remote.Send(MessageLister.CreateEmptyMessageInstanceFromName(resolver, "privenexGetApiVersion"));
+            Assert.Equal(1, Assert.IsType<PrivenexApiVersion>(version).MajorVersion);
         }
 
         [Fact]

@@ -9,6 +9,8 @@ namespace Privenex.Application.Requests.Api.Dtos
     [DataContract(Name = "privenexApiVersion")]
     public class PrivenexApiVersion
     {
+        private PrivenexApiVersion() { }
+
         public PrivenexApiVersion(int majorVersion, int minorVersion)
         {
             MajorVersion = majorVersion;
@@ -27,6 +29,8 @@ namespace Privenex.Application.Requests.Api.Dtos
     [DataContract(Name = "privenexStatus")]
     public class PrivenexStatus
     {
+        private PrivenexStatus() { }
+
         public PrivenexStatus(bool isMethodOpen, bool isMeasurementRunning)
         {
             IsMethodOpen = isMethodOpen;
@@ -43,6 +47,8 @@ namespace Privenex.Application.Requests.Api.Dtos
     [DataContract(Name = "privenexComputedValues")]
     public class PrivenexComputedValues
     {
+        private PrivenexComputedValues() : this(null) { }
+
         public PrivenexComputedValues(IEnumerable<double?> values)
         {
             Values = values?.ToList() ?? new List<double?>();
@@ -69,6 +75,8 @@ namespace Privenex.Application.Requests.Api.Dtos
     [DataContract(Name = "privenexMethodInfo")]
     public class PrivenexMethodInfo
     {
+        private PrivenexMethodInfo() { }
+
         public PrivenexMethodInfo(string methodId)
         {
             MethodId = methodId;
@@ -114,6 +122,8 @@ namespace Privenex.Application.Requests.Api.Dtos
     [DataContract(Name = "privenexLineProbePosition")]
     public class PrivenexLineProbePosition
     {
+        private PrivenexLineProbePosition() { }
+
         public PrivenexLineProbePosition(Line3D? position)
         {
             Position = position;

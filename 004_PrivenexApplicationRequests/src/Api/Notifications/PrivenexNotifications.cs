@@ -12,6 +12,8 @@ namespace Privenex.Application.Requests.Api.Notifications
     [DataContract(Name = "privenexRealTimeValues")]
     public class PrivenexRealTimeValues : INotification
     {
+        private PrivenexRealTimeValues() : this(null) { }
+
         public PrivenexRealTimeValues(IEnumerable<double?> values)
         {
             Values = values?.ToList() ?? new List<double?>();
@@ -27,6 +29,8 @@ namespace Privenex.Application.Requests.Api.Notifications
     [DataContract(Name = "privenexRealTimeValuesExt")]
     public class PrivenexRealTimeValuesExt : INotification
     {
+        private PrivenexRealTimeValuesExt() : this(null, null) { }
+
         public PrivenexRealTimeValuesExt(IEnumerable<double?> values, IReadOnlyDictionary<string, double?[]> extendedValues)
         {
             Values = values?.ToList() ?? new List<double?>();
