@@ -21,7 +21,7 @@ namespace CameraLibrary.Common.Utilities
     public class CameraImageInfoWriterFactory : ICameraImageInfoWriterFactory
     {
         public ICameraImageInfoWriter Create(int cameraId, IImagePlayerRecorderSettings settings) =>
-            new CameraImageInfoWriter(Path.Combine(settings.WorkingDirectoryPath, $"cam{cameraId}_images.tsv"));
+            new CameraImageInfoWriter(RecordedImages.ImageList(settings.WorkingDirectoryPath, cameraId));
     }
 
     /// <summary>Collects "frame&lt;TAB&gt;time&lt;TAB&gt;file" lines for the camera's image list.</summary>
@@ -36,7 +36,11 @@ namespace CameraLibrary.Common.Utilities
         public void AddCameraImageInfo(string imageFileName, int frameIndex, double timeStampSec, object metadata) =>
             _lines.Append($"{frameIndex}\t{timeStampSec.ToString(CultureInfo.InvariantCulture)}\t{imageFileName}\n");
 
-        /// <summary>Writes the lines added so far to the image list.</summary>
-        public void SaveAll() => File.AppendAllText(_filePath, _lines.ToString());
+        /// <summary>Adds the lines collected since the last save to the image list.</summary>
+        public void SaveAll()
+        {
+            File.AppendAllText(_filePath, _lines.ToString());
+            _lines.Clear();
+        }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for CameraLibrary, which no registry here serves: image sets of several cameras, the recording settings and the reader of recorded image sets (one PGM file per camera and frame).
+// Stand-in for CameraLibrary, which no registry here serves: image sets of several cameras, the recording settings, the recorder and the reader of records (a folder and an image list per camera).
 using CameraLibrary.Common.ImageSource.PlayerRecorder;
+using CameraLibrary.Common.Utilities;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using GalriNor.Types.Utilities;
@@ -71,16 +72,16 @@ namespace CameraLibrary.Common.ImageSource.PlayerRecorder
         public ImagePlayerRecorder Create(IImagePlayerRecorderSettings settings, int cameraCount) => new ImagePlayerRecorder(settings, cameraCount);
     }
 
-    /// <summary>Writes each image set as frameNNNNNN_camC.pgm and a line "frame&lt;TAB&gt;time" in frames.tsv.</summary>
+    /// <summary>Writes each camera's image as camC/NNNNNN.pgm and adds it to the camera's image list (CameraImageInfoWriter).</summary>
     public class ImagePlayerRecorder
     {
-        private readonly int _cameraCount;
+        private readonly ICameraImageInfoWriter[] _writers;
         private int _frame;
 
         public ImagePlayerRecorder(IImagePlayerRecorderSettings settings, int cameraCount)
         {
             Settings = settings;
-            _cameraCount = cameraCount;
+            _writers = Enumerable.Range(0, cameraCount).Select(c => new CameraImageInfoWriter(RecordedImages.ImageList(settings.WorkingDirectoryPath, c))).ToArray();
         }
 
         public IImagePlayerRecorderSettings Settings { get; }
@@ -88,18 +89,22 @@ namespace CameraLibrary.Common.ImageSource.PlayerRecorder
 
         public void Save(IReadOnlyList<CameraImageB> images, double timeStampSec)
         {
-            Directory.CreateDirectory(Settings.WorkingDirectoryPath);
-            for (int c = 0; c < _cameraCount; c++)
-                ImageFile.WritePgm(Path.Combine(Settings.WorkingDirectoryPath, RecordedImages.FileName(_frame, c)), images[c].Image);
-            File.AppendAllText(Path.Combine(Settings.WorkingDirectoryPath, RecordedImages.IndexFileName), $"{_frame}\t{timeStampSec.ToString(System.Globalization.CultureInfo.InvariantCulture)}\n");
+            var file = $"{_frame:D6}.pgm";
+            for (int c = 0; c < _writers.Length; c++)
+            {
+                ImageFile.WritePgm(Path.Combine(Directory.CreateDirectory(RecordedImages.CameraFolder(Settings.WorkingDirectoryPath, c)).FullName, file), images[c].Image);
+                _writers[c].AddCameraImageInfo(file, _frame, timeStampSec, null);
+                _writers[c].SaveAll();
+            }
             _frame++;
         }
     }
 
+    /// <summary>A record holds a folder camC per camera and the camera's image list camC_images.tsv beside it.</summary>
     public static class RecordedImages
     {
-        public const string IndexFileName = "frames.tsv";
-        public static string FileName(int frame, int camera) => $"frame{frame:D6}_cam{camera}.pgm";
+        public static string CameraFolder(string recordFolder, int camera) => Path.Combine(recordFolder, $"cam{camera}");
+        public static string ImageList(string recordFolder, int camera) => Path.Combine(recordFolder, $"cam{camera}_images.tsv");
     }
 }
 
@@ -137,27 +142,28 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
         public IRecordedImagesAccessor Create(int cameraCount, IImagePlayerRecorderSettings settings) => new RecordedImagesAccessor(cameraCount, settings.WorkingDirectoryPath);
     }
 
-    /// <summary>Reads image sets written by ImagePlayerRecorder; a missing file throws InvalidOperationException.</summary>
+    /// <summary>Reads the records that ImagePlayerRecorder or an import writes; a missing file throws InvalidOperationException.</summary>
     public class RecordedImagesAccessor : IRecordedImagesAccessor
     {
         private readonly string _folder;
-        private RecordedImageInfo[] _frames;
+        /// <summary>Each camera's image list: the frame's info and the image file in the camera folder.</summary>
+        private (RecordedImageInfo Info, string File)[][] _lists;
 
         public RecordedImagesAccessor(int cameraCount, string folder)
         {
             CameraCount = cameraCount;
             _folder = folder;
-            var index = Path.Combine(folder, RecordedImages.IndexFileName);
-            _frames = File.Exists(index)
-                ? File.ReadAllLines(index).Where(l => l.Length > 0).Select(l => l.Split('\t'))
-                    .Select(p => new RecordedImageInfo(int.Parse(p[0]), double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture))).ToArray()
-                : Array.Empty<RecordedImageInfo>();
+            _lists = Enumerable.Range(0, cameraCount).Select(c => RecordedImages.ImageList(folder, c))
+                .Select(list => File.Exists(list)
+                    ? File.ReadAllLines(list).Where(l => l.Length > 0).Select(l => l.Split('\t', 3))
+                        .Select(p => (new RecordedImageInfo(int.Parse(p[0]), double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)), p[2])).ToArray()
+                    : Array.Empty<(RecordedImageInfo, string)>()).ToArray();
         }
 
-        public int FramesCount => _frames.Length;
+        public int FramesCount => _lists.Length == 0 ? 0 : _lists.Min(l => l.Length);
         public int CameraCount { get; }
 
-        public RecordedImageInfo GetImageInfo(int frameIndex) => _frames[frameIndex];
+        public RecordedImageInfo GetImageInfo(int frameIndex) => _lists[0][frameIndex].Info;
 
         public static bool HaveRecordedData(int cameraCount, IImagePlayerRecorderSettings settings) =>
             Directory.Exists(settings.WorkingDirectoryPath) && new RecordedImagesAccessor(cameraCount, settings.WorkingDirectoryPath).FramesCount > 0;
@@ -173,33 +179,31 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
 
         public int GetNearestImageIndex(double timeSec)
         {
-            if (_frames.Length == 0) throw new InvalidOperationException("Nothing was recorded.");
-            double t0 = _frames[0].TimeStampSec;
+            if (FramesCount == 0) throw new InvalidOperationException("Nothing was recorded.");
+            double t0 = GetImageInfo(0).TimeStampSec;
             int best = 0;
-            for (int i = 1; i < _frames.Length; i++)
-                if (Math.Abs(_frames[i].TimeStampSec - t0 - timeSec) < Math.Abs(_frames[best].TimeStampSec - t0 - timeSec)) best = i;
+            for (int i = 1; i < FramesCount; i++)
+                if (Math.Abs(GetImageInfo(i).TimeStampSec - t0 - timeSec) < Math.Abs(GetImageInfo(best).TimeStampSec - t0 - timeSec)) best = i;
             return best;
         }
 
+        /// <summary>Deletes the image files of the frames left out and writes each camera's image list anew.</summary>
         public void CropImages(IReadOnlyList<int> keptFrameIndices, IProgress<int> progress)
         {
-            var kept = keptFrameIndices.Select(i => _frames[i]).ToArray();
-            var temp = Path.Combine(_folder, "crop.tmp");
-            Directory.CreateDirectory(temp);
-            for (int n = 0; n < kept.Length; n++)
-                for (int c = 0; c < CameraCount; c++)
-                    File.Move(Path.Combine(_folder, RecordedImages.FileName(keptFrameIndices[n], c)), Path.Combine(temp, RecordedImages.FileName(n, c)));
             int removed = 0;
-            foreach (var f in Enumerable.Range(0, _frames.Length).Except(keptFrameIndices))
+            foreach (var f in Enumerable.Range(0, FramesCount).Except(keptFrameIndices))
             {
-                for (int c = 0; c < CameraCount; c++) File.Delete(Path.Combine(_folder, RecordedImages.FileName(f, c)));
+                for (int c = 0; c < CameraCount; c++) File.Delete(Path.Combine(RecordedImages.CameraFolder(_folder, c), _lists[c][f].File));
                 progress?.Report(++removed);
             }
-            foreach (var file in Directory.GetFiles(temp)) File.Move(file, Path.Combine(_folder, Path.GetFileName(file)));
-            Directory.Delete(temp);
-            File.WriteAllLines(Path.Combine(_folder, RecordedImages.IndexFileName),
-                kept.Select(k => $"{k.Id}\t{k.TimeStampSec.ToString(System.Globalization.CultureInfo.InvariantCulture)}"));
-            _frames = kept;
+            _lists = _lists.Select(l => keptFrameIndices.Select(i => l[i]).ToArray()).ToArray();
+            for (int c = 0; c < CameraCount; c++)
+            {
+                File.Delete(RecordedImages.ImageList(_folder, c));
+                var writer = new CameraImageInfoWriter(RecordedImages.ImageList(_folder, c));
+                foreach (var (info, file) in _lists[c]) writer.AddCameraImageInfo(file, info.Id, info.TimeStampSec, null);
+                writer.SaveAll();
+            }
         }
 
         public RetainableList<CameraImageB> GetImages(int frameIndex) => new RetainableList<CameraImageB>(Read(frameIndex, Enumerable.Range(0, CameraCount).ToArray()));
@@ -208,12 +212,12 @@ namespace CameraLibrary.Common.ImageSource.RandomAccess
 
         private IEnumerable<CameraImageB> Read(int frameIndex, IReadOnlyList<int> cameras)
         {
-            if (frameIndex < 0 || frameIndex >= _frames.Length) throw new InvalidOperationException($"Frame {frameIndex} was not recorded.");
-            var info = _frames[frameIndex];
+            if (frameIndex < 0 || frameIndex >= FramesCount) throw new InvalidOperationException($"Frame {frameIndex} was not recorded.");
             var result = new List<CameraImageB>();
             foreach (int c in cameras)
             {
-                var file = Path.Combine(_folder, RecordedImages.FileName(frameIndex, c));
+                var (info, name) = _lists[c][frameIndex];
+                var file = Path.Combine(RecordedImages.CameraFolder(_folder, c), name);
                 if (!File.Exists(file)) throw new InvalidOperationException($"Image file '{file}' is missing.");
                 result.Add(new CameraImageB(info.Id, info.TimeStampSec, ImageFile.Read(file)));
             }

@@ -98,7 +98,7 @@ namespace CameraLibrary.Common
             return new DisposableList<CameraImageB>(Recorders.Select(r => r.GetImage(index)));
         }
 
-        /// <summary>Writes the sets of the range as a record (image files and frame list), reporting percent done.</summary>
+        /// <summary>Writes the sets of the range as a record (image files and image lists), reporting percent done.</summary>
         public void SaveImages(string directory, IntegerRange range, IProgress<int> progress, CancellationToken ct)
         {
             var recorder = new ImagePlayerRecorder(new ImagePlayerRecorderSettings(directory, _fps, 0, 0, "*.pgm"), RecorderCount);

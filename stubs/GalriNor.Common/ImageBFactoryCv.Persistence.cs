@@ -7,7 +7,7 @@ namespace GalriNor.Common.Types
     public static partial class ImageBFactoryCv
     {
         /// <summary>File masks of the image formats OpenCV reads and writes.</summary>
-        public static readonly string[] ImageFileMasks = { "*.png", "*.bmp", "*.tif", "*.tiff", "*.jpg", "*.jpeg" };
+        public static readonly string[] ImageFileMasks = { "*.png", "*.bmp", "*.tif", "*.tiff", "*.jpg", "*.jpeg", "*.pgm" };
     }
 
     public static class GridFileExtensions

@@ -1,8 +1,11 @@
+using CameraLibrary.Common.ImageSource;
 using CameraLibrary.Common.ImageSource.PlayerRecorder;
 using GalriNor.Types.Geometry;
 using GalriNor.Types.Grid;
 using MediatR;
+using Privenex.Application.Requests.Cameras.Queries;
 using Privenex.Application.Requests.PostProcessMeasurement.Commands;
+using Privenex.Application.Requests.PostProcessMeasurement.Dtos;
 using Privenex.Application.Requests.PostProcessMeasurement.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Methods;
@@ -42,6 +45,7 @@ namespace Privenex.Application.Tests
         public async Task RecordIsComputedExportedRenamedAndDeleted()
         {
             var record = SaveRecord("pp");
+            Assert.True(_f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pp").HasRecordedData(record));
             await Assert.ThrowsAsync<NotSupportedException>(() => M.Send(new StartOfflineMeasurement()));
 
             // The record is opened as OpenMethodForPostProcess does behind its licence check.
@@ -91,20 +95,47 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
-        public async Task ImagesOfAFolderAreImportedIntoARecord()
+        public async Task PgmImagesAreImportedIntoARecord_WhichIsComputedOverARangeAndTrimmed()
         {
-            var record = SaveRecord("pi");
             var records = _f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("pi");
+            var offline = MeasurementTests.SaveMethod(_f, "pi", "cam0").ToShallowOfflineMethod(records.GetNewRecordFolder());
+            records.Save(offline);
             var source = Directory.CreateTempSubdirectory("privenex-import-").FullName;
-            foreach (var image in Directory.GetFiles(records.GetRecordFolder(record), "*.pgm", SearchOption.AllDirectories))
-                File.Copy(image, Path.Combine(source, Path.GetFileName(image)));
-            var images = new ImportImageParameters("*.pgm", new[] { source }, false, FileSortOrder.Natural, new[] { new Point2I(0, 0) }, RecordAoiMode.Full);
+            for (int i = 0; i < 5; i++)
+            {
+                using var image = new ImageB(64, 48, true);
+                image[10 + i, 10] = 255;
+                ImageFile.WritePgm(Path.Combine(source, $"img{i}.pgm"), image);
+            }
+            var mask = await M.Send(new DetectImageMaskForDirectory(source));
+            var images = new ImportImageParameters(mask.ImageMask, new[] { source }, false, FileSortOrder.Natural, new[] { new Point2I(0, 0) }, RecordAoiMode.Full);
 
-            // The reference record holds no camera folder yet, so the images are imported into it.
-            await M.Send(new ImportRecord("pi", record, images, new Progress(), 10, false));
-            Assert.True(records.HasRecordedData(record));
-            Assert.Equal(3, Directory.GetFiles(Path.Combine(records.GetRecordFolder(record), "cam0"), "*.pgm").Length);
+            // The reference record holds no recorded data yet, so the images are imported into it.
+            await M.Send(new ImportRecord("pi", offline.RecordName, images, new Progress(), 10, false));
             await Assert.ThrowsAsync<InvalidOperationException>(() => M.Send(new ImportRecord("pi", "none", images, new Progress(), 10, false)));
+
+            // The record is opened as OpenMethodForPostProcess does behind its licence check.
+            var app = _f.Container.GetInstance<IDomainApp>();
+            app.OpenMethod(records.Load(offline.RecordName));
+            try
+            {
+                await M.Send(new SetComputationRange("pi", new ComputationRangeDto(1, 3)));
+                await M.Send(new StartOfflineMeasurement());
+                for (int i = 0; i < 200 && app.MethodComputer != null; i++) await Task.Delay(20);
+                Assert.Equal(3, (await M.Send(new GetAllComputedValues("pi"))).Count);
+
+                await M.Send(new TrimRecordedImageData("pi", false, new Progress()));
+                var folder = Path.Combine(records.GetRecordFolder(offline.RecordName), "cam0");
+                Assert.Equal(new[] { "img1.pgm", "img2.pgm", "img3.pgm" }, Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+                // Reopened, the record plays the three frames kept.
+                app.CloseMethod();
+                app.OpenMethod(records.Load(offline.RecordName));
+                Assert.Equal(3, (await M.Send(new GetRecordedImagesInfo("pi"))).ImageCount);
+            }
+            finally
+            {
+                app.CloseMethod();
+            }
         }
     }
 }
