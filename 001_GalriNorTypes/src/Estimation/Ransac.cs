@@ -67,12 +67,14 @@ public class Ransac<TModel> where TModel:class
           break;
       }
 
-      // If no fit succeeds in MaxSamplings draws, the whole computation ends with null, even when
-      // an earlier iteration already found a best model.
+      // If no fit succeeds in MaxSamplings draws, the computation ends with null unless an earlier
+      // iteration already found a best model.
       if (curModel == null)
       {
         //we did not find a valid model yet
-        return null;
+        if (bestModel == null)
+          return null;
+        break;
       }
 
       inliers.Clear();
@@ -134,7 +136,7 @@ public class Ransac<TModel> where TModel:class
 
     double numeratorLog = Math.Log(denominator);
     double denominatorLog = Math.Log(numerator);
-    return (int) (numeratorLog / denominatorLog);
+    return (int) Math.Min(MaxEvaluations, numeratorLog / denominatorLog);
   }
 
   private static void UpdateBestValues(ref TModel? bestModel, TModel curModel,
