@@ -312,10 +312,13 @@ public readonly struct Line2D : IApproxEquatable<Line2D>
 
     // If not clamped, find closest points  
     t = MathUtilities.Clamp(t, 0, 1);
-    u = MathUtilities.Clamp(u, 0, 1);
-
     Point2D pointOnLineA = p.Pt0 + vecP * t;
+    u = MathUtilities.Clamp(((pointOnLineA.X - q.Pt0.X) * vecQ.X + (pointOnLineA.Y - q.Pt0.Y) * vecQ.Y) /
+      (vecQ.X * vecQ.X + vecQ.Y * vecQ.Y), 0, 1);
     Point2D pointOnLineB = q.Pt0 + vecQ * u;
+    t = MathUtilities.Clamp(((pointOnLineB.X - p.Pt0.X) * vecP.X + (pointOnLineB.Y - p.Pt0.Y) * vecP.Y) /
+      (vecP.X * vecP.X + vecP.Y * vecP.Y), 0, 1);
+    pointOnLineA = p.Pt0 + vecP * t;
 
     closestP0 = pointOnLineA;
     closestP1 = pointOnLineB;
