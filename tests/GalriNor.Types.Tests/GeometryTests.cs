@@ -48,6 +48,13 @@ public class GeometryTests
     }
 
     [Fact]
+    public void Lines3D_ParallelWithRoundingResidueDoNotIntersect()
+    {
+        var a = new Line3D(new Point3D(0, 0, 0), new Point3D(1.1, 0.7, 0.3));
+        Assert.Null(a.GetIntersection(new Line3D(new Point3D(0, 1, 0), new Point3D(3.3, 3.1, 0.9))));
+    }
+
+    [Fact]
     public void AxisAngle_FoldsAnglesAboveHalfTurn()
     {
         var axis = AxisAngle.Create(Vector3D.UnitZ, 1.5 * Math.PI);

@@ -192,7 +192,7 @@ public readonly struct Line3D : IApproxEquatable<Line3D>
     // depend on segment bounds.
     double c = (du.X * du.X + du.Y * du.Y + du.Z * du.Z) * a - e * e;
 
-    if (Math.Abs(c) < float.Epsilon)
+    if (Math.Abs(c) < 1e-9 * (du.X * du.X + du.Y * du.Y + du.Z * du.Z) * a)
     {
       // the lines are likely parallel
       resultSegmentPoint0 = Point3D.Zero;
