@@ -33,6 +33,15 @@ public class GeometryTests
     }
 
     [Fact]
+    public void Point2D_InsideConcavePolygonOnAnEdgesExtendedLine()
+    {
+        // (0.5, 1) lies inside the L, on the line through edge (2, 1)-(1, 1) but beyond its ends.
+        var l = new[] { new Point2D(0, 0), new Point2D(2, 0), new Point2D(2, 1), new Point2D(1, 1), new Point2D(1, 2), new Point2D(0, 2) };
+        Assert.True(new Point2D(0.5, 1).IntersectWithPolygon(l));
+        Assert.False(new Point2D(1.5, 1).IntersectWithPolygon(l));
+    }
+
+    [Fact]
     public void Lines3D_AndPlanes_IntersectAndMeasureDistances()
     {
         var x = new Line3D(new Point3D(-1, 0, 0), new Point3D(1, 0, 0));

@@ -247,9 +247,9 @@ namespace GalriNor.Types.Geometry
                 if (lastVertex != null)
                 {
                     double curSign = IsLeftOfLine(lastVertex.Value, curVertex);
-                    // A zero cross product means this point lies on the line through the edge, and
-                    // the method then returns false.
-                    if (curSign == 0)
+                    // A zero cross product within the edge's bounds means this point lies on the
+                    // edge itself, and the method then returns false.
+                    if (curSign == 0 && IsWithinBounds(lastVertex.Value, curVertex))
                         return false;
 
                     // Update winding number.
@@ -270,7 +270,7 @@ namespace GalriNor.Types.Geometry
             Point2D b = lastVertex!.Value; // Closing edge from (N - 1) to 0.
 
             double sign = IsLeftOfLine(a, b);
-            if (sign == 0)
+            if (sign == 0 && IsWithinBounds(a, b))
                 return false;
 
             // Update winding number.
@@ -309,6 +309,10 @@ namespace GalriNor.Types.Geometry
 
             return 0;
         }
+
+        private bool IsWithinBounds(Point2D a, Point2D b)
+            => X >= Math.Min(a.X, b.X) && X <= Math.Max(a.X, b.X)
+               && Y >= Math.Min(a.Y, b.Y) && Y <= Math.Max(a.Y, b.Y);
 
         private double IsLeftOfLine(Point2D a, Point2D b)
         {
