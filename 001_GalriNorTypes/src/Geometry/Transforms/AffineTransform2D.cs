@@ -87,7 +87,9 @@ namespace GalriNor.Types.Geometry.Transforms
 		public double W => 1.0d;
 
 		/// <inheritdoc />
-		public bool IsValid => Mat2.IsValid;
+		public bool IsValid => Mat2.IsValid
+			&& !double.IsNaN(Tx) && !double.IsInfinity(Tx)
+			&& !double.IsNaN(Ty) && !double.IsInfinity(Ty);
 
 		/// <summary>
 		/// Takes the 2x2 linear part and the translation as given; nothing here checks validity, so
