@@ -141,7 +141,7 @@ namespace GalriNor.Types.Geometry.Transforms
 			// Two identity rotations are equal whatever their axes, since the axis has no meaning
 			// at angle zero.
 			if (IsIdentity && other.IsIdentity) return true;
-			if (IsIdentity || other.IsIdentity) return false;
+			if (IsIdentity || other.IsIdentity) return Math.Abs(Angle - other.Angle) <= eps;
 			if (Math.Abs(Angle - other.Angle) > eps) return false;
 
 			// For unit axes the dot product is the cosine between them; 1 means the same
