@@ -49,11 +49,11 @@ namespace GalriNor.Types.Geometry.Transforms
         public double M11 => YCol.Y;
 
         /// <summary>
-        /// Only the diagonal is tested and the off-diagonal entries are not looked at. A 90 degree
-        /// rotation has M00 == M11 == 0, so it reports false here.
+        /// All four entries must be finite and the determinant must be nonzero. A 90 degree
+        /// rotation has M00 == M11 == 0 but determinant 1, so it reports true here.
         /// </summary>
         public bool IsValid =>
-            M00 != 0 && M11 != 0 && M00.IsFinite() && M11.IsFinite();
+            M00.IsFinite() && M01.IsFinite() && M10.IsFinite() && M11.IsFinite() && Determinant() != 0;
 
         #endregion
 

@@ -59,12 +59,11 @@ namespace GalriNor.Types.Geometry.Transforms
         public Vector3D ZRow => new(M20, M21, M22);
         
         /// <summary>
-        /// Only the three diagonal entries are tested. A pure 90 degree rotation about Z reports
-        /// false.
+        /// All nine entries must be finite and the determinant must be nonzero. A pure 90 degree
+        /// rotation about Z reports true.
         /// </summary>
         public bool IsValid =>
-            M00 != 0 && M11 != 0 && M22 != 0 &&
-            M00.IsFinite() && M11.IsFinite() && M22.IsFinite();
+            XCol.IsValid && YCol.IsValid && ZCol.IsValid && Determinant() != 0;
 
         #endregion
         #region Construction

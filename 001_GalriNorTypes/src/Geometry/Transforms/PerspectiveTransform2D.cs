@@ -71,7 +71,7 @@ namespace GalriNor.Types.Geometry.Transforms
         public double W => Mat3.M22;
         
         /// <summary>
-        /// This delegates to Mat3D.IsValid, so only Sx, Sy and W are tested.
+        /// This delegates to Mat3D.IsValid, so all nine coefficients are tested.
         /// </summary>
         public bool IsValid => Mat3.IsValid;
         
