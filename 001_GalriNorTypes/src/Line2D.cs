@@ -87,10 +87,11 @@ namespace GalriNor.Types {
             // adopted from http://stackoverflow.com/questions/849211/shortest-distance-between-a-point-and-a-line-segment
             Point2D vector = new Point2D(Pt1.X - Pt0.X, Pt1.Y - Pt0.Y);
             // The point is projected onto the infinite line and is not clamped to the segment; a
-            // zero-length segment divides by zero.
+            // zero-length segment yields its single point.
             Point2D ptSeg = new Point2D(pt.X - Pt0.X, pt.Y - Pt0.Y);
             double vectorDot = vector.X * ptSeg.X + vector.Y * ptSeg.Y;
             double vectorLenSquared = vector.X * vector.X + vector.Y * vector.Y;
+            if (vectorLenSquared == 0) return Pt0;
 
             return new Point2D(Pt0.X + vectorDot * vector.X / vectorLenSquared,
                                Pt0.Y + vectorDot * vector.Y / vectorLenSquared);

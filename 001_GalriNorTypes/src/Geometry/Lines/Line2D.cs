@@ -178,8 +178,10 @@ public readonly struct Line2D : IApproxEquatable<Line2D>
     double t = ab.X * ws.X + ab.Y * ws.Y;
     double denom = ab.X * ab.X + ab.Y * ab.Y;
 
-    // Unlike GetDistanceToPoint, there is no guard for a zero-length segment here, so equal
-    // endpoints divide by a zero denom.
+    // Like GetDistanceToPoint, a zero-length segment yields its single point.
+    if (denom == 0)
+      return Pt0;
+
     return new Point2D(Pt0.X + (t * ab.X) / denom, Pt0.Y + (t * ab.Y) / denom);
   }
 
