@@ -203,7 +203,7 @@ namespace GalriNor.Types
             // also returns false.
             var v0v1Len0 = (v0.X * v0.X + v0.Y * v0.Y + v0.Z * v0.Z) * v1LenSq - vu0 * vu0;
 
-            if (Math.Abs(v0v1Len0) < double.Epsilon)
+            if (Math.Abs(v0v1Len0) <= 1e-12 * v0.SquaredLength * v1LenSq)
             {
                 resultSegmentPoint0 = Point3D.Zero;
                 resultSegmentPoint1 = Point3D.Zero;
