@@ -252,9 +252,8 @@ namespace GalriNor.Types
                 firstPt ??= pt;
                 if (prevPt != null)
                 {
-                    // A point exactly on the line through an edge counts as outside, even when it
-                    // lies beyond the edge's ends.
-                    if (IsLeftOfLine(prevPt.Value, pt) == 0) return false;
+                    // A point exactly on an edge counts as outside.
+                    if (IsOnSegment(prevPt.Value, pt)) return false;
                     windingNumber += GetWindingNumber(prevPt.Value, pt);
                 }
 
@@ -269,7 +268,7 @@ namespace GalriNor.Types
             {
                 // The closing edge from the last vertex back to the first is tested separately
                 // because the loop only sees consecutive pairs.
-                if (IsLeftOfLine(firstPt.Value, prevPt.Value) == 0) return false;
+                if (IsOnSegment(firstPt.Value, prevPt.Value)) return false;
                 windingNumber += GetWindingNumber(prevPt.Value, firstPt.Value);
             }
 
@@ -303,6 +302,13 @@ namespace GalriNor.Types
             }
 
             return 0;
+        }
+
+        private bool IsOnSegment(Point2D a, Point2D b)
+        {
+            return IsLeftOfLine(a, b) == 0
+                && X >= Math.Min(a.X, b.X) && X <= Math.Max(a.X, b.X)
+                && Y >= Math.Min(a.Y, b.Y) && Y <= Math.Max(a.Y, b.Y);
         }
 
         private double IsLeftOfLine(Point2D a, Point2D b)
