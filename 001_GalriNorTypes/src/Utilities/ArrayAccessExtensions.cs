@@ -65,13 +65,14 @@ public readonly struct Array2DRowAlias<T> : IList<T>, IReadOnlyList<T>
 		if(array is null)
 			throw new ArgumentNullException(nameof(array));
 		var colCount = _array.GetLength(1);
-		// The destination must be exactly one row long, so arrayIndex is not used and copying
-		// always starts at position 0.
-		if(array.Length != colCount)
-			throw new ArgumentException("Destination array length must equal to source array columns count.");
+		// The destination must have room for one row starting at arrayIndex.
+		if(arrayIndex < 0)
+			throw new ArgumentOutOfRangeException(nameof(arrayIndex));
+		if(array.Length - arrayIndex < colCount)
+			throw new ArgumentException("Destination array is too short to hold the row at the given index.");
 		for(var i = 0; i < colCount; i++)
 		{
-			array[i] = _array[_rowIndex, i];
+			array[arrayIndex + i] = _array[_rowIndex, i];
 		}
 	}
 
