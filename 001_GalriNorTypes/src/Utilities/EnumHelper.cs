@@ -50,9 +50,9 @@ namespace GalriNor.Types.Utilities
             if (!typeof(T).IsEnum)
                 throw new ArgumentOutOfRangeException(nameof(T), $"{nameof(T)} must be an enum type.");
             // Going through UInt64 lets every underlying enum type share one bitwise path;
-            // negative signed values are converted before masking.
-            var flag = flags.ToUInt64(null);
-            var value = flagValue.ToUInt64(null);
+            // negative signed values are reinterpreted as their 64-bit two's complement bits before masking.
+            var flag = typeof(T).GetEnumUnderlyingType() == typeof(ulong) ? flags.ToUInt64(null) : unchecked((ulong)flags.ToInt64(null));
+            var value = typeof(T).GetEnumUnderlyingType() == typeof(ulong) ? flagValue.ToUInt64(null) : unchecked((ulong)flagValue.ToInt64(null));
             // Turning a flag on uses OR, and turning it off clears the bits of flagValue with AND
             // NOT.
             var result = onNotOff ? flag | value : flag & ~value;
