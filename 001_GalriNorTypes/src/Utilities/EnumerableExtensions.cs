@@ -72,7 +72,7 @@ namespace GalriNor.Types.Utilities
         public static (double min, double max)? MinMax(this IEnumerable<double> numbers)
         {
             // The sentinels are replaced by the first value. NaN fails every comparison, so it
-            // never changes min or max, but it still sets any.
+            // never changes min or max, and it does not set any.
             var minOpt = double.MaxValue;
             var maxOpt = double.MinValue;
             var any = false;
@@ -82,7 +82,8 @@ namespace GalriNor.Types.Utilities
                     minOpt = number;
                 if (number > maxOpt)
                     maxOpt = number;
-                any = true;
+                if (!double.IsNaN(number))
+                    any = true;
             }
 
             return any ? (minOpt, maxOpt) : ((double, double)?)null;
