@@ -61,7 +61,7 @@ namespace GalriNor.Types.Utilities
 
             _linkedList = new LinkedList<T>(collection);
             // The capacity equals the initial item count; an empty collection gives MaxCount 0,
-            // and Enqueue then calls RemoveFirst on an empty list, which throws.
+            // and Enqueue then keeps no items.
             MaxCount = _linkedList.Count;
         }
 
@@ -74,6 +74,7 @@ namespace GalriNor.Types.Utilities
         {
             // When full, the oldest item is dropped before adding, so Count never exceeds
             // MaxCount.
+            if (MaxCount == 0) return;
             if (_linkedList.Count == MaxCount) _linkedList.RemoveFirst();
             _linkedList.AddLast(item);
         }
