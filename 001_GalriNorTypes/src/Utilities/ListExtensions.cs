@@ -79,6 +79,11 @@ namespace GalriNor.Types.Utilities
 
 			var leftIndex = sortedList.GetLeftBracketIndex(t0, comparer);
 			var rightIndex = sortedList.GetRightBracketIndex(t1, comparer);
+			// BinarySearch may hit any of several equal items; widen to include all bordering ones.
+			while (leftIndex > 0 && comparer.Compare(sortedList[leftIndex - 1], t0) == 0)
+				leftIndex--;
+			while (rightIndex >= 0 && rightIndex < sortedList.Count - 1 && comparer.Compare(sortedList[rightIndex + 1], t1) == 0)
+				rightIndex++;
 
 			// The brackets can lie outside the borders. For [1,3,5,7] with t0=2 and t1=6, left is
 			// 0 and right is 3, so 1 and 7 are included. If t0 is below the first item or t1 is
