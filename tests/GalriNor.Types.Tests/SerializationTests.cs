@@ -45,6 +45,16 @@ public class SerializationTests
     }
 
     [Fact]
+    public void ZipArchiver_KeepsFolderPathsOfEntries()
+    {
+        var files = new Dictionary<string, string> { ["a/data.xml"] = "1", ["b/data.xml"] = "2" };
+        using var stream = new MemoryStream();
+        ZipArchiver.Write(files, stream);
+        stream.Position = 0;
+        Assert.Equal(files, ZipArchiver.Read(stream));
+    }
+
+    [Fact]
     public void ZipArchiver_RoundTripsTextFilesAndKeepsStreamOpen()
     {
         var files = new Dictionary<string, string> { ["a.txt"] = "alpha", ["b.xml"] = "<b>ü</b>" };

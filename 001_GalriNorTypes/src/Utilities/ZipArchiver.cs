@@ -37,9 +37,8 @@ namespace GalriNor.Types.Utilities
             {
                 using var entryStream = entry.Open();
                 using var streamReader = new StreamReader(entryStream);
-                // Keys are entry names without folders, so equal names in different folders throw
-                // on Add.
-                textByFilename.Add(entry.Name, streamReader.ReadToEnd());
+                // Keys are full entry names including folders, matching the names given to Write.
+                textByFilename.Add(entry.FullName, streamReader.ReadToEnd());
             }
             return textByFilename;
         }
