@@ -36,6 +36,7 @@ namespace MideNia.Common.Camera.ViewModels
         private readonly IMediator _mediator;
         private readonly IDialogService _dialogService;
         private string? _imageFolder;
+        private int _refreshVersion;
 
         public ImageFolderSelectionControlViewModel(IMediator mediator, IDialogService dialogService)
         {
@@ -113,19 +114,29 @@ namespace MideNia.Common.Camera.ViewModels
         {
             // A null folder clears the mask, and the else branch then resets the size, image and
             // resolution.
-            ImageMaskDto = ImageFolder == null
+            var folder = ImageFolder;
+            var version = ++_refreshVersion;
+            var imageMask = folder == null
                 ? null
-                : await _mediator.Send(new DetectImageMaskForDirectory(ImageFolder));
-            if (ImageFolder != null && ImageMaskDto != null)
+                : await _mediator.Send(new DetectImageMaskForDirectory(folder));
+            if (version != _refreshVersion)
+                return;
+            ImageMaskDto = imageMask;
+            if (folder != null && imageMask != null)
             {
-                TotalImageSizeMb = await _mediator.Send(new GetTotalImageSizeInFolder(ImageFolder, ImageMaskDto.ImageMask));
+                var totalImageSizeMb = await _mediator.Send(new GetTotalImageSizeInFolder(folder, imageMask.ImageMask));
+                if (version != _refreshVersion)
+                    return;
+                TotalImageSizeMb = totalImageSizeMb;
 
                 // Enumeration order is not defined, so the first image shown is whichever file the
                 // file system returns first.
-                var firstImageFile = Directory.EnumerateFiles(ImageFolder, ImageMaskDto.ImageMask).First();
+                var firstImageFile = Directory.EnumerateFiles(folder, imageMask.ImageMask).First();
                 // The loaded image is disposed after conversion, so only the bitmap copy and its
                 // size are kept.
                 using var image = await _mediator.Send(new LoadImageFromFile(firstImageFile));
+                if (version != _refreshVersion)
+                    return;
                 Image = image.ToWritableBitmap();
                 ImageResolution = image.Size;
             }
