@@ -32,13 +32,16 @@ namespace MideNia.Common.Camera.Views
                 _vm = DataContext as ICameraControlViewModel;
 
                 if (_vm != null)
+                {
                     _vm.PropertyChanged += VmOnPropertyChanged;
+                    VmOnPropertyChanged(_vm, new PropertyChangedEventArgs(nameof(_vm.IsShutterIndependent)));
+                }
             };
         }
 
         private void VmOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The badge changes only on a property change, not when the model is first bound.
+            // The badge changes on a property change and when the model is first bound.
             if (e.PropertyName == nameof(_vm.IsShutterIndependent))
                 Badged.Badge = _vm.IsShutterIndependent ? new PackIcon { Kind = PackIconKind.Pulse } : null;
         }
