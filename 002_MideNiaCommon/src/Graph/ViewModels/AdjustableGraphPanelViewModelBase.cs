@@ -455,9 +455,13 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
         var lineSeries = e.HitTestResult?.Element as LineSeries;
 
         if (IsLinearFitSelectionModeEnabled) {
+            if (lineSeries == FitLineSeries) {
+                lineSeries = null;
+            }
+
             lineSeries ??= PlotModel.GetSeriesFromPoint(e.Position, SeriesHitTestTolerance) as LineSeries;
 
-            if (lineSeries is not null) {
+            if (lineSeries is not null && lineSeries != FitLineSeries) {
                 OnFitLineSeriesMouseDown(lineSeries, e);
             }
         }
@@ -478,7 +482,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
         e.Handled = true;
         DataPoint? candidate = null;
 
-        if (e.HitTestResult is not null && e.HitTestResult.Index >= 0) {
+        if (e.HitTestResult is not null && e.HitTestResult.Element == series && e.HitTestResult.Index >= 0) {
             // The hit-test index can be fractional when the click lies between two points. Adding
             // 0.5 rounds it to the nearest point, so 2.6 becomes 3 and 2.4 becomes 2.
             var idx = (int)(e.HitTestResult.Index + 0.5);
@@ -496,7 +500,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
                 candidate = FindNearestPointByX(series, plotPt.X);
             }
             catch {
-                if (e.HitTestResult?.Item is DataPoint dp) {
+                if (e.HitTestResult?.Element == series && e.HitTestResult.Item is DataPoint dp) {
                     candidate = dp;
                 }
             }
