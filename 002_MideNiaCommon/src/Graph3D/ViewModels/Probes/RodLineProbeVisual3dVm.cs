@@ -118,12 +118,12 @@ public class RodLineProbeVisual3dVm :
 
 	private void ReinitializeInnerSegments(ReferenceRodLineProbeDto referenceDto)
 	{
-		// If either length is too short, the segments are first reset to zero, then the layout
-		// below still runs.
+		// If either length is too short, the segments are reset to zero and no layout is built.
 		if (!DefaultServices.GeometricConstraints.IsLengthSufficient(referenceDto.L0) ||
 		    !DefaultServices.GeometricConstraints.IsLengthSufficient(referenceDto.DirectionLine))
 		{
 			ReinitializeInnerSegments(0);
+			return;
 		}
 
 		// The point count is derived from L0, its segment count and the full direction line
