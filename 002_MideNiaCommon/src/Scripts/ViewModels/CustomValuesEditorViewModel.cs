@@ -146,7 +146,11 @@ namespace MideNia.Common.Scripts.ViewModels
 				_showAllScripts = value;
 				OnPropertyChanged(nameof(ShowAllScripts));
 
-				ShowAllScriptsNotifyTask = NotifyTask.Create(RefreshScriptList);
+				ShowAllScriptsNotifyTask = NotifyTask.Create(async () =>
+				{
+					await RefreshScriptList();
+					ActivateScripts(await _mediator.Send(new GetComputedValuesConfigs(MethodId)));
+				});
 			}
 		}
 
@@ -493,10 +497,10 @@ namespace MideNia.Common.Scripts.ViewModels
 
 			await _dialogService.ShowInfo(Strings.Info, Strings.ScriptImported);
 			await RefreshScriptList();
-			// After the refresh, selection is found by exact name. Single throws if no listed
-			// script has exactly the file's name, for example when it differs only in case or is
-			// filtered out as hidden.
-			SelectedScript = Scripts.Single(item => item.Name == fileName);
+			// After the refresh, selection is found by name, ignoring case. When the script is
+			// filtered out as hidden, nothing is selected.
+			SelectedScript = Scripts.FirstOrDefault(item =>
+				string.Compare(item.Name, fileName, StringComparison.OrdinalIgnoreCase) == 0);
 		}
 
 		private async Task ExportSelectedCustomValue()
