@@ -214,8 +214,8 @@ namespace MideNia.Common.Scripts.Views
             }
 
             var document = _roslynHost.GetDocument(_documentId);
-            // After ConfigureAwait(false) the update below may run off the UI thread.
-            var formatted = await Formatter.FormatAsync(document).ConfigureAwait(false);
+            // After ConfigureAwait(true) the update below runs on the UI thread.
+            var formatted = await Formatter.FormatAsync(document).ConfigureAwait(true);
             _roslynHost.UpdateDocument(formatted);
         }
 
