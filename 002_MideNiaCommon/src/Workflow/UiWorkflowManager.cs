@@ -77,7 +77,7 @@ public class UiWorkflowManager : IUiWorkflowManager
     {
         // The device selection page is shown only on first run with an admin logged in; every
         // other case lands on the home page.
-        bool isAdminLoggedIn = await _mediator.Send(new IsAdminLoggedIn()).ConfigureAwait(false);
+        bool isAdminLoggedIn = await _mediator.Send(new IsAdminLoggedIn()).ConfigureAwait(true);
         string startPage = (isFirstRun && isAdminLoggedIn) ? MainContentNames.DeviceSelectionPage : MainContentNames.HomePage;
         _regionManager.RequestNavigate(RegionNames.MainContent, startPage);
     }
