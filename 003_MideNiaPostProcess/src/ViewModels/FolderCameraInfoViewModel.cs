@@ -168,24 +168,33 @@ namespace MideNia.PostProcess.ViewModels
         /// </summary>
         protected virtual async Task RefreshImageMaskAsync()
         {
-            ImageMaskDto = ImageFolder is not null
-                           ? await _mediator.Send(new DetectImageMaskForDirectory(ImageFolder))
+            string folder = ImageFolder;
+            ImageMaskDto mask = folder is not null
+                           ? await _mediator.Send(new DetectImageMaskForDirectory(folder))
                                             .ConfigureAwait(true)
                            : null;
+            if (folder != ImageFolder)
+                return;
+            ImageMaskDto = mask;
 
-            if (ImageFolder is not null && ImageMaskDto is not null)
+            if (folder is not null && mask is not null)
             {
-                TotalImageSizeMb = await _mediator.Send(
-                                                       new GetTotalImageSizeInFolder(ImageFolder,
-                                                                                     ImageMaskDto.ImageMask));
+                float totalImageSizeMb = await _mediator.Send(
+                                                       new GetTotalImageSizeInFolder(folder,
+                                                                                     mask.ImageMask));
+                if (folder != ImageFolder)
+                    return;
+                TotalImageSizeMb = totalImageSizeMb;
 
                 // The first file that matches the mask supplies the preview and the resolution;
                 // First throws if none matches at this point.
-                string filePath = Directory.EnumerateFiles(ImageFolder, ImageMaskDto.ImageMask).First();
+                string filePath = Directory.EnumerateFiles(folder, mask.ImageMask).First();
                 // The loaded image is disposed at the end of the block, so its bitmap and size are
                 // copied out before then.
                 using var image = await _mediator.Send(new LoadImageFromFile(filePath))
                                                  .ConfigureAwait(true);
+                if (folder != ImageFolder)
+                    return;
                 Image = image.ToWritableBitmap();
                 ImageResolution = image.Size;
             }

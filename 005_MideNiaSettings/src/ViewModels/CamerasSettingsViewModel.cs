@@ -526,8 +526,10 @@ namespace MideNia.Settings.ViewModels
         /// </summary>
         private async Task RefreshImageMaskAsync()
         {
-            var imageMask = await _mediator.Send(new DetectImageMaskForDirectory(ImageFolder));
-            if (imageMask is null)
+            var folder = ImageFolder;
+            var imageMask = await _mediator.Send(new DetectImageMaskForDirectory(folder));
+            // A detection for a folder that was replaced meanwhile is dropped.
+            if (imageMask is null || folder != ImageFolder)
                 return;
 
             ImageMask = ImageMaskItems.Single(item => item.EndsWith(imageMask.ImageMask));
