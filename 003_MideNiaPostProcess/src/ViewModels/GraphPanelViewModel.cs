@@ -184,8 +184,12 @@ namespace MideNia.PostProcess.ViewModels
             //Highlight points at index
             for (var i = 0; i < lineSeriesList.Count; i++)
             {
-                // Throws when index is beyond this series' points; only the first series is
-                // checked for being empty, so every series must hold at least index + 1 points.
+                // A series that holds no point at this index gets no highlight.
+                if (index >= lineSeriesList[i].Points.Count)
+                {
+                    continue;
+                }
+
                 var originPoint = lineSeriesList[i].Points[index];
                 var pointToAdd = new ScatterPoint(originPoint.X, originPoint.Y);
 
