@@ -336,7 +336,7 @@ namespace MideNia.PostProcess.ViewModels
 
             if (!await ApplyDefaultCoordinateSystem(calibration, bestCalibrationGrids))
             {
-                return calibration;
+                return null;
             }
 
             var offlineCalib3DStatisticsDialogVm = new OfflineCalib3dStatisticsDialogVm(detectionStats);
