@@ -214,11 +214,11 @@ namespace MideNia.PostProcess.ViewModels
             }
 
             var useDefaultCoordinateSystemSucceeded = await ApplyDefaultCoordinateSystem(calibration);
-            // Returns the calibration even though the coordinate system could not be applied, so
-            // the method is still created without the statistics dialog; the user has already seen
+            // Returns null when the coordinate system could not be applied, so no method is
+            // created and the page stays open; the user has already seen
             // the error.
             if (useDefaultCoordinateSystemSucceeded == false)
-                return calibration;
+                return null;
 
             var dialogVm = new OfflineCalib3dStatisticsDialogVmLegacy(detectionStats);
             var dialogSettings = new DialogSettings { OkButtonText = Strings.Proceed };
