@@ -338,6 +338,12 @@ namespace MideNia.PostProcess.ViewModels
         private async Task OnProbeVisualPropertiesChangedAsync()
         {
             if (ImageCanvas == null) throw new InvalidOperationException("Logic error - image canvas must be initialized.");
+            if (IsMeasurementRunning)
+            {
+                await UpdateTrackedProbes().ConfigureAwait(true);
+                return;
+            }
+            if (!IsInEvaluationMode) return;
             var trackedProbesDto = await _mediator.Send(new GetCurrentComputedProbes(MethodId, _currentImageIndex))
                 .ConfigureAwait(true);
 
