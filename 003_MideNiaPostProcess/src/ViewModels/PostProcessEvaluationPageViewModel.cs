@@ -514,21 +514,23 @@ namespace MideNia.PostProcess.ViewModels
                 _lastVideoCodec = dialog.SelectedCodec;
                 _videoExportCt = new CancellationTokenSource();
                 var oldImageIndex = DataSeekerViewModel.CurrentImageIndex;
-                MeasurementToolsPanelViewModel.IsVideoExportInProgress = true;
-                // Playback must stop before the loop drives CurrentImageIndex itself; otherwise
-                // both would move the seeker.
-                await DataSeekerViewModel.AbortPlaybackAsync();
-                // Waits with the export token so a stop request also ends the wait for a visible
-                // canvas.
-                await CameraPanelViewModel.ImageCanvas.WaitUntilCanvasVisibleAsync(_videoExportCt.Token);
-                CameraPanelViewModel.ImageCanvas.StartVideoRecording(dialog.ExportFilePath,
-                    dialog.ExportFramesPerSecond, dialog.SelectedEncoder, dialog.SelectedCodec);
-                EventNotifier.Publish(new VideoRecordingChangedNotification(true));
-                Log.Info($"Started video export to {dialog.ExportFilePath}");
-
+                var isRecording = false;
                 bool exported;
                 try
                 {
+                    MeasurementToolsPanelViewModel.IsVideoExportInProgress = true;
+                    // Playback must stop before the loop drives CurrentImageIndex itself; otherwise
+                    // both would move the seeker.
+                    await DataSeekerViewModel.AbortPlaybackAsync();
+                    // Waits with the export token so a stop request also ends the wait for a visible
+                    // canvas.
+                    await CameraPanelViewModel.ImageCanvas.WaitUntilCanvasVisibleAsync(_videoExportCt.Token);
+                    CameraPanelViewModel.ImageCanvas.StartVideoRecording(dialog.ExportFilePath,
+                        dialog.ExportFramesPerSecond, dialog.SelectedEncoder, dialog.SelectedCodec);
+                    isRecording = true;
+                    EventNotifier.Publish(new VideoRecordingChangedNotification(true));
+                    Log.Info($"Started video export to {dialog.ExportFilePath}");
+
                     // The upper bound is read on every iteration, so the loop follows
                     // LastImageIndex if it changes during export; exportedFrameCount is not
                     // recomputed and only affects the progress value.
@@ -558,8 +560,11 @@ namespace MideNia.PostProcess.ViewModels
                     // Recording is stopped, the notification reset and the original frame restored
                     // even when seeking or capture throws or is cancelled, so the canvas does not
                     // stay in recording mode.
-                    CameraPanelViewModel.ImageCanvas.StopVideoRecording();
-                    EventNotifier.Publish(new VideoRecordingChangedNotification(false));
+                    if (isRecording)
+                    {
+                        CameraPanelViewModel.ImageCanvas.StopVideoRecording();
+                        EventNotifier.Publish(new VideoRecordingChangedNotification(false));
+                    }
                     DataSeekerViewModel.CurrentImageIndex = oldImageIndex;
                     
                     MeasurementToolsPanelViewModel.IsVideoExportInProgress = false;
