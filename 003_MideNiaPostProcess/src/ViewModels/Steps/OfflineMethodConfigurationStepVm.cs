@@ -34,7 +34,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
         private IReadOnlyList<string> _existingMethodNames;
 
         private string _lastOpenDirectory;
-        private bool _canAddNewCamera;
+        private bool _canAddNewCamera = true;
 
         public OfflineMethodConfigurationStepVm(
             StepperWizardSharedDataLocator locator, IMediator mediator, IDialogService dialogService, ILicenseManager licenseManager)
