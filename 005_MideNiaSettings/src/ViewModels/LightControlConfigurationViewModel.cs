@@ -214,7 +214,7 @@ public class LightControlConfigurationViewModel : IDeviceConfigurationViewModel,
         );
 
         // An empty or null port means no controller was found. PortName then holds a display
-        // placeholder instead, and GetDto would pass that placeholder on to save.
+        // placeholder instead, which GetDto does not pass on to save.
         IsDeviceDetected = !string.IsNullOrEmpty(result.PortName);
 
         PortName = IsDeviceDetected
@@ -275,7 +275,7 @@ public class LightControlConfigurationViewModel : IDeviceConfigurationViewModel,
     {
         var dto = new LightControlConfigurationDto
         {
-            PortName = PortName,
+            PortName = IsDeviceDetected ? PortName : string.Empty,
             DeviceName = DeviceName,
             TriggerMode = TriggerMode,
             RunOnApplicationStart = RunOnApplicationStart,
