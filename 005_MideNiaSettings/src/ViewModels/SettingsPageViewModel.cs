@@ -23,6 +23,8 @@ public class SettingsPageViewModel : ISettingsPageViewModel, INavigationAware, I
     private static readonly ILogger Log = LogManager.GetLogger(typeof(SettingsPageViewModel));
     private readonly ISettingsViewModel[] _allSettings;
     private ISettingsViewModel _selectedSettings;
+    private ISettingsViewModel _requestedSettings;
+    private readonly AsyncLock _selectionLock = new AsyncLock();
         
     public SettingsPageViewModel(
         ISettingsViewModel[] settingsViewModels,
@@ -47,8 +49,9 @@ public class SettingsPageViewModel : ISettingsPageViewModel, INavigationAware, I
         get { return _selectedSettings; }
         set
         {
-            if(value == _selectedSettings)
+            if(value == _requestedSettings)
                 return;
+            _requestedSettings = value;
             // The field changes only inside ChangeSettingsSelection, after the previous page has
             // finished saving. The getter therefore returns the old page until that save
             // completes.
@@ -81,12 +84,17 @@ public class SettingsPageViewModel : ISettingsPageViewModel, INavigationAware, I
     /// </summary>
     private async Task ChangeSettingsSelection(ISettingsViewModel settings)
     {
-        if(_selectedSettings != null)
-            await _selectedSettings.OnSelectionChangingAsync().ConfigureAwait(true);
-        _selectedSettings = settings;
-        OnPropertyChanged(nameof(SelectedSettings));
-        if(_selectedSettings != null)
-            await _selectedSettings.OnSelectedAsync().ConfigureAwait(true);
+        using(await _selectionLock.LockAsync())
+        {
+            if(settings != _requestedSettings || settings == _selectedSettings)
+                return;
+            if(_selectedSettings != null)
+                await _selectedSettings.OnSelectionChangingAsync().ConfigureAwait(true);
+            _selectedSettings = settings;
+            OnPropertyChanged(nameof(SelectedSettings));
+            if(_selectedSettings != null)
+                await _selectedSettings.OnSelectedAsync().ConfigureAwait(true);
+        }
     }
 
     /// <summary>
@@ -99,6 +107,7 @@ public class SettingsPageViewModel : ISettingsPageViewModel, INavigationAware, I
         {
             try
             {
+                _requestedSettings = null;
                 await ChangeSettingsSelection(null).ConfigureAwait(true);
             }
             catch(Exception ex)
