@@ -248,8 +248,8 @@ namespace ApiClient.UI
 
         /// <summary>
         /// Connect is async void, so the finally block runs as soon as Connect reaches its first
-        /// await, not when the connection finishes; the busy flag and wait cursor only cover the
-        /// synchronous part.
+        /// await, not when the connection finishes; the wait cursor only covers the synchronous
+        /// part, and Connect clears the busy flag itself when it finishes.
         /// </summary>
         void OnConnectOrDisconnectCommand(bool? connectNotDisconnect)
         {
@@ -265,7 +265,8 @@ namespace ApiClient.UI
             finally
             {
                 Mouse.OverrideCursor = null;
-                IsConnectingOrDisconnecting = false;
+                if (connectNotDisconnect != true)
+                    IsConnectingOrDisconnecting = false;
             }
         }
 
@@ -275,68 +276,76 @@ namespace ApiClient.UI
         /// </summary>
         private async void Connect()
         {
-            if (_client != null)
-                throw new InvalidOperationException("Client is already connected.");
-
-            if (_resolver == null || _serializerFactory == null)
-                throw new InvalidOperationException("Messaging assembly must be loaded at this point.");
-
-            string connectionName = $"'{TheServerAddress}:{TheServerPort}'";
-
-            Log.Info($"Connecting to {connectionName}...");
-
-            // The two numbers are passed to the connection factory unchanged.
-            var client = ConnectionFactory.CreateClient(ConnectionType.Tcp, _serializerFactory, 5000, 5500);
-
-            // The cast assumes a TCP client with a text serializer always carries a
-            // TextProtocolConfiguration; any other configuration type throws InvalidCastException
-            // here.
-            var textConfig = (TextProtocolConfiguration)client.Config;
-            Log.Info($"IgnoreWhiteSpaceMessages = {textConfig.IgnoreWhiteSpaceMessages}");
-            Log.Info($"MessageDelimiter = {textConfig.MessageDelimiter}");
-
             try
             {
-                var options = new TcpClientOptions(TheServerAddress, TheServerPort, UseDatagrams);
-                await client.ConnectAsync(options, CancellationToken.None);
-                // Subscriptions go on the client's processor, so they end when that processor is
-                // disposed or unsubscribed in Disconnect.
-                RegisterForEventNotifications(_resolver, client.GetProcessor(), register: true);
+                if (_client != null)
+                    throw new InvalidOperationException("Client is already connected.");
 
-                client.GetProcessor().RawMessagesLog = _clientLog;
+                if (_resolver == null || _serializerFactory == null)
+                    throw new InvalidOperationException("Messaging assembly must be loaded at this point.");
+
+                string connectionName = $"'{TheServerAddress}:{TheServerPort}'";
+
+                Log.Info($"Connecting to {connectionName}...");
+
+                // The two numbers are passed to the connection factory unchanged.
+                var client = ConnectionFactory.CreateClient(ConnectionType.Tcp, _serializerFactory, 5000, 5500);
+
+                // The cast assumes a TCP client with a text serializer always carries a
+                // TextProtocolConfiguration; any other configuration type throws InvalidCastException
+                // here.
+                var textConfig = (TextProtocolConfiguration)client.Config;
+                Log.Info($"IgnoreWhiteSpaceMessages = {textConfig.IgnoreWhiteSpaceMessages}");
+                Log.Info($"MessageDelimiter = {textConfig.MessageDelimiter}");
+
+                try
+                {
+                    var options = new TcpClientOptions(TheServerAddress, TheServerPort, UseDatagrams);
+                    await client.ConnectAsync(options, CancellationToken.None);
+                    // Subscriptions go on the client's processor, so they end when that processor is
+                    // disposed or unsubscribed in Disconnect.
+                    RegisterForEventNotifications(_resolver, client.GetProcessor(), register: true);
+
+                    client.GetProcessor().RawMessagesLog = _clientLog;
+                }
+                catch (Exception e)
+                {
+                    // On failure the button is unchecked again so it matches the state, since the
+                    // toggle already flipped when clicked.
+                    client.Dispose();
+                    Log.Error($"Failed to connected to {connectionName}.", e);
+                    TheConnectionButton.IsChecked = false;
+                    return;
+                }
+
+                // Handlers are attached only after a successful connect, so a failed attempt leaves
+                // none behind on the disposed client.
+                client.ErrorOccurred += (_, _) =>
+                {
+                    _clientLog?.Error("Client error occurred.", client.ErrorException);
+
+                    // Disconnect throws if _client is already null, for example when an error arrives
+                    // after a manual disconnect.
+                    Disconnect();
+                };
+
+                client.ServerDisconnected += (_, _) =>
+                {
+                    _clientLog?.Warn("Server disconnected");
+                };
+
+                // _client is assigned last, so IsConnected and CanSendMessage report false until the
+                // connection and event subscriptions are complete.
+                _client = client;
+                OnPropertyChanged(nameof(CanSendMessage));
+                TheConnectionButton.IsChecked = true;
+
+                Log.Info($"Connected to {connectionName}.");
             }
-            catch (Exception e)
+            finally
             {
-                // On failure the button is unchecked again so it matches the state, since the
-                // toggle already flipped when clicked.
-                client.Dispose();
-                Log.Error($"Failed to connected to {connectionName}.", e);
-                TheConnectionButton.IsChecked = false;
-                return;
+                IsConnectingOrDisconnecting = false;
             }
-
-            // Handlers are attached only after a successful connect, so a failed attempt leaves
-            // none behind on the disposed client.
-            client.ErrorOccurred += (_, _) =>
-            {
-                _clientLog?.Error("Client error occurred.", client.ErrorException);
-
-                // Disconnect throws if _client is already null, for example when an error arrives
-                // after a manual disconnect.
-                Disconnect();
-            };
-
-            client.ServerDisconnected += (_, _) =>
-            {
-                _clientLog?.Warn("Server disconnected");
-            };
-
-            // _client is assigned last, so IsConnected and CanSendMessage report false until the
-            // connection and event subscriptions are complete.
-            _client = client;
-            TheConnectionButton.IsChecked = true;
-
-            Log.Info($"Connected to {connectionName}.");
         }
 
         /// <summary>
@@ -369,15 +378,17 @@ namespace ApiClient.UI
 
         private void Disconnect()
         {
-            // Both the client and the resolver are needed, since unsubscribing walks the same
-            // resolver types used when subscribing.
-            if (_client == null || _resolver == null)
+            // Unsubscribing walks the same resolver types used when subscribing; without a
+            // resolver the subscriptions end when the client is disposed.
+            if (_client == null)
                 throw new InvalidOperationException("Client must be connected.");
 
-            RegisterForEventNotifications(_resolver, _client.GetProcessor(), register: false);
+            if (_resolver != null)
+                RegisterForEventNotifications(_resolver, _client.GetProcessor(), register: false);
 
             _client?.Dispose();
             _client = null;
+            OnPropertyChanged(nameof(CanSendMessage));
             TheConnectionButton.IsChecked = false;
 
             Log.Info("Client disconnected.");
