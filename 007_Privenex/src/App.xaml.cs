@@ -26,6 +26,7 @@ using Prism.StructureMap.Ioc;
 using System;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using Utils.Logger;
@@ -69,7 +70,7 @@ namespace Privenex
             _splash?.Close();
         }
 
-        protected override async void RegisterTypes(IContainerRegistry containerRegistry)
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var config = new MapperConfigurationExpression();
             ApplicationRegistry.RegisterMappings(config);
@@ -100,7 +101,7 @@ namespace Privenex
             );
 
             var mediator = Container.Resolve<IMediator>();
-            var gs = await mediator.Send(new GetGeneralSettings());
+            var gs = Task.Run(() => mediator.Send(new GetGeneralSettings())).GetAwaiter().GetResult();
 
             LoggerUtilities.SetVerboseLogging(gs.VerboseLogging);
 
@@ -113,7 +114,7 @@ namespace Privenex
 
                 gs.CultureName = d.SelectedCulture ?? "en";
 
-                await mediator.Send(new SetGeneralSettings(gs));
+                Task.Run(() => mediator.Send(new SetGeneralSettings(gs))).GetAwaiter().GetResult();
 
             }
 
