@@ -51,12 +51,16 @@ namespace pelvevo.NMCLib
             }
             set
             {
-                // Only the first 64 items are taken. Shorter input replaces only the leading slots
-                // and keeps the older blocks after them. A null value throws.
+                // Only the first 64 items are taken. With shorter input, the slots after it are
+                // reset to empty blocks. A null value throws.
                 int count = Math.Min(value.Count(), MaxBlockSize);
                 for (int i = 0; i < count; i++)
                 {
                     this.blocks[i] = value.ElementAt(i);
+                }
+                for (int i = count; i < MaxBlockSize; i++)
+                {
+                    this.blocks[i] = new FcBlock();
                 }
             }
         }
