@@ -576,7 +576,7 @@ namespace pelvevo.NMCLib.Native
         /// the terminator, so "abcde" needs 10 + 2 = 12 bytes. The caller must pin dst for the
         /// duration of the copy.
         /// </summary>
-        [DllImport("Kernel32.dll")]
+        [DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
         public static extern unsafe void CopyMemory(void* dst, IntPtr src, ulong size);
     }
 }
