@@ -23,9 +23,9 @@ namespace MideNia.Outputs.ViewModels
         public InputSettingsViewModel(IInputDeviceConfigurationViewModel[] deviceConfigurations, IDialogService dialogService, IDeviceDetectionService detectionService) : base(deviceConfigurations, dialogService, detectionService)
         {
             _dialogService = dialogService;
-            // ObservesCanExecute re-evaluates the button whenever SelectedConfiguration raises
+            // ObservesProperty re-evaluates the button whenever SelectedConfiguration raises
             // PropertyChanged, and failures are logged and shown as a TestConnectionFail dialog.
-            TestConnectionCommand = new DelegateCommand(() => OnTestConnection().WithLogger(Log, dialogService, Strings.TestConnectionFail)).ObservesCanExecute(() => CanTestConnection);
+            TestConnectionCommand = new DelegateCommand(() => OnTestConnection().WithLogger(Log, dialogService, Strings.TestConnectionFail), () => CanTestConnection).ObservesProperty(() => SelectedConfiguration);
         }
 
         public override string Name => Common.Resources.Strings.InputDevices;
