@@ -117,6 +117,7 @@ namespace MideNia.Outputs.ViewModels
             // Assigned through the property so RunOnApplicationStart is raised as well.
             Dto = dto;
             ConnectionOptions.SetDto(Dto.ConnectionOptions);
+            ValidateIncrementSize();
             OnPropertyChanged(string.Empty);
         }
 
