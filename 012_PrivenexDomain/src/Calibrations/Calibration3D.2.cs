@@ -132,11 +132,11 @@ namespace Privenex.Domain.Calibrations
             var fullSensorDimensions = new Size2I[numCams];
             var cameraModels = new string[numCams];
             var focalLengths = new int?[numCams];
-            // Offsets and offset points are sized per stereo pair, while models and sizes are
-            // sized per unique camera.
+            // Offsets, offset points and working distances are sized per stereo pair, while models
+            // and sizes are sized per unique camera.
             var cameraOffsets = new bool[StereoCalibrations.Count];
             var cameraOffsetPoints = new Point2D[StereoCalibrations.Count];
-            var cameraTz = new double?[numCams];
+            var cameraTz = new double?[StereoCalibrations.Count];
 
             int stereoIdx = 0;
             foreach (var stereoCalib in StereoCalibrations)
@@ -163,8 +163,6 @@ namespace Privenex.Domain.Calibrations
                 cameraOffsets[stereoIdx] = stereoCalib.HasExplicitCoordinateSystem;
                 cameraOffsetPoints[stereoIdx] = stereoCalib.CoordinateSystemOrigin.ToPoint2DNoZ();
 
-                // cameraTz has numCams slots but is filled by pair index, so a pair index of
-                // numCams or more would overflow it.
                 cameraTz[stereoIdx] = stereoCalib.CoordinateSystem?.TVec.Z;
 
                 sb.AppendLine();
