@@ -91,6 +91,41 @@ public class OfflineMethodTests
         Assert.Equal(2, StrainAt(method, 1)!.Value, 6);
     }
 
+    // Hands out results imports that stop only when the test calls their stop callback.
+    private sealed class Imports : IMethodComputerFactory, IMethodComputer
+    {
+        public readonly List<Action<Exception>> Stops = new();
+        public Task<IMethodComputer> CreateRealtime(IMultiImageSourceExt source, RealtimeMethod method, Action onStarted, Action onReferenceSet, Action<Exception> onStopped, MeasurementMode mode) => throw new NotSupportedException();
+        public Task<IMethodComputer> CreateOffline(OfflineMethod method, Action onStarted, Action onReferenceSet, Action<Exception> onStopped, IProgress<int> referenceProgress) => throw new NotSupportedException();
+        public IMethodComputer CreateImported(OfflineMethod method, Action onStarted, Action<Exception> onStopped) { Stops.Add(onStopped); return new Imports(); }
+        public Privenex.Domain.Methods.ValueConverters.IValueConverter ValueConverter => null;
+        public void RequestStop() { }
+        public List<GalriNor.Tracking.Search.Stereo.IStereoEstimate>[] GetUsedStereoEstimates(IReadOnlyList<Rectangle2I> aois) => throw new NotSupportedException();
+        public IList<IComputedProbe> GetLastProbes() => throw new NotSupportedException();
+        public IDictionary<ProbeValueId, ComputedValue> GetLastValues(out double timeStampSeconds) => throw new NotSupportedException();
+        public ComputedValuesHistory GetLastValuesHistory() => throw new NotSupportedException();
+        public IDictionary<ProbeValueId, (ProminentFrequencyInfo peaks, System.Numerics.Complex[] values)?> GetLastSpectra(out double timeStampSeconds) => throw new NotSupportedException();
+        public double GetFps() => 0;
+    }
+
+    [Fact]
+    public void ALateStopOfAnEarlierImportLeavesTheRunningImportStoppable()
+    {
+        var imports = new Imports();
+        var app = new DomainApp(new StructureMap.Container(new DomainRegistry()).GetInstance<CameraLibrary.Common.ICameraLibrary>(), imports,
+            new InputValuesProviderFactory(Array.Empty<IInputDevice>(), new NoTsv()), new RecordedImagesAccessorFactory(),
+            new OfflineImagePlayerRecorderSettingsFactory(new Masks()), new AppFilePaths(new Persistence()), new Sentinel.Licensing.SentinelLicenseManager());
+        app.OpenMethod(Record());
+
+        app.StartResultsImport(() => { }, _ => { });
+        app.RequestMeasurementStop();
+        app.StartResultsImport(() => { }, _ => { });
+        var running = app.MethodComputer;
+        imports.Stops[0](null); // the first import reports its stop only now
+
+        Assert.Same(running, app.MethodComputer);
+    }
+
     [Fact]
     public async Task StoredResultsReplayTheirPointsThroughThePositionsImporter()
     {

@@ -158,21 +158,23 @@ namespace Privenex.Domain.Common
             };
 
             // May be called by the computer after RequestMeasurementStop has already cleared
-            // MethodComputer. Setting the field to null again is harmless, and onStopped still
-            // runs.
+            // MethodComputer. The field is cleared only while it still holds this computer, and
+            // onStopped still runs.
+            IMethodComputer computer = null;
             Action<Exception> releaseMethodComputer = ex =>
             {
                 lock (_measurementStopLock)
                 {
-                    MethodComputer = null;
+                    if (ReferenceEquals(MethodComputer, computer))
+                        MethodComputer = null;
                     onStopped(ex);
-                    Log.Info($"Real-Time measurement of method [{Method.Id}] stopped.");
+                    Log.Info($"Real-Time measurement of method [{realtimeMethod.Id}] stopped.");
                 }
             };
 
             // MethodComputer stays null until the factory task completes. Until then, the running
             // check in the start methods does not block a second start.
-            MethodComputer = await _methodComputerFactory.CreateRealtime(
+            MethodComputer = computer = await _methodComputerFactory.CreateRealtime(
                 CameraManager, realtimeMethod, onStarted,
                 setMethodEstimates, releaseMethodComputer, mode).ConfigureAwait(false);
 
@@ -203,17 +205,20 @@ namespace Privenex.Domain.Common
                 Log.Info($"Offline measurement of method [{Method.Id}] had its reference set.");
             };
 
+            // As for real-time, the field is cleared only while it still holds this computer.
+            IMethodComputer computer = null;
             Action<Exception> releaseAndOnStopped = ex =>
             {
                 lock (_measurementStopLock)
                 {
-                    MethodComputer = null;
+                    if (ReferenceEquals(MethodComputer, computer))
+                        MethodComputer = null;
                     onStopped(ex);
-                    Log.Info($"Offline measurement of method [{Method.Id}] stopped.");
+                    Log.Info($"Offline measurement of method [{offlineMethod.Id}] stopped.");
                 }
             };
 
-            MethodComputer = await _methodComputerFactory.CreateOffline(offlineMethod,
+            MethodComputer = computer = await _methodComputerFactory.CreateOffline(offlineMethod,
                 onComputationStarted, setMethodEstimates, releaseAndOnStopped,
                 referenceProgress).ConfigureAwait(false);
 
@@ -235,18 +240,21 @@ namespace Privenex.Domain.Common
                 Log.Info($"Results import of method [{Method.Id}] started.");
             };
 
+            // As for real-time, the field is cleared only while it still holds this computer.
+            IMethodComputer computer = null;
             Action<Exception> releaseAndOnStopped = ex =>
             {
                 lock (_measurementStopLock)
                 {
-                    MethodComputer = null;
+                    if (ReferenceEquals(MethodComputer, computer))
+                        MethodComputer = null;
                     onStopped(ex);
-                    Log.Info($"Results import of method [{Method.Id}] stopped.");
+                    Log.Info($"Results import of method [{offlineMethod.Id}] stopped.");
                 }
             };
 
             // Unlike the other two start methods, this factory call is synchronous.
-            MethodComputer = _methodComputerFactory.CreateImported(offlineMethod, 
+            MethodComputer = computer = _methodComputerFactory.CreateImported(offlineMethod, 
                 onComputationStarted, releaseAndOnStopped);
 
             Log.Info($"Importing computed results from {offlineMethod.ResultsInfo?.PointDataFilePath}.");
