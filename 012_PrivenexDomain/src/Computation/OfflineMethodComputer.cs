@@ -209,8 +209,7 @@ namespace Privenex.Domain.Computation
 				}
 
 				// Setup reference using either balanced images or original ones.
-				images = balancedImages ?? images;
-				this.SetReference(images);
+				this.SetReference(balancedImages ?? images);
 
 				// Note: Tracked probes have reference already set and need to compute tracked positions prior to the PointProbe creation.
 				this.TrackedProbes = this.CreateTrackedProbes(false);
