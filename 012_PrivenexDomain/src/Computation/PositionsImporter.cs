@@ -26,6 +26,7 @@ namespace Privenex.Domain.Computation
             var buffer = new byte[_fileStream.Length];
 
             int totalBytesRead = 0;
+            _fileStream.Position = 0;
 
             // Read may return fewer bytes than asked, so it loops until the buffer is full.
             while (totalBytesRead < buffer.Length)
@@ -35,12 +36,17 @@ namespace Privenex.Domain.Computation
                     totalBytesRead,
                     buffer.Length - totalBytesRead);
 
+                if (bytesRead == 0)
+                {
+                    break;
+                }
+
                 totalBytesRead += bytesRead;
             }
 
             int index = 0;
 
-            while (index < buffer.Length)
+            while (index < totalBytesRead)
             {
                 // Each record starts where the previous one ended; bytesRead from Deserialize
                 // moves the index to the next record.
