@@ -80,7 +80,7 @@ namespace Privenex.Domain.Inputs
                         var headerMatch = TsvValuesHelper.HeaderRegex.Match(header[i]);
                         // Headers that do not match the name-and-unit pattern are skipped, so
                         // their columns are never mapped to any value.
-                        if (headerMatch.Groups.Count > 1)
+                        if (headerMatch.Success && headerMatch.Groups.Count > 1)
                         {
                             var valueName = headerMatch.Groups[1].Value;
 

@@ -77,7 +77,7 @@ namespace Privenex.Application.PostProcessMeasurement.Queries
                     var match = TsvValuesHelper.HeaderRegex.Match(headerNames[index]);
                     // Headers that do not match the regex are ignored; a repeated value name
                     // throws, because the dictionary key must be unique.
-                    if (match.Groups.Count > 1)
+                    if (match.Success && match.Groups.Count > 1)
                     {
                         var valueName = match.Groups[1].Value;
                         if (unitNameByCustomValueName.ContainsKey(valueName))
