@@ -210,13 +210,13 @@ public class ComputedBendLineProbe : ComputedLineProbe, ISegmentedLineProbe
         };
     }
 
-    private InterpolatingCurve3D CreateNaturalCurve()
+    private InterpolatingCurve3D? CreateNaturalCurve()
     {
         var referencePoints = GetAllReferencePoints();
 
-        // Parabolic interpolation through all points; if the curve cannot be built this throws
-        // instead of caching null.
-        var result = InterpolatingCurve3D.TryCreate(InterpolatingCurveType.Parabolas, referencePoints) ?? throw new NullReferenceException();
+        // Parabolic interpolation through all points; if the curve cannot be built null is
+        // cached.
+        var result = InterpolatingCurve3D.TryCreate(InterpolatingCurveType.Parabolas, referencePoints);
         return result;
     }
 
