@@ -117,7 +117,13 @@ namespace Privenex.Domain.Probes.ComputedReference
             }
 
             if (!_probe.DetectEdgesAtStart)
+            {
+                if (axialLineModified)
+                    _referenceWidthLines =
+                        _probe.GetWidthLines(ReferenceLine.Value, _referenceWidthLines.Length, _probe.UniformWidth, valueConverter);
+
                 return axialLineModified;
+            }
 
             if (_probe.AlignAxialLine)
             {
