@@ -36,7 +36,7 @@ namespace Privenex.Domain.Probes.Reference
         /// </summary>
         public void AdjustForL0(decimal l0, Line3D referenceLine)
         {
-            if (this.EndPointMoved(referenceLine))
+            if (!this.EndPointMoved(referenceLine))
             {
                 // The line is reversed so that the length is measured from Pt1, and only Pt0 is
                 // replaced.
