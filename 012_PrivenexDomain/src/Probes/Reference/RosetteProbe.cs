@@ -162,6 +162,11 @@ namespace Privenex.Domain.Probes.Reference
                 _innerHolePercentLegacy = null;
             }
 
+            if (ReferencePoints == null)
+                ReferencePoints = new List<Point3D>();
+            if (EdgeIndices == null)
+                EdgeIndices = Array.Empty<(int, int)>();
+
             PostInitialize();
         }
 
