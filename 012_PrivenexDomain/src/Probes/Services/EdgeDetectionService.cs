@@ -105,8 +105,11 @@ namespace Privenex.Domain.Probes.Services
 
             for (int camIdx = 0; camIdx < images.Count; camIdx++)
             {
-                var relevantLines = widthLines.Where(o => o.startPointPx?.CameraIndex == camIdx && o.endPointPx?.CameraIndex == camIdx).ToArray();
+                var relevantIdx = Enumerable.Range(0, widthLines.Count).Where(j => widthLines[j].startPointPx?.CameraIndex == camIdx && widthLines[j].endPointPx?.CameraIndex == camIdx).ToArray();
+                var relevantLines = relevantIdx.Select(j => widthLines[j]).ToArray();
                 var adjustedFlags = DetectClosestEdgesPx(options, images, relevantLines);
+                for (int k = 0; k < relevantIdx.Length; k++)
+                    widthLines[relevantIdx[k]] = relevantLines[k];
                 
                 var pt0Points = relevantLines.Where((o, i) => adjustedFlags[i].Pt0Detected && o.startPointPx != null).Select(o => o.startPointPx!.Value.PointPx).ToArray();
                 var pt1Points = relevantLines.Where((o, i) => adjustedFlags[i].Pt1Detected && o.endPointPx != null).Select(o => o.endPointPx!.Value.PointPx).ToArray();
