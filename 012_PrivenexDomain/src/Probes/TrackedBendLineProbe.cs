@@ -265,13 +265,12 @@ namespace Privenex.Domain.Probes
 
         public void CopyExtendedValues(IDictionary<ProbeValueId, double?[]> extendedValues)
         {
-            // Strain percent is exported from whatever segment values are currently selected for
-            // coloring, only when the reference probe exposes that value type and a selection
-            // exists.
-            if (ReferenceProbe.ComputedValueTypes.Contains(ComputedValueType.StrainPercent) && SegmentValues != null)
+            // Strain percent is exported from the segment strain values, only when the reference
+            // probe exposes that value type and strain values exist.
+            if (ReferenceProbe.ComputedValueTypes.Contains(ComputedValueType.StrainPercent) && SegmentStrainValues != null)
             {
                 ProbeValueId key = new ProbeValueId(Id, ComputedValueType.StrainPercent);
-                extendedValues[key] = SegmentValues.ToArray();
+                extendedValues[key] = SegmentStrainValues.ToArray();
             }
         }
 
