@@ -141,11 +141,11 @@ namespace Privenex.Domain.Probes
             UpdateTrackedL0LinesFromPoints(trackedPoints);
 
             // Tracking stops only when the line that was longest at the last commit is now lost.
-            // Losing any other line does not stop it. Once stopped, it stays stopped, because
+            // Losing any other line does not stop it. Once stopped, it stays stopped, and
             // _prevMaxL0LineIndex no longer advances.
             if (_referenceExtremeLineProbe.StopTrackingWhenLost && _prevMaxL0LineIndex.HasValue)
             {
-                TrackingStopped = !_trackedL0Lines[_prevMaxL0LineIndex.Value].HasValue;
+                TrackingStopped = TrackingStopped || !_trackedL0Lines[_prevMaxL0LineIndex.Value].HasValue;
             }
             // While stopped, there is no max line, so every value derived from MaxLength becomes
             // null.
