@@ -447,10 +447,10 @@ namespace Privenex.Domain.Probes
 
             var reference = ComputeCurrentCcwAngleDegrees(this.ReferenceLine.Value, toVec2D);
             var tracked = ComputeCurrentCcwAngleDegrees(this.TrackedLine.Value, toVec2D);
-            // Unlike the polar and cylindrical Phi differences, this subtraction is not wrapped. A
-            // result can therefore fall outside ±180° when one of the angles crosses the seam of
-            // GetAngleRad's range.
-            return tracked - reference;
+            // Like the polar and cylindrical Phi differences, this subtraction is wrapped, so a
+            // result stays within ±180° when one of the angles crosses the seam of GetAngleRad's
+            // range.
+            return MathUtilities.RadToDeg(MathUtilities.NormalizeAngleRadToPi((tracked - reference) * (Math.PI / 180)));
         }
 
         /// <summary>
