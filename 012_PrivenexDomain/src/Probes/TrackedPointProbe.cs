@@ -217,9 +217,9 @@ namespace Privenex.Domain.Probes
                     return ComputeCurrentPositionDeltaY();
                 case ComputedValueType.PositionDeltaZ:
                     return ComputeCurrentPositionDeltaZ();
-                // XY and XYZ share the full 3D distance, so the XY value includes Z too.
+                // XY uses the planar distance, while XYZ uses the full 3D distance.
                 case ComputedValueType.PositionDeltaXY:
-                    return ComputeCurrentPositionDelta();
+                    return ComputeCurrentPositionDeltaXY();
                 case ComputedValueType.PositionDeltaXYZ:
                     return ComputeCurrentPositionDelta();
                 case ComputedValueType.PositionRho:
@@ -285,6 +285,14 @@ namespace Privenex.Domain.Probes
             if (TrackedPoint == null)
                 return null;
             return TrackedPoint.Value.DistanceTo(ReferencePoint.Value);
+        }
+
+        private double? ComputeCurrentPositionDeltaXY()
+        {
+            var deltaPosition = TrackedPoint - ReferencePoint;
+            if (deltaPosition == null)
+                return null;
+            return Math.Sqrt(deltaPosition.Value.X * deltaPosition.Value.X + deltaPosition.Value.Y * deltaPosition.Value.Y);
         }
 
         private double? ComputeCurrentPositionRho()
