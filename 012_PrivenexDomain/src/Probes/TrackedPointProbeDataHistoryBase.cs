@@ -47,22 +47,23 @@ namespace Privenex.Domain.Probes
     {
       if (Count > 0)
       {
-        // Direction is taken from each new sample against the last one, so it is only fixed once
-        // two samples exist.
-        IsDirectionReversed = timestampSec < LastTimestamp;
-        // With direction set by the comparison above, this only throws on a timestamp equal to the
-        // last one.
-        if (IsDirectionReversed == false && timestampSec <= LastTimestamp)
+        // Direction is taken from the second sample against the first one and then stays fixed, so it
+        // is only fixed once two samples exist.
+        bool reversed = IsDirectionReversed ?? timestampSec < LastTimestamp;
+        // Throws on a timestamp equal to the last one or moving against the fixed direction.
+        if (!reversed && timestampSec <= LastTimestamp)
         {
           throw new InvalidOperationException(
             $"Timestamps must be monotone : {LastTimestamp:F3} < {timestampSec:F3}");
         }
 
-        if (IsDirectionReversed == true && timestampSec >= LastTimestamp)
+        if (reversed && timestampSec >= LastTimestamp)
         {
           throw new InvalidOperationException(
             $"Timestamps must be monotone : {LastTimestamp:F3} > {timestampSec:F3}");
         }
+
+        IsDirectionReversed = reversed;
       }
 
       if (pt.HasValue)
