@@ -560,9 +560,9 @@ namespace Privenex.Domain.Probes
                 return this._minWidthLineNormalDistance / this._valueConverter.WidthCorrectionFactor;
             }
 
-            // The average reference width is corrected here, so the ratio compares corrected
-            // distances with corrected widths.
-            double? widthLength = this.ReferenceWidthLines.Average(line => line?.Length / this._valueConverter.WidthCorrectionFactor);
+            // The average reference width is left uncorrected, like the raw normal distance, so
+            // the correction factor cancels out of the ratio.
+            double? widthLength = this.ReferenceWidthLines.Average(line => line?.Length);
 
             double? relativePrecision = this._minWidthLineNormalDistance / widthLength;
 
