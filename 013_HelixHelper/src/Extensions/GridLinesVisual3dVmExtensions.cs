@@ -62,7 +62,9 @@ namespace HelixHelper.Extensions
             // the scaled sizes. The returned factors are the per-axis scales for the model.
             var scaled = ScaleBoundingBox(boundingBox);
             var expanded = ExpandBoundingBox(scaled.boundingBox);
-            gridLinesVms.Update(expanded.boundingBox, scaled.transform, originPoint, expanded.majorLineDistance);
+            var scaledOrigin = new Point3D(originPoint.X * scaled.transform.X, originPoint.Y * scaled.transform.Y,
+                originPoint.Z * scaled.transform.Z);
+            gridLinesVms.Update(expanded.boundingBox, scaled.transform, scaledOrigin, expanded.majorLineDistance);
             return scaled.transform;
         }
 
