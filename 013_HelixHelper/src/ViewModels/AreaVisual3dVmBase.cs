@@ -287,8 +287,8 @@ namespace HelixHelper.ViewModels
             for (var i = 0; i < contourCount; i++)
             {
                 // Spreads contours evenly over 0..1: with 5 contours the ratios are 0, 0.25, 0.5,
-                // 0.75, 1. With a count of 1 this divides by zero and the ratio becomes NaN.
-                double ratio = (double)i / (contourCount - 1);
+                // 0.75, 1. With a count of 1 the single contour gets a ratio of 0.
+                double ratio = contourCount > 1 ? (double)i / (contourCount - 1) : 0;
                 var color = colorScaleBrush.GradientStops.GetRelativeColor(ratio);
                 newContours[i] = new MeshContourVm(ratio, color, _isColorMapHidden);
             }
