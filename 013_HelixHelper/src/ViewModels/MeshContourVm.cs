@@ -144,10 +144,9 @@ namespace HelixHelper.ViewModels
         private static void AddPointOnEdge(Point3DCollection positions, Point3D startPoint, double startValue,
             Point3D endPoint, double endValue, double contourValue, ref int index)
         {
-            // An edge is crossed only when one end is strictly above and the other strictly below;
+            // An edge is crossed only when one end is at or above the level and the other below;
             // this also makes the divisor below nonzero.
-            if ((startValue >= contourValue && endValue >= contourValue) ||
-                (startValue <= contourValue && endValue <= contourValue))
+            if ((startValue >= contourValue) == (endValue >= contourValue))
                 return;
 
             // Linear interpolation weights: the start point weighs by the far end's distance to
