@@ -28,7 +28,7 @@ namespace Privenex.Domain.Devices.Configurations
         {
             DeviceId ??= 0;
             // A stored empty array is replaced by one null slot per output channel, 2 in all.
-            if (AnalogRanges.Length == 0)
+            if (AnalogRanges == null || AnalogRanges.Length == 0)
             {
                 AnalogRanges = new MccDaq.Range?[MaxOutputChannels];
             }
