@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
+using System.Xml;
 using Privenex.Domain.Devices.Configurations;
 using Privenex.Infrastructure;
 using Utility.Messaging.Protocols.PulseGen;
@@ -44,6 +46,14 @@ namespace Privenex.Domain.Devices.Tests
             await output.StopAsync();
             Assert.ThrowsAny<IOException>(() => input.ReadChannels());
             await input.StopAsync();
+        }
+
+        [Fact]
+        public void ModbusInputConfiguration_Loads_FromARecordWithoutFactors()
+        {
+            var xml = XmlReader.Create(new StringReader("<ModbusInputConfiguration><ValueCount>2</ValueCount></ModbusInputConfiguration>"));
+            var configuration = (ModbusInputConfiguration)new DataContractSerializer(typeof(ModbusInputConfiguration)).ReadObject(xml);
+            Assert.Equal(new[] { 1.0, 1.0 }, configuration.ValueMultiplicationFactors);
         }
 
         [Fact]

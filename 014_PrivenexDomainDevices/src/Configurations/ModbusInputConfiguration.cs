@@ -112,8 +112,9 @@ namespace Privenex.Domain.Devices.Configurations
             ConnectionOptions ??= new SerialPortOptions();
             // Pads the factors to ValueCount by repeating the first one: factors {2.0} with
             // ValueCount 3 become {2.0, 2.0, 2.0}. Longer arrays are kept as they are.
+            ValueMultiplicationFactors ??= new[] {1.0};
             if (ValueMultiplicationFactors.Length < ValueCount)
-                ValueMultiplicationFactors = Enumerable.Repeat(ValueMultiplicationFactors[0], ValueCount).ToArray();
+                ValueMultiplicationFactors = Enumerable.Repeat(ValueMultiplicationFactors.Length > 0 ? ValueMultiplicationFactors[0] : 1.0, ValueCount).ToArray();
         }
     }
 }
