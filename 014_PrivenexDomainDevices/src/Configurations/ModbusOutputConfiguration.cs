@@ -109,10 +109,11 @@ namespace Privenex.Domain.Devices.Configurations
         private void PostInitialize()
         {
             ConnectionOptions ??= new SerialPortOptions();
+            ValueMultiplicationFactors ??= new[] {1.0};
             // Pads the factors to ValueCount by repeating the first one: factors {1.0} with
             // ValueCount 4 become four entries of 1.0.
             if (ValueMultiplicationFactors.Length < ValueCount)
-                ValueMultiplicationFactors = Enumerable.Repeat(ValueMultiplicationFactors[0], ValueCount).ToArray();
+                ValueMultiplicationFactors = Enumerable.Repeat(ValueMultiplicationFactors.Length > 0 ? ValueMultiplicationFactors[0] : 1.0, ValueCount).ToArray();
         }
     }
 }
