@@ -29,6 +29,12 @@ namespace Privenex.Domain.Devices.Configurations
             PostInitialize();
         }
 
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            IgnoreWhiteSpaceMessages = true;
+        }
+
         private void PostInitialize()
         {
             // Applied only to members left null or zero, so stored values always win over these

@@ -24,6 +24,12 @@ namespace Privenex.Domain.Devices.Configurations
             PostInitialize();
         }
 
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            IgnoreWhiteSpaceMessages = true;
+        }
+
         private void PostInitialize()
         {
             ConnectionOptions ??= new SerialPortOptions();

@@ -25,7 +25,7 @@ namespace Privenex.Domain.Devices.Configurations
         public bool IgnoreWhiteSpaceMessages { get; set; } = true;
 
         /// <summary>
-        /// Unlike the other records, defaults here come only from initializers, which loading
+        /// Unlike the other records, most defaults here come only from initializers, which loading
         /// skips.
         /// </summary>
         [DataMember(Name = "MessageDelimiter", IsRequired = false)]
@@ -46,5 +46,11 @@ namespace Privenex.Domain.Devices.Configurations
 
         public string Id => "Privenex API";
         public bool PreventSerialization { get; set; }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            IgnoreWhiteSpaceMessages = true;
+        }
     }
 }
