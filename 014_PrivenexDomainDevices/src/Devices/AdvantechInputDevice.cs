@@ -121,8 +121,8 @@ namespace Privenex.Domain.Devices.Devices
                 if (IsRunning)
                     throw new InvalidOperationException("Analog input is already running.");
 
-                // A non-null device that is not running means a previous start failed after
-                // creation; starting again is refused until StopAsync clears it.
+                // A non-null device that is not running has stopped on its own; starting again
+                // is refused until StopAsync clears it.
                 if (_aiDevice != null)
                     throw new InvalidOperationException("AI device should be null.");
 
@@ -138,7 +138,15 @@ namespace Privenex.Domain.Devices.Devices
 
                 // The channel count is the smaller of the hardware channels and the configured
                 // channels, so extra configurations are ignored.
-                _channels = GetInputChannels(_aiDevice, inputConfiguration.GetChannels());
+                try
+                {
+                    _channels = GetInputChannels(_aiDevice, inputConfiguration.GetChannels());
+                }
+                catch
+                {
+                    ReleaseDevice();
+                    throw;
+                }
 
                 int channelCount = _channels.Count;
 
@@ -167,10 +175,16 @@ namespace Privenex.Domain.Devices.Devices
                 _aiDevice.Record.SectionCount = 0;
 
                 if (BioFailed(_aiDevice.Prepare()))
+                {
+                    ReleaseDevice();
                     throw new InvalidOperationException("Failed to prepare device sampling.");
+                }
 
                 if (BioFailed(_aiDevice.Start()))
+                {
+                    ReleaseDevice();
                     throw new InvalidOperationException("Failed to start device sampling.");
+                }
             }
 
             // Handlers are attached after Start and outside the lock; DataReady exits early while
@@ -200,12 +214,12 @@ namespace Privenex.Domain.Devices.Devices
 
             lock (_lock)
             {
-                // Throws when the device exists but is not running, which also leaves that device
-                // undisposed.
-                if (!IsRunning || _aiDevice == null)
+                // Throws only when no device exists; a device that is not running is still
+                // disposed.
+                if (_aiDevice == null)
                     throw new InvalidOperationException("Analog input is already stopped.");
 
-                if (BioFailed(_aiDevice.Stop()))
+                if (IsRunning && BioFailed(_aiDevice.Stop()))
                     Log.Error("Device failed to stop.");
 
                 // All buffers are cleared together, so DataReady and ReadChannels see either a
@@ -251,7 +265,7 @@ namespace Privenex.Domain.Devices.Devices
                 if (_aiDevice == null || _dataScaled == null || _sectionBuffer == null)
                     return;
 
-                int availableChannelCount = _aiDevice.ChannelCount;
+                int availableChannelCount = _aiDevice.Conversion.ChannelCount;
                 int availableSampleCount = e.Count;
                 if (_dataScaled.Length != availableChannelCount)
                     throw new InvalidOperationException("Number of channels differ.");
@@ -358,6 +372,15 @@ namespace Privenex.Domain.Devices.Devices
                 throw new InvalidOperationException("All channels must be initialized.");
 
             return result;
+        }
+
+        private void ReleaseDevice()
+        {
+            _aiDevice?.Dispose();
+            _aiDevice = null;
+            _dataScaled = null;
+            _sectionBuffer = null;
+            _channels = new List<AnalogInputChannel>();
         }
 
         /// <summary>
