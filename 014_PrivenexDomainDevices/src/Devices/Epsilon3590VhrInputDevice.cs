@@ -138,10 +138,13 @@ namespace Privenex.Domain.Devices.Devices
         
         public void Dispose()
         {
-            if (IsRunning || _client != null)
+            if (IsRunning)
             {
                 throw new InvalidOperationException("Epsilon 3590VHR input must be stopped before disposing.");
             }
+
+            _client?.Dispose();
+            _client = null;
         }
     }
 }
