@@ -114,7 +114,7 @@ namespace Privenex.Domain.Devices.Devices
 
         private void Stop()
         {
-            if (!IsRunning || _client == null)
+            if (_client == null)
             {
                 throw new InvalidOperationException("HE Controller is not running.");
             }
@@ -186,8 +186,7 @@ namespace Privenex.Domain.Devices.Devices
         private void ClientOnServerDisconnected(object? sender, EventArgs e)
         {
             Log.Warn("Server closed the connection.");
-            // Stop throws if the client already reports disconnected, in which case the handler
-            // aborts before notifying.
+            // Stop releases the client even though it already reports disconnected.
             Stop();
             NotificationOccurred?.Invoke(
                 this,
