@@ -84,7 +84,22 @@ namespace Privenex.Domain.Devices.Devices
                 _daqBoard = InitializeDevice(mccConfiguration.DeviceId.Value, channelConfigurations);
 
                 // Start background scan
-                StartBackgroundScan(mccConfiguration.TotalSampleRate);
+                try
+                {
+                    StartBackgroundScan(mccConfiguration.TotalSampleRate);
+                }
+                catch
+                {
+                    _daqBoard.StopBackground(FunctionType.AiFunction);
+                    MccService.WinBufFreeEx(_memHandle);
+                    _memHandle = IntPtr.Zero;
+                    _daqBoard = null;
+                    _buffer32 = null;
+                    _buffer16 = null;
+                    _bufferSize = -1;
+                    _channels = new List<MccInputChannel>();
+                    throw;
+                }
 
                 IsRunning = true;
             }
