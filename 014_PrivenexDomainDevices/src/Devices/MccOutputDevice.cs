@@ -183,7 +183,7 @@ namespace Privenex.Domain.Devices.Devices
                 {
                     Description = channelDescription;
                 }
-                else if (channelDescription != Description)
+                else if (channelDescription != _description)
                 {
                     Description = Resources.Strings.RangeVaries;
                 }
