@@ -120,8 +120,8 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
 
     public async Task StopAsync()
     {
-        // The null check is repeated because IsRunning also depends on the server's own state.
-        if (!IsRunning || _server is null)
+        // Only a missing server counts as stopped; a server that stopped by itself is still cleaned up.
+        if (_server is null)
         {
             throw new InvalidOperationException("MercuryRT output is already stopped.");
         }
@@ -131,7 +131,10 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
         _server.ErrorOccurred -= ServerOnErrorOccurred;
         _server.ClientAccepted -= ServerOnClientAccepted;
         _server.ClientDisconnected -= ServerOnClientDisconnected;
-        await _server.StopAsync().ConfigureAwait(false);
+        if (_server.IsRunning)
+        {
+            await _server.StopAsync().ConfigureAwait(false);
+        }
         _server.Dispose();
         _server = null;
         _portName = null;
