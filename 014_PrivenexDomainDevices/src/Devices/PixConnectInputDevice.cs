@@ -75,6 +75,12 @@ namespace Privenex.Domain.Devices.Devices
                 throw new InvalidOperationException("PIX Connect input is already running.");
             }
 
+            // A client whose connection the program closed is released before it is replaced.
+            if (_client != null)
+            {
+                await StopAsync().ConfigureAwait(false);
+            }
+
             var serFactory = new DefaultMessageSerializerFactory(MessageSerializerType.PixConnect);
             // The two numbers are passed to the connection factory as they stand; their meaning
             // lies in ConnectionFactory.
@@ -90,7 +96,7 @@ namespace Privenex.Domain.Devices.Devices
 
         public async Task StopAsync()
         {
-            if (!IsRunning || _client == null)
+            if (_client == null)
             {
                 throw new InvalidOperationException("PIX Connect input is not running.");
             }
@@ -100,7 +106,10 @@ namespace Privenex.Domain.Devices.Devices
             // running client.
             if (_isEmbedded)
             {
-                await SetEmbedded(false).ConfigureAwait(true);
+                if (IsRunning)
+                {
+                    await SetEmbedded(false).ConfigureAwait(true);
+                }
                 _isEmbedded = false;
             }
             _client.Dispose();
