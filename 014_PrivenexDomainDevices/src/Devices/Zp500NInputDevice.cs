@@ -100,7 +100,7 @@ namespace Privenex.Domain.Devices.Devices
 
         private void Stop()
         {
-            if (!IsRunning || _client == null)
+            if (_client == null)
             {
                 throw new InvalidOperationException("Digital input is not running.");
             }
@@ -139,8 +139,7 @@ namespace Privenex.Domain.Devices.Devices
         private void ClientOnServerDisconnected(object sender, EventArgs e)
         {
             Log.Warn("Server closed the connection.");
-            // Stop throws if the client already reports itself as disconnected, since IsRunning
-            // checks IsConnected.
+            // Stop releases the client even though it already reports itself as disconnected.
             Stop();
             NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs("Input device closed the connection.", NotificationType.Warning));
         }
