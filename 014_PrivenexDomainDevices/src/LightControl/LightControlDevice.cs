@@ -345,13 +345,13 @@ namespace Privenex.Domain.Devices.LightControl
             var getControl = new PacketSpinel97(GetUserDataInst);
             PacketSpinel97 getStatus = default;
 
-            if (!quido.SendAndReceive(ref getControl, ref getStatus) || getStatus.INST != AckOk || getStatus.SDATA.Length == 0)
+            if (!quido.SendAndReceive(ref getControl, ref getStatus) || getStatus.INST != AckOk || getStatus.SDATA.Length < 2)
             {
                 Log.Warn("Failed to query trigger mode from device.");
                 return null;
             }
 
-            var value = getStatus.SDATA[0];
+            var value = getStatus.SDATA[1];
             // A byte that is not a defined LightControlTriggerMode value counts as "not
             // adjustable" rather than raising an error.
             if (Enum.IsDefined(typeof(LightControlTriggerMode), (int)value))
