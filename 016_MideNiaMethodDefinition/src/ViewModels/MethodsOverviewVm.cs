@@ -63,8 +63,8 @@ public abstract class MethodsOverviewVm:IMethodTabVm, INotifyPropertyChanged
         }).ObservesCanExecute( () => CanChangePlaneOffset );
         
         // The method parameter is dereferenced without a check, so the view must bind a non-null
-        // MethodFileInfoDto. The can-execute check reads IsAdminLoggedIn but is not tied to its
-        // change notification.
+        // MethodFileInfoDto. The can-execute check reads IsAdminLoggedIn and is re-evaluated when
+        // it changes.
         GoToCalibrationCommand = new DelegateCommand<MethodFileInfoDto>( method =>
                                                                          {
                                                                              // The navigation parameters carry the current 3D
@@ -73,7 +73,7 @@ public abstract class MethodsOverviewVm:IMethodTabVm, INotifyPropertyChanged
                                                                              var parameters = NavigationPropertyNames.CreateCalibrationParameters(method.CalibrationName , IsIn3dMode );
                                                                              regionManager.RequestNavigate( "MainContent" , MainContentNames.CalibrationMainPage , parameters );
                                                                          }
-                                                                       , info => IsAdminLoggedIn );
+                                                                       , info => IsAdminLoggedIn ).ObservesProperty( () => IsAdminLoggedIn );
         MethodList = new ObservableCollection<FileInfoDto>();
     }
 
