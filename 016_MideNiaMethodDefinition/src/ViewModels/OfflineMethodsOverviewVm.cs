@@ -72,7 +72,8 @@ public class OfflineMethodsOverviewVm : MethodsOverviewVm, IOfflineMethodsOvervi
         // The selection is observed so that the button updates when CanOpenMethod changes.
         PostProcessMethodCommand = new DelegateCommand(OpenMethodForPostProcess, () => CanOpenMethod && IsInputEnabled)
             .ObservesProperty(() => IsInputEnabled)
-            .ObservesProperty(() => SelectedMethod);
+            .ObservesProperty(() => SelectedMethod)
+            .ObservesProperty(() => SelectedRecord);
         OpenResultsExternallyCommand = new DelegateCommand(OpenResultsExternally, () => IsInputEnabled)
             .ObservesProperty(() => SelectedMethod);
 
@@ -239,7 +240,7 @@ public class OfflineMethodsOverviewVm : MethodsOverviewVm, IOfflineMethodsOvervi
             // load that finishes late then cannot overwrite the newer result.
             if (_notifyTask?.IsNotCompleted == true)
             {
-                _notifyTask.Task.ContinueWith(_ => GetPreviewImagesAsync(info));
+                _notifyTask = NotifyTask.Create(_notifyTask.Task.ContinueWith(_ => GetPreviewImagesAsync(info)).Unwrap());
             }
             else
             {
@@ -252,7 +253,7 @@ public class OfflineMethodsOverviewVm : MethodsOverviewVm, IOfflineMethodsOvervi
             {
                 // Clearing is deferred in the same way; setting null now could be undone by the
                 // running load when it completes.
-                _notifyTask.Task.ContinueWith(_ => PreviewImages = null);
+                _notifyTask = NotifyTask.Create(_notifyTask.Task.ContinueWith(_ => { PreviewImages = null; }));
             }
             else
             {
