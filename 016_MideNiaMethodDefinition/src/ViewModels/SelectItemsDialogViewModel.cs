@@ -25,8 +25,8 @@ namespace MideNia.MethodDefinition.ViewModels
         public float? SizeMb { get; }
 
         /// <summary>
-        /// Plain auto-property that raises no PropertyChanged, so changing it does not refresh the
-        /// dialog total through ItemVmOnPropertyChanged.
+        /// PropertyChanged.Fody raises PropertyChanged for this auto-property, so changing it
+        /// refreshes the dialog total through ItemVmOnPropertyChanged.
         /// </summary>
         public bool IsSelected { get; set; }
 
