@@ -166,9 +166,9 @@ namespace MideNia.Common.Canvas.ViewModels {
       VectorDisplayOptions.PropertyChanged -= VectorDisplayOptionsOnPropertyChanged;
       VibrographyOptions.PropertyChanged -= VibrographyOptionsOnPropertyChanged;
 
-      // Cleared without detaching the computed item handlers, so the items of this probe stay
-      // subscribed after deactivation.
-      SelectedMarkerViewModel = null;
+      // Cleared through the setter, so the computed item handlers of this probe are detached on
+      // deactivation.
+      SetSelectedMarkerViewModel(null);
       CorrespondenceFinderOptions = null;
 
       return Task.CompletedTask;
