@@ -78,6 +78,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 // overlap check; entering it re-runs the check on the current point.
                 if (wasPerspectiveMode
                     &&
+                    !this.IsModePerspective
+                    &&
                     this.CameraPoint.HasValue
                     &&
                     this.CameraPoint.Value.WorldMappingResult != WorldMappingResult.Found
@@ -177,6 +179,10 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 
 			// Reference data shows the template; tracked data hides it.
 			this.HideTemplate = false;
+			this.Alias = dto.Alias;
+			this.Multiplier = dto.Multiplier;
+			this.Method = dto.Method;
+			this.Mode = dto.Mode;
 			// The display name falls back to the id when no alias is set.
 			this.Name = this.Alias ?? this.Id;
 
