@@ -1041,10 +1041,17 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
         }
         
         // Turning custom points off goes through SetUsesCustomPointsAsync, which already
-        // regenerates the mesh and publishes; otherwise that is done here.
+        // regenerates the mesh and publishes; when that is refused or not needed, it is done here.
         if (UsesCustomPoints && !IncludeInnerPointsInDetection)
         {
-            UsesCustomPoints = false;
+            await SetUsesCustomPointsAsync(false).ConfigureAwait(true);
+            OnPropertyChanged(nameof(CanDeleteByShift));
+            OnPropertyChanged(nameof(UsesCustomPoints));
+            if (UsesCustomPoints)
+            {
+                RegenerateMesh();
+                this.PublishNotification(new ProbeParametersChanged(this));
+            }
         }
         else
         {
