@@ -197,16 +197,22 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 			if (_l0 == default)
 				throw new InvalidOperationException("Logic error - L0 should already be initialized to some meaningful value");
 
+			var initialL0 = _l0;
 			// choose a semi-default direction
 			_worldEndPoint = line.Value.Pt0 + InitLineDirection;
 			// Each failed attempt halves L0, so 100 tries 50, then 25 and so on; the loop exits
-			// only once both projected end points land on the image, and it ends early only
-			// through an exception.
+			// once both projected end points land on the image, or when L0 has been halved to
+			// zero, in which case the initial L0 is restored.
 			while(!SetLineLengthByMovingEndPoint(true))
 			{
 				// The endpoint cannot be found within the reference (domain) geometry, try to find one with smaller length.
 				// This can happen during probe creation before rfMax is assigned (when the device geometry is not known).
 				_l0 /= 2;
+				if (_l0 == decimal.Zero)
+				{
+					_l0 = initialL0;
+					break;
+				}
 			}
 
 			UpdateLayout();
