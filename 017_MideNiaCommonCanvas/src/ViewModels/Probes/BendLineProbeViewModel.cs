@@ -418,6 +418,7 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 		SetBaseLinePositionAndVisibility(dto.Line, isReference: true);
 
 		L0 = dto.L0;
+		Alias = dto.Alias;
 		StartVectorPoint = EndVectorPoint = null;
 		UpdateReferenceProbeName();
 

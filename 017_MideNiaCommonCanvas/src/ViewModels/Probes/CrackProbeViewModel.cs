@@ -224,6 +224,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 throw new InvalidOperationException($"Cannot update probe '{Id}' with data from '{dto.Id}'.");
 
             SetBaseLinePositionAndVisibility(dto.GuidingLine, true);
+            Alias = dto.Alias;
             // Reference data carries no displacement, so vectors of earlier tracking go.
             StartVectorPoint = null;
             EndVectorPoint = null;

@@ -1275,6 +1275,7 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
             throw new InvalidOperationException($"Cannot update probe '{Id}' with data from '{dto.Id}'.");
         }
         
+        Alias = dto.Alias;
         Name = GetReferenceName(dto.MeshPoints.Count);
         
         UpdateReferencePolygonPosition(dto.WorldPolygon);

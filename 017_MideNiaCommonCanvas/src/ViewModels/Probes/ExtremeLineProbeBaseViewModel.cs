@@ -415,6 +415,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
 
         SetBaseLinePositionAndVisibility(dto.DirectionLine, isReference: true);
 
+        Alias = dto.Alias;
         UpdateReferenceProbeName();
         RegenerateInnerSegments();
 

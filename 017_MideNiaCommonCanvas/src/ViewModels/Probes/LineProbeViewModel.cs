@@ -554,6 +554,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 			SetBaseLinePositionAndVisibility(dto.Line, true);
 
 			L0 = dto.L0;
+			Alias = dto.Alias;
 			// Reference data carries no displacement, so any vectors from earlier tracking are
 			// cleared.
 			StartVectorPoint = null;

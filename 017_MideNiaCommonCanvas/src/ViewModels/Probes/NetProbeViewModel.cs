@@ -332,6 +332,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             if (dto.Id != Id) throw new InvalidOperationException($"Cannot update probe '{Id}' with data from '{dto.Id}'.");
 
             // The display name falls back to the id when no alias is set.
+            Alias = dto.Alias ?? Id;
             Name = Alias ?? Id;
 
             UpdateReferenceGeometry(dto.Nodes, dto.EdgeNodeIndices);

@@ -190,6 +190,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             }
 
             HideTemplate = false;
+            Alias = dto.Alias;
             Name = Alias ?? Id;
             // Reference data shows the template and drops any motion vector, since no displacement
             // exists yet.

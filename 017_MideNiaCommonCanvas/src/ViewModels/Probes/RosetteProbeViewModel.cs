@@ -292,6 +292,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             var cameraPoint = CoordinatesMapper.WorldToSingleImage(dto.CenterPoint);
 
             HideTemplate = false; // reset template visibility
+            Alias = dto.Alias;
             Name = Alias ?? Id; // reset name
             SetCameraPointWithWorldPoint(cameraPoint, dto.CenterPoint);
             RegenerateRosette();

@@ -308,6 +308,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             // derived from it.
             SetBaseLinePositionAndVisibility(dto.Line, true);
             L0 = dto.L0;
+            Alias = dto.Alias;
 
             Info = string.Empty;
             // Displacement vectors and info from any earlier tracking are cleared when a new

@@ -508,6 +508,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             // that follow depend on it.
             SetBaseLinePositionAndVisibility(dto.Line, true);
             L0 = dto.L0;
+            Alias = dto.Alias;
 
             // Any tracked displacement vectors and the minimum-width line from a running test are
             // cleared, because reference positions have no tracked movement.

@@ -342,6 +342,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
 
 			VectorPoints = Array.Empty<CameraPointPx?>();
 			HideTemplate = false;
+			Alias = dto.Alias;
 
 			// Each setter below re-estimates offsets when its value changes, so the offsets are
 			// computed again once all values are set.
