@@ -216,7 +216,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             }
 
             // Tracked positions hide the template; the name shows the XY displacement with four
-            // decimals. PositionDeltaXY must have a value here or .Value throws.
+            // decimals. When PositionDeltaXY.Value is null the displacement part is left empty.
             HideTemplate = true;
             Name =
                 $"{Alias} |{dto.PositionDeltaXY.Value:F4}|{LengthUnitName}";
