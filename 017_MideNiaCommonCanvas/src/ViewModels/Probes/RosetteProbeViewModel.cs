@@ -294,6 +294,19 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             HideTemplate = false; // reset template visibility
             Alias = dto.Alias;
             Name = Alias ?? Id; // reset name
+            if (entireProbe)
+            {
+                _rosetteRadius = dto.RosetteRadius;
+                _radialsCount = dto.RadialsCount;
+                _ringCount = dto.RingCount;
+                _ringGradient = dto.RingGradient;
+                _innerRadius = dto.InnerRadius;
+                OnPropertyChanged(nameof(RosetteRadius));
+                OnPropertyChanged(nameof(RadialsCount));
+                OnPropertyChanged(nameof(RingCount));
+                OnPropertyChanged(nameof(RingGradient));
+                OnPropertyChanged(nameof(InnerRadius));
+            }
             SetCameraPointWithWorldPoint(cameraPoint, dto.CenterPoint);
             RegenerateRosette();
             
