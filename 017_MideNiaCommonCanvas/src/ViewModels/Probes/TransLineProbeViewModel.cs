@@ -562,8 +562,8 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             UpdateWidthLineVectors(dto.DisplayWidthLines, dto.TrackedWidthLines, dto.ReferenceWidthLines,
                 vectorOptionsDto);
 
-            // The name shows the tracked minimum width; dto.MinWidth must have a value here or
-            // .Value throws.
+            // The name shows the tracked minimum width; when dto.MinWidth has no value the width
+            // part of the name is left empty.
             UpdateReferenceProbeName(WidthValueType.Minimum, (decimal?) dto.MinWidth.Value);
         }
 
