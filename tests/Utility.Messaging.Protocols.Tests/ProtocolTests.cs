@@ -61,6 +61,15 @@ namespace Utility.Messaging.Protocols.Tests
         }
 
         [Fact]
+        public void MercuryRt_SaveVideoKeepsTheSpacesOfItsPath()
+        {
+            var factory = Factory(MessageSerializerType.MercuryRt);
+            Assert.Equal("GETVIDEO 25 a.avi!", Write(factory, new MercuryRtSaveVideo(25, null, "a.avi")));
+            var video = (MercuryRtSaveVideo)Read(factory, Write(factory, new MercuryRtSaveVideo(25, null, "a b.avi")));
+            Assert.Equal((25, (string)null, "a b.avi"), (video.FramesPerSecond, video.Codec, video.VideoPath));
+        }
+
+        [Fact]
         public void JsonApiText_CarriesNameAndTransactionNumber_AndRejectsUnknownNames()
         {
             var factory = new DefaultMessageSerializerFactory(MessageSerializerType.Text, ContractMessageTypeResolver.CreateFromAssemblies(typeof(Sample).Assembly));

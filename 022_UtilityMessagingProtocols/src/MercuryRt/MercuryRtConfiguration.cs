@@ -79,10 +79,10 @@ namespace Utility.Messaging.Protocols.MercuryRt
                 sb.Append(Codec);
             }
 
-            // The path is written last and unquoted. The parser keeps its spaces only because the
-            // final split element takes the rest of the line.
+            // The path is written last. A path with spaces is quoted, so the parser keeps its
+            // spaces whichever optional parts are present; other paths are written as they are.
             sb.Append(" ");
-            sb.Append(VideoPath);
+            sb.Append(VideoPath.Any(char.IsWhiteSpace) ? $"\"{VideoPath}\"" : VideoPath);
 
             return sb.ToString();
         }
