@@ -11,10 +11,10 @@ namespace Utility.Messaging.Protocols.PixConnect
         internal const string MessagePrefix = "!WindowPos";
 
         /// <summary>
-        /// Splits on runs of non-digits. Minus signs are therefore dropped, so negative coordinates
-        /// are read as positive.
+        /// Splits on runs of characters that are neither digits nor minus signs, so negative
+        /// coordinates keep their sign.
         /// </summary>
-        private static readonly Regex SplitterRegex = new Regex(@"\D+");
+        private static readonly Regex SplitterRegex = new Regex(@"[^\d-]+");
 
         // ReSharper disable once UnusedMember.Local
         private PixConnectSetWindowPosition()
