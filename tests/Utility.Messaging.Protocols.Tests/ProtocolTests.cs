@@ -50,6 +50,12 @@ namespace Utility.Messaging.Protocols.Tests
         }
 
         [Fact]
+        public void Zp500N_DropsAReadingWithTooFewDigitsBeforeTheDot()
+        {
+            Assert.Equal(123.45, ((GenericRealTimeValuesNotification)Read(Factory(MessageSerializerType.Zp500N), "12.3499123.45")).Values.Single());
+        }
+
+        [Fact]
         public void MercuryRt_MessagesEndWithExclamationMark_AndErrorsBecomeStatusOrExceptions()
         {
             var factory = Factory(MessageSerializerType.MercuryRt);

@@ -102,7 +102,7 @@ namespace Utility.Messaging.Protocols.ZP500N
             // buffer, so a truncated reading is never emitted.
             if (character.Equals(DecimalDot))
             {
-                if (_stringBuilder.Length < _numbersBeforeDot)
+                if (_stringBuilder.Length <= _numbersBeforeDot)
                 {
                     _stringBuilder.Clear();
                     return null;
