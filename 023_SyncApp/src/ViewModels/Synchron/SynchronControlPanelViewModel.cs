@@ -434,9 +434,12 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
         {
             if (KeepTriggeringOnFrequencyOverflow)
             {
-                _shouldRestoreFunctionModeAfterOverflow = true;
                 // Capture the current mode before switching so it can be restored later.
-                _functionModeBeforeOverflow = SelectedFunctionMode;
+                if (!_shouldRestoreFunctionModeAfterOverflow)
+                {
+                    _functionModeBeforeOverflow = SelectedFunctionMode;
+                }
+                _shouldRestoreFunctionModeAfterOverflow = true;
                 // The strobe frequency is set equal to CameraFps, so the camera gets exactly its
                 // frame rate and is not over-triggered.
                 _configuration.FrequencyHz = CameraFps;
