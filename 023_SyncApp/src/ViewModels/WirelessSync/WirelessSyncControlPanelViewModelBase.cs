@@ -93,6 +93,7 @@ public abstract class WirelessSyncControlPanelViewModelBase : DeviceControlPanel
 		// These subscriptions are removed in DetachDevice; without that the device would keep this
 		// view model alive.
 		_appConnections.PrivenexConnectionChanged += OnPrivenexConnectionChanged;
+		OnPrivenexConnectionChanged(this, EventArgs.Empty);
 		_device.PulseGenerationStarted += OnPulseGenerationStarted;
 		_device.PulseGenerationStopped += OnPulseGenerationStopped;
 		_device.PulseInfoNotification += OnPulseInfoNotification;
