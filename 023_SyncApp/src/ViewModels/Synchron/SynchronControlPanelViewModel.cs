@@ -497,6 +497,8 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
         var serialized = configurationService.LoadFromFile<SynchronConfiguration>(ConfigurationFilePath);
         
         _configuration = serialized.SynchronControlPanelConfiguration;
+        // Every bound value comes from the replaced configuration, so all of them are refreshed.
+        OnPropertyChanged(string.Empty);
     }
 
     public override void SaveConfiguration(IConfigurationService configurationService)

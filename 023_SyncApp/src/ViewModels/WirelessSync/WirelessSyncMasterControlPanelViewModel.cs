@@ -96,6 +96,8 @@ public class WirelessSyncMasterControlPanelViewModel : WirelessSyncControlPanelV
         var deviceConfiguration =
             configurationService.LoadFromFile<WirelessSyncConfiguration>(ConfigurationFilePath);
         _configuration = deviceConfiguration.WirelessSyncControlPanelConfiguration;
+        OnPropertyChanged(nameof(FrequencyHz));
+        OnPropertyChanged(nameof(PulseCount));
     }
 
     /// <summary>
