@@ -50,9 +50,11 @@ public class SynchronPrivenexConnectionViewModel : IDevicePrivenexConnectionView
     {
         var deviceConfiguration = configurationService.LoadFromFile<SynchronConfiguration>(ConfigurationFilePath);
         _configuration = deviceConfiguration.SynchronPrivenexConnectionConfiguration;
-        // Loading bypasses the property setter, so the shared endpoint is pushed here and no
-        // change notification is raised.
+        // Loading bypasses the property setter, so the shared endpoint is pushed and the change
+        // notifications are raised here.
         _appConnections.PrivenexEndPoint = EndPoint;
+        OnPropertyChanged(new PropertyChangedEventArgs(nameof(EndPoint)));
+        OnPropertyChanged(new PropertyChangedEventArgs(nameof(PortNumber)));
     }
 
     public void SaveConfiguration(IConfigurationService configurationService)

@@ -69,6 +69,9 @@ public class WirelessSyncPrivenexConnectionViewModel : IDevicePrivenexConnection
 		var config = configurationService.LoadFromFile<WirelessSyncConfiguration>(ConfigurationFilePath);
 		_configuration = config.WirelessSyncPrivenexConnectionConfiguration;
 		_appConnections.PrivenexEndPoint = EndPoint;
+		RaisePropertyChanged(new PropertyChangedEventArgs(nameof(EndPoint)));
+		RaisePropertyChanged(new PropertyChangedEventArgs(nameof(HostName)));
+		RaisePropertyChanged(new PropertyChangedEventArgs(nameof(PortNumber)));
 	}
 
 	/// <summary>
