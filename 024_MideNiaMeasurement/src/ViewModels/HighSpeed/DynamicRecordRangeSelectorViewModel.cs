@@ -253,9 +253,9 @@ public partial class DynamicRecordRangeSelectorViewModel : IDynamicRecordRangeSe
         using DisposableList<CameraImageB> endImg = await _mediator.Send(new GetDynamicImages(SelectedRangeEnd));
 
         // Range is inclusive, so Length counts requested frames; frame ids that skip show as lost.
-        // Example: start 10, end 19 gives Length 10; ids 100 and 112 give 10 - 12 - 1 = -3... with
-        // ids 100 and 108 it gives 10 - 8 - 1 = 1 lost frame.
-        LostImageCount = SelectedRange.Length - (endImg[0].Id - startImg[0].Id) - 1;
+        // Example: start 10, end 19 gives Length 10; ids 100 and 112 give 12 + 1 - 10 = 3 lost
+        // frames, while ids 100 and 109 give 9 + 1 - 10 = 0.
+        LostImageCount = (endImg[0].Id - startImg[0].Id) + 1 - SelectedRange.Length;
     }
     
     private void OnRecorderNotification(DynamicRecorderNotification ntx) => OnRecorderNotificationAsync(ntx).WithLogger(Log);
