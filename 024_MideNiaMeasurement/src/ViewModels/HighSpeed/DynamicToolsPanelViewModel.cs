@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -52,6 +53,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
         private string _methodId;
         private bool _is3D;
         private const int MaxBufferSizeCorrectionCount = 3;
+        private readonly SemaphoreSlim _recordSizeLock = new SemaphoreSlim(1, 1);
         private static readonly ILogger Log = LogManager.GetLogger(typeof(DynamicToolsPanelViewModel));
 
         public DynamicToolsPanelViewModel(IDialogService dialogService, IMediator mediator)
@@ -93,8 +95,8 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                 // early when the clamped value is unchanged.
                 RecordTimeLengthSec = Math.Min(RecordTimeLengthSecMax, Math.Max(RecordTimeLengthSecMin, RecordTimeLengthSec));
                 // Fire-and-forget; failures are logged with a message and not thrown to the
-                // caller. Several updates can overlap when values change quickly.
-                NotifyTask.Create(UpdateRecordSizeAsync)
+                // caller. Updates run one at a time when values change quickly.
+                NotifyTask.Create(UpdateRecordSizeSerializedAsync)
                           .WithLogger(Log, Strings.DynamicRecorder_EstimateSizeFailed);
             }
         }
@@ -158,7 +160,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                 }
                 _recordTimeLengthSec = value;
                 OnPropertyChanged(nameof(RecordTimeLengthSec));
-                NotifyTask.Create(UpdateRecordSizeAsync)
+                NotifyTask.Create(UpdateRecordSizeSerializedAsync)
                           .WithLogger(Log, Strings.DynamicRecorder_EstimateSizeFailed);
             }
         }
@@ -532,6 +534,19 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
             // loop ended before it caught up.
             FrameCount = Math.Min(maxFrameCount, frameCount);
             EstimatedRecordSizeGb = CalculateBufferSizeMbFromFrameCount(FrameCount).Convert(MemoryUnit.Megabyte, MemoryUnit.Gigabyte);
+        }
+
+        private async Task UpdateRecordSizeSerializedAsync()
+        {
+            await _recordSizeLock.WaitAsync().ConfigureAwait(true);
+            try
+            {
+                await UpdateRecordSizeAsync().ConfigureAwait(true);
+            }
+            finally
+            {
+                _recordSizeLock.Release();
+            }
         }
 
         /// <summary>
