@@ -1220,8 +1220,14 @@ namespace MideNia.Measurement.ViewModels
             }
 
             _isWindowPositionChanging = true;
-            await _mediator.Send(new SetPixConnectDeviceWindowPosition(left, top, width, height));
-            _isWindowPositionChanging = false;
+            try
+            {
+                await _mediator.Send(new SetPixConnectDeviceWindowPosition(left, top, width, height));
+            }
+            finally
+            {
+                _isWindowPositionChanging = false;
+            }
         }
 
         private async Task<bool> GetIsAutoShutterEnabled()
