@@ -1215,10 +1215,10 @@ namespace MideNia.Measurement.ViewModels
                 OnPropertyChanged(nameof(MaxRecordingFps));
                 OnPropertyChanged();
 
-                // When linked, the rate follows the camera. When not linked, it is clamped so that
-                // it never exceeds the new camera rate. For example, 50 fps with the camera
-                // dropping to 30 gives 30.
-                RecordingFpsOrPeriod = IsRecordingFpsLinked ? value : Math.Min(RecordingFpsOrPeriod, value);
+                // When linked, the rate follows the camera. When not linked and not in 1-in-N mode,
+                // it is clamped so that it never exceeds the new camera rate; a 1-in-N period is
+                // kept. For example, 50 fps with the camera dropping to 30 gives 30.
+                RecordingFpsOrPeriod = IsRecordingFpsLinked ? value : IsRecordingFpsOneInN ? RecordingFpsOrPeriod : Math.Min(RecordingFpsOrPeriod, value);
             }
         }
 
