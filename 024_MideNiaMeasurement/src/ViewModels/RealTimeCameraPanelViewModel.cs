@@ -189,6 +189,15 @@ namespace MideNia.Measurement.ViewModels
         /// <inheritdoc/>
         protected override Task OnDeactivate()
         {
+            // Measurement notifications stop with deactivation, so a running recording is stopped
+            // here; OnActivate starts it again while the measurement runs.
+            if (IsVideoExportRunning)
+            {
+                IsVideoExportRunning = false;
+                ImageCanvas?.StopVideoRecording();
+
+                EventNotifier.Publish(new VideoRecordingChangedNotification(false));
+            }
             return Task.CompletedTask;
         }
 
@@ -196,10 +205,17 @@ namespace MideNia.Measurement.ViewModels
         protected override async Task OnMeasurementNotificationAsync(MeasurementNotification measurement)
         {
             await base.OnMeasurementNotificationAsync(measurement).ConfigureAwait(true);
-            // The base handling always runs; the recording and reference probe steps below run
-            // only while the panel is active.
+            // The base handling always runs; a running recording is stopped on a measurement stop
+            // even while inactive, and the other steps below run only while the panel is active.
             if (!IsActivated)
             {
+                if (measurement.IsStopped && IsVideoExportRunning)
+                {
+                    IsVideoExportRunning = false;
+                    ImageCanvas?.StopVideoRecording();
+
+                    EventNotifier.Publish(new VideoRecordingChangedNotification(false));
+                }
                 return;
             }
 
@@ -251,9 +267,8 @@ namespace MideNia.Measurement.ViewModels
             {
                 var directory = Path.GetDirectoryName(exportFilePath);
                 var filename = Path.GetFileNameWithoutExtension(exportFilePath);
-                // The extension is dropped here and not added back, so the timestamped path has no
-                // extension of its own.
-                filename = filename + "_" + DateTime.Now.ToCompactString("_");
+                // The extension is dropped here and added back after the timestamp.
+                filename = filename + "_" + DateTime.Now.ToCompactString("_") + Path.GetExtension(exportFilePath);
                 exportFilePath = Path.Combine(directory, filename);
             }
 
