@@ -154,6 +154,27 @@ public class SyncAppDomainTests
         Assert.Contains("{\"name\":\"privenexStartTest\",\"tn\":1}", peer.Received);
     }
 
+    [Fact]
+    public async Task RefusedApiVersionClosesPrivenexLink()
+    {
+        using var unit = new Unit(MasterId);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var connections = await OpenSession(unit);
+        connections.PrivenexEndPoint = $"127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        var open = _manager.OpenPrivenexConnectionAsync(connections);
+        using var privenex = await listener.AcceptTcpClientAsync();
+        var reader = new StreamReader(privenex.GetStream());
+        Assert.Equal("{\"name\":\"privenexGetApiVersion\"}", await reader.ReadLineAsync().WaitAsync(Timeout));
+        // A Privenex without this API answers the version query with an error status.
+        await privenex.GetStream().WriteAsync("{\"code\":1,\"message\":null,\"name\":\"status\",\"tn\":0}\r\n"u8.ToArray());
+        await Assert.ThrowsAsync<InvalidOperationException>(() => open);
+        Assert.Null(connections.PrivenexConnection);
+        Assert.Null(await reader.ReadLineAsync().WaitAsync(Timeout));
+        await _manager.CloseConnectionsAsync(connections);
+        listener.Stop();
+    }
+
     [Theory]
     [InlineData(0, null, 7, true)]
     [InlineData(170, "Computation is not running.", 7, true)]

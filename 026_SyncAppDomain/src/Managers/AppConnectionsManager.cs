@@ -125,7 +125,15 @@ namespace SyncApp.Domain.Managers
                     var privenexCommandExecutor = new PrivenexCommandExecutor(tcpClientConnection);
                     // Querying the API version checks that the measurement software answers before
                     // the link is stored.
-                    await privenexCommandExecutor.QueryApiVersionAsync().ConfigureAwait(false);
+                    try
+                    {
+                        await privenexCommandExecutor.QueryApiVersionAsync().ConfigureAwait(false);
+                    }
+                    catch
+                    {
+                        await tcpClientConnection.CloseAsync().ConfigureAwait(false);
+                        throw;
+                    }
                 }
 
                 // Assigned only after the open succeeds, so PrivenexConnection never holds a link
