@@ -146,6 +146,7 @@ public class SerialPortConnection
                     // Non-cancellation errors keep the loop running; if the port stays broken this
                     // repeats until cancelled.
                     _logger.Error(ex, "Error while reading from serial port {portName}.", _portName);
+                    _readCts.Token.WaitHandle.WaitOne(TimeoutMs);
                 }
             }
         }, _readCts.Token);
