@@ -3,6 +3,7 @@ using System.Linq;
 using GalriNor.Types.Grid;
 using Privenex.Domain.Calibrations;
 using Privenex.Domain.Methods;
+using Privenex.Domain.Methods.Values;
 using Privenex.Domain.Repositories;
 using Privenex.Domain.Utilities;
 using Xunit;
@@ -44,6 +45,20 @@ namespace Privenex.Domain.Persistence.Tests
             Assert.Empty(cache.GetMethodNamesReferencingCalibration("C2"));
             Assert.Equal(new[] { "M3b" }, _f.Get<IMethodsReferencingCalibration3dCache>().GetMethodNamesReferencingCalibration("C3"));
             Assert.False(methods2d.Contains("M2"));
+        }
+
+        [Fact]
+        public void FrameInfoValueSettingsSurviveSavingAndLoading()
+        {
+            _f.Get<IRepository<Calibration2D>>().Save(TestData.Calibration2D("C2"));
+            var methods = _f.Get<IRealtimeMethod2dRepository>();
+            var method = TestData.Method2D("MF", "C2");
+            method.SetComputedValues(new[] { new ComputedValueConfig(ProbeValueId.FrameId), new ComputedValueConfig(ProbeValueId.AbsoluteTimeStampSeconds),
+                new ComputedValueConfig(ProbeValueId.RelativeTimeStampSeconds) { AveragingSec = 2 } });
+            methods.Save(method);
+
+            Assert.Equal(2, methods.Load("MF").ComputedValues.Single(v => v.Id == ProbeValueId.RelativeTimeStampSeconds).AveragingSec);
+            methods.Remove("MF");
         }
     }
 }

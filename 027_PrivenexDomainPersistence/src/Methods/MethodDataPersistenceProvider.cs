@@ -226,10 +226,10 @@ namespace Privenex.Domain.Persistence.Methods
             var expectedConfigs = GetExpectedFrameInfoValueConfigs()
                 .ToArray();
 
-            // SequenceEqual and Except use the surrogate's equality, so a match needs the same
-            // order and items. When they differ, the frame info items found are replaced by fresh
+            // SequenceEqual compares the Ids, so a match needs the same Ids in the same order.
+            // When they differ, the frame info items found are replaced by fresh
             // default configs, and any tare or threshold set on them is dropped.
-            if (frameInfoConfigs.SequenceEqual(expectedConfigs))
+            if (frameInfoConfigs.Select(item => item.Id).SequenceEqual(expectedConfigs.Select(item => item.Id)))
                 return computedValues;
 
             // Return an updated list with valid frame info config items
