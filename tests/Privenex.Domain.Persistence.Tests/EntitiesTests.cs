@@ -48,6 +48,19 @@ namespace Privenex.Domain.Persistence.Tests
         }
 
         [Fact]
+        public void MovingTheCameraModelsMovesTheirGridImages()
+        {
+            var models = _f.Get<ICameraModelRepository>();
+            models.SaveImage(ImageB.CreateFromArray(new byte[64 * 48], 64, 48), "G_cam0.png");
+            var newDataFolder = Path.Combine(_f.DataFolder, "moved-models");
+
+            models.MoveRepository(newDataFolder);
+            Assert.StartsWith(newDataFolder, models.ImagesFolder);
+            Assert.True(File.Exists(Path.Combine(models.ImagesFolder, "G_cam0.png")));
+            models.MoveRepository(_f.DataFolder);
+        }
+
+        [Fact]
         public void CustomValueScriptsSaveAndImport()
         {
             var scripts = _f.Get<ICustomValueScriptRepository>();

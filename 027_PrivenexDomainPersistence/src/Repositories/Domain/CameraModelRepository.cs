@@ -25,13 +25,11 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
             : base(appFilePaths.DataFolder, Folder, appFilePaths.CameraModelFileExtension)
         {
             _modelSerializer = modelSerializer;
-
-            // Computed once from the entity folder, so the images path stays under the camera
-            // model folder.
-            ImagesFolder = Path.Combine(EntityFolder, GridImagesFolder);
         }
 
-        public string ImagesFolder { get; }
+        // Computed from the entity folder on each access, so the images path stays under the
+        // camera model folder.
+        public string ImagesFolder => Path.Combine(EntityFolder, GridImagesFolder);
 
         public override CameraModelEntity Load(string name)
         {
@@ -95,6 +93,25 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         public void ClearImages(string filePrefix)
         {
             this.ClearRepositoryImages(filePrefix);
+        }
+
+        public override void MoveRepository(string destinationPath)
+        {
+            // The images are listed before the base move, after which ImagesFolder points to the
+            // destination.
+            var imageFileInfos = ImageRepositoryExtensions.GetRepositoryImagesFileInfos(ImagesFolder);
+            base.MoveRepository(destinationPath);
+
+            foreach (var imageFileInfo in imageFileInfos)
+            {
+                var newImageFileInfo = new FileInfo(Path.Combine(ImagesFolder, imageFileInfo.Name));
+                if (newImageFileInfo.Directory?.Exists == false)
+                    newImageFileInfo.Directory.Create();
+                // An existing image is deleted first, because File.Move fails if the target exists.
+                if (newImageFileInfo.Exists)
+                    newImageFileInfo.Delete();
+                File.Move(imageFileInfo.FullName, newImageFileInfo.FullName);
+            }
         }
     }
 }
