@@ -324,7 +324,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         /// </summary>
         public override void MoveRepository(string destinationPath)
         {
-            var legacyRecords = FindAllLegacyRecordFolderPaths();
+            var legacyRecords = FindAllLegacyRecordFolderPaths().ToList();
 
             base.MoveRepository(destinationPath);
 
