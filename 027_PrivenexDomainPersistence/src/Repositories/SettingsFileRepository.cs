@@ -130,6 +130,11 @@ namespace Privenex.Domain.Persistence.Repositories
             EnsureEntityFolderExists();
             _settingsFilePath = GetSettingsFilePath(EntityFolder, _settingsName);
 
+            if (string.Equals(Path.GetFullPath(oldSettingsFilePath), Path.GetFullPath(_settingsFilePath), StringComparison.Ordinal))
+            {
+                return;
+            }
+
             if (File.Exists(_settingsFilePath))
             {
                 File.Delete(_settingsFilePath);
