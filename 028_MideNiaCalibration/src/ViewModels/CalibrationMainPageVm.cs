@@ -103,10 +103,10 @@ namespace MideNia.Calibration.ViewModels
                     () => SelectedCalibration?.CanBeLoaded == true)
                     .ObservesProperty(() => SelectedCalibration);
 
-            // Import is enabled only when a camera model is selected, even though the import
-            // itself does not use the selection.
-            ImportCameraModelCommand = new DelegateCommand(() => ImportCameraModelAsync().WithLogger(Log, dialogService), () => SelectedCameraModel != null)
-                .ObservesProperty(() => SelectedCameraModel);
+            // Import is enabled whenever the camera model tab is shown, because the import itself
+            // does not use the selection.
+            ImportCameraModelCommand = new DelegateCommand(() => ImportCameraModelAsync().WithLogger(Log, dialogService), () => IsInCameraModelMode)
+                .ObservesProperty(() => IsInCameraModelMode);
             ModifyCameraModelCommand = new DelegateCommand(ModifyCameraModel, () => SelectedCameraModel?.CanBeLoaded == true)
                 .ObservesProperty(() => SelectedCameraModel);
             ModifyCameraModelFromImageFilesCommand = new DelegateCommand(ModifyCameraModelFromImageFiles, () => SelectedCameraModel?.CanBeLoaded == true)
