@@ -69,8 +69,8 @@ namespace MideNia.Calibration.ViewModels
         {
             if (SecondCameraVm == null) return;
 
-            // The selected models are read before the swap so that each position keeps the model
-            // it had, instead of the model travelling with its preview.
+            // The selected models are read before the swap so that each camera keeps its own model
+            // (each selector lists only the models that fit its camera) when the previews change places.
             var firstCameraModel = FirstCameraVm.CameraModelSelector?.SelectedCameraModel;
             var secondCameraModel = SecondCameraVm.CameraModelSelector?.SelectedCameraModel;
 
