@@ -925,7 +925,7 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
     {
         List<Point3D> inlierWorldPoints = new List<Point3D>();
 
-        for (int index = 0; index < _lastDetectedPoints.Length; index++)
+        for (int index = 0; index < _lastDetectedPoints.Length && index < DetectionResultVisuals.Count; index++)
         {
             IReadOnlyList<Point3D>? points = _lastDetectedPoints[index];
             IReadOnlyList<bool>? flags = DetectionResultVisuals[index]?.ShownInlierPointsFlags;
