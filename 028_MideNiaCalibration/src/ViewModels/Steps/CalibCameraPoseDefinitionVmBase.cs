@@ -361,6 +361,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             // All three arrays are replaced together and stay index-aligned with the pairs.
             // Clearing the overlay and the selected visual now keeps stale results from showing
             // while detection runs.
+            var previousResults = _lastDetectionResults;
             _lastDetectionResults = new CameraPoseDetectionResultDto[cameraPairCount];
             _computedCalibrations = new IComputedCalibration3D[cameraPairCount];
             _poseResultVisuals = new PoseResultVisual3dVm[cameraPairCount];
@@ -368,6 +369,11 @@ namespace MideNia.Calibration.ViewModels.Steps
             DisplayDetectionResults(_lastDetectionResults);
 
             OnPropertyChanged(nameof(SelectedPoseResultVisual));
+
+            foreach (var previous in previousResults)
+            {
+                previous?.Dispose();
+            }
 
             try
             {
@@ -388,12 +394,16 @@ namespace MideNia.Calibration.ViewModels.Steps
 
                     IComputedCalibration3D computedCalibration;
 
-                    // The result is disposed when this block ends but stays stored in
-                    // _lastDetectionResults, and is read from there later for the overlay, the
-                    // extreme points and the stereo estimates.
-                    using (var result = await calibrationService.DetectCameraPoseAsync(aoi0, aoi1, opts, progress, cts.Token).ConfigureAwait(true))
+                    // The result stays stored in _lastDetectionResults, and is read from there
+                    // later for the overlay, the extreme points and the stereo estimates; it is
+                    // disposed when replaced by a new detection or on Cleanup.
+                    var result = await calibrationService.DetectCameraPoseAsync(aoi0, aoi1, opts, progress, cts.Token).ConfigureAwait(true);
                     {
-                        if (cts.IsCancellationRequested) break;
+                        if (cts.IsCancellationRequested)
+                        {
+                            result?.Dispose();
+                            break;
+                        }
 
                         _lastDetectionResults[pairIndex] = result;
                         // Remembered so that a later ClusteringFactor change triangulates with the
@@ -725,6 +735,10 @@ namespace MideNia.Calibration.ViewModels.Steps
             ImageCanvas?.InitializeImages(Array.Empty<Size2I>(), false);
             _detectedPoints.Clear();
 
+            foreach (var previous in _lastDetectionResults)
+            {
+                previous?.Dispose();
+            }
             _lastDetectionResults = Array.Empty<CameraPoseDetectionResultDto?>();
             _computedCalibrations = Array.Empty<IComputedCalibration3D?>();
             _poseResultVisuals = Array.Empty<PoseResultVisual3dVm?>();
