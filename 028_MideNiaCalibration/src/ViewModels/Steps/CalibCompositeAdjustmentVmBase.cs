@@ -817,6 +817,11 @@ namespace MideNia.Calibration.ViewModels.Steps
             // StereoCameraAccessor is already null here, so this setter returns before touching
             // the markers or images.
             AreOtherPairedCamerasShown = false;
+            if (ImageCanvas != null)
+            {
+                ImageCanvas.CanEditMarkersByMouse = true;
+            }
+
             IsAttachmentToOriginLocked = true;
         }
 
