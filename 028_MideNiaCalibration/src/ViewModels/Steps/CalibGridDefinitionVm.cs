@@ -274,10 +274,9 @@ namespace MideNia.Calibration.ViewModels.Steps
         DetectedGridInfos[index] = detectedGridInfo;
 
       LastDetectedGridInfo = detectedGridInfo;
-      // Validation errors are re-raised only after success. A failed entry cannot make the step
-      // valid.
-      if (detectedGridInfo.IsValid)
-        FireErrorsChanged();
+      // Validation errors are re-raised after every detection, because a failed entry can replace
+      // a valid one.
+      FireErrorsChanged();
     }
 
     protected override async Task<GridDetectionResultDto> DetectGrid(decimal distanceToReferencePlane)
@@ -318,6 +317,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
       // Removed from the service first. If this throws, the list entry stays.
       RealtimeGridCalibrationService.DeleteDetectedGrid(obj.Distance);
+      _lastDetectionResultForDistance.Remove(obj.Distance);
       DetectedGridInfos.Remove(obj);
     }
 
