@@ -357,8 +357,9 @@ public class CalibPerspectiveDefinitionVm : CalibDefinitionVmBase, ICalibPerspec
         IReadOnlyList<IComputedCalibration>? cameraModels,
         bool camerasIndependent)
     {
-        // Helper lines are not cleared here, so lines added earlier are kept when markers are
-        // rebuilt.
+        // Helper lines are cleared here, because the rebuilt rectangles do not carry lines added
+        // earlier.
+        _helperLines.Clear();
         _perspectiveRectangles.Clear();
         _rectangleSizes.Clear();
         _rectangleOffsets.Clear();
