@@ -158,11 +158,15 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override Task OnActivateAsync(bool initialize)
         {
-            // The selection model and its handler are created once; OnDeactivateAsync removes the
-            // handler, but it is not re-added on later activations.
+            // The selection model is created once; its handler is added on every activation
+            // because OnDeactivateAsync removes it.
             if (initialize)
             {
                 ImageFileSelection = new ImageFileSelectionControlViewModel(Mediator, DialogService);
+            }
+
+            if (ImageFileSelection != null)
+            {
                 ImageFileSelection.PropertyChanged += ImageFileSelection_OnPropertyChanged;
             }
 
