@@ -447,8 +447,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected virtual async Task OnStartDetectionCommandAsync()
         {
-            // Restarting on a calibrated camera asks first. On confirmation, the graph errors are
-            // dropped, but the old calibration stays stored until a new one is computed.
+            // Restarting on a calibrated camera asks first. On confirmation, the graph errors and
+            // the old calibration are dropped.
             if (!(_computedCalibrations[SelectedCameraIndex] is null))
             {
                 var dialogResult = await DialogService.ShowQuestion(AlreadyComputedTitleString, AlreadyComputedString).ConfigureAwait(true);
@@ -456,6 +456,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                     return;
                 _meanDetectedGridErrorsPx[SelectedCameraIndex] = null;
                 DetectionResultsGraphVm.ClearErrors();
+                _computedCalibrations[SelectedCameraIndex] = null;
+                OnPropertyChanged(nameof(SelectedCameraCalibrationErrorPx));
             }
             _detectionFailureWarningTimer.Start();
             ErrorMessage = null;

@@ -563,6 +563,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
 
                 DetectionResultsGraphVm.ClearErrors();
+                _computedModel = null;
+                OnPropertyChanged(nameof(RmsReprojectionErrorPx));
             }
 
             // Starting again discards the stored images and grids. When a model already exists,
