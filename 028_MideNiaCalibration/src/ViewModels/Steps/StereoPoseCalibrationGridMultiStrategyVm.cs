@@ -810,8 +810,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                 await _mediator.Send(new GetGlobalCalibrationSettings()).ConfigureAwait(true);
             DecimationType = (ImageDecimationType)globalSettingsDto.DefaultSettings.GridInfo.ResolutionDecimationFactor;
 
-            // This is read before the original coordinate systems are loaded below, so it reflects
-            // only what was already in the collection at this point.
+            // This is read from the collection as it is at this point, and again after the original
+            // coordinate systems are loaded below.
             IsOriginalCoordinateSystemAvailable = _originalCoordinateSystemVms.Count > 0;
             IsOriginalCoordinateSystemVisible = true;
             IsModificationOfExisting = originalCalibrationId != null;
@@ -827,6 +827,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                 var originalCoordInfos = await _mediator.Send(query).ConfigureAwait(true);
                 _originalCoordinateSystemDtos = originalCoordInfos;
                 RefreshOriginalCoordinateSystemsIfAny();
+                IsOriginalCoordinateSystemAvailable = _originalCoordinateSystemVms.Count > 0;
             }
 
             // NOTE: debug mode is not restored - forced intentionally to false.

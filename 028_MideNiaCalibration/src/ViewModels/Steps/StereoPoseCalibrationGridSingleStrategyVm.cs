@@ -366,8 +366,8 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
         _alignmentGrids.AddRange(new IReadOnlyList<GalriNor.Types.Geometry.Rectangle2I>[AvailableCameraPairs.Count]);
         _cameraModels = cameraModels;
 
-        // This is evaluated from the collection as it is at this point, before the earlier
-        // coordinate systems are loaded below.
+        // This is evaluated from the collection as it is at this point, and again after the
+        // earlier coordinate systems are loaded below.
         IsOriginalCoordinateSystemAvailable = _originalCoordinateSystemVms.Count > 0;
         IsOriginalCoordinateSystemVisible = true;
         IsModificationOfExisting = originalCalibrationId != null;
@@ -380,6 +380,7 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
             var dtos = await _mediator.Send(request).ConfigureAwait(true);
             _originalCoordinateSystemDtos = dtos;
             RefreshOriginalCoordinateSystemsIfAny();
+            IsOriginalCoordinateSystemAvailable = _originalCoordinateSystemVms.Count > 0;
         }
     }
     
@@ -415,12 +416,15 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
         if (_cameraModels == null)
             throw new ArgumentNullException(nameof(_cameraModels));
 
+        var pair = SelectedCameraPair;
         var grids = _detectedGridDtos[SelectedPairIndex];
         if (grids != null)
         {
             // The user is asked to confirm before existing grids for this pair are replaced.
             // Declining leaves the grids, the overlays and the computed pose unchanged.
             if (!(await _dialogService.ShowQuestion(Strings.GridAlreadyDetected, Strings.GridAlreadyDetectedSingleDistance)).IsAffirmative())
+                return;
+            if (!ReferenceEquals(pair, SelectedCameraPair))
                 return;
         }
         
@@ -437,6 +441,8 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
         using var images = await _mediator.Send(request);
         if (images == null)
             return;
+        if (!ReferenceEquals(pair, SelectedCameraPair))
+            return;
         
         // Detect grids, update overlays, recompute stereo pose
         using var cts = new CancellationTokenSource();
@@ -445,6 +451,8 @@ public class StereoPoseCalibrationGridSingleStrategyVm : IStereoPoseCalibrationG
         var task1 = DetectCalibrationGridAsync(images[0], _cameraModels[SelectedPairIndex].Item1, cts.Token);
         var task2 = DetectCalibrationGridAsync(images[1], _cameraModels[SelectedPairIndex].Item2, cts.Token);
         var detectionResults = await Task.WhenAll(task1, task2);
+        if (!ReferenceEquals(pair, SelectedCameraPair))
+            return;
         // Grids are stored only when both cameras found one. A single detection is still drawn
         // below but gives no stereo pose.
         if (detectionResults[0].Item1 != null && detectionResults[1].Item1 != null)
