@@ -1040,7 +1040,7 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
             if (computedPose?.MaxEpipolarErrorPx == null)
                 throw new InvalidOperationException("Logic error - epipolar error is not available in an adjusted calibration.");
 
-            var secondCameraIndex = _stereoCameraAccessor.GetCameraIndex(pairIndex, true);
+            var secondCameraIndex = _stereoCameraAccessor.GetCameraIndex(pairIndex, false);
             var secondCameraWidth = _stereoCameraAccessor.GetImageAoI(secondCameraIndex).Width;
 
             var (start, end) = GetDetectedExtremePoints(pairIndex);
