@@ -92,7 +92,7 @@ namespace Utility.Messaging.Processors
         /// </summary>
         private void RunDatagramListeningLoop([NotNull] IMessageSerializer datagramSerializer, CancellationToken ct)
         {
-            while (!ct.IsCancellationRequested)
+            while (!ct.IsCancellationRequested && !_disposeLock.Locked)
             {
                 try
                 {
@@ -107,7 +107,7 @@ namespace Utility.Messaging.Processors
                     Log.Info("Socket interrupted because it was disposed to cancel the listening thread.");
                     break;
                 }
-                catch (ObjectDisposedException) when (ct.IsCancellationRequested)
+                catch (ObjectDisposedException) when (ct.IsCancellationRequested || _disposeLock.Locked)
                 {
                     //Somewhere a ObjectDisposedException is throw wrapped in a IOException so we have to spell it out here.
                     Log.Info("Datagram Serializer disposed to cancel the datagram listening thread.");
