@@ -117,6 +117,7 @@ namespace Utility.Messaging.Serial
                 _comPort.NewLine = c.GetTextMessageDelimiterAsString();
             }
 
+            _comOptions = options;
             // Start accepting connections on a separate task. This method can return immediately.
             _mainServerTask = Task.Run(() => StartAcceptingConnectionsAsync(options, _cts.Token), _cts.Token).ContinueWith(ProcessServerStopped);
         }
