@@ -36,9 +36,9 @@ namespace Utility.Messaging.Serial
             get
             {
                 // A negative port timeout (such as SerialPort.InfiniteTimeout, -1) rounds to a
-                // negative value and is clamped to 0 below.
+                // negative value; a non-positive value gives Timeout.Infinite below, so no deadline is set.
                 var t = (int) Math.Round(_port.WriteTimeout * WriteTimeoutFactor);
-                return t <= 0 ? 0 : t;
+                return t <= 0 ? Timeout.Infinite : t;
             }
         }
 
