@@ -41,6 +41,16 @@ namespace Utility.Messaging.Protocols.Tests
         }
 
         [Fact]
+        public void GenericText_KeepsTheWholeIntegerPart_OfANumberLongerThanTheNumberLength()
+        {
+            var factory = Factory(MessageSerializerType.Generic);
+            ((GenericTextConfiguration)factory.Config).OutputNumberLength = 3;
+            var values = new GenericRealTimeValuesNotification();
+            values.Values.AddRange(new double?[] { 1.5, 12345.6 });
+            Assert.Equal("1.5|12345\r\n", Write(factory, values));
+        }
+
+        [Fact]
         public void Zp500N_ReadsFixedFormatReadingsWithoutDelimiter_DroppingLeadingNoise()
         {
             var factory = Factory(MessageSerializerType.Zp500N);

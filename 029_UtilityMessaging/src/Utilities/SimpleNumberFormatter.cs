@@ -25,7 +25,7 @@ namespace Utility.Messaging.Utilities
     private const string LongDecimalNumberFormat = "F15";
 
     /// <summary>
-    /// Upper bound on the length a caller can get back from the long format.
+    /// Upper bound on the length a caller can request from the long format.
     /// </summary>
     public const int MaxLongDecimalNumberFormatLength = 17;
 
@@ -89,7 +89,8 @@ namespace Utility.Messaging.Utilities
 
       // F15 always writes 15 fraction digits: 2.5 gives "2.500000000000000".
       string floatString = number.ToString(LongDecimalNumberFormat, provider);
-      int maxLength = Math.Min(stringLength, MaxLongDecimalNumberFormatLength);
+      int separatorIndex = floatString.IndexOf(decimalPoint ? DecimalSeparatorPoint : DecimalSeparatorComma);
+      int maxLength = Math.Max(Math.Min(stringLength, MaxLongDecimalNumberFormatLength), separatorIndex);
       // Cuts characters rather than rounding; 2.5 with stringLength 4 gives "2.50". A stringLength
       // longer than the formatted text makes Substring throw.
       return floatString.Substring(0, maxLength);
