@@ -28,7 +28,7 @@ namespace Privenex.Application.Calibration.Commands
             _methodsReferencingCalibrationCache = methodsReferencingCalibrationCache ?? throw new ArgumentNullException(nameof(methodsReferencingCalibrationCache));
         }
 
-        protected Task Handle(DeleteCalibrationFileBase request, CancellationToken cancellationToken)
+        protected async Task Handle(DeleteCalibrationFileBase request, CancellationToken cancellationToken)
         {
             if (request == null)
                 throw new ArgumentNullException(nameof(request));
@@ -38,7 +38,7 @@ namespace Privenex.Application.Calibration.Commands
             var methodsToDelete = _methodsReferencingCalibrationCache.GetMethodNamesReferencingCalibration(request.CalibrationName);
             foreach (string methodId in methodsToDelete)
             {
-                DeleteMethod(methodId, cancellationToken);
+                await DeleteMethod(methodId, cancellationToken).ConfigureAwait(false);
             }
 
             // A missing calibration is not an error, so a repeat delete only clears the
@@ -49,7 +49,6 @@ namespace Privenex.Application.Calibration.Commands
             // Invalidated last, so later lookups do not see methods or calibrations that were
             // deleted.
             _methodsReferencingCalibrationCache.InvalidateCache();
-            return Task.FromResult(0);
         }
 
         protected abstract Task DeleteMethod(string methodId, CancellationToken cancellationToken);
