@@ -50,9 +50,10 @@ namespace Privenex.Application.Calibration.Commands
             if (firstCameraNames.Intersect(secondCameraNames).Any())
                 throw new ArgumentException("No camera can be present in both merged calibrations at once.");
 
-            // The offset is taken from the first calibration only and is applied only to the
+            // The offset is taken from both calibrations and is applied only to the
             // second.
-            Point2D offset = CalculateOffsetForMonoCalibrations(firstCalibration.MonoCalibrations);
+            Point2D offset = CalculateOffsetForMonoCalibrations(firstCalibration.MonoCalibrations)
+                + CalculateOffsetForMonoCalibrations(secondCalibration.MonoCalibrations);
 
             // The world origins are changed on the objects loaded through LoadAsReadOnly, and
             // these same objects go into the merged calibration.
