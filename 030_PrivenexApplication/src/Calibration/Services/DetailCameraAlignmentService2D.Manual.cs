@@ -32,7 +32,7 @@ public partial class DetailCameraAlignmentService2D
         {
             A = a, B = -b, C = w0.X - a * p0.X + b * p0.Y,
             D = b, E = a, F = w0.Y - b * p0.X - a * p0.Y,
-            WorldUnitName = detailCalibration.Coordinates.WorldUnitName,
+            WorldUnitName = sceneCalibration.Coordinates.WorldUnitName,
         };
         cs.CsPose.WorkingDistance = detailCalibration.Model.Matrix.Fx * Math.Sqrt(a * a + b * b);
         return new ComputedCalibration2D(new MonoCalibration(detailCalibration.Model, cs));

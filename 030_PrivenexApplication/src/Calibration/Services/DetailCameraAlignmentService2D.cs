@@ -385,7 +385,7 @@ public partial class DetailCameraAlignmentService2D : IDetailCameraAlignmentServ
             .Select(pt => sceneMapper.PlaneMapper.ImagePxToWorld(pt).ToPoint3D())
             .ToArray();
 
-        string worldUnitName = detailCalibration.Coordinates.WorldUnitName;
+        string worldUnitName = sceneCalibration.Coordinates.WorldUnitName;
 
         (MonoCoordinateSystem cs, bool[] cols) = MonoCoordinateSystemDetector.Detect(
             detailCalibration.Model,
