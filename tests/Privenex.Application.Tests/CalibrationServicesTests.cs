@@ -95,6 +95,18 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
+        public void FolderProviderStopsAtTheEndOfTheShortestCameraFolder()
+        {
+            var folders = new[] { "short0", "short1" }.Select(name => Directory.CreateDirectory(Path.Combine(_f.DataFolder, name)).FullName).ToArray();
+            foreach (var name in new[] { "short0/v0.png", "short0/v1.png", "short1/v0.png" })
+                DrawGridImage(name);
+
+            var provider = _f.Container.GetInstance<IGridImagesProviderFactory>().Create(folders, new[] { new ImageMaskDto("*.png", 1), new ImageMaskDto("*.png", 1) });
+            using (provider.GetNext()) { }
+            Assert.False(provider.HasNext);
+        }
+
+        [Fact]
         public async Task CameraModelComputedFromTiltedGridViewsIsSaved()
         {
             // Views of a 5x4 grid (10 mm) tilted by -20, 0 and 20 degrees, 200 mm before a 500 px pinhole.

@@ -47,10 +47,9 @@ namespace Privenex.Application.Calibration.Services
 
 		public int CameraCount { get; }
 		/// <summary>
-		/// Based on the first camera's file count; the other folders are assumed to hold at least
-		/// as many files.
+		/// Based on the smallest file count among the cameras' folders.
 		/// </summary>
-		public bool HasNext => _imageIndex < _imageFilePathsPerCamera[0].Count;
+		public bool HasNext => _imageIndex < _imageFilePathsPerCamera.Min(paths => paths.Count);
 
 		public DisposableList<CameraImageB>? GetNext()
 		{
