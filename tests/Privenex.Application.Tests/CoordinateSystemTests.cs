@@ -184,6 +184,20 @@ namespace Privenex.Application.Tests
         }
 
         [Fact]
+        public void MonoCalibrationOfTwoCamerasSeeingAGridAlongTheImageXPutsTheSecondAtThePositiveOriginsDistance()
+        {
+            var positions = Enumerable.Range(0, 12).Select(i => new Point2I(i % 4, i / 4)).ToArray();
+            var grid = new DetectedGridDto(positions.Select(p => new Point2D(14 + 12 * p.X, 12 + 12 * p.Y)).ToArray(), positions, 0);
+            var ids = new[] { "cam0", "cam1" };
+
+            var computed = _f.Container.GetInstance<IMonoCalibrationService>().ComputeCalibration(ids.Select(id => (IComputedCameraModel)new ComputedCameraModel(Camera(id))).ToArray(),
+                new[] { grid, grid }, ids.Select(id => CameraInfoDto.CreateCenteredCameraInfo(id, new Size2I(64, 48))).ToArray(),
+                new CalibrationGridInfoDto(false, true, false, new Size2I(4, 3), 2, "mm"), 0, 100);
+            var originX = computed.Select(c => ((ComputedCalibration2D)c).Calibration.ToMapper().ImageToWorld(new Point2D(14, 12)).X).ToArray();
+            Assert.Equal(100, originX[1] - originX[0], 6);
+        }
+
+        [Fact]
         public async Task TheFirstCameraThatSeesTheGridInEveryImageIsFound()
         {
             var finder = _f.Container.GetInstance<ISuccessfulCoordinateSystemDetectionFinder>();

@@ -143,10 +143,10 @@ namespace Privenex.Application.Calibration.Services
 		/// </summary>
 		private static ICameraLayout GetCameraLayout(IReadOnlyList<MonoCalibration> monoCalibrations, IReadOnlyList<CameraInfoDto> cameraInfoDtos, double originDistance)
 		{
-			// Only the last camera's grid decides the sign. When its X axis points left or right,
+			// Only the last camera's grid decides the sign. When its X axis points left,
 			// the distance is negated, so 100 becomes -100.
 			var lastGridOrientation = monoCalibrations[monoCalibrations.Count - 1].Coordinates.GridPoints.GetXAxisOrientation();
-			if (lastGridOrientation == VectorOrientation.Left || lastGridOrientation == VectorOrientation.Right)
+			if (lastGridOrientation == VectorOrientation.Left)
 				originDistance = -originDistance;
 			var cameraInfos = cameraInfoDtos.ConvertAllToArray(CalibrationInfoAssembler.CreateDomainCameraInfo);
 			return PlanarCameraLayout.CreateHorizontal(originDistance, cameraInfos);

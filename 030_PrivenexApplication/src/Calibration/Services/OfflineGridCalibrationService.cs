@@ -192,9 +192,9 @@ namespace Privenex.Application.Calibration.Services
             }
 
             double distance = _calibrationParameters.CamerasDistance;
-            // For a horizontally oriented grid X axis the camera spacing sign is flipped, so a
+            // For a grid X axis pointing right to left the camera spacing sign is flipped, so a
             // distance of 50 becomes -50 along the layout.
-            if (SystemCalibrator.GridXAxisOrientation == GridXAxisOrientation.LeftToRight || SystemCalibrator.GridXAxisOrientation == GridXAxisOrientation.RightToLeft)
+            if (SystemCalibrator.GridXAxisOrientation == GridXAxisOrientation.RightToLeft)
             {
                 distance = -distance;
             }

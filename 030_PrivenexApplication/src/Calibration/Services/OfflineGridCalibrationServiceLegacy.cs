@@ -207,11 +207,11 @@ namespace Privenex.Application.Calibration.Services
             }
 
             // Only the last camera's grid x-axis orientation sets the sign of the camera spacing;
-            // with a spacing of 100, a left-to-right or right-to-left orientation gives -100 and
-            // any other orientation gives 100.
+            // with a spacing of 100, a right-to-left orientation gives -100 and any other
+            // orientation gives 100.
             var lastOrientation = _computedCalibrations[_computedCalibrations.Length - 1].Coordinates.GridPoints.GetXAxisOrientation();
             double cameraDistance = _calibrationParameters.CamerasDistance;
-            if(lastOrientation == GalriNor.Types.Utilities.VectorOrientation.Left || lastOrientation == GalriNor.Types.Utilities.VectorOrientation.Right)
+            if(lastOrientation == GalriNor.Types.Utilities.VectorOrientation.Left)
             {
                 cameraDistance = -cameraDistance; 
             }
