@@ -109,20 +109,20 @@ namespace Privenex.Application.Calibration.Services
                     throw new InvalidOperationException("Logic error - X/Y angles must be available.");
                 }
 
-                // The score adds the two grid tilt angles to the image-space deviation of both
-                // axes. An X axis at 0 degrees and a Y axis at 90 degrees add nothing, so a flat,
-                // square-on grid gets the lowest sum.
-                double angleSum = gridInfo.AngleXDeg.Value + gridInfo.AngleYDeg.Value;
+                // The score adds the sizes of the two grid tilt angles to the image-space deviation
+                // of both axes. An X axis at 0 degrees and a Y axis at 90 degrees add nothing, so a
+                // flat, square-on grid gets the lowest sum.
+                double angleSum = Math.Abs(gridInfo.AngleXDeg.Value) + Math.Abs(gridInfo.AngleYDeg.Value);
                 if (gridInfo.CoordInfo == null || !gridInfo.CoordInfo.ImagePtYPx.HasValue)
                 {
                     throw new InvalidOperationException("Logic error - coordinate info points must be available.");
                 }
                 Line2D lineX = new Line2D(gridInfo.CoordInfo.ImagePt0Px, gridInfo.CoordInfo.ImagePtXPx);
-                angleSum += MathUtilities.RadToDeg(lineX.GetVector().GetAngleRad());
+                angleSum += Math.Abs(MathUtilities.RadToDeg(lineX.GetVector().GetAngleRad()));
                 Line2D lineY = new Line2D(gridInfo.CoordInfo.ImagePt0Px, gridInfo.CoordInfo.ImagePtYPx.Value);
                 // The Y axis ideally points at 90 degrees, so 90 is subtracted to turn it into a
                 // deviation. For example, 92 degrees contributes 2.
-                angleSum += MathUtilities.RadToDeg(lineY.GetVector().GetAngleRad()) - 90d;
+                angleSum += Math.Abs(MathUtilities.RadToDeg(lineY.GetVector().GetAngleRad()) - 90d);
 
                 // Strict less-than keeps the first of several equal minima.
                 if (angleSum < minAngle)
