@@ -43,7 +43,9 @@ internal class OpticalCameraAccessor : IOpticalCameraAccessor
         }
 
         // AoIs are indexed like the full camera list; GetImageAoIs relies on that.
-        _aoIs = cameraManager.GetAoIs().ToArray();
+        var openCameraIds = cameraManager.Cameras.Select(c => c.Id).ToList();
+        var managerAoIs = cameraManager.GetAoIs().ToArray();
+        _aoIs = cameraIds.Select(id => managerAoIs[openCameraIds.IndexOf(id)]).ToArray();
     }
     
     /// <summary>
