@@ -10,8 +10,8 @@ using GalriNor.Types.Utilities;
 namespace Privenex.Application.Cameras.Services;
 
 /// <summary>
-/// Serves the latest live images of the open cameras. Indices refer to UniqueCameraIds positions,
-/// and the same positions are used to read the camera manager's AoIs.
+/// Serves the latest live images of the open cameras. Indices refer to UniqueCameraIds positions;
+/// the camera manager's AoIs are looked up by camera id.
 /// </summary>
 internal class StereoCameraAccessor : StereoCameraIndexMapper, IStereoCameraAccessor
 {
@@ -33,19 +33,21 @@ internal class StereoCameraAccessor : StereoCameraIndexMapper, IStereoCameraAcce
 
     public Rectangle2I GetImageAoI(int cameraIndex)
     {
-        // The bound is the manager's camera count, not the number of mapped cameras.
-        if (cameraIndex < 0 || cameraIndex >= _cameraManager.CameraCount)
+        // The bound is the number of mapped cameras; the AoI is looked up by the camera's id.
+        if (cameraIndex < 0 || cameraIndex >= UniqueCameraIds.Count())
             throw new ArgumentOutOfRangeException(nameof(cameraIndex));
-        return _cameraManager.GetAoIs()[cameraIndex];
+        var cameraId = UniqueCameraIds[cameraIndex];
+        int managerIndex = _cameraManager.Cameras.Select(c => c.Id).ToList().IndexOf(cameraId);
+        return _cameraManager.GetAoIs()[managerIndex];
     }
 
     public List<Rectangle2I> GetImageAoIs(bool firstNotSecond)
     {
         var ids = GetCameraIds(firstNotSecond);
-        List<int> indices = GetCameraIndices(ids);
-        // The AoIs are fetched once, so every index reads the same list.
+        var openCameraIds = _cameraManager.Cameras.Select(c => c.Id).ToList();
+        // The AoIs are fetched once, so every id reads the same list.
         var aois = _cameraManager.GetAoIs();
-        return indices.Select(i => aois[i]).ToList();
+        return ids.Select(id => aois[openCameraIds.IndexOf(id)]).ToList();
     }
 
     public RetainableList<CameraImageB> GetImagePair(int pairIndex)
