@@ -38,19 +38,21 @@ namespace Privenex.Application.Devices.Commands.LightControl
       if(_settingsRepository.Exists() == false)
         throw new InvalidOperationException("Configuration is not stored in repository.");
 
-      // The index is checked against the device count, assuming it equals the number of stored
-      // configurations.
+      var settings = _settingsRepository.Load();
+
+      // The index is checked against the stored configurations, which may outnumber the connected
+      // devices.
       if(request.Index < 0
-        || request.Index >= _lightControlDeviceManager.Count)
+        || request.Index >= settings.Configurations.Count)
         throw new IndexOutOfRangeException(nameof(request.Index));
 
-      var settings = _settingsRepository.Load();
       // Removal shifts later entries down by one, e.g. removing index 1 of 3 moves index 2 to 1;
       // the device removal below must shift the same way.
       settings.Configurations.RemoveAt(request.Index);
       _settingsRepository.Save(settings);
 
-      _lightControlDeviceManager.RemoveDevice(request.Index);
+      if(request.Index < _lightControlDeviceManager.Count)
+        _lightControlDeviceManager.RemoveDevice(request.Index);
 
       return Task.FromResult(0);
     }
