@@ -92,15 +92,24 @@ namespace Privenex.Application.HighSpeed.Commands
             }, cancellationToken);
 
             // Setup possible additional camera synchronization
-            if (cameraSetup.IsSynchronizationActive)
+            try
             {
-                // Synchronization is set after the cameras are open, since it works on already
-                // opened recorders.
-                EnableCameraSynchronization(dynamicRecorderGroup);
+                if (cameraSetup.IsSynchronizationActive)
+                {
+                    // Synchronization is set after the cameras are open, since it works on already
+                    // opened recorders.
+                    EnableCameraSynchronization(dynamicRecorderGroup);
+                }
+                else
+                {
+                    DisableCameraSynchronization(dynamicRecorderGroup);
+                }
             }
-            else
+            catch
             {
-                DisableCameraSynchronization(dynamicRecorderGroup);
+                // The cameras are already open, so they are closed before the failure is passed on.
+                dynamicRecorderGroup.CloseCameras();
+                throw;
             }
 
             // The group is stored only after opening and synchronization succeed, so a failure

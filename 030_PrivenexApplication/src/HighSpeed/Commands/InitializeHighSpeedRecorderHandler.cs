@@ -85,15 +85,24 @@ namespace Privenex.Application.HighSpeed.Commands
             }, cancellationToken);
 
             // Setup possible additional camera synchronization
-            if (cameraSetup.IsSynchronizationActive)
+            try
             {
-                // Applied after opening; the high-speed variant also passes input and output
-                // signal inversion flags.
-                EnableCameraSynchronization(hsRecorderGroup);
+                if (cameraSetup.IsSynchronizationActive)
+                {
+                    // Applied after opening; the high-speed variant also passes input and output
+                    // signal inversion flags.
+                    EnableCameraSynchronization(hsRecorderGroup);
+                }
+                else
+                {
+                    DisableCameraSynchronization(hsRecorderGroup);
+                }
             }
-            else
+            catch
             {
-                DisableCameraSynchronization(hsRecorderGroup);
+                // The cameras are already open, so they are closed before the failure is passed on.
+                hsRecorderGroup.CloseCameras();
+                throw;
             }
 
             // Stored only after a full setup, so a throw above leaves HighSpeedRecorderGroup null.

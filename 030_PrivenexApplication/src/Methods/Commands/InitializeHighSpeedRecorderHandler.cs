@@ -65,8 +65,17 @@ namespace Privenex.Application.Methods.Commands
 
             // Synchronisation is set after the cameras are open, and synchronisation is explicitly
             // disabled when it is off, not left as it was.
-            if (cameraSetup.IsSynchronizationActive) EnableCameraSynchronization(recorderGroup);
-            else DisableCameraSynchronization(recorderGroup);
+            try
+            {
+                if (cameraSetup.IsSynchronizationActive) EnableCameraSynchronization(recorderGroup);
+                else DisableCameraSynchronization(recorderGroup);
+            }
+            catch
+            {
+                // The cameras are already open, so they are closed before the failure is passed on.
+                recorderGroup.CloseCameras();
+                throw;
+            }
 
             // The group is registered only after opening and synchronisation succeed, so a failure
             // leaves the app without a recorder group.
