@@ -26,6 +26,7 @@ namespace Privenex.Application.Measurement.Services
         private bool _isWaitingForSavingQueue;
         private bool _isPausing;
         private bool _isResuming;
+        private bool _isSubscribedToSavingQueue;
 
         public BatchMeasurementController(IDomainApp app, IRealtimeMeasurementNotificationService notificationService)
         {
@@ -47,13 +48,13 @@ namespace Privenex.Application.Measurement.Services
             measurement.ComputationQueueFull += RealtimeMethodComputer_ComputationQueueFull;
             measurement.ComputationQueueEmpty += RealtimeMethodComputer_ComputationQueueEmpty;
 
-            // The saving queue events are subscribed only while recording. Deactivate checks
-            // IsRecording again, so if recording state changes in between, the subscription and
-            // the unsubscription no longer match.
+            // The saving queue events are subscribed only while recording. Deactivate removes them
+            // according to whether they were subscribed here, whatever the recording state is then.
             if (_app.CameraManager.IsRecording)
             {
                 _app.CameraManager.SavingQueueFull += CameraManager_SavingQueueFull;
                 _app.CameraManager.SavingQueueEmpty += CameraManager_SavingQueueEmpty;
+                _isSubscribedToSavingQueue = true;
             }
 
             EventNotifier.Subscribe<MeasurementNotification>(OnMeasurementNotification);
@@ -75,10 +76,11 @@ namespace Privenex.Application.Measurement.Services
             measurement.ComputationQueueFull -= RealtimeMethodComputer_ComputationQueueFull;
             measurement.ComputationQueueEmpty -= RealtimeMethodComputer_ComputationQueueEmpty;
 
-            if (_app.CameraManager.IsRecording)
+            if (_isSubscribedToSavingQueue)
             {
                 _app.CameraManager.SavingQueueFull -= CameraManager_SavingQueueFull;
                 _app.CameraManager.SavingQueueEmpty -= CameraManager_SavingQueueEmpty;
+                _isSubscribedToSavingQueue = false;
             }
 
             EventNotifier.Unsubscribe<MeasurementNotification>(OnMeasurementNotification);
