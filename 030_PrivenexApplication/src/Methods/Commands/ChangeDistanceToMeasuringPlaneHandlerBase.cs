@@ -80,6 +80,8 @@ namespace Privenex.Application.Methods.Commands
             {
                 // Kept so the distance can be restored when probes would no longer fit the image.
                 decimal originalValue = method.MethodConfig.DistanceToMeasuringPlane;
+                var originalOffsetType = method.MethodConfig.PlaneOffsetType.ConvertTo<PlaneOffsetTypeDto>();
+                var originalMode = (method.MethodConfig as MethodConfig3D)?.CorrespondenceFindingMode;
                 calibrationChanged = ChangeDistanceToMeasuringPlane(method, request.DistanceToMeasuringPlane,
                     request.PlaneOffsetType);
                 lastOperationSuccessful =
@@ -90,7 +92,11 @@ namespace Privenex.Application.Methods.Commands
                 {
                     // Rollback for the open method; it is not saved here, so only the in-memory
                     // state is restored.
-                    calibrationChanged = ChangeDistanceToMeasuringPlane(method, originalValue, request.PlaneOffsetType);
+                    calibrationChanged = ChangeDistanceToMeasuringPlane(method, originalValue, originalOffsetType);
+                    if (originalMode.HasValue)
+                    {
+                        ((MethodConfig3D)method.MethodConfig).CorrespondenceFindingMode = originalMode.Value;
+                    }
                 }
             }
             else if (request.RecordName != null && offlineMethodRepository.Contains(request.MethodId))
