@@ -230,7 +230,7 @@ namespace Privenex.Application.Methods.Commands
             }
 
             // Return subfolders content item by item.
-            for (var i = 0; i < cameraFiles[0].Length; i++)
+            for (var i = 0; i < cameraFiles.Max(files => files.Length); i++)
             {
                 foreach (var cameraFile in cameraFiles)
                 {
