@@ -1,6 +1,7 @@
 using GalriNor.Calibration.Intrinsics;
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Types.Geometry;
+using GalriNor.Types.Geometry.Lines;
 using Privenex.Application.Calibration.Services;
 using Privenex.Application.Requests.Calibration.Commands;
 using Privenex.Application.Requests.Calibration.Services;
@@ -12,6 +13,9 @@ using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Measurement;
 using Privenex.Infrastructure;
+using Privenex.Application.Methods.Dtos;
+using WpfCanvas.ProbeServices;
+using WpfCanvas.ProbeServices.DefaultServices;
 using Xunit;
 
 namespace Privenex.Application.Tests
@@ -116,6 +120,17 @@ namespace Privenex.Application.Tests
             await Assert.ThrowsAsync<NotSupportedException>(() => _f.Mediator.Send(new OpenMethodCommand("open-m", false)));
             Assert.False(await _f.Mediator.Send(new IsMethodOpen()));
             await _f.Mediator.Send(new CloseMethodCommand("open-m"));
+        }
+
+        [Fact]
+        public void ATransLineProbeTakenFromItsDtoKeepsItsEdgeAlignment()
+        {
+            var dto = _f.Container.GetInstance<IReferenceProbeDtoFactory>().Create<ReferenceTransLineProbeDto>(false);
+            dto.Line = new Line3D(new Point3D(5, 5, 0), new Point3D(25, 5, 0));
+
+            // The layout service is the one the canvas module (017) registers.
+            var probe = ReferenceProbesAssembler.CreateReferenceProbeFromDto(dto, false, "mm", new IProbeLayoutService[] { new TransLineLayoutService() });
+            Assert.True(((ReferenceTransLineProbeDto)ReferenceProbesAssembler.ReferenceProbeToDto(probe)).AlignDetectedEdges);
         }
 
         [Fact]

@@ -137,6 +137,7 @@ namespace Privenex.Application.Methods.Dtos
                         AverageUntilAbsStrainPercentReached = transLineProbeDto.AverageUntilAbsStrainPercentReached,
                         EdgeDetection = OptionsAssembler.MapEdgeDetectionOptionsDtoToDomain(transLineProbeDto.EdgeDetection),
                         DetectEdgesAtStart = transLineProbeDto.EdgeDetection.DetectEdgesAtStart,
+                        AlignDetectedEdges = transLineProbeDto.AlignDetectedEdges,
                         AlignAxialLine = transLineProbeDto.AlignAxialLine,
                         TensileTrackerOptions = OptionsAssembler.MapTensileTrackerDtoToDomain(transLineProbeDto.TensileTrackerOptions),
                     };
