@@ -120,35 +120,42 @@ namespace Privenex.Application.Methods.Queries
             // publish legacy methods
             Parallel.ForEach(realtimeRepository.FindAll(), methodName =>
             {
-                // A method already listed by the offline pass is skipped so it does not appear
-                // twice.
-                if (offlineRepository.Contains(methodName))
+                try
                 {
-                    return;
+                    // A method already listed by the offline pass is skipped so it does not appear
+                    // twice.
+                    if (offlineRepository.Contains(methodName))
+                    {
+                        return;
+                    }
+
+                    var recordRepository = offlineRepository.CreateRecordRepository(methodName);
+                    // A method without a record folder has nothing to show.
+                    if (!Directory.Exists(recordRepository.EntityFolder))
+                    {
+                        return;
+                    }
+
+                    var legacyRecordInfoDtos = GetLegacyRecordInfoDtos(migrationService, recordRepository);
+                    // A method is listed here only if it has at least one legacy record. Otherwise a
+                    // realtime method with no recordings would show up as an empty entry.
+                    if (!legacyRecordInfoDtos.Any())
+                    {
+                        return;
+                    }
+
+                    var offlineMethodInfo = new OfflineMethodFileInfoDto(methodName, offlineRepository.GetMethodDataFolder(methodName));
+
+                    offlineMethodInfo.Records.AddRange(legacyRecordInfoDtos);
+
+                    lock (offlineMethodList)
+                    {
+                        offlineMethodList.Add(offlineMethodInfo);
+                    }
                 }
-
-                var recordRepository = offlineRepository.CreateRecordRepository(methodName);
-                // A method without a record folder has nothing to show.
-                if (!Directory.Exists(recordRepository.EntityFolder))
+                catch (Exception e)
                 {
-                    return;
-                }
-
-                var legacyRecordInfoDtos = GetLegacyRecordInfoDtos(migrationService, recordRepository);
-                // A method is listed here only if it has at least one legacy record. Otherwise a
-                // realtime method with no recordings would show up as an empty entry.
-                if (!legacyRecordInfoDtos.Any())
-                {
-                    return;
-                }
-
-                var offlineMethodInfo = new OfflineMethodFileInfoDto(methodName, offlineRepository.GetMethodDataFolder(methodName));
-
-                offlineMethodInfo.Records.AddRange(legacyRecordInfoDtos);
-
-                lock (offlineMethodList)
-                {
-                    offlineMethodList.Add(offlineMethodInfo);
+                    Log.Error($"Method '{methodName}' could not be loaded.", e);
                 }
             });
 
