@@ -29,7 +29,7 @@ namespace Privenex.Application.Methods.Commands
         {
             await Task.Run(() =>
             {
-                using (var fs = File.Open(request.FilePath, FileMode.Open, FileAccess.Read))
+                using (var fs = File.Open(request.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (var zip = new ZipArchive(fs, ZipArchiveMode.Read))
                     {

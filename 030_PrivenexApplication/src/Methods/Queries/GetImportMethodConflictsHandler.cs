@@ -42,7 +42,7 @@ namespace Privenex.Application.Methods.Queries
 
 		public Task<string[]> Handle(GetImportMethodConflicts request, CancellationToken cancellationToken)
 		{
-			using (var archiveStream = File.Open(request.FilePath, FileMode.Open))
+			using (var archiveStream = File.Open(request.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				using (var archive = new ZipArchive(archiveStream, ZipArchiveMode.Read))
 				{
