@@ -224,11 +224,7 @@ namespace Privenex.Domain.Devices.Devices
 
                 // All buffers are cleared together, so DataReady and ReadChannels see either a
                 // complete state or null.
-                _aiDevice.Dispose();
-                _aiDevice = null;
-                _dataScaled = null;
-                _sectionBuffer = null;
-                _channels = new List<AnalogInputChannel>();
+                ReleaseDevice();
             }
 
             return Task.CompletedTask;

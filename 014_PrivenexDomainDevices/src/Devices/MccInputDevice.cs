@@ -90,14 +90,7 @@ namespace Privenex.Domain.Devices.Devices
                 }
                 catch
                 {
-                    _daqBoard.StopBackground(FunctionType.AiFunction);
-                    MccService.WinBufFreeEx(_memHandle);
-                    _memHandle = IntPtr.Zero;
-                    _daqBoard = null;
-                    _buffer32 = null;
-                    _buffer16 = null;
-                    _bufferSize = -1;
-                    _channels = new List<MccInputChannel>();
+                    ReleaseScan();
                     throw;
                 }
 
@@ -117,6 +110,17 @@ namespace Privenex.Domain.Devices.Devices
 
             if (!IsRunning || _daqBoard == null) throw new InvalidOperationException("Analog input is already stopped.");
 
+            ReleaseScan();
+
+            IsRunning = false;
+
+            _isScanning = false;
+
+            return Task.FromResult(0);
+        }
+
+        private void ReleaseScan()
+        {
             // The scan must stop before its buffer is freed, or the driver would keep writing into
             // released memory. Failures are only logged so that cleanup always finishes.
             var errorInfo = _daqBoard.StopBackground(FunctionType.AiFunction);
@@ -139,12 +143,6 @@ namespace Privenex.Domain.Devices.Devices
 
             // Channels are cleared so that consumers see no stale inputs after a stop.
             _channels = new List<MccInputChannel>();
-
-            IsRunning = false;
-
-            _isScanning = false;
-
-            return Task.FromResult(0);
         }
 
         #endregion
