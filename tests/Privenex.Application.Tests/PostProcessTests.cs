@@ -137,5 +137,23 @@ namespace Privenex.Application.Tests
                 app.CloseMethod();
             }
         }
+
+        [Fact]
+        public async Task ImagesOfAFolderGivenWithATrailingSeparatorAreImportedUnderTheirOwnNames()
+        {
+            var records = _f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("ps");
+            var offline = MeasurementTests.SaveMethod(_f, "ps", "cam0").ToShallowOfflineMethod(records.GetNewRecordFolder());
+            records.Save(offline);
+            var source = Directory.CreateTempSubdirectory("privenex-import-").FullName;
+            using (var image = new ImageB(64, 48, true))
+            {
+                ImageFile.WritePgm(Path.Combine(source, "img0.pgm"), image);
+            }
+            var mask = await M.Send(new DetectImageMaskForDirectory(source));
+            var images = new ImportImageParameters(mask.ImageMask, new[] { source + Path.DirectorySeparatorChar }, false, FileSortOrder.Natural, new[] { new Point2I(0, 0) }, RecordAoiMode.Full);
+
+            await M.Send(new ImportRecord("ps", offline.RecordName, images, new Progress(), 10, false));
+            Assert.Equal(new[] { "img0.pgm" }, Directory.GetFiles(Path.Combine(records.GetRecordFolder(offline.RecordName), "cam0")).Select(Path.GetFileName));
+        }
     }
 }

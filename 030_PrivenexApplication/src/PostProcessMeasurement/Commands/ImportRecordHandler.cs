@@ -312,9 +312,10 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                 for (var camIdx = 0; camIdx < images.Length; camIdx++)
                 {
                     var imageFilePath = images[camIdx][measureIndex];
-                    // Takes the path relative to the source folder by dropping its length plus one
-                    // separator, so the folder string must match the enumerated paths exactly.
-                    var imageFileName = imageFilePath.Substring(request.ImageParameters.ImageFolders[camIdx].Length + 1);
+                    // Takes the path relative to the source folder by dropping its length, without
+                    // trailing separators, plus one separator, so the folder string must match the
+                    // enumerated paths exactly.
+                    var imageFileName = imageFilePath.Substring(request.ImageParameters.ImageFolders[camIdx].TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
                     var targetFilePath = Path.Combine(cameraFolderPaths[camIdx], imageFileName);
                     if (request.ImageParameters.MoveImages)
                     {
