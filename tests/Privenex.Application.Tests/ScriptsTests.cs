@@ -3,7 +3,9 @@ using Privenex.Application.Requests.Scripts.Commands;
 using Privenex.Application.Requests.Scripts.Dtos;
 using Privenex.Application.Requests.Scripts.Queries;
 using Privenex.Domain.Common;
+using Privenex.Domain.Devices.Channels;
 using Privenex.Domain.Methods.Values;
+using Privenex.Domain.Outputs;
 using Privenex.Infrastructure;
 using Xunit;
 
@@ -75,7 +77,10 @@ namespace Privenex.Application.Tests
             var app = _f.Container.GetInstance<IDomainApp>();
             // The method is opened as OpenMethodHandler does behind its licence check.
             var method = MeasurementTests.SaveMethod(_f, "rn-m", "cam0");
-            method.SetComputedValues(new[] { new ComputedValueConfig(new ProbeValueId("Gap", ComputedValueType.CustomValue)) { AveragingSec = 2 } });
+            var gap = new ProbeValueId("Gap", ComputedValueType.CustomValue);
+            method.SetComputedValues(new[] { new ComputedValueConfig(gap) { AveragingSec = 2 } });
+            // Two outputs of the value both follow the rename.
+            method.SetOutputValues(new[] { new OutputValueConfig(gap, new DeviceChannelId("dac", "0")), new OutputValueConfig(gap, new DeviceChannelId("dac", "1")) { MaxValue = 5 } });
             app.OpenMethod(method);
             var updated = new List<string>();
             Action<MeasuredValuesUpdatedNotification> onUpdated = n => updated.Add(n.MethodId);
@@ -87,6 +92,7 @@ namespace Privenex.Application.Tests
                 Assert.Equal(new[] { "Width" }, await Names());
                 var value = Assert.Single(method.ComputedValues);
                 Assert.Equal(("Width", 2m), (value.Id.ProbeId, value.AveragingSec));
+                Assert.Equal(new[] { ("Width", "0", (decimal?)null), ("Width", "1", 5m) }, method.OutputValues.Select(o => (o.ProbeValueId.ProbeId, o.Id.ChannelName, o.MaxValue)));
                 Assert.Equal(new[] { "rn-m" }, updated);
             }
             finally

@@ -98,26 +98,26 @@ namespace Privenex.Application.Scripts.Commands
         }
 
         /// <summary>
-        /// Only realtime methods have output configs; the output keeps its own id and range and
-        /// only its source value changes, and nothing happens when no output uses the old value.
+        /// Only realtime methods have output configs; each output of the old value keeps its own id
+        /// and range and only its source value changes, and nothing happens when no output uses
+        /// the old value.
         /// </summary>
         private static void UpdateOutputValueConfigs(RealtimeMethod method, ProbeValueId oldProbeValueId, ProbeValueId newProbeValueId)
         {
-            var configs = method.OutputValues.ToList();
-            var oldOutputValue = configs.FirstOrDefault(o => o.ProbeValueId == oldProbeValueId);
-            if (oldOutputValue == null)
+            var oldOutputValues = method.OutputValues.Where(o => o.ProbeValueId == oldProbeValueId).ToList();
+            if (oldOutputValues.Count == 0)
             {
                 return;
             }
-            var newOutputValue = new OutputValueConfig(newProbeValueId, oldOutputValue.Id)
+            var newOutputValues = oldOutputValues.Select(oldOutputValue => new OutputValueConfig(newProbeValueId, oldOutputValue.Id)
             {
                 MinValue = oldOutputValue.MinValue,
                 MaxValue = oldOutputValue.MaxValue,
                 IncrementSize = oldOutputValue.IncrementSize,
-            };
+            });
 
-            configs = method.OutputValues.Where(o => o.ProbeValueId != oldProbeValueId).ToList();
-            configs.Add(newOutputValue);
+            var configs = method.OutputValues.Where(o => o.ProbeValueId != oldProbeValueId).ToList();
+            configs.AddRange(newOutputValues);
             method.SetOutputValues(configs);
         }
     }
