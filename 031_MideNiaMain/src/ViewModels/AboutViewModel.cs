@@ -223,13 +223,30 @@ namespace MideNia.Main.ViewModels
         }
 
         /// <summary>
-        /// Reads the whole shared log file. ReadAllLines throws if the file is missing or cannot be
-        /// read.
+        /// Reads the whole shared log file, allowing the logger to keep it open. Returns an empty
+        /// string if the file is missing or cannot be read.
         /// </summary>
         private static string GetLogTail()
         {
             string logFilePath = GetLogFilePath();
-            string[] lines = File.ReadAllLines(logFilePath);
+            var readLines = new List<string>();
+            try
+            {
+                using (var stream = new FileStream(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                        readLines.Add(line);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Log.Error("Failed to read the log file.", ex);
+                return string.Empty;
+            }
+
+            string[] lines = readLines.ToArray();
 
             // Skips lines whose index is below Length - 100, which keeps the last 100. With 250
             // lines it keeps indices 150 to 249. With fewer than 100 the bound is negative, so
@@ -300,8 +317,6 @@ namespace MideNia.Main.ViewModels
                 product.PropertyChanged += OnLicensedProductOnPropertyChanged;
             }
 
-            // Runs last, so an exception from reading the log surfaces after the licence fields
-            // are already filled.
             LogTail = GetLogTail();
         }
 
