@@ -20,7 +20,7 @@ namespace MideNia.Main.Views
     public partial class Menu : UserControl
     {
         /// <summary>
-        /// One close icon instance is passed with every queued message as the action content.
+        /// Template for the close icon; each queued message gets its own copy as the action content.
         /// </summary>
         private readonly PackIcon _closeIcon = new() { Kind = PackIconKind.CloseCircleOutline };
 
@@ -222,7 +222,7 @@ namespace MideNia.Main.Views
             {
                 throw new InvalidOperationException("Logic error - message queue cannot be null.");
             }
-            Snackbar.MessageQueue.Enqueue(notificationMessage, _closeIcon, () => { });
+            Snackbar.MessageQueue.Enqueue(notificationMessage, new PackIcon { Kind = _closeIcon.Kind }, () => { });
         }
 
         private void MenuButton_OnClick(object sender, RoutedEventArgs e)
