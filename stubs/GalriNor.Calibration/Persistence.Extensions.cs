@@ -1,4 +1,4 @@
-// Stand-in for GalriNor.Calibration, which no registry here serves: the pose directions, the coordinate-system centre and the incremental coordinate system that Privenex.Domain.Persistence (027) applies to 2D calibrations.
+// Stand-in for GalriNor.Calibration, which no registry here serves: the pose directions, the coordinate-system centre and the incremental coordinate system that Privenex.Domain.Persistence applies to 2D calibrations.
 using GalriNor.Calibration.Mono2D;
 using GalriNor.Calibration.Pose;
 using GalriNor.Types.Geometry;

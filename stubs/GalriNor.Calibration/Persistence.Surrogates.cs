@@ -1,4 +1,4 @@
-// Stand-in for GalriNor.Calibration, which no registry here serves: the data-contract surrogates through which Privenex.Domain.Persistence (027) writes grid descriptions and camera model files.
+// Stand-in for GalriNor.Calibration, which no registry here serves: the data-contract surrogates through which Privenex.Domain.Persistence writes grid descriptions and camera model files.
 using System.Runtime.Serialization;
 using GalriNor.Calibration.Intrinsics;
 

@@ -1,4 +1,4 @@
-// Stand-in for Utils.Common, which no registry here serves: the members Privenex.Domain (012) calls - an events-per-second counter, physical memory figures, and small enumerable, date and enum helpers.
+// Stand-in for Utils.Common, which no registry here serves: the members Privenex.Domain calls - an events-per-second counter, physical memory figures, and small enumerable, date and enum helpers.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

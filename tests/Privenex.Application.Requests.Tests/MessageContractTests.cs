@@ -16,7 +16,7 @@ using Xunit;
 namespace Privenex.Application.Requests.Tests
 {
     /// <summary>
-    /// The assembly as the API server (014) and the API client (006) load it: every message type is
+    /// The assembly as the API server (Privenex.Domain.Devices) and the API client (ApiClient.UI) load it: every message type is
     /// resolved by its contract name, and requests and replies pass the JSON text protocol.
     /// </summary>
     public class MessageContractTests

@@ -17,7 +17,7 @@ namespace Privenex.Application.Tests
 {
     /// <summary>
     /// The container as App.RegisterTypes builds it from the non-WPF registries, with the licence
-    /// stand-in and a dialog service for what 007's WPF registry provides, on a temporary data folder.
+    /// stand-in and a dialog service for what Privenex's WPF registry provides, on a temporary data folder.
     /// </summary>
     public sealed class AppFixture : IDisposable
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Privenex.Application.Tests
 {
-    /// <summary>Device jobs of issue 12 that the other device tests leave out.</summary>
+    /// <summary>Device jobs that the other device tests leave out.</summary>
     public class DevicesJobsTests : IClassFixture<AppFixture>
     {
         private readonly AppFixture _f;

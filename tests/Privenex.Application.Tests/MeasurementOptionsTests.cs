@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Privenex.Application.Tests
 {
-    /// <summary>The measurement options of an open real-time method (issue 11, job 3).</summary>
+    /// <summary>The measurement options of an open real-time method.</summary>
     public class MeasurementOptionsTests : IClassFixture<AppFixture>
     {
         private readonly AppFixture _f;
@@ -76,7 +76,7 @@ namespace Privenex.Application.Tests
         [Fact]
         public async Task RecordIsComputedOverItsRangeAndStep_ThenTrimmedToTheComputedFrames()
         {
-            // A record of four frames of the method's camera (issue 11, job 4), opened as OpenMethodForPostProcess does behind its licence check.
+            // A record of four frames of the method's camera, opened as OpenMethodForPostProcess does behind its licence check.
             var records = _f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("mr");
             var folder = records.GetNewRecordFolder();
             var offline = MeasurementTests.SaveMethod(_f, "mr", "cam0").ToShallowOfflineMethod(folder);

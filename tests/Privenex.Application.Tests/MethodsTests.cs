@@ -128,7 +128,7 @@ namespace Privenex.Application.Tests
             var dto = _f.Container.GetInstance<IReferenceProbeDtoFactory>().Create<ReferenceTransLineProbeDto>(false);
             dto.Line = new Line3D(new Point3D(5, 5, 0), new Point3D(25, 5, 0));
 
-            // The layout service is the one the canvas module (017) registers.
+            // The layout service is the one the canvas module (MideNia.Common.Canvas) registers.
             var probe = ReferenceProbesAssembler.CreateReferenceProbeFromDto(dto, false, "mm", new IProbeLayoutService[] { new TransLineLayoutService() });
             Assert.True(((ReferenceTransLineProbeDto)ReferenceProbesAssembler.ReferenceProbeToDto(probe)).AlignDetectedEdges);
         }
