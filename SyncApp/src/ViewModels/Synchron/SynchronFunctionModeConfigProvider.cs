@@ -1,93 +1,123 @@
+using SyncApp.Domain.Commands.Synchron.Parameters;
 using SyncApp.Resources;
-using static SyncApp.Domain.Commands.Synchron.Parameters.SynchronFunctionMode;
+using System.Collections.Generic;
 
 namespace SyncApp.ViewModels.Synchron;
 
 /// <summary>
-/// Editor settings for one function mode's value field: the hint, unit suffix, precision, step
-/// sizes and bounds.
+/// Per-mode settings for the synchron function modes. The numbers are positional, so keep the
+/// argument order of the SynchronFunctionModeConfig constructor when editing an entry.
 /// </summary>
-public record SynchronFunctionModeConfig(
-    string Hint,
-    string SuffixText,
-    int DecimalPlaces,
-    double Increment,
-    double LargeIncrement,
-    double MinValue,
-    double MaxValue,
-    string ToolTip
-);
-
 public static class SynchronFunctionModeConfigProvider
 {
     /// <summary>
-    /// Must hold an entry for every SynchronFunctionMode, because SelectedFunctionModeConfig
-    /// indexes it directly and a missing key throws.
+    /// Built once, when the class is first used. The Strings texts are read at that moment, so a
+    /// later change of Strings.Culture does not relabel these entries. Looking up a mode with no
+    /// entry through the indexer throws KeyNotFoundException. The count modes pass 0 and whole
+    /// numbers. Frequency and Time pass 2 and fractional values. Strobe alone caps its last number
+    /// at 200.
     /// </summary>
-    public static readonly Dictionary<SynchronFunctionMode, SynchronFunctionModeConfig> Configs = new()
-    {
+    public static readonly IReadOnlyDictionary<SynchronFunctionMode, SynchronFunctionModeConfig> Configs
+        = new Dictionary<SynchronFunctionMode, SynchronFunctionModeConfig>
         {
-            PositiveNthPeak, new SynchronFunctionModeConfig(
-                Hint: "Positive peak triggering (n)",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_PolarityNthPeaksSelectionDescription
-            )
-        },
-        {
-            NegativeNthValley, new SynchronFunctionModeConfig(
-                Hint: "Negative peak triggering (n)",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_PolarityNthPeaksSelectionDescription
-            )
-        },
-        {
-            NthPeakAndNthValley, new SynchronFunctionModeConfig(
-                Hint: "Positive and negative peak triggering (n)",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_PolarityNthPeaksSelectionDescription
-            )
-        },
-        {
-            StrobeByPeriods, new SynchronFunctionModeConfig(
-                Hint: "Multi-point mode (periods)",
-                SuffixText: "periods", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_StrobeModeSelectionDescription
-            )
-        },
-        {
-            StrobeByFrequency, new SynchronFunctionModeConfig(
-                Hint: "Multi-point mode (frequency)",
-                SuffixText: "Hz", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_StrobeModeSelectionDescription
-            )
-        },
-        {
-            StrobeByTime, new SynchronFunctionModeConfig(
-                Hint: "Multi-point mode (time)",
-                SuffixText: "s", DecimalPlaces: 3, Increment: 0, LargeIncrement: 0.001d, MinValue: 0.001d,  MaxValue: 0,
-                ToolTip: Strings.ToolTip_StrobeModeSelectionDescription
-            )
-        },
-        {
-            ZeroCrossingRisingEdge, new SynchronFunctionModeConfig(
-                Hint: "\"0\" crossing triggering",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_ZeroCrossingEdgeSelectionDescription
-            )
-        },
-        {
-            ZeroCrossingFallingEdge, new SynchronFunctionModeConfig(
-                Hint: "\"0\" crossing triggering",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_ZeroCrossingEdgeSelectionDescription
-            )
-        },
-        {
-            ZeroCrossingBothEdges, new SynchronFunctionModeConfig(
-                Hint: "\"0\" crossing triggering",
-                SuffixText: "samples", DecimalPlaces: 0, Increment: 1, LargeIncrement: 10, MinValue: 1, MaxValue: 0,
-                ToolTip: Strings.ToolTip_ZeroCrossingEdgeSelectionDescription
-            )
-        },
-    };
+            [SynchronFunctionMode.Peak] =
+                new(
+                    Strings.Peak,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.PeakMsg
+                ),
+            [SynchronFunctionMode.Valley] =
+                new(
+                    Strings.Valley,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.ValleyMsg
+                ),
+            [SynchronFunctionMode.PeakValley] =
+                new(
+                    Strings.PeakValley,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.PeakValleyMsg
+                ),
+            [SynchronFunctionMode.Strobe] =
+                new(
+                    Strings.Strobe,
+                    "points per period",
+                    0,
+                    1,
+                    10,
+                    1,
+                    200,
+                    Strings.StrobeMsg
+                ),
+            [SynchronFunctionMode.Frequency] =
+                new(
+                    Strings.Frequency,
+                    "Hz",
+                    2,
+                    0.05,
+                    1.0,
+                    1.0,
+                    1_000.0,
+                    Strings.FrequencyMsg
+                ),
+            [SynchronFunctionMode.Time] =
+                new(
+                    Strings.Time,
+                    "s",
+                    2,
+                    0.05,
+                    1.0,
+                    1.0,
+                    1_000_000.0,
+                    Strings.TimeMsg
+                ),
+            [SynchronFunctionMode.ZeroCrossingRising] =
+                new(
+                    Strings.ZeroCrossingRising,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.ZeroCrossingRisingMsg
+                ),
+            [SynchronFunctionMode.ZeroCrossingFalling] =
+                new(
+                    Strings.ZeroCrossingFalling,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.ZeroCrossingFallingMsg
+                ),
+            [SynchronFunctionMode.ZeroCrossingBoth] =
+                new(
+                    Strings.ZeroCrossingBoth,
+                    "every n-th",
+                    0,
+                    1,
+                    10,
+                    1,
+                    1_000_000,
+                    Strings.ZeroCrossingBothMsg
+                ),
+        };
 }
