@@ -30,8 +30,8 @@ namespace GalriNor.Common.PolygonArea
             foreach (var t in subdiv.GetTriangleList())
             {
                 // Triangles touching the outer helper vertices are not in the index and are dropped.
-                if (!index.TryGetValue(((float)t.Item0, (float)t.Item1), out int a) || !index.TryGetValue(((float)t.Item2, (float)t.Item3), out int b)
-                    || !index.TryGetValue(((float)t.Item4, (float)t.Item5), out int c))
+                if (!index.TryGetValue((t.Item0, t.Item1), out int a) || !index.TryGetValue((t.Item2, t.Item3), out int b)
+                    || !index.TryGetValue((t.Item4, t.Item5), out int c))
                     continue;
                 double cross = (points[b].X - points[a].X) * (points[c].Y - points[a].Y) - (points[b].Y - points[a].Y) * (points[c].X - points[a].X);
                 if (cross != 0)

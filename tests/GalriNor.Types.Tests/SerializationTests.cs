@@ -41,7 +41,7 @@ public class SerializationTests
         Assert.True(back.Perspective.AlmostEqual(settings.Perspective, 0));
         Assert.True(back.Pose.AlmostEqual(settings.Pose, 0));
         Assert.Throws<ArgumentNullException>(() => StringTextSerializer.ToXmlString<Settings>(null));
-        Assert.Throws<ArgumentNullException>(() => StringTextSerializer.FromXmlString<Settings>("<Settings/>", (Type)null));
+        Assert.Throws<ArgumentNullException>(() => StringTextSerializer.FromXmlString<Settings>("<Settings/>", null));
     }
 
     [Fact]

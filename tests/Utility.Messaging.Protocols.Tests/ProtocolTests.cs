@@ -82,7 +82,7 @@ namespace Utility.Messaging.Protocols.Tests
             var factory = Factory(MessageSerializerType.MercuryRt);
             Assert.Equal("GETVIDEO 25 a.avi!", Write(factory, new MercuryRtSaveVideo(25, null, "a.avi")));
             var video = (MercuryRtSaveVideo)Read(factory, Write(factory, new MercuryRtSaveVideo(25, null, "a b.avi")));
-            Assert.Equal((25, (string)null, "a b.avi"), (video.FramesPerSecond, video.Codec, video.VideoPath));
+            Assert.Equal((25, null, "a b.avi"), (video.FramesPerSecond, video.Codec, video.VideoPath));
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace Utility.Messaging.Protocols.Tests
             var factory = Factory(MessageSerializerType.HpVideo);
             Assert.Equal("L   1.25000Q  -0.50000\n", Write(factory, new HpVideoValues { ExtensionMm = 1.25, TransversalStrain = -0.5, SecondExtensionMm = 3 }));
             var values = (HpVideoValues)Read(factory, "Q  -0.50000L   1.25000\n");
-            Assert.Equal((1.25, -0.5, (double?)null), (values.ExtensionMm, values.TransversalStrain, values.SecondExtensionMm));
+            Assert.Equal((1.25, -0.5, null), (values.ExtensionMm, values.TransversalStrain, values.SecondExtensionMm));
             Assert.Equal("S", Write(factory, new HpVideoStartMeasuring()));
             Assert.IsType<HpVideoStopMeasuring>(Read(factory, "T"));
             Assert.IsType<HpVideoRequestValues>(Read(factory, Write(factory, new HpVideoRequestValues())));

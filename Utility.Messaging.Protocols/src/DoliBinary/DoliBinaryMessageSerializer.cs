@@ -93,7 +93,7 @@ namespace Utility.Messaging.Protocols.DoliBinary
                         return null;
 
                     var oneByte = _readBuffer[0];
-                    Log?.Debug($"Received byte: {((byte) oneByte):X2}");
+                    Log?.Debug($"Received byte: {oneByte:X2}");
                     // Bytes that do not form a message are dropped and reading continues, so this
                     // call returns only with a start or stop message or at the end of the stream.
                     deserialized = ProcessOneByte(oneByte);

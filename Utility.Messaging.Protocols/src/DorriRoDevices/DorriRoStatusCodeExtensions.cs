@@ -70,7 +70,7 @@ namespace Utility.Messaging.Protocols.DorriRoDevices
                 OkString => DorriRoStatusCode.Ok,
                 NokString => DorriRoStatusCode.Nok,
                 UnknownCmdString => DorriRoStatusCode.UnknownCmd,
-                _ => (DorriRoStatusCode?)null
+                _ => null
             };
 
         internal static CommunicationException CreateException(this DorriRoStatusCode status, string errorMessage)

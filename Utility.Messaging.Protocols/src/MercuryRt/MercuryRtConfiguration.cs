@@ -625,7 +625,7 @@ namespace Utility.Messaging.Protocols.MercuryRt
             }
 
             return DefaultNamedMessagesByName.TryGetValue(messageName, out IMercuryRtNamedMessage m)
-                ? (int?)m.MaxParamCount
+                ? m.MaxParamCount
                 : null;
         }
 

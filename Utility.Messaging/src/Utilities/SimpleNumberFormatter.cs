@@ -165,19 +165,19 @@ namespace Utility.Messaging.Utilities
     {
       // Null on failure; a null string still throws ArgumentNullException rather than returning
       // null.
-      return TryStringToFloat(numberString, out var number) ? number : (float?)null;
+      return TryStringToFloat(numberString, out var number) ? number : null;
     }
 
     [PureAttribute]
     public static double? TryStringToDouble(string numberString)
     {
-      return TryStringToDouble(numberString, out var number) ? number : (double?)null;
+      return TryStringToDouble(numberString, out var number) ? number : null;
     }
 
     [PureAttribute]
     public static decimal? TryStringToDecimal(string numberString)
     {
-      return TryStringToDecimal(numberString, out var number) ? number : (decimal?)null;
+      return TryStringToDecimal(numberString, out var number) ? number : null;
     }
 
     #endregion

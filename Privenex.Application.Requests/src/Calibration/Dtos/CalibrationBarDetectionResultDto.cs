@@ -10,7 +10,7 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         /// Failure result with no bars and an empty status code, so IsValid is false.
         /// </summary>
         public CalibrationBarDetectionResultDto(DetectionFailureReason reasonOfFailure)
-            : this((IReadOnlyList<DetectedCalibrationBarDto>)null, string.Empty, reasonOfFailure)
+            : this(null, string.Empty, reasonOfFailure)
         {
         }
 
@@ -18,7 +18,7 @@ namespace Privenex.Application.Requests.Calibration.Dtos
         /// Failure result that keeps the last status code; IsValid is false.
         /// </summary>
         public CalibrationBarDetectionResultDto(string lastStatusCode, DetectionFailureReason reasonOfFailure)
-            : this((IReadOnlyList<DetectedCalibrationBarDto>)null, lastStatusCode, reasonOfFailure)
+            : this(null, lastStatusCode, reasonOfFailure)
         {
         }
 
