@@ -116,10 +116,10 @@ namespace Privenex.Application.Calibration.Dtos
                 var f = calibrationInfo.FocalLengthsPx[i];
                 // Only 2D calibrations carry a working distance per camera; for 3D it is per
                 // stereo pair and handled below.
-                double? p = calibrationInfo is CalibrationInfo2D ? calibrationInfo.WorkingDistances[i] : (double?)null;
+                double? p = calibrationInfo is CalibrationInfo2D ? calibrationInfo.WorkingDistances[i] : null;
 
                 var r = calibrationInfo.MaxCameraResolutionsPx[i];
-                Rectangle2I? roi = areaOfInterestPxList == null ? (Rectangle2I?)null : areaOfInterestPxList[i];
+                Rectangle2I? roi = areaOfInterestPxList == null ? null : areaOfInterestPxList[i];
                 var cameraModel = new CameraInfoDto(cam, modelName, cameraId, r, roi);
                 calibrationCameraInfos.Add(new CalibrationCameraInfoDto(cameraModel,
                     calibrationInfo.UnitName, f, p));

@@ -56,7 +56,7 @@ public class CameraModelImageStorageService : Requests.Calibration.Services.ICam
             $"{FilePrefix}-{seqNumber:000}{fileSuffix}{FileExtension}";
 
         // The save runs on a worker thread so the caller is not blocked by disk writes.
-        await Task.Run(() => _imageRepository.SaveImage((IGridView<byte>)image, fileName));
+        await Task.Run(() => _imageRepository.SaveImage(image, fileName));
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ public class CameraModelImageStorageService : Requests.Calibration.Services.ICam
         await Task.Run(() =>
         {
             for (var i = 0; i < images.Count; i++)
-                _imageRepository.SaveImage((IGridView<byte>)images[i], fileNames[i]);
+                _imageRepository.SaveImage(images[i], fileNames[i]);
         });
     }
 

@@ -201,7 +201,7 @@ namespace Privenex.Application.Calibration.Services {
             }
 
             DetectedGridValidityType validityType = DetectedGridValidityType.Valid;
-            return new GridDetectionResultDto((IReadOnlyList<DetectedGridDto>)detectedGrids, validityType);
+            return new GridDetectionResultDto(detectedGrids, validityType);
         }
 
         public void ApplyIndependentCoordinateSystems(IReadOnlyList<StereoCameraInfoDto> stereoCameraInfos) {

@@ -70,7 +70,7 @@ namespace Privenex.Application.Cameras.Commands
             var lightSettings = this._lightSettingsRepository.TryLoad() ?? new LightControlSettings();
             // Assumes the repository returns a CalibrationBase; any other type throws
             // InvalidCastException.
-            CalibrationInfoBase calibrationInfo = ((CalibrationBase)calibration).GetCalibrationInfo();
+            CalibrationInfoBase calibrationInfo = calibration.GetCalibrationInfo();
 
             // Time spent opening and starting the cameras counts toward the light stabilization
             // wait below.

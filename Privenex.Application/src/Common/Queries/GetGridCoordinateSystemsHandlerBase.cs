@@ -101,7 +101,7 @@ public abstract class GetGridCoordinateSystemsHandlerBase
                 continue;
             }
             var stereoMapper = joinedCalibration.Mappers[pairIndex];
-            var stereoMapper2 = new StandardCalibration3D((StereoCalibration)stereoCalibration);
+            var stereoMapper2 = new StandardCalibration3D(stereoCalibration);
             
             // With ROI lists given they need at least one entry per stereo pair; otherwise the
             // full image of that camera is used.

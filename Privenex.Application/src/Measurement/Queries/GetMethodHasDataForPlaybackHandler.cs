@@ -52,7 +52,7 @@ namespace Privenex.Application.Measurement.Queries
             // The cast assumes the camera setup is an image setup; any other setup throws
             // InvalidCastException.
             return Task.FromResult(RecordedImagesAccessor
-                .HaveRecordedData(((ImageSetup)method.CameraSetup).CameraCount, imageRecorderSettings));
+                .HaveRecordedData(method.CameraSetup.CameraCount, imageRecorderSettings));
         }
     }
 }

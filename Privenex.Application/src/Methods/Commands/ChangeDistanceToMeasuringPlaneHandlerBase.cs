@@ -70,9 +70,9 @@ namespace Privenex.Application.Methods.Commands
             bool lastOperationSuccessful;
 
             IRealtimeMethodRepository realtimeMethodRepository =
-                request.Is3D ? (IRealtimeMethodRepository)_realtimeMethod3dRepository : _realtimeMethod2dRepository;
+                request.Is3D ? _realtimeMethod3dRepository : _realtimeMethod2dRepository;
             IOfflineMethodRepository offlineMethodRepository =
-                request.Is3D ? (IOfflineMethodRepository)_offlineMethod3dRepository : _offlineMethod2dRepository;
+                request.Is3D ? _offlineMethod3dRepository : _offlineMethod2dRepository;
 
             // Changing distance to measuring plane for a method that is currently open has lower priority and
             // has its UI, so it needs special handling.

@@ -57,9 +57,9 @@ namespace Privenex.Application.Methods.Commands
             // and calibration type below follows from this flag.
             bool is3d = request.MethodConfig is Method3dConfigDto;
 
-            var realtimeRepo = is3d ? _realtimeMethod3dRepository : (IRealtimeMethodRepository)_realtimeMethod2dRepository;
-            var offlineRepo = is3d ? _offlineMethod3dRepository : (IOfflineMethodRepository)_offlineMethod2dRepository;
-            var methodReferencingCacheFor2dOr3DCalibration = is3d ? _methodsReferencingCalibration3dCache : (IMethodsReferencingCalibrationCache)_methodsReferencingCalibration2dCache;
+            var realtimeRepo = is3d ? _realtimeMethod3dRepository : _realtimeMethod2dRepository;
+            var offlineRepo = is3d ? _offlineMethod3dRepository : _offlineMethod2dRepository;
+            var methodReferencingCacheFor2dOr3DCalibration = is3d ? _methodsReferencingCalibration3dCache : _methodsReferencingCalibration2dCache;
 
             // Names are checked against both offline and realtime repositories of the chosen
             // dimension, so a name conflict throws before anything is written to disk.

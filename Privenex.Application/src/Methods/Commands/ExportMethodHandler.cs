@@ -95,7 +95,7 @@ namespace Privenex.Application.Methods.Commands
 
             // A 'read-only' clone of a method is necessary here to get to its calibration.
             Method method = !methodRepository.Contains(request.MethodId)
-                ? (Method)recordsRepository.LoadAsReadOnly(recordIds.First())
+                ? recordsRepository.LoadAsReadOnly(recordIds.First())
                 : methodRepository.LoadAsReadOnly(request.MethodId);
 
             var filesToExport = new List<string>();

@@ -28,7 +28,7 @@ namespace Privenex.Application.Methods.Commands
         {
             // Existence is checked before the method is loaded, so an unknown calibration name
             // fails without reading the method.
-            IMultipleEntitiesRepository calibrationRepository = (request.Is3dMethod) ? (IMultipleEntitiesRepository)_calibration3dRepository : _calibration2dRepository;
+            IMultipleEntitiesRepository calibrationRepository = (request.Is3dMethod) ? _calibration3dRepository : _calibration2dRepository;
             
             if (!calibrationRepository.Contains(request.CalibrationName))
             {

@@ -223,7 +223,7 @@ namespace Privenex.Application.Methods.Queries
             // With queryRecordSizes the folder size is always obtained. Without it, the cached
             // value is taken only when present and may be null.
             var recordSizeMb = queryRecordSizes ?
-                (float?)folderSizeCache.GetFolderSizeMb(recordFolder)
+                folderSizeCache.GetFolderSizeMb(recordFolder)
                 : folderSizeCache.TryGetFolderSizeMb(recordFolder);
             var calibrationCreationTime = recordRepository.GetCalibrationCreationTime(method.RecordName);
             var resultsFolderNames = recordRepository.GetAllResultsFolderNames(method.RecordName).ToArray();

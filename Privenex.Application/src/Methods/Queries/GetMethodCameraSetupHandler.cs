@@ -26,7 +26,7 @@ namespace Privenex.Application.Methods.Queries
 		/// </summary>
 		public Task<MethodCameraSetupDto> Handle(GetMethodCameraSetup request, System.Threading.CancellationToken cancellationToken)
 		{
-			var repository = request.Is3D ? _method3dRepository : (IRealtimeMethodRepository)_method2dRepository;
+			var repository = request.Is3D ? _method3dRepository : _method2dRepository;
 
 			// Checked first so an unknown id yields a clear message naming the method.
 			if (!repository.Contains(request.MethodId))

@@ -34,7 +34,7 @@ namespace Privenex.Application.Methods.Services
             // Images are saved in parallel. The two-digit index in each file name keeps the name
             // unique per camera, for example "_detection-03.bmp".
             Parallel.For(0, images.Count, i =>
-                imageRepository.SaveImage((IGridView<byte>)images[i].Image, $"{"_detection"}-{i:00}.bmp"));
+                imageRepository.SaveImage(images[i].Image, $"{"_detection"}-{i:00}.bmp"));
         }
 
         public static RetainableList<CameraImageB> GetOfflineReferenceImages(OfflineMethod method,

@@ -43,7 +43,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
         /// <returns>A void task.</returns>
         public Task Handle(DeleteSavedComputedData request, CancellationToken cancellationToken)
         {
-            (request.Is3D ? _offlineMethod3dRepository : (IOfflineMethodRepository)_offlineMethod2dRepository).RemoveComputedData(request.MethodId, request.RecordName, request.DatasetName);
+            (request.Is3D ? _offlineMethod3dRepository : _offlineMethod2dRepository).RemoveComputedData(request.MethodId, request.RecordName, request.DatasetName);
             // Is3D alone selects the repository; a 3D dataset sent with Is3D false is looked up in
             // the 2D repository instead. The dataset is addressed by method id, record name and
             // dataset name together.

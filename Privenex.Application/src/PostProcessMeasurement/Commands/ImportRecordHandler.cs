@@ -176,7 +176,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                 // Only the first image of each camera is read, so all images in a folder are taken
                 // to share its size; an empty folder throws here.
                 var firstImgPath = imageFilePaths[j][0];
-                using (var image = (ImageB)ImageBFactoryCv.FromFile(firstImgPath))
+                using (var image = ImageBFactoryCv.FromFile(firstImgPath))
                 {
                     yield return image.Size;
                 }

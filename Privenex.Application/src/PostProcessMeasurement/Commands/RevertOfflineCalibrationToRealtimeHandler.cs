@@ -39,7 +39,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             IRecordRepository recordRepository = repository.CreateRecordRepository(request.MethodName);
 
             // The cast throws if the loaded record is not an OfflineMethod.
-            var recordMethod = (OfflineMethod)recordRepository.Load(request.RecordName);
+            var recordMethod = recordRepository.Load(request.RecordName);
             var calibrationName = recordMethod.MethodConfig.CalibrationName;
 
             // The cast to ICalibration gives both branches of the conditional one common type.

@@ -35,7 +35,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             // Both repositories are seen through IMultipleEntitiesRepository so a single existence
             // check serves 2D and 3D.
             IMultipleEntitiesRepository calibrationRepository = request.Is3dMethod
-                ? (IMultipleEntitiesRepository)_calibration3dRepository
+                ? _calibration3dRepository
                 : _calibration2dRepository;
             if (!calibrationRepository.Contains(request.CalibrationName))
                 throw new FileNotFoundException($"No calibration named '{request.CalibrationName}' found.");

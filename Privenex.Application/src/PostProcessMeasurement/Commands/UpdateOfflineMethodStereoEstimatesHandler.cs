@@ -54,7 +54,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
 
                 // New estimates are placed before the existing ones in the merged sequence.
                 var result = item.Estimates.Concat(existingEstimates.Estimates[id]).ToArray();
-                return (IReadOnlyList<GalriNor.Tracking.Search.Stereo.IStereoEstimate>)result;
+                return result;
             });
 
             // Pruning runs on the merged arrays, using the first image AoIs and the template side.

@@ -28,7 +28,7 @@ public class LoadProjectForDiameterHandler : SwitchMethodHandlerBase, IApiComman
         // load can be reported.
         _mercuryRtOutputDevice.EnableLoadedNotification();
 
-        var value = (decimal)request.Value / (decimal)ProductMultiplier;
+        var value = (decimal)request.Value / ProductMultiplier;
         return Handle(request.ProjectPath, value, PlaneOffsetTypeDto.RoundSpecimenDiameter, cancellationToken);
     }
 
