@@ -76,7 +76,7 @@ namespace Privenex.Application.Calibration.Services
                     return null;
                 }
 
-                var joinedPoints = TryDetect(calibrationBar, images, out var failureReason, out var lastStatus);
+                var joinedPoints = TryDetect(calibrationBar, images, out _, out _);
                 if (joinedPoints == null)
                 {
                     return null;
