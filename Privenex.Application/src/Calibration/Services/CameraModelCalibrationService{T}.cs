@@ -100,8 +100,7 @@ namespace Privenex.Application.Calibration.Services
                 throw new ArgumentException("Logic error - the number of camera models is invalid!", "cameraModels");
             }
 
-            var camCalib = new CameraModelCalibration(allModels[0]);
-            return camCalib;
+            return new CameraModelCalibration(allModels[0]);
         }
     }
 }

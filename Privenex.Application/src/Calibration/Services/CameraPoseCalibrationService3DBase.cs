@@ -134,15 +134,13 @@ namespace Privenex.Application.Calibration.Services
 		{
 			float matchRatio = 0.6f;
 			var featureDetector = FeatureFactory.Create(FeatureKind.AcceleratedMatching, 0, templateSide, 10, 200d);
-			var result = FeatureExtensions.DetectAndMatchFeatures(featureDetector, cam0Image, cam1Image, matchRatio).GetMatchedPoints();
-			return result;
+			return FeatureExtensions.DetectAndMatchFeatures(featureDetector, cam0Image, cam1Image, matchRatio).GetMatchedPoints();
 		}
 
 		private static Point2D[] DetectKeyPoints(ImageB cam0Image, int maxPointCount, int templateSide)
 		{
 			var featureDetector = FeatureFactory.Create(FeatureKind.AcceleratedKeyPoints, maxPointCount, templateSide, 10, 200d);
-			var result = FeatureExtensions.DetectPoints(featureDetector, cam0Image);
-			return result;
+			return FeatureExtensions.DetectPoints(featureDetector, cam0Image);
 		}
 
 		private IStereoPointMapperExt GetInterimCalibration(Rectangle2I roi0Px, Rectangle2I roi1Px,
@@ -158,8 +156,7 @@ namespace Privenex.Application.Calibration.Services
 			const bool assumeSquarePixels = true, coordSysAtCam0 = false;
 			var preliminaryCalibration = detectedPoseResult.GetCalibration(_lengthUnitName, AvgPixelSize,
 				assumeSquarePixels, coordSysAtCam0, out _);
-			var interimCalibration = preliminaryCalibration.CreateMapper(roi0Px, roi1Px);
-			return interimCalibration;
+			return preliminaryCalibration.CreateMapper(roi0Px, roi1Px);
 		}
 
 		private static List<ComputedStereoPoint> TryFindCorrespondences(
@@ -182,8 +179,7 @@ namespace Privenex.Application.Calibration.Services
 		{
 			var estimatesGenerator = new StereoEstimatesGenerator(imageSize, templateSide);
 			var stereoPointEstimates = estimatesGenerator.ComputeAffineTransformEstimates(pointPairs);
-			var dynamicGridSearcher = new KdTreeDynamicGridSearcher<IStereoEstimate>(stereoPointEstimates);
-			return dynamicGridSearcher;
+			return new KdTreeDynamicGridSearcher<IStereoEstimate>(stereoPointEstimates);
 		}
 
 		private PoseResult TryDetectCameraPose(IReadOnlyList<ImagePointPairPx> pointPairs,
@@ -199,8 +195,7 @@ namespace Privenex.Application.Calibration.Services
 			roi0Px = _cam0CameraModel.FullImageSizePx == roi0Px.Size ? Rectangle2I.Empty : roi0Px;
 			roi1Px = _cam1CameraModel.FullImageSizePx == roi1Px.Size ? Rectangle2I.Empty : roi1Px;
 
-			var result = poseEstimator.FindCameraPose(pointPairs, ref roi0Px, _cam0CameraModel, ref roi1Px, _cam1CameraModel);
-			return result;
+			return poseEstimator.FindCameraPose(pointPairs, ref roi0Px, _cam0CameraModel, ref roi1Px, _cam1CameraModel);
 		}
 
 		private void SaveCalibrationImages(ImageB[] detectionImages)

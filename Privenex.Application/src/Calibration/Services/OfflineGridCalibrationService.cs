@@ -198,8 +198,7 @@ namespace Privenex.Application.Calibration.Services
             {
                 distance = -distance;
             }
-            var camLayout = PlanarCameraLayout.CreateHorizontal(distance, _cameraInfos);
-            return camLayout;
+            return PlanarCameraLayout.CreateHorizontal(distance, _cameraInfos);
         }
 
         private static SystemCalibrator CreateCalibrator(IReadOnlyList<CameraInfo> camInfos, CalibrationSettingsDto pars)

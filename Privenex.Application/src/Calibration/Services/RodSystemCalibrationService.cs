@@ -104,8 +104,7 @@ namespace Privenex.Application.Calibration.Services
             if (joinedPoints == null)
                 return null;
 
-            var barPoints = ResultToDtos(joinedPoints, images.Count);
-            return barPoints;
+            return ResultToDtos(joinedPoints, images.Count);
         }
 
         /// <summary>

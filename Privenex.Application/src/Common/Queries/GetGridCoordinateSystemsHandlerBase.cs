@@ -169,8 +169,6 @@ public abstract class GetGridCoordinateSystemsHandlerBase
         }
 
         // Tagged with the pair index of the mapper used.
-        var result = new CameraPointPx(expectedPairIndex, ptCamPx.Value, WorldMappingResult.Projected);
-        
-        return result;
+        return new CameraPointPx(expectedPairIndex, ptCamPx.Value, WorldMappingResult.Projected);
     }
 }

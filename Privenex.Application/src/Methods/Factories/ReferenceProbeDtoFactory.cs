@@ -81,9 +81,7 @@ namespace Privenex.Application.Methods.Factories
             var resultTypes = new[] { is3D ? ComputedValueTypeDto.PositionDeltaXYZ : ComputedValueTypeDto.PositionDeltaXY };
             var requiredOptions = _optionsFactory.CreateDefault();
 
-            var dto = new ReferencePointProbeDto(id, resultTypes, requiredOptions);
-
-            return dto;
+            return new ReferencePointProbeDto(id, resultTypes, requiredOptions);
         }
 
         private ReferenceProbeDto CreateAnchorPointProbe()

@@ -228,8 +228,7 @@ namespace Privenex.Application.Methods.Queries
             var calibrationCreationTime = recordRepository.GetCalibrationCreationTime(method.RecordName);
             var resultsFolderNames = recordRepository.GetAllResultsFolderNames(method.RecordName).ToArray();
 
-            var methodRecordInfoDto = MethodFileInfoAssembler.OfflineMethodToRecordInfoDto(method, recordSizeMb, resultsFolderNames, calibrationCreationTime, recordWasCreatedFromRealtimeMethod, recordContainsResults);
-            return methodRecordInfoDto;
+            return MethodFileInfoAssembler.OfflineMethodToRecordInfoDto(method, recordSizeMb, resultsFolderNames, calibrationCreationTime, recordWasCreatedFromRealtimeMethod, recordContainsResults);
         }
 
         internal static LegacyMethodRecordInfoDto[] GetLegacyRecordInfoDtos(ILegacyRecordsMigrationService migrationService, IRecordRepository recordRepository)

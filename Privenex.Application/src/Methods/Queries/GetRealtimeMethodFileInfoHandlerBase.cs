@@ -70,8 +70,7 @@ namespace Privenex.Application.Methods.Queries
             // retrieve information about already recorded data from the records repository
             var hasAnyData = recordRepository.FindAll().Any();
 
-            var realtimeMethodFileInfoDto = assembler.RealtimeMethodToFileInfoDto(method, methodFilePath, methodCreationTime, inputDeviceInfoDtos, outputDeviceInfoDtos, hasAnyData, method.MethodConfig.Calibration.Issues);
-            return realtimeMethodFileInfoDto;
+            return assembler.RealtimeMethodToFileInfoDto(method, methodFilePath, methodCreationTime, inputDeviceInfoDtos, outputDeviceInfoDtos, hasAnyData, method.MethodConfig.Calibration.Issues);
         }
     }
 }

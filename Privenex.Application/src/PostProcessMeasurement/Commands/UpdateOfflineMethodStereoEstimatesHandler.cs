@@ -53,8 +53,7 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
                 }
 
                 // New estimates are placed before the existing ones in the merged sequence.
-                var result = item.Estimates.Concat(existingEstimates.Estimates[id]).ToArray();
-                return result;
+                return item.Estimates.Concat(existingEstimates.Estimates[id]).ToArray();
             });
 
             // Pruning runs on the merged arrays, using the first image AoIs and the template side.
