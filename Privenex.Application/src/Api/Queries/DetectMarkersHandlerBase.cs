@@ -22,13 +22,13 @@ namespace Privenex.Application.Api.Queries
     {
         private readonly IDomainApp _app;
         private readonly CreateShapeDetectionServiceHandler _createShapeDetectionServiceHandler;
-        private readonly GetCurrentCoordinatesMapperHandler _createCoordinatesMapperHandler;
+        private readonly GetCurrentCoordinatesMapperHandler _getCurrentCoordinatesMapperHandler;
 
-        protected DetectMarkersHandlerBase(IDomainApp app, CreateShapeDetectionServiceHandler createShapeDetectionServiceHandler, GetCurrentCoordinatesMapperHandler createCoordinatesMapperHandler)
+        protected DetectMarkersHandlerBase(IDomainApp app, CreateShapeDetectionServiceHandler createShapeDetectionServiceHandler, GetCurrentCoordinatesMapperHandler getCurrentCoordinatesMapperHandler)
         {
             _app = app;
             _createShapeDetectionServiceHandler = createShapeDetectionServiceHandler;
-            _createCoordinatesMapperHandler = createCoordinatesMapperHandler;
+            _getCurrentCoordinatesMapperHandler = getCurrentCoordinatesMapperHandler;
         }
 
         protected async Task<System.Collections.Generic.IList<string>> Handle(CancellationToken ct)
@@ -49,7 +49,7 @@ namespace Privenex.Application.Api.Queries
                 return adjustedProbeIds;
             }
 
-            var mapper = await _createCoordinatesMapperHandler
+            var mapper = await _getCurrentCoordinatesMapperHandler
                 .Handle(new GetCurrentCoordinatesMapper(method.Id), ct)
                 .ConfigureAwait(false);
             // Without a coordinates mapper no image-to-world conversion is possible, so detection

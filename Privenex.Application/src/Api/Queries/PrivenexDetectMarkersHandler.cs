@@ -17,8 +17,8 @@ namespace Privenex.Application.Api.Queries
     {
         public PrivenexDetectMarkersHandler(IDomainApp app,
             CreateShapeDetectionServiceHandler createShapeDetectionServiceHandler,
-            GetCurrentCoordinatesMapperHandler createCoordinatesMapperHandler)
-            : base(app, createShapeDetectionServiceHandler, createCoordinatesMapperHandler)
+            GetCurrentCoordinatesMapperHandler getCurrentCoordinatesMapperHandler)
+            : base(app, createShapeDetectionServiceHandler, getCurrentCoordinatesMapperHandler)
         {
         }
 

@@ -56,14 +56,14 @@ namespace Privenex.Application.Calibration.Queries {
     {
       // Repository models match on model name alone; models taken from calibrations must also
       // match the camera id.
-      var dtos1 = GetAssociatedCameraModels(cameraModelName, cameraModelEntities);
-      var dtos2 = GetAssociatedCameraModels(cameraId, cameraModelName, calibrations2d);
-      var dtos3 = GetAssociatedCameraModels(cameraId, cameraModelName, calibrations3d);
+      var repositoryDtos = GetAssociatedCameraModels(cameraModelName, cameraModelEntities);
+      var calibration2dDtos = GetAssociatedCameraModels(cameraId, cameraModelName, calibrations2d);
+      var calibration3dDtos = GetAssociatedCameraModels(cameraId, cameraModelName, calibrations3d);
       var dtos = new List<CameraModelDto>();
       // Output order is repository models first, then 3D calibrations, then 2D calibrations.
-      dtos.AddRange(dtos1);
-      dtos.AddRange(dtos3);
-      dtos.AddRange(dtos2);
+      dtos.AddRange(repositoryDtos);
+      dtos.AddRange(calibration3dDtos);
+      dtos.AddRange(calibration2dDtos);
       return dtos;
     }
 

@@ -93,18 +93,18 @@ public class CylinderDetectionService : ICylinderDetectionService
 
         // The mean is taken from the input points before fitting and is returned as the origin
         // reference for the cylinder's X axis.
-        var mean1 = worldPoints.Mean();
+        var mean = worldPoints.Mean();
         // A known diameter is passed in as a radius; with no diameter the radius stays null and
         // must be estimated.
-        var cyl1 = CylinderFitter.EstimateUsingPolynomial(worldPoints, diameter * 0.5);
-        if (cyl1 == null)
+        var cylinder = CylinderFitter.EstimateUsingPolynomial(worldPoints, diameter * 0.5);
+        if (cylinder == null)
         {
             error = CylinderDetectionError.FailedToEstimate;
             return null;
         }
 
         //Now parametric cylinder to compute radius.
-        var result = CylinderFitter.Optimize(ref cyl1, worldPoints, diameter != null);
+        var result = CylinderFitter.Optimize(ref cylinder, worldPoints, diameter != null);
         if (result.Code == Solution.Error)
         {
             error = CylinderDetectionError.FailedToOptimize;
@@ -114,7 +114,7 @@ public class CylinderDetectionService : ICylinderDetectionService
         error = CylinderDetectionError.Ok;
 
         return new Requests.Calibration.Dtos.ParametricCylinderDto(
-            cyl1.P0, cyl1.ZAxis, cyl1.Radius, cylinWidth, mean1);
+            cylinder.P0, cylinder.ZAxis, cylinder.Radius, cylinWidth, mean);
     }
     #endregion
 

@@ -55,8 +55,8 @@ namespace Privenex.Application.Calibration.Services
             var calibrator = new SimpleCalibrator(_gridDistanceToReferencePlane, camLayout, _lengthUnitName);
             // Only pixel size, X-axis and handedness are passed on; WorldOrigin goes to the camera
             // layout instead.
-            var csInfos2 = csInfos.Select(cs => new SimilarityCoordSystemInfo(cs.PixelSize, cs.XAxis0Px){IsLeftHanded = cs.IsLeftHanded}).ToList();
-            _calibration = calibrator.Calibrate(csInfos2, _cameraModels);
+            var similarityCsInfos = csInfos.Select(cs => new SimilarityCoordSystemInfo(cs.PixelSize, cs.XAxis0Px){IsLeftHanded = cs.IsLeftHanded}).ToList();
+            _calibration = calibrator.Calibrate(similarityCsInfos, _cameraModels);
         }
         
         public void Calibrate(IReadOnlyList<SimplePerspectiveInfo> perspectiveInfos, bool camerasIndependent)

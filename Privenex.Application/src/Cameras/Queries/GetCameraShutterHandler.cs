@@ -29,7 +29,7 @@ namespace Privenex.Application.Cameras.Queries
             }
 
             var cameras = _app.CameraManager.Cameras;
-            var retVal = _app.CameraManager.GetShutter();
+            var shutters = _app.CameraManager.GetShutter();
             var minVal = _app.CameraManager.GetShutterMin();
             var maxVal = _app.CameraManager.GetShutterMax();
 
@@ -39,7 +39,7 @@ namespace Privenex.Application.Cameras.Queries
             for (int i = 0; i < cameras.Count; ++i)
             {
                 ret[i] = new CameraFeatureDto(
-                    value: retVal[i],
+                    value: shutters[i],
                     min: minVal[i],
                     max: maxVal[i]
                 );

@@ -43,7 +43,7 @@ namespace Privenex.Application.Measurement.Commands
 
             // Every computed and input value of that probe is dropped, not only the one named in
             // the request.
-            var computed_values = method.ComputedValues
+            var computedValues = method.ComputedValues
                 .Where(o => o.Id.ProbeId != request.ValueConfig.ProbeId)
                 .ToList();
 
@@ -53,13 +53,13 @@ namespace Privenex.Application.Measurement.Commands
 
             // Output values survive only if their id still matches a remaining computed value, so
             // outputs never point at removed data.
-            var probeValueIds = computed_values.Select(o => o.Id);
+            var probeValueIds = computedValues.Select(o => o.Id);
 
             var outputValues = method.OutputValues.Where(o => probeValueIds.Contains(o.ProbeValueId)).ToList();
             
             // Computed values are set before outputs; the outputs list was filtered against them
             // already.
-            method.SetComputedValues(computed_values);
+            method.SetComputedValues(computedValues);
             method.SetInputValues(inputValues);
             method.SetOutputValues(outputValues);
 

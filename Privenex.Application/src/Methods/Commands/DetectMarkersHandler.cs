@@ -15,8 +15,8 @@ namespace Privenex.Application.Methods.Commands
     public class DetectMarkersHandler : DetectMarkersHandlerBase, IRequestHandler<DetectMarkers>
     {
         public DetectMarkersHandler(IDomainApp app, CreateShapeDetectionServiceHandler createShapeDetectionServiceHandler,
-            GetCurrentCoordinatesMapperHandler createCoordinatesMapperHandler)
-            : base(app, createShapeDetectionServiceHandler, createCoordinatesMapperHandler)
+            GetCurrentCoordinatesMapperHandler getCurrentCoordinatesMapperHandler)
+            : base(app, createShapeDetectionServiceHandler, getCurrentCoordinatesMapperHandler)
         {}
 
         /// <summary>

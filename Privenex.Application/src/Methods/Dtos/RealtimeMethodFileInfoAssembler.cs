@@ -95,7 +95,7 @@ internal class RealtimeMethodFileInfoAssembler : MethodFileInfoAssembler
 		// An input device counts as used when any input value's probe id begins with the device
 		// name. A device whose name prefixes another device's name also matches that device's
 		// probes, and an empty device name matches every probe.
-		return deviceInfos.Where((DeviceInfoDto info) => inputValues.Any((InputValueConfig val) => val.Id.ProbeId.StartsWith(info.DeviceName)));
+		return deviceInfos.Where((DeviceInfoDto info) => inputValues.Any((InputValueConfig inputValue) => inputValue.Id.ProbeId.StartsWith(info.DeviceName)));
 	}
 
 	private static IEnumerable<DeviceInfoDto> GetOutputDeviceInfoDto(IReadOnlyCollection<OutputValueConfig> outputValues, IEnumerable<DeviceInfoDto> deviceInfos)
@@ -110,7 +110,7 @@ internal class RealtimeMethodFileInfoAssembler : MethodFileInfoAssembler
 		}
 
 		// Several output values can share one device, so names are de-duplicated before matching.
-		IEnumerable<string> deviceNames = outputValues.Select((OutputValueConfig val) => val.Id.DeviceName).Distinct();
+		IEnumerable<string> deviceNames = outputValues.Select((OutputValueConfig outputValue) => outputValue.Id.DeviceName).Distinct();
 		// Unlike inputs, output devices are matched by exact name.
 		return deviceInfos.Where((DeviceInfoDto info) => deviceNames.Contains(info.DeviceName));
 	}
@@ -127,14 +127,14 @@ internal class RealtimeMethodFileInfoAssembler : MethodFileInfoAssembler
 		}
 
 		string[] allNames = InputDeviceNames.GetAllNames();
-		DeviceInfoDto[] array = new DeviceInfoDto[allNames.Length];
-		for (int i = 0; i < array.Length; i++)
+		DeviceInfoDto[] deviceInfoDtos = new DeviceInfoDto[allNames.Length];
+		for (int i = 0; i < deviceInfoDtos.Length; i++)
 		{
 			IInputDevice inputDevice = deviceLocator(allNames[i]);
-			array[i] = new DeviceInfoDto(inputDevice.Name, true);
+			deviceInfoDtos[i] = new DeviceInfoDto(inputDevice.Name, true);
 		}
 
-		return array;
+		return deviceInfoDtos;
 	}
 
 	/// <summary>
@@ -149,14 +149,14 @@ internal class RealtimeMethodFileInfoAssembler : MethodFileInfoAssembler
 		}
 
 		string[] allNames = OutputDeviceNames.GetAllNames();
-		DeviceInfoDto[] array = new DeviceInfoDto[allNames.Length];
-		for (int i = 0; i < array.Length; i++)
+		DeviceInfoDto[] deviceInfoDtos = new DeviceInfoDto[allNames.Length];
+		for (int i = 0; i < deviceInfoDtos.Length; i++)
 		{
 			IOutputDevice outputDevice = deviceLocator(allNames[i]);
-			array[i] = new DeviceInfoDto(outputDevice.Name, outputDevice.IsRunning);
+			deviceInfoDtos[i] = new DeviceInfoDto(outputDevice.Name, outputDevice.IsRunning);
 		}
 
-		return array;
+		return deviceInfoDtos;
 	}
 
     #region private fields

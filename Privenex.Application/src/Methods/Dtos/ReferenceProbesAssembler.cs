@@ -205,12 +205,12 @@ namespace Privenex.Application.Methods.Dtos
                     };
                     break;
                 case ProbeTypeDto.Rosette:
-                    var rosettebProbeDto = (ReferenceRosetteProbeDto)probeDto;
+                    var rosetteProbeDto = (ReferenceRosetteProbeDto)probeDto;
                     var rosetteProbeLayoutService = layoutServices.OfType<IRosetteProbeLayoutService>().Single();
-                    probe = new RosetteProbe(rosettebProbeDto.Id, is3D, lengthUnitName, rosettebProbeDto.CenterPoint, rosettebProbeDto.RosetteRadius, rosettebProbeDto.RadialsCount,
-                        rosettebProbeDto.RingCount, rosettebProbeDto.RingGradient, rosettebProbeDto.InnerRadius, rosetteProbeLayoutService)
+                    probe = new RosetteProbe(rosetteProbeDto.Id, is3D, lengthUnitName, rosetteProbeDto.CenterPoint, rosetteProbeDto.RosetteRadius, rosetteProbeDto.RadialsCount,
+                        rosetteProbeDto.RingCount, rosetteProbeDto.RingGradient, rosetteProbeDto.InnerRadius, rosetteProbeLayoutService)
                     {
-                        CircleDetectionOptions = OptionsAssembler.CircleDetectionOptionsDtoToDomain(rosettebProbeDto.CircleDetectionOptions),
+                        CircleDetectionOptions = OptionsAssembler.CircleDetectionOptionsDtoToDomain(rosetteProbeDto.CircleDetectionOptions),
                     };
                     break;
                 case ProbeTypeDto.ValsaBexool:

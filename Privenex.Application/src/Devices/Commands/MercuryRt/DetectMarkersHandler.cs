@@ -16,8 +16,8 @@ namespace Privenex.Application.Devices.Commands.MercuryRt;
 public class DetectMarkersHandler(
     IDomainApp app,
     CreateShapeDetectionServiceHandler createShapeDetectionServiceHandler,
-    GetCurrentCoordinatesMapperHandler createCoordinatesMapperHandler)
-    : DetectMarkersHandlerBase(app, createShapeDetectionServiceHandler, createCoordinatesMapperHandler),
+    GetCurrentCoordinatesMapperHandler getCurrentCoordinatesMapperHandler)
+    : DetectMarkersHandlerBase(app, createShapeDetectionServiceHandler, getCurrentCoordinatesMapperHandler),
         IApiCommandHandler<MercuryRtDetectMarkers>
 {
     public Task Handle(MercuryRtDetectMarkers request, CancellationToken cancellationToken)
