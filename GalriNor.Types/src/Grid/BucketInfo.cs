@@ -43,8 +43,8 @@ namespace GalriNor.Types.Grid
         /// Mega is 2^20. Arrays of 1024 items of 4 bytes in 16 slots give 1024*4*16/1048576 =
         /// 0.0625 MB. Casting to double first keeps the product from overflowing int.
         /// </summary>
-        public double CapacityMB => (double)ArrayLength * ItemSizeBytes * TotalArrays / (double)Mega;
-        public double UsedMB => (double)ArrayLength * ItemSizeBytes * UsedArrays / (double)Mega;
+        public double CapacityMB => (double)ArrayLength * ItemSizeBytes * TotalArrays / Mega;
+        public double UsedMB => (double)ArrayLength * ItemSizeBytes * UsedArrays / Mega;
         /// <summary>
         /// The constructor rejects zero lengths, sizes and counts, so CapacityMB is never zero
         /// here.

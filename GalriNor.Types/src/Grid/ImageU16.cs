@@ -46,7 +46,7 @@ namespace GalriNor.Types.Grid
             ushort[] src = GetData();
             byte[] dst = destination.GetData();
             for (int i = 0; i < Area; ++i)
-                dst[i] = (byte)Math.Min(src[i], (ushort)byte.MaxValue);
+                dst[i] = (byte)Math.Min(src[i], byte.MaxValue);
         }
 
         // CORE LOGIC //////////////////////////////////////////////////////////////////////////////////////////////////

@@ -63,7 +63,7 @@ namespace GalriNor.Types.Utilities
                 {
                     // The last visited index has Next null; e.g. StartI=2, EndI=5 yields 2→3, 3→4,
                     // 4→null.
-                    int? next = current < EndI - 1 ? (int?)(current + 1) : null;
+                    int? next = current < EndI - 1 ? current + 1 : null;
                     yield return new IndexInfo(current, next);
                 }
             }
@@ -72,7 +72,7 @@ namespace GalriNor.Types.Utilities
                 for (int current = StartI; current > EndI; current--)
                 {
                     // Going backward EndI is still excluded; e.g. StartI=5, EndI=2 yields 5, 4, 3.
-                    int? next = current > EndI + 1 ? (int?)(current - 1) : null;
+                    int? next = current > EndI + 1 ? current - 1 : null;
                     yield return new IndexInfo(current, next);
                 }
             }

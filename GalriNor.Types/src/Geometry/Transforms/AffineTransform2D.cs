@@ -205,7 +205,7 @@ namespace GalriNor.Types.Geometry.Transforms
 
 		/// <inheritdoc />
 		public Point2I? AsIntegralTranslation()
-			=> IsPureTranslation ? TVec2.AsIntegralTranslation() : (Point2I?)null;
+			=> IsPureTranslation ? TVec2.AsIntegralTranslation() : null;
 
 		/// <inheritdoc />
 		[MethodImpl(MethodImplOptions.AggressiveInlining), Pure]

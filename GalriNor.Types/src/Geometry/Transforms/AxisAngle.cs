@@ -83,7 +83,7 @@ namespace GalriNor.Types.Geometry.Transforms
 			if (crossProduct.Length < 1e-12)
 				return dotProduct > 0.0d
 					? Identity
-					: (AxisAngle?) null;
+					: null;
 
 			// Acos of the dot product gives the angle in [0, PI], so Create needs no folding here.
 			var angle = Math.Acos(dotProduct);
