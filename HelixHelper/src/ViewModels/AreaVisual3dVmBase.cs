@@ -432,7 +432,7 @@ namespace HelixHelper.ViewModels
             IReadOnlyList<double?> mapValues, double mapValueMin, double mapValueMax)
         {
             var originalCameraPoints = originalWorldPoints
-                .Select(pt => pt == null ? null : (CameraPointPx?)CoordinatesMapper.WorldToSingleImage(pt.Value))
+                .Select(pt => pt == null ? null : CoordinatesMapper.WorldToSingleImage(pt.Value))
                 .ToArray();
             
             UpdateGeometries(scaledWorldPoints, originalCameraPoints, mapValues, mapValueMin, mapValueMax);

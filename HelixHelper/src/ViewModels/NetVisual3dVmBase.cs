@@ -158,7 +158,7 @@ namespace HelixHelper.ViewModels
             }
 
             // Null when no edge has two valid ends.
-            return bounds.IsEmpty ? (Rect3D?) null : bounds;
+            return bounds.IsEmpty ? null : bounds;
         }
 
         public override void SetCurrentZoom(double zoomValue)
