@@ -178,7 +178,7 @@ namespace HelixHelper.Extensions
             // Multiplies by 10 while that narrows the gap to the reference. Example (1000, 3):
             // gaps 997, 970, 700, 2000, so the result is 100. A scaledDimension of 0 returns 1.
             if(referenceDimension < scaledDimension) throw new ArgumentException("Logic error - the reference dimension must be bigger.");
-            double previousScaleFactor = 1;
+            double previousScaleFactor;
             double scaleFactor = 1;
             double previousDifference;
             double difference;
