@@ -326,14 +326,14 @@ namespace HelixHelper.ViewModels
                 if (meshPoints.Count != _meshPointCount) throw new ArgumentException(
                     $"Cannot reinitialize edges. Got {meshPoints.Count} points, need {_meshPointCount}.", nameof(meshPoints));
 
-                var tmp = meshPoints
+                var nullableMeshPoints = meshPoints
                     .Select(pt => (Point3D?)pt)
                     .ToArray();
 
                 // A new collection is allocated before the fill, because _edges is null when edges
                 // are being turned on.
                 ReinitializeEdges(_meshTriangles.Count * 3 / 2);
-                UpdateEdges(tmp);
+                UpdateEdges(nullableMeshPoints);
                 return;
             }
 
@@ -557,15 +557,15 @@ namespace HelixHelper.ViewModels
                 {
                     // An edge with a missing endpoint keeps its two slots but gets placeholder
                     // points, so later edges do not shift position.
-                    var tmp = hasValue ? pt.ToMPoint3D() : Media3dExtensions.EmptyPoint;
+                    var edgePoint = hasValue ? pt.ToMPoint3D() : Media3dExtensions.EmptyPoint;
 
-                    if (i < oldEdges.Count) oldEdges[i] = tmp;
+                    if (i < oldEdges.Count) oldEdges[i] = edgePoint;
                     else
                     {
                         // After the first fill the collection size is fixed; a later fill that
                         // needs more slots throws.
                         if (_edgesLocked) throw new InvalidOperationException("Logic error - the size of Edges collection is locked, adding more items is forbidden.");
-                        oldEdges.Add(tmp);
+                        oldEdges.Add(edgePoint);
                     }
 
                     i++;

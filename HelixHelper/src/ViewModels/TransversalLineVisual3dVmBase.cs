@@ -21,13 +21,13 @@ namespace HelixHelper.ViewModels
             int widthLineCount, bool vectorsEnabled)
             : base(coordinatesMapper, id, displayName, vectorsEnabled ? widthLineCount * 2 + 2 : 0)
         {
-            var array = new LineComponentVm[widthLineCount];
+            var widthLines = new LineComponentVm[widthLineCount];
 
             for (int i = 0; i < widthLineCount; i++)
-                array[i] = new LineComponentVm(Media3dExtensions.EmptyPoint, Media3dExtensions.EmptyPoint,
+                widthLines[i] = new LineComponentVm(Media3dExtensions.EmptyPoint, Media3dExtensions.EmptyPoint,
                     ZoomInvariantMarkerSize, true);
 
-            WidthLines = array;
+            WidthLines = widthLines;
         }
 
 
