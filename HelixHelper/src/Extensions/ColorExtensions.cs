@@ -30,8 +30,7 @@ namespace HelixHelper.Extensions
             // palette middle, because this check runs before the null check.
             if (valueRange.IsEmpty)
             {
-                var valueRelative0 = colors.MapValueRelative(0.5);
-                return valueRelative0;
+                return colors.MapValueRelative(0.5);
             }
             if (!valueNullable.HasValue || double.IsNaN(valueNullable.Value))
             {
