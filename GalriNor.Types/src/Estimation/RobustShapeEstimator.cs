@@ -76,8 +76,7 @@ internal class RobustShapeEstimator<TModel, TPoint> : IRansacEstimator<TModel>
   public TModel? FitModel(IReadOnlyList<int> sampleIndexes)
   {
     var selectedPoints = sampleIndexes.ConvertAllToArray(idx => _points[idx]);
-    var h = _fitModelFunc(selectedPoints);
-    return h;
+    return _fitModelFunc(selectedPoints);
   }
   
   /// <summary>
@@ -110,12 +109,11 @@ internal class RobustShapeEstimator<TModel, TPoint> : IRansacEstimator<TModel>
     if (generalModel == null)
       throw new InvalidOperationException("Model could not be fitted to all points.");
 
-    TModel m = generalModel;
     var absDistances = new double[_points.Length];
 
     for (int ptIndex = 0; ptIndex < absDistances.Length; ptIndex++)
     {
-      absDistances[ptIndex] = m.GetAbsDistanceToPoint(_points[ptIndex]);
+      absDistances[ptIndex] = generalModel.GetAbsDistanceToPoint(_points[ptIndex]);
     }
 
     // The median is taken in place, so the order of absDistances is not kept, which is fine
