@@ -16,7 +16,7 @@ public static class VisualFeedbackHelper
   {
     var animation = new ColorAnimation
     {
-      From = Color.FromArgb((byte) 128, (byte) 255, (byte) 255, (byte) 255),
+      From = Color.FromArgb(128, 255, 255, 255),
       To = Colors.Transparent,
       Duration = TimeSpan.FromSeconds(durationSec)
     };
