@@ -11,14 +11,14 @@ internal class ExpanderRotateAngleConverter : IValueConverter
 
   public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
   {
-    double multy = 1d;
+    double multiplier = 1d;
     if (parameter != null)
     {
       var doubleParameter = parameter;
       // The parameter scales the angle, e.g. "2" turns Left into 180. Unparsable values fall back
       // to 1.
-      if (!double.TryParse(doubleParameter.ToString(), out multy))
-        multy = 1d;
+      if (!double.TryParse(doubleParameter.ToString(), out multiplier))
+        multiplier = 1d;
     }
 
     if (value is ExpandDirection direction)
@@ -26,9 +26,9 @@ internal class ExpanderRotateAngleConverter : IValueConverter
       switch (direction)
       {
         case ExpandDirection.Left:
-          return 90d * multy;
+          return 90d * multiplier;
         case ExpandDirection.Right:
-          return -90d * multy;
+          return -90d * multiplier;
       }
     }
 

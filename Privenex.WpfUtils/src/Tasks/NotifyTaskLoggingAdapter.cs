@@ -55,11 +55,11 @@ public class NotifyTaskLoggingAdapter
     var innerException = NotifyTask.Exception!.InnerException ?? NotifyTask.Exception;
 
     // LocalizableException supplies a message meant for the user.
-    string text = innerException is LocalizableException localizableException
+    string exceptionMessage = innerException is LocalizableException localizableException
       ? localizableException.UiMessage
       : innerException.Message;
 
-    EventNotifier.Publish(new GenericErrorNotification(_errorMessage + " " + text));
+    EventNotifier.Publish(new GenericErrorNotification(_errorMessage + " " + exceptionMessage));
   }
 
 }
