@@ -14,10 +14,9 @@ internal class ExpanderRotateAngleConverter : IValueConverter
     double multiplier = 1d;
     if (parameter != null)
     {
-      var doubleParameter = parameter;
       // The parameter scales the angle, e.g. "2" turns Left into 180. Unparsable values fall back
       // to 1.
-      if (!double.TryParse(doubleParameter.ToString(), out multiplier))
+      if (!double.TryParse(parameter.ToString(), out multiplier))
         multiplier = 1d;
     }
 
