@@ -177,7 +177,7 @@ namespace GalriNor.Types.Geometry
         #region "TO-NA"
 
         [Pure]
-        public bool AlmostEqual(Point2D other, double epsilon = 1E-06)
+        public bool AlmostEqual(Point2D other, double epsilon = MathUtilities.Eps1EM6)
         {
             // Comparing squared values avoids a square root. For example, epsilon 1E-06 accepts
             // squared distances up to 1E-12.

@@ -459,7 +459,7 @@ namespace GalriNor.Types.Geometry
         }
 
         /// <inheritdoc />
-        public bool AlmostEqual(Rectangle2D other, double epsilon = 1e-06)
+        public bool AlmostEqual(Rectangle2D other, double epsilon = MathUtilities.Eps1EM6)
         {
             // Per-component absolute tolerance, so it is not transitive and not suited as a hash
             // key.

@@ -390,7 +390,7 @@ public readonly struct Line2D : IApproxEquatable<Line2D>
 
   /// <inheritdoc />
   [Pure]
-  public bool AlmostEqual(Line2D other, double epsilon = 1e-6)
+  public bool AlmostEqual(Line2D other, double epsilon = MathUtilities.Eps1EM6)
   {
     return Pt0.AlmostEqual(other.Pt0, epsilon) && Pt1.AlmostEqual(other.Pt1, epsilon);
   }

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using GalriNor.Types.ApproximateEquality;
 using GalriNor.Types.Geometry.Transforms;
+using GalriNor.Types.Utilities;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Geometry.Lines;
@@ -274,7 +275,7 @@ public readonly struct Line3D : IApproxEquatable<Line3D>
 
   /// <inheritdoc />
   [Pure]
-  public bool AlmostEqual(Line3D other, double epsilon = 1e-6)
+  public bool AlmostEqual(Line3D other, double epsilon = MathUtilities.Eps1EM6)
   {
     return Pt0.AlmostEqual(other.Pt0, epsilon) && Pt1.AlmostEqual(other.Pt1, epsilon);
   }

@@ -221,7 +221,7 @@ namespace GalriNor.Types.Geometry.Transforms
 
 		/// <inheritdoc />
 		[Pure]
-		public bool AlmostEqual(AffineTransform2D other, double epsilon = 1e-06)
+		public bool AlmostEqual(AffineTransform2D other, double epsilon = MathUtilities.Eps1EM6)
 			=> Mat2.AlmostEqual(other.Mat2, epsilon) && TVec2.AlmostEqual(other.TVec2, epsilon);
 
 		/// <inheritdoc />

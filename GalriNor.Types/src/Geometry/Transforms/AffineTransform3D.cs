@@ -246,7 +246,7 @@ namespace GalriNor.Types.Geometry.Transforms
 
 		/// <inheritdoc />
 		[Pure]
-		public bool AlmostEqual(AffineTransform3D other, double epsilon = 1e-06)
+		public bool AlmostEqual(AffineTransform3D other, double epsilon = MathUtilities.Eps1EM6)
 			=> Mat3.AlmostEqual(other.Mat3, epsilon) && TVec3.AlmostEqual(other.TVec3, epsilon);
 
 		/// <inheritdoc />

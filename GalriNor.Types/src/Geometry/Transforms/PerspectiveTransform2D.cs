@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using GalriNor.Types.ApproximateEquality;
 using GalriNor.Types.Geometry.Lines;
+using GalriNor.Types.Utilities;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Geometry.Transforms
@@ -219,7 +220,7 @@ namespace GalriNor.Types.Geometry.Transforms
         /// Each of the nine coefficients is compared with the same epsilon, 1e-6 by default.
         /// </summary>
         [Pure]
-        public bool AlmostEqual(PerspectiveTransform2D other, double epsilon = 1e-6) =>
+        public bool AlmostEqual(PerspectiveTransform2D other, double epsilon = MathUtilities.Eps1EM6) =>
             Mat3.AlmostEqual(other.Mat3, epsilon);
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using GalriNor.Types.ApproximateEquality;
+using GalriNor.Types.Utilities;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Geometry.Transforms;
@@ -68,7 +69,7 @@ public readonly struct RigidPose3D : IApproxEquatable<RigidPose3D>
     }
         
     [Pure]
-    public bool AlmostEqual(RigidPose3D other, double epsilon = 1E-06)
+    public bool AlmostEqual(RigidPose3D other, double epsilon = MathUtilities.Eps1EM6)
     {
         // Comparison is done in axis-angle form and not on the raw vectors.
         AxisAngle v1 = AxisAngle.FromRodriguesVector(RVec3);

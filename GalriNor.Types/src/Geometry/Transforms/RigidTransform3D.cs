@@ -172,7 +172,7 @@ public readonly partial struct RigidTransform3D : ITransform3D, IApproxEquatable
     }
 
     [Pure]
-    public bool AlmostEqual(RigidTransform3D other, double epsilon = 1E-06)
+    public bool AlmostEqual(RigidTransform3D other, double epsilon = MathUtilities.Eps1EM6)
     {
         // The matrices are compared entry by entry, so this tests closeness of values and not
         // equivalent rotations.

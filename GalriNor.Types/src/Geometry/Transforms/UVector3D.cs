@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using GalriNor.Types.ApproximateEquality;
+using GalriNor.Types.Utilities;
 using JetBrains.Annotations;
 
 namespace GalriNor.Types.Geometry.Transforms;
@@ -75,7 +76,7 @@ public readonly struct UVector3D :
     public static bool operator !=(UVector3D left, UVector3D right) => !left.Equals(right);
 
     [Pure]
-    public bool AlmostEqual(UVector3D other, double eps = 1E-06)
+    public bool AlmostEqual(UVector3D other, double eps = MathUtilities.Eps1EM6)
     {
         // Because of the clamp, the dot is at most 1, so this is true for directions within about
         // sqrt(2*eps) radians. Opposite vectors are never equal.

@@ -207,7 +207,7 @@ public readonly struct Vector2D :
     public static explicit operator Vector2D(Point2I pt) => new Vector2D(pt.X, pt.Y);
 
     [Pure]
-    public bool AlmostEqual(Vector2D other, double epsilon = 1E-06)
+    public bool AlmostEqual(Vector2D other, double epsilon = MathUtilities.Eps1EM6)
     {
         var delta = this - other;
         // Squared lengths are compared so no square root is needed. eps 1E-06 means a distance of

@@ -304,7 +304,7 @@ namespace GalriNor.Types.Geometry.Transforms
         /// <para>Use this instead of equality, since a==b is likely to be false even if they're only very slighly different.</para>
         /// </summary>
         [Pure]
-        public bool AlmostEqual(Vector3D other, double eps=1e-6) => (this - other).SquaredLength <= eps*eps;
+        public bool AlmostEqual(Vector3D other, double eps=MathUtilities.Eps1EM6) => (this - other).SquaredLength <= eps*eps;
 
         /// <summary>
         /// Only three decimals, so the text is lossy and cannot round-trip the exact value.
