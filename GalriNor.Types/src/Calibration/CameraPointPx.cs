@@ -64,7 +64,7 @@ namespace GalriNor.Types.Calibration
 		{
 			// Found and Projected get no marker, Estimated gets "*" and NotFound gets "x". Any value outside
 			// the enum, for example from a cast, throws instead of printing.
-			string str = WorldMappingResult switch
+			string marker = WorldMappingResult switch
 			{
 				WorldMappingResult.Found => "",
 				WorldMappingResult.Estimated => "*",
@@ -74,7 +74,7 @@ namespace GalriNor.Types.Calibration
 			};
 			// Example: camera 2 with an estimated result gives "[2]* " followed by the point and
 			// "px".
-			return $"[{CameraIndex}]{str} {PointPx}px";
+			return $"[{CameraIndex}]{marker} {PointPx}px";
 		}
 	}
 }

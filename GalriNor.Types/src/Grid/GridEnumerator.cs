@@ -120,11 +120,11 @@ public static class GridKeyEnumerableExtensions
         var sb = new System.Text.StringBuilder();
         foreach (var key in keys)
         {
-            var str = $"{key.Value:F3} ";
+            var formattedValue = $"{key.Value:F3} ";
             if (key.IsLastOnRow)
-                sb.AppendLine(str);
+                sb.AppendLine(formattedValue);
             else
-                sb.Append(str);
+                sb.Append(formattedValue);
         }
         return sb.ToString();
     }

@@ -45,11 +45,11 @@ namespace GalriNor.Types.PolygonArea
             var endX = BoundingBox.XMax + 0.5f * StepX;
             var endY = BoundingBox.YMax + Radius;
 
-            var yy = 0;
-            for (var y = startY; y < endY; y += StepY, yy++)
+            var rowIndex = 0;
+            for (var y = startY; y < endY; y += StepY, rowIndex++)
             {
                 // Odd rows shift right by half a column step to form the hexagonal pattern.
-                var currOffsetX = yy % 2 * (0.5f * StepX);
+                var currOffsetX = rowIndex % 2 * (0.5f * StepX);
                 for (var x = startX + currOffsetX; x < endX; x += StepX)
                 {
                     yield return new Point2D(x, y);

@@ -106,9 +106,9 @@ namespace GalriNor.Types.PolygonArea {
             // Edges are stored low index first so shared edges compare equal regardless of which
             // face produced them.
             for (int i = 0; i < edgePath.Count; i++) {
-                var ee = edgePath[i];
-                AlignEdge(ref ee);
-                edgePath[i] = ee;
+                var edge = edgePath[i];
+                AlignEdge(ref edge);
+                edgePath[i] = edge;
             }
 
             return edgePath;

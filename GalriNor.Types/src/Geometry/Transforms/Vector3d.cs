@@ -285,8 +285,8 @@ namespace GalriNor.Types.Geometry.Transforms
         {
             if (!(obj is Vector3D))
                 return false;
-            var obj2 = (Vector3D)obj;
-            return Equals(obj2);
+            var other = (Vector3D)obj;
+            return Equals(other);
         }
 
         /// <summary>
