@@ -116,26 +116,26 @@ public class Ransac<TModel> where TModel:class
   [PureAttribute]
   private int GetMaxEvalCount(IRansacEstimator<TModel> estimator, int inlierCount)
   {
-    double denominator = 1 - ProbabilityForAllInliers;
+    double failureProbability = 1 - ProbabilityForAllInliers;
 
     // A probability of 1 or more would make the logarithm undefined, so the count falls back to
     // the configured maximum.
-    if (denominator <= 0)
+    if (failureProbability <= 0)
       return MaxEvaluations;
 
     var inlierProbability = (double) inlierCount / estimator.PopulationSize;
     // This is the standard RANSAC trial count, N = log(1-p) / log(1-w^m). For example, with p =
     // 0.99, w = 0.5 and m = 2, N = log(0.01)/log(0.75), about 16.
-    double numerator = 1 - Math.Pow(inlierProbability, estimator.MinSamples);
+    double outlierSampleProbability = 1 - Math.Pow(inlierProbability, estimator.MinSamples);
 
-    if (numerator <= 0)
+    if (outlierSampleProbability <= 0)
       return 0;
 
-    if (numerator >= 1)
+    if (outlierSampleProbability >= 1)
       return MaxEvaluations;
 
-    double numeratorLog = Math.Log(denominator);
-    double denominatorLog = Math.Log(numerator);
+    double numeratorLog = Math.Log(failureProbability);
+    double denominatorLog = Math.Log(outlierSampleProbability);
     return (int) Math.Min(MaxEvaluations, numeratorLog / denominatorLog);
   }
 
