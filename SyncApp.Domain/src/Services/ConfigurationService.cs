@@ -27,8 +27,7 @@ public class ConfigurationService : IConfigurationService
         {
             using StreamReader reader = new StreamReader(configurationFilePath);
             var fileString = reader.ReadToEnd();
-            var configuration = StringTextSerializer.FromXmlString<T>(fileString);
-            return configuration;
+            return StringTextSerializer.FromXmlString<T>(fileString);
         }
         catch (Exception ex)
         {
