@@ -50,7 +50,7 @@ public class TcpClientConnection : ITcpConnection
             await _client.ConnectAsync(ip, port).ConfigureAwait(false);
 
             var stream = _client.GetStream();
-            _writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            _writer = new StreamWriter(stream) { AutoFlush = true, NewLine = ITcpConnection.MessageDelimiter };
             _reader = new StreamReader(stream);
         }
         catch (Exception ex)

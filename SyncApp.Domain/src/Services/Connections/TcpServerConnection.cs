@@ -150,7 +150,7 @@ namespace SyncApp.Domain.Services.Connections
             try
             {
                 // Each message ends in CRLF, so "START" goes out as the seven bytes "START\r\n".
-                byte[] buffer = Encoding.UTF8.GetBytes(message + "\r\n");
+                byte[] buffer = Encoding.UTF8.GetBytes(message + ITcpConnection.MessageDelimiter);
                 await _stream.WriteAsync(buffer).ConfigureAwait(false);
                 await _stream.FlushAsync().ConfigureAwait(false);
 
