@@ -412,7 +412,7 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             
             // Both bounds are exclusive: exactly 5 Hz or 200 Hz counts as out of range, so it
             // never restores the earlier mode.
-            bool isFrequencyIsInRange = frequency > 5f && frequency < 200f;
+            bool isFrequencyIsInRange = frequency > SynchronDevice.MinOperationalFrequencyHz && frequency < SynchronDevice.MaxOperationalFrequencyHz;
             
             if (!_shouldRestoreFunctionModeAfterOverflow || !isFrequencyIsInRange) return;
             
