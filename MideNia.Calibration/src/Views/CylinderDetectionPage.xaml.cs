@@ -50,7 +50,7 @@ namespace MideNia.Calibration.Views
 
             DataContext = viewModel;
 
-            ((IImageCanvasViewModel)_viewModel).SetCanvas(this);
+            _viewModel.SetCanvas(this);
             _viewModel.ZoomExtents += ViewModel_OnZoomExtents;
 
             _viewModel.CorrespondenceFinderOptions.PropertyChanged += CorrespondenceFinderOptions_OnPropertyChanged;

@@ -353,7 +353,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			WeakEventManager<IUiUpdateTimer, UiUpdateTimerEventArgs>.RemoveHandler(_uiTimer, nameof(_uiTimer.Tick), UiTimerOnTick);
 			EventNotifier.Unsubscribe<MessageQueueDismissedNotification>(OnMessageQueueDismissedNotification);
 			
-			((IActivatableViewModel) DeviceControlViewModel).IsActivated = false;
+			DeviceControlViewModel.IsActivated = false;
 			await DeviceControlViewModel.OnDeactivateAsync().ConfigureAwait(true);
 
 			if (commit)
@@ -380,7 +380,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 					.ConfigureAwait(true);
 			}
 
-			var info = (CalibrationFileInfoDto) await Mediator.Send(new GetCameraCalibrationInfo3D(SharedData.OriginalCalibrationId, true, false)).ConfigureAwait(true);
+			var info = await Mediator.Send(new GetCameraCalibrationInfo3D(SharedData.OriginalCalibrationId, true, false)).ConfigureAwait(true);
 			return info.GetCameraInfos().OfType<StereoCameraInfoDto>()
 				.SelectMany(cam => cam.GetCameraIds())
 				.Distinct()

@@ -298,7 +298,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         {
             if (!cameraPoint.HasValue || _aoiSizes == null) return false;
             var pointCameraIndex = cameraPoint.Value.CameraIndex;
-            var pointPx = (Point2D)cameraPoint.Value.PointPx;
+            var pointPx = cameraPoint.Value.PointPx;
             // The camera index is compared before the array is indexed, so an index that does not
             // match the intended camera is never used to index the AOI sizes.
             return pointCameraIndex == intendedCameraIndex && _aoiSizes[pointCameraIndex].Contains(pointPx, 0.5);

@@ -288,7 +288,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             // Hides the canvas if a dialog is already open when the page is built. After that,
             // airspace notifications keep the value up to date.
-            IsCanvasHidden = ((Utils.Wpf.Interfaces.Dialogs.IDialogService)dialogService).IsDialogOpen;
+            IsCanvasHidden = dialogService.IsDialogOpen;
             EventNotifier.SubscribeUi<PossibleAirspaceProblemNotification>(OnPossibleAirspaceProblemNotification);
         }
 
