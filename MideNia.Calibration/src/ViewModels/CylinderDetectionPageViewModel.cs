@@ -949,7 +949,7 @@ public partial class CylinderDetectionPageViewModel : ICylinderDetectionPageView
         // entered value.
         double? diameter= AutomaticDiameter ? null : SpecimenDiameter;
 
-        CylinderDetectionError error = CylinderDetectionError.Ok;
+        CylinderDetectionError error;
         ParametricCylinderDto? cylinder =
             _cylinderDetectionService.DetectCylinder(inlierWorldPoints,  diameter, out error);
 
