@@ -249,8 +249,7 @@ namespace MideNia.Calibration.ViewModels
             var pointX = new Point2D(point0.X + axisSize, point0.Y);
             var pointY = new Point2D(point0.X, point0.Y - axisSize);
 
-            var coordinateSystem = new CoordinateSystemViewModel(point0, pointX, pointY, cameraIndex);
-            return coordinateSystem;
+            return new CoordinateSystemViewModel(point0, pointX, pointY, cameraIndex);
         }
 
         /// <summary>

@@ -419,8 +419,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override async Task<IReadOnlyList<ICameraInfo>> GetSelectedCameraInfo()
         {
-            var selectedCameraInfo = await _strategy.GetSelectedCameraInfo().ConfigureAwait(true);
-            return selectedCameraInfo;
+            return await _strategy.GetSelectedCameraInfo().ConfigureAwait(true);
         }
 
         protected override async Task InitializeAsync()

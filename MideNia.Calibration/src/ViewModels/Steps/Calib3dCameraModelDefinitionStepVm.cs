@@ -79,8 +79,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             var settings = SharedData.ConfigurationStep.GetCalibrationSettings();
             // The grid's decimation factor is cast directly to the enum, so its integer values
             // must match the enum members.
-            var decimationType = (CalibrationGridDecimationType)settings.GridInfo.ResolutionDecimationFactor;
-            return decimationType;
+            return (CalibrationGridDecimationType)settings.GridInfo.ResolutionDecimationFactor;
         }
 
         /// <inheritdoc />

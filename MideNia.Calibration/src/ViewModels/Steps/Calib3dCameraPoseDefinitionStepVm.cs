@@ -173,8 +173,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             }
 
             // Throws if any selected pair entry is not a StereoCameraInfoDto.
-            var selectedCameraIds = SharedData.ConfigurationStep.SelectedPairInfo.Cast<StereoCameraInfoDto>().ToArray();
-            return selectedCameraIds;
+            return SharedData.ConfigurationStep.SelectedPairInfo.Cast<StereoCameraInfoDto>().ToArray();
         }
 
         /// <inheritdoc />

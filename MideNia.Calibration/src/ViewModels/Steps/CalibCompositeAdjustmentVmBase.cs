@@ -548,8 +548,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             ImageCanvas?.InitializeImages(_aoiSizes, false);
 
             // Markers need the mapper, so they are created only after it is assigned.
-            IDisplayCoordinatesMapperWithOptions3D temp = await CreateCoordinatesMapperAsync(pairs, factoryOptions).ConfigureAwait(true);
-            _coordinatesMapper = temp;
+            _coordinatesMapper = await CreateCoordinatesMapperAsync(pairs, factoryOptions).ConfigureAwait(true);
             InitializeMarkers(_coordinatesMapper);
         }
 
@@ -769,8 +768,7 @@ namespace MideNia.Calibration.ViewModels.Steps
                                               "Logic error - unable to create a DTO for the coordinate system.");
             }
 
-            IReadOnlyList<IComputedCalibration3D> result = joiner.CreateAdjusted(scaleParameters, avgPixelSizeMm, coordinateSystemDtos);
-            return result;
+            return joiner.CreateAdjusted(scaleParameters, avgPixelSizeMm, coordinateSystemDtos);
         }
 
         /// <summary>

@@ -128,8 +128,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected virtual async Task<IEnumerable<CameraModelDto>[]> GetExistingCameraModels(IList<(string deviceName, string cameraId)> cameras)
         {
-            var cameraModels = await Mediator.Send(new GetExistingCameraModels(cameras)).ConfigureAwait(true);
-            return cameraModels;
+            return await Mediator.Send(new GetExistingCameraModels(cameras)).ConfigureAwait(true);
         }
 
         protected override string GetValidationErrors()

@@ -119,8 +119,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
 		protected virtual async Task<IEnumerable<CameraModelDto>[]> GetExistingCameraModels(IList<(string cameraId, string modelId)> cameras)
 		{
-			IList<CameraModelDto>[] result = await Mediator.Send(new GetExistingCameraModelsLegacy(cameras)).ConfigureAwait(true);
-			return result;
+			return await Mediator.Send(new GetExistingCameraModelsLegacy(cameras)).ConfigureAwait(true);
 		}
 
 		protected override string GetValidationErrors()

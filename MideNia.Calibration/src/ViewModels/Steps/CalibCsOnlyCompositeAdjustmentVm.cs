@@ -121,8 +121,7 @@ namespace MideNia.Calibration.ViewModels.Steps
       if (_originalCalibrationId == null)
         throw new InvalidOperationException("Logic error - PreInitialize() must be called first.");
 
-      var adjustedCalibrations = await Mediator.Send(new GetStereoCalibrationsForAdjustment(_originalCalibrationId)).ConfigureAwait(true);
-      return adjustedCalibrations;
+      return await Mediator.Send(new GetStereoCalibrationsForAdjustment(_originalCalibrationId)).ConfigureAwait(true);
     }
 
     protected override CorrespondenceFinderOptionsDto GetInitialCorrespondenceFinderOptions()

@@ -298,9 +298,8 @@ public class CalibPerspectiveDefinitionVmLegacy : CalibDefinitionVmBaseLegacy, I
         var ptX = new CameraPointPx(cameraId, testRect.BottomRight);
         var ptY = new CameraPointPx(cameraId, testRect.TopLeft);
         var ptXy = new CameraPointPx(cameraId, testRect.TopRight);
-        var rect = new PerspectiveRectangleViewModel(associatedPhysicalRectangleViewModel, associatedOriginOffset,
+        return new PerspectiveRectangleViewModel(associatedPhysicalRectangleViewModel, associatedOriginOffset,
             pt0, ptX, ptY, ptXy);
-        return rect;
     }
 
     private void RecomputeCalibration()

@@ -185,9 +185,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			if (cameraModelDto != null)
 			{
 				var request = new GetCameraModelFromRepository(cameraModelDto.Id, cameraInfo.CameraId, cameraModelDto.Source);
-				var result = await Mediator.Send(request).ConfigureAwait(true);
-
-				return result;
+				return await Mediator.Send(request).ConfigureAwait(true);
 			}
 
 			if(_calibratedCameras == null || _computedCameraModels == null)

@@ -253,8 +253,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
             string unitName = calibrationSettings.GridInfo.UnitName;
             // The trailing 0 is passed as given.
             var command = new CreateSimpleCalibrationService(cameraInfoDtos, computedCameraModels, unitName, 0);
-            var calibrationService = await Mediator.Send(command).ConfigureAwait(true);
-            return calibrationService;
+            return await Mediator.Send(command).ConfigureAwait(true);
         }
 
         /// <summary>

@@ -297,8 +297,7 @@ public class CalibScaleAndOrientationDefinitionVmLegacy
         var y = new Point2D(imageSize.Width * 0.5 - axisSize * 0.5, 
             imageSize.Height * 0.5 - axisSize * 0.5);
         
-        var coordinateSystem = new CoordinateSystemViewModel(beginning, x, y, cameraId);
-        return coordinateSystem;
+        return new CoordinateSystemViewModel(beginning, x, y, cameraId);
     }
 
     protected override async Task<ICalibrationService> CreateCalibrationServiceAsync(
@@ -358,11 +357,9 @@ public class CalibScaleAndOrientationDefinitionVmLegacy
     {
         // Offsets are stored one slot below their camera index, so camera i reads entry i-1.
         // Camera 0 is always the origin (0,0).
-        var offset = 
+        return
             new Point2D(cameraIndex > 0 ? _coordinateOffsets[cameraIndex - 1].OffsetX : 0.0, 
                 cameraIndex > 0 ? _coordinateOffsets[cameraIndex - 1].OffsetY : 0.0);
-            
-        return offset;
     }
 
     private void LengthVmOnPropertyChanged(object? sender, PropertyChangedEventArgs e)

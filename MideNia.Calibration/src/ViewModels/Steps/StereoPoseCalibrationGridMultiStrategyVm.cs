@@ -1405,14 +1405,12 @@ namespace MideNia.Calibration.ViewModels.Steps
             var gridInfo = GetGridInfo();
             var cameraImageSize = _cameraImageSizes[isFirstNotSecond ? 0 : 1];
 
-            var cameraCalibrationModel = _modelCalibrationService.Compute(
+            return _modelCalibrationService.Compute(
                 availableGridDtos,
                 cameraInfo,
                 gridInfo,
                 cameraImageSize,
                 _calibrationSettings.UseComplexDistortions);
-
-            return cameraCalibrationModel;
         }
 
         private IComputedCalibration3D ComputeStereoPose(IReadOnlyList<bool> gridSelectionFlags)
@@ -1447,12 +1445,10 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             var gridInfo = GetGridInfo();
 
-            var computedCalibration = _poseCalibrationService.Compute(
+            return _poseCalibrationService.Compute(
                 availableStereoGridDtos, gridInfo,
                 cameraModels.Value.First, cameraModels.Value.Second,
                 _cameraImageSizes[0], _cameraImageSizes[1]);
-
-            return computedCalibration;
         }
 
         private CalibrationGridInfoDto GetGridInfo()

@@ -1082,9 +1082,7 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
         var worldPoints = computedCalibration.TriangulateWorldPositionsRaw(inlierPointPairs, imageAoI1, imageAoI2);
 
         var triangles = await _mediator.Send(new TriangulatePointsWithClustering(cameraPoints, ClusteringFactor, _usedTemplateSide)).ConfigureAwait(true);
-        var t = new PointDetectionResultVisual3dVm(cameraPoints, worldPoints, triangles, textureMaterialCache, false);
-
-        return t;
+        return new PointDetectionResultVisual3dVm(cameraPoints, worldPoints, triangles, textureMaterialCache, false);
     }
 
     private (Rectangle2I primary, Rectangle2I secondary) GetImageAoIs(int pairIndex)
@@ -1198,15 +1196,13 @@ public class StereoPoseMatchingPointsStrategyVm : IStereoPoseMatchingPointsStrat
     {
         // "???" marks a pair without a pose. Values use one decimal, followed by the unit.
         var infoGenerator = _computedStereoPosesWithScale.Select(item => item == null ? "???" : item.DistanceBetweenCameras.ToString("F1") + LengthUnitName);
-        var infoLine = string.Join("; ", infoGenerator);
-        return infoLine;
+        return string.Join("; ", infoGenerator);
     }
 
     private string? GetStereoAnglesInfo()
     {
         var infoGenerator = _computedStereoPosesWithScale.Select(item => item == null ? "???" : item.StereoAngleDeg.ToString("F1") + "°");
-        var infoLine = string.Join("; ", infoGenerator);
-        return infoLine;
+        return string.Join("; ", infoGenerator);
     }
 
     private void OnErrorMessageRequested(string? errorMessage)

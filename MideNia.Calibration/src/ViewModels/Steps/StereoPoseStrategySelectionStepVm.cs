@@ -66,13 +66,12 @@ public class StereoPoseStrategySelectionStepVm
         {
             // Any primary value that is not listed makes this getter throw, so a new enum member
             // needs its own info text here.
-            var text = SelectedStrategyPrimary switch
+            return SelectedStrategyPrimary switch
             {
                 StereoPose3dCalibrationStrategyPrimary.HighPrecisionCalibration => Strings.StereoPoseHighPrecisionCalibrationInfo,
                 StereoPose3dCalibrationStrategyPrimary.SingleGridPosition => Strings.StereoPoseSingleGridPositionInfo,
                 _ => throw new ArgumentOutOfRangeException(nameof(SelectedStrategyPrimary)),
             };
-            return text;
         }
     }
 
