@@ -94,9 +94,9 @@ namespace MideNia.Calibration.ViewModels
 
 				if (SharedData.IsModificationOfExisting)
 				{
-					var q = new GetAffected3DMethodsByModifiedCalibration(calibrationName, adjustedCalibrations);
+					var affectedMethodsQuery = new GetAffected3DMethodsByModifiedCalibration(calibrationName, adjustedCalibrations);
 
-					var affectedMethods = await Mediator.Send(q).ConfigureAwait(true);
+					var affectedMethods = await Mediator.Send(affectedMethodsQuery).ConfigureAwait(true);
 
 					if (!await Calibration2dWizardPageVm.AgreeWithHarmingOfAffectedMethods(affectedMethods, DialogService).ConfigureAwait(true))
 					{

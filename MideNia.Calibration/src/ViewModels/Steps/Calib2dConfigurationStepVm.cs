@@ -245,7 +245,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 
         protected override bool ConfirmDiscard => false;
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }

@@ -274,7 +274,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// </summary>
         private bool _loopErrorOccurred;
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             //once the message has been dismissed, resume loop.
             _loopErrorOccurred = false;

@@ -182,7 +182,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             return CameraPoseDefinitionViewModel.GetValidationErrors();
         }
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }

@@ -171,7 +171,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         }
         #endregion
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }

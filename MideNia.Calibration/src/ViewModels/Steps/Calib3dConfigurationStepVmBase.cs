@@ -479,7 +479,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 			return buf.ToString();
 		}
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
 	        _loopErrorOccurred = false;
         }

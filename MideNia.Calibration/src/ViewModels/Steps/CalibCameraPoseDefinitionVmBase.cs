@@ -592,10 +592,10 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             // The image list is disposed after the canvas update; a null result leaves the canvas
             // as it was.
-            using var lst = await GetCameraImagesAsync(!AreOtherPairedCamerasShown).ConfigureAwait(true);
-            if (lst is null) return;
+            using var cameraImages = await GetCameraImagesAsync(!AreOtherPairedCamerasShown).ConfigureAwait(true);
+            if (cameraImages is null) return;
 
-            ImageCanvas.UpdateImages(lst.Select(img => img.Image).ToArray());
+            ImageCanvas.UpdateImages(cameraImages.Select(img => img.Image).ToArray());
         }
 
         private async Task ApplyIndependentCoordinateSystem(IReadOnlyList<IComputedCalibration3D> calibrations, IReadOnlyList<StereoCameraInfoDto> pairInfos)
@@ -616,10 +616,10 @@ namespace MideNia.Calibration.ViewModels.Steps
                 var (start, end) = GetDetectedExtremePoints(pairIndex);
 
                 var (aoi0, aoi1) = GetImageAoIs(pairIndex);
-                var triangulateWorldPosition1 = calibration.TriangulateWorldPosition(start.Pt0Px, start.Pt1Px, aoi0, aoi1);
-                var triangulateWorldPosition2 = calibration.TriangulateWorldPosition(end.Pt0Px, end.Pt1Px, aoi0, aoi1);
+                var startWorldPosition = calibration.TriangulateWorldPosition(start.Pt0Px, start.Pt1Px, aoi0, aoi1);
+                var endWorldPosition = calibration.TriangulateWorldPosition(end.Pt0Px, end.Pt1Px, aoi0, aoi1);
 
-                var distanceTo = triangulateWorldPosition1.DistanceTo(triangulateWorldPosition2);
+                var distanceTo = startWorldPosition.DistanceTo(endWorldPosition);
                 if (distanceTo > maxDistance)
                 {
                     maxDistance = distanceTo;

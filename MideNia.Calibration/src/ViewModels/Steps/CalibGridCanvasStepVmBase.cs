@@ -49,7 +49,7 @@ public abstract class CalibGridCanvasStepVmBase<T> : StepperWizardPageViewModel<
         // The timer is required because activation subscribes to its Tick event.
         UiTimer = uiTimer ?? throw new ArgumentNullException(nameof(uiTimer));
 
-        var temp = new List<IActivatableViewModel>();
+        var activatableViewModels = new List<IActivatableViewModel>();
 
         CameraControlViewModel = cameraControlViewModel;
         if (CameraControlViewModel is not null)
@@ -57,7 +57,7 @@ public abstract class CalibGridCanvasStepVmBase<T> : StepperWizardPageViewModel<
             // we don't want AOI selection in the camera control for the calibration as this has max size SNR
             // anyway and is rather tricky to implement as it works with 8:9 and not 1:1
             CameraControlViewModel.IsAoiSelectionVisible = false;
-            temp.Add(CameraControlViewModel);
+            activatableViewModels.Add(CameraControlViewModel);
         }
 
         DeviceControlViewModel = deviceControlViewModel;
@@ -66,10 +66,10 @@ public abstract class CalibGridCanvasStepVmBase<T> : StepperWizardPageViewModel<
             // Synchronization control is always offered in calibration steps.
             DeviceControlViewModel.IsSynchronizationControlAvailable = true;
 
-            temp.Add(DeviceControlViewModel);
+            activatableViewModels.Add(DeviceControlViewModel);
         }
 
-        ActivatableViewModels = temp;
+        ActivatableViewModels = activatableViewModels;
 
         // The views get read-only wrappers, so only this class and its helpers change the
         // overlays.
@@ -334,7 +334,7 @@ public abstract class CalibGridCanvasStepVmBase<T> : StepperWizardPageViewModel<
     /// <summary>
     /// Closing the message queue clears the loop error flag, so the loop can report again.
     /// </summary>
-    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
     {
         LoopErrorOccurred = false;
     }

@@ -307,7 +307,7 @@ namespace MideNia.Calibration.ViewModels.Steps
       return result;
     }
 
-    private async Task DeleteGridInfoAsync(DetectedGridInfo obj)
+    private async Task DeleteGridInfoAsync(DetectedGridInfo gridInfo)
     {
       if (!await CanDeleteDetectedGridAsync().ConfigureAwait(true))
         return;
@@ -316,9 +316,9 @@ namespace MideNia.Calibration.ViewModels.Steps
         throw new InvalidOperationException("Calibration service has not been created.");
 
       // Removed from the service first. If this throws, the list entry stays.
-      RealtimeGridCalibrationService.DeleteDetectedGrid(obj.Distance);
-      _lastDetectionResultForDistance.Remove(obj.Distance);
-      DetectedGridInfos.Remove(obj);
+      RealtimeGridCalibrationService.DeleteDetectedGrid(gridInfo.Distance);
+      _lastDetectionResultForDistance.Remove(gridInfo.Distance);
+      DetectedGridInfos.Remove(gridInfo);
     }
 
     private async Task<bool> CanDeleteDetectedGridAsync()

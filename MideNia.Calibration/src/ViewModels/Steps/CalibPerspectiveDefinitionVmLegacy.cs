@@ -322,9 +322,9 @@ public class CalibPerspectiveDefinitionVmLegacy : CalibDefinitionVmBaseLegacy, I
         {
             SimpleCalibrationService.Calibrate(perspectiveInfos);
 
-            var res = SimpleCalibrationService.ComputeAndGetCalibrations();
+            var computedCalibrations = SimpleCalibrationService.ComputeAndGetCalibrations();
 
-            calibrations2D = res?.Cast<IComputedCalibration2D>().ToArray();
+            calibrations2D = computedCalibrations?.Cast<IComputedCalibration2D>().ToArray();
         }
         catch (Exception ex)
         {
@@ -401,12 +401,12 @@ public class CalibPerspectiveDefinitionVmLegacy : CalibDefinitionVmBaseLegacy, I
 
         // Handlers are detached before clearing, so removed view models no longer trigger
         // recomputation.
-        foreach (var t in _perspectiveRectangles)
-            t.PropertyChanged -= PerspectiveRectangleOnPropertyChanged;
-        foreach (var t in _rectangleSizes)
-            t.PropertyChanged -= SizeVmOnPropertyChanged;
-        foreach (var t in _rectangleOffsets)
-            t.PropertyChanged -= OriginOffsetOnPropertyChanged;
+        foreach (var rectangleVm in _perspectiveRectangles)
+            rectangleVm.PropertyChanged -= PerspectiveRectangleOnPropertyChanged;
+        foreach (var sizeVm in _rectangleSizes)
+            sizeVm.PropertyChanged -= SizeVmOnPropertyChanged;
+        foreach (var offsetVm in _rectangleOffsets)
+            offsetVm.PropertyChanged -= OriginOffsetOnPropertyChanged;
 
         _perspectiveRectangles.Clear();
         _rectangleSizes.Clear();

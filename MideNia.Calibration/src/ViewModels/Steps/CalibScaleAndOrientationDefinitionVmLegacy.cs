@@ -382,9 +382,9 @@ public class CalibScaleAndOrientationDefinitionVmLegacy
 
         RecomputeCalibration();
 
-        var v = (OriginOffsetViewModel)sender!;
+        var offsetVm = (OriginOffsetViewModel)sender!;
         // Here, the coordOffset corresponds to the index + 1 (because the offset is between 0th and some other camera)
-        var camIndex = _coordinateOffsets.IndexOf(v) + 1;
+        var camIndex = _coordinateOffsets.IndexOf(offsetVm) + 1;
 
         // The bounds check guards against a notification arriving after Cleanup has cleared the
         // collections.
@@ -392,7 +392,7 @@ public class CalibScaleAndOrientationDefinitionVmLegacy
         {
             var coordSystemVm = (CoordinateSystemViewModel)_inputCoordinateLines[camIndex];
             var pl = _coordinateLengths[camIndex];
-            coordSystemVm.UpdateTextPt0(v.OffsetX, v.OffsetY, pl.ElementName);
+            coordSystemVm.UpdateTextPt0(offsetVm.OffsetX, offsetVm.OffsetY, pl.ElementName);
             ImageCanvas?.RefreshCanvas();
         }
     }

@@ -540,7 +540,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             return Strings.CameraModelNotComputedMsg;
         }
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }
@@ -803,15 +803,15 @@ namespace MideNia.Calibration.ViewModels.Steps
                     return;
                 }
 
-                var images2 = images.Select(img => img.Image).ToArray();
-                ImageCanvas.UpdateImages(images2);
+                var imagesOnly = images.Select(img => img.Image).ToArray();
+                ImageCanvas.UpdateImages(imagesOnly);
 
                 // The flag is cleared before the await, so a request made during the save causes
                 // another save instead of being lost.
                 if (_isSaveVisibleImagesRequested)
                 {
                     _isSaveVisibleImagesRequested = false;
-                    await _imageStorageService.SaveDebugImagesAsync(images2);
+                    await _imageStorageService.SaveDebugImagesAsync(imagesOnly);
                 }
             }
             catch (Exception ex)
@@ -833,8 +833,8 @@ namespace MideNia.Calibration.ViewModels.Steps
                 }
 
                 var gridInfo = GetGridInfo();
-                var tmpGrid = await _gridDetectionService.TryDetectAsync(cameraImage.Image, gridInfo, null, CancellationToken.None);
-                var detectionResult = tmpGrid.Item1;
+                var detection = await _gridDetectionService.TryDetectAsync(cameraImage.Image, gridInfo, null, CancellationToken.None);
+                var detectionResult = detection.Item1;
                 var evaluationParams = GetEvaluationParameters(detectionResult, _cameraImageSize.Value);
                 var validity = _gridDetectionService.EvaluateDetectedGridValidity(evaluationParams);
                 await SaveGridImage(cameraImage.Image, validity, saveInvalidImages);

@@ -265,7 +265,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             _sortedCameraPreviews = e.NewOrder.Cast<CameraPreviewViewModel>().ToList();
         }
         
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }

@@ -548,7 +548,7 @@ namespace MideNia.Calibration.ViewModels.Steps
         /// <summary>
         /// Dismisses the last notified error
         /// </summary>
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             // This event plays role in UI loop error reporting
 

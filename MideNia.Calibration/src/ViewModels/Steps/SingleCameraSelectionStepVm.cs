@@ -196,7 +196,7 @@ namespace MideNia.Calibration.ViewModels.Steps
             CameraPreviews = cameraPreviewViewModels;
         }
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             // Dismissing the error message restarts the preview loop that a failure stopped.
             _loopErrorOccurred = false;

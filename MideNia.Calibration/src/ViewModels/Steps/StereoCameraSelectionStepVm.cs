@@ -434,7 +434,7 @@ namespace MideNia.Calibration.ViewModels.Steps
       return errors.ToString();
     }
 
-    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
     {
       _loopErrorOccurred = false;
     }

@@ -205,7 +205,7 @@ public class StereoCoordinateSystemStepVm
         return SelectedCoordinateSystemStrategyVm.GetValidationErrors();
     }
 
-    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+    private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
     {
         // Dismissing the notification turns image refreshing back on after a failure.
         _loopErrorOccurred = false;

@@ -1524,10 +1524,10 @@ namespace MideNia.Calibration.ViewModels.Steps
                 return;
             }
 
-            var (item1, item2) = detectedGridPositions[selectedBarIndex];
+            var (firstGrid, secondGrid) = detectedGridPositions[selectedBarIndex];
 
-            DisplayDetectedCalibrationGrids(item1, detectedGridPositions[selectedBarIndex].Item2);
-            DisplayDetectedCoordinateSystems(item1.CoordInfo, item2.CoordInfo);
+            DisplayDetectedCalibrationGrids(firstGrid, detectedGridPositions[selectedBarIndex].Item2);
+            DisplayDetectedCoordinateSystems(firstGrid.CoordInfo, secondGrid.CoordInfo);
         }
 
         public void Cleanup()

@@ -343,7 +343,7 @@ namespace MideNia.Calibration.ViewModels.Steps
 	        ErrorMessage = e.ErrorMessage;
         }
 
-        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+        private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification notification)
         {
             _loopErrorOccurred = false;
         }

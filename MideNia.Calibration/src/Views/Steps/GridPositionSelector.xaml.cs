@@ -115,11 +115,11 @@ public partial class GridPositionSelector
         GridPosition = GridPosition.NoGrid;
     }
     
-    private void OnPossibleAirspaceProblemNotification(PossibleAirspaceProblemNotification obj)
+    private void OnPossibleAirspaceProblemNotification(PossibleAirspaceProblemNotification notification)
     {
         // Info dialogs are only closed when some modal dialog is open, to avoid two dialogs
         // stacked over the step.
-        if (obj.AnyModalDialogOpen)
+        if (notification.AnyModalDialogOpen)
         {
             CloseAllInfoDialogs();
         }

@@ -33,10 +33,10 @@ public partial class StereoPoseStrategySelectionStep
         };
     }
     
-    private void OnPossibleAirspaceProblemNotification(PossibleAirspaceProblemNotification obj)
+    private void OnPossibleAirspaceProblemNotification(PossibleAirspaceProblemNotification notification)
     {
         // Info dialogs are closed only when a modal dialog is open, so the two do not overlap.
-        if (obj.AnyModalDialogOpen)
+        if (notification.AnyModalDialogOpen)
         {
             CloseAllInfoDialogs();
         }
