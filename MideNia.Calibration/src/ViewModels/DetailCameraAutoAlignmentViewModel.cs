@@ -435,7 +435,7 @@ namespace MideNia.Calibration.ViewModels
             // so DetailCameraMatchInfos can hold fewer entries than _estimatedPolygons.
             if (polygonPath.Count > 0)
             {
-                var point = new CameraPointPx(0, polygonPath[0]);
+                var point = new CameraPointPx(SceneCameraIndex, polygonPath[0]);
                 _scenePointLabels.Add(new GridPointViewModel(point, match.CameraId));
                 DetailCameraMatchInfos.Add(match);
             }

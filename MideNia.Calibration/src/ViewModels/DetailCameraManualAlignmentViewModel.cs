@@ -102,7 +102,7 @@ namespace MideNia.Calibration.ViewModels
             // detail camera. An empty list makes aoIs[0] throw.
             var aoIs = await _mediator.Send(new GetCameraAoIs()); // first area of interest is the scene camera
 
-            _sceneCamImageSize = aoIs[0].Size;
+            _sceneCamImageSize = aoIs[SceneCameraIndex].Size;
             // Detail sizes are re-indexed from 0. Detail camera k therefore uses
             // _detailCamImageSizes[k] and position k in _detailCoordinateSystems.
             _detailCamImageSizes = aoIs.Where((_, i) => i != SceneCameraIndex).Select(aoi => aoi.Size).ToList();
@@ -195,7 +195,7 @@ namespace MideNia.Calibration.ViewModels
             var detailCameraCount = cameraAoIs.Count - 1;
 
             // estimate default axes lengths by using the area of interest (scene and detail camera are using the same size)
-            var sceneImageSize = cameraAoIs[0].Size;
+            var sceneImageSize = cameraAoIs[SceneCameraIndex].Size;
             // The scene image is split into equal vertical strips, one per detail camera, using
             // integer division. For example, a width of 3000 with 3 cameras gives strips 1000
             // wide.
