@@ -412,9 +412,9 @@ public class SynchronControlPanelViewModel : DeviceControlPanelViewModelBase
             
             // Both bounds are exclusive: exactly 5 Hz or 200 Hz counts as out of range, so it
             // never restores the earlier mode.
-            bool isFrequencyIsInRange = frequency > SynchronDevice.MinOperationalFrequencyHz && frequency < SynchronDevice.MaxOperationalFrequencyHz;
+            bool isFrequencyInRange = frequency > SynchronDevice.MinOperationalFrequencyHz && frequency < SynchronDevice.MaxOperationalFrequencyHz;
             
-            if (!_shouldRestoreFunctionModeAfterOverflow || !isFrequencyIsInRange) return;
+            if (!_shouldRestoreFunctionModeAfterOverflow || !isFrequencyInRange) return;
             
             _shouldRestoreFunctionModeAfterOverflow = false;
             // Restoring through the property re-sends the earlier mode to the device when running.
