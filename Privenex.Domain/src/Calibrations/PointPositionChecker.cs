@@ -78,7 +78,7 @@ namespace Privenex.Domain.Calibrations
       var pt0 = SnapToSurface(mapper, line.Pt0);
       var pt1 = SnapToSurface(mapper, line.Pt1);
 
-      return (pt0 != null && pt1 != null) ? new Line3D(pt0.Value, pt1.Value) : (Line3D?)null;
+      return (pt0 != null && pt1 != null) ? new Line3D(pt0.Value, pt1.Value) : null;
     }
   }
 }

@@ -108,7 +108,7 @@ namespace Privenex.Domain.Cameras
             SynchronizationMode.MasterSecondary,
             SynchronizationPreset.FlirOptoCoupled,
             0, false, false,
-            (string?)null, 0, false, false, false)
+            null, 0, false, false, false)
         { }
     }
 }

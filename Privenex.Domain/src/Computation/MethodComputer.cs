@@ -201,7 +201,7 @@ namespace Privenex.Domain.Computation
 
         protected void UpdateReferenceProbes(Point3D?[] newPositions)
         {
-            UpdateReferenceProbes(newPositions, (IReadOnlyCollection<ComputedReferenceProbe>)_computedReferenceProbes);
+            UpdateReferenceProbes(newPositions, _computedReferenceProbes);
         }
 
         internal static void UpdateReferenceProbes(Point3D?[] newPositions, IReadOnlyCollection<ComputedReferenceProbe> probes)

@@ -145,20 +145,17 @@ namespace Privenex.Domain.Computation
                 var ray0 = _tracer.GetRay3D(undistortedPointOpt.Value);
                 // Only the ray direction is rotated into the gamma frame; the origin stays as is.
                 // The intersection plane is horizontal (normal Z) through the reference point.
-                var vect = (Vector3D) gammaTransform.Map(ray0.L);
+                var vect = gammaTransform.Map(ray0.L);
                 var ray = new ParametricLine3D(ray0.L0, vect);
                 var plane = new ParametricPlane3D(referencePoint.Value, Vector3D.UnitZ);
-                // t receives the ray parameter at each intersection and is reused by the
-                // no-rotation intersection below.
-                double t = double.NaN;
-                deformedPointsWithRotation[curIndex] = plane.GetIntersection(ray, out t);
+                deformedPointsWithRotation[curIndex] = plane.GetIntersection(ray, out _);
 
                 if (deformedPointsNoRotation != null)
                 {
                     // The reference point lives in the gamma frame, so it is rotated back before
                     // intersecting with the unrotated camera ray.
                     var planeNoRotation = new ParametricPlane3D(inverseGammaTransform.Map(referencePoint.Value), Vector3D.UnitZ);
-                    deformedPointsNoRotation[curIndex] = planeNoRotation.GetIntersection(ray0, out t);
+                    deformedPointsNoRotation[curIndex] = planeNoRotation.GetIntersection(ray0, out _);
                 }
 
                 if (directionVectorsNoRotation != null)

@@ -299,9 +299,7 @@ public abstract class Method: ISerializableEntity, IGenericEntity<string>
     if (Is3D)
     {
       var mapper = CreateJoinedMapper3D();
-      // A 3D joined mapper's first mapper is cast to StereoCalibrationMapper to read its
-      // rectangle.
-      var rect = ((StereoCalibrationMapper) mapper.Mappers[0]).ValidWorldRect;
+      var rect = mapper.Mappers[0].ValidWorldRect;
       if (rect == null)
         throw new InvalidOperationException("Valid world rectangle is not defined.");
       validWorldRect = rect.Value;

@@ -164,7 +164,7 @@ namespace Privenex.Domain.Methods
                 initData[i] = template.Select(o => o.CreateDeepCopy()).ToList();
                 // Every custom value starts as null for every frame, which keeps the counts
                 // SetData checks.
-                initCustom[i] = customKeys.ToDictionary(k => k, v => new ComputedValue((double?)null));
+                initCustom[i] = customKeys.ToDictionary(k => k, v => new ComputedValue(null));
             }
             
             // The spectrum array is left with null entries until frames are set.

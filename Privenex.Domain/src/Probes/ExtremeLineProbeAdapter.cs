@@ -18,7 +18,7 @@ namespace Privenex.Domain.Probes
         /// <summary>
         /// Example: L0 2.5 with multiplier 3 gives 7.5.
         /// </summary>
-        public decimal L0 => _referenceProbe.L0 * (decimal)_l0Multiplier;
+        public decimal L0 => _referenceProbe.L0 * _l0Multiplier;
 
         public int ReferencePointCount => _referenceProbe.ReferencePointCount;
 

@@ -115,7 +115,7 @@ namespace Privenex.Domain.Probes
 				var vz = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaAvgDeltaZ);
 				// If any single component is missing, the whole vector is reported as missing
 				// rather than as a partial vector.
-				return vx is null || vy is null || vz is null ? null : (Vector3D?)new Vector3D(vx.Value, vy.Value, vz.Value);
+				return vx is null || vy is null || vz is null ? null : new Vector3D(vx.Value, vy.Value, vz.Value);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Privenex.Domain.Probes
 				var vx = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMinDeltaX);
 				var vy = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMinDeltaY);
 				var vz = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMinDeltaZ);
-				return vx is null || vy is null || vz is null ? null : (Vector3D?)new Vector3D(vx.Value, vy.Value, vz.Value);
+				return vx is null || vy is null || vz is null ? null : new Vector3D(vx.Value, vy.Value, vz.Value);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace Privenex.Domain.Probes
 				var vx = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMaxDeltaX);
 				var vy = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMaxDeltaY);
 				var vz = GetCurrentDicAreaProbeValueInternal(ComputedValueType.AreaMaxDeltaZ);
-				return vx is null || vy is null || vz is null ? null : (Vector3D?)new Vector3D(vx.Value, vy.Value, vz.Value);
+				return vx is null || vy is null || vz is null ? null : new Vector3D(vx.Value, vy.Value, vz.Value);
 			}
 		}
 

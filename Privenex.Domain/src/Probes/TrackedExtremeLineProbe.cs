@@ -290,8 +290,8 @@ namespace Privenex.Domain.Probes
                 ComputedValueType.AverageLength2X => data.AverageLength,
                 ComputedValueType.AverageDeltaLength => data.AverageDeltaLength,
                 ComputedValueType.AverageDeltaLength2X => data.AverageDeltaLength,
-                ComputedValueType.ActiveSegmentIndex => data.MaxL0LineIndex is int x ? (double)x : null,
-                ComputedValueType.ActiveSegmentIndex2X => data.MaxL0LineIndex is int x ? (double)x : null,
+                ComputedValueType.ActiveSegmentIndex => data.MaxL0LineIndex is int x ? x : null,
+                ComputedValueType.ActiveSegmentIndex2X => data.MaxL0LineIndex is int x ? x : null,
                 _ => throw new ArgumentOutOfRangeException(nameof(valueType), valueType, $"Output value type not supported for {Id} probe."),
             };
         }

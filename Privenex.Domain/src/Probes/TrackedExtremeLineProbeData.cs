@@ -149,7 +149,7 @@ namespace Privenex.Domain.Probes
             }
             // While stopped, there is no max line, so every value derived from MaxLength becomes
             // null.
-            MaxL0LineIndex = TrackingStopped ? (int?)null : FindMaxL0LineIndex();
+            MaxL0LineIndex = TrackingStopped ? null : FindMaxL0LineIndex();
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace Privenex.Domain.Probes
                 }
             }
             // Returns null when no line was tracked at all, instead of -1.
-            return maxL0Length == null ? (int?)null : indexOfMaxL0Line;
+            return maxL0Length == null ? null : indexOfMaxL0Line;
         }
 
         private double? ComputeMaxLength()

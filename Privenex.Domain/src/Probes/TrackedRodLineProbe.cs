@@ -209,8 +209,8 @@ namespace Privenex.Domain.Probes
             {
                 if (TrackedPoints.Any(pt => pt.HasValue))
                 {
-                    _displayPoints = TrackedPoints.ConvertAllToArray((Func<Point3D?, Point3D?>)
-                        (pt => MotionRemover.InverseTransform(pt)), null);
+                    _displayPoints = TrackedPoints.ConvertAllToArray(
+                        pt => MotionRemover.InverseTransform(pt), null);
                 }
             }
 
@@ -522,7 +522,7 @@ namespace Privenex.Domain.Probes
             for (int i = 0; i < nullablePts.Count; i++)
             {
                 var ptNullable = nullablePts[i];
-                intersections[i] = ptNullable.HasValue ? line.GetProjectedPoint(ptNullable.Value) : (Point3D?)null;
+                intersections[i] = ptNullable.HasValue ? line.GetProjectedPoint(ptNullable.Value) : null;
             }
 
             return intersections;

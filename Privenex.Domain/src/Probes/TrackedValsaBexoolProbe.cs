@@ -248,7 +248,7 @@ namespace Privenex.Domain.Probes
             return ReferenceProjectedPoints.Zip(_deformedProjectedPoints, (refPt, defPt) => defPt - refPt).ToArray();
         }
 
-        private static double? Abs(double? v) => v == null ? (double?)null : Math.Abs(v.Value);
+        private static double? Abs(double? v) => v == null ? null : Math.Abs(v.Value);
 
         private double? ComputeCurrentPrimaryDiff(Func<Vector3D?, double?> coordsSelector)
         {

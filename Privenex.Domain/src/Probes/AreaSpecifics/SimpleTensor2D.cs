@@ -30,7 +30,7 @@ namespace Privenex.Domain.Probes.AreaSpecifics
       [Pure, CanBeNull]
       internal static SimpleTensor2D? CreatePercentNullableFrom( [CanBeNull] PlaneTensor2D? d )
       {
-         return d is null ? (SimpleTensor2D?) null : new SimpleTensor2D( d.Value.Exx * 100, d.Value.Exy * 100, d.Value.Eyy * 100 );
+         return d is null ? null : new SimpleTensor2D( d.Value.Exx * 100, d.Value.Exy * 100, d.Value.Eyy * 100 );
       }
    }
 }

@@ -252,7 +252,7 @@ public class ComputedBendLineProbe : ComputedLineProbe, ISegmentedLineProbe
             {
                 return pt != null
                     ? line.Value.GetDistanceToPoint(pt.Value)
-                    : (double?)null;
+                    : null;
             });
         }
     }

@@ -70,7 +70,7 @@ namespace Privenex.Domain.Probes.ComputedReference
 			{
 				// Only true can reach here, so the full-history branch is never taken.
 				return isRealTimeUsage
-					? (TrackedPointProbeDataHistoryBase)new TruncatedTrackedPointProbeDataHistory(VibrographyOptions.FrequencyHistoryLengthSeconds)
+					? new TruncatedTrackedPointProbeDataHistory(VibrographyOptions.FrequencyHistoryLengthSeconds)
 					: new FullTrackedPointProbeDataHistory(VibrographyOptions.FrequencyHistoryLengthSeconds);
 			}
 			return null;

@@ -123,9 +123,7 @@ namespace Privenex.Domain.Probes.ComputedReference
 			int pointCount = GetReferencePointCount();
 
 			double segmentLength = relativeStrain * _probe.SegmentLength;
-			// The cast assumes the layout service implements IExtremeLineLayoutService and throws
-			// otherwise.
-			Point3D[] points = ((IExtremeLineLayoutService)_probe.LayoutService).DistributePointsUniformly(directionLine, pointCount, segmentLength);
+			Point3D[] points = _probe.LayoutService.DistributePointsUniformly(directionLine, pointCount, segmentLength);
 			var array = new Point3D?[points.Length];
 			for (int i = 0; i < points.Length; i++)
 				array[i] = points[i];

@@ -76,7 +76,7 @@ namespace Privenex.Domain.Probes.ComputedReference
 			if (_probe.DetectAxisAtStart)
 			{
 				// Snaps the line onto the edge axis using the sample diameter.
-				var circularSampleLine = EdgeDetectionService.MoveWorldLineIntoEdgeAxis(_probe.EdgeDetection, referenceCameraImages, calibration, ReferenceLine.Value, (double) (decimal) CircularSampleDiameter);
+				var circularSampleLine = EdgeDetectionService.MoveWorldLineIntoEdgeAxis(_probe.EdgeDetection, referenceCameraImages, calibration, ReferenceLine.Value, (double) CircularSampleDiameter);
 				ReferenceLine = circularSampleLine;
 			}
 

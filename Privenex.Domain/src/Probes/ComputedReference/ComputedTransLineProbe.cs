@@ -34,7 +34,7 @@ namespace Privenex.Domain.Probes.ComputedReference
             _probe = probe ?? throw new ArgumentNullException("probe");
 
             _referenceWidthLines = probe.ReferenceWidthLines.ToArray();
-            MaintainedT0 = probe.IsWidthMaintained ? (decimal?)probe.UniformWidth : null;
+            MaintainedT0 = probe.IsWidthMaintained ? probe.UniformWidth : null;
         }
 
         public decimal? MaintainedT0 { get; }

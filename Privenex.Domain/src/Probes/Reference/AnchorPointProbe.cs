@@ -70,7 +70,7 @@ namespace Privenex.Domain.Probes.Reference
 			base.AddOptionsGroupsToManager(optionsGroupManager, globalComputationOptions, imageDirection);
 
 			optionsGroupManager.PointIndexForTrackedPositionsPx = IsRemovalApplied
-				? (int?)usedPointsCount
+				? usedPointsCount
 				: null;
 
 			// Perspective correction options are set only in world perspective mode; partial

@@ -265,7 +265,7 @@ namespace Privenex.Domain.Probes.Reference
                 return Array.Empty<Point3D>();
             }
 
-            return ((IPolyLineLayoutService)this._layoutService)
+            return this._layoutService
                 .GetDivisionPoints(referenceLine, innerPointsCount, 0);
         }
 

@@ -283,7 +283,7 @@ namespace Privenex.Domain.Probes.Reference
                 // here, keeping null entries null so each line stays at its index. Clearing the
                 // legacy field afterwards keeps a second call from overwriting lines that were
                 // already converted.
-                _referenceWidthLines = _originalReferenceWidthLinesLegacy.Select(o => o == null? null : ((Line2D?) o)?.ToLine3D()).ToArray();
+                _referenceWidthLines = _originalReferenceWidthLinesLegacy.Select(o => o == null? null : o?.ToLine3D()).ToArray();
                 _originalReferenceWidthLinesLegacy = null;
             }
             if (TransComputationOptions == null) TransComputationOptions = PointComputationOptions.CreateWithTransversalDefaults();

@@ -43,7 +43,7 @@ namespace Privenex.Domain.Probes.Services
             // A node missing in either the reference or the tracked set yields null rather than
             // zero, so gaps stay visible.
             ValuesInternal[ i ] = referencePoint is null || trackedPoint is null
-                                     ? (double?) null
+                                     ? null
                                      : trackedPoint.Value.DistanceTo( referencePoint.Value );
          }
 

@@ -45,7 +45,7 @@ namespace Privenex.Domain.Probes.Services
             // The change in length is in length units, kept alongside the strain percent; it is
             // null when either edge is missing.
             _deltaLengths[ i ] = referenceEdge is null || trackedEdge is null
-                                    ? (double?) null
+                                    ? null
                                     : trackedEdge.Value.Length - referenceEdge.Value.Length;
             ValuesInternal[ i ] = TrackedLineProbe.ComputeStrainPercent( referenceEdge, trackedEdge );
          }

@@ -9,7 +9,7 @@ namespace Privenex.Domain.Probes.Services
       /// </summary>
       public static double? Abs( double? value )
       {
-         return value is null ? (double?) null : Math.Abs( value.Value );
+         return value is null ? null : Math.Abs( value.Value );
       }
    }
 }

@@ -42,7 +42,7 @@ namespace Privenex.Domain.Probes.Services
             var point = curve is null
                            ? ( trackedPoints[ i ] + trackedPoints[ i + 1 ] ) * 0.5
                            : curve.Eval( i + 0.5 );
-            ValuesInternal[ i ] = point is null ? (double?) null : line.Value.GetDistanceToPoint( point.Value );
+            ValuesInternal[ i ] = point is null ? null : line.Value.GetDistanceToPoint( point.Value );
          }
 
          RecomputeRanges();
