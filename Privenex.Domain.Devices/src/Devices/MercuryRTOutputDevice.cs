@@ -73,7 +73,7 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
     /// <summary>
     /// When stopped, an empty list is returned so callers see no channels instead of stale ones.
     /// </summary>
-    public IReadOnlyCollection<IOutputChannel> Channels => IsRunning ? _outputChannels : (IReadOnlyCollection<MemoryOutputChannel>)new List<MemoryOutputChannel>();
+    public IReadOnlyCollection<IOutputChannel> Channels => IsRunning ? _outputChannels : new List<MemoryOutputChannel>();
     public bool IsRunning => _server is not null && _server.IsRunning;
     public bool IsConnectedViaComPort => IsRunning && _server is ComMessageServer;
 

@@ -24,7 +24,7 @@ namespace Privenex.Domain.Devices.Devices.NotificationFactories
                     var displayPoint = point.GetDisplayPoint();
                     var cameraPoint = displayPoint == null
                         ? null
-                        : (CameraPointPx?)WorldToCameraConverter.ConvertPoint(converter, displayPoint.Value);
+                        : WorldToCameraConverter.ConvertPoint(converter, displayPoint.Value);
                     // A null entry is added when the probe has no display point.
                     notification.Points.Add(cameraPoint);
                 }
@@ -33,7 +33,7 @@ namespace Privenex.Domain.Devices.Devices.NotificationFactories
                     var displayLine = line.GetDisplayLine();
                     var cameraLine = displayLine == null
                         ? null
-                        : (CameraLinePx?)WorldToCameraConverter.ConvertLine(converter, displayLine.Value);
+                        : WorldToCameraConverter.ConvertLine(converter, displayLine.Value);
 
                     // A null entry keeps each line in step with the order of line probes.
                     notification.Lines.Add(cameraLine);

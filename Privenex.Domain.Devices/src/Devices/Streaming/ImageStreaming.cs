@@ -138,7 +138,7 @@ namespace Privenex.Domain.Devices.Devices.Streaming
 
             // The result is floored at 10 ms. For example, 25 fps gives 40 ms, and 200 fps gives 5
             // ms, which becomes 10 ms.
-            var delayMs = Math.Max((int)1000 / options.Fps, 10);
+            var delayMs = Math.Max(1000 / options.Fps, 10);
             // The buffer is reused across frames and only grows when an image needs more space.
             var buffer = new byte[0x1000];
             var outputFormat = new JpegFormat { Quality = options.JpegQuality };
