@@ -98,7 +98,7 @@ namespace Privenex.Domain.Persistence.Exporters
             if (_method is OfflineMethod offlineMethod)
             {
                 // Copy the record's calibration under the calibration name
-                var repo = _method.Is3D ? _offlineMethod3dRepository : (IOfflineMethodRepository)_offlineMethod2dRepository;
+                var repo = _method.Is3D ? _offlineMethod3dRepository : _offlineMethod2dRepository;
                 var recordRepository = repo.CreateRecordRepository(_method.Id);
                 var calibrationFile = recordRepository.GetCalibrationFilePath(offlineMethod.RecordName);
                 var fileExtension = Path.GetExtension(calibrationFile);

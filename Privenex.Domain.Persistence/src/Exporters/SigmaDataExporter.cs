@@ -170,7 +170,7 @@ namespace Privenex.Domain.Persistence.Exporters
                 .Select(item => item.Id.ProbeId);
             foreach (var probeId in customValueProbeIds)
             {
-                var scriptEntityPath = ((IRepository<CustomValueScriptEntity>)_scriptRepository).GetEntityFilePath(probeId);
+                var scriptEntityPath = _scriptRepository.GetEntityFilePath(probeId);
                 CopyFileToExportDirectory(scriptEntityPath);
             }
         }

@@ -28,11 +28,9 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
             Writer.WriteEndLine();
             foreach (var triangle in ReferenceProbe.Mesh.Triangles)
             {
-                // Indices are cast to double? to go through the same WriteField overload as
-                // measurements.
-                Writer.WriteField((double?) triangle.IdxA);
-                Writer.WriteField((double?) triangle.IdxB);
-                Writer.WriteField((double?) triangle.IdxC);
+                Writer.WriteField(triangle.IdxA);
+                Writer.WriteField(triangle.IdxB);
+                Writer.WriteField(triangle.IdxC);
                 Writer.WriteEndLine();
             }
         }

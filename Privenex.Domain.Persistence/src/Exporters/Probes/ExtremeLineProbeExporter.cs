@@ -25,8 +25,7 @@ namespace Privenex.Domain.Persistence.Exporters.Probes
 
         protected override void ExportProbeSpecificValues(IComputedExtremeLineProbe trackedProbe)
         {
-            // The index is cast to double? to use the numeric WriteField overload.
-            Writer.WriteField((double?) trackedProbe.MaxL0LineIndex);
+            Writer.WriteField(trackedProbe.MaxL0LineIndex);
             Writer.WriteField(trackedProbe.TrackingStopped);
             PointProbeExporter.ExportPointsValues(trackedProbe.TrackedPoints, Writer, Is3dProbe);
         }

@@ -46,9 +46,9 @@ namespace Privenex.Domain.Persistence.Exporters.Writers
 
         public void WriteField(double? nullableDouble)
         {
-            // The cast to object makes a null value write nothing instead of failing; numbers are
-            // formatted with the current culture.
-            _streamWriter.Write((object)nullableDouble);
+            // A null value writes nothing instead of failing; numbers are formatted with the
+            // current culture.
+            _streamWriter.Write(nullableDouble);
             _streamWriter.Write(FieldDelimiter);
         }
 

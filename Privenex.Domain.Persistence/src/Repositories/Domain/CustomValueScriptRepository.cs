@@ -32,7 +32,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
         {
             // Ensures that the released Id is now consistent with all other script types.
             var entity = base.Load(name);
-            ((ScriptEntity)entity).Id = name;
+            entity.Id = name;
             return entity;
         }
 
@@ -43,7 +43,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
                 // The Id comes from the imported file name, so importing "x.script" saves a script
                 // with Id "x".
                 var script = StringTextSerializer.FromXmlString<CustomValueScriptEntity>(tr.ReadToEnd());
-                ((ScriptEntity)script).Id = Path.GetFileNameWithoutExtension(filePath);
+                script.Id = Path.GetFileNameWithoutExtension(filePath);
                 Save(script);
             }
         }

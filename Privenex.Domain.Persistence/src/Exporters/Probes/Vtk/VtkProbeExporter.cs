@@ -38,7 +38,7 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
             var str = File.Create( GetFilePath( sequenceNumber ) ) ;
             // The writer owns the file stream (disposeStream: true), so disposing the writer
             // closes the file.
-            return _isBinary ? ( IVtkWriter )VtkBinaryWriter.Create( str , disposeStream: true ) : VtkAsciiWriter.Create( str , disposeStream: true ) ;
+            return _isBinary ? VtkBinaryWriter.Create( str , disposeStream: true ) : VtkAsciiWriter.Create( str , disposeStream: true ) ;
         }
     }
 }
