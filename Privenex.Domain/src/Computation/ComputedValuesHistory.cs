@@ -45,15 +45,15 @@ namespace Privenex.Domain.Computation {
 				return false;
 			}
 
-			var array = new ComputedValue[ _valueIds.Length ];
-			for ( int i = 0; i < array.Length; i++ ) {
-				if ( !values.TryGetValue( _valueIds[ i ], out array[ i ] ) ) {
+			var row = new ComputedValue[ _valueIds.Length ];
+			for ( int i = 0; i < row.Length; i++ ) {
+				if ( !values.TryGetValue( _valueIds[ i ], out row[ i ] ) ) {
 					return false;
 				}
 			}
 			// Both lists are appended together to keep time stamps and rows aligned.
 			_timeStampsSeconds.Add( timeStampSeconds );
-			_values.Add( array );
+			_values.Add( row );
 			return true;
 		}
 		/// <summary>

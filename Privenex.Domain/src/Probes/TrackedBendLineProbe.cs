@@ -346,11 +346,11 @@ namespace Privenex.Domain.Probes
             // Layout is [line start, inner points..., line end]; with 3 inner points the array has
             // 5 entries. A missing tracked line leaves both ends null while inner points are still
             // copied.
-            Point3D?[] array = new Point3D?[_trackedInnerPoints.Length + 2];
-            array[0] = TrackedLine?.Pt0;
-            Array.Copy(_trackedInnerPoints, 0, array, 1, _trackedInnerPoints.Length);
-            array[array.Length - 1] = TrackedLine?.Pt1;
-            return array;
+            Point3D?[] allPoints = new Point3D?[_trackedInnerPoints.Length + 2];
+            allPoints[0] = TrackedLine?.Pt0;
+            Array.Copy(_trackedInnerPoints, 0, allPoints, 1, _trackedInnerPoints.Length);
+            allPoints[allPoints.Length - 1] = TrackedLine?.Pt1;
+            return allPoints;
         }
 
         protected override double? ComputeCurrentLength()

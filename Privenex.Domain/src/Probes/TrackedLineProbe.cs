@@ -46,9 +46,9 @@ namespace Privenex.Domain.Probes
             // time. If the inverse transform yields a null line, it is recomputed on every call.
             if (this.MotionRemover != null && this._displayLine == null)
             {
-                var val0 = this.MotionRemover.InverseTransform(this.TrackedLine?.Pt0);
-                var val1 = this.MotionRemover.InverseTransform(this.TrackedLine?.Pt1);
-                this._displayLine = NullablePointsToLine(val0, val1);
+                var displayPt0 = this.MotionRemover.InverseTransform(this.TrackedLine?.Pt0);
+                var displayPt1 = this.MotionRemover.InverseTransform(this.TrackedLine?.Pt1);
+                this._displayLine = NullablePointsToLine(displayPt0, displayPt1);
             }
 
             return this._displayLine ?? this.TrackedLine;

@@ -127,17 +127,17 @@ namespace Privenex.Domain.Probes
 
         private IDictionary<ComputedValueType, CachedValue<double?>> CreateCachedValuesDictionary()
         {
-            var dict = new Dictionary<ComputedValueType, CachedValue<double?>>();
+            var cachedValues = new Dictionary<ComputedValueType, CachedValue<double?>>();
 
             foreach (var valueType in RosetteProbe.RosetteProbeValueTypes)
             {
                 // Each cache entry computes its value on first read; valueType is the foreach
                 // variable, which C# 5 and later capture per iteration, so every entry computes
                 // its own type.
-                dict[valueType] = new CachedValue<double?>(() => ComputeValue(valueType));
+                cachedValues[valueType] = new CachedValue<double?>(() => ComputeValue(valueType));
             }
 
-            return dict;
+            return cachedValues;
         }
 
         protected override void DeepCloneFields(TrackedProbe deepClone)
@@ -171,9 +171,9 @@ namespace Privenex.Domain.Probes
         /// </summary>
         protected internal override void ResetCachedProperties()
         {
-            foreach (var val in _cachedComputedValues.Values)
+            foreach (var cachedValue in _cachedComputedValues.Values)
             {
-                val.Reset();
+                cachedValue.Reset();
             }
         }
 

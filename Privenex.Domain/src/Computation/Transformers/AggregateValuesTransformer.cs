@@ -54,9 +54,9 @@ namespace Privenex.Domain.Computation.Transformers
 
 				// The order is average, then tare, then threshold. The tare offset and the
 				// threshold therefore apply to the smoothed value, not the raw one.
-				var tmp1 = _averagingTransformers[valueKey].Transform(timestamp, inputValue.Value);
+				var averagedValue = _averagingTransformers[valueKey].Transform(timestamp, inputValue.Value);
 				var taringTransform = _taringTransformers[valueKey];
-				var tmp2 = taringTransform.Transform( tmp1);
+				var taredValue = taringTransform.Transform( averagedValue);
 				var thresholdEval = _thresholdEvaluators[valueKey];
 
 				// IsAveraged and ErrorMessage are copied from the input value. IsTared reflects
@@ -65,8 +65,8 @@ namespace Privenex.Domain.Computation.Transformers
 				{
 					IsAveraged = inputValue.IsAveraged,
 					IsTared = taringTransform.IsActive,
-					IsTriggered = thresholdEval.Evaluate(tmp2),
-					Value = tmp2,
+					IsTriggered = thresholdEval.Evaluate(taredValue),
+					Value = taredValue,
 					ErrorMessage = inputValue.ErrorMessage
 				};
 

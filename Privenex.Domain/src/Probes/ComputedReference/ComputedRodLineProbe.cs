@@ -65,12 +65,12 @@ namespace Privenex.Domain.Probes.ComputedReference
 		internal Point3D?[] CreateReferencePoints()
 		{
 			int referencePointCount = GetReferencePointCount();
-			var array = new Point3D?[referencePointCount];
-			int c = CopyReferencePointsTo(array);
+			var referencePoints = new Point3D?[referencePointCount];
+			int c = CopyReferencePointsTo(referencePoints);
 			if (c != referencePointCount)
 				throw new ArgumentOutOfRangeException("count", $"Expected {referencePointCount}, got {c}.");
 
-			return array;
+			return referencePoints;
 		}
 
 		internal override bool AdjustReference(IDisplayCoordinatesMapper calibration, IValueConverter valueConverter, Probes.Services.ISpecimenAiDetectionService aiDetectionService, IReadOnlyList<CameraImageB> referenceCameraImages, IReadOnlyList<GalriNor.Calibration.Intrinsics.CameraModel> cameraModels, IReadOnlyList<Rectangle2I> cameraRoIs)
@@ -124,11 +124,11 @@ namespace Privenex.Domain.Probes.ComputedReference
 
 			double segmentLength = relativeStrain * _probe.SegmentLength;
 			Point3D[] points = _probe.LayoutService.DistributePointsUniformly(directionLine, pointCount, segmentLength);
-			var array = new Point3D?[points.Length];
+			var nullablePoints = new Point3D?[points.Length];
 			for (int i = 0; i < points.Length; i++)
-				array[i] = points[i];
+				nullablePoints[i] = points[i];
 
-			return array;
+			return nullablePoints;
 		}
 	}
 }

@@ -581,16 +581,16 @@ namespace Privenex.Domain.Probes.Reference
         {
             _polygonVertices = _polygonVertices.Select( pt =>
                                                         {
-                                                            var val = PointPositionChecker.SnapToSurface( mapper, pt );
-                                                            return val     ??
+                                                            var snappedPoint = PointPositionChecker.SnapToSurface( mapper, pt );
+                                                            return snappedPoint     ??
                                                                    throw new InvalidOperationException(
                                                                        "Cannot refresh 3D position. A part of probe maps outside of image." );
                                                         } ).ToArray();
 
             _customPoints = _customPoints.Select( pt =>
                                                   {
-                                                      var val = PointPositionChecker.SnapToSurface( mapper, pt );
-                                                      return val ??
+                                                      var snappedPoint = PointPositionChecker.SnapToSurface( mapper, pt );
+                                                      return snappedPoint ??
                                                              throw new InvalidOperationException(
                                                                  "Cannot refresh 3D position. A part of probe maps outside of image." );
                                                   } ).ToArray();
@@ -599,8 +599,8 @@ namespace Privenex.Domain.Probes.Reference
                                                   {
                                                       return hole.Select( pt =>
                                                                           {
-                                                                              var val = PointPositionChecker.SnapToSurface( mapper, pt );
-                                                                              return val ??
+                                                                              var snappedPoint = PointPositionChecker.SnapToSurface( mapper, pt );
+                                                                              return snappedPoint ??
                                                                                      throw new InvalidOperationException(
                                                                                          "Cannot refresh 3D position. A part of probe maps outside of image." );
                                                                           } )

@@ -201,12 +201,12 @@ namespace Privenex.Domain.Probes.Reference
         /// </summary>
         public string GetRecommendedFilePrefix()
         {
-            var str = string.IsNullOrWhiteSpace(Alias) ? $"{Type}-{Id}" : $"{Type}-{Id}-{Alias}";
+            var prefix = string.IsNullOrWhiteSpace(Alias) ? $"{Type}-{Id}" : $"{Type}-{Id}-{Alias}";
             foreach (char c in InvalidFilenameCharacters)
             {
-                str = str.Replace(c, PlaceholderCharacter);
+                prefix = prefix.Replace(c, PlaceholderCharacter);
             }
-            return str;
+            return prefix;
         }
         #endregion
 

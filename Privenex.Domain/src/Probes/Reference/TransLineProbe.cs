@@ -434,10 +434,10 @@ namespace Privenex.Domain.Probes.Reference
             {
                 if (ReferenceWidthLines[i] == null) continue;
                 var widthLine = (Line3D)ReferenceWidthLines[i];
-                var l0 = transform.Map(widthLine.Pt0);
-                var l1 = transform.Map(widthLine.Pt1);
+                var pt0 = transform.Map(widthLine.Pt0);
+                var pt1 = transform.Map(widthLine.Pt1);
                 
-                _referenceWidthLines[i] = new Line3D(l0,l1);
+                _referenceWidthLines[i] = new Line3D(pt0,pt1);
             }
         }
     }
