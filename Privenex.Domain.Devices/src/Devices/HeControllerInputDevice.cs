@@ -208,10 +208,10 @@ namespace Privenex.Domain.Devices.Devices
         /// An async void handler, so every exception must be caught inside it or the process may
         /// crash.
         /// </summary>
-        private async void OnMeasurementNotification(MeasurementNotification obj)
+        private async void OnMeasurementNotification(MeasurementNotification notification)
         {
             // Stop all when real-time measurement is finished.
-            if (IsRunning && obj.IsRealtimeMeasurement && obj.Status == MeasurementStatusType.Stopped)
+            if (IsRunning && notification.IsRealtimeMeasurement && notification.Status == MeasurementStatusType.Stopped)
             {
                 try
                 {

@@ -246,10 +246,10 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
 
     public event EventHandler<DeviceNotificationEventArgs> NotificationOccurred;
 
-    private void OnMeasurementNotification(MeasurementNotification obj)
+    private void OnMeasurementNotification(MeasurementNotification notification)
     {
         // Reacts only to the measurement stopping; other measurement notifications are ignored.
-        if (!IsRunning || !obj.IsStopped)
+        if (!IsRunning || !notification.IsStopped)
         {
             return;
         }
@@ -273,7 +273,7 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
             });
     }
 
-    private void OnMethodLoadedNotification(MethodLoadedNotification obj)
+    private void OnMethodLoadedNotification(MethodLoadedNotification notification)
     {
         if (!_isLoadedNotificationEnabled || !IsRunning)
         {
@@ -285,7 +285,7 @@ internal class MercuryRtOutputDevice : IMercuryRtOutputDeviceInternal
 
         // Waits two seconds only when the notification asks for a delay; otherwise it is published
         // at once.
-        var delay = obj.RequiresDelay ? 2000 : 0;
+        var delay = notification.RequiresDelay ? 2000 : 0;
         Task.Delay(delay)
             .ContinueWith(t =>
             {

@@ -290,37 +290,37 @@ namespace Privenex.Domain.Devices.Devices
 			NotificationOccurred?.Invoke(this, new DeviceNotificationEventArgs(message, NotificationType.Warning));
 		}
 
-		private void OnMeasurementNotification(MeasurementNotification obj)
+		private void OnMeasurementNotification(MeasurementNotification notification)
 		{
 			if (!IsRunning)
 				return;
 
 			// A realtime measurement maps to started and stopped events. A non-realtime one only
 			// signals finished data once it stops.
-			if (obj.IsRealtimeMeasurement)
+			if (notification.IsRealtimeMeasurement)
 			{
-				if (obj.Status == MeasurementStatusType.Started) // started
+				if (notification.Status == MeasurementStatusType.Started) // started
 				{
 					EventNotifier.Publish(new PrivenexTestStarted());
 					return;
 				}
 
-				if (obj.IsStopped) // stopped
+				if (notification.IsStopped) // stopped
 				{
 					EventNotifier.Publish(new PrivenexTestStopped());
 					return;
 				}
 			}
-			else if (obj != null
-				&& !obj.IsRealtimeMeasurement
-				&& obj.IsStopped
+			else if (notification != null
+				&& !notification.IsRealtimeMeasurement
+				&& notification.IsStopped
 				)
 			{
 				EventNotifier.Publish(new PrivenexDataComputed());
 			}
 		}
 
-		private void OnMethodLoadedNotification(MethodLoadedNotification obj)
+		private void OnMethodLoadedNotification(MethodLoadedNotification notification)
 		{
 			if (!IsRunning)
 				return;
@@ -328,7 +328,7 @@ namespace Privenex.Domain.Devices.Devices
 			EventNotifier.Publish(new PrivenexMethodLoaded());
 		}
 
-		private void OnMethodClosedNotification(MethodClosedNotification obj)
+		private void OnMethodClosedNotification(MethodClosedNotification notification)
 		{
 			if (!IsRunning)
 				return;
@@ -336,7 +336,7 @@ namespace Privenex.Domain.Devices.Devices
 			EventNotifier.Publish(new PrivenexMethodClosed());
 		}
 
-		private void OnRemoteSaveVideoFinished(RemoteSaveVideoFinished obj)
+		private void OnRemoteSaveVideoFinished(RemoteSaveVideoFinished message)
 		{
 			if (!IsRunning)
 				return;

@@ -98,20 +98,20 @@ namespace Privenex.Domain.Devices.Devices
             var clientSerializerFactory = new DefaultMessageSerializerFactory(MessageSerializerType.DorriRoPulseGen);
             // The same timeout is used for both values passed here, so one slow port cannot stall
             // detection past that bound.
-            var message = ConnectionFactory.CreateClient(ConnectionType.Serial, clientSerializerFactory, timeoutMs, timeoutMs);
+            var client = ConnectionFactory.CreateClient(ConnectionType.Serial, clientSerializerFactory, timeoutMs, timeoutMs);
 
             try
             {
-                var so = new SerialPortOptions { PortName = portName };
-                await message.ConnectAsync(so).ConfigureAwait(false);
-                var pr = message.GetProcessor();
+                var portOptions = new SerialPortOptions { PortName = portName };
+                await client.ConnectAsync(portOptions).ConfigureAwait(false);
+                var processor = client.GetProcessor();
 
                 // Device info is sent with a retry on a missing handler before any other request,
                 // so a unit that is still starting up can answer late.
-                var deviceInfo = await CommunicationHelper.SendWithRetryOnMissingHandlerAsync(pr, new PulseGenGetDeviceInfo())
+                var deviceInfo = await CommunicationHelper.SendWithRetryOnMissingHandlerAsync(processor, new PulseGenGetDeviceInfo())
                     .ConfigureAwait(false);
 
-                var deviceVersion = await pr.Send(new PulseGenGetVersion()).ConfigureAwait(false);
+                var deviceVersion = await processor.Send(new PulseGenGetVersion()).ConfigureAwait(false);
 
                 PulseGenOutputMode? outputMode = null;
                 PulseGenTriggerMode? triggerMode = null;
@@ -121,10 +121,10 @@ namespace Privenex.Domain.Devices.Devices
                 // leave both modes null and the features at None.
                 if (deviceVersion.SoftwareVersion >= 5)
                 {
-                    var o = await pr.Send(new PulseGenGetOutputMode()).ConfigureAwait(false);
-                    var t = await pr.Send(new PulseGenGetTriggerMode()).ConfigureAwait(false);
-                    outputMode = o.OutputMode;
-                    triggerMode = t.TriggerMode;
+                    var outputModeReply = await processor.Send(new PulseGenGetOutputMode()).ConfigureAwait(false);
+                    var triggerModeReply = await processor.Send(new PulseGenGetTriggerMode()).ConfigureAwait(false);
+                    outputMode = outputModeReply.OutputMode;
+                    triggerMode = triggerModeReply.TriggerMode;
                     features |= PulseGenFeatures.OutputMode | PulseGenFeatures.TriggerMode;
                 }
 
@@ -143,7 +143,7 @@ namespace Privenex.Domain.Devices.Devices
             {
                 // The probe client is always disposed, so the port is free again for StartAsync or
                 // for probing the next port.
-                message.Dispose();
+                client.Dispose();
             }
         }
 
@@ -365,7 +365,7 @@ namespace Privenex.Domain.Devices.Devices
             EventNotifier.EventAggregator.UnsubscribeMessageType<PulseGenStopMeasuring>(OnStopMeasuring);
         }
 
-        private void OnStopMeasuring(PulseGenStopMeasuring obj)
+        private void OnStopMeasuring(PulseGenStopMeasuring message)
         {
             try
             {
@@ -379,7 +379,7 @@ namespace Privenex.Domain.Devices.Devices
             }
         }
 
-        private void OnStartMeasuring(PulseGenStartMeasuring obj)
+        private void OnStartMeasuring(PulseGenStartMeasuring message)
         {
             try
             {

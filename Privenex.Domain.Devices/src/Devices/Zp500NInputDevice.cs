@@ -124,11 +124,11 @@ namespace Privenex.Domain.Devices.Devices
             var ch = _channels.Single();
             // Only the first value of the notification is used; an empty Values collection throws
             // here.
-            var val = notification.Values.First();
+            var firstValue = notification.Values.First();
             // A null reading clears the channel instead of keeping a stale value.
-            if (val != null)
+            if (firstValue != null)
             {
-                ch.LastValue = val;
+                ch.LastValue = firstValue;
             }
             else
             {
