@@ -73,18 +73,18 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
                 return new List<FileInfo>();
             }
             
-            var list = new List<FileInfo>();
+            var imageFiles = new List<FileInfo>();
             foreach (var fileInfo in di.EnumerateFiles())
             {
                 // Only files whose extension appears within one of the known image masks are
                 // listed.
                 if (ImageBFactoryCv.ImageFileMasks.Any(mask => mask.Contains(fileInfo.Extension)))
                 {
-                    list.Add(fileInfo);
+                    imageFiles.Add(fileInfo);
                 }
             }
 
-            return list;
+            return imageFiles;
         }
     }
 }

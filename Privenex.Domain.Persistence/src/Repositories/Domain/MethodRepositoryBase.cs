@@ -107,11 +107,11 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
 				{
 					using (var fs = File.OpenRead(filePath))
 					{
-						var dict = ZipArchiver.Read(fs);
+						var archiveEntries = ZipArchiver.Read(fs);
 						// The archive entry must have the same name as the file; a missing key
 						// throws KeyNotFoundException, which is not caught here.
-						var str = dict[fileName];
-						var data = GalriNor.Types.Utilities.StringTextSerializer.FromXmlString<T>(str, KnownTypes, SurrogateProvider);
+						var xml = archiveEntries[fileName];
+						var data = GalriNor.Types.Utilities.StringTextSerializer.FromXmlString<T>(xml, KnownTypes, SurrogateProvider);
 						return data;
 					}
 				}

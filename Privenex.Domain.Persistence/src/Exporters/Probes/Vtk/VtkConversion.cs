@@ -45,8 +45,8 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
             var result = new List<Vector3D>() ;
             foreach( var vector in vectors )
             {
-                Vector3D val = vector.HasValue ? new Vector3D( vector.Value.X , vector.Value.Y , vector.Value.Z ) : null ;
-                result.Add( val ) ;
+                Vector3D vtkVector = vector.HasValue ? new Vector3D( vector.Value.X , vector.Value.Y , vector.Value.Z ) : null ;
+                result.Add( vtkVector ) ;
             }
 
             return result ;

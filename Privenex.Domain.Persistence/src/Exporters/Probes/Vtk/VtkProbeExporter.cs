@@ -35,10 +35,10 @@ namespace Privenex.Domain.Persistence.Exporters.Probes.Vtk
         public IVtkWriter CreateDisposableWriter( int sequenceNumber )
         {
             // File.Create overwrites an existing file with the same sequence name.
-            var str = File.Create( GetFilePath( sequenceNumber ) ) ;
+            var fileStream = File.Create( GetFilePath( sequenceNumber ) ) ;
             // The writer owns the file stream (disposeStream: true), so disposing the writer
             // closes the file.
-            return _isBinary ? VtkBinaryWriter.Create( str , disposeStream: true ) : VtkAsciiWriter.Create( str , disposeStream: true ) ;
+            return _isBinary ? VtkBinaryWriter.Create( fileStream , disposeStream: true ) : VtkAsciiWriter.Create( fileStream , disposeStream: true ) ;
         }
     }
 }
