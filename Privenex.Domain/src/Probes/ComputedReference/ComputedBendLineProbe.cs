@@ -193,8 +193,7 @@ public class ComputedBendLineProbe : ComputedLineProbe, ISegmentedLineProbe
     private double? ComputeReferenceLength()
     {
         var referencePoints = GetAllReferencePoints();
-        var result = ComputeLength(ReferenceLine, referencePoints, _cachedCurve);
-        return result;
+        return ComputeLength(ReferenceLine, referencePoints, _cachedCurve);
     }
 
     internal double? ComputeLength(Line3D? line, IReadOnlyList<Point3D?> allPoints, CachedValue<InterpolatingCurve3D?> cachedCurve)
@@ -216,8 +215,7 @@ public class ComputedBendLineProbe : ComputedLineProbe, ISegmentedLineProbe
 
         // Parabolic interpolation through all points; if the curve cannot be built null is
         // cached.
-        var result = InterpolatingCurve3D.TryCreate(InterpolatingCurveType.Parabolas, referencePoints);
-        return result;
+        return InterpolatingCurve3D.TryCreate(InterpolatingCurveType.Parabolas, referencePoints);
     }
 
     private double? ComputeReferenceMaxDeflection()
