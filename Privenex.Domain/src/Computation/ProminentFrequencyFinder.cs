@@ -33,7 +33,7 @@ namespace Privenex.Domain.Computation
             get
             {
                 // Below 2 samples there are no bins, and the helper methods would throw.
-                if (FftSize < 2)
+                if (FftSize < ProminentFrequencyFinder.MinSampleCount)
                     return Range2D.Empty;
 
                 return new Range2D(FreqResolutionHz, MaxDetectableFreqHz);
@@ -65,7 +65,7 @@ namespace Privenex.Domain.Computation
 
         public static int GetRealBinCount(int fftSize)
         {
-            if (fftSize < 2)
+            if (fftSize < MinSampleCount)
                 throw new ArgumentOutOfRangeException(nameof(fftSize));
 
             // A real signal of n samples has n/2 + 1 distinct bins, from DC up to Nyquist.
@@ -75,7 +75,7 @@ namespace Privenex.Domain.Computation
 
         public static double GetFreqResolutionHz(double timeSpanSec, int fftSize)
         {
-            if (fftSize < 2)
+            if (fftSize < MinSampleCount)
                 throw new ArgumentOutOfRangeException(nameof(fftSize));
 
             // TimeSpanSec is treated as spanning the gaps between the n samples, so the sample

@@ -12,7 +12,7 @@ namespace Privenex.Domain.Probes.Services
    {
       private const        double DefaultMinRangeSize = 0.1;
 
-      public double MinRangeSize { get; set; } = 0.1;
+      public double MinRangeSize { get; set; } = DefaultMinRangeSize;
 
       private double MinRangeHalfSize => MinRangeSize / 2;
 
