@@ -119,7 +119,7 @@ namespace Privenex.Domain.Devices.Devices
 
                 // Output and trigger modes are only queried on firmware 5 or later; older units
                 // leave both modes null and the features at None.
-                if (deviceVersion.SoftwareVersion >= 5)
+                if (deviceVersion.SoftwareVersion >= MinFirmwareVersionWithOutputAndTriggerModeFeatures)
                 {
                     var outputModeReply = await processor.Send(new PulseGenGetOutputMode()).ConfigureAwait(false);
                     var triggerModeReply = await processor.Send(new PulseGenGetTriggerMode()).ConfigureAwait(false);
