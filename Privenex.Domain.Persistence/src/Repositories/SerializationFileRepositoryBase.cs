@@ -26,8 +26,7 @@ namespace Privenex.Domain.Persistence.Repositories
 				throw new ArgumentNullException(nameof(name));
 
 			var filePath = GetEntityFilePath(name);
-			var t = DeserializeData<T>(filePath);
-			return t;
+			return DeserializeData<T>(filePath);
 		}
 
 		protected override void SaveImpl(string name, T entity)
@@ -46,8 +45,7 @@ namespace Privenex.Domain.Persistence.Repositories
 			using (var sr = new StreamReader(filePath))
 			{
 				var dataText = sr.ReadToEnd();
-				var data = StringTextSerializer.FromXmlString<TData>(dataText, KnownTypes, SurrogateProvider);
-				return data;
+				return StringTextSerializer.FromXmlString<TData>(dataText, KnownTypes, SurrogateProvider);
 			}
 		}
 

@@ -46,8 +46,7 @@ namespace Privenex.Domain.Persistence.Repositories
 			// Throws when the file does not exist; TryLoad checks Exists first.
 			using (var sr = new StreamReader(_settingsFilePath))
 			{
-				var settings = StringTextSerializer.FromXmlString<T>(sr.ReadToEnd(), typeof(T));
-				return settings;
+				return StringTextSerializer.FromXmlString<T>(sr.ReadToEnd(), typeof(T));
 			}
 		}
 

@@ -111,8 +111,7 @@ namespace Privenex.Domain.Persistence.Repositories.Domain
 						// The archive entry must have the same name as the file; a missing key
 						// throws KeyNotFoundException, which is not caught here.
 						var xml = archiveEntries[fileName];
-						var data = GalriNor.Types.Utilities.StringTextSerializer.FromXmlString<T>(xml, KnownTypes, SurrogateProvider);
-						return data;
+						return GalriNor.Types.Utilities.StringTextSerializer.FromXmlString<T>(xml, KnownTypes, SurrogateProvider);
 					}
 				}
 			}
