@@ -79,10 +79,10 @@ namespace Privenex.Services.Accounts
 
         private static bool PasswordEquals(string inputPassword, ISettingsRepository<UserSettings> settingsRepository)
         {
-            var inHashed = Encoding.ASCII.GetBytes(inputPassword);
+            var inputBytes = Encoding.ASCII.GetBytes(inputPassword);
 
             var result = false;
-            var hashedInput = ComputeHash(inHashed);
+            var hashedInput = ComputeHash(inputBytes);
             var hashedPassword = GetPasswordHash(settingsRepository);
             if (hashedInput.Length == hashedPassword.Length)
             {
