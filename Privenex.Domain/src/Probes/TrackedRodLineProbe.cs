@@ -140,13 +140,13 @@ namespace Privenex.Domain.Probes
         /// </summary>
         private static double?[] ComputeReferenceDistances(ComputedReference.ComputedRodLineProbe probe)
         {
-            var startEndPts = probe.CreateReferencePoints();
-            var fitLineNullable = TryFitAxialLine(startEndPts);
+            var referencePoints = probe.CreateReferencePoints();
+            var fitLineNullable = TryFitAxialLine(referencePoints);
             if (!fitLineNullable.HasValue)
                 return Array.Empty<double?>();
             var fitLine = fitLineNullable.Value;
 
-            var intersections = GetPointProjections(fitLine, startEndPts, null);
+            var intersections = GetPointProjections(fitLine, referencePoints, null);
             var intersection0 = intersections[0];
             if (!intersection0.HasValue)
                 return Array.Empty<double?>();
@@ -193,8 +193,8 @@ namespace Privenex.Domain.Probes
             // IScriptRodLineProbe.SegmentStrainsPercent= IComputedRodLineProbe.SegmentValues
             if (ReferenceProbe.ComputedValueTypes.Contains(ComputedValueType.StrainPercent) && SegmentValues != null)
             {
-                var segStrains = new ProbeValueId(Id, ComputedValueType.StrainPercent);
-                extendedValues[segStrains] = SegmentValues.ToArray();
+                var segmentStrainsId = new ProbeValueId(Id, ComputedValueType.StrainPercent);
+                extendedValues[segmentStrainsId] = SegmentValues.ToArray();
             }
         }
 
@@ -479,8 +479,8 @@ namespace Privenex.Domain.Probes
             // origin moves, but the slope is unaffected by that shift.
             var distances = TrackedCrackProbe.GetDistancesFromPoint(intersection0.Value, intersections, null);
 
-            var rawPoints = new List<double>(distances.Length);
-            var rawStrains = new List<double>(distances.Length);
+            var pairedReferenceDistances = new List<double>(distances.Length);
+            var pairedCurrentDistances = new List<double>(distances.Length);
 
             // Only indexes where both the reference and the current distance exist are paired.
             // This keeps the regression aligned point for point when markers are missing.
@@ -490,12 +490,12 @@ namespace Privenex.Domain.Probes
                 var current = distances[i];
                 if (reference != null && current != null)
                 {
-                    rawPoints.Add((double)reference);
-                    rawStrains.Add((double)current);
+                    pairedReferenceDistances.Add((double)reference);
+                    pairedCurrentDistances.Add((double)current);
                 }
             }
 
-            if (rawPoints.Count < 2)
+            if (pairedReferenceDistances.Count < 2)
             {
                 validFittedSegment = null;
                 return null; // not enough points
@@ -505,7 +505,7 @@ namespace Privenex.Domain.Probes
             // reference distance, so the slope is the relative length scale. For example,
             // reference 0, 10, 20 and current 0, 10.5, 21 give a slope of 1.05, which is 5 %
             // strain. The intercept is not used.
-            var (intercept, slope) = LinearRegression.Fit(rawPoints, rawStrains);
+            var (intercept, slope) = LinearRegression.Fit(pairedReferenceDistances, pairedCurrentDistances);
             var scale = slope;
 
             // The segment spans the first and last valid projections. It is only produced together
