@@ -94,7 +94,7 @@ namespace MideNia.PostProcess.ViewModels
                 var stereoEstimates = SharedData.AdjustmentStep.GetUsedStereoEstimates();
 
                 var aois = SharedData.AdjustmentStep.StereoCameraAccessor.GetImageAoIs(true);
-                int templateSide = ((Common.Canvas.ViewModels.ICorrespondenceFinderOptionsOwner)SharedData.AdjustmentStep).CorrespondenceFinderOptions.TemplateSide;
+                int templateSide = SharedData.AdjustmentStep.CorrespondenceFinderOptions.TemplateSide;
 
                 // This send lacks ConfigureAwait(true), unlike the others in this method.
                 await Mediator.Send(new UpdateOfflineMethodStereoEstimates(SharedData.MethodName, SharedData.RecordName, stereoEstimates, aois, templateSide));

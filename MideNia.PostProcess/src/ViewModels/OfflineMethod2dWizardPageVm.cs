@@ -66,7 +66,7 @@ namespace MideNia.PostProcess.ViewModels
                 var configDto = SharedData.ConfigurationStep.CreateDto();
                 // Each selected camera adds one area of interest covering its full maximum
                 // resolution, so the AoI order follows the camera selection order.
-                var aoIs = ((ICalib2dConfigurationStepVm)SharedData.ConfigurationStep).SelectedCameraInfo.Select((CameraInfoDto o) => new Rectangle2I(o.MaxResolutionPx)).ToArray();
+                var aoIs = SharedData.ConfigurationStep.SelectedCameraInfo.Select((CameraInfoDto o) => new Rectangle2I(o.MaxResolutionPx)).ToArray();
                 var imageSetup = new ImageSetupDto
                 {
                     AoIs = aoIs,

@@ -117,7 +117,7 @@ namespace MideNia.PostProcess.ViewModels
                 dataSeekerNotifier.PropertyChanged += DataSeekerViewModelOnPropertyChanged;
             }
 
-            ((INotifyPropertyChanged)CameraPanelViewModel).PropertyChanged += (s, e) =>
+            CameraPanelViewModel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(PostProcessCameraPanelViewModel.SelectedMarkerViewModel))
                 {

@@ -109,7 +109,7 @@ namespace MideNia.PostProcess.ViewModels
             MeasurementToolsPanelViewModel.StopVideoExportCommand = new DelegateCommand(() => _videoExportCt?.Cancel());
 
             // Probe move commands are unused in post-process.
-            ((ICameraPanelViewModel)CameraPanelViewModel).UpdateProbePositionCommand = null;
+            CameraPanelViewModel.UpdateProbePositionCommand = null;
             CameraPanelViewModel.IsProbeDeletionSupported = false;
             CameraPanelViewModel.IsProbeModificationSupported = false;
             CameraPanelViewModel.IsInEvaluationMode = true;

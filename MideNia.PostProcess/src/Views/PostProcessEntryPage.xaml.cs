@@ -48,7 +48,7 @@ namespace MideNia.PostProcess.Views
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // If the view model wants to reset the probe selection, do it
-            if (e.PropertyName == nameof(ICameraPanelViewModel.EntryProbeType) && ((ICameraPanelViewModel)_vm.CameraPanelViewModel).EntryProbeType == ProbeTypeDto.None)
+            if (e.PropertyName == nameof(ICameraPanelViewModel.EntryProbeType) && _vm.CameraPanelViewModel.EntryProbeType == ProbeTypeDto.None)
             {
                 // A view model reset to NONE clears the panel selection, which feeds back through
                 // the selection-changed handler with NONE.
@@ -68,7 +68,7 @@ namespace MideNia.PostProcess.Views
             TheCameraPanel.ProbeCanvasView.CanvasCursor = e.ProbeType == ProbeTypeDto.None ? null : Cursors.Cross;
 
             // Set view model probe type
-            ((ICameraPanelViewModel)_vm.CameraPanelViewModel).EntryProbeType = e.ProbeType;
+            _vm.CameraPanelViewModel.EntryProbeType = e.ProbeType;
         }
 
         // Mouse offset within the grid splitter when dragging starts

@@ -442,11 +442,11 @@ namespace MideNia.PostProcess.ViewModels.Steps
             // and its canvas must already be set.
             if (SharedData.StereoPoseStep == null)
                 throw new ArgumentNullException(nameof(SharedData.StereoPoseStep));
-            if (((IImageCanvasViewModel) SharedData.StereoPoseStep).ImageCanvas == null)
+            if (SharedData.StereoPoseStep.ImageCanvas == null)
                 throw new ArgumentNullException(nameof(IImageCanvasViewModel.ImageCanvas));
 
             ImageCanvas = imageCanvas ?? throw new ArgumentNullException(nameof(imageCanvas));
-            ImageCanvas.CanvasRotation = ((IImageCanvasViewModel) SharedData.StereoPoseStep).ImageCanvas.CanvasRotation;
+            ImageCanvas.CanvasRotation = SharedData.StereoPoseStep.ImageCanvas.CanvasRotation;
             ImageCanvas.CanEditMarkersByMouse = !AreSecondaryCamerasShown;
             if (_cameraImageSizes != null)
                 ImageCanvas.InitializeImages(_cameraImageSizes, false);

@@ -257,7 +257,7 @@ namespace MideNia.PostProcess.Views.Steps
 
             var lineMarker = TheCanvas.AttachableOverlays.OfType<LineOverlay>().Single().GetSelectedMarkerVms().SingleOrDefault();
             if (lineMarker != null)
-                _viewModel.CommitCaliper((ILineMarkerViewModel)lineMarker);
+                _viewModel.CommitCaliper(lineMarker);
         }
 
         /// <summary>
