@@ -135,7 +135,7 @@ namespace MideNia.Measurement.ViewModels
                 }
             });
 
-            ((INotifyPropertyChanged) cameraPanelViewModel).PropertyChanged += (s, e) =>
+            cameraPanelViewModel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(IRealTimeCameraPanelViewModel.SelectedMarkerViewModel))
                 {
@@ -1029,7 +1029,7 @@ namespace MideNia.Measurement.ViewModels
                 ShutterMs = CameraControlViewModel.ShutterMs,
                 Fps = CameraControlViewModel.Fps,
                 Gain = OptionsPanelViewModel.AdditionalCameraOptions.IsGainSupported
-                    ? (double?)OptionsPanelViewModel.AdditionalCameraOptions.Gain
+                    ? OptionsPanelViewModel.AdditionalCameraOptions.Gain
                     : null,
                 IsSynchronizationActive = MeasurementToolsPanelViewModel.DeviceControlViewModel.IsSynchronizationActive,
                 IsAutoShutterEnabled = MeasurementToolsPanelViewModel.DeviceControlViewModel.IsAutoShutterEnabled,
