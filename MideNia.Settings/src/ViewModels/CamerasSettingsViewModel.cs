@@ -708,7 +708,6 @@ namespace MideNia.Settings.ViewModels
             if(_selectableCameraTypePropertyChanging)
                 return;
             _selectableCameraTypePropertyChanging = true;
-            var item = (SelectableCameraTypeViewModel)sender;
             // Only IsSelected changes mark the selection as dirty.
             if (args.PropertyName == nameof(SelectableCameraTypeViewModel.IsSelected))
             {
