@@ -197,10 +197,10 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
                 // committed are dropped when the view switches. This assumes
                 // _lastValidCoordinateSystems has one entry per coordinate system, in the same
                 // order.
-                var cs1 = _coordinateSystems.Cast<DetachableCoordinateSystemViewModel>().ToArray();
-                for (int i = 0; i < cs1.Length; i++)
+                var coordinateSystems = _coordinateSystems.Cast<DetachableCoordinateSystemViewModel>().ToArray();
+                for (int i = 0; i < coordinateSystems.Length; i++)
                 {
-                    cs1[i].SetFromDto(_lastValidCoordinateSystems[i]);
+                    coordinateSystems[i].SetFromDto(_lastValidCoordinateSystems[i]);
                 }
 
                 // This throws if no canvas is attached yet, even though the canvas checks above

@@ -315,23 +315,23 @@ namespace MideNia.PostProcess.ViewModels
 
         #region Event handling
 
-        private void OnDicAreaVisualPropertiesChangedWithLogger(DicAreaVisualPropertiesChanged obj)
+        private void OnDicAreaVisualPropertiesChangedWithLogger(DicAreaVisualPropertiesChanged ntx)
         {
             // Only changes that ask for a source update reload the computed positions. Purely
             // visual changes are skipped.
-            if (!obj.SourceUpdateNeeded) return;
+            if (!ntx.SourceUpdateNeeded) return;
             OnProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
         }
 
-        private void OnBendLineVisualPropertiesChangedWithLogger(BendLineVisualPropertiesChanged obj)
+        private void OnBendLineVisualPropertiesChangedWithLogger(BendLineVisualPropertiesChanged ntx)
         {
-            if (!obj.SourceUpdateNeeded) return;
+            if (!ntx.SourceUpdateNeeded) return;
             OnProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
         }
 
-        private void OnNetProbeVisualPropertiesChangedWithLogger(NetProbeVisualPropertiesChanged obj)
+        private void OnNetProbeVisualPropertiesChangedWithLogger(NetProbeVisualPropertiesChanged ntx)
         {
-            if (!obj.SourceUpdateNeeded) return;
+            if (!ntx.SourceUpdateNeeded) return;
             OnProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
         }
 
@@ -352,11 +352,11 @@ namespace MideNia.PostProcess.ViewModels
             ImageCanvas.RefreshCanvas();
         }
 
-        private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged obj)
+        private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged ntx)
         {
             // Notifications for other methods are ignored.
-            if (obj.MethodId != MethodId) return;
-            _vectorOptions = obj.VectorOptions;
+            if (ntx.MethodId != MethodId) return;
+            _vectorOptions = ntx.VectorOptions;
 
             // New vector options are reapplied to whichever probe set is shown. Reference probes
             // do not use them.

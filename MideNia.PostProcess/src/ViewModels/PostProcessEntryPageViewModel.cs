@@ -700,19 +700,19 @@ namespace MideNia.PostProcess.ViewModels
             }
         }
 
-        private async void OnAppClosing(IDeferralSource obj)
+        private async void OnAppClosing(IDeferralSource deferralSource)
         {
             // The deferral holds application shutdown until the release and method close have
             // finished or failed.
-            using (obj.GetDeferral())
+            using (deferralSource.GetDeferral())
             {
                 try
                 {
                     // The first child view model stands for all of them: they are activated and
                     // released together, so if it is not active there is nothing to release.
-                    var dvm = ActivatableViewModels.First();
+                    var firstViewModel = ActivatableViewModels.First();
 
-                    if (dvm.IsActivated)
+                    if (firstViewModel.IsActivated)
                     {
                         await ReleaseAsync(true);
                     }
@@ -1119,12 +1119,12 @@ namespace MideNia.PostProcess.ViewModels
 
             if ((await _dialogService.ShowCustomDialog(vm)).IsAffirmative())
             {
-                var removeProbes = await _mediator.Send(
+                var probesStaySame = await _mediator.Send(
                     new ChangeDistanceToMeasuringPlane(
                         _associatedMethodId, _selectedRecord.Name, Is3D, vm.DistanceToMeasuringPlane, vm.PlaneOffsetType));
 
                 // A false result shows that the new distance would map probes outside the image.
-                if (!removeProbes)
+                if (!probesStaySame)
                 {
                     await _dialogService.ShowInfo(Privenex.WpfUtils.Resources.Strings.Error,
                         ApplicationStrings.ChangeDistanceMapsProbeOutsideOfImageError);

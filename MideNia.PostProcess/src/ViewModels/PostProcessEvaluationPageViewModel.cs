@@ -325,8 +325,8 @@ namespace MideNia.PostProcess.ViewModels
                     EventNotifier.SubscribeUi<MeasurementNotification>(OnMeasurementNotification);
                     // The stopped state is read only after subscribing to MeasurementNotification,
                     // so a change between the two is not missed.
-                    var ntx = await _mediator.Send(new GetMeasurementStatus(_associatedMethodId));
-                    IsMeasurementStopped = ntx.IsStopped;
+                    var measurementStatus = await _mediator.Send(new GetMeasurementStatus(_associatedMethodId));
+                    IsMeasurementStopped = measurementStatus.IsStopped;
 
                     // WPF can immediately raise property changed events that are captured on event queue. These event must be
                     // processed before we start listening to events. There might be even situations, when image from camera gets
@@ -406,26 +406,26 @@ namespace MideNia.PostProcess.ViewModels
                     var title = MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod
                         ? Strings.OpenRealTimeMethod
                         : CommonStrings.CloseMethod;
-                    var speedPoints = await _mediator.Send(new GetHasMethodAnyProbes(_associatedMethodId));
-                    string text; 
+                    var hasProbes = await _mediator.Send(new GetHasMethodAnyProbes(_associatedMethodId));
+                    string question; 
                     // The save wording is used when results were saved or the method has no
                     // probes; otherwise the plain close or open question is asked.
-                    if (MeasurementToolsPanelViewModel.AreAnyResultsSaved || !speedPoints)
+                    if (MeasurementToolsPanelViewModel.AreAnyResultsSaved || !hasProbes)
                     {
-                        text = MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod
+                        question = MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod
                             ? Strings.RealTimeMethodSaveQuestion
                             : CommonStrings.CloseMethodSaveQuestion;
                     }
                     else
                     {
-                        text = MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod
+                        question = MeasurementToolsPanelViewModel.IsNavigatingToRealTimeMethod
                             ? Strings.OpenRealTimeMethodQuestion
                             : Strings.CloseMethodQuestion;
                     }
 
                     var dlgSettings = new QuestionDialogSettings() { ShowTriState = true};
 
-                    var dialogResult = await _dialogService.ShowQuestion(title, text, dlgSettings);
+                    var dialogResult = await _dialogService.ShowQuestion(title, question, dlgSettings);
 
                     switch (dialogResult)
                     {
@@ -593,11 +593,11 @@ namespace MideNia.PostProcess.ViewModels
             System.Diagnostics.Process.Start(_lastExportedVideoFilePath);
         }
 
-        private async void OnAppClosing(IDeferralSource obj)
+        private async void OnAppClosing(IDeferralSource deferralSource)
         {
             // The deferral is held until release ends so the application waits for it before
             // closing.
-            using (obj.GetDeferral())
+            using (deferralSource.GetDeferral())
             {
                 try
                 {

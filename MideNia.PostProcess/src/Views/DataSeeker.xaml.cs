@@ -304,7 +304,7 @@ namespace MideNia.PostProcess.Views
         /// Steps back by the slider's SmallChange, clamped at 0. With SmallChange 1 and index 0,
         /// the index stays at 0.
         /// </summary>
-        private void OnSkipPrevImage( CanvasSkipPrevImageNotification obj ) {
+        private void OnSkipPrevImage( CanvasSkipPrevImageNotification ntx ) {
             if (CanSeek)
                 CurrentIndex = Math.Max(CurrentIndex - (int)Slider.SmallChange, 0);
         }
@@ -313,7 +313,7 @@ namespace MideNia.PostProcess.Views
         /// Steps forward by SmallChange, clamped at DataMaxIndex. For example, index 9, step 1 and
         /// max 10 gives 10; a further step also gives 10.
         /// </summary>
-        private void OnSkipNextImage( CanvasSkipNextImageNotification obj ) {
+        private void OnSkipNextImage( CanvasSkipNextImageNotification ntx ) {
             if( CanSeek )
                 CurrentIndex = Math.Min(CurrentIndex + (int)Slider.SmallChange, DataMaxIndex);
         }
@@ -322,7 +322,7 @@ namespace MideNia.PostProcess.Views
         /// Steps forward by LargeChange, clamped at DataMaxIndex. For example, index 95,
         /// LargeChange 10 and max 100 gives 100.
         /// </summary>
-        private void OnLargeSkipNextImage( CanvasLargeSkipNextImageNotification obj ) {
+        private void OnLargeSkipNextImage( CanvasLargeSkipNextImageNotification ntx ) {
             if( CanSeek )
                 CurrentIndex = Math.Min(DataMaxIndex, CurrentIndex + (int)Slider.LargeChange);
         }
@@ -331,7 +331,7 @@ namespace MideNia.PostProcess.Views
         /// Steps back by LargeChange, clamped at 0. For example, index 3 and LargeChange 10 gives
         /// 0.
         /// </summary>
-        private void OnCanvasLargeSkipPrevImage( CanvasLargeSkipPrevImageNotification obj ) {
+        private void OnCanvasLargeSkipPrevImage( CanvasLargeSkipPrevImageNotification ntx ) {
             if (CanSeek)
                 CurrentIndex = Math.Max(0, CurrentIndex - (int)Slider.LargeChange);
         }

@@ -148,7 +148,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
                     true,
                     0
                 );
-                var co = _coordinateSystem3dViewModelFactory.Create(
+                var coordinateSystem = _coordinateSystem3dViewModelFactory.Create(
                     detachableCoordinateSystemDto.Pt0,
                     detachableCoordinateSystemDto.EndPtX,
                     detachableCoordinateSystemDto.EndPtXy,
@@ -158,10 +158,10 @@ namespace MideNia.PostProcess.ViewModels.Steps
                 );
                 // An invalid marker would leave _coordinateSystems and _lastValidCoordinateSystems
                 // without an entry for this pair, so the failure is raised instead of skipping it.
-                if (!co.IsValid)
+                if (!coordinateSystem.IsValid)
                     throw new InvalidOperationException(
                         "An error occurred during the positioning of the coordinate system in the camera.");
-                _coordinateSystems.Add(co);
+                _coordinateSystems.Add(coordinateSystem);
                 _lastValidCoordinateSystems.Add(detachableCoordinateSystemDto);
             }
         }
@@ -310,13 +310,13 @@ namespace MideNia.PostProcess.ViewModels.Steps
                 }
 
                 // reset the coordinate systems
-                var arr = _coordinateSystems.Cast<DetachableCoordinateSystemViewModel>().ToArray();
-                for (var id = 0; id < arr.Length; id++)
+                var coordinateSystems = _coordinateSystems.Cast<DetachableCoordinateSystemViewModel>().ToArray();
+                for (var id = 0; id < coordinateSystems.Length; id++)
                 {
                     // Markers are reset from the last valid DTOs instead of kept as edited, since
                     // the image sizes and mapping have just changed and pixel positions from the
                     // previous view would no longer match.
-                    arr[id].SetFromDto(_lastValidCoordinateSystems[id]);
+                    coordinateSystems[id].SetFromDto(_lastValidCoordinateSystems[id]);
                 }
 
                 // reset the images
@@ -547,8 +547,8 @@ namespace MideNia.PostProcess.ViewModels.Steps
             
             // Each pair's stored pose is cloned with the edited coordinate system, so _stereoPoses
             // itself stays unchanged and later recomputes always start from the original poses.
-            var optimized = new IComputedCalibration3D[_stereoPoses.Count];
-            for (var pairId = 0; pairId < optimized.Length; pairId++)
+            var resultCalibrations = new IComputedCalibration3D[_stereoPoses.Count];
+            for (var pairId = 0; pairId < resultCalibrations.Length; pairId++)
             {
                 // By this point every marker is expected to yield a DTO, because
                 // CommitCoordinateSystem only calls this method after its own DTO check passed; a
@@ -556,7 +556,7 @@ namespace MideNia.PostProcess.ViewModels.Steps
                 var dto = ((DetachableCoordinateSystemViewModel) _coordinateSystems[pairId]).TryCreateDto();
                 if (dto == null)
                     throw new InvalidOperationException("Logic error - unable to create a DTO for the coordinate system.");
-                optimized[pairId] = _stereoPoses[pairId].CloneWithRawCoordinateSystem(dto);
+                resultCalibrations[pairId] = _stereoPoses[pairId].CloneWithRawCoordinateSystem(dto);
             }
 
             if (IsMultiCameraPairSetup)
@@ -569,18 +569,18 @@ namespace MideNia.PostProcess.ViewModels.Steps
                     .Select((item, id) => id > 0 ? _csOriginOffsets[id - 1].WorldOrigin : Point2D.Zero)
                     .ToList();
                 _stereoCoordinateSystemService.ConfigureLayout(
-                    optimized,
+                    resultCalibrations,
                     _selectedCameraPairs,
                     offsets
                 );
             }
 
-            WorkingDistancesInfo = CalibrationUtils.GetWorkingDistancesInfo(optimized, LengthUnitName);
-            PixelSizesInfo = CalibrationUtils.GetPixelSizeInfo(optimized, _stereoCameraAccessor, LengthUnitName);
+            WorkingDistancesInfo = CalibrationUtils.GetWorkingDistancesInfo(resultCalibrations, LengthUnitName);
+            PixelSizesInfo = CalibrationUtils.GetPixelSizeInfo(resultCalibrations, _stereoCameraAccessor, LengthUnitName);
             // Assigned last so that listeners of ComputedCalibrations already see the matching
             // working-distance and pixel-size texts. A fresh array is built on every call, so the
             // property always raises a change here.
-            ComputedCalibrations = optimized;
+            ComputedCalibrations = resultCalibrations;
         }
 
         private void OriginOffsetOnPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -131,17 +131,17 @@ public abstract class RecalibCompositeAdjustmentVmBase : CalibCompositeAdjustmen
     {
         // The using disposes the loaded list on exit, so when no canvas exists yet it is retained
         // first to outlive that dispose.
-        using var images0 = await GetCameraImagesAsync().ConfigureAwait(true) ?? throw new InvalidOperationException("Logic error - the images for detection should be available.");
+        using var images = await GetCameraImagesAsync().ConfigureAwait(true) ?? throw new InvalidOperationException("Logic error - the images for detection should be available.");
         if (ImageCanvas is not null)
         {
-            ImageCanvas.UpdateImages(images0.Select(img => img.Image).ToArray());
+            ImageCanvas.UpdateImages(images.Select(img => img.Image).ToArray());
         }
         else
         {
             // SetCanvas() has not been called yet
-            images0.Retain();
+            images.Retain();
             _detectionImagesTmp?.Dispose();
-            _detectionImagesTmp = images0;
+            _detectionImagesTmp = images;
         }
     }
 

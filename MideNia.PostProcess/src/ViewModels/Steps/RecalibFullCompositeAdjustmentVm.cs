@@ -95,12 +95,12 @@ public class RecalibFullCompositeAdjustmentVm : RecalibCompositeAdjustmentVmBase
             throw new InvalidOperationException("Logic error - GetAdjustedCalibrationsAsync() must be called (and assigned) first.");
 
         var stereoCal = AdjustedCalibrations[pairIndex];
-        var (ePpts0, ePts1) = _poseDefinition.GetDetectedExtremePoints(pairIndex);
+        var (ePts0, ePts1) = _poseDefinition.GetDetectedExtremePoints(pairIndex);
         var (aoi0, aoi1) = GetImageAoIs(pairIndex);
 
         // The detected extreme points of each pair are triangulated, so the starting line spans
         // them in world coordinates.
-        var p0World = stereoCal.TriangulateWorldPosition(ePpts0.Pt0Px, ePpts0.Pt1Px, aoi0, aoi1);
+        var p0World = stereoCal.TriangulateWorldPosition(ePts0.Pt0Px, ePts0.Pt1Px, aoi0, aoi1);
         var p1World = stereoCal.TriangulateWorldPosition(ePts1.Pt0Px, ePts1.Pt1Px, aoi0, aoi1);
         return new Line3D(p0World, p1World);
     }
