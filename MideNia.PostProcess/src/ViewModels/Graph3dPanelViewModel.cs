@@ -228,8 +228,7 @@ namespace MideNia.PostProcess.ViewModels
                 return new List<int>();
 
             var cameraIds = StereoCameraAccessor.GetCameraIds(true).ToArray();
-            var cameraindices = StereoCameraAccessor.GetCameraIndices(cameraIds);
-            return cameraindices;
+            return StereoCameraAccessor.GetCameraIndices(cameraIds);
         }
         #endregion Private methods
     }

@@ -572,8 +572,7 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
         if (_coordinatesMapper == null)
             throw new ArgumentNullException(nameof(_coordinatesMapper));
 
-        var result = _coordinatesMapper.GetStereoEstimates();
-        return result;
+        return _coordinatesMapper.GetStereoEstimates();
     }
 
     /// <summary>
@@ -627,8 +626,7 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
             if (dto == null)
                 throw new InvalidOperationException("Logic error - unable to create a DTO for the coordinate system.");
 
-            var dto1 = dto!;
-            resultCalibrations[i] = _originalCalibrations[i].CloneWithIncrementalCoordinateSystem(dto1, _distanceToMeasuringPlane);
+            resultCalibrations[i] = _originalCalibrations[i].CloneWithIncrementalCoordinateSystem(dto, _distanceToMeasuringPlane);
         }
 
         if (IsMultiCameraPairSetup)

@@ -298,8 +298,7 @@ namespace MideNia.PostProcess.ViewModels
                 throw new InvalidOperationException("Logic error - Only one offline stereo calibration is support.");
 
             // An empty non-null list would throw here; only null or a single entry is handled.
-            var calibration = calibrations?[0];
-            return calibration;
+            return calibrations?[0];
         }
         
         private async Task<GridDetectionStats> DetectCalibrationImages(IGridImagesProvider imagesProvider, IGridCalibrationService3DLegacy calibrationService, CancellationTokenSource cts)
