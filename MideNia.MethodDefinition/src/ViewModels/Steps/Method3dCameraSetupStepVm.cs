@@ -284,8 +284,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 
         private IReadOnlyList<Rectangle2I> GetUserAoIOfActiveCameras()
         {
-            var aois = ActiveCameraIndices.Select(i => CameraControlViewModel.UserAoIs[i]).ToList();
-            return aois;
+            return ActiveCameraIndices.Select(i => CameraControlViewModel.UserAoIs[i]).ToList();
         }
 
         /// <summary>
