@@ -820,9 +820,9 @@ namespace MideNia.Measurement.ViewModels
         /// <summary>
         /// Takes a deferral so app shutdown waits until the method is released.
         /// </summary>
-        private async void OnAppClosing(IDeferralSource obj)
+        private async void OnAppClosing(IDeferralSource deferralSource)
         {
-            using (obj.GetDeferral())
+            using (deferralSource.GetDeferral())
             {
                 try
                 {

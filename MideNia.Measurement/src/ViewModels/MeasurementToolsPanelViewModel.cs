@@ -617,8 +617,8 @@ namespace MideNia.Measurement.ViewModels
                         return;
                     }
 
-                    var send = new RequestPlaybackStop();
-                    await _mediator.Send(send);
+                    var request = new RequestPlaybackStop();
+                    await _mediator.Send(request);
                 }
             }
         }

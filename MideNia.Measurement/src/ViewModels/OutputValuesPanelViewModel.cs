@@ -88,7 +88,7 @@ namespace MideNia.Measurement.ViewModels
             if (this.MethodId == null)
                 throw new InvalidOperationException("Method must be open.");
 
-            int num;
+            int colorIndex;
             var descriptionsDto = await this.Mediator.Send(new GetComputedValuesDescription(this.MethodId));
 
             if (descriptionsDto == null)
@@ -97,13 +97,13 @@ namespace MideNia.Measurement.ViewModels
             GlobalTrackingSettingsDto trackingSettings =
                 await this.Mediator.Send(new GetGlobalTrackingSettings());
 
-            num = 0;
+            colorIndex = 0;
 
             foreach (var dto in descriptionsDto)
             {
                 // Colour comes from position in the description list, so the first value gets
                 // series colour 0, the second colour 1, and so on.
-                var color = Colors.GetGraphSeriesColor(num++);
+                var color = Colors.GetGraphSeriesColor(colorIndex++);
                 var config = outputConfigs.Values.FirstOrDefault(item =>
                     item.ProbeId == dto.ProbeId && item.ComputedValueType == dto.ValueType);
                 var thresholdActive = config != null && config.ThresholdCondition != ThresholdConditionTypeDto.None;
@@ -187,10 +187,10 @@ namespace MideNia.Measurement.ViewModels
             UpdateValueAvailabilityAsync(this.MethodId).WithLogger(Log);
         }
 	
-	    private void OnDeviceNotificationWithLogger(DeviceNotification obj)
+	    private void OnDeviceNotificationWithLogger(DeviceNotification ntx)
         {
 	        // Only input device errors and warnings can change which values are available.
-	        if (obj.DeviceType == DeviceType.Input)
+	        if (ntx.DeviceType == DeviceType.Input)
 	        {
 		        UpdateValueAvailabilityAsync(this.MethodId).WithLogger(Log);
 	        }

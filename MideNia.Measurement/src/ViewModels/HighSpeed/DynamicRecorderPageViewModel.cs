@@ -275,11 +275,11 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
             }
         }
 
-        private async void OnAppClosing(IDeferralSource obj)
+        private async void OnAppClosing(IDeferralSource deferralSource)
         {
             // The deferral holds application shutdown until release has finished; disposing it at
             // the end of the method lets closing continue.
-            using var deferral = obj.GetDeferral();
+            using var deferral = deferralSource.GetDeferral();
             try
             {
                 // Release only when the panels are active, so closing the application while this

@@ -263,9 +263,9 @@ public class HighSpeedRecorderPageViewModel : IHighSpeedRecorderPageViewModel, I
         }
     }
 
-    private async void OnAppClosing(IDeferralSource obj)
+    private async void OnAppClosing(IDeferralSource deferralSource)
     {
-        using (obj.GetDeferral())
+        using (deferralSource.GetDeferral())
         {
             try
             {
