@@ -101,9 +101,9 @@ public class SettingsPageViewModel : ISettingsPageViewModel, INavigationAware, I
     /// Holding the deferral delays closing until the active page has saved. A failure is only
     /// logged, so it cannot stop the application from closing.
     /// </summary>
-    private async void OnAppClosing(IDeferralSource obj)
+    private async void OnAppClosing(IDeferralSource deferralSource)
     {
-        using(obj.GetDeferral())
+        using(deferralSource.GetDeferral())
         {
             try
             {
