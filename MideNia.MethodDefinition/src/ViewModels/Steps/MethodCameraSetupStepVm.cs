@@ -369,7 +369,7 @@ namespace MideNia.MethodDefinition.ViewModels.Steps
 			return result;
 		}
 
-		private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification obj)
+		private void OnMessageQueueDismissedNotification(MessageQueueDismissedNotification ntx)
 		{
 			_loopErrorOccurred = false;
 		}
