@@ -87,7 +87,7 @@ namespace MideNia.PostProcess.Utilities
                     // Above 10 fps, frames are skipped so playback still advances at about real
                     // time. The 0.5 is added before rounding: 25 fps gives 3.0, so step 3; 30 fps
                     // gives 3.5, which Math.Round rounds to even, so step 4.
-                    playbackStep = (int)Math.Round((recordingFps / 10.0) + 0.5);
+                    playbackStep = (int)Math.Round((recordingFps / (double)MaxPlaybackFps) + 0.5);
                 }
 
                 var totalActiveImageCount = lastIndex - firstIndex;
