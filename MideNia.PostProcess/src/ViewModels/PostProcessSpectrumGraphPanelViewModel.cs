@@ -51,11 +51,11 @@ namespace MideNia.PostProcess.ViewModels
             {
                 // Fire-and-forget; WithLogger routes faults, including the missing-method
                 // exception, to the log.
-                OnOnDataSeekerChangedAsync(currentValue.DomainIndex).WithLogger(Log);
+                OnDataSeekerChangedAsync(currentValue.DomainIndex).WithLogger(Log);
             }
         }
 
-        private async Task OnOnDataSeekerChangedAsync(int timeIndex)
+        private async Task OnDataSeekerChangedAsync(int timeIndex)
         {
             if(MethodId is null)
                 throw new InvalidOperationException("Method must be open.");
