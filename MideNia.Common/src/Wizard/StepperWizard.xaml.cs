@@ -120,7 +120,7 @@ namespace MideNia.Common.Wizard
                                         new PropertyMetadata("Back"));
 
         public object Back {
-            get { return (object)GetValue(BackProperty); }
+            get { return GetValue(BackProperty); }
             set { SetValue(BackProperty, value); }
         }
 
@@ -131,7 +131,7 @@ namespace MideNia.Common.Wizard
                                         new PropertyMetadata("Cancel"));
 
         public object Cancel {
-            get { return (object)GetValue(CancelProperty); }
+            get { return GetValue(CancelProperty); }
             set { SetValue(CancelProperty, value); }
         }
 
@@ -142,7 +142,7 @@ namespace MideNia.Common.Wizard
                                         new PropertyMetadata("Continue"));
 
         public object Continue {
-            get { return (object)GetValue(ContinueProperty); }
+            get { return GetValue(ContinueProperty); }
             set { SetValue(ContinueProperty, value); }
         }
 
@@ -153,7 +153,7 @@ namespace MideNia.Common.Wizard
                                         new PropertyMetadata("Finish"));
 
         public object Finish {
-            get { return (object)GetValue(FinishProperty); }
+            get { return GetValue(FinishProperty); }
             set { SetValue(FinishProperty, value); }
         }
 

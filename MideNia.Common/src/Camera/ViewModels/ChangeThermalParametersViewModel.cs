@@ -177,7 +177,7 @@ namespace MideNia.Common.Camera.ViewModels
                 MappedTemperatureRange = new Range2D(MappedTemperatureMin, MappedTemperatureMax),
                 Emissivity = Emissivity,
                 Transmittance = Transmittance,
-                AmbientTemperature = AmbientTemperatureEnabled ? AmbientTemperature : (double?)null
+                AmbientTemperature = AmbientTemperatureEnabled ? AmbientTemperature : null
             };
         }
 
