@@ -66,9 +66,9 @@ public static class CorrespondenceFinderOptionsExtensions
         // When the selection is cleared there is nothing to sync.
         if (canvasViewModel.SelectedMarkerViewModel != null)
         {
-            ((ITemplatedMarkerViewModel)canvasViewModel.SelectedMarkerViewModel).CorrespondenceFinderTemplateSide = owner.CorrespondenceFinderOptions.TemplateSide;
+            canvasViewModel.SelectedMarkerViewModel.CorrespondenceFinderTemplateSide = owner.CorrespondenceFinderOptions.TemplateSide;
 
-            if ((object)canvasViewModel.SelectedMarkerViewModel is IDicAreaProbeViewModel dicAreaMarker)
+            if (canvasViewModel.SelectedMarkerViewModel is IDicAreaProbeViewModel dicAreaMarker)
             {
                 dicAreaMarker.PatternQuality = owner.CorrespondenceFinderOptions.PatternQualityScore;
             }

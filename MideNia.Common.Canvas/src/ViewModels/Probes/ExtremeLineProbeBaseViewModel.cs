@@ -459,7 +459,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
         LineSegments = new ValuedSegments(ScaleRange, dto.SegmentValues);
 
         var cameraPoints = dto.DisplayPoints
-                              .Select(item => item == null ? (CameraPointPx?)null : CoordinatesMapper.WorldToSingleImage(item.Value))
+                              .Select(item => item == null ? null : CoordinatesMapper.WorldToSingleImage(item.Value))
                               .ToArray();
 
         // Each pass handles one inner segment i, drawn from point i to the next point that has a
@@ -533,7 +533,7 @@ public abstract class ExtremeLineProbeBaseViewModel :
 
         // The list is only reallocated when the point count changes. Otherwise it is filled in
         // place and assigned back so the setter raises the change notice.
-        var points = InnerVectorPoints.Count != dtoTrackedCameraPoints.Count ? (IList<CameraPointPx?>)new CameraPointPx?[dtoTrackedCameraPoints.Count] : InnerVectorPoints;
+        var points = InnerVectorPoints.Count != dtoTrackedCameraPoints.Count ? new CameraPointPx?[dtoTrackedCameraPoints.Count] : InnerVectorPoints;
 
         for (var i = 0; i < dtoTrackedCameraPoints.Count; i++)
         {

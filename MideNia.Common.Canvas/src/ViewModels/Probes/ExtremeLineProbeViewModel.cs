@@ -215,7 +215,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 DirectionLine = directionLine.Value ,
                 ComputeAllPoints = ComputeAllPoints ,
                 StopTrackingWhenLost = StopWhenLost ,
-                AverageUntilAbsStrainPercentReached = AverageUntilAbsStrainThresholdPercent ? (decimal?)AbsStrainThresholdPercent : null ,
+                AverageUntilAbsStrainPercentReached = AverageUntilAbsStrainThresholdPercent ? AbsStrainThresholdPercent : null ,
                 TensileTrackerOptions = TensileTrackerOptions.GetDto() ,
                 ScaleType = ScaleType ,
                 CustomMinMapValue = CustomMinValue ,

@@ -340,7 +340,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             for (var i = 0; i < dto.DisplayPoints.Count; i++)
             {
                 var cameraPoint = dto.DisplayPoints[i] is null ? null : 
-                    (CameraPointPx?)CoordinatesMapper.WorldToSingleImage(dto.DisplayPoints[i]!.Value);
+                    CoordinatesMapper.WorldToSingleImage(dto.DisplayPoints[i]!.Value);
                 _geometry.SetPosition(i, cameraPoint);
             }
             // SetPosition changes the geometry in place, so the reference stays the same and

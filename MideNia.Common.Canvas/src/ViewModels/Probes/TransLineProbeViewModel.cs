@@ -782,11 +782,11 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 PrecisionValuePolynomialDegree = PrecisionValuePolynomialDegree,
                 PrecisionValueNumberOfPoints = !PrecisionValueAutomaticNumberOfPoints
                     ? PrecisionValueNumberOfPoints
-                    : (int?)null,
+                    : null,
                 PrecisionValueSkipMissingAndBoundaryPoints = PrecisionValueSkipMissingAndBoundaryPoints,
                 AverageUntilAbsStrainPercentReached = AverageUntilAbsStrainThresholdPercent
                     ? AbsStrainThresholdPercent
-                    : (decimal?)null,
+                    : null,
                 AlignDetectedEdges = EdgeDetection.AreEdgesAligned,
                 AlignAxialLine = EdgeDetection.AlignAxialLine,
                 TensileTrackerOptions = TensileTrackerOptions.GetDto(),
