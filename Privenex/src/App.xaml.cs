@@ -60,7 +60,7 @@ namespace Privenex
         {
             if (!_singleInstanceLock.TryAcquireExclusiveLock())
             {
-                NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WmShowMe, IntPtr.Zero, IntPtr.Zero);
+                NativeMethods.PostMessage(NativeMethods.HWND_BROADCAST, NativeMethods.WmShowMe, IntPtr.Zero, IntPtr.Zero);
                 Current.Shutdown();
                 return;
             }
