@@ -445,7 +445,7 @@ namespace ApiClient.UI
                     case MessageKind.Query:
                         // The untyped Send(object) overload carries a query of any response type
                         // and returns its reply as an object.
-                        TheReceivedMessageObject = await mediator.Send((object)TheSelectedMessageObject);
+                        TheReceivedMessageObject = await mediator.Send(TheSelectedMessageObject);
                         ExpandIEnumerableProperties(TheReceivedPg);
 
                         Log.Info($"Query {TheSelectedMessageObject} executed fine.");
