@@ -295,12 +295,12 @@ public class UiWorkflowManager : IUiWorkflowManager
         _calibrationBarDetectionProgressDialog = null;
     }
 
-    private void OnRemoteSaveVideoStarting(RemoteSaveVideoStarting obj)
+    private void OnRemoteSaveVideoStarting(RemoteSaveVideoStarting ntx)
     {
         _remoteSaveVideoProgressDialog = _dialogService.ShowProgressDialog(Strings.SavingVideo, true);
     }
 
-    private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished obj)
+    private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished ntx)
     {
         // A finish without a matching start throws instead of being ignored.
         if (_remoteSaveVideoProgressDialog == null)

@@ -852,7 +852,7 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
         }
     }
 
-    private void OnMeasuredValuesUpdatedNotification(MeasuredValuesUpdatedNotification obj) {
+    private void OnMeasuredValuesUpdatedNotification(MeasuredValuesUpdatedNotification ntx) {
         RefreshAvailableSeriesAndRebuildGraphAsync().WithLogger(Log);
     }
 

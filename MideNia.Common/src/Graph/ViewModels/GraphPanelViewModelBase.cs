@@ -293,14 +293,14 @@ namespace MideNia.Common.Graph.ViewModels
 				throw new InvalidOperationException($"Series collection must be empty, but has {PlotModel.Series.Count} item(s).");
 			}
 
-			var list = await GetComputedValueDescriptionDtosAsync();
-			if (list == null)
+			var computedValueDescriptionDtos = await GetComputedValueDescriptionDtosAsync();
+			if (computedValueDescriptionDtos == null)
 			{
 				return;
 			}
 
 			var colorCounter = 0;
-			foreach (var manipulatedValueDescriptionDto in list)
+			foreach (var manipulatedValueDescriptionDto in computedValueDescriptionDtos)
 			{
 				var measurementValue = manipulatedValueDescriptionDto.ValueType.ToComputedQuantityItem(manipulatedValueDescriptionDto.UnitName);
 				var item = new ProbeComputedQuantityItem(manipulatedValueDescriptionDto.ProbeId, measurementValue);

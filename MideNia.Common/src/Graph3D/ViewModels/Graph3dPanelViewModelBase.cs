@@ -860,7 +860,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         }
     }
 
-    private void OnDicAreaVisualPropertiesChangedWithLogger(DicAreaVisualPropertiesChanged obj) {
+    private void OnDicAreaVisualPropertiesChangedWithLogger(DicAreaVisualPropertiesChanged ntx) {
         OnDicAreaVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
     
@@ -895,7 +895,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         await RefreshCurrentModels().ConfigureAwait(true);
     }
 
-    private void OnRodLineVisualPropertiesChangedWithLogger(RodLineVisualPropertiesChanged obj) {
+    private void OnRodLineVisualPropertiesChangedWithLogger(RodLineVisualPropertiesChanged ntx) {
         OnRodLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
     
@@ -918,7 +918,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         await RefreshCurrentModels().ConfigureAwait(true);
     }
     
-    private void OnExtremeLineVisualPropertiesChangedWithLogger(ExtremeLineVisualPropertiesChanged obj) {
+    private void OnExtremeLineVisualPropertiesChangedWithLogger(ExtremeLineVisualPropertiesChanged ntx) {
         OnExtremeLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
@@ -941,7 +941,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         await RefreshCurrentModels().ConfigureAwait(true);
     }
     
-    private void OnBendLineVisualPropertiesChangedWithLogger(BendLineVisualPropertiesChanged obj) {
+    private void OnBendLineVisualPropertiesChangedWithLogger(BendLineVisualPropertiesChanged ntx) {
         OnBendLineVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
@@ -964,7 +964,7 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         await RefreshCurrentModels().ConfigureAwait(true);
     }
     
-    private void OnNetProbeVisualPropertiesChangedWithLogger(NetProbeVisualPropertiesChanged obj) {
+    private void OnNetProbeVisualPropertiesChangedWithLogger(NetProbeVisualPropertiesChanged ntx) {
         OnNetProbeVisualPropertiesChangedAsync().WithLogger(Log, DialogService);
     }
 
@@ -975,26 +975,26 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
             throw new InvalidOperationException("Logic error - failed to retrieve reference probes associated with the method.");
         }
 
-        var visual2Vms = Probes.OfType<NetProbeVisual3dVm>().ToArray();
-        if (referenceProbes.Nets.Count != visual2Vms.Length) {
-            throw new InvalidOperationException($"Expected exactly {visual2Vms.Length} item(s), got {referenceProbes.Nets.Count}.");
+        var netVms = Probes.OfType<NetProbeVisual3dVm>().ToArray();
+        if (referenceProbes.Nets.Count != netVms.Length) {
+            throw new InvalidOperationException($"Expected exactly {netVms.Length} item(s), got {referenceProbes.Nets.Count}.");
         }
         
         for (int i = 0; i < referenceProbes.Nets.Count; i++) {
-            visual2Vms[i].SetEdgeValueDistributionParameters(referenceProbes.Nets[i]);
+            netVms[i].SetEdgeValueDistributionParameters(referenceProbes.Nets[i]);
         }
         
         await RefreshCurrentModels().ConfigureAwait(true);
     }
     
-    private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged obj) {
+    private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged ntx) {
         // Options for other methods are ignored. The options are still stored when no probes are
         // loaded, and they are used by the next tracked update.
-        if (obj.MethodId != MethodId) {
+        if (ntx.MethodId != MethodId) {
             return;
         }
         
-        _vectorOptions = obj.VectorOptions;
+        _vectorOptions = ntx.VectorOptions;
         if (_probes.Count > 0) {
             RefreshCurrentModels().WithLogger(Log, DialogService);
         }

@@ -622,15 +622,15 @@ namespace MideNia.Common.Scripts.ViewModels
 			OnPropertyChanged(nameof(SelectedScript));
 		}
 
-		private void OnCustomValueSelectionChanged(CustomValueSelectionChanged obj)
+		private void OnCustomValueSelectionChanged(CustomValueSelectionChanged ntx)
 		{
 			// The selection event can come from elsewhere in the UI. A name that is not in the
 			// current list is ignored.
-			var scriptDocumentVm = Scripts.FirstOrDefault(o => o.Name == obj.ScriptName);
+			var scriptDocumentVm = Scripts.FirstOrDefault(o => o.Name == ntx.ScriptName);
 			if (scriptDocumentVm == null)
 				return;
 
-			scriptDocumentVm.IsActive = obj.IsActive;
+			scriptDocumentVm.IsActive = ntx.IsActive;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
