@@ -688,12 +688,12 @@ public abstract class CameraPanelViewModelBase : ICameraPanelViewModel
         UpdateReferenceProbePositionAsync(probeParametersChanged.ProbeViewModel).WithLogger(Log);
     }
 
-    private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged obj)
+    private void OnMethodVectorOptionsChangedWithLogger(MethodVectorOptionsChanged ntx)
     {
-        if (obj.MethodId != MethodId)
+        if (ntx.MethodId != MethodId)
             return;
 
-        _vectorOptions = obj.VectorOptions;
+        _vectorOptions = ntx.VectorOptions;
         UpdateTrackedProbes().WithLogger(Log, DialogService);
     }
 

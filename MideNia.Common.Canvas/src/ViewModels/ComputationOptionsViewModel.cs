@@ -229,10 +229,10 @@ namespace MideNia.Common.Canvas.ViewModels {
       }
     }
 
-    private void OnMethodComputationOptionsChanged(MethodComputationOptionsChanged obj) {
+    private void OnMethodComputationOptionsChanged(MethodComputationOptionsChanged ntx) {
 
       // Notifications for other methods are ignored, since every instance receives them.
-      if (obj.MethodId == MethodId) {
+      if (ntx.MethodId == MethodId) {
         UpdateComputationOptions().WithLogger(Log);
       }
     }
@@ -267,7 +267,7 @@ namespace MideNia.Common.Canvas.ViewModels {
       UpdateUsedProbeTypes().WithLogger(Log);
     }
 
-    private void OnReferenceProbesImportedNotification(ReferenceProbesImportedNotification obj) {
+    private void OnReferenceProbesImportedNotification(ReferenceProbesImportedNotification ntx) {
       UpdateUsedProbeTypes().WithLogger(Log);
     }
 

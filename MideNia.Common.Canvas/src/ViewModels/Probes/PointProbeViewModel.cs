@@ -296,10 +296,10 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
             }
 
             var singleImageToWorld = mapper.SingleImageToWorld(point.Value);
-            var p = singleImageToWorld?.Item1;
+            var worldPoint = singleImageToWorld?.Item1;
             var revalidated = singleImageToWorld?.Item2 ?? false;
             // The result records whether world mapping succeeded and whether it was revalidated.
-            return UpdatePointMappingResult(point, p != null, revalidated, true);
+            return UpdatePointMappingResult(point, worldPoint != null, revalidated, true);
         }
 
         public override bool HasEstimatedPosition()
@@ -321,9 +321,9 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 return null;
             }
 
-            var list = ComputedItems.Where(o => o.IsSelected).Select(o => o.ValueType).ToList();
+            var computedValueTypes = ComputedItems.Where(o => o.IsSelected).Select(o => o.ValueType).ToList();
             var computationOptionsDto = PrimaryComputationOptions.CreateDto();
-            var dto = new ReferencePointProbeDto(Id, list, computationOptionsDto)
+            var dto = new ReferencePointProbeDto(Id, computedValueTypes, computationOptionsDto)
             {
                 Alias = Alias != Id ? Alias : null,
                 Point = worldPoint.Value

@@ -46,7 +46,7 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 }
 
                 worldInnerPoints.Add(added);
-                probe.InnerPoints.Add(added is { } p3 ? probe.CoordinatesMapper.WorldToSingleImage(p3) : null);
+                probe.InnerPoints.Add(added is { } addedPoint ? probe.CoordinatesMapper.WorldToSingleImage(addedPoint) : null);
             }
         }
 

@@ -149,10 +149,10 @@ namespace MideNia.Common.Canvas.ViewModels.Probes
                 return null;
             }
 
-            var list = ComputedItems.Where(o => o.IsSelected).Select(o => o.ValueType).ToList();
+            var computedValueTypes = ComputedItems.Where(o => o.IsSelected).Select(o => o.ValueType).ToList();
             var computationOptionsDto = PrimaryComputationOptions.CreateDto();
             var detectionOptionsDto = ProbeDetectionOptions.SpecimenAiDetectionOptions.CreateDto();
-            var dto = new ReferenceRodLineProbeDto(Id, list, computationOptionsDto, detectionOptionsDto)
+            var dto = new ReferenceRodLineProbeDto(Id, computedValueTypes, computationOptionsDto, detectionOptionsDto)
             {
                 Alias = Alias != Id ? Alias : null,
                 L0 = L0,

@@ -567,17 +567,17 @@ public abstract class ComputedProbeViewModel : IProbeViewModel, IMarkerViewModel
         return (uncategorizedComputedItems, categorizedComputedItems);
     }
 
-    private void OnComputedValueSelectionChanged(ProbeComputedValueSelectionChanged obj)
+    private void OnComputedValueSelectionChanged(ProbeComputedValueSelectionChanged ntx)
     {
         // Events for other probes are ignored.
-        if (obj.ProbeId != Id)
+        if (ntx.ProbeId != Id)
             return;
 
         foreach (var computedItem in ComputedItems)
         {
             // Every item absent from SelectedValues is deselected, so the event carries the whole
             // selection, not a delta.
-            var isSelected = obj.SelectedValues.Contains(computedItem.ValueType);
+            var isSelected = ntx.SelectedValues.Contains(computedItem.ValueType);
             // Selection is updated without notification so that syncing from the toggler does not
             // raise a fresh selection change and loop back to it.
             computedItem.UpdateSelectionWithoutNotification(isSelected);
