@@ -58,11 +58,11 @@ namespace MideNia.Main.ViewModels
         public void OnNavigatedFrom(NavigationContext navigationContext)
         { }
 
-        private void UserChanged(UserChangedNotification obj)
+        private void UserChanged(UserChangedNotification ntx)
         {
             // The menu must update its items for the new user before the tiles are rebuilt from
             // them.
-            _menuViewModel.UserChanged(obj.IsAdminLoggedIn);
+            _menuViewModel.UserChanged(ntx.IsAdminLoggedIn);
             VisibleMenuItems = RecreateVisibleMenuItems(_menuViewModel);
         }
 

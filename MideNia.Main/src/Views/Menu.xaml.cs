@@ -80,11 +80,11 @@ namespace MideNia.Main.Views
             EventNotifier.SubscribeUi<RemoteSaveVideoFinished>(OnRemoteSaveVideoStopping);
         }
 
-        private void OnCalibrationParametersChanged(CalibrationParametersChanged obj)
+        private void OnCalibrationParametersChanged(CalibrationParametersChanged ntx)
         {
             // Only a reset of the correspondence-finding mode is reported. Other parameter changes
             // show nothing.
-            if (!obj.CorrespondenceFindingModeReset)
+            if (!ntx.CorrespondenceFindingModeReset)
             {
                 return;
             }
@@ -97,56 +97,56 @@ namespace MideNia.Main.Views
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnCameraDisconnectedNotification(CameraDisconnectedNotification obj)
+        private void OnCameraDisconnectedNotification(CameraDisconnectedNotification ntx)
         {
             var notification = new NotificationMessage
             {
-                Message = string.Format(Strings.CameraConnectionLost, obj.CameraName, obj.CameraId),
+                Message = string.Format(Strings.CameraConnectionLost, ntx.CameraName, ntx.CameraId),
                 IconKind = PackIconKind.WarningOutline,
             };
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnCameraReconnectedNotification(CameraReconnectedNotification obj)
+        private void OnCameraReconnectedNotification(CameraReconnectedNotification ntx)
         {
             var notification = new NotificationMessage
             {
-                Message = string.Format(Strings.CameraConnectionRestored, obj.CameraName, obj.CameraId),
+                Message = string.Format(Strings.CameraConnectionRestored, ntx.CameraName, ntx.CameraId),
                 IconKind = PackIconKind.Refresh,
             };
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnGenericErrorNotification(GenericErrorNotification obj)
+        private void OnGenericErrorNotification(GenericErrorNotification ntx)
         {
             var notification = new NotificationMessage
             {
-                Message = obj.Message,
+                Message = ntx.Message,
                 IconKind = PackIconKind.AlertCircleOutline,
             };
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnDeviceInfoNotification(DeviceInfoNotification obj)
+        private void OnDeviceInfoNotification(DeviceInfoNotification ntx)
         {
-            EnqueueDeviceNotificationMessage(obj, MideNia.Common.Resources.Strings.Info, PackIconKind.Refresh);
+            EnqueueDeviceNotificationMessage(ntx, MideNia.Common.Resources.Strings.Info, PackIconKind.Refresh);
         }
 
-        private void OnDeviceWarningNotification(DeviceWarningNotification obj)
+        private void OnDeviceWarningNotification(DeviceWarningNotification ntx)
         {
-            EnqueueDeviceNotificationMessage(obj, MideNia.Common.Resources.Strings.Warning, PackIconKind.WarningOutline);
+            EnqueueDeviceNotificationMessage(ntx, MideNia.Common.Resources.Strings.Warning, PackIconKind.WarningOutline);
         }
 
-        private void OnDeviceErrorNotification(DeviceErrorNotification obj)
+        private void OnDeviceErrorNotification(DeviceErrorNotification ntx)
         {
-            EnqueueDeviceNotificationMessage(obj, Privenex.WpfUtils.Resources.Strings.Error, PackIconKind.AlertCircleOutline);
+            EnqueueDeviceNotificationMessage(ntx, Privenex.WpfUtils.Resources.Strings.Error, PackIconKind.AlertCircleOutline);
         }
 
-        private void OnUiUpdateErrorNotification(UiUpdateErrorNotification obj)
+        private void OnUiUpdateErrorNotification(UiUpdateErrorNotification ntx)
         {
             var notification = new NotificationMessage
             {
-                Message = Privenex.WpfUtils.Resources.Strings.Error + " [UI]: " + obj.Message,
+                Message = Privenex.WpfUtils.Resources.Strings.Error + " [UI]: " + ntx.Message,
                 IconKind = PackIconKind.AlertCircleOutline,
             };
             EnqueueMessageIgnoreDuplicates(notification);
@@ -155,21 +155,21 @@ namespace MideNia.Main.Views
         /// <summary>
         /// Builds "prefix [device]: message", for example "Warning [Cam2]: low light".
         /// </summary>
-        private void EnqueueDeviceNotificationMessage(DeviceNotification obj, string msgPrefix, PackIconKind iconKind)
+        private void EnqueueDeviceNotificationMessage(DeviceNotification ntx, string msgPrefix, PackIconKind iconKind)
         {
             NotificationMessage notification = new()
             {
-                Message = msgPrefix + " [" + obj.DeviceName + "]: " + obj.Message,
+                Message = msgPrefix + " [" + ntx.DeviceName + "]: " + ntx.Message,
                 IconKind = iconKind
             };
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnCalibrationBarDetectionFinishedNotification(CalibrationBarDetectionFinishedNotification obj)
+        private void OnCalibrationBarDetectionFinishedNotification(CalibrationBarDetectionFinishedNotification ntx)
         {
             string message;
             PackIconKind iconKind;
-            switch (obj.Result)
+            switch (ntx.Result)
             {
                 case CalibrationBarDetectionResult.NoBarDetected:
                     message = Strings.NoCalibrationBarDetected;
@@ -180,7 +180,7 @@ namespace MideNia.Main.Views
                     iconKind = PackIconKind.WarningOutline;
                     break;
                 case CalibrationBarDetectionResult.Success:
-                    message = string.Format(Strings.CheckCalibrationFinishedSuccessfully, obj.CalibrationId);
+                    message = string.Format(Strings.CheckCalibrationFinishedSuccessfully, ntx.CalibrationId);
                     iconKind = PackIconKind.Refresh;
                     break;
                 // An unknown result throws on the UI thread instead of showing a blank message.
@@ -196,10 +196,10 @@ namespace MideNia.Main.Views
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished obj)
+        private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished ntx)
         {
             // Only failures are shown; a successful save stays silent.
-            if (obj.Success)
+            if (ntx.Success)
             {
                 return;
             }
