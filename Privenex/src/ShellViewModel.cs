@@ -859,9 +859,9 @@ namespace Privenex
         /// The deferral keeps the application open until the devices are stopped and the
         /// already-run flag is saved.
         /// </summary>
-        private async void OnAppClosing(IDeferralSource obj)
+        private async void OnAppClosing(IDeferralSource deferralSource)
         {
-            using (obj.GetDeferral())
+            using (deferralSource.GetDeferral())
             {
                 await ReleaseAsyncResources()
                     .ConfigureAwait(true);
@@ -974,8 +974,8 @@ namespace Privenex
                 return false;
             }
 
-            var items = NativeMethods.RegisterHotKeyNoRepeat(hWnd, hotKeyId, key.Win32KeyCode, key.Win32Modifiers);
-            if (items == false)
+            var registered = NativeMethods.RegisterHotKeyNoRepeat(hWnd, hotKeyId, key.Win32KeyCode, key.Win32Modifiers);
+            if (registered == false)
             {
                 // The error is read right after the failing native call, before anything else can
                 // overwrite the last Win32 error.
