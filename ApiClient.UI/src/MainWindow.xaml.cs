@@ -368,9 +368,9 @@ namespace ApiClient.UI
         /// <summary>
         /// Assigns a pub-sub event sent by the server to the Received Message property.
         /// </summary>
-        private void OnEventMessageReceived(MediatR.INotification obj)
+        private void OnEventMessageReceived(MediatR.INotification notification)
         {
-            TheReceivedMessageObject = obj;
+            TheReceivedMessageObject = notification;
             // The grid is expanded after SelectedObject is set, because pg.Properties holds the
             // items for the object currently shown.
             ExpandIEnumerableProperties(TheReceivedPg);
@@ -591,11 +591,11 @@ namespace ApiClient.UI
 
             try
             {
-                var obj = message.CreateDefaultMessage(_resolver ?? throw new InvalidOperationException("Messaging assembly must be loaded."));
-                TheSelectedMessageObject = obj;
+                var defaultMessage = message.CreateDefaultMessage(_resolver ?? throw new InvalidOperationException("Messaging assembly must be loaded."));
+                TheSelectedMessageObject = defaultMessage;
                 ExpandIEnumerableProperties(TheSelectedPg);
 
-                var json = GetJsonMessage(obj, _serializerFactory ?? throw new InvalidOperationException("Messaging assembly must be loaded."));
+                var json = GetJsonMessage(defaultMessage, _serializerFactory ?? throw new InvalidOperationException("Messaging assembly must be loaded."));
                 Log.Info("EXAMPLE: " + json);
             }
             catch (Exception e)
