@@ -26,8 +26,7 @@ namespace MideNia.Common.Navigation
                 throw new ArgumentNullException(nameof(pars));
             }
 
-            var parameters = new GlobalNavigationParameters();
-            return parameters;
+            return new GlobalNavigationParameters();
         }
 
         /// <summary>
@@ -36,8 +35,7 @@ namespace MideNia.Common.Navigation
         /// </summary>
         public NavigationParameters ToNavigationParameter()
         {
-            var parameters = new NavigationParameters();
-            return parameters;
+            return new NavigationParameters();
         }
     }
 }
