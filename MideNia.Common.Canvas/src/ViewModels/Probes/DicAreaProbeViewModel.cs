@@ -1524,11 +1524,10 @@ public class DicAreaProbeViewModel : ComputedProbeViewModel, IDicAreaProbeViewMo
     public override bool HasEstimatedPosition()
     {
         // Points seen by only one camera have an estimated position.
-        bool ignoredPointsExist =
+        return
             Vertices.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated }) ||
             Holes.Any(hole => hole.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated })) ||
             CustomPoints.Any(item => item is { WorldMappingResult: WorldMappingResult.Estimated });
-        return ignoredPointsExist;
     }
 
     private void UpdateScaleRange()

@@ -688,8 +688,7 @@ public abstract class ComputedProbeViewModel : IProbeViewModel, IMarkerViewModel
         if (referenceWorldPt.HasValue && 
             trackedWorldPt.HasValue && !referenceWorldPt.Value.AlmostEqual(trackedWorldPt.Value))
         {
-            var res = trackedWorldPt.Value - referenceWorldPt.Value;           
-            return res;
+            return trackedWorldPt.Value - referenceWorldPt.Value;
         }
         return null;
     }
@@ -719,8 +718,7 @@ public abstract class ComputedProbeViewModel : IProbeViewModel, IMarkerViewModel
         // The tip is the display point plus the scaled vector. For example display (10,0,0),
         // vector (2,3,0) and multiplier 5 give a tip at (20,15,0) before projection to the camera.
         var translatedPoint = displayWorldPt.Value + vectorToTrackedPt.Value * vectorMultiplier;
-        var ptPx = mapper.WorldToSingleImage(translatedPoint); 
-        return ptPx;
+        return mapper.WorldToSingleImage(translatedPoint);
     }
 
     /// <summary>
