@@ -435,9 +435,7 @@ namespace MideNia.Common.Canvas.Views
                     {
                         if (TheCanvas.MarkerInteractivity == MarkerInteractivity.MouseEditable)
                         {
-                            const Key key1 = Key.LeftShift;
-                            const Key key2 = Key.RightShift;
-                            bool isShiftPressed = Keyboard.IsKeyDown(key1) || Keyboard.IsKeyDown(key2);
+                            bool isShiftPressed = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
                             // Shift-release deletion is off in multi-selection mode and right
                             // after placement. The single '&' evaluates both sides, but they have
                             // no side effects, so the result is the same as with '&&'.
