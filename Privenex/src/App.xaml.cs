@@ -101,26 +101,26 @@ namespace Privenex
             );
 
             var mediator = Container.Resolve<IMediator>();
-            var gs = Task.Run(() => mediator.Send(new GetGeneralSettings())).GetAwaiter().GetResult();
+            var generalSettings = Task.Run(() => mediator.Send(new GetGeneralSettings())).GetAwaiter().GetResult();
 
-            LoggerUtilities.SetVerboseLogging(gs.VerboseLogging);
+            LoggerUtilities.SetVerboseLogging(generalSettings.VerboseLogging);
 
-            if (string.IsNullOrEmpty(gs.CultureName))
+            if (string.IsNullOrEmpty(generalSettings.CultureName))
             {
                 Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-                var d = new LanguageSelectionScreen();
-                d.ShowDialog();
+                var languageSelectionScreen = new LanguageSelectionScreen();
+                languageSelectionScreen.ShowDialog();
                 Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
 
-                gs.CultureName = d.SelectedCulture ?? "en";
+                generalSettings.CultureName = languageSelectionScreen.SelectedCulture ?? "en";
 
-                Task.Run(() => mediator.Send(new SetGeneralSettings(gs))).GetAwaiter().GetResult();
+                Task.Run(() => mediator.Send(new SetGeneralSettings(generalSettings))).GetAwaiter().GetResult();
 
             }
 
-            _culture = gs.CultureName;
-            _cultureSpecificFontFamily = gs.CultureSpecificFontFamily;
-            Container.Resolve<IUiUpdateTimer>().SetRefreshRate(gs.UiRefreshRateHz);
+            _culture = generalSettings.CultureName;
+            _cultureSpecificFontFamily = generalSettings.CultureSpecificFontFamily;
+            Container.Resolve<IUiUpdateTimer>().SetRefreshRate(generalSettings.UiRefreshRateHz);
             var brand = Container.Resolve<IBrand>();
             ShowSplashScreen(brand);
         }
@@ -129,13 +129,13 @@ namespace Privenex
         {
             SetDefaultThreadCulture(_culture);
             EventNotifier.Initialize();
-            var w = Container.Resolve<Shell>();
+            var shell = Container.Resolve<Shell>();
             if (_cultureSpecificFontFamily != null)
             {
-                w.FontFamily = new FontFamily(_cultureSpecificFontFamily);
+                shell.FontFamily = new FontFamily(_cultureSpecificFontFamily);
             }
 
-            return w;
+            return shell;
         }
 
         protected override void ConfigureModuleCatalog(IModuleCatalog catalog)
@@ -205,9 +205,9 @@ namespace Privenex
             {
                 try
                 {
-                    var c = new CultureInfo(culture);
-                    Thread.CurrentThread.CurrentCulture = c;
-                    Thread.CurrentThread.CurrentUICulture = c;
+                    var cultureInfo = new CultureInfo(culture);
+                    Thread.CurrentThread.CurrentCulture = cultureInfo;
+                    Thread.CurrentThread.CurrentUICulture = cultureInfo;
                 }
                 catch (Exception ex)
                 {
