@@ -287,11 +287,11 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
             var cfg = await Mediator.Send(new GetAdjustableGraphConfig(MethodId));
             UpdateSelectionFromConfig(cfg);
 
-            var ms = await Mediator.Send(new GetMeasurementStatus(MethodId));
+            var measurementStatus = await Mediator.Send(new GetMeasurementStatus(MethodId));
 
             // After a stop, the derived class reloads its data. Only the running or idle case
             // needs an explicit redraw here.
-            if (ms.IsStopped) {
+            if (measurementStatus.IsStopped) {
                 await OnMeasurementStopped();
                 return;
             }
@@ -302,11 +302,11 @@ public abstract class AdjustableGraphPanelViewModelBase<TComputedValueDescriptio
             // loading the config or settings fails.
             EventNotifier.SubscribeUi<MeasurementNotification>(OnMeasurementNotification);
 
-            var ms = await Mediator.Send(new GetMeasurementStatus(MethodId));
+            var measurementStatus = await Mediator.Send(new GetMeasurementStatus(MethodId));
 
-            IsMeasurementStopped = ms.IsStopped;
-            IsMeasurementRunning = ms.IsRunning;
-            IsLinearFitSelectionModeAvailable = ms.IsStopped;
+            IsMeasurementStopped = measurementStatus.IsStopped;
+            IsMeasurementRunning = measurementStatus.IsRunning;
+            IsLinearFitSelectionModeAvailable = measurementStatus.IsStopped;
             // Activation clears an earlier tick error, so live updates resume.
             _loopErrorOccurred = false;
 
