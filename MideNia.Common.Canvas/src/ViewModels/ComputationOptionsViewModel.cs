@@ -104,7 +104,7 @@ namespace MideNia.Common.Canvas.ViewModels {
 
       try {
 
-        var o = await _mediator
+        var computationOptionsDto = await _mediator
           .Send(new Privenex.Application.Requests.Methods.Queries.GetMethodComputationOptions(MethodId))
           .ConfigureAwait(true);
 
@@ -120,7 +120,7 @@ namespace MideNia.Common.Canvas.ViewModels {
           .Send(new Q.GetMethodVibrographyOptions(MethodId))
           .ConfigureAwait(true);
 
-        MethodComputationOptions.UpdateFromDto(o);
+        MethodComputationOptions.UpdateFromDto(computationOptionsDto);
         MethodComputationOptions.IsTransSupportedByLicense = LicenseManager.IsFeatureAvailable(Feature.Transversal);
 
         // Correspondence finder options exist only when the method returns them. Otherwise the
@@ -241,11 +241,11 @@ namespace MideNia.Common.Canvas.ViewModels {
 
       var q = new Privenex.Application.Requests.Methods.Queries.GetMethodComputationOptions(MethodId);
 
-      var o = await _mediator
+      var computationOptionsDto = await _mediator
         .Send(q)
         .ConfigureAwait(true);
 
-      MethodComputationOptions.UpdateFromDto(o);
+      MethodComputationOptions.UpdateFromDto(computationOptionsDto);
 
       //
       // update options for correspondence finder
@@ -364,9 +364,9 @@ namespace MideNia.Common.Canvas.ViewModels {
         return;
       }
 
-      var d = optionsFactory.CreateMethodDefault();
+      var defaultOptionsDto = optionsFactory.CreateMethodDefault();
 
-      MethodComputationOptions.UpdateFromDto(d);
+      MethodComputationOptions.UpdateFromDto(defaultOptionsDto);
     }
   }
 }
