@@ -1,6 +1,5 @@
 using Privenex.Application.Requests.Methods.Dtos;
 using MideNia.Common.Canvas.ViewModels.Probes;
-using MideNia.Common.Canvas.ViewModels.Probes.Common;
 using MideNia.Common.Options;
 using System.ComponentModel;
 using System.Linq;
