@@ -63,7 +63,7 @@ public class UiWorkflowManager : IUiWorkflowManager
         EventNotifier.SubscribeUi<CalibrationBarDetectionStartingNotification>(OnCalibrationBarDetectionStarting);
         EventNotifier.SubscribeUi<CalibrationBarDetectionFinishedNotification>(OnCalibrationBarDetectionFinished);
         EventNotifier.SubscribeUi<RemoteSaveVideoStarting>(OnRemoteSaveVideoStarting);
-        EventNotifier.SubscribeUi<RemoteSaveVideoFinished>(OnRemoteSaveVideoStopping);
+        EventNotifier.SubscribeUi<RemoteSaveVideoFinished>(OnRemoteSaveVideoFinished);
         EventNotifier.SubscribeUi<DynamicRecorderInitializedNotification>(OnDynamicRecorderInitialized);
         EventNotifier.SubscribeUi<HighSpeedRecorderInitializedNotification>(OnHighSpeedRecorderInitialized);
 
@@ -300,7 +300,7 @@ public class UiWorkflowManager : IUiWorkflowManager
         _remoteSaveVideoProgressDialog = _dialogService.ShowProgressDialog(Strings.SavingVideo, true);
     }
 
-    private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished ntx)
+    private void OnRemoteSaveVideoFinished(RemoteSaveVideoFinished ntx)
     {
         // A finish without a matching start throws instead of being ignored.
         if (_remoteSaveVideoProgressDialog == null)

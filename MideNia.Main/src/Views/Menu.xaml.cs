@@ -77,7 +77,7 @@ namespace MideNia.Main.Views
             EventNotifier.SubscribeUi<GenericErrorNotification>(OnGenericErrorNotification);
             EventNotifier.SubscribeUi<CalibrationBarDetectionFinishedNotification>(OnCalibrationBarDetectionFinishedNotification);
 
-            EventNotifier.SubscribeUi<RemoteSaveVideoFinished>(OnRemoteSaveVideoStopping);
+            EventNotifier.SubscribeUi<RemoteSaveVideoFinished>(OnRemoteSaveVideoFinished);
         }
 
         private void OnCalibrationParametersChanged(CalibrationParametersChanged ntx)
@@ -196,7 +196,7 @@ namespace MideNia.Main.Views
             EnqueueMessageIgnoreDuplicates(notification);
         }
 
-        private void OnRemoteSaveVideoStopping(RemoteSaveVideoFinished ntx)
+        private void OnRemoteSaveVideoFinished(RemoteSaveVideoFinished ntx)
         {
             // Only failures are shown; a successful save stays silent.
             if (ntx.Success)
