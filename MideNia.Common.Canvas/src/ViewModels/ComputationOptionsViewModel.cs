@@ -174,7 +174,7 @@ namespace MideNia.Common.Canvas.ViewModels {
       return Task.CompletedTask;
     }
 
-    protected virtual void OnCameraOrImageSetupChanged(CameraOrImageSetupChanged obj) {
+    protected virtual void OnCameraOrImageSetupChanged(CameraOrImageSetupChanged ntx) {
 
       UpdateAndCommitVibrographyInfo(hasPropertyChanged: false)
         .WithLogger(Log);

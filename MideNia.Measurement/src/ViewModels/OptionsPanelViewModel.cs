@@ -201,9 +201,9 @@ namespace MideNia.Measurement.ViewModels
             return base.OnDeactivateAsync();
         }
 
-        protected override void OnCameraOrImageSetupChanged(CameraOrImageSetupChanged obj)
+        protected override void OnCameraOrImageSetupChanged(CameraOrImageSetupChanged ntx)
         {
-            base.OnCameraOrImageSetupChanged(obj);
+            base.OnCameraOrImageSetupChanged(ntx);
             // Fire-and-forget: errors are only logged and the base handler has already run.
             UpdateAdditionalCameraOptions().WithLogger(Log);
         }
