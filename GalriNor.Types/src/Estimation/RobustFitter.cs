@@ -31,8 +31,7 @@ public static class RobustFitter
     var estimator
       = new RobustShapeEstimator<HesseLine2D, Point2D>(2, points, maxPointDistance,
         LinearRegression.FitGeometric);
-    var result = ransac.Compute(estimator);
-    return result;
+    return ransac.Compute(estimator);
   }
 
   /// <summary>

@@ -50,9 +50,7 @@ namespace MideNia.PostProcess.ViewModels
                 throw new InvalidOperationException("Method must be open.");
             }
 
-            var response = await Mediator.Send(new GetComputedValuesDescription(MethodId));
-
-            return response;
+            return await Mediator.Send(new GetComputedValuesDescription(MethodId));
         }
 
         protected override void SetGraphDefaults()

@@ -358,8 +358,7 @@ namespace Privenex.Domain.Probes
             // the fixture, scaled by current length over AdjustedL0. For example, a point 20 from
             // Pt0 with offset 10, a tracked length of 105 and AdjustedL0 = 100 gives 30 · 1.05 =
             // 31.5. The result is null when AdjustedL0 is null.
-            var result = (referencePt.DistanceTo(ReferenceLine.Value.Pt0) + (double)_referenceTorsionLineProbe.StartOffset) * lengthRatio;
-            return result;
+            return (referencePt.DistanceTo(ReferenceLine.Value.Pt0) + (double)_referenceTorsionLineProbe.StartOffset) * lengthRatio;
         }
 
         protected override double? ComputeCurrentLength()
