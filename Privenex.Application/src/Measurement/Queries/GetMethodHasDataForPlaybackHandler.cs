@@ -49,8 +49,6 @@ namespace Privenex.Application.Measurement.Queries
             if (!(settings is CameraLibrary.Common.ImageSource.PlayerRecorder.ImagePlayerRecorderSettings imageRecorderSettings))
                 throw new NotSupportedException("At the moment only configuration for recorded images is supported.");
 
-            // The cast assumes the camera setup is an image setup; any other setup throws
-            // InvalidCastException.
             return Task.FromResult(RecordedImagesAccessor
                 .HaveRecordedData(method.CameraSetup.CameraCount, imageRecorderSettings));
         }

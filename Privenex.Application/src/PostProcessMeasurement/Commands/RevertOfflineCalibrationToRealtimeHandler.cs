@@ -38,7 +38,6 @@ namespace Privenex.Application.PostProcessMeasurement.Commands
             var repository = request.Is3D ? _offlineMethod3dRepository : _offlineMethod2dRepository;
             IRecordRepository recordRepository = repository.CreateRecordRepository(request.MethodName);
 
-            // The cast throws if the loaded record is not an OfflineMethod.
             var recordMethod = recordRepository.Load(request.RecordName);
             var calibrationName = recordMethod.MethodConfig.CalibrationName;
 
