@@ -97,6 +97,8 @@ namespace Utility.Messaging.Protocols.Tests
             var unknown = Assert.Throws<CommunicationException>(() => Read(factory, "{\"name\":\"nosuch\",\"tn\":1}\n"));
             Assert.Equal(CommunicationStatusCode.MessageTypeCouldNotBeResolved, unknown.Code);
             Assert.Equal(CommunicationStatusCode.InvalidDataFormat, Assert.Throws<CommunicationException>(() => Read(factory, "{\"name\":\n")).Code);
+            var mismatch = Assert.Throws<CommunicationException>(() => Read(factory, "{\"name\":\"sample\",\"tn\":2,\"value\":\"three\"}\n"));
+            Assert.Equal((CommunicationStatusCode.InvalidDataFormat, (int?)2), (mismatch.Code, mismatch.TransactionNumber));
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Utility.Messaging.Protocols.JsonApi
             {
                 message = token.ToObject(messageType);
             }
-            catch (System.ArgumentException)
+            catch (System.Exception e) when (e is System.ArgumentException || e is Newtonsoft.Json.JsonException)
             {
                 throw new CommunicationException(transactionNumber, CommunicationStatusCode.InvalidDataFormat, "The Json object could not be converted to '" + messageType.Name + "'.");
             }
