@@ -40,7 +40,7 @@ public class ComputedValueConfig : IGenericEntity<ProbeValueId>
     /// <summary>
     /// Optional threshold for enabling (or manual disabling of) exporting to output devices.
     ///
-    /// NaN effectively disables this threshold, allowing export only if
+    /// <see cref="ThresholdConditionType.None"/> (the default) effectively disables this threshold, allowing export only if
     /// <see cref="MethodConfig.OutputDeviceExportingThreshold"/> condition is true.
     /// </summary>
     public decimal ThresholdValue { get; set; }
