@@ -84,16 +84,16 @@ namespace Privenex.Application.HighSpeed.Commands
             IReadOnlyList<Rectangle2I> aois = cameraSetup.AoIs;
             IReadOnlyList<double> shutters = cameraSetup.ShutterMs;
             DynamicRecorderGroup dynamicRecorderGroup = _recorderGroupFactory.Create(calibrationInfo.CameraIds);
-            // Opening cameras can block, so it runs off the calling thread; cancellation only
-            // stops a run that has not started yet.
-            await Task.Run(() => 
-            { 
-                dynamicRecorderGroup.OpenCameras(shutters, aois, cameraSetup.Gain);
-            }, cancellationToken);
-
-            // Setup possible additional camera synchronization
             try
             {
+                // Opening cameras can block, so it runs off the calling thread; cancellation only
+                // stops a run that has not started yet.
+                await Task.Run(() => 
+                { 
+                    dynamicRecorderGroup.OpenCameras(shutters, aois, cameraSetup.Gain);
+                }, cancellationToken);
+
+                // Setup possible additional camera synchronization
                 if (cameraSetup.IsSynchronizationActive)
                 {
                     // Synchronization is set after the cameras are open, since it works on already
@@ -107,7 +107,7 @@ namespace Privenex.Application.HighSpeed.Commands
             }
             catch
             {
-                // The cameras are already open, so they are closed before the failure is passed on.
+                // The cameras opened so far are closed before the failure is passed on.
                 dynamicRecorderGroup.CloseCameras();
                 throw;
             }

@@ -77,16 +77,16 @@ namespace Privenex.Application.HighSpeed.Commands
             CameraSetup cameraSetup = method.CameraSetup;
 
             HighSpeedRecorderGroup hsRecorderGroup = _recorderGroupFactory.Create(calibrationInfo.CameraIds);
-            // Camera opening runs on the thread pool; the token only prevents a start that has not
-            // yet begun.
-            await Task.Run(() => 
-            { 
-                hsRecorderGroup.OpenCameras(cameraSetup.AoIs, cameraSetup.Fps, cameraSetup.ShutterMs, cameraSetup.Gain); 
-            }, cancellationToken);
-
-            // Setup possible additional camera synchronization
             try
             {
+                // Camera opening runs on the thread pool; the token only prevents a start that has not
+                // yet begun.
+                await Task.Run(() => 
+                { 
+                    hsRecorderGroup.OpenCameras(cameraSetup.AoIs, cameraSetup.Fps, cameraSetup.ShutterMs, cameraSetup.Gain); 
+                }, cancellationToken);
+
+                // Setup possible additional camera synchronization
                 if (cameraSetup.IsSynchronizationActive)
                 {
                     // Applied after opening; the high-speed variant also passes input and output
@@ -100,7 +100,7 @@ namespace Privenex.Application.HighSpeed.Commands
             }
             catch
             {
-                // The cameras are already open, so they are closed before the failure is passed on.
+                // The cameras opened so far are closed before the failure is passed on.
                 hsRecorderGroup.CloseCameras();
                 throw;
             }

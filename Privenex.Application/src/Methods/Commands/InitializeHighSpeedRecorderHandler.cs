@@ -59,20 +59,20 @@ namespace Privenex.Application.Methods.Commands
             var shutters = cameraSetup.ShutterMs;
 
             HighSpeedRecorderGroup recorderGroup = _recorderGroupFactory.Create(calibration.CameraIds);
-            // Opening cameras runs on a worker thread; the token only prevents the start, it does
-            // not interrupt an opening already under way.
-            await Task.Run(() => recorderGroup.OpenCameras(shutters, aois), cancellationToken);
-
-            // Synchronisation is set after the cameras are open, and synchronisation is explicitly
-            // disabled when it is off, not left as it was.
             try
             {
+                // Opening cameras runs on a worker thread; the token only prevents the start, it does
+                // not interrupt an opening already under way.
+                await Task.Run(() => recorderGroup.OpenCameras(shutters, aois), cancellationToken);
+
+                // Synchronisation is set after the cameras are open, and synchronisation is explicitly
+                // disabled when it is off, not left as it was.
                 if (cameraSetup.IsSynchronizationActive) EnableCameraSynchronization(recorderGroup);
                 else DisableCameraSynchronization(recorderGroup);
             }
             catch
             {
-                // The cameras are already open, so they are closed before the failure is passed on.
+                // The cameras opened so far are closed before the failure is passed on.
                 recorderGroup.CloseCameras();
                 throw;
             }
