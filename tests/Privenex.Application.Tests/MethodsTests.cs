@@ -12,6 +12,8 @@ using Privenex.Application.Requests.Methods.Notifications;
 using Privenex.Application.Requests.Measurement.Queries;
 using Privenex.Domain.Common;
 using Privenex.Domain.Measurement;
+using Privenex.Domain.Methods;
+using Privenex.Domain.Repositories;
 using Privenex.Infrastructure;
 using Privenex.Application.Methods.Dtos;
 using WpfCanvas.ProbeServices;
@@ -108,6 +110,22 @@ namespace Privenex.Application.Tests
             await _f.Mediator.Send(new RevertMethod("off-m", false));
             Assert.DoesNotContain(await _f.Mediator.Send(new GetAllPostProcessableMethodInfos(false)), m => m.Name == "off-m");
             await _f.Mediator.Send(new DeleteTemporaryRecordedData());
+        }
+
+        [Fact]
+        public async Task AMethodWithoutRecordsIsReportedUntilEachMethodHasARecord()
+        {
+            // A data folder of its own, so the other tests' methods do not count.
+            using var f = new AppFixture();
+            var method = MeasurementTests.SaveMethod(f, "rec-a", "cam0");
+            Assert.True(await f.Mediator.Send(new IsAnyMethodWithoutRecords(false)));
+
+            var records = f.Container.GetInstance<IOfflineMethod2dRepository>().CreateRecordRepository("rec-a");
+            records.Save(method.ToShallowOfflineMethod(records.GetNewRecordFolder()));
+            Assert.False(await f.Mediator.Send(new IsAnyMethodWithoutRecords(false)));
+
+            MeasurementTests.SaveMethod(f, "rec-b", "cam0");
+            Assert.True(await f.Mediator.Send(new IsAnyMethodWithoutRecords(false)));
         }
 
         [Fact]

@@ -52,11 +52,11 @@ namespace Privenex.Application.Methods.Queries
         }
 
         /// <summary>
-        /// Returns whether any realtime method of the requested kind has a record folder.
+        /// Returns whether any realtime method of the requested kind has no record folder.
         /// </summary>
         /// <param name="request">A request</param>
         /// <param name="cancellationToken">A cancellation token</param>
-        /// <returns>True if a record folder was found; otherwise false.</returns>
+        /// <returns>True if a method without a record folder was found; otherwise false.</returns>
         public Task<bool> Handle(IsAnyMethodWithoutRecords request, CancellationToken cancellationToken)
         {
             // The 2D or 3D pair is chosen together, so realtime ids are always looked up in the
@@ -64,13 +64,11 @@ namespace Privenex.Application.Methods.Queries
             var realtimeRepository = request.Is3D ? _realtimeMethod3dRepository : _realtimeMethod2dRepository;
             var offlineRepository = request.Is3D ? _offlineMethod3dRepository : _offlineMethod2dRepository;
 
-            // The loop stops at the first method that has a latest record folder. With no realtime
+            // The loop stops at the first method that has no latest record folder. With no realtime
             // methods, the result is false.
             foreach (var methodId in realtimeRepository.FindAll())
             {
-                // This answers true when a record exists, which matches the summary above rather
-                // than the request name; callers rely on that meaning.
-                if (offlineRepository.GetLatestRecordFolder(methodId)!=null)
+                if (offlineRepository.GetLatestRecordFolder(methodId)==null)
                 {
                     return Task.FromResult(true);
                 }
