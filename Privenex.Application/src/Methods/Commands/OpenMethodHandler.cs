@@ -239,8 +239,8 @@ namespace Privenex.Application.Methods.Commands
 
             await StartAndConfigureCameras(cameraSetup, _app.CameraManager).ConfigureAwait(false);
 
-            // Set Anti-Aliasing if enabled.
-            if (cameraSetup.IsAntiAliasingEnabled)
+            // Set Anti-Aliasing if enabled, or if supported so a disabled setup turns it off.
+            if (cameraSetup.IsAntiAliasingEnabled || _app.CameraManager.IsAntiAliasingSupported)
                 _app.CameraManager.SetAntiAliasing(cameraSetup.IsAntiAliasingEnabled);
 
             return cameraSyncError;

@@ -65,8 +65,8 @@ namespace Privenex.Application.Methods.Commands
                 realtimeMethod.CameraSetup.ClearGain();
             }
 
-            // Send anti-aliasing when needed
-            if (realtimeMethod.CameraSetup.IsAntiAliasingEnabled)
+            // Send anti-aliasing when enabled, or when the camera supports it so a disabled setup turns it off
+            if (realtimeMethod.CameraSetup.IsAntiAliasingEnabled || _app.CameraManager.IsAntiAliasingSupported)
             {
                 _app.CameraManager.SetAntiAliasing(realtimeMethod.CameraSetup.IsAntiAliasingEnabled);
             }
