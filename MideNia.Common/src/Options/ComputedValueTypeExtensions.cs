@@ -34,6 +34,7 @@ namespace MideNia.Common.Options
                 case ComputedValueTypeDto.Length2X:
                 case ComputedValueTypeDto.DeltaLength2X:
                 case ComputedValueTypeDto.AverageStrainPercent2X:
+                case ComputedValueTypeDto.AverageTrueStrainPercent2X:
                 case ComputedValueTypeDto.AverageLength2X:
                 case ComputedValueTypeDto.AverageDeltaLength2X:
                 // SegmentIndex shares the ActiveSegmentIndex description. Being listed here, it is
@@ -44,7 +45,7 @@ namespace MideNia.Common.Options
                 }
             }
 
-            // Every type not listed above, including AvgTrueTransverseStrain, gets no prefix.
+            // Every type not listed above gets no prefix.
             return false;
         }
 
@@ -718,8 +719,7 @@ namespace MideNia.Common.Options
                     break;
                 }
 
-                // AvgTrueTransverseStrain reuses the AvgTrueStrain text. It is not in the A.10
-                // list, so it gets no prefix and reads the same as AvgTrueStrain.
+                // AvgTrueTransverseStrain reuses the AvgTrueStrain text and is prefixed as an A.10 type.
                 case ComputedValueTypeDto.AverageTrueStrainPercent2X:
                 {
                     description = Resources.Strings.AvgTrueStrain;
