@@ -67,6 +67,9 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
         Probes = new ReadOnlyObservableCollection<IProbeVisual3dVm>(_probes);
         ShowHideFocusedProbeCommand = new DelegateCommand(delegate {
             var model = FocusedProbe;
+            if (model is null) {
+                return;
+            }
             model.IsShown = !model.IsShown;
         });
 
@@ -289,9 +292,9 @@ public abstract class Graph3dPanelViewModelBase : IGraph3dPanelViewModelBase, IN
             IsCameraResetRequired = true;
 
             if (IsProbeFocused) {
-                // The shown state is copied from the newly focused probe. FocusedProbe is not null
-                // here only if its id is among the loaded probes.
-                IsFocusedProbeShown = FocusedProbe!.IsShown;
+                // The shown state is copied from the newly focused probe. FocusedProbe is null while
+                // its id is not among the loaded probes; probes are loaded shown.
+                IsFocusedProbeShown = FocusedProbe?.IsShown ?? true;
             }
 
             UpdateFocusAndZoom();
