@@ -199,14 +199,14 @@ public partial class BendLineProbeViewModel: LineProbeViewModel, IBendLineMarker
 			OnPropertyChanged();
 
 			// Curvature and radius values exist only for AnalyticalCurvature. Switching to another
-			// method falls back to Strain. That path commits through the SelectedSegmentValueType
-			// setter, so no parameter notification is published here.
+			// method falls back to Strain, which commits the visual properties through the
+			// SelectedSegmentValueType setter; the method itself is a parameter either way.
 			if(!IsCurvatureAvailable && (SelectedSegmentValueType.IsCurvature() || SelectedSegmentValueType.IsRadius()))
 			{
 				SelectedSegmentValueType = ColoredSegmentValueTypeDto.Strain;
 			}
-			else
-				PublishNotification(new ProbeParametersChanged(this));
+
+			PublishNotification(new ProbeParametersChanged(this));
 		}
 	}
 
