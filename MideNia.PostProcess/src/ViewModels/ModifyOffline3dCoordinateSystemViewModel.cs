@@ -381,14 +381,14 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
             _csOriginOffsets.Add(new OriginOffsetViewModel($"C0 → C{_csOriginOffsets.Count + 1}", 0));
         }
 
+        _cameraImageSizes = _stereoCameraAccessor.GetImageAoIs(true).Select(o => o.Size).ToArray();
         if (ImageCanvas != null)
         {
             // This branch runs only when the canvas was attached before navigation. Otherwise
             // SetCanvas initializes it later, using _cameraImageSizes.
             IsAttachmentToOriginLocked = false;
 
-            var imageAoIsSizes = _stereoCameraAccessor.GetImageAoIs(true).Select(o => o.Size).ToArray();
-            ImageCanvas.InitializeImages(imageAoIsSizes);
+            ImageCanvas.InitializeImages(_cameraImageSizes);
             ImageCanvas.CanEditMarkersByMouse = true;
         }
 
