@@ -122,9 +122,10 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                 _recordTimeLengthSec = value;
                 OnPropertyChanged(nameof(RecordTimeLengthSec));
                 // This setter and FrameCount's setter call each other. The loop ends only because
-                // each one returns early when its value is unchanged. The cast truncates toward
-                // zero, so 0.0999 s at 1000 Hz gives 99 frames, not 100.
-                FrameCount = (int)(value * Fps);
+                // each one returns early when its value is unchanged. The count is rounded to the
+                // nearest frame, so 0.0999 s at 1000 Hz gives 100 frames, and one frame at 49 Hz,
+                // whose time times 49 is just below 1, stays one frame.
+                FrameCount = (int)Math.Round(value * Fps);
             }
         }
 
@@ -155,7 +156,7 @@ namespace MideNia.Measurement.ViewModels.HighSpeed
                 OnPropertyChanged(nameof(FrameCount));
                 // This is the other half of the mutual update with RecordTimeLengthSec. It can set
                 // the time to a value not representable in whole frames, which then sets
-                // FrameCount again through truncation. Example: 3 frames at 3 Hz gives 1.0 s and
+                // FrameCount again through rounding. Example: 3 frames at 3 Hz gives 1.0 s and
                 // back to 3 frames.
                 RecordTimeLengthSec = value / Fps;
             }
