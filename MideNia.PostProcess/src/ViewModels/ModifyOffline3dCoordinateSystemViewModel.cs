@@ -422,7 +422,8 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
 
     /// <summary>
     /// Handlers are detached so offsets from this visit do not keep recomputing. The collections
-    /// are not cleared, so a later navigation adds more entries.
+    /// are cleared, so a later navigation, which reuses this view model, builds them afresh at the
+    /// same indices.
     /// </summary>
     public async void OnNavigatedFrom(NavigationContext navigationContext)
     {
@@ -434,6 +435,9 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
         {
             originOffset.PropertyChanged -= OriginOffsetOnPropertyChanged;
         }
+        _csOriginOffsets.Clear();
+        _coordinateSystems.Clear();
+        _lastValidCoordinateSystems.Clear();
     }
 
     private void InitializeMarkers()
