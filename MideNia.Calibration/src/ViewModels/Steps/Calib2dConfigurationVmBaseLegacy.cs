@@ -233,8 +233,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 					await InitializeForModificationOfExisting().ConfigureAwait(true);
 				}
 
-				// Defaults are applied after the existing calibration is loaded, so they also
-				// overwrite OriginsDistance, LengthUnit and UnitDistance in that case.
+				// Defaults are applied after the existing calibration is named, so that they are
+				// read from its stored OriginsDistance and grid.
 				await InitializeCalibrationDefaultsAsync().ConfigureAwait(true);
 			}
 		}

@@ -18,7 +18,8 @@ namespace MideNia.Calibration.ViewModels.Steps
 {
 	/// <summary>
 	/// Base for calibration configuration steps: a name that must be unique, plus the length unit
-	/// and grid unit distance, taken from the global default settings.
+	/// and grid unit distance, taken from the global default settings or, for a modified
+	/// calibration, from its stored grid.
 	/// </summary>
 	public abstract class CalibConfigurationVmBaseLegacy<T> : StepperWizardPageViewModel<T>
 		where T : class, ISharedWizardData
@@ -110,6 +111,18 @@ namespace MideNia.Calibration.ViewModels.Steps
 			{
 				//refreshing existing camera id-s is no needed, since it would not be changed
 				_existingCalibrationIds = null;
+
+				// A modified calibration starts from its stored grid and camera origins distance,
+				// falling back to the global values where they are unknown.
+				var info = await Mediator.Send(CreateGetCameraCalibrationInfoRequest(CalibrationName)).ConfigureAwait(true);
+				DefaultSettings = new CalibrationSettingsDto(info.CalibrationGrid ?? calibrationSettings.DefaultSettings.GridInfo,
+					calibrationSettings.DefaultSettings.UseComplexDistortions, info.CameraOriginsDistance ?? calibrationSettings.DefaultSettings.CamerasDistance)
+				{
+					MaxUndistortionErrorPx = calibrationSettings.DefaultSettings.MaxUndistortionErrorPx,
+					GridThickness = calibrationSettings.DefaultSettings.GridThickness,
+					SpecimenThickness = calibrationSettings.DefaultSettings.SpecimenThickness,
+					CamerasIndependent = calibrationSettings.DefaultSettings.CamerasIndependent
+				};
 			}
 
 			// Overwrites any earlier unit input each time the defaults are loaded.
