@@ -181,10 +181,11 @@ namespace MideNia.Calibration.ViewModels.Steps {
                     PtX = coordinateSystemVm.PtX,
                     PtY = coordinateSystemVm.PtY,
                     TextX = coordinateSystemVm.TextX,
+                    IsLeftHanded = csVm.IsLeftHanded,
                 };
                 _coordinateLengths[i].Value = apls * multiplier;
             } else {
-                ICoordinateSystemViewModel actualCs = _lastValidCoordinateLines[i];
+                var actualCs = (CoordinateSystemViewModel)_lastValidCoordinateLines[i];
                 // The item is replaced rather than its points reset, so the collection raises a
                 // change and the canvas redraws the restored axes.
                 _inputCoordinateLines[i] = new CoordinateSystemViewModel{
@@ -192,6 +193,7 @@ namespace MideNia.Calibration.ViewModels.Steps {
                     PtX = actualCs.PtX,
                     PtY = actualCs.PtY,
                     TextX = actualCs.TextX,
+                    IsLeftHanded = actualCs.IsLeftHanded,
                 };
             }
         }
