@@ -783,17 +783,17 @@ namespace MideNia.Calibration.ViewModels.Steps
 
             IsProgressDialogShown = true;
 
-            // Images from an earlier detection are removed before the new pair images are saved.
-            await _imageStorageService.ClearImagesAsync();
-
-            _lastDetectionResults.Clear();
-            _detectedCalibGrids.Clear();
-            _detectedCoordinateSystems.Clear();
-            // An empty message clears the errors shown for the step.
-            ErrorsChanged?.Invoke(this, string.Empty);
-
             try
             {
+                // Images from an earlier detection are removed before the new pair images are saved.
+                await _imageStorageService.ClearImagesAsync();
+
+                _lastDetectionResults.Clear();
+                _detectedCalibGrids.Clear();
+                _detectedCoordinateSystems.Clear();
+                // An empty message clears the errors shown for the step.
+                ErrorsChanged?.Invoke(this, string.Empty);
+
                 var cameraIdsList = _stereoCameraAccessor.UniqueCameraIds.ToArray();
                 using var images = await _mediator.Send(new GetLastCameraImages(false, cameraIdsList));
                 if (images == null)
