@@ -14,7 +14,7 @@ namespace Privenex.Services.Accounts
 
         private const string DefaultPassword = "admin";
         private readonly ISettingsRepository<UserSettings> _settingsRepository;
-        public bool IsAdminLoggedIn { get; protected set; }
+        public bool IsAdminLoggedIn { get; protected set; } = true;
 
         public LoginService(ISettingsRepository<UserSettings> settingsRepository)
         {

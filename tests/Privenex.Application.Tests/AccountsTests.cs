@@ -21,7 +21,9 @@ namespace Privenex.Application.Tests
             EventNotifier.Subscribe(onChanged);
             try
             {
-                // A fresh data folder has no user settings: the admin starts signed out and signs in with the default password.
+                // A fresh data folder has no user settings: the admin starts signed in.
+                Assert.True(await _f.Mediator.Send(new IsAdminLoggedIn()));
+                await _f.Mediator.Send(new SignOut());
                 Assert.False(await _f.Mediator.Send(new IsAdminLoggedIn()));
 
                 Assert.False(await _f.Mediator.Send(new TrySignIn(new SignInCredentials("wrong"), false)));
@@ -34,7 +36,7 @@ namespace Privenex.Application.Tests
                 Assert.False(await _f.Mediator.Send(new TrySignIn(new SignInCredentials("admin"), false)));
                 Assert.True(await _f.Mediator.Send(new TrySignIn(new SignInCredentials("secret"), false)));
 
-                Assert.Equal(new[] { true, false, true }, published);
+                Assert.Equal(new[] { false, true, false, true }, published);
             }
             finally
             {

@@ -43,6 +43,9 @@ namespace Privenex.Domain.Persistence.Tests
             var users = _f.Get<ISettingsRepository<UserSettings>>();
             if (users.Exists()) users.Reset();
             var login = _f.Get<ILoginService>();
+            Assert.True(login.IsAdminLoggedIn);
+
+            login.Logout();
             Assert.False(login.IsAdminLoggedIn);
             Assert.False(login.TryLogin("wrong", false));
             Assert.True(login.TryLogin("admin", staySignedIn: true));
