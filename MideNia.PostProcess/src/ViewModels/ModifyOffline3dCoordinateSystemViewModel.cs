@@ -376,7 +376,8 @@ public class ModifyOffline3dCoordinateSystemViewModel : IModifyOffline3dCoordina
 
         _originalCalibrations = await _mediator.Send(new GetOfflineStereoCalibrationsForModification(_methodName, _recordName)).ConfigureAwait(true);
         LengthUnitName = info.UnitName;
-        foreach (var originalCalibration in _originalCalibrations)
+        // Pair 0 is the reference; every further pair gets an offset from it.
+        foreach (var originalCalibration in _originalCalibrations.Skip(1))
         {
             _csOriginOffsets.Add(new OriginOffsetViewModel($"C0 → C{_csOriginOffsets.Count + 1}", 0));
         }
