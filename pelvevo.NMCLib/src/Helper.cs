@@ -49,7 +49,7 @@ namespace pelvevo.NMCLib
                 var len = NativeMethods.wcslen(nativeString);
 
                 var s = new StringBuilder((int)len + 1);
-                var result = NativeMethods.wcscpy_s(s, (ulong)s.Capacity, nativeString);
+                var result = NativeMethods.wcscpy_s(s, (nuint)s.Capacity, nativeString);
                 // A non-zero wcscpy_s result means the copy failed, and null is returned.
                 if (result != 0)
                 {

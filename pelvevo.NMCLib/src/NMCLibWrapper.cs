@@ -485,7 +485,7 @@ namespace pelvevo.NMCLib
                     // Copies the header structure byte for byte out of native memory. Frame.Buffer
                     // is still a native pointer into memory owned by liveBuffer, so it stays valid
                     // only until the release in the finally block.
-                    NativeMethods.CopyMemory(&nativeLiveImage, liveBuffer, (ulong)sizeof(NMC_LIVE));
+                    NativeMethods.CopyMemory(&nativeLiveImage, liveBuffer, (nuint)sizeof(NMC_LIVE));
                 }
 
                 var info = Helper.ReadNativeString(nativeLiveImage.LiveInfo);

@@ -558,7 +558,7 @@ namespace pelvevo.NMCLib.Native
         // ======================================================================
 
         [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern ulong wcslen(IntPtr str);
+        public static extern nuint wcslen(IntPtr str);
 
         /// <summary>
         /// dst_size counts characters, not bytes, and must include the terminator. A 5-character
@@ -568,7 +568,7 @@ namespace pelvevo.NMCLib.Native
         [DllImport("msvcrt.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern int wcscpy_s(
             [MarshalAs(UnmanagedType.LPWStr)] StringBuilder dst,
-            ulong dst_size,
+            nuint dst_size,
             IntPtr src);
 
         /// <summary>
@@ -577,6 +577,6 @@ namespace pelvevo.NMCLib.Native
         /// duration of the copy.
         /// </summary>
         [DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
-        public static extern unsafe void CopyMemory(void* dst, IntPtr src, ulong size);
+        public static extern unsafe void CopyMemory(void* dst, IntPtr src, nuint size);
     }
 }
