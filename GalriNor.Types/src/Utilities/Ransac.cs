@@ -48,7 +48,7 @@ public class Ransac<TModel> where TModel : class
 
         var p = Math.Min(estimator.PopulationSize, estimator.MinSamples);
         var inliersList = new List<int>(estimator.PopulationSize);
-        var rndSampler = new RandomSampler(estimator.PopulationSize);
+        var rnd = new Random();
         var sampleIdxs = new int[p];
         // EvaluationsNeeded may shrink as good models appear; MaxEvaluations caps the loop even if
         // it grows.
@@ -57,7 +57,7 @@ public class Ransac<TModel> where TModel : class
             var model = default(TModel);
             for (int i = 0; i < MaxSamplings; i++)
             {
-                rndSampler.GetRandomSubset(sampleIdxs);
+                rnd.SampleFloyd(estimator.PopulationSize, sampleIdxs);
                 // Invalid samples are skipped and still use up one of the MaxSamplings tries.
                 if (!estimator.AllSamplesValid(sampleIdxs))
                     continue;
